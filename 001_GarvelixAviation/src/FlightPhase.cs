@@ -1,0 +1,12 @@
+namespace Garvelix.Aviation
+{
+    public enum FlightPhase
+    {
+        /// <summary>
+        /// Cruise is zero, the default.
+        /// </summary>
+        Cruise,
+        Climb,
+        Descent
+    }
+}

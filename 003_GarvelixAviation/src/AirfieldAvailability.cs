@@ -1,0 +1,23 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// Enumerates the availability of an airfield.
+    /// </summary>
+    public enum AirfieldAvailability
+    {
+        /// <summary>
+        /// The airfield is private.
+        /// </summary>
+        Private,
+
+        /// <summary>
+        /// The airfield is public.
+        /// </summary>
+        Public,
+
+        /// <summary>
+        /// The availability is unknown.
+        /// </summary>
+        Unknown,
+    }
+}

@@ -1,0 +1,68 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// Enumerates the types of airfield documents.
+    /// </summary>
+    public enum AirfieldDocumentType : byte
+    {
+        /// <summary>
+        /// Unknown type.
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// An aerodrome chart.
+        /// </summary>
+        AerodromeChart = 1,
+
+        /// <summary>
+        /// An aerodrome's textual information.
+        /// </summary>
+        TextualInformation = 2,
+
+        /// <summary>
+        /// An instrument approach chart.
+        /// </summary>
+        InstrumentApproachChart = 3,
+
+        /// <summary>
+        /// A visual approach chart.
+        /// </summary>
+        VisualApproachChart = 4,
+
+        /// <summary>
+        /// An SID chart.
+        /// </summary>
+        SidChart = 5,
+
+        /// <summary>
+        /// A STAR chart.
+        /// </summary>
+        StarChart = 6,
+
+        /// <summary>
+        /// A parking and docking chart.
+        /// </summary>
+        ParkingDockingChart = 7,
+
+        /// <summary>
+        /// An AIP document.
+        /// </summary>
+        AipDocument = 8,
+
+        /// <summary>
+        /// An AIP chart.
+        /// </summary>
+        AipChart = 9,
+
+        /// <summary>
+        /// An instrument supporting document (e.g. DME minima list).
+        /// </summary>
+        InstrumentSupportingDocument = 10,
+
+        /// <summary>
+        /// A document with general information.
+        /// </summary>
+        GeneralInformation = 11,
+    }
+}

@@ -1,0 +1,33 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// Enumerates the types of facilities within an airfield.
+    /// </summary>
+    public enum AirfieldFacilityType
+    {
+        /// <summary>
+        /// The airfield is a civilian facility.
+        /// </summary>
+        Civilian,
+
+        /// <summary>
+        /// The airfield is a military facility.
+        /// </summary>
+        Military,
+
+        /// <summary>
+        /// The airfield is a private airfield.
+        /// </summary>
+        PrivateAerodrome,
+
+        /// <summary>
+        /// The airfield is a hospital.
+        /// </summary>
+        Hospital,
+
+        /// <summary>
+        /// The airfield is an offshore platform.
+        /// </summary>
+        OffshorePlatform,
+    }
+}

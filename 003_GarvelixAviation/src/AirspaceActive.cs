@@ -1,0 +1,35 @@
+namespace Garvelix.Aviation
+{
+    using System;
+
+    /// <summary>
+    /// Enumerates the kinds of times at which airspace is active.
+    /// </summary>
+    public enum AirspaceActive : Byte
+    {
+        /// <summary>
+        /// Not clear from the source chart when airspace is active.
+        /// </summary>
+        Unspecified = 0,
+
+        /// <summary>
+        /// The airspace is active everyday, at the times specified.
+        /// </summary>
+        EveryDay = 1,
+
+        /// <summary>
+        /// The airspace is active weekdays, at the times specified.
+        /// </summary>
+        WeekDay = 2,
+
+        /// <summary>
+        /// The airspace's activation is published by Notam.
+        /// </summary>
+        ByNotam = 3,
+
+        /// <summary>
+        /// The airspace is active at times published by AUP.
+        /// </summary>
+        ByAup = 4
+    }
+}

@@ -1,0 +1,18 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// Enumerates types of airspeeds.
+    /// </summary>
+    public enum AirspeedType
+    {
+        /// <summary>
+        /// Indicated airspeed.
+        /// </summary>
+        Indicated,
+
+        /// <summary>
+        /// True airspeed.
+        /// </summary>
+        True,
+    }
+}

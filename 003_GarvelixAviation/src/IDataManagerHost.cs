@@ -1,0 +1,30 @@
+namespace Garvelix.Aviation
+{
+    using System;
+    using Garvelix.Aviation.Loaders;
+
+    /// <summary>
+    /// Defines the expected interface of a host for data managers.
+    /// </summary>
+    public interface IDataManagerHost
+    {
+        /// <summary>
+        /// Enqueues an operation.
+        /// </summary>
+        /// <param name="operation">
+        /// The operation.
+        /// </param>
+        void EnqueueOperation(Action operation);
+
+        /// <summary>
+        /// Gets whether the given embedded chart file can be loaded.
+        /// </summary>
+        /// <param name="file">
+        /// The embedded file.
+        /// </param>
+        /// <returns>
+        /// True if the data can be loaded.
+        /// </returns>
+        bool CanLoadData(ChartFileEmbeddedFile file);
+    }
+}

@@ -1,0 +1,18 @@
+namespace Garvelix.Aviation
+{
+    /// <summary>
+    /// Enumerates units of mass.
+    /// </summary>
+    public enum MassType
+    {
+        /// <summary>
+        /// Mass measured in kilograms.
+        /// </summary>
+        Kilograms,
+
+        /// <summary>
+        /// Mass measured in pounds.
+        /// </summary>
+        Pounds,
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Android.Content;
+using Android.Graphics;
+using Android.Webkit;
+using Android.Net;
+using Android.OS;
+using AndroidX.Activity;
+using DA = Garvelix.Aviation;
+using SavedFlightLog = Garvelix.PelroZo.SavedFlightLog;
+using Garvelix.PelroZo.Briefing;
+using Uri = Android.Net.Uri;
+
+namespace Garvelix.PelroZo.Analysis
+{
+	class TrackLogHtmlOutputInteraction
+	{
+		DA.DataManager dataManager;
+		Options options;
+		SavedFlightLog flightLog;
+
+		public TrackLogHtmlOutputInteraction( DA.DataManager dataManager, Options options, SavedFlightLog flightLog )
+		{
+			this.dataManager = dataManager;
+			this.options = options;
+			this.flightLog = flightLog;
+		}
+
+		public void ReplaceFlightLog( SavedFlightLog log )
+		{
+			this.flightLog = log;
+		}
+
+		public void HandleBrowserCommand( string command )
+		{
+            // Commands must end in ')' and contain a '(', otherwise they are ignored; a null
+            // command throws here.
+            if( !command.EndsWith( ")" ) || command.IndexOf( '(' ) == -1 )
+                return;
+
+            // Takes everything after the first '(' and then drops the trailing ')', so
+            // "zoom(a(b))" gives the argument "a(b)" and "zoom()" gives an empty argument.
+            string arg = command.Substring( command.IndexOf( '(' ) + 1 );
+            arg = arg.Substring( 0, arg.Length - 1 );
+            command = command.Substring( 0, command.IndexOf( '(' ) );
+		}
+
+		/// <summary>
+		/// imageWidth is passed to the report generator; the body is wrapped into a full HTML
+		/// document.
+		/// </summary>
+		public string GenerateHtml( int imageWidth )
+		{
+			string body = TrackLogHtmlOutput.GenerateHtmlOutput( this.flightLog, this.dataManager, this.options, imageWidth );
+			return HtmlOutput.CreateHtmlDocument( body, false );
+		}
+    }
+}

@@ -1,0 +1,75 @@
+using System.Globalization;
+using Android.Views;
+using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo.Overlays;
+using Garvelix.PelroZo.People;
+using Garvelix.PelroZo.UI;
+
+#if __IOS__
+using MapKit;
+using UIKit;
+#endif
+
+#if __ANDROID__
+using Android.Widget;
+using PelroZo.Renderers;
+using System.Drawing;
+using Android.Graphics;
+using AColor = Android.Graphics.Color;
+using PelroZo.Droid.M3;
+#endif
+namespace Garvelix.PelroZo.Briefing
+{
+    internal class ViewPilotFeedbackScreen : ServerPageBrowser
+    {
+        ApplicationEnvironment environment;
+        Aerodrome airfield;
+        NavigationController nav;
+
+        public ViewPilotFeedbackScreen(ApplicationEnvironment environment, Aerodrome airfield)
+                : base(environment, false, string.Empty)
+        {
+            this.environment = environment;
+            this.airfield = airfield;
+
+            var url = InternetConnectivity.GetUrlForApi(
+                            "AirfieldFeedbackUI/" +
+                            EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture) +
+                            "?lvt=" + ((int)FormattingOptions.Default.LiquidVolumeType).ToString(CultureInfo.InvariantCulture));
+            this.Url = url;
+        }
+
+        private void PushScreen(View screen)
+        {
+            NavigationController navigationController = (NavigationController)this.Parent;
+
+            if (navigationController == null)
+            {
+                navigationController = nav;
+            }
+            else
+            {
+                nav = navigationController;
+            }
+
+            navigationController.Push(screen);
+        }
+
+        private void PopScreen()
+        {
+            NavigationController navigationController = (NavigationController)this.Parent;
+
+            if (navigationController == null)
+            {
+                navigationController = nav;
+            }
+            else
+            {
+                nav = navigationController;
+            }
+
+            navigationController.Pop();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Garvelix.Aviation;
+
+namespace Garvelix.PelroZo.IO.Devices
+{
+    /// <summary>
+    /// A route handed over for autopilot steering, as waypoints plus the index of the one being
+    /// flown to next.
+    /// </summary>
+    class AutopilotRouteTransfer
+    {
+        public AutopilotRouteWaypoint[] Waypoints { get; set; }
+        public int NextWaypointIndex { get; set; }
+    }
+
+    class AutopilotRouteWaypoint
+    {
+        public AutopilotRouteWaypoint(string identifier, Mapping.EarthPosition position)
+        {
+            Identifier = identifier;
+            Position = position;
+        }
+
+        public string Identifier { get; set; }
+        public Mapping.EarthPosition Position { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Garvelix.PelroZo.IO.Devices
+{
+    internal class AutopilotState
+    {
+        public AutopilotWaypointTransition Transition { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Garvelix.PelroZo.Navigation.Instruments
+{
+    using System;
+
+    /// <summary>
+    /// Holds the estimated time to reach a waypoint and the distance still to go.
+    /// </summary>
+    internal class FutureWaypointArrivalDetails
+    {
+        public TimeSpan Time;
+        public double Distance;
+    }
+}
