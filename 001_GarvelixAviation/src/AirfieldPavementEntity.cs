@@ -14,7 +14,7 @@ namespace Garvelix.Aviation
         /// <summary>
         /// Name is stored as given, so null or empty values pass through unchecked.
         /// </summary>
-        public AirfieldPavementEntity(string name, TwoDimensionalGeometry geometry, RunwaySurfaceType surfaceType): base(geometry)
+        public AirfieldPavementEntity(string name, MultiplePointsGeometry geometry, RunwaySurfaceType surfaceType): base(geometry)
         {
             this.name = name;
             this.surfaceType = surfaceType;

@@ -18,7 +18,7 @@ namespace Garvelix.Aviation
 		                        string radioContact,
 		                        string phoneContact,
 		                        string notes,
-		                        TwoDimensionalGeometry geometry,
+		                        AreaGeometry geometry,
 		                        VerticalGeometry verticalGeometry,
 		                        Notam notam)
 			: base(type,

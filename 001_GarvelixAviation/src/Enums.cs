@@ -2,6 +2,7 @@ using System;
 
 namespace Garvelix.Aviation
 {
+#if false // second copies: 003_GarvelixAviation declares these enums and its copies are built
 	/// <summary>
 	/// Describes the different types of obstructions in the SkyData database.
 	/// </summary>
@@ -256,6 +257,7 @@ namespace Garvelix.Aviation
 		/// </summary>
 		Tunnel = 0x04,
 	}
+#endif
 
 	/// <summary>
 	/// Describes the different types of rivers which can be included or excluded from the globe and map views.
@@ -286,6 +288,13 @@ namespace Garvelix.Aviation
 		/// Tiny or le to 250,000
 		/// </summary>
 		TinyLE250K,
+
+		// Members the application uses that had none here.
+		Creek = 6,
+		Ditch = 7,
+		Lock = 8,
+		Spring = 9,
+		Stream = 10,
 	}
 
 	/// <summary>
@@ -321,6 +330,21 @@ namespace Garvelix.Aviation
 		/// Local road or alternative.
 		/// </summary>
 		Local,
+
+		// Members the application uses that had none here.
+		Arterial = 7,
+		Boulevard = 8,
+		EnvironmentallySignificantRoute = 9,
+		Expressway = 10,
+		Expressway_Multilane_UIA = 11,
+		Expressway_Twinway_UIA = 12,
+		Highway = 13,
+		MPSTrack = 14,
+		MainPedestrianPathway = 15,
+		MajorArterial = 16,
+		Road = 17,
+		RoadTiny = 18,
+		Type4 = 19,
 	}
 
 	/// <summary>
@@ -336,6 +360,12 @@ namespace Garvelix.Aviation
 		/// An weather condition has been specified or changed.
 		/// </summary>
 		Conditions,
+
+		// Members the application uses that had none here.
+		Attributes = 2,
+		FlightLeg = 3,
+		JourneyReplaced = 4,
+		Update = 5,
 	}
 
 	/// <summary>
@@ -406,6 +436,10 @@ namespace Garvelix.Aviation
 		/// Mixed surface.
 		/// </summary>
 		Mixed,
+
+		// Members the application uses that had none here.
+		Paved = 12,
+		Undefined = 13,
 	}
 
 	/// <summary>
@@ -481,6 +515,23 @@ namespace Garvelix.Aviation
 		/// Country.
 		/// </summary>
 		Country,
+
+		// Members the application uses that had none here.
+		AreaLabel0 = 17,
+		AreaLabel5 = 18,
+		Blue1 = 19,
+		Blue6 = 20,
+		Blue7 = 21,
+		Blue9 = 22,
+		BoundaryLine = 23,
+		GlidingSectorCentreLine = 24,
+		GlidingSectorGliderLaunch = 25,
+		GlidingSectorLaunchSpot = 26,
+		Hydro = 27,
+		LgslGR2 = 28,
+		Lights = 29,
+		MilitaryTrainingArea = 30,
+		TPI = 31,
 	}
 
 	/// <summary>
@@ -505,6 +556,9 @@ namespace Garvelix.Aviation
 		/// Kilometres per hour.
 		/// </summary>
 		KilometresPerHour,
+
+		// Members the application uses that had none here.
+		UKMph = 3,
 	}
 
 	/// <summary>
@@ -522,6 +576,7 @@ namespace Garvelix.Aviation
 		Derived,
 	}
 
+#if false // second copies: 003_GarvelixAviation declares TerrainClipping (NotamEnums.cs) and its copy is built
 	/// <summary>
 	/// Describes the different types of clipping used by stereoscopic terrain patches in the globe and map views.
 	/// </summary>
@@ -540,6 +595,7 @@ namespace Garvelix.Aviation
 		/// </summary>
 		AllViews,
 	}
+#endif
 
 	/// <summary>
 	/// Describes standard times which may be associated with files.
@@ -627,6 +683,17 @@ namespace Garvelix.Aviation
 		/// Display the town at or below 100,000.
 		/// </summary>
 		ShowBelow100k = ShowBelow250k + 1,
+
+		// Members the application uses that had none here.
+		Capital = 8,
+		Large = 9,
+		Major = 10,
+		MajorVillage = 11,
+		Minor = 12,
+		Regional = 13,
+		Town = 14,
+		TownCrossroads = 15,
+		Village = 16,
 	}
 
 	/// <summary>
@@ -642,6 +709,9 @@ namespace Garvelix.Aviation
 		/// Road tunnel entrance.
 		/// </summary>
 		Road,
+
+		// Members the application uses that had none here.
+		Main = 2,
 	}
 
 	/// <summary>
@@ -685,6 +755,28 @@ namespace Garvelix.Aviation
 		YellowFlag,
 		PurpleFlag,
 		OrangeFlag,
+
+		// Members the application uses that had none here.
+		Bank = 19,
+		BlueFlagOutline = 20,
+		Cone = 21,
+		Dot = 22,
+		GreenFlagOutline = 23,
+		OrangeFlagOutline = 24,
+		PinkDot = 25,
+		PinkFlagOutline = 26,
+		Pole = 27,
+		Priority = 28,
+		RedCrossInCircle = 29,
+		RedCrossInCircleOutline = 30,
+		RedCrossInSquare = 31,
+		RedDiamondOutline = 32,
+		RedFlagOutline = 33,
+		RedSquareOutline = 34,
+		View = 35,
+		WhiteFlagOutline = 36,
+		YellowFlagOutline = 37,
+		White2Arrows = 38,
 	}
 
 	/// <summary>
@@ -705,7 +797,7 @@ namespace Garvelix.Aviation
 	/// <summary>
 	/// Describes vertical navigation labels.
 	/// </summary>
-	public enum VerticalNavigationLabel
+	public enum VerticalNavigationLabelType
 	{
 		/// <summary>
 		/// No vertical navigation label.
@@ -742,6 +834,9 @@ namespace Garvelix.Aviation
 		/// Statute miles.
 		/// </summary>
 		StatuteMiles,
+
+		// Members the application uses that had none here.
+		RunwayVisualRangeMiles = 2,
 	}
 
 	/// <summary>
@@ -765,6 +860,9 @@ namespace Garvelix.Aviation
 		/// "Jumbo".
 		/// </summary>
 		Jumbo,
+
+		// Members the application uses that had none here.
+		Unspecified = 4,
 	}
 
 	/// <summary>

@@ -23,7 +23,7 @@ namespace Garvelix.Aviation
 		{
 			// Only an undefined level is rejected; the Level setter enforces the same rule so a
 			// stored level is never undefined.
-			if (level.Type == VerticalPositionType.Undefined)
+			if (level.Type == VerticalPositionType.Invalid)
 				throw new ArgumentException();
 
 			// Airspeed is clamped to 10..2000 knots rather than rejected, e.g. 5 becomes 10 and
@@ -62,7 +62,7 @@ namespace Garvelix.Aviation
 			get { return level; }
 			set
 			{
-				if (value.Type == VerticalPositionType.Undefined)
+				if (value.Type == VerticalPositionType.Invalid)
 					throw new ArgumentException();
 				
 				// Notifies only on a real change, so assigning the same level raises nothing.

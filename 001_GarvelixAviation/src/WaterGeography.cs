@@ -13,7 +13,7 @@ namespace Garvelix.Aviation
 		/// Initializes a new instance of the <see cref="WaterGeography"/> class.
 		/// </summary>
 		/// <param name="geometry">The geometry.</param>
-		public WaterGeography(TwoDimensionalGeometry geometry)
+		public WaterGeography(MultiplePointsGeometry geometry)
             : base(geometry)
 		{
 		}
@@ -33,10 +33,10 @@ namespace Garvelix.Aviation
         /// beyond a scale of 2,000,000.
         /// </summary>
         /// <param name="clippingRegion">The clipping region.</param>
-        /// <param name="pixelsPerMile">The pixels per mile.</param>
         /// <param name="scale">The scale.</param>
         /// <param name="smallestDetailSize">The smallest detail size.</param>
-        public override bool ShouldCull(EarthClippingRegion clippingRegion, double pixelsPerMile, double scale, float smallestDetailSize)
+        /// <param name="smallestDetailSizeNm">The smallest detail size in nautical miles.</param>
+        public override bool ShouldCull(SphereRegion clippingRegion, double scale, float smallestDetailSize, float smallestDetailSizeNm)
         {
             // Water shapes are dropped at any scale above 2,000,000 no matter what the base checks
             // would decide; at exactly 2,000,000 they still go through the normal checks.
@@ -47,7 +47,7 @@ namespace Garvelix.Aviation
 
             // Below the threshold, water follows the same clipping and detail-size rules as every
             // other geography entity.
-            return base.ShouldCull(clippingRegion, pixelsPerMile, scale, smallestDetailSize);
+            return base.ShouldCull(clippingRegion, scale, smallestDetailSize, smallestDetailSizeNm);
         }
 	}
 }

@@ -7,6 +7,10 @@ namespace Garvelix.Mapping
     {
         NameOnly,
         SingleLine,
-        MultipleLine
+        MultipleLine,
+
+        // Members the application uses that had none here.
+        Default = 3,
+        Terse = 4,
     }
 }

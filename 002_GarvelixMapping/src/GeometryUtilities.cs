@@ -159,6 +159,14 @@ namespace Garvelix.Mapping
         }
 
         /// <summary>
+        /// Tests the outline of an area, as DoesSelfIntersect(EarthPosition[]) does.
+        /// </summary>
+        public static bool DoesSelfIntersect(AreaGeometry geometry)
+        {
+            return DoesSelfIntersect(geometry.GetPointsUnfiltered());
+        }
+
+        /// <summary>
         /// See if we have crossing lines.
         /// </summary>
         /// <param name="polygon"></param>

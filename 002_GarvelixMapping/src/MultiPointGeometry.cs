@@ -5,7 +5,7 @@ namespace Garvelix.Mapping
     /// <summary>
     /// Represents a set of geographical points with a given radius in nautical miles.
     /// </summary>
-    public class MultiPointGeometry : TwoDimensionalGeometry
+    public class MultiPointGeometry : MultiplePointsGeometry
     {
         /// <summary>
         /// The points that represent this object.

@@ -87,7 +87,7 @@ namespace Garvelix.Mapping
         /// this geometry "touches." 
         /// </summary>
         /// <returns>A SphereRegion that encloses the parts of the Earth that this geometry is on.</returns>
-        public SphereRegion ClippingRegion
+        public override SphereRegion ClippingRegion
         {
             get
             {
@@ -136,7 +136,7 @@ namespace Garvelix.Mapping
         /// <summary>
         /// Calculates and caches the points of this geometry.
         /// </summary>
-        public EarthPosition[] GetPointsUnfiltered()
+        public override EarthPosition[] GetPointsUnfiltered()
         {
             // Quit if this has already been called.
             if (this.points != null)

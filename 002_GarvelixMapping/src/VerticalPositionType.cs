@@ -10,6 +10,14 @@ namespace Garvelix.Mapping
         Altitude,
 
         FlightLevel,
+
+        // Members the application uses that had none here.
+        Invalid = 3,
+        StandardAtmosphere = 4,
+        Surface = 5,
+        Terrain = 6,
+        VFL = 7,
+        MixedMslFeetAndFlightLevel = 8,
     }
 
 }

@@ -341,7 +341,7 @@ namespace Garvelix.Aviation
 			get { return ((this.flags & 0x0FFFFC00u) != 0x0FFFFC00u); }
 		}
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			return Name + " " + FriendlyType;
 		}
@@ -411,6 +411,14 @@ namespace Garvelix.Aviation
 						runways,
 						delegate (Runway r1, Runway r2) { return r2.Length.CompareTo(r1.Length); });
 			}
+		}
+
+		/// <summary>
+		/// The radio frequencies available at this aerodrome, as a list (the same as RadioServices).
+		/// </summary>
+		public IList<RadioStation> Frequencies
+		{
+			get { return RadioServices; }
 		}
 
 		/// <summary>

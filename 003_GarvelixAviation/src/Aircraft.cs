@@ -69,6 +69,7 @@ namespace Garvelix.Aviation
 		private double maximumWeight;
 		private double emptyArmLon;
 		private double emptyArmLat;
+		private double minimumArmLat, maximumArmLat;
 		private AircraftLoadingPointCollection loadingPoints;
 		private List<KeyValuePair<double, double>> weightCogEnvelope;
 		private FlightPerformanceClimbProfile climbProfile;
@@ -1659,6 +1660,37 @@ namespace Garvelix.Aviation
 				if (value != emptyArmLat)
 				{
 					emptyArmLat = value;
+					if (bulkChangeCount == 0) OnPropertiesChanged(EventArgs.Empty);
+				}
+			}
+		}
+
+
+		/// <summary>
+		/// Gets or sets the lateral limits of the centre of gravity (used by the helicopter
+		/// weight and balance type). Raises an event if they change unless we're in bulk change mode.
+		/// </summary>
+		public double MinimumArmLat
+		{
+			get { return minimumArmLat; }
+			set
+			{
+				if (value != minimumArmLat)
+				{
+					minimumArmLat = value;
+					if (bulkChangeCount == 0) OnPropertiesChanged(EventArgs.Empty);
+				}
+			}
+		}
+
+		public double MaximumArmLat
+		{
+			get { return maximumArmLat; }
+			set
+			{
+				if (value != maximumArmLat)
+				{
+					maximumArmLat = value;
 					if (bulkChangeCount == 0) OnPropertiesChanged(EventArgs.Empty);
 				}
 			}

@@ -64,6 +64,8 @@ public static class AircraftSerializationServices {
 		writer.WriteAttributeString("MaximumWeight", aircraft.MaximumWeight.ToString("f6", CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("EmptyArmLon", aircraft.EmptyArmLon.ToString("f2", CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("EmptyArmLat", aircraft.EmptyArmLat.ToString("f2", CultureInfo.InvariantCulture));
+		writer.WriteAttributeString("MinimumArmLat", aircraft.MinimumArmLat.ToString("f2", CultureInfo.InvariantCulture));
+		writer.WriteAttributeString("MaximumArmLat", aircraft.MaximumArmLat.ToString("f2", CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("Type", aircraft.Type);
 		writer.WriteAttributeString("ColourMarkings", aircraft.ColourMarkings);
 		writer.WriteAttributeString("ServiceCeiling", aircraft.ServiceCeiling.ToString(CultureInfo.InvariantCulture));
@@ -147,6 +149,8 @@ public static class AircraftSerializationServices {
 				writer.WriteAttributeString("DefaultValue", lp.DefaultValue.ToString("f2", CultureInfo.InvariantCulture));
 				if (fuelLp != null)
 					writer.WriteAttributeString("Capacity", fuelLp.Capacity.ToString("f2", CultureInfo.InvariantCulture));
+				if (fuelLp != null)
+					writer.WriteAttributeString("Unusable", fuelLp.Unusable.ToString("f2", CultureInfo.InvariantCulture));
 				writer.WriteEndElement();
 			}
 			writer.WriteEndElement();
@@ -254,6 +258,10 @@ public static class AircraftSerializationServices {
 		// With default for backwards compatibility:
 		if (reader.GetAttribute("EmptyArmLat") is not null)
 			aircraft.EmptyArmLat = double.Parse(reader.GetAttribute("EmptyArmLat")!, CultureInfo.InvariantCulture);
+		if (reader.GetAttribute("MinimumArmLat") is not null)
+			aircraft.MinimumArmLat = double.Parse(reader.GetAttribute("MinimumArmLat")!, CultureInfo.InvariantCulture);
+		if (reader.GetAttribute("MaximumArmLat") is not null)
+			aircraft.MaximumArmLat = double.Parse(reader.GetAttribute("MaximumArmLat")!, CultureInfo.InvariantCulture);
 
 		// With default for backwards compatibility:
 		if (reader.GetAttribute("Type") is not null)
@@ -469,7 +477,8 @@ public static class AircraftSerializationServices {
 						double defaultValue = reader.GetAttribute("DefaultValue") is not null ? double.Parse(reader.GetAttribute("DefaultValue")!, CultureInfo.InvariantCulture) : 0; // with default, because previously unsupported default value
 						if (reader.Name == "FuelLoadingPoint") {
 							double capacity = double.Parse(reader.GetAttribute("Capacity")!, CultureInfo.InvariantCulture);
-							aircraft.LoadingPoints.Add(new FuelLoadingPoint(name, leverArmLon, leverArmLat, defaultValue, capacity));
+							double unusable = reader.GetAttribute("Unusable") is not null ? double.Parse(reader.GetAttribute("Unusable")!, CultureInfo.InvariantCulture) : 0;
+							aircraft.LoadingPoints.Add(new FuelLoadingPoint(name, leverArmLon, leverArmLat, defaultValue, capacity) { Unusable = unusable });
 						}
 						else {
 							// default when deserializing old files

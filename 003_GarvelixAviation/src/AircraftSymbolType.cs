@@ -54,5 +54,35 @@ namespace Garvelix.Aviation
         /// Obstacle symbol.
         /// </summary>
         Obstacle,
+
+        // Members the application uses that had none here.
+        A320 = 10,
+        Airship = 11,
+        BallisticRotor = 12,
+        ClampedObstacle = 13,
+        Concorde = 14,
+        Default = 15,
+        FastRotor = 16,
+        FlexWing = 17,
+        Generic = 18,
+        GenericFixedWingProp = 19,
+        GenericHighPerformance = 20,
+        GenericJet = 21,
+        Jet = 22,
+        LightningStrike = 23,
+        MotorGlider = 24,
+        Multi = 25,
+        MultiEngine = 26,
+        MultiTurbo = 27,
+        None = 28,
+        RPAS = 29,
+        Single = 30,
+        SingleEngine = 31,
+        SingleEngineFixedWingPlane = 32,
+        SingleMotorProp = 33,
+        SingleTurbo = 34,
+        TwinTurbopropFixedDefault = 35,
+        Uav = 36,
+        Unknown = 37,
     }
 }

@@ -19,5 +19,11 @@ namespace Garvelix.Aviation
         /// The availability is unknown.
         /// </summary>
         Unknown,
+
+        // Members the application uses that had none here.
+        Closed = 3,
+        CustomsOnRequest = 4,
+        Military = 5,
+        PPR = 6,
     }
 }

@@ -50,7 +50,7 @@ namespace Garvelix.Aviation
                 information.Add(new KeyValuePair<string, string>("Telephone", Telephone));
         }
 
-        protected override string GetNameForDisplay()
+        public override string GetNameForDisplay()
         {
             return Name;
         }

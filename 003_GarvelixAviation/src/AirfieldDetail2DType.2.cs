@@ -129,5 +129,11 @@ namespace Garvelix.Aviation
         /// Unknown.
         /// </summary>
         Unknown = 255,
+
+        // Members the application uses that had none here.
+        Hardpan = 25,
+        LeadInLine = 26,
+        Runway = 27,
+        Text = 28,
     }
 }

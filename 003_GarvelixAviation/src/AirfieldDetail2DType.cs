@@ -57,6 +57,12 @@ namespace Garvelix.Aviation
         /// <summary>
         /// Labels the line with text behind the line.
         /// </summary>
-        TextBehind = 3
+        TextBehind = 3,
+
+        // Members the application uses that had none here.
+        DownArrow = 4,
+        OneWay = 5,
+        Text = 6,
+        UpArrow = 7,
     }
 }

@@ -64,5 +64,36 @@ namespace Garvelix.Aviation
         /// A document with general information.
         /// </summary>
         GeneralInformation = 11,
+
+        // Members the application uses that had none here.
+        AirfieldData = 12,
+        AlternativeLayout = 13,
+        Approach = 14,
+        AreaChart = 15,
+        Chart = 16,
+        DataTable = 17,
+        Diagram = 18,
+        EnrouteChart = 19,
+        GroundManoeuvring = 20,
+        GroundMovementChart = 21,
+        IacChart = 22,
+        Image = 23,
+        InstrumentApproachProcedure = 24,
+        LevelsChart = 25,
+        Minima = 26,
+        MinimumSafeAltitude = 27,
+        MinimumSectorAltitude = 28,
+        NonAerodromeDocument = 29,
+        ObstacleSafeguarding = 30,
+        Other = 31,
+        Pdf = 32,
+        Plate = 33,
+        RNavInstrumentApproachProcedure = 34,
+        Sketch = 35,
+        SpecialInformationText = 36,
+        SupportingDocument = 37,
+        SurfaceMovementGuidanceImage = 38,
+        VerticalProfileImage = 39,
+        Warning = 40,
     }
 }

@@ -29,5 +29,14 @@ namespace Garvelix.Aviation
         /// The airfield is an offshore platform.
         /// </summary>
         OffshorePlatform,
+
+        // Members the application uses that had none here.
+        Helipad = 5,
+        Heliport = 6,
+        MilitaryAirfieldWithPublicTraffic = 7,
+        MinorMilitaryAirfieldWithPublicTraffic = 8,
+        PaveRunway = 9,
+        MilitaryHeliport = 10,
+        PrivateHeliport = 11,
     }
 }

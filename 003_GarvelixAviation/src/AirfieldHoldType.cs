@@ -24,5 +24,9 @@ namespace Garvelix.Aviation
         /// Standard hold.
         /// </summary>
         StandardHold = 3,
+
+        // Members the application uses that had none here.
+        Extended = 4,
+        Temporary = 5,
     }
 }

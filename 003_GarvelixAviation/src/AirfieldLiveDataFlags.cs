@@ -48,5 +48,9 @@ namespace Garvelix.Aviation
         /// There are customs and immigration services at the airfield.
         /// </summary>
         CustomsImmigration = 64,
+
+        // Members the application uses that had none here.
+        SpecialProcedure = 128,
+        StaffedByDeskPerson = 256,
     }
 }

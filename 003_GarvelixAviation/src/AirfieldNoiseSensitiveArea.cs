@@ -18,7 +18,7 @@ namespace Garvelix.Aviation
 		{
 		}
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			string value = "Noise Sensitive Area";
 			if (LastDrawnAirfield != null)

@@ -41,5 +41,18 @@ namespace Garvelix.Aviation
         /// The airfield is used by balloons.
         /// </summary>
         BallooningSite,
+
+        // Members the application uses that had none here.
+        CivilIfrVfr = 7,
+        CivilianMixed = 8,
+        GA = 9,
+        HelicopterAndMicrolight = 10,
+        Military = 11,
+        MilitaryMixed = 12,
+        NotApplicable = 13,
+        NotAvailableForVFR = 14,
+        OperatedUsingFixedWingPowered = 15,
+        Other = 16,
+        Skydiving = 17,
     }
 }

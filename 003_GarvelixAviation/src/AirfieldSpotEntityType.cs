@@ -124,5 +124,12 @@ namespace Garvelix.Aviation
         /// Reserved.
         /// </summary>
         ReservedEmpty3,
+
+        // Members the application uses that had none here.
+        Building = 24,
+        Freetext = 25,
+        Holding = 26,
+        Parking = 27,
+        Utility = 28,
     }
 }

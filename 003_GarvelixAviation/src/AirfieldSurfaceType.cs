@@ -51,5 +51,9 @@ namespace Garvelix.Aviation
         /// A surface consisting of buildings (i.e. a built-up area).
         /// </summary>
         Buildings = 136,
+
+        // Members the application uses that had none here.
+        Snow = 137,
+        Unpaved = 138,
     }
 }

@@ -94,7 +94,7 @@ namespace Garvelix.Aviation
             foreach (var detail in airfield.MappedEntities)
             {
                 var circuit = detail as AirfieldTrafficGuidance;
-                if (circuit != null && circuit.GuidanceType == AirfieldTrafficGuidanceType.Circuit && (!circuit.IsOrientationOnlyCircuit || includeOrientationOnly))
+                if (circuit != null && circuit.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && (!circuit.IsOrientationOnlyCircuit || includeOrientationOnly))
                     yield return circuit;
             }
         }
@@ -213,7 +213,7 @@ namespace Garvelix.Aviation
 
         public CircuitDirection GetCircuitDirection()
         {
-            if (GuidanceType != AirfieldTrafficGuidanceType.Circuit) throw new InvalidOperationException();
+            if (GuidanceType != AirfieldTrafficGuidanceType.CircuitDiagram) throw new InvalidOperationException();
 
             // With three or more points, the winding of the drawn path decides the direction:
             // clockwise means left-hand.
@@ -244,7 +244,7 @@ namespace Garvelix.Aviation
             {
                 case PolygonDirection.Clockwise:
                     return CircuitDirection.LeftHand;
-                case PolygonDirection.CounterClockwise:
+                case PolygonDirection.Anticlockwise:
                     return CircuitDirection.RightHand;
                 default:
                     // Collinear or degenerate geometry has no direction and throws.
@@ -293,7 +293,7 @@ namespace Garvelix.Aviation
 
         public bool IsFullCircuit(Runway runway)
         {
-            if (GuidanceType != AirfieldTrafficGuidanceType.Circuit) return false;
+            if (GuidanceType != AirfieldTrafficGuidanceType.CircuitDiagram) return false;
             if (IsOrientationOnlyCircuit) return false;
             // Full-circuit detection needs both surveyed thresholds.
             if (runway.BaseThresholdPosition == EarthPosition.Unknown || runway.FarThresholdPosition == EarthPosition.Unknown) return false;
@@ -327,7 +327,7 @@ namespace Garvelix.Aviation
         {
             // A two-point circuit only indicates orientation from its first point rather than
             // drawing the full pattern.
-            get { return GuidanceType == AirfieldTrafficGuidanceType.Circuit && Geometry.GetPointsUnfiltered().Length == 2; }
+            get { return GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && Geometry.GetPointsUnfiltered().Length == 2; }
         }
 
         public AirfieldTrafficGuidanceType GuidanceType
@@ -350,7 +350,7 @@ namespace Garvelix.Aviation
             get { return notes; }
         }
 
-        protected override string GetNameForDisplay()
+        public override string GetNameForDisplay()
         {
             var value = "Traffic Guidance, " + GuidanceType.ToString() + ", " + RunwayIdentifier.ToString();
             return value;

@@ -30,9 +30,9 @@ namespace Garvelix.Aviation
             if (level == VerticalPosition.Invalid)
                 return "Level Unknown";
 
-            if (level.Type == VerticalPositionType.Amsl)
+            if (level.Type == VerticalPositionType.Altitude)
                 return level.Value.ToString("f0", System.Globalization.CultureInfo.InvariantCulture) + " MSL";
-            else if (level.Type == VerticalPositionType.Aal)
+            else if (level.Type == VerticalPositionType.Height)
                 return level.Value.ToString("f0", System.Globalization.CultureInfo.InvariantCulture) + " AAL";
             return level.ToPlainString();
         }

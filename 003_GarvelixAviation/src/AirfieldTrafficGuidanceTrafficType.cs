@@ -37,5 +37,9 @@ namespace Garvelix.Aviation
         /// The guidance types is for auto gyros.
         /// </summary>
         AutoGyros = 16,
+
+        // Members the application uses that had none here.
+        PowerGlider = 32,
+        SpecifiesType = 64,
     }
 }

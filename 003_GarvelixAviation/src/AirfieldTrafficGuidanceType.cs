@@ -29,5 +29,11 @@ namespace Garvelix.Aviation
         /// The guidance is for a hold.
         /// </summary>
         Hold = 4,
+
+        // Members the application uses that had none here.
+        OneWayCircuit = 5,
+        Standard = 6,
+        TwoWayCircuit = 7,
+        Unknown = 8,
     }
 }

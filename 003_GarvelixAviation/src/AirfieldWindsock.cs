@@ -14,7 +14,7 @@ namespace Garvelix.Aviation
         {
         }
 
-        protected override string GetNameForDisplay()
+        public override string GetNameForDisplay()
         {
             // Blank label until a wind has been assigned; the label follows whatever
             // LastDisplayedWind currently holds.

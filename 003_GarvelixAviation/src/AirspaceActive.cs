@@ -30,6 +30,23 @@ namespace Garvelix.Aviation
         /// <summary>
         /// The airspace is active at times published by AUP.
         /// </summary>
-        ByAup = 4
+        ByAup = 4,
+
+        // Members the application uses that had none here.
+        Active = 5,
+        ActiveMilitary = 6,
+        Active_Known = 7,
+        Active_Unknown = 8,
+        Dynamic = 9,
+        False = 10,
+        Hours = 11,
+        Inactive = 12,
+        Intermittent = 13,
+        No = 14,
+        Permanent = 15,
+        TimeSchedule = 16,
+        True = 17,
+        Weekend = 18,
+        Weekends = 19,
     }
 }

@@ -54,6 +54,9 @@ namespace Garvelix.Aviation
         /// The airspace is classified as Class G.
         /// </summary>
         [Description("G")]
-        G = 7
+        G = 7,
+
+        // Members the application uses that had none here.
+        GlidingSector = 8,
     }
 }

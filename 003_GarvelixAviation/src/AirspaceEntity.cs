@@ -5,8 +5,6 @@ using System.Globalization;
 
 using Garvelix.Mapping;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Persistence;
-using Garvelix.Aviation.Isolation;
 
 namespace Garvelix.Aviation
 {
@@ -402,7 +400,7 @@ namespace Garvelix.Aviation
 			return base.ShouldCull(clippingRegion, scale, smallestDetailSize, smallestDetailSizeNm);
 		}
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			return FriendlyName;
 		}
@@ -474,8 +472,8 @@ namespace Garvelix.Aviation
 
 				if (geometry.BottomMax != VerticalPosition.Invalid)
 				{
-					if (geometry.Bottom.Type == VerticalPositionType.MeanSeaLevel &&
-						geometry.BottomMax.Type == VerticalPositionType.AboveGroundLevel)
+					if (geometry.Bottom.Type == VerticalPositionType.Altitude &&
+						geometry.BottomMax.Type == VerticalPositionType.Height)
 						vfrString += " AMSL";
 					vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.BottomMax, false) + ")";
 				}
@@ -493,8 +491,8 @@ namespace Garvelix.Aviation
 			{
 				// "AMSL" is added only when the base level is MSL and its range is AGL, so the two
 				// reference datums are told apart.
-				if (geometry.Top.Type == VerticalPositionType.MeanSeaLevel &&
-					geometry.TopMax.Type == VerticalPositionType.AboveGroundLevel)
+				if (geometry.Top.Type == VerticalPositionType.Altitude &&
+					geometry.TopMax.Type == VerticalPositionType.Height)
 					vfrString += " AMSL";
 				vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.TopMax, false) + ")";
 			}
@@ -508,7 +506,7 @@ namespace Garvelix.Aviation
 			// FL195 matches 19,500 ft or more.
 			if (level == VerticalPosition.Unlimited)
 				return true;
-			else if (level.Type == VerticalPositionType.MeanSeaLevel &&
+			else if (level.Type == VerticalPositionType.Altitude &&
 				level.Value >= vfrLimitsFlightLevel * 100)
 				return true;
 			else if (level.Type == VerticalPositionType.StandardAtmosphere &&
@@ -556,10 +554,10 @@ namespace Garvelix.Aviation
 						Obstruction.GetFriendlyEnum(typeof(AirspaceClassification), Classification)));
 			}
 
-			if (Active != AirspaceActive.Unknown)
+			if (Active != AirspaceActive.Unspecified)
 				information.Add(new KeyValuePair<string, string>("Active", GetFriendlyActive()));
 
-			if (Applicability != AirspaceApplicability.None)
+			if (Applicability != AirspaceApplicability.Unspecified)
 			{
 				string friendlyApplicability = String.Empty;
 

@@ -14,5 +14,8 @@ namespace Garvelix.Aviation
         /// True airspeed.
         /// </summary>
         True,
+
+        // Members the application uses that had none here.
+        Calibrated = 2,
     }
 }

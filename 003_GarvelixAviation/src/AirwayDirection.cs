@@ -24,5 +24,12 @@ namespace Garvelix.Aviation
         /// Bidirectional forwards and backwards offset airways.
         /// </summary>
         ForwardsAndBackwards,
+
+        // Members the application uses that had none here.
+        CeaseFlying = 4,
+        FlyCleared = 5,
+        FlyReverse = 6,
+        Unset = 7,
+        Unspecified = 8,
     }
 }

@@ -68,7 +68,7 @@ namespace Garvelix.Aviation
 
 		public override int MapLayer => 123;
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			string description = Name;
 

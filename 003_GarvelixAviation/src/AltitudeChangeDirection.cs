@@ -19,5 +19,11 @@ namespace Garvelix.Aviation
         /// Backward.
         /// </summary>
         Backward,
+
+        // Members the application uses that had none here.
+        Beginning = 3,
+        End = 4,
+        Climbing = 5,
+        Descending = 6,
     }
 }

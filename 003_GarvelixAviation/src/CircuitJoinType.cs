@@ -34,5 +34,10 @@ namespace Garvelix.Aviation
         /// Standard 90 degrees downwind leg join.
         /// </summary>
         StandardDownwind90 = 5,
+
+        // Members the application uses that had none here.
+        Crosswind = 6,
+        Straight = 7,
+        WideRight = 8,
     }
 }

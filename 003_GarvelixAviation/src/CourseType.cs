@@ -14,5 +14,8 @@ namespace Garvelix.Aviation
         /// Great circle course type.
         /// </summary>
         GreatCircle = 1,
+
+        // Members the application uses that had none here.
+        Trip = 2,
     }
 }

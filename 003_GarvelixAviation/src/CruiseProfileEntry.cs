@@ -12,7 +12,7 @@ namespace Garvelix.Aviation
         public CruiseProfileEntry(VerticalPosition level, double airspeed, double fuelBurn)
         {
             // Unknown levels are rejected both here and in the Level setter.
-            if (level.Type == VerticalPositionType.Unknown)
+            if (level.Type == VerticalPositionType.Invalid)
                 throw new ArgumentException();
 
             // Airspeed is clamped rather than rejected. Fuel burn is stored unclamped here, but
@@ -47,7 +47,7 @@ namespace Garvelix.Aviation
             get { return this.level; }
             set
             {
-                if (value.Type == VerticalPositionType.Unknown)
+                if (value.Type == VerticalPositionType.Invalid)
                     throw new ArgumentException();
 
                 // A level change makes the owning profile sort its entries again, so the list

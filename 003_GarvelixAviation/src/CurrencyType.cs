@@ -47,5 +47,8 @@ namespace Garvelix.Aviation
         KenyanShilling = 18,
 
         SerbianDinar = 19,
+
+        // Members the application uses that had none here.
+        None = 20,
     }
 }

@@ -9,7 +9,6 @@ using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
-using Garvelix.Mapping.Renderers;
 
 namespace Garvelix.Aviation
 {

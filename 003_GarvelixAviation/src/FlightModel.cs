@@ -58,6 +58,13 @@ namespace Garvelix.Aviation {
             get { return brokenData; }
         }
 
+        /// <summary>
+        /// True when wind data was missing for part of the route (the same as DataBroken).
+        /// </summary>
+        public bool WindDataMissing {
+            get { return brokenData; }
+        }
+
         public double TotalFuel {
             get { return totalFuel; }
         }
@@ -79,6 +86,16 @@ namespace Garvelix.Aviation {
         }
 
         /// <summary>
+        /// The labelled points of the profile, in route order.
+        /// </summary>
+        public IEnumerable<VerticalNavigationLabel> GetVerticalNavigationLabels() {
+            foreach (var entry in linearEntries) {
+                if (entry.Label != VerticalNavigationLabelType.None)
+                    yield return new VerticalNavigationLabel(entry);
+            }
+        }
+
+        /// <summary>
         /// Linearly interpolates altitude. It returns 0 when no bracketing entries are found.
         /// </summary>
         public double GetAltitudeFromDistance(double distance) {
@@ -93,6 +110,18 @@ namespace Garvelix.Aviation {
                 throw new Exception(distance.ToString() + "/" + milesToIndices.ToString() + "/" + linearEntries.Length.ToString(), ex);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The index of the linear entry at or before the distance along the route, or -1 when the
+        /// distance lies beyond the entries.
+        /// </summary>
+        public int GetEntryIndexFromDistance(double distance) {
+            int index1, index2;
+            double fraction;
+            if (distance > totalDistance)
+                return -1;
+            return GetSnapshotCore(distance, out index1, out index2, out fraction) ? index1 : -1;
         }
 
         private bool GetSnapshotCore(double distance, out int index1, out int index2, out double fraction) {

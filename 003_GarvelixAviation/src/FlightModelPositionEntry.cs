@@ -13,7 +13,7 @@ namespace Garvelix.Aviation {
         private TimeSpan time = TimeSpan.Zero;
         private float altitude = float.NaN;
         private double fuel;
-        private VerticalNavigationLabel label = VerticalNavigationLabel.None;
+        private VerticalNavigationLabelType label = VerticalNavigationLabelType.None;
         private Velocity wind;
         private float changeAltitude = float.NaN;
         private AltitudeChangeDirection altitudeChangeType = AltitudeChangeDirection.None;
@@ -63,7 +63,7 @@ namespace Garvelix.Aviation {
             internal set { this.trueAirspeed = value; }
         }
 
-        public VerticalNavigationLabel Label {
+        public VerticalNavigationLabelType Label {
             get { return label; }
             internal set { this.label = value; }
         }
@@ -78,6 +78,13 @@ namespace Garvelix.Aviation {
 
         public double DistanceAlongLeg {
             get { return distanceAlongLeg; }
+        }
+
+        /// <summary>
+        /// The position of the entry on its leg.
+        /// </summary>
+        public EarthPosition Position {
+            get { return leg.GetPositionAtFraction(distanceAlongLeg / leg.Distance); }
         }
 
         public float Altitude {

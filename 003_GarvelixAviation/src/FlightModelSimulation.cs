@@ -149,19 +149,19 @@ namespace Garvelix.Aviation {
                     switch (phase) {
                         case FlightPhase.Climb:
                             if (entries[i].Altitude <= altitude) {
-                                entries[i - 1].Label = VerticalNavigationLabel.TopOfClimb;
+                                entries[i - 1].Label = VerticalNavigationLabelType.TopOfClimb;
                                 phase = (entries[i].Altitude == altitude) ? FlightPhase.Cruise : FlightPhase.Descent;
                             }
                             break;
                         case FlightPhase.Cruise:
                             if (entries[i].Altitude != altitude) {
-                                entries[i - 1].Label = (entries[i].Altitude > altitude) ? VerticalNavigationLabel.BottomOfClimb : VerticalNavigationLabel.TopOfDescent;
+                                entries[i - 1].Label = (entries[i].Altitude > altitude) ? VerticalNavigationLabelType.BottomOfClimb : VerticalNavigationLabelType.TopOfDescent;
                                 phase = (entries[i].Altitude > altitude) ? FlightPhase.Climb : FlightPhase.Descent;
                             }
                             break;
                         case FlightPhase.Descent:
                             if (entries[i].Altitude >= altitude) {
-                                entries[i - 1].Label = VerticalNavigationLabel.BottomOfDescent;
+                                entries[i - 1].Label = VerticalNavigationLabelType.BottomOfDescent;
                                 phase = (entries[i].Altitude == altitude) ? FlightPhase.Cruise : FlightPhase.Climb;
                             }
                             break;
@@ -274,7 +274,7 @@ namespace Garvelix.Aviation {
         /// descent.
         /// </summary>
         private bool ProcessEnroutePhase(List<FlightModelPositionEntry> entries, out DateTime roughTime) {
-            var prevAlt = legs[0].EffectiveLevel.GetAltitude(0);
+            double prevAlt = legs[0].EffectiveLevel.GetAltitude(0);
             var climbAlt = prevAlt;
 
             double fpm = 0;

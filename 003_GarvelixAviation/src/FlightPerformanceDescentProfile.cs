@@ -7,6 +7,10 @@ namespace Garvelix.Aviation
     /// </summary>
     public class FlightPerformanceDescentProfile : FlightPerformanceProfile
     {
+        private double indicatedAirspeed;
+        private double fuelBurn;
+        private double fpm;
+
         public FlightPerformanceDescentProfile(string text, double indicatedAirspeed, double fuelBurn, double fpm)
             : base(text)
         {

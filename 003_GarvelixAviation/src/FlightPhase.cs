@@ -18,6 +18,11 @@ namespace Garvelix.Aviation
         /// <summary>
         /// Descent.
         /// </summary>
-        Descent
+        Descent,
+
+        // Members the application uses that had none here.
+        Approach = 3,
+        Departure = 4,
+        Unspecified = 5,
     }
 }

@@ -28,6 +28,11 @@ namespace Garvelix.Aviation
         /// <summary>
         /// Training flight type.
         /// </summary>
-        Training
+        Training,
+
+        // Members the application uses that had none here.
+        Exercise = 5,
+        Tactical = 6,
+        Vfr = 7,
     }
 }

@@ -1076,7 +1076,7 @@ namespace Garvelix.Aviation
 				return "SFC";
 			else if (level == VerticalPosition.Unlimited)
 				return "UNL";
-			else if (level.Type == VerticalPositionType.AmslFeet)
+			else if (level.Type == VerticalPositionType.Altitude)
 				return FormatVerticalDistance(level.Value, units, false);
 			else if (level.Type == VerticalPositionType.FlightLevel)
 			{
@@ -1181,6 +1181,17 @@ namespace Garvelix.Aviation
 			// "5,000 ft".
 			string unitString = units ? ((this.VerticalDistanceType == VerticalDistanceType.Metres) ? String.Empty : " ") + GetVerticalDistanceUnits() : String.Empty;
 			return distanceFeet.ToString(thousandsSeparator ? "n0" : "f0") + unitString;
+		}
+
+		/// <summary>
+		/// Renders a temperature in degrees Celsius, as weather reports give it.
+		/// </summary>
+		/// <param name="celsius">The temperature to format.</param>
+		/// <param name="units">Indicates whether the units should be rendered.</param>
+		/// <returns>The formatted string.</returns>
+		public string FormatTemperature(float celsius, bool units)
+		{
+			return celsius.ToString("f0") + (units ? "\u00b0C" : String.Empty);
 		}
 
 		/// <summary>

@@ -20,6 +20,9 @@ namespace Garvelix.Aviation
         /// <summary>
         /// None sits at 0xff, apart from the consecutive fuel values.
         /// </summary>
-        None = 0xff
+        None = 0xff,
+
+        // Members the application uses that had none here.
+        AvtagJp8 = 6,
     }
 }

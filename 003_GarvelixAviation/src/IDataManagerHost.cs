@@ -17,6 +17,11 @@ namespace Garvelix.Aviation
         void EnqueueOperation(Action operation);
 
         /// <summary>
+        /// Runs an action on the user interface thread.
+        /// </summary>
+        bool RunOnUIThread(Action action);
+
+        /// <summary>
         /// Gets whether the given embedded chart file can be loaded.
         /// </summary>
         /// <param name="file">

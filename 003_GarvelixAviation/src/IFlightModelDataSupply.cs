@@ -44,6 +44,11 @@ namespace Garvelix.Aviation
         double GetAltitude(EarthPosition position);
 
         /// <summary>
+        /// Gets the elevation to take off from or land at, at the given position.
+        /// </summary>
+        double GetTakeoffOrLandingElevation(EarthPosition position);
+
+        /// <summary>
         /// Calculates the magnetic declination.
         /// </summary>
         /// <param name="date">

@@ -591,6 +591,14 @@ public class Journey
         get { return start; }
     }
 
+    /// <summary>
+    /// True once the journey has a start position, so it can be drawn and written out.
+    /// </summary>
+    public bool IsValid
+    {
+        get { return start.Position != EarthPosition.Unknown; }
+    }
+
     public EarthPosition FinishPosition
     {
         get

@@ -24,5 +24,10 @@ namespace Garvelix.Aviation
         /// </summary>
         [Description("Mixed")]
         Mixed,
+
+        // Members the application uses that had none here.
+        Default = 3,
+        ReventToDefault = 4,
+        SVFR = 5,
     }
 }

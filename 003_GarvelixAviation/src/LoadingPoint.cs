@@ -9,6 +9,7 @@ namespace Garvelix.Aviation
 	public class FuelLoadingPoint : LoadingPointBase
 	{
 		private double capacity;
+		private double unusable;
 
 		public FuelLoadingPoint(string name, double leverArmLon, double leverArmLat, double defaultValue, double capacity)
 			: base(name, leverArmLon, leverArmLat, defaultValue)
@@ -24,6 +25,22 @@ namespace Garvelix.Aviation
 				if (value != capacity)
 				{
 					capacity = value;
+					NotifyPropertyChanged();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The part of the capacity that cannot be used, in the same units.
+		/// </summary>
+		public double Unusable
+		{
+			get { return unusable; }
+			set
+			{
+				if (value != unusable)
+				{
+					unusable = value;
 					NotifyPropertyChanged();
 				}
 			}
@@ -53,7 +70,7 @@ namespace Garvelix.Aviation
 		/// </summary>
 		public override LoadingPointBase Clone()
 		{
-			return new FuelLoadingPoint(Name, LeverArmLon, LeverArmLat, DefaultValue, Capacity);
+			return new FuelLoadingPoint(Name, LeverArmLon, LeverArmLat, DefaultValue, Capacity) { Unusable = Unusable };
 		}
 
 

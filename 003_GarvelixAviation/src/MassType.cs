@@ -14,5 +14,8 @@ namespace Garvelix.Aviation
         /// Mass measured in pounds.
         /// </summary>
         Pounds,
+
+        // Members the application uses that had none here.
+        Gram = 2,
     }
 }

@@ -19,5 +19,8 @@ namespace Garvelix.Aviation
         /// Severe message.
         /// </summary>
         Severe,
+
+        // Members the application uses that had none here.
+        Warning = 3,
     }
 }

@@ -71,7 +71,7 @@ namespace Garvelix.Aviation
             return cull;
         }
 
-        protected override string GetNameForDisplay()
+        public override string GetNameForDisplay()
         {
             return NotamInterpretation.GetNotamDescription(notam);
         }

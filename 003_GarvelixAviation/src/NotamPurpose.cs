@@ -49,5 +49,8 @@ namespace Garvelix.Aviation
         /// Purposes N, B and O.
         /// </summary>
         NBO = 8,
+
+        // Members the application uses that had none here.
+        DoWhatYouWant = 9,
     }
 }

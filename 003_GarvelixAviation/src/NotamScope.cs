@@ -39,5 +39,11 @@ namespace Garvelix.Aviation
         /// Checklist.
         /// </summary>
         Checklist = 6,
+
+        // Members the application uses that had none here.
+        En_Route_High = 7,
+        En_Route_Low = 8,
+        En_Route_Medium = 9,
+        Navigation = 10,
     }
 }

@@ -29,5 +29,8 @@ namespace Garvelix.Aviation
         /// Checklist.
         /// </summary>
         Checklist = 4,
+
+        // Members the application uses that had none here.
+        All = 5,
     }
 }

@@ -70,7 +70,7 @@ namespace Garvelix.Aviation
 			get { return 80; }
 		}
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			if (Name.Length != 0)
 				return FriendlyType + " \"" + Name + "\"";
@@ -151,6 +151,35 @@ namespace Garvelix.Aviation
 		public bool HasHeight
 		{
 			get { return Height != 65535; }
+		}
+
+		/// <summary>
+		/// The altitude and height in feet, under the names the application uses.
+		/// </summary>
+		public int AltitudeFeet
+		{
+			get { return Altitude; }
+		}
+		public ushort HeightFeet
+		{
+			get { return Height; }
+		}
+
+		/// <summary>
+		/// True when the obstruction is connected to another one (a cable or line between them).
+		/// </summary>
+		public bool IsConnected
+		{
+			get { return connectedTo != null; }
+		}
+
+		/// <summary>
+		/// The height that decides at which scales the obstruction is shown (see ShouldCull): its
+		/// height in feet, or 0 when that is not known.
+		/// </summary>
+		public int GetHeightForClipping()
+		{
+			return HasHeight ? Height : 0;
 		}
 	}
 }

@@ -132,5 +132,14 @@ namespace Garvelix.Aviation
         /// </summary>
         [Description("Offshore Platform")]
         OffshorePlatform,
+
+        // Members the application uses that had none here.
+        AirTrafficLine = 21,
+        Electric_Transmission_Pole = 22,
+        Late_Announced_Construction = 23,
+        Pole_Mast = 24,
+        Spire = 25,
+        Stack_Fumerole = 26,
+        Tower_Tank_Gantry = 27,
     }
 }

@@ -44,15 +44,16 @@ public class PenetrationCalculation
 	/// <summary>
 	/// Samples the leg every 2.0. Elevation holds the terrain directly under each sample, while
 	/// MaximumElevation also includes a perpendicular line of half-width horizontalClearance,
-	/// sampled every 2.0. NaN terrain counts as 0 on the track and is ignored off it.
+	/// sampled every 2.0. NaN terrain counts as 0 on the track and is ignored off it. Precise reads
+	/// Srtm3 where it is installed rather than only the coarse Srtm30 data.
 	/// </summary>
-	public static EnrouteElevationEntry[] GetMaximumTerrainElevation(TerrainElevationProvider terrainElevation, CourseBase route, int routeIndex, double horizontalClearance)
+	public static EnrouteElevationEntry[] GetMaximumTerrainElevation(TerrainElevationProvider terrainElevation, CourseBase route, int routeIndex, double horizontalClearance, bool precise = false)
 	{
 		EarthPosition[] routePositions = route.GetPositions(2.0, out var distances);
 		EnrouteElevationEntry[] entries = new EnrouteElevationEntry[routePositions.Length];
 		for (int i = 0; i < routePositions.Length; i++)
 		{
-			float elevation = terrainElevation.GetMaximumElevationFeet(routePositions[i]);
+			float elevation = precise ? terrainElevation.GetPreciseElevationFeet(routePositions[i]) : terrainElevation.GetMaximumElevationFeet(routePositions[i]);
 			if (float.IsNaN(elevation))
 			{
 				elevation = 0f;
@@ -64,7 +65,7 @@ public class PenetrationCalculation
 				EarthPosition[] positions = rhumbLine.GetPositions(2.0);
 				foreach (EarthPosition position in positions)
 				{
-					float positionElevation = terrainElevation.GetMaximumElevationFeet(position);
+					float positionElevation = precise ? terrainElevation.GetPreciseElevationFeet(position) : terrainElevation.GetMaximumElevationFeet(position);
 					if (!float.IsNaN(positionElevation))
 					{
 						maximumElevation = Math.Max(maximumElevation, positionElevation);

@@ -105,6 +105,22 @@ namespace Garvelix.Aviation
 
         public CourseBase[] Routes { get { return this.routes; } }
 
+        /// <summary>
+        /// The same legs as Routes, under the name the application uses. Parameters made with the
+        /// parameterless constructor set their legs here, and the total distance follows.
+        /// </summary>
+        public CourseBase[] Legs
+        {
+            get { return this.routes; }
+            protected set
+            {
+                this.routes = value;
+                this.TotalDistance = 0;
+                foreach (var leg in value)
+                    this.TotalDistance += leg.Distance;
+            }
+        }
+
         public double TotalDistance { get; private set; }
 
         /// <summary>

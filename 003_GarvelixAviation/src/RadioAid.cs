@@ -94,7 +94,7 @@ namespace Garvelix.Aviation
 			else
 				return scale > 1000000;
 		}
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			if (IsVor && Location.Length != 0)
 				return Identifier + " (" + Location + ") " + FriendlyType;

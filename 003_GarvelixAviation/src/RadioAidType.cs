@@ -49,5 +49,11 @@ namespace Garvelix.Aviation
         /// ILS beacon type.
         /// </summary>
         Ils,
+
+        // Members the application uses that had none here.
+        AmplitudeModulation = 9,
+        DVOR = 10,
+        Localiser = 11,
+        NdbDme = 12,
     }
 }

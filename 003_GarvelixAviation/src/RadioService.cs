@@ -43,6 +43,17 @@ namespace Garvelix.Aviation
             return frequencyMhz.ToString("000.000", CultureInfo.CurrentCulture);
         }
 
+        /// <summary>
+        /// The name to call the service by: "ATIS" for an ATIS, else its callsign, or its
+        /// designation where it has no callsign.
+        /// </summary>
+        public static string GetCallsign(RadioService radioService)
+        {
+            if (radioService.Designation == "ATIS" || string.IsNullOrEmpty(radioService.Callsign))
+                return radioService.Designation;
+            return radioService.Callsign;
+        }
+
         public virtual string ToFriendlyString()
         {
             // Without a callsign, only the frequency is shown.

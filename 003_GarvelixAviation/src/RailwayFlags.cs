@@ -32,5 +32,10 @@ namespace Garvelix.Aviation
         /// Railway is background only.
         /// </summary>
         Background = 128,
+
+        // Members the application uses that had none here.
+        IsVenueEntrance = 256,
+        Siding = 512,
+        StationHasRoom = 1024,
     }
 }

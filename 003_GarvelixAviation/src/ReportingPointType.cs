@@ -48,5 +48,35 @@ namespace Garvelix.Aviation
         /// </summary>
         [Description("Aerodrome Designated Point")]
         AerodromeDesignatedPoint = 6,
+
+        // Members the application uses that had none here.
+        Aerodrome = 7,
+        Airfield = 8,
+        Airspace = 9,
+        CausewayCrossing = 10,
+        Circuit = 11,
+        DesignatedWp = 12,
+        Discretionary = 13,
+        EnRouteReportingPoint = 14,
+        Holding = 15,
+        Instrument = 16,
+        Intersection = 17,
+        IntersectionOrIntegratedTransitionWaypoint = 18,
+        Irp = 19,
+        Joining = 20,
+        LighthouseOrBeacon = 21,
+        Navigation = 22,
+        NondesignatedVfrReportingPoint = 23,
+        Normal = 24,
+        NotSpecified = 25,
+        Remote = 26,
+        RemoteInactive = 27,
+        Reporting = 28,
+        ReportingPoint = 29,
+        ReportingPointInTma = 30,
+        TemporaryReportingPoint = 31,
+        Decoy = 32,
+        Optional = 33,
+        VisualSignificantPoint = 34,
     }
 }

@@ -200,7 +200,7 @@ namespace Garvelix.Aviation
 			{
 				// A level of type None is rejected. A zero value is allowed and means "use the
 				// journey level".
-				if(value.Type == VerticalPositionType.None)
+				if(value.Type == VerticalPositionType.Invalid)
 					throw new ArgumentException("value");
 
 				level = value;

@@ -62,7 +62,7 @@ namespace Garvelix.Aviation
 			get { return 60; }
 		}
 
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			// Name may be null here, unlike in Waypoint, so a generic label is used.
 			if (Name != null)

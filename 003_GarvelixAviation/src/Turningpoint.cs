@@ -61,6 +61,12 @@ namespace Garvelix.Aviation
 			}
 		}
 		
+		/// <summary>Gets or sets a reminder the user wants given at this turning point, or null for none.</summary>
+		public string UserReminder { get; set; }
+
+		/// <summary>Gets or sets how many minutes before reaching the turning point the reminder is given (0: on reaching it).</summary>
+		public int UserReminderMinutes { get; set; }
+
 		/// <summary>Gets or sets the position of the turning point.</summary>
 		public EarthPosition Position
 		{

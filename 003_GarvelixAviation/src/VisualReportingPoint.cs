@@ -190,7 +190,7 @@ namespace Garvelix.Aviation
 			if ((Flags & WaypointFlags.Mandatory) == WaypointFlags.Mandatory)
 				information.Add(new KeyValuePair<string, string>("Mandatory", "Yes"));
 		}
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			string output = this.FriendlyNameAndIdentifier;
 

@@ -197,7 +197,7 @@ namespace Garvelix.Aviation
 		/// <returns>
 		/// A string describing the point of interest.
 		/// </returns>
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			// An unnamed point of interest shows the friendly name of its type.
 			if (Name.Length != 0) return Name;
@@ -462,7 +462,7 @@ namespace Garvelix.Aviation
 		/// name.
 		/// </summary>
 		/// <returns>The display name of the mountain pass, including special suffix.</returns>
-		protected override string GetNameForDisplay()
+		public override string GetNameForDisplay()
 		{
 			return Name + " Pass";
 		}

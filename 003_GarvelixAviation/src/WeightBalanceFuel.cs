@@ -76,6 +76,15 @@ namespace Garvelix.Aviation
 			return result;
 		}
 
+		/// <summary>
+		/// The fuel left in the tanks at the end of the journey: the planned fuel less the taxi and
+		/// cruise fuel, and never below zero.
+		/// </summary>
+		public double GetRemainingFuel()
+		{
+			return Math.Max(GetTotalPlannedFuel() - FuelResults.TaxiFuel - FuelResults.CruiseFuel, 0.0);
+		}
+
 		internal void InvalidateFuel()
 		{
 			// Listeners that read FuelResults in response cause the recalculation.
@@ -357,6 +366,7 @@ namespace Garvelix.Aviation
 						results.LandingResult.ArmLon, results.LandingResult.Weight);
 			}
 			results.LatEnvelopeValid = true;
+			results.SetSituations(journey.Trip.Aircraft);
 
 			OnResultsChanged(EventArgs.Empty);
 		}
@@ -500,5 +510,54 @@ namespace Garvelix.Aviation
 
 		internal WeightAndBalanceResults()
 		{ }
+
+		/// <summary>
+		/// The calculations above as situations checked against the aircraft's envelope: at startup,
+		/// takeoff and landing (null where there is no single fuel point), and with empty and full tanks.
+		/// </summary>
+		public WeightAndBalanceSituation Startup, Takeoff, Landing, EmptyFuel, FullFuel;
+
+		/// <summary>
+		/// The takeoff situation, or the startup one where there is no takeoff calculation.
+		/// </summary>
+		public WeightAndBalanceSituation InitialSituation
+		{
+			get { return Takeoff ?? Startup; }
+		}
+
+		/// <summary>
+		/// True when the initial and landing situations lie within the longitudinal envelope.
+		/// </summary>
+		public bool AllLongitudinalWithinLimits
+		{
+			get { return InitialSituation.LonEnvelopeValid && (Landing == null || Landing.LonEnvelopeValid); }
+		}
+
+		/// <summary>
+		/// True when the initial and landing situations lie within the lateral limits.
+		/// </summary>
+		public bool AllLateralWithinLimits
+		{
+			get { return InitialSituation.LatEnvelopeValid && (Landing == null || Landing.LatEnvelopeValid); }
+		}
+
+		internal void SetSituations(Aircraft aircraft)
+		{
+			Startup = CreateSituation(StartupEntries, aircraft);
+			Takeoff = CreateSituation(TakeoffResult != null ? TakeoffEntries : null, aircraft);
+			Landing = CreateSituation(LandingEntries, aircraft);
+			EmptyFuel = CreateSituation(EmptyFuelEntries, aircraft);
+			FullFuel = CreateSituation(FullFuelEntries, aircraft);
+		}
+
+		private static WeightAndBalanceSituation CreateSituation(List<WeightBalanceCalculationEntry> entries, Aircraft aircraft)
+		{
+			if (entries == null)
+				return null;
+			WeightAndBalanceSituation situation = new WeightAndBalanceSituation(entries[0]);
+			situation.Entries.AddRange(entries.GetRange(1, entries.Count - 1));
+			situation.UpdateTotal(aircraft);
+			return situation;
+		}
 	}
 }

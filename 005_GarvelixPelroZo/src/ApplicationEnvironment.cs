@@ -28,7 +28,6 @@ using Garvelix.Aviation.Units;
 using Garvelix.Aviation.Weather;
 using Garvelix.Graphics2D;
 using Garvelix.Mapping;
-using Garvelix.SandDock;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.FrontEndServices;
 using Garvelix.PelroZo.Helpers;

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo
 		{
 			// The new profile is added to the aircraft and the list repopulated before the editor
 			// opens, so it is already listed and edits go straight to the stored object.
-			FlightPerformanceCruiseProfile flightPerformanceCruiseProfile = new FlightPerformanceCruiseProfile ("New Power Setting", 100, AirspeedType.IAS, 30d);
+			FlightPerformanceCruiseProfile flightPerformanceCruiseProfile = new FlightPerformanceCruiseProfile ("New Power Setting", 100, AirspeedType.Indicated, 30d);
 			aircraft.AddPerformanceProfile (flightPerformanceCruiseProfile);
 			Populate ();
 
@@ -172,17 +172,17 @@ namespace Garvelix.PelroZo
 			// AirspeedType.
 			items.Add(new TableViewItem ("Indicated") 
 				{
-					Accessory = cruiseProfile.AirspeedType == AirspeedType.IAS ? TableCellAccessory.Checkmark : TableCellAccessory.None
+					Accessory = cruiseProfile.AirspeedType == AirspeedType.Indicated ? TableCellAccessory.Checkmark : TableCellAccessory.None
 				});
 			items [items.Count - 1].Clicked += (object o, EventArgs e) => {
-				SelectAirspeedType (AirspeedType.IAS);
+				SelectAirspeedType (AirspeedType.Indicated);
 			};
 			items.Add (new TableViewItem ("True")
 				{
-					Accessory = cruiseProfile.AirspeedType == AirspeedType.TAS ? TableCellAccessory.Checkmark : TableCellAccessory.None
+					Accessory = cruiseProfile.AirspeedType == AirspeedType.True ? TableCellAccessory.Checkmark : TableCellAccessory.None
 				});
 			items [items.Count - 1].Clicked += (object o, EventArgs e) => {
-				SelectAirspeedType (AirspeedType.TAS);
+				SelectAirspeedType (AirspeedType.True);
 			};
 
 			categories.Add (new TableViewCategory (null, items));
@@ -191,7 +191,7 @@ namespace Garvelix.PelroZo
 			FormattingOptions fuelUseFormattingOptions = aircraft.CreateFuelFormatting();
 			// The unit label depends on whether this aircraft measures fuel by volume or by mass,
 			// for example "{0:f1} L/hr".
-			string fuelUseFormat = aircraft.FuelMeasurementType == FuelMeasurementType.LiquidVolume ? 
+			string fuelUseFormat = aircraft.FuelMeasurementType == FuelMeasurementType.Volume ? 
 				fuelUseFormattingOptions.GetLiquidVolumeUnits() :
 				fuelUseFormattingOptions.GetMassUnits();
 			fuelUseFormat = "{0:f1} " + fuelUseFormat+"/hr";

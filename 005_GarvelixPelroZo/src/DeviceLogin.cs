@@ -10,7 +10,7 @@ namespace Garvelix.PelroZo
 	class DeviceLogin
 	{
 		public DeviceLogin(
-			Guid authenticationToken, string licensedTo, PelroZoLicenseType licenseType,
+			Guid authenticationToken, string licensedTo, SkyDemonLicenseType licenseType,
 			IEnumerable<ProductLicense> licenses, DateTime licensesLastUpdated
 		)
 		{
@@ -29,10 +29,10 @@ namespace Garvelix.PelroZo
 			{
 				switch (this.LicenseType)
 				{
-					case PelroZoLicenseType.Personal:
+					case SkyDemonLicenseType.Personal:
 						return "Licensed for use only by " + this.LicensedTo;
 
-					case PelroZoLicenseType.Evaluation:
+					case SkyDemonLicenseType.Evaluation:
 						return "Trial version for " + this.LicensedTo;
 
 					default:
@@ -61,7 +61,7 @@ namespace Garvelix.PelroZo
 
 		public Guid AuthenticationToken { get; private set; }
 		public string LicensedTo { get; private set; }
-		public PelroZoLicenseType LicenseType { get; private set; }
+		public SkyDemonLicenseType LicenseType { get; private set; }
 		public IEnumerable<ProductLicense> Licenses { get; private set; }
 		public DateTime LicensesLastUpdated { get; private set; }
 
@@ -76,7 +76,7 @@ namespace Garvelix.PelroZo
 
 			Guid authenticationToken = Guid.Empty;
 
-			PelroZoLicenseType licenseType = PelroZoLicenseType.Personal;
+			SkyDemonLicenseType licenseType = SkyDemonLicenseType.Personal;
 			string licensedTo = String.Empty;
 			DateTime lastUpdated = DateTime.MinValue;
 
@@ -121,9 +121,9 @@ namespace Garvelix.PelroZo
 		}
 
 		private static void ParseLicenseTypeAndTo(
-			string productName, out PelroZoLicenseType licenseType, out string licensedTo)
+			string productName, out SkyDemonLicenseType licenseType, out string licensedTo)
 		{
-			licenseType = PelroZoLicenseType.Personal;
+			licenseType = SkyDemonLicenseType.Personal;
 			licensedTo = productName;
 
 			int index = productName.IndexOf('|');
@@ -137,17 +137,17 @@ namespace Garvelix.PelroZo
 				switch (prefix)
 				{
 					case "CP":
-						licenseType = PelroZoLicenseType.Corporate;
+						licenseType = SkyDemonLicenseType.Corporate;
 						break;
 					case "FC":
-						licenseType = PelroZoLicenseType.Device;
+						licenseType = SkyDemonLicenseType.Device;
 						break;
 					case "EVAL":
-						licenseType = PelroZoLicenseType.Evaluation;
+						licenseType = SkyDemonLicenseType.Evaluation;
 						break;
 
 					default:
-						licenseType = PelroZoLicenseType.Personal;
+						licenseType = SkyDemonLicenseType.Personal;
 						break;
 				}
 			}
@@ -262,15 +262,15 @@ namespace Garvelix.PelroZo
 			}
 		}
 
-		private string GetPrefixFromLicenseType(PelroZoLicenseType licenseType)
+		private string GetPrefixFromLicenseType(SkyDemonLicenseType licenseType)
 		{
 			switch (licenseType)
 			{
-				case PelroZoLicenseType.Device:
+				case SkyDemonLicenseType.Device:
 					return "FC";
-				case PelroZoLicenseType.Corporate:
+				case SkyDemonLicenseType.Corporate:
 					return "CP";
-				case PelroZoLicenseType.Evaluation:
+				case SkyDemonLicenseType.Evaluation:
 					return "EVAL";
 
 				default:

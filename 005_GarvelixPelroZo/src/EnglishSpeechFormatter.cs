@@ -27,7 +27,7 @@ namespace Garvelix.PelroZo
                 case AircraftSymbolType.Glider: return "Glider";
                 case AircraftSymbolType.Helicopter: return "Helicopter";
                 case AircraftSymbolType.RPAS: return "Drone";
-                case AircraftSymbolType.Gyrocopter: return "Auto-Gyro";
+                case AircraftSymbolType.AutoGyro: return "Auto-Gyro";
                 case AircraftSymbolType.ClampedObstacle: return "Obstacle";
                 default: return "Aircraft";
             }

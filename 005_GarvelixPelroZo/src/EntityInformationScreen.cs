@@ -28,7 +28,7 @@ namespace Garvelix.PelroZo
 			this.dataManager = dataManager;
 			this.entity = entity;
 
-			Title = entity.ToString(EntityInformationFormattingType.Label);
+			Title = entity.ToString(EntityInformationFormattingType.NameOnly);
 			EmptyText = "There is no further information to display.";
 		}
 
@@ -95,7 +95,7 @@ namespace Garvelix.PelroZo
 				notamAlterations++;
 			}
 
-			if (airspace.Active == AirspaceActive.Notam || notamAlterations != 0)
+			if (airspace.Active == AirspaceActive.ByNotam || notamAlterations != 0)
 			{
 				var icao = FindFirFromAirspace(airspace);
 				var package = icao != null ? dataManager.NotamManager.GetPackageForFir(icao) : null;
@@ -126,12 +126,12 @@ namespace Garvelix.PelroZo
 				aupAlterations++;
 			}
 
-			if (airspace.Active == AirspaceActive.Aup || aupAlterations != 0)
+			if (airspace.Active == AirspaceActive.ByAup || aupAlterations != 0)
 			{
 				// The "no known activations" message appears only when AUP data exists and has at
 				// least one change. This keeps a missing or empty AUP from reading as confirmed
 				// inactivity.
-				if (airspace.Active == AirspaceActive.Aup && aupAlterations == 0 && DoWeHaveAups())
+				if (airspace.Active == AirspaceActive.ByAup && aupAlterations == 0 && DoWeHaveAups())
 					AddInfoMessage(categories, "There are no known AUP activations of this airspace.");
 				if (dataManager.AupManager.CurrentAup != null)
 				{

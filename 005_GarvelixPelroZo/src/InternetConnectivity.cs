@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo
 
 		public InternetConnectivity(
 			string productName, string version, LicensingService licensing,
-			InternetConnectionMonitor connectionMonitor
+			InternetConnectionMonitor connectionMonitor = null
 			)
 		{
 			this.productName = productName;
@@ -75,6 +75,21 @@ namespace Garvelix.PelroZo
 				httpClient.DefaultRequestHeaders.UserAgent.Clear();
 				httpClient.DefaultRequestHeaders.UserAgent.ParseAdd(GetUserAgent());
 			}
+		}
+
+		/// <summary>
+		/// A web client for DownloadDataJob, with this connection's proxy and user agent.
+		/// </summary>
+		public WebClient CreateWebClient(int timeoutSeconds)
+		{
+			WebClient webClient = new WebClientWithTimeout(timeoutSeconds);
+			WebProxy proxy = ProxyServerOptions != null ? ProxyServerOptions.GetProxy() : null;
+			if (proxy != null)
+			{
+				webClient.Proxy = proxy;
+			}
+			webClient.Headers[HttpRequestHeader.UserAgent] = GetUserAgent();
+			return webClient;
 		}
 
 		public string GetUserAgent()

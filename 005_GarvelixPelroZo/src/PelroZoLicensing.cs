@@ -22,15 +22,15 @@ namespace Garvelix.PelroZo
 					{
 						tempWriter.Write(license.LicenseCode.ToByteArray());
 						tempWriter.Write(license.ProductCode.ToByteArray());
-						if (license.Type == PelroZoLicenseType.Device)
+						if (license.Type == SkyDemonLicenseType.Device)
 						{
 							tempWriter.Write("FC|" + license.Owner);
 						}
-						else if (license.Type == PelroZoLicenseType.Corporate)
+						else if (license.Type == SkyDemonLicenseType.Corporate)
 						{
 							tempWriter.Write("CP|" + license.Owner);
 						}
-						else if (license.Type == PelroZoLicenseType.Evaluation)
+						else if (license.Type == SkyDemonLicenseType.Evaluation)
 						{
 							tempWriter.Write("EVAL|" + license.Owner);
 						}
@@ -106,7 +106,7 @@ namespace Garvelix.PelroZo
 					string rawOwner = binaryReader.ReadString();
 					DateTime expiry = DateTime.FromFileTimeUtc(binaryReader.ReadInt64());
 
-					PelroZoLicenseType licenseType = PelroZoLicenseType.Personal;
+					SkyDemonLicenseType licenseType = SkyDemonLicenseType.Personal;
 					string owner = rawOwner;
 
 					int prefixIndex = rawOwner.IndexOf('|');
@@ -117,17 +117,17 @@ namespace Garvelix.PelroZo
 						switch (prefix)
 						{
 							case "CP":
-								licenseType = PelroZoLicenseType.Corporate;
+								licenseType = SkyDemonLicenseType.Corporate;
 								break;
 							case "FC":
-								licenseType = PelroZoLicenseType.Device;
+								licenseType = SkyDemonLicenseType.Device;
 								break;
 							case "EVAL":
-								licenseType = PelroZoLicenseType.Evaluation;
+								licenseType = SkyDemonLicenseType.Evaluation;
 								break;
 
 							default:
-								licenseType = PelroZoLicenseType.Personal;
+								licenseType = SkyDemonLicenseType.Personal;
 								break;
 						}
 					}
@@ -177,6 +177,27 @@ namespace Garvelix.PelroZo
 		}
 
 		public PelroZoLicense PlanningLicense => this.planningLicense;
+
+		/// <summary>
+		/// Worded as DeviceLogin.FriendlyLicenseState; only for a container with a planning licence.
+		/// </summary>
+		public string FriendlyLicenseState
+		{
+			get
+			{
+				switch (this.planningLicense.Type)
+				{
+					case SkyDemonLicenseType.Personal:
+						return "Licensed for use only by " + this.planningLicense.Owner;
+
+					case SkyDemonLicenseType.Evaluation:
+						return "Trial version for " + this.planningLicense.Owner;
+
+					default:
+						return "Licensed to " + this.planningLicense.Owner;
+				}
+			}
+		}
 
 		private void FindStandardProductLicenses()
 		{
@@ -237,7 +258,7 @@ namespace Garvelix.PelroZo
 
 	internal class PelroZoLicense
 	{
-		public PelroZoLicense(Guid licenseCode, Guid productCode, PelroZoLicenseType type,
+		public PelroZoLicense(Guid licenseCode, Guid productCode, SkyDemonLicenseType type,
 			string owner, DateTime dataEligibilityExpiration)
 		{
 			this.licenseCode = licenseCode;
@@ -253,7 +274,7 @@ namespace Garvelix.PelroZo
 
 		public string Owner => this.owner;
 
-		public PelroZoLicenseType Type => this.type;
+		public SkyDemonLicenseType Type => this.type;
 
 		public DateTime DataEligibilityExpiration
 		{
@@ -269,7 +290,7 @@ namespace Garvelix.PelroZo
 
 		private Guid licenseCode;
 		private Guid productCode;
-		private PelroZoLicenseType type;
+		private SkyDemonLicenseType type;
 		private string owner;
 		private DateTime dataEligibilityExpiration;
 	}

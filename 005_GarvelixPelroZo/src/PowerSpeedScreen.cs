@@ -70,7 +70,7 @@ namespace Garvelix.PelroZo
         {
 			// The editor starts from these defaults; nothing is added to the aircraft unless the
 			// save event fires.
-			FlightPerformanceCruiseProfile profile = new FlightPerformanceCruiseProfile("New Power Setting", 100.0, AirspeedType.TrueAirspeed, 30.0);
+			FlightPerformanceCruiseProfile profile = new FlightPerformanceCruiseProfile("New Power Setting", 100.0, AirspeedType.True, 30.0);
 			UserInterfaceHelpers.DismissPopovers();
 			this.editorScreen = new CruiseProfileEditorScreen(this.Context, this.journey.Trip.Aircraft, 
 			    profile, true);

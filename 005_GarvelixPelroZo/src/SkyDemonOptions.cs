@@ -23,10 +23,10 @@ namespace Garvelix.PelroZo
     /// through read-only properties, so callers hold the same instances for the object's lifetime;
     /// only UserWaypointVisibilityOptions can be replaced, and only from inside the assembly.
     /// </summary>
-    public class SkyDemonOptions
+    public class Options
     {
         #region Constructors
-        public SkyDemonOptions()
+        public Options()
         {
             // The boolean argument is false for the planning thresholds and true for the in-flight
             // thresholds further down, so the two WarningThresholdOptions instances are configured

@@ -9,29 +9,29 @@ namespace Garvelix.PelroZo
     internal static class SoundService
     {
         /// <summary>
-        /// Null until set; while null, PlaySound(PelroZoSound) does nothing.
+        /// Null until set; while null, PlaySound(SkyDemonSound) does nothing.
         /// </summary>
         public static string SoundPath;
 
-        public static string GetSoundFile(PelroZoSound sound)
+        public static string GetSoundFile(SkyDemonSound sound)
         {
             switch (sound)
             {
-                case PelroZoSound.None: return null;
-                case PelroZoSound.ExitAirspaceNormal: return "exitairspace-normal.wav";
-                case PelroZoSound.EnterAirspaceNormal: return "enterairspace-normal.wav";
-                case PelroZoSound.ExitAirspaceDanger: return "exitairspace-danger.wav";
-                case PelroZoSound.EnterAirspaceDanger: return "enterairspace-danger.wav";
-                case PelroZoSound.AlarmUrgent: return "alarm-urgent.wav";
-                case PelroZoSound.AlarmNonUrgent: return "alarm-nonurgent.wav";
-                case PelroZoSound.Information: return "information.wav";
-                case PelroZoSound.Click: return "click.wav";
+                case SkyDemonSound.None: return null;
+                case SkyDemonSound.ExitAirspaceNormal: return "exitairspace-normal.wav";
+                case SkyDemonSound.EnterAirspaceNormal: return "enterairspace-normal.wav";
+                case SkyDemonSound.ExitAirspaceDanger: return "exitairspace-danger.wav";
+                case SkyDemonSound.EnterAirspaceDanger: return "enterairspace-danger.wav";
+                case SkyDemonSound.AlarmUrgent: return "alarm-urgent.wav";
+                case SkyDemonSound.AlarmNonUrgent: return "alarm-nonurgent.wav";
+                case SkyDemonSound.Information: return "information.wav";
+                case SkyDemonSound.Click: return "click.wav";
                 // Sounds without a file mapping play nothing.
                 default: return null;
             }
         }
 
-        public static void PlaySound(PelroZoSound sound)
+        public static void PlaySound(SkyDemonSound sound)
         {
             if (SoundPath == null)
                 return;

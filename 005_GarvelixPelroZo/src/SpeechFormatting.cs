@@ -44,7 +44,7 @@ namespace Garvelix.PelroZo
             {
                 case DistanceType.NauticalMiles:
                 // Nautical and statute miles are both spoken as "miles".
-                case DistanceType.Miles:
+                case DistanceType.StatuteMiles:
                     return "miles";
                 case DistanceType.Kilometres:
                     return "kilometres";

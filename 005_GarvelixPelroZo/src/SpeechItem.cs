@@ -7,7 +7,7 @@ namespace Garvelix.PelroZo
     /// </summary>
     internal class SpeechItem
     {
-        private PelroZoSound sound;
+        private SkyDemonSound sound;
         private string phrase;
         private SpeechPriority priority;
 
@@ -16,7 +16,7 @@ namespace Garvelix.PelroZo
         /// </summary>
         internal DateTime queueTime;
 
-        public SpeechItem(PelroZoSound sound, string phrase, SpeechPriority priority)
+        public SpeechItem(SkyDemonSound sound, string phrase, SpeechPriority priority)
         {
             this.sound = sound;
             this.phrase = phrase;
@@ -24,7 +24,7 @@ namespace Garvelix.PelroZo
         }
 
         public SpeechItem(string phrase, SpeechPriority priority)
-            : this(PelroZoSound.None, phrase, priority)
+            : this(SkyDemonSound.None, phrase, priority)
         {
         }
 
@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo
         /// <summary>
         /// When set to anything but None, the sound plays before the phrase.
         /// </summary>
-        public PelroZoSound Sound
+        public SkyDemonSound Sound
         {
             get { return this.sound; }
             set { this.sound = value; }

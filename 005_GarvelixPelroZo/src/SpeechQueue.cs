@@ -105,7 +105,7 @@ namespace Garvelix.PelroZo
         private bool SpeakNextItemCore(SpeechItem item)
         {
             // A sound plays first; its phrase is spoken afterwards from FinishSound.
-            if (item.Sound != PelroZoSound.None)
+            if (item.Sound != SkyDemonSound.None)
             {
                 StartSound(item);
                 return true;

@@ -1,15 +1,35 @@
 using System;
 using System.Diagnostics;
-using System.Windows.Forms;
+using Android.App;
+using Android.Content;
+using Android.OS;
 
 namespace Garvelix.PelroZo
 {
     /// <summary>
-    /// Dialog helpers titled with the product name. Every call blocks until the user closes the
-    /// box.
+    /// Dialog helpers titled with the product name, shown as alert dialogs of the activity given to
+    /// the constructor. The calls return at once; the actions run when the user closes the dialog.
     /// </summary>
     internal class UserInterfaceServices
     {
+        private Context context;
+        private string closeButtonText;
+
+        public UserInterfaceServices(Context context)
+        {
+            this.context = context;
+            UpdateText();
+        }
+
+        /// <summary>
+        /// Takes the dialogs' button text from the current language again, after a change of
+        /// language.
+        /// </summary>
+        public void UpdateText()
+        {
+            closeButtonText = Properties.LanguageStrings.ButtonClose;
+        }
+
         /// <summary>
         /// Stays null until a caller assigns Instance, so reading Instance before then returns
         /// null.
@@ -26,21 +46,17 @@ namespace Garvelix.PelroZo
         /// </summary>
         public void ShowMessage(string message, Action okAction)
         {
-            MessageBox.Show(message, ApplicationEnvironment.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
-            if (okAction != null)
-            {
-                okAction();
-            }
+            ShowDialog(message, null, okAction);
         }
 
         public void ShowWarningMessage(string message)
         {
-            MessageBox.Show(message, ApplicationEnvironment.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            ShowDialog(message, null, null);
         }
 
         public void ShowErrorMessage(string message)
         {
-            MessageBox.Show(message, ApplicationEnvironment.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            ShowDialog(message, null, null);
         }
 
         /// <summary>
@@ -49,21 +65,45 @@ namespace Garvelix.PelroZo
         /// </summary>
         public void ShowYesNo(string message, Action yesAction, Action noAction)
         {
-            DialogResult result = MessageBox.Show(message, ApplicationEnvironment.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            ShowDialog(message, yesAction, noAction);
+        }
 
-            if (result == DialogResult.Yes)
+        /// <summary>
+        /// With a yesAction the dialog has Yes and No buttons, otherwise one Close button. Closing the
+        /// dialog any way but Yes runs closedAction; either action may be null. The dialog is shown
+        /// on the UI thread.
+        /// </summary>
+        private void ShowDialog(string message, Action yesAction, Action closedAction)
+        {
+            new Handler(Looper.MainLooper).Post(delegate
             {
+                bool yes = false;
+                AlertDialog.Builder builder = new AlertDialog.Builder(context);
+                builder.SetTitle(ApplicationEnvironment.ProductName);
                 if (yesAction != null)
                 {
-                    yesAction();
+                    builder.SetPositiveButton("Yes", delegate { yes = true; });
+                    builder.SetNeutralButton("No", null);
                 }
-                return;
-            }
-
-            if (noAction != null)
-            {
-                noAction();
-            }
+                else
+                {
+                    builder.SetPositiveButton(closeButtonText, null);
+                }
+                AlertDialog dialog = builder.Create();
+                dialog.SetMessage(message);
+                dialog.DismissEvent += delegate
+                {
+                    if (yes)
+                    {
+                        yesAction();
+                    }
+                    else if (closedAction != null)
+                    {
+                        closedAction();
+                    }
+                };
+                dialog.Show();
+            });
         }
 
         public void OpenUrl(string url)

@@ -168,7 +168,7 @@ namespace Garvelix.PelroZo
             // The arrow is drawn only for directions from true north, so winds of any other
             // direction type get an empty box. The arrow length is 40% of the box width, which
             // keeps it inside the box from the centre.
-            if (wind != null && wind.DirectionType == WindDirectionType.FromTrueNorth)
+            if (wind != null && wind.DirectionType == WindDirectionType.Specific)
                 WeatherDrawing.DrawWind(context, new PointF(windArea.X + windArea.Width / 2, windArea.Y + windArea.Height / 2),
                     (int)(windArea.Width * 0.4f), new Velocity(wind.Direction, wind.Speed));
         }

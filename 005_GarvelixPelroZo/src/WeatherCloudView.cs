@@ -60,7 +60,7 @@ namespace Garvelix.PelroZo
                     lines.Add(new WeatherDrawingLine(text, color));
                 }
             }
-            else if (cloudCoverage == CloudCoverageDescription.CloudAndVisibilityOK)
+            else if (cloudCoverage == CloudCoverageDescription.Cavok)
             {
                 lines.Add(new WeatherDrawingLine("CAVOK", PelroZoColorTable.WeatherOKColor));
             }

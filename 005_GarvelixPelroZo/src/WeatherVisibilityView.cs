@@ -89,7 +89,7 @@ namespace Garvelix.PelroZo
                     value += "Between ";
                 if (item.ValueQuantifier == RunwayVisualRangeValueQuantifier.LessThan)
                     value += "<";
-                else if (item.ValueQuantifier == RunwayVisualRangeValueQuantifier.GreaterThan)
+                else if (item.ValueQuantifier == RunwayVisualRangeValueQuantifier.MoreThan)
                     value += ">";
                 value += FormattingOptions.Default.FormatVisibility((float)item.ValueInMetres);
 
@@ -98,14 +98,14 @@ namespace Garvelix.PelroZo
                     value += " and ";
                     if (item.UpperValueQuantifier == RunwayVisualRangeValueQuantifier.LessThan)
                         value += "<";
-                    else if (item.UpperValueQuantifier == RunwayVisualRangeValueQuantifier.GreaterThan)
+                    else if (item.UpperValueQuantifier == RunwayVisualRangeValueQuantifier.MoreThan)
                         value += ">";
                     value += FormattingOptions.Default.FormatVisibility((float)item.UpperValueInMetres);
                 }
 
-                if (item.Tendency == RunwayVisualRangeTendency.Increasing)
+                if (item.Tendency == RunwayVisualRangeTendency.Up)
                     value += " (increasing)";
-                else if (item.Tendency == RunwayVisualRangeTendency.Decreasing)
+                else if (item.Tendency == RunwayVisualRangeTendency.Down)
                     value += " (decreasing)";
 
                 // Only the lower value is compared with the horizontal visibility threshold, so a

@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo
                     text += "Recent ";
                 // Normal strength and normal variant add no words, so plain weather shows only its
                 // type.
-                if (item.Strength != WeatherStrength.Normal)
+                if (item.Strength != WeatherStrength.Moderate)
                     text += item.Strength.ToString() + " ";
                 if (item.Variant != WeatherVariant.Normal)
                     text += item.Variant.ToString() + " ";

@@ -39,5 +39,11 @@ namespace Garvelix.Aviation.Loaders
 		Land					= 7,
 		PowerLineScenery		= 8,
 		GeographicalBorder		= 9,
+
+		// Members the application uses that had none here.
+		Coastline = 10,
+		GroundCover2 = 11,
+		NewLand = 12,
+		Road3 = 13,
 	}
 }

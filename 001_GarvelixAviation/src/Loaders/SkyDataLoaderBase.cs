@@ -27,6 +27,11 @@ namespace Garvelix.Aviation.Loaders
 		/// </summary>
 		PowerLineScenery		= 0x0d,
 		GeographicalBorder		= 0x0e,
+
+		// Members the application uses that had none here.
+		Coastline = 15,
+		GroundCover2 = 16,
+		Road3 = 17,
 	}
 
 	/// <summary>

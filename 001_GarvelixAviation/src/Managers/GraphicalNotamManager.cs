@@ -1,6 +1,4 @@
 using System;
-using Garvelix.Globe;
-using Garvelix.Aviation.Xml;
 
 namespace Garvelix.Aviation.Managers
 {
@@ -26,7 +24,7 @@ namespace Garvelix.Aviation.Managers
 	/// <summary>
 	/// Information about a NOTAM which has been hidden in the graphical NOTAM manager.
 	/// </summary>
-	struct HiddenNotamRecord
+	public struct HiddenNotamRecord
 	{
 		/// <summary>
 		/// Unique identifier.

@@ -1,5 +1,4 @@
 using System;
-using Garvelix.Aviation.Xml;
 
 namespace Garvelix.Aviation.Managers
 {

@@ -98,5 +98,10 @@ namespace Garvelix.Aviation.Managers
 			get { return resolved; }
 			set { resolved = value; }
 		}
+
+		public override string Description
+		{
+			get { return "Airspace Reference"; }
+		}
 	}
 }

@@ -24,6 +24,10 @@ namespace Garvelix.Aviation.Weather
 		/// Overcast (8 oktas).
 		/// </summary>
 		Overcast,
+
+		// Members the application uses that had none here.
+		Clear = 4,
+		Sparse = 5,
 	}
 
 	/// <summary>
@@ -48,6 +52,9 @@ namespace Garvelix.Aviation.Weather
 		/// No cloud and no weather to be reported at aerodrome or in its vicinity.
 		/// </summary>
 		SkyClear = 3,
+
+		// Members the application uses that had none here.
+		NotAvailable = 4,
 	}
 
 	/// <summary>
@@ -130,6 +137,11 @@ namespace Garvelix.Aviation.Weather
 		Difficult,
 		Open,
 		Clear,
+
+		// Members the application uses that had none here.
+		Low = 6,
+		Medium = 7,
+		Normal = 8,
 	}
 
 	/// <summary>
@@ -167,6 +179,7 @@ namespace Garvelix.Aviation.Weather
 		SevereInPrecipitation,
 	}
 
+#if false // second copies: 003_GarvelixAviation declares MilitaryColorCode (Weather/MetarDecode.cs) and its copy is built
 	/// <summary>
 	/// Colour codes used for temporary military aerodromes.
 	/// </summary>
@@ -184,6 +197,7 @@ namespace Garvelix.Aviation.Weather
 		Amber,
 		Red,
 	}
+#endif
 
 	/// <summary>
 	/// Describes the different kinds of runway surface braking action reports.
@@ -426,7 +440,13 @@ namespace Garvelix.Aviation.Weather
 		[Description("Unknown Precipitation")]
 		UnknownPrecipitation,
         [Description("Dust Devil")]
-		DustDevil
+		DustDevil,
+
+		// Members the application uses that had none here.
+		DuneSand = 23,
+		Precipitation = 24,
+		SandBlowing = 25,
+		SnowShowersSnow = 26,
 	}
 
 	/// <summary>
@@ -461,7 +481,12 @@ namespace Garvelix.Aviation.Weather
 		/// <summary>
 		/// Partial covering aerodrome.
 		/// </summary>
-		PartialCoveringAerodrome
+		PartialCoveringAerodrome,
+
+		// Members the application uses that had none here.
+		HeavyRain = 7,
+		Showers = 8,
+		Thunderstorm = 9,
 	}
 
 	/// <summary>

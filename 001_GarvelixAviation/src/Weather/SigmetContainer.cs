@@ -48,8 +48,8 @@ namespace Garvelix.Aviation.Weather
 			{
 				if (sigmet.TargetFir == fir)
 				{
-					if (sigmet.Received > result)
-						result = sigmet.Received;
+					if (sigmet.Header.Received > result)
+						result = sigmet.Header.Received;
 				}
 			}
 			return result;
@@ -77,7 +77,7 @@ namespace Garvelix.Aviation.Weather
 			{
 				// A SIGMET is identified by issuing MWO plus sequence number; Merge relies on this
 				// pair to replace older issues.
-				if (sigmet.IssuingMwo == issuingMwo && sigmet.SequenceNumber == sequenceNumber)
+				if (sigmet.Header.IssuingMwo == issuingMwo && sigmet.Header.SequenceNumber == sequenceNumber)
 					return sigmet;
 			}
 			return null;
@@ -121,7 +121,7 @@ namespace Garvelix.Aviation.Weather
 				// one.
 				if (sigmet.ShouldDiscard() == false)
 				{
-					Sigmet old = Find(sigmet.IssuingMwo, sigmet.SequenceNumber);
+					Sigmet old = Find(sigmet.Header.IssuingMwo, sigmet.Header.SequenceNumber);
 					// A newer SIGMET with the same MWO and sequence number replaces the old one
 					// instead of adding a duplicate.
 					if (old != null)

@@ -33,6 +33,22 @@ namespace Garvelix.Mapping.Managers
             this.sync = new object();
         }
 
+        /// <summary>
+        /// The name the older entity managers use for AddEntitiesWithEvent.
+        /// </summary>
+        public void AddEntities(IReadOnlyList<Entity> entities)
+        {
+            this.AddEntitiesWithEvent(entities);
+        }
+
+        /// <summary>
+        /// The name the older entity managers use for RemoveEntitiesWithEvent.
+        /// </summary>
+        public void RemoveEntities(IReadOnlyList<Entity> entities)
+        {
+            this.RemoveEntitiesWithEvent(entities);
+        }
+
         public void AddEntitiesWithEvent(IReadOnlyList<Entity> entities)
         {
             this.AddEntitiesCore(entities);

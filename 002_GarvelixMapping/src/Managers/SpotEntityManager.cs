@@ -7,7 +7,7 @@ namespace Garvelix.Mapping.Managers
 	/// Point items kept in insertion order, mirrored into the map data store; listeners hear
 	/// EntitiesChanged after each add or remove.
 	/// </summary>
-	public class SpotEntityManager<T> : IEnumerable<T> where T : Entity
+	public class SpotEntityManager<T> : IEnumerable<T> where T : SpotEntity
 	{
 		MapDataManager dataManager;
 				
@@ -280,7 +280,7 @@ namespace Garvelix.Mapping.Managers
 	/// <summary>
 	/// Packages are added and removed as whole groups of their entities.
 	/// </summary>
-	public class PackagedSpotEntityManager<T> : SpotEntityManager<T> where T : Entity
+	public class PackagedSpotEntityManager<T> : SpotEntityManager<T> where T : SpotEntity
 	{
 		List<EntityPackage<T>> packages;
 

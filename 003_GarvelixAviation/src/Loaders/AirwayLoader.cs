@@ -23,7 +23,7 @@ namespace Garvelix.Aviation.Loaders
 			var airways = new List<Airway>();
 			var identifier = string.Empty;
 			var creatorNote = string.Empty;
-			var loadedSegments = new List<AirwayRawSegment>();
+			var loadedSegments = new List<Aviation.AirwayRawSegment>();
 			using (var reader = new StreamReader(stream, Encoding.UTF8))
 			{
 				var wrotePosition = false;
@@ -93,7 +93,7 @@ namespace Garvelix.Aviation.Loaders
 						// A five-field line has no direction and defaults to Unidirectional.
 						if(split.Length >= 6)
 							direction = ParseDirection(split[5]);
-						loadedSegments.Add(new AirwayRawSegment(identifier, startPosition, minimumLevel, maximumLevel, lowerNm, higherNm, ParseType(typeString), direction));
+						loadedSegments.Add(new Aviation.AirwayRawSegment(identifier, startPosition, minimumLevel, maximumLevel, lowerNm, higherNm, ParseType(typeString), direction));
 						wrotePosition = true;
 					}
 					else if (split.Length == 1)
@@ -105,7 +105,7 @@ namespace Garvelix.Aviation.Loaders
 						if (wroteStubPosition)
 							throw new InvalidOperationException();
 
-						loadedSegments.Add(new AirwayRawSegment(EarthPosition.ParseForgiving(split[0])));
+						loadedSegments.Add(new Aviation.AirwayRawSegment(EarthPosition.ParseForgiving(split[0])));
 						wroteStubPosition = true;
 					}
 					else
@@ -326,13 +326,13 @@ namespace Garvelix.Aviation.Loaders
 						// The raw segments built here are only local and are not passed to the
 						// Airway.
 						var numSegments = numPoints - 1;
-						var rawSegments = new AirwayRawSegment[numSegments];
+						var rawSegments = new Aviation.AirwayRawSegment[numSegments];
 						var currentLatitude = positions[0].LatitudeInDegrees;
 						var currentLongitude = positions[0].LongitudeInDegrees;
 						var currentLocation = new EarthPosition(currentLongitude, currentLatitude);
 						for (var segmentIndex = 0; segmentIndex < numSegments; segmentIndex++)
 						{
-							rawSegments[segmentIndex] = new AirwayRawSegment(currentLocation, minimumLevel, maximumLevel, cleverData);
+							rawSegments[segmentIndex] = new Aviation.AirwayRawSegment(currentLocation, minimumLevel, maximumLevel, cleverData);
 							currentLatitude = positions[segmentIndex + 1].LatitudeInDegrees;
 							currentLongitude = positions[segmentIndex + 1].LongitudeInDegrees;
 							currentLocation = new EarthPosition(currentLongitude, currentLatitude);

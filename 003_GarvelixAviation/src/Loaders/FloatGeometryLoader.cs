@@ -1,4 +1,6 @@
 using Garvelix.Mapping;
+using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 
 namespace Garvelix.Aviation.Loaders;
@@ -9,7 +11,7 @@ namespace Garvelix.Aviation.Loaders;
 /// </summary>
 internal static class FloatGeometryLoader
 {
-    [MethodImpl(MethodImplOptions.AggressiveOptimization)]
+    // [MethodImpl(MethodImplOptions.AggressiveOptimization)]: net48 has no tiered JIT, so the attribute has no net48 form
     public static GeographyEntity CreateEntityCore(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int dai, SkgEntityType type, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
     {
         Geometry geometry = ReadGeometry7(reader, clippingRegion, floatArray, ref dai, enforceLineComplexity, loadingEnvironment);
@@ -28,7 +30,7 @@ internal static class FloatGeometryLoader
                 return terrain;
 
             case SkgEntityType.Lake:
-                return new GroundCover((AreaGeometry)geometry, GroundCoverType.Lake);
+                return new GroundCover((AreaGeometry)geometry, GroundCoverType.InlandWaterBody);
 
             case SkgEntityType.BuiltUp:
                 return new BuiltUpGeography((AreaGeometry)geometry);
@@ -136,7 +138,7 @@ internal static class FloatGeometryLoader
         }
     }
 
-    [MethodImpl(MethodImplOptions.AggressiveOptimization)]
+    // [MethodImpl(MethodImplOptions.AggressiveOptimization)]: net48 has no tiered JIT, so the attribute has no net48 form
     public static Geometry ReadGeometry7(BinaryReader reader, SphereRegion clippingRegion, ReadOnlySpan<float> floatArray, ref int dai, float enforceLineComplexity, ChartLoadingEnvironment loadingEnvironment)
     {
         int type = reader.ReadInt32();

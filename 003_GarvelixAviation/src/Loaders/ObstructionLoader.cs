@@ -1,4 +1,7 @@
 using Garvelix.Mapping;
+using System;
+using System.Collections.Generic;
+using System.IO;
 
 namespace Garvelix.Aviation.Loaders;
 

@@ -114,7 +114,8 @@ public static class PointGeographyLoader
 				if (buffer != null)
 					loadingEnvironment.ByteArrayCache.Return(buffer);
 				buffer = loadingEnvironment.ByteArrayCache.Rent(byteCount);
-				reader.BaseStream.ReadExactly(buffer, 0, byteCount);
+				for (int read = 0, n; read < byteCount; read += n) // Stream.ReadExactly in its net48 form
+					if ((n = reader.BaseStream.Read(buffer, read, byteCount - read)) == 0) throw new EndOfStreamException();
 				// Positions are reinterpreted in place as doubles. The slice is cut to byteCount
 				// because a rented array may be longer than asked for.
 				positionRetriever = MemoryMarshal.Cast<byte, double>(buffer.AsSpan(0, byteCount));

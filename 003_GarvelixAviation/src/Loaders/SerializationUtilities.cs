@@ -25,7 +25,7 @@ public static class SerializationUtilities
 	/// <summary>
 	/// Arrays and lists give their count directly; any other sequence is counted by walking it.
 	/// </summary>
-	public static int GetEnumCount<T>(IEnumerable<T> ie)
+	public static int GetEnumCount<T>(this IEnumerable<T> ie)
 	{
 		if (ie is T[] == true)
 		{

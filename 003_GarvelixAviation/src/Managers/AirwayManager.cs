@@ -67,7 +67,7 @@ public class AirwayManager : IEnumerable<Airway>
         List<AirwaySection> list = new List<AirwaySection>(airwayPackage.EntityCount * 2);
         foreach (Airway entity in airwayPackage.Entities)
         {
-            AirwaySection[] sections = entity.Sections;
+            IReadOnlyList<AirwaySection> sections = entity.Sections;
             foreach (AirwaySection airwaySection in sections)
             {
                 if ((byte)airwaySection.Type >= 6)

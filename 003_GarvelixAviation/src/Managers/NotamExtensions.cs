@@ -14,7 +14,7 @@ namespace Garvelix.Aviation.Managers
 		/// caller how many coordinates the chosen code needed (0 when the code is not handled), and
 		/// warnings is set only by the boundary-scraping paths.
 		/// </summary>
-		public static NotamRepresentation CreateImplicitGraphicalRepresentation(Notam notam, out int requireCoordinates, out string warnings)
+		public static NotamRepresentation CreateImplicitGraphicalRepresentation(this Notam notam, out int requireCoordinates, out string warnings)
 		{
 			warnings = null;
 			requireCoordinates = 0;
@@ -124,7 +124,7 @@ namespace Garvelix.Aviation.Managers
 
 				case "RT":
 					requireCoordinates = 3;
-					var rrArea = CreatePolygonOrPolyline(notam, out warnings, out var coordinateMatches);
+					NotamRepresentation rrArea = CreatePolygonOrPolyline(notam, out warnings, out var coordinateMatches);
 					// A loose link to existing airspace is made only when the text held no
 					// coordinates at all and Code2 is neither XX nor TT. If there were coordinates
 					// but no shape came out, the result stays null.
@@ -136,7 +136,7 @@ namespace Garvelix.Aviation.Managers
 
 				case "RD":
 					requireCoordinates = 3;
-					var drArea = CreatePolygonOrPolyline(notam, out warnings, out coordinateMatches);
+					NotamRepresentation drArea = CreatePolygonOrPolyline(notam, out warnings, out coordinateMatches);
 					// Unlike RT, any Code2 may fall back to a loose link here, again only when no
 					// coordinates were found.
 					if (drArea == null && coordinateMatches.Length == 0)

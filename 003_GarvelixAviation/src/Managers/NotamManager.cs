@@ -4,8 +4,6 @@ using System.Linq;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
 using System.Collections;
-using Garvelix.Aviation.Optimization;
-using Garvelix.Aviation.Analysis;
 
 namespace Garvelix.Aviation.Managers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Garvelix.Aviation.Unit;
 
 namespace Garvelix.Aviation.Managers
 {

@@ -21,7 +21,7 @@ namespace Garvelix.Aviation.Managers
 		/// <param name="positions"></param>
 		/// <param name="data"></param>
 		public NotamPositionsRepresentation( Notam notam, EarthPosition[] positions, UInt32 data )
-			: base( notam )
+			: base( notam, GraphicalNotamOriginalAction.HideOriginal )
 		{
 			this.positions = positions;
 			this.data = data;
@@ -37,7 +37,7 @@ namespace Garvelix.Aviation.Managers
 		/// <param name="positions"></param>
 		/// <param name="showRadius"></param>
 		public NotamPositionsRepresentation( Notam notam, EarthPosition[] positions, bool showRadius )
-			: base( notam )
+			: base( notam, GraphicalNotamOriginalAction.HideOriginal )
 		{
 			this.positions = positions;
 			// The data field starts at zero here, so the radius bit is the only option set.

@@ -18,7 +18,7 @@ namespace Garvelix.Aviation.Managers
 		/// <param name="geometry"></param>
 		/// <param name="data"></param>
 		public NotamRouteRepresentation( Notam notam, PolylineGeometry geometry, UInt32 data )
-			: base( notam )
+			: base( notam, GraphicalNotamOriginalAction.HideOriginal )
 		{
 			this.geometry = geometry;
 			this.data = data;
@@ -31,7 +31,7 @@ namespace Garvelix.Aviation.Managers
 		/// <param name="geometry"></param>
 		/// <param name="directionArrows"></param>
 		public NotamRouteRepresentation( Notam notam, PolylineGeometry geometry, bool directionArrows )
-			: base( notam )
+			: base( notam, GraphicalNotamOriginalAction.HideOriginal )
 		{
 			this.geometry = geometry;
 			// The data field starts at zero here, so width is 0 and no width appears in the

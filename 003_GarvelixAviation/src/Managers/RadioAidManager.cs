@@ -26,5 +26,36 @@ namespace Garvelix.Aviation.Managers
 
             return list;
         }
+
+        /// <summary>
+        /// Finds the RNav station (DME or TACAN) nearest the position, and the magnetic bearing and
+        /// distance of the position from it. With no such station, radioAid is null and the bearing
+        /// and distance are NaN.
+        /// </summary>
+        public void GetRNavRadioAid(EarthPosition position, out RadioAid radioAid, out double heading, out double distance)
+        {
+            double closest = double.MaxValue;
+            radioAid = null;
+            foreach (RadioAid ra in this)
+            {
+                if (ra.Type == RadioAidType.Dme || ra.Type == RadioAidType.Tacan)
+                {
+                    double distanceToStation = GreatCircle.CalculateDistance(position, ra.Position);
+                    if (distanceToStation < closest)
+                    {
+                        closest = distanceToStation;
+                        radioAid = ra;
+                    }
+                }
+            }
+
+            heading = double.NaN;
+            distance = double.NaN;
+            if (radioAid != null)
+            {
+                heading = BearingUtilities.Normalize(GreatCircle.CalculateHeading(radioAid.Position, position) - radioAid.MagneticDeclination);
+                distance = GreatCircle.CalculateDistance(radioAid.Position, position);
+            }
+        }
     }
 }

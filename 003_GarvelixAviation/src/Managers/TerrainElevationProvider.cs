@@ -107,6 +107,15 @@ namespace Garvelix.Aviation.Managers
             return f;
         }
 
+        /// <summary>
+        /// The terrain elevations sampled along a leg, with the highest terrain within
+        /// horizontalClearance either side (see PenetrationCalculation.GetMaximumTerrainElevation).
+        /// </summary>
+        public EnrouteElevationEntry[] GetTerrainElevationsAlongLeg(CourseBase course, double horizontalClearance, bool precise = false)
+        {
+            return PenetrationCalculation.GetMaximumTerrainElevation(this, course, 0, horizontalClearance, precise);
+        }
+
         public Srtm3Dem Srtm3
         {
             get { return srtm3; }

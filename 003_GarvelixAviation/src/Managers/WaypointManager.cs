@@ -97,7 +97,7 @@ namespace Garvelix.Aviation.Managers
                 // An aerodrome qualifies only if it is civil, military or has an ICAO entity, and
                 // also carries civil IFR/VFR or seaplane traffic.
                 if (airfield != null)
-                    include = (airfield.FacilityType == AirfieldFacilityType.AerodromeCivil || airfield.FacilityType == AirfieldFacilityType.Military || airfield.IcaoEntity != null)
+                    include = (airfield.FacilityType == AirfieldFacilityType.Civilian || airfield.FacilityType == AirfieldFacilityType.Military || airfield.IcaoEntity != null)
                         && (airfield.TrafficType == AirfieldPrimaryTrafficType.CivilIfrVfr || airfield.TrafficType == AirfieldPrimaryTrafficType.SeaplaneBase);
                 var visual = waypoint2 as VisualReportingPoint;
 

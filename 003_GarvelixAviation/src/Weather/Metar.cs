@@ -96,6 +96,14 @@ namespace Garvelix.Aviation.Weather
             }
         }
 
+        /// <summary>
+        /// The kind of report, "SPECI" for a special report and otherwise "METAR".
+        /// </summary>
+        public string BulletinType
+        {
+            get { return rawBulletin.StartsWith("SPECI", StringComparison.Ordinal) ? "SPECI" : "METAR"; }
+        }
+
         public override string ToString()
         {
             return RawBulletin;

@@ -1,6 +1,8 @@
 using Garvelix.Mapping;
+using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 
 namespace Garvelix.Aviation.Weather
@@ -281,6 +283,19 @@ namespace Garvelix.Aviation.Weather
         public string Body
         {
             get { return body; }
+        }
+
+        /// <summary>
+        /// The body in its friendly form (see GetFriendlyParts): the phenomenon, then the rest.
+        /// </summary>
+        public string DecodedBody
+        {
+            get
+            {
+                string decodedPhenomenon, decodedBody;
+                GetFriendlyParts(body, out decodedPhenomenon, out decodedBody);
+                return decodedPhenomenon == null ? decodedBody : decodedPhenomenon + ": " + decodedBody;
+            }
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Garvelix.PelroZo.Analysis
             var airfield = waypointManager.AerodromeManager.FindNearest(position, 2, delegate(Aerodrome a) {
                 switch (a.TrafficType)
                 {
-                    case AirfieldPrimaryTrafficType.Heliports: return allowHelipads;
+                    case AirfieldPrimaryTrafficType.Heliport: return allowHelipads;
                     case AirfieldPrimaryTrafficType.Other: return false;
                     default: return true;
                 }

@@ -243,7 +243,7 @@ namespace Garvelix.PelroZo.Analysis
             if (e.Entity is AirspaceEntity airspace)
             {
                 var type = airspace.Type;
-                if (type == AirspaceType.Restricted || type == AirspaceType.Danger)
+                if (type == AirspaceType.RestrictedArea || type == AirspaceType.DangerArea)
                 {
                     e.ShouldCull = true;
                 }

@@ -215,7 +215,7 @@ namespace Garvelix.PelroZo.Analysis
 			ApplicationEnvironment env = mainScreen.Environment;
 
 			// A missing device login is treated the same as an evaluation licence.
-			if ((env.Licensing.DeviceLogin == null) || (env.Licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation))
+			if ((env.Licensing.DeviceLogin == null) || (env.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation))
 			{
 				UserInterfaceServices.Instance.ShowMessage(LanguageStrings.NoticeSubscribersOnly);
 				return;

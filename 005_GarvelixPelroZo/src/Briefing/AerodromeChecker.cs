@@ -4,8 +4,6 @@ using System.Drawing;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Localization;
-using Garvelix.PelroZo.Targets;
 
 namespace Garvelix.PelroZo.Briefing {
 
@@ -68,9 +66,9 @@ namespace Garvelix.PelroZo.Briefing {
 		/// hard-surface test.
 		/// </summary>
 		private static bool IsSurfaceHard(RunwaySurfaceType surface) {
-			return (surface == RunwaySurfaceType.Tarmac)
+			return (surface == RunwaySurfaceType.Asphalt)
 				|| (surface == RunwaySurfaceType.Concrete)
-				|| (surface == RunwaySurfaceType.Bituminous);
+				|| (surface == RunwaySurfaceType.Asphalt);
 		}
 
 		public override Rectangle DrawSpeechBubble(DrawingContext context, PointF point, Font font, AirfieldLiveData liveData, float scale, object data) {
@@ -221,8 +219,8 @@ namespace Garvelix.PelroZo.Briefing {
 		}
 
 		public bool Mogas {
-			get { return acceptableFuelTypes.Contains(FuelType.MoGas); }
-			set { SetFuelType(FuelType.MoGas, value); }
+			get { return acceptableFuelTypes.Contains(FuelType.Mogas); }
+			set { SetFuelType(FuelType.Mogas, value); }
 		}
 
 		public bool JetA {
@@ -231,13 +229,13 @@ namespace Garvelix.PelroZo.Briefing {
 		}
 
 		public bool Diesel {
-			get { return acceptableFuelTypes.Contains(FuelType.Diesel); }
-			set { SetFuelType(FuelType.Diesel, value); }
+			get { return acceptableFuelTypes.Contains(FuelType.MoDiesel); }
+			set { SetFuelType(FuelType.MoDiesel, value); }
 		}
 
 		public bool Electricity {
-			get { return acceptableFuelTypes.Contains(FuelType.ElectricityType); }
-			set { SetFuelType(FuelType.ElectricityType, value); }
+			get { return acceptableFuelTypes.Contains(FuelType.Electricity); }
+			set { SetFuelType(FuelType.Electricity, value); }
 		}
 
 		/// <summary>

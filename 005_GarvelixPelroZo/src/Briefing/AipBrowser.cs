@@ -37,7 +37,7 @@ namespace Garvelix.PelroZo.Briefing
 				return;
 			}
 
-			if (environment.Licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation)
+			if (environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation)
 			{
 				UserInterfaceServices.Instance.ShowMessage(LanguageStrings.NoticeSubscribersOnly);
 				return;

@@ -41,7 +41,7 @@ namespace Garvelix.PelroZo.Briefing
             }
 
             // A missing device login counts as not subscribed, so it shows the same notice.
-            if (environment.Licensing.DeviceLogin == null || environment.Licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation ) 
+            if (environment.Licensing.DeviceLogin == null || environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation ) 
             {
                 UserInterfaceServices.Instance.ShowMessage(LanguageStrings.NoticeSubscribersOnly);
                 return;

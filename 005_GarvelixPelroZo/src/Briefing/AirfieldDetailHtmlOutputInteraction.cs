@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.WebWrappers;
 
 namespace Garvelix.PelroZo.Briefing
 {

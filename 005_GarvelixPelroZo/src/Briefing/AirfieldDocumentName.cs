@@ -48,7 +48,7 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				// Only charts tied to runways get their runway numbers taken out. For other types
 				// the name passes through untouched.
-				if (type == AirfieldDocumentType.ApproachChart ||
+				if (type == AirfieldDocumentType.InstrumentApproachChart ||
 					type == AirfieldDocumentType.SidChart ||
 					type == AirfieldDocumentType.StarChart)
 				{
@@ -61,7 +61,7 @@ namespace Garvelix.PelroZo.Briefing
 				// text can expose a new leading id or an "ICAO" suffix.
 				name = GeneralClean(name);
 
-				if (type == AirfieldDocumentType.ApproachChart)
+				if (type == AirfieldDocumentType.InstrumentApproachChart)
 				{
 					name = RemoveInstrumentApproachChartText(name);
 				}

@@ -275,9 +275,9 @@ namespace Garvelix.PelroZo.Briefing
 							Aerodrome airfield = p.GetAerodrome(dataManager.WaypointManager.AerodromeManager);
 							if (airfield == null) continue;
 							if (mappingOptions.ShouldCullPositionedEntity(airfield)) continue;
-							if (RequireFood && ((p.Flags & AirfieldLiveDataFlags.Food) != AirfieldLiveDataFlags.Food)) continue;
-							if (RequireCustoms && ((p.Flags & AirfieldLiveDataFlags.CustomsInternational) != AirfieldLiveDataFlags.CustomsInternational)) continue;
-							if (RequireDisabled && ((p.Flags & AirfieldLiveDataFlags.DisabledVisitors) != AirfieldLiveDataFlags.DisabledVisitors)) continue;
+							if (RequireFood && ((p.Flags & AirfieldLiveDataFlags.FoodPresence) != AirfieldLiveDataFlags.FoodPresence)) continue;
+							if (RequireCustoms && ((p.Flags & AirfieldLiveDataFlags.CustomsImmigration) != AirfieldLiveDataFlags.CustomsImmigration)) continue;
+							if (RequireDisabled && ((p.Flags & AirfieldLiveDataFlags.DisabledAccess) != AirfieldLiveDataFlags.DisabledAccess)) continue;
 							PointF point = e.Projection.WorldToLocalPlatform(airfield.Position);
 							float size = AirfieldSymbolRendering.GetAirfieldSizePixels(airfield, e.Projection.Scale);
 							point.Y -= size / 2;
@@ -371,7 +371,7 @@ namespace Garvelix.PelroZo.Briefing
 			raters = string.Empty;
 			string landingFees = AirfieldFeedbackOverlay.GetLandingFee(p);
 			List<AirfieldLiveDataFlags> restaurants = new List<AirfieldLiveDataFlags>();
-			if ((p.Flags & AirfieldLiveDataFlags.Food) == AirfieldLiveDataFlags.Food) restaurants.Add(AirfieldLiveDataFlags.Food);
+			if ((p.Flags & AirfieldLiveDataFlags.FoodPresence) == AirfieldLiveDataFlags.FoodPresence) restaurants.Add(AirfieldLiveDataFlags.FoodPresence);
 			bool showAA = false;
 
 			Size actualRatingSize = Size.Empty, textSize = Size.Empty, ratingTextSize = Size.Empty;

@@ -9,15 +9,12 @@ using System.Web;
 using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Binding;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Data;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Weather;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -138,7 +135,7 @@ namespace Garvelix.PelroZo.Briefing
             // The sections are emitted in a fixed order: aerodrome documents, then ground, then
             // visual approach, then whatever remains under "Other". The final call takes the
             // remaining list, so the earlier calls appear to consume the documents they show.
-            PlateHtmlOutput.AddDocuments2(html, documents, new[] { AirfieldDocumentType.Aerodrome }, string.Empty, environment.PlateFileManager, environment.Licensing.DeviceLogin, true);
+            PlateHtmlOutput.AddDocuments2(html, documents, new[] { AirfieldDocumentType.AerodromeChart }, string.Empty, environment.PlateFileManager, environment.Licensing.DeviceLogin, true);
     
 			if (airfield.IcaoEntity != null)
 			{

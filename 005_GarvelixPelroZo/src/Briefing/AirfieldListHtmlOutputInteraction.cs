@@ -1,5 +1,4 @@
 using System;
-using Garvelix.PelroZo.WebWrappers;
 using Garvelix.Aviation;
 using System.Globalization;
 

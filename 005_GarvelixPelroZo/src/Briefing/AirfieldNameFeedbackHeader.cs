@@ -31,8 +31,8 @@ namespace Garvelix.PelroZo.Briefing
 
 			flags = new List<AirfieldLiveDataFlags>();
 
-			if (liveData is not null && (liveData.Flags & AirfieldLiveDataFlags.SpecialEvent) == AirfieldLiveDataFlags.SpecialEvent)
-				flags.Add(AirfieldLiveDataFlags.SpecialEvent);
+			if (liveData is not null && (liveData.Flags & AirfieldLiveDataFlags.ForthcomingEvent) == AirfieldLiveDataFlags.ForthcomingEvent)
+				flags.Add(AirfieldLiveDataFlags.ForthcomingEvent);
 
 			// With no elevation the text is empty, but Measure still sizes that row.
 			text = airfield.HasElevation ? FormattingOptions.Default.FormatVerticalDistance(airfield.Elevation) : string.Empty;

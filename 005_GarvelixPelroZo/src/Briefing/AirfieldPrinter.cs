@@ -496,7 +496,7 @@ namespace Garvelix.PelroZo.Briefing
 						if(!circuitHeightsSummarised && level.Level != VerticalPosition.Invalid)
 							direction += ", " + AirfieldTrafficGuidanceLevel.FormatCircuitLevel(level.Level);
 
-						if(level.Traffic != AirfieldTrafficGuidanceTrafficType.None)
+						if(level.Traffic != AirfieldTrafficGuidanceTrafficType.Unspecified)
 							direction += " (" + level.GetFriendlyApplicableTraffic(", ") + ")";
 						if(level.Qualifier != null)
 							direction += " (" + level.Qualifier + ")";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Views;
 using Garvelix.PelroZo.IO;
 using Android.Content;
 

@@ -14,7 +14,6 @@ using Android.Views;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Configuration;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
@@ -436,7 +435,7 @@ namespace Garvelix.PelroZo.Briefing
             // first.
             foreach (var runway in airfield.RunwayEnds)
             {
-                if (runway.IsPrecise())
+                if (runway.Runway.IsPrecise)
                 {
                     items.Add(new TableViewItem("Runway " + runway.Identifier) { Tag = runway });
                     items[items.Count - 1].Clicked += OnZoomItemClicked;

@@ -1,9 +1,7 @@
-using CoordinateSharp;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Airspaces;
 using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Drawing;
@@ -304,7 +302,7 @@ namespace Garvelix.PelroZo.Briefing {
                 // Components are shown only when the runway bearing is known, the wind is
                 // referenced to true north (the runway bearing is true), and the wind is at least
                 // 5 kt.
-                if (!double.IsNaN(num) && wind != null && wind.DirectionType == WindDirectionType.True && wind.Speed >= 5) {
+                if (!double.IsNaN(num) && wind != null && wind.DirectionType == WindDirectionType.Specific && wind.Speed >= 5) {
                     string text2 = string.Empty;
                     // Sine of the angle between runway bearing and wind direction gives the
                     // crosswind part. Example: runway 270, wind 240 at 20 kt gives |sin 30°| × 20
@@ -312,14 +310,14 @@ namespace Garvelix.PelroZo.Briefing {
                     double num2 = Math.Abs(Math.Sin((double)(num - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
                     // Components under 5 kt are left out so that light winds add no clutter.
                     if (num2 >= 5.0) {
-                        text2 = FormattingOptions.Default.FormatSpeed(num2, includeSuffix: true, UnitFormatDecimals.OneDecimal) + " " + LanguageStrings.LabelCrosswind;
+                        text2 = FormattingOptions.Default.FormatSpeed(num2, includeSuffix: true, UnitFormatDecimals.One) + " " + LanguageStrings.LabelCrosswind;
                     }
                     // Cosine of the same angle gives the along-runway part; the absolute value
                     // drops the sign, so head and tail wind are not told apart. With the example
                     // above: |cos 30°| × 20 ≈ 17.3 kt.
                     double num3 = Math.Abs(Math.Cos((double)(num - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
                     if (num3 >= 5.0) {
-                        text2 = ((text2.Length != 0) ? (text2 + ", ") : string.Empty) + FormattingOptions.Default.FormatSpeed(num3, includeSuffix: true, UnitFormatDecimals.OneDecimal) + " Head/Tailwind";
+                        text2 = ((text2.Length != 0) ? (text2 + ", ") : string.Empty) + FormattingOptions.Default.FormatSpeed(num3, includeSuffix: true, UnitFormatDecimals.One) + " Head/Tailwind";
                     }
                     if (text2.Length > 0) {
                         html.AppendLine("<div class=\"runwayinformation\">" + HtmlOutput.HtmlEncode(text2) + "</div>");
@@ -431,7 +429,7 @@ namespace Garvelix.PelroZo.Briefing {
             summary = runway.BaseIdentifier + " " + ((circuitDirection != 0) ? "RH" : "LH");
             // A runway with no far identifier gets only the base end in the summary.
             if (runway.FarIdentifier.Length > 0) {
-                summary = summary + ", " + runway.FarIdentifier + " " + ((circuitDirection == CircuitDirection.Left) ? "RH" : "LH");
+                summary = summary + ", " + runway.FarIdentifier + " " + ((circuitDirection == CircuitDirection.LeftHand) ? "RH" : "LH");
             }
             return true;
         }
@@ -467,7 +465,7 @@ namespace Garvelix.PelroZo.Briefing {
             if (circuitHeightsSummarised && GetConsistentDirectionForCircuits(list, runway, out var consistentDirection)) {
                 AirfieldTrafficGuidance item = list[0];
                 list.Clear();
-                list.Add(new AirfieldTrafficGuidance((PolylineGeometry)item.Geometry, item.RunwayIdentifier, string.Empty, AirfieldTrafficGuidanceType.Circuit, item.TrafficLevels));
+                list.Add(new AirfieldTrafficGuidance((PolylineGeometry)item.Geometry, item.RunwayIdentifier, string.Empty, AirfieldTrafficGuidanceType.CircuitDiagram, item.TrafficLevels));
             }
             foreach (AirfieldTrafficGuidance item2 in list) {
                 html.Append("<div class=\"keyvaluecontainer\">");
@@ -478,7 +476,7 @@ namespace Garvelix.PelroZo.Briefing {
                 html.Append("</div>");
                 html.Append("<div class=\"value\">");
                 CircuitDirection circuitDirection = AirfieldTrafficGuidance.GetCircuitDirection(item2, runway);
-                html.Append((circuitDirection == CircuitDirection.Left) ? LeftHandCircuitIndicator : RightHandCircuitIndicator);
+                html.Append((circuitDirection == CircuitDirection.LeftHand) ? LeftHandCircuitIndicator : RightHandCircuitIndicator);
                 // With heights summarised and one circuit left, only the direction is shown;
                 // traffic and qualifiers are already in the summary text.
                 if (!circuitHeightsSummarised || list.Count > 1) {
@@ -509,7 +507,7 @@ namespace Garvelix.PelroZo.Briefing {
         private static string SummariseCircuitTrafficLevels(IEnumerable<AirfieldTrafficGuidanceLevel> trafficLevels) {
             string text = string.Empty;
             foreach (AirfieldTrafficGuidanceLevel trafficLevel in trafficLevels) {
-                if (trafficLevel.Traffic == AirfieldTrafficGuidanceTrafficType.None) {
+                if (trafficLevel.Traffic == AirfieldTrafficGuidanceTrafficType.Unspecified) {
                     text = AddSentence(text, string.Format(LanguageStrings.NoticeCircuitLevel, AirfieldTrafficGuidanceLevel.FormatCircuitLevel(trafficLevel.Level)));
                 } else {
                     // Traffic names are lower-cased to sit mid-sentence in the notice text.

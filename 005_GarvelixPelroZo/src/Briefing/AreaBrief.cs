@@ -48,7 +48,7 @@ namespace Garvelix.PelroZo.Briefing
                 // AddAerodromeNotam.
                 switch (scope)
                 {
-                    case NotamScope.En_Route:
+                    case NotamScope.Enroute:
                     case NotamScope.En_Route_Low:
                     case NotamScope.En_Route_Medium:
                     case NotamScope.En_Route_High:
@@ -106,7 +106,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             foreach (var item in airspace)
             {
-                if (item.Type == AirspaceType.FIR)
+                if (item.Type == AirspaceType.Fir)
                 {
                     yield return item;
                 }
@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Briefing
             foreach (var airspace in buffer)
             {
                 // GetFirs already filters on type; this check repeats it.
-                if (airspace.Type == AirspaceType.FIR)
+                if (airspace.Type == AirspaceType.Fir)
                 {
                     // FIRs whose identifiers are not valid ICAO codes are skipped silently. The
                     // HashSet collapses duplicates when several airspace shapes share one

@@ -1,6 +1,4 @@
 using System;
-using Garvelix.PelroZo.Airspace;
-using Garvelix.PelroZo.Core;
 using Garvelix.PelroZo.Mapping;
 
 namespace Garvelix.PelroZo.Briefing

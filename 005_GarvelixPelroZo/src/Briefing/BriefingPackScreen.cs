@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Mapping.UI;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Garvelix.Aviation;
+using Garvelix.PelroZo.Checklists;
 using System.Globalization;
 
 namespace Garvelix.PelroZo.Briefing
@@ -326,12 +327,12 @@ namespace Garvelix.PelroZo.Briefing
 		}
 
 		/// <summary>
-		/// Yields checklists in phase order Preflight, Takeoff, Landing, Emergency, keeping bundle
-		/// order within a phase. Checklists in any other phase are never yielded.
+		/// Yields checklists in phase order Preflight, Takeoff, Enroute, Landing, Emergency, keeping
+		/// bundle order within a phase.
 		/// </summary>
 		public static IEnumerable<Checklist> GetAllSortedChecklists(ChecklistBundle bundle)
 		{
-			foreach (ChecklistFlightPhase phase in new ChecklistFlightPhase[] { ChecklistFlightPhase.Preflight, ChecklistFlightPhase.Takeoff, ChecklistFlightPhase.Landing, ChecklistFlightPhase.Emergency })
+			foreach (ChecklistFlightPhase phase in new ChecklistFlightPhase[] { ChecklistFlightPhase.Preflight, ChecklistFlightPhase.Takeoff, ChecklistFlightPhase.Enroute, ChecklistFlightPhase.Landing, ChecklistFlightPhase.Emergency })
 			{
 				var list = GetChecklistsInPhase(bundle, phase);
 				if (list != null)
@@ -350,7 +351,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		public static IEnumerable<Checklist[]> GetChecklistGroups(ChecklistBundle bundle)
 		{
-			foreach (ChecklistFlightPhase phase in new ChecklistFlightPhase[] { ChecklistFlightPhase.Preflight, ChecklistFlightPhase.Takeoff, ChecklistFlightPhase.Landing, ChecklistFlightPhase.Emergency })
+			foreach (ChecklistFlightPhase phase in new ChecklistFlightPhase[] { ChecklistFlightPhase.Preflight, ChecklistFlightPhase.Takeoff, ChecklistFlightPhase.Enroute, ChecklistFlightPhase.Landing, ChecklistFlightPhase.Emergency })
 			{
 				var list = GetChecklistsInPhase(bundle, phase);
 				if (list != null)

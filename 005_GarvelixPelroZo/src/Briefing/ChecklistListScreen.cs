@@ -6,7 +6,7 @@ using System.Globalization;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.PilotComputer.Html;
+using Garvelix.PelroZo.Checklists;
 
 using Android.Views;
 

@@ -1,5 +1,6 @@
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Checklists;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
@@ -200,7 +201,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <param name="shouldRestoreScrollPosition">if set to <c>true</c> [should restore scroll position].</param>
 		private void RefreshBrowser(bool shouldSaveScrollPosition, bool shouldRestoreScrollPosition)
 		{
-			ChecklistHtmlOutput generator = ChecklistHtmlOutput.GenerateChecklistHtmlOutput(checklist, ChecklistDisplayMode.Viewer, includeFooter: false, false);
+			HtmlParts generator = ChecklistHtmlOutput.GenerateChecklistHtmlOutput(checklist, ChecklistDisplayMode.Viewer, false, false);
 
 			string output = HtmlOutput.CreateHtmlDocument(generator, false);
 

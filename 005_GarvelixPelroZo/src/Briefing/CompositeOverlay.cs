@@ -1,8 +1,6 @@
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Mapping.Configuration;
-using Garvelix.PelroZo.Platforms;
 using Garvelix.PelroZo.Properties;
 using System;
 using System.Collections.Generic;

@@ -621,6 +621,7 @@ namespace Garvelix.PelroZo.Briefing
             timerSearch.Enabled = true;
         }
 
+#if false // Second copy of Aip (Briefing/Aip.cs), out of the build: the browser uses that one.
         /// <summary>
         /// An AIP tree entry: a country plus publisher ID; 12 is labelled Military and 13 VFR.
         /// </summary>
@@ -648,6 +649,7 @@ namespace Garvelix.PelroZo.Briefing
                 }
             }
         }
+#endif
 
 
         private bool PlateMatchesSearchCriteria(Aerodrome airfield, AirfieldPlate plate)

@@ -585,7 +585,7 @@ div.notes
             RadioAid radioAid = entity as RadioAid;
             // Declination is computed only where a radio aid has no declination of its own stored;
             // explicitly stored values are not overridden.
-            if (radioAid == null || radioAid.MagneticDeclinationSource != MagneticDeclinationSource.ExplicitlyStored)
+            if (radioAid == null || radioAid.MagneticDeclinationSource != MagneticDeclinationSource.Specified)
             {
                 double decl = this.dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)entity.Position.LatitudeInDegrees, (float)entity.Position.LongitudeInDegrees, 0, out MagneticDeclinationWarning warning);
                 if (!double.IsNaN(decl))
@@ -847,10 +847,10 @@ div.notes
             }
 
             // If one currently active or has additional changes
-            if (airspace.Active == AirspaceActive.AupActivated || aupCount != 0)
+            if (airspace.Active == AirspaceActive.ByAup || aupCount != 0)
             {
                 // If it's not active but we've got other AUPs listed - just say what this says
-                if (airspace.Active == AirspaceActive.AupActivated && aupCount == 0 && this.DoWeHaveAups())
+                if (airspace.Active == AirspaceActive.ByAup && aupCount == 0 && this.DoWeHaveAups())
                 {
                     string notice = "There are no known AUP activations of this airspace.";
                     html.AppendLine("<div class=\"panel infopanel\">" + HtmlOutput.HtmlEncode(notice) + "</div>");
@@ -1213,14 +1213,14 @@ div.notes
 
             AddAirwayVerticalInformation(kv, airwaySection);
 
-            if (airwaySection.Direction == AirwayDirection.Forward)
+            if (airwaySection.Direction == AirwayDirection.Forwards)
             {
                 // Direction is worked out from the first point to the last point, so only the end
                 // points count; for Backward the reverse heading is used.
                 double bearing = GreatCircle.CalculateHeading(geometry.Points[0], geometry.Points[geometry.Points.Length - 1]);
                 kv.Entries.Add(new HtmlKeyValue("Direction", BearingUtilities.GetCompassPoint(bearing) + " Only"));
             }
-            else if (airwaySection.Direction == AirwayDirection.Backward)
+            else if (airwaySection.Direction == AirwayDirection.Backwards)
             {
                 double bearing = GreatCircle.CalculateHeading(geometry.Points[0], geometry.Points[geometry.Points.Length - 1]);
                 kv.Entries.Add(new HtmlKeyValue("Direction", BearingUtilities.GetCompassPoint(bearing - 180) + " Only"));
@@ -1231,13 +1231,13 @@ div.notes
                 float magVariation = dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)geometry.Points[0].LatitudeInDegrees, (float)geometry.Points[0].LongitudeInDegrees, 0, out MagneticDeclinationWarning warning);
 
                 string mag = string.Empty;
-                if (airwaySection.Direction == AirwayDirection.Both || airwaySection.Direction == AirwayDirection.Forward)
+                if (airwaySection.Direction == AirwayDirection.ForwardsAndBackwards || airwaySection.Direction == AirwayDirection.Forwards)
                 {
                     // Magnetic track is true heading minus declination, for example 090 true with
                     // 2 degrees east becomes 088. Declination is sampled at the first point only.
                     mag += FormattingOptions.Default.FormatAngle(GreatCircle.CalculateHeading(geometry.Points[0], geometry.Points[geometry.Points.Length - 1]) - magVariation);
                 }
-                if (airwaySection.Direction == AirwayDirection.Both || airwaySection.Direction == AirwayDirection.Backward)
+                if (airwaySection.Direction == AirwayDirection.ForwardsAndBackwards || airwaySection.Direction == AirwayDirection.Backwards)
                 {
                     mag += ((mag.Length != 0) ? " / " : string.Empty) + FormattingOptions.Default.FormatAngle(GreatCircle.CalculateHeading(geometry.Points[geometry.Points.Length - 1], geometry.Points[0]) - magVariation);
                 }
@@ -1306,7 +1306,7 @@ div.notes
                 kv.Entries.Add(new HtmlKeyValue(LanguageStrings.LabelClass, Obstruction.GetFriendlyEnum(typeof(AirspaceClassification), airspace.Classification)));
             }
 
-            if (airspace.Type == AirspaceType.Danger || airspace.Type == AirspaceType.Prohibited || airspace.Type == AirspaceType.Nitra)
+            if (airspace.Type == AirspaceType.DangerArea || airspace.Type == AirspaceType.ProhibitedArea || airspace.Type == AirspaceType.Nitra)
             {
                 kv.Entries.Add(new HtmlKeyValue(LanguageStrings.LabelLocation, airspace.Name));
             }
@@ -1321,7 +1321,7 @@ div.notes
                 kv.Entries.Add(new HtmlKeyValue("Active", airspace.GetFriendlyActive()));
             }
 
-            if (airspace.Applicability != AirspaceApplicability.Unknown)
+            if (airspace.Applicability != AirspaceApplicability.Unspecified)
             {
                 string applicability = string.Empty;
                 // Each matching flag adds its name, joined by the current culture's list

@@ -4,7 +4,6 @@ using System.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Logging;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Mapping;
 using System.Globalization;

@@ -101,7 +101,7 @@ namespace Garvelix.PelroZo.Briefing
                 this.chkAvGasUL91.Checked = fuels.Contains(FuelType.AvGasUL91);
                 this.chkMogas.Checked = fuels.Contains(FuelType.Mogas);
                 this.chkJetA.Checked = fuels.Contains(FuelType.JetA);
-                this.chkMoDiesel.Checked = fuels.Contains(FuelType.Diesel);
+                this.chkMoDiesel.Checked = fuels.Contains(FuelType.MoDiesel);
                 this.chkElectricity.Checked = fuels.Contains(FuelType.Electricity);
             }
             else if (this.rdoRunway.Checked)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Platform;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;

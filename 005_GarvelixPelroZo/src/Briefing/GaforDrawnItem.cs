@@ -1,6 +1,5 @@
 using System;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Maps;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
 

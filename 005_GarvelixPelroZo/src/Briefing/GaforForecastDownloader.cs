@@ -1,7 +1,6 @@
 using System;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
-using Garvelix.Net;
 using Garvelix.PelroZo.Properties;
 using System.Globalization;
 using System.IO;
@@ -59,7 +58,7 @@ namespace Garvelix.PelroZo.Briefing
                 }
                 catch
                 {
-                    connectivityQueue.MessageLog.ShowMessage(new Aviation.Message(String.Format(LanguageStrings.NoticeWebDataCorruption, "GAFOR"), Aviation.MessageSeverity.Error));
+                    connectivityQueue.MessageLog.ShowMessage(new Aviation.Message(String.Format(LanguageStrings.NoticeWebDataCorruption, "GAFOR"), Aviation.MessageSeverity.Severe));
                 }
             }
         }

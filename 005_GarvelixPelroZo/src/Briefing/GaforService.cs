@@ -2,7 +2,6 @@ using System;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Weather;
 using System.IO;
-using Garvelix.Aviation.Maps;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -1,7 +1,6 @@
 #region Using directives
 
 using System;
-using Garvelix.Aviation.Bgl;
 
 #endregion
 

@@ -38,8 +38,8 @@ namespace Garvelix.PelroZo.Briefing
 		/// Placeholder FIS airspace with subtype "FIS", used only to label the "Nearby Radar
 		/// Services" group when no real FIS airspace is on the route.
 		/// </summary>
-		private static AirspaceEntity dummyFis = new AirspaceEntity(AirspaceType.FIS, AirspaceClassification.NotClassified, AirspaceActive.Unknown,
-			AirspaceApplicability.None, string.Empty, string.Empty, "FIS", string.Empty, string.Empty, string.Empty,
+		private static AirspaceEntity dummyFis = new AirspaceEntity(AirspaceType.FIS, AirspaceClassification.Unknown, AirspaceActive.Unspecified,
+			AirspaceApplicability.Unspecified, string.Empty, string.Empty, "FIS", string.Empty, string.Empty, string.Empty,
 			new CircleGeometry(EarthPosition.SkyDemon, 1.0), new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Unlimited));
 
 		/// <summary>

@@ -252,7 +252,7 @@ namespace Garvelix.PelroZo.Briefing
 					return airspace.SubType;
 			}
 			
-			return airspace.ToString(Garvelix.Mapping.EntityInformationFormattingType.Name);
+			return airspace.ToString(Garvelix.Mapping.EntityInformationFormattingType.NameOnly);
 		}
 
 		private static int CompareFrequencies(PlogFrequencyDetail f1, PlogFrequencyDetail f2)
@@ -275,9 +275,9 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				switch(airspace.Type)
 				{
-					case AirspaceType.Prohibited:
-					case AirspaceType.Danger:
-					case AirspaceType.Restricted:
+					case AirspaceType.ProhibitedArea:
+					case AirspaceType.DangerArea:
+					case AirspaceType.RestrictedArea:
 						return 0;
 
 					case AirspaceType.Control:
@@ -286,7 +286,7 @@ namespace Garvelix.PelroZo.Briefing
 
 					case AirspaceType.OtherRadioService:
 					case AirspaceType.Mandatory:
-					case AirspaceType.TMZ:
+					case AirspaceType.TransponderMandatoryZone:
 						if(airspace.IsUKListeningSquawk() || airspace.IsGermanListeningSquawk())
 							return 2;
 						else if(airspace.SubType == "LARS")

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Navigation;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;

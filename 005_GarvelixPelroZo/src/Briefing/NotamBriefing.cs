@@ -12,7 +12,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 using System.Globalization;
 
-using Garvelix.Aviation.Depot;
 using Garvelix.Aviation.Managers;
 
 

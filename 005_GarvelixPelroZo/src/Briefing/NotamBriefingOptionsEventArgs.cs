@@ -3,17 +3,11 @@ using Android.Content;
 using Android.Graphics;
 using Android.Widget;
 using Garvelix.Aviation;
-using Garvelix.FlightPlanning;
-using Garvelix.ManagedWinapi;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Geometry;
-using Garvelix.PelroZo.Menus;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Weather;
-using Garvelix.Utilities;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -1,9 +1,6 @@
 using Garvelix.Aviation;
-using Garvelix.Aviation.Charts;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Rasterization;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Core;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;

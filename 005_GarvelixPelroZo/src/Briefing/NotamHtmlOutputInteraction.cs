@@ -8,7 +8,6 @@ using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Services;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Aviation.Managers;
-using Garvelix.Imaging;
-using Garvelix.PelroZo.Data;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.GooglePlaces;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Updates;
 
 using Rectangle = System.Drawing.Rectangle;
 using Point = System.Drawing.Point;

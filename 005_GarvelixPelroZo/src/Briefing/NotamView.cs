@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Drawing.Support;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Math = System.Math;

@@ -1,7 +1,5 @@
 #if DEVICEPROFILESTOOLS
-using Garvelix.Mapping.Unoptimized;
 #else
-using Garvelix.Mapping.Rendering;
 #endif
 
 using System;
@@ -10,7 +8,6 @@ using System.Drawing;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.FileFormats;
 using Garvelix.PelroZo.Mapping;
 
 namespace Garvelix.PelroZo.Briefing {

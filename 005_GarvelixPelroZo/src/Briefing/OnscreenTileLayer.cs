@@ -2,7 +2,6 @@ using System.Drawing;
 using Android.Content;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Services;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Briefing

@@ -162,9 +162,9 @@ namespace Garvelix.PelroZo.Briefing
                 case AirspaceType.RestrictedArea:
                 case AirspaceType.DangerArea:
                     return true;
-                case AirspaceType.ControlArea:
+                case AirspaceType.CtrCta:
                 case AirspaceType.ControlZone:
-                    return airspace.Classification != AirspaceClassification.NotAssigned && airspace.Classification <= AirspaceClassification.ClassD;
+                    return airspace.Classification != AirspaceClassification.Unknown && airspace.Classification <= AirspaceClassification.D;
                 default:
                     return false;
             }

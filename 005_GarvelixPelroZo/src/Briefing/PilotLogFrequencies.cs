@@ -157,7 +157,7 @@ namespace Garvelix.PelroZo.Briefing
             AirspaceEntity ase = e as AirspaceEntity;
             if (ase != null)
             {
-                if (ase.Type == AirspaceType.RadioService)
+                if (ase.Type == AirspaceType.Radio)
                 {
                     // Listening squawks are checked before the sub-type so that they get their own
                     // key whatever their sub-type is. Any other radio-service sub-type falls
@@ -203,7 +203,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             foreach (AirspaceEntity airspace in dataManager.AirspaceManager)
             {
-                if (airspace.Type == AirspaceType.RadioService)
+                if (airspace.Type == AirspaceType.Radio)
                 {
                     double distance = GeometryUtilities.DistanceFromGeometry(airspace.Geometry, centre);
                     if (distance < radius)
@@ -260,10 +260,10 @@ namespace Garvelix.PelroZo.Briefing
             switch (radioAid.Type)
             {
                 // Directional radio aids have a max distance.
-                case RadioAidType.VOR:
-                case RadioAidType.ILS:
+                case RadioAidType.Vor:
+                case RadioAidType.Ils:
                 case RadioAidType.DVOR:
-                case RadioAidType.DME:
+                case RadioAidType.Dme:
                     // Example: a VOR 5nm off track is dropped because the limit is 3nm, while an
                     // NDB at the same offset is kept because other types allow up to 15nm.
                     relevant = (distanceFromTrack <= DirectionalNavAidMaxDistance);
@@ -333,7 +333,7 @@ namespace Garvelix.PelroZo.Briefing
             AirspaceEntity airspace = entity as AirspaceEntity;
             if (airspace != null)
             {
-                if (airspace.Type == AirspaceType.RadioService)
+                if (airspace.Type == AirspaceType.Radio)
                 {
                     if (airspace.IsUKListeningSquawk())
                         return airspace.Name + " FMC";
@@ -430,7 +430,7 @@ namespace Garvelix.PelroZo.Briefing
 
         static int GetAirspaceComparisonKey(AirspaceEntity airspace)
         {
-            if (airspace.Type == AirspaceType.RadioService)
+            if (airspace.Type == AirspaceType.Radio)
                 return 0;
 
             return 1;
@@ -524,7 +524,7 @@ namespace Garvelix.PelroZo.Briefing
 
         static bool IsRadioService(AirspaceEntity airspace)
         {
-            return airspace.Type == AirspaceType.RadioService;
+            return airspace.Type == AirspaceType.Radio;
         }
 
         static void AddAirspaceFrequenciesAtDistance(List<CommFrequencyContainer> commContainers,
@@ -572,7 +572,7 @@ namespace Garvelix.PelroZo.Briefing
             foreach (PassedPositionedEntity passedEntity in penetrationResults.SpotEntityResults)
             {
                 Aerodrome airfield = passedEntity.Entity as Aerodrome;
-                if (airfield != null && airfield.TrafficType != AirfieldPrimaryTrafficType.NonOperational)
+                if (airfield != null && airfield.TrafficType != AirfieldPrimaryTrafficType.Disused)
                 {
                     float altitude = penetrationResults.Parameters.GetAltitude(passedEntity.DistanceAlongRoute);
                     AddAirfieldRadioServices(containers, usedRadioServices, airfield,
@@ -739,7 +739,7 @@ namespace Garvelix.PelroZo.Briefing
 
             switch (radioAid.Type)
             {
-                case RadioAidType.VOR:
+                case RadioAidType.Vor:
                 case RadioAidType.DVOR:
                     // VOR and DVOR are shown to one decimal place, and other aids to three.
                     this.FormattedFrequency = radioAid.Frequency.ToString("000.0");
@@ -772,7 +772,7 @@ namespace Garvelix.PelroZo.Briefing
             AirspaceEntity airspaceEntity = entity as AirspaceEntity;
             if (airspaceEntity != null)
             {
-                if (airspaceEntity.Type == AirspaceType.RadioService)
+                if (airspaceEntity.Type == AirspaceType.Radio)
                 {
                     if (airspaceEntity.IsUKListeningSquawk() || airspaceEntity.IsGermanListeningSquawk())
                     {

@@ -1,6 +1,5 @@
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.Windows.Mapping;
 
 using GarvelixEntity = Garvelix.Mapping.Entity;
 using GarvelixFeature = Garvelix.Mapping.Feature;

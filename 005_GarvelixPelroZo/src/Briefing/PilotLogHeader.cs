@@ -97,7 +97,7 @@ namespace Garvelix.PelroZo.Briefing
             double fuel = 0;
             foreach (var j in trip.Journeys)
             {
-                fuel += j.WeightBalanceFuel.FuelResults.FuelBurn;
+                fuel += j.WeightBalanceFuel.FuelResults.CruiseFuel;
             }
             entries.Add(new PilotLogHeaderEntry(LanguageStrings.LabelFuelBurn, trip.Aircraft.FormatFuel(fuel)));
             return new PilotLogHeader(GetPilotLogTitle(planningServices), entries.ToArray());
@@ -121,7 +121,7 @@ namespace Garvelix.PelroZo.Briefing
             // against the minimum fuel.
             bool warning = nil < journey.WeightBalanceFuel.FuelResults.MinimumFuel;
             entries.Add(new PilotLogHeaderEntry(LanguageStrings.LabelFuelPlanned, journey.Trip.Aircraft.FormatFuel(total)) { Warning = warning });
-            entries.Add(new PilotLogHeaderEntry(LanguageStrings.LabelFuelBurn, journey.Trip.Aircraft.FormatFuel(journey.WeightBalanceFuel.FuelResults.FuelBurn)));
+            entries.Add(new PilotLogHeaderEntry(LanguageStrings.LabelFuelBurn, journey.Trip.Aircraft.FormatFuel(journey.WeightBalanceFuel.FuelResults.CruiseFuel)));
             // DateTime.MinValue marks an unset takeoff time; the row is then left out.
             if (journey.TakeoffTime != DateTime.MinValue)
             {

@@ -15,7 +15,6 @@ namespace Garvelix.PelroZo.Briefing
 	using Garvelix.PelroZo.Navigation;
 	using Garvelix.PelroZo.Planning;
 	using Garvelix.PelroZo.Properties;
-	using Garvelix.Windows.Mapping;
 
 	using global::System.Xml;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.PilotsHandbook;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
@@ -257,7 +256,7 @@ namespace Garvelix.PelroZo.Briefing
 
             switch (speedType)
             {
-                case AirspeedType.IndicatedAirspeed:
+                case AirspeedType.Indicated:
                     return FormattingOptions.Default.FormatSpeed(cruiseProfile.GetIndicatedAirspeed(altitude)) + " IAS";
 
                 default:

@@ -4,9 +4,6 @@ using System.Threading.Tasks;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.FileFormats;
-using Garvelix.Aviation.Settings;
-using Garvelix.Aviation.Queries.WebAPI;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -1,7 +1,5 @@
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Billing;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.UI.Server;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -60,11 +60,11 @@ namespace Garvelix.PelroZo.Briefing
             switch (type)
             {
                 case AirfieldDocumentType.IacChart:
-                case AirfieldDocumentType.IsdChart:
+                case AirfieldDocumentType.InstrumentSupportingDocument:
                     return 0;
-                case AirfieldDocumentType.VacChart:
+                case AirfieldDocumentType.VisualApproachChart:
                     return 1;
-                case AirfieldDocumentType.IapChart:
+                case AirfieldDocumentType.InstrumentApproachChart:
                 case AirfieldDocumentType.SupportingDocument:
                     return 2;
                 case AirfieldDocumentType.AerodromeChart:

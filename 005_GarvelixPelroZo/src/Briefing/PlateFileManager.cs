@@ -3,7 +3,6 @@ using System.IO;
 using System.Globalization;
 
 using Garvelix.Aviation;
-using Garvelix.Aviation.FileFormats;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;

@@ -51,9 +51,9 @@ namespace Garvelix.PelroZo.Briefing
 
         public static bool IsInstrumentPlate(AirfieldDocumentType type)
         {
-            return type == AirfieldDocumentType.IapChart ||
+            return type == AirfieldDocumentType.InstrumentApproachChart ||
                  type == AirfieldDocumentType.IacChart ||
-                 type == AirfieldDocumentType.IsdChart ||
+                 type == AirfieldDocumentType.InstrumentSupportingDocument ||
                  type == AirfieldDocumentType.SupportingDocument;
         }
 
@@ -110,14 +110,14 @@ namespace Garvelix.PelroZo.Briefing
                     return ShowAerodromeCharts;
                 case AirfieldDocumentType.TextualInformation:
                     return ShowTextualInformation;
-                case AirfieldDocumentType.IapChart:
+                case AirfieldDocumentType.InstrumentApproachChart:
                     return ShowInstrumentApproachCharts;
                 case AirfieldDocumentType.SupportingDocument:
                     return ShowInstrumentSupportingDocuments;
-                case AirfieldDocumentType.VacChart:
+                case AirfieldDocumentType.VisualApproachChart:
                     return ShowVisualApproachCharts;
                 case AirfieldDocumentType.IacChart:
-                case AirfieldDocumentType.IsdChart:
+                case AirfieldDocumentType.InstrumentSupportingDocument:
                     return ShowInstrumentArrivalDepartureCharts;
                 case AirfieldDocumentType.ObstacleSafeguarding:
                 case AirfieldDocumentType.NonAerodromeDocument:

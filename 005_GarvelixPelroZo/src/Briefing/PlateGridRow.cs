@@ -16,15 +16,15 @@ namespace Garvelix.PelroZo.Briefing
             documentImages[AirfieldDocumentType.EnrouteChart] = Image.FromStream(typeof(PlateGridRow).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.document_chart.png"));
             // Aliases index the dictionary, so each must come after the line that loads its source
             // image, or the indexer throws KeyNotFoundException.
-            documentImages[AirfieldDocumentType.AirfieldDiagram] = documentImages[AirfieldDocumentType.EnrouteChart];
+            documentImages[AirfieldDocumentType.AerodromeChart] = documentImages[AirfieldDocumentType.EnrouteChart];
             documentImages[AirfieldDocumentType.Sketch] = documentImages[AirfieldDocumentType.EnrouteChart];
-            documentImages[AirfieldDocumentType.ApproachPlate] = Image.FromStream(typeof(PlateGridRow).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.document_approachplate.png"));
-            documentImages[AirfieldDocumentType.Diagram] = documentImages[AirfieldDocumentType.ApproachPlate];
+            documentImages[AirfieldDocumentType.InstrumentApproachChart] = Image.FromStream(typeof(PlateGridRow).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.document_approachplate.png"));
+            documentImages[AirfieldDocumentType.Diagram] = documentImages[AirfieldDocumentType.InstrumentApproachChart];
             // Minima is chained through Diagram, so it needs Diagram assigned first and ends up
             // with the approach plate image.
             documentImages[AirfieldDocumentType.Minima] = documentImages[AirfieldDocumentType.Diagram];
-            documentImages[AirfieldDocumentType.Text] = Image.FromStream(typeof(PlateGridRow).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.document_text.png"));
-            documentImages[AirfieldDocumentType.AirfieldData] = documentImages[AirfieldDocumentType.Text];
+            documentImages[AirfieldDocumentType.TextualInformation] = Image.FromStream(typeof(PlateGridRow).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.document_text.png"));
+            documentImages[AirfieldDocumentType.AirfieldData] = documentImages[AirfieldDocumentType.TextualInformation];
 
         } 
         public static Image GetDocumentImage(AirfieldDocumentType plateType)

@@ -86,13 +86,13 @@ namespace Garvelix.PelroZo.Briefing
 				case FlightPhase.Approach:
 					for (int i = plates.Count - 1; i >= 0; --i)
 					{
-						if (plates[i].Type == AirfieldDocumentType.SID)
+						if (plates[i].Type == AirfieldDocumentType.SidChart)
 							plates.RemoveAt(i);
 					}
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.STAR }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Arrival Charts");
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.InstrumentApproach, AirfieldDocumentType.VisualApproach }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Approach Charts");
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AirfieldDiagram }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Parking }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.StarChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Arrival Charts");
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.InstrumentApproachChart, AirfieldDocumentType.VisualApproachChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Approach Charts");
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AerodromeChart }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.ParkingDockingChart }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
 					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Other }, null, environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
 					break;
 				// Only instrument approaches are dropped here, so STARs and visual approaches
@@ -100,23 +100,23 @@ namespace Garvelix.PelroZo.Briefing
 				case FlightPhase.Departure:
 					for (int i = plates.Count - 1; i >= 0; --i)
 					{
-						if (plates[i].Type == AirfieldDocumentType.InstrumentApproach)
+						if (plates[i].Type == AirfieldDocumentType.InstrumentApproachChart)
 							plates.RemoveAt(i);
 					}
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Parking }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AirfieldDiagram }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.SID }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Departure Charts");
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.ParkingDockingChart }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AerodromeChart }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.SidChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Departure Charts");
 					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Other }, null, environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
 					break;
 				// With no phase, every typed section is shown. Unknown-type documents get the
 				// localized Other heading, while Other-type documents get none.
 				case FlightPhase.Unspecified:
 					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Other }, null, environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Parking }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AirfieldDiagram }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.SID }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Departure Charts");
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.STAR }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Arrival Charts");
-					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.InstrumentApproach, AirfieldDocumentType.VisualApproach }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Approach Charts");
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.ParkingDockingChart }, "Parking", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.AerodromeChart }, "Airfield", environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.SidChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Departure Charts");
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.StarChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Arrival Charts");
+					AddDocumentsSegregatedByRunway(html, ExtractDocuments(plates, new AirfieldDocumentType[] { AirfieldDocumentType.InstrumentApproachChart, AirfieldDocumentType.VisualApproachChart }), runwayIdentifiers, selectedRunwayIdentifier, environment.PlateFileManager, environment.Licensing.DeviceLogin, "Approach Charts");
 					AddDocuments2(html, plates, new AirfieldDocumentType[] { AirfieldDocumentType.Unknown }, LanguageStrings.HeadingOther, environment.PlateFileManager, environment.Licensing.DeviceLogin, false);
 					break;
 			}

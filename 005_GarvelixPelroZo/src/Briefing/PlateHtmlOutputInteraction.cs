@@ -2,10 +2,7 @@ using System;
 using System.Globalization;
 
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Databases;
 using Garvelix.PelroZo.Planning;
-using Garvelix.AviationControls.Mapping;
-using Garvelix.GeoSpatial;
 
 namespace Garvelix.PelroZo.Briefing
 {

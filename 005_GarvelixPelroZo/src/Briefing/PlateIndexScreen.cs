@@ -161,6 +161,7 @@ namespace Garvelix.PelroZo.Briefing
             return new TableViewItemSource(categories);
         }
 
+#if false // Second copy of Aip (Briefing/Aip.cs), out of the build: the screen uses that one.
         /// <summary>
         /// Value type that is boxed into the row Tag and unboxed in OnAipItemClicked.
         /// </summary>
@@ -206,6 +207,7 @@ namespace Garvelix.PelroZo.Briefing
             /// </summary>
             public int PublisherID;
         }
+#endif
 
         private IEnumerable<Aip> GetAipTypes(IEnumerable<IcaoCountry> countries)
         {

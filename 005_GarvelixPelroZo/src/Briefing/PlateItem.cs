@@ -44,7 +44,7 @@ namespace Garvelix.PelroZo.Briefing
                     return SkyDemonGraphicResources.DocumentApproachPlateImage;
 
                 case AirfieldDocumentType.SpecialInformationText: // sit
-                case AirfieldDocumentType.TextInformation: // txti
+                case AirfieldDocumentType.TextualInformation: // txti
                     return SkyDemonGraphicResources.DocumentTextImage;
 
                 case AirfieldDocumentType.Pdf: // pdf

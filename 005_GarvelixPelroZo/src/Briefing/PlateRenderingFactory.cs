@@ -191,8 +191,8 @@ namespace Garvelix.PelroZo.Briefing
 					// A plate covering half the page width, rendered 400 px wide, needs an 800 px
 					// page.
 					SizeF plateSize = showEntireDocument ? size : new SizeF(size.Width / georef.PlateWidth, size.Height / georef.PlateHeight);
-					if (georef.Orientation == GeoReferencePlateOrientation.RotateCcw90 ||
-						georef.Orientation == GeoReferencePlateOrientation.RotateCw90)
+					if (georef.Orientation == GeoReferencePlateOrientation.EastUp ||
+						georef.Orientation == GeoReferencePlateOrientation.WestUp)
 					{
 						// For 90-degree rotations the output axes run across the page axes, so
 						// width and height swap.
@@ -235,7 +235,7 @@ namespace Garvelix.PelroZo.Briefing
 						{
 							Debug.WriteLine("Final rendering is " + georef.Orientation);
 
-							if (georef.Orientation == GeoReferencePlateOrientation.RotateCcw90)
+							if (georef.Orientation == GeoReferencePlateOrientation.EastUp)
 							{
 								// The source rectangle is built with the axes swapped to match the
 								// page rotated into the output.
@@ -251,7 +251,7 @@ namespace Garvelix.PelroZo.Briefing
 										: new Rectangle(top, left, height, width),
 									GraphicsUnit.Pixel);
 							}
-							else if (georef.Orientation == GeoReferencePlateOrientation.RotateCw90)
+							else if (georef.Orientation == GeoReferencePlateOrientation.WestUp)
 							{
 								int left = (int)((1 - georef.PlateX - georef.PlateWidth) * outputSize.Height);
 								int top = (int)(georef.PlateY * outputSize.Width);

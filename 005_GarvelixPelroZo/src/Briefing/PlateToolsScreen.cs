@@ -254,7 +254,7 @@ namespace Garvelix.PelroZo.Briefing
 			
 			// Evaluation licences see a subscribers-only notice in place of the list, because
 			// PopulateCore adds no rows for them.
-			if (environment.Licensing.Licenses.PlanningLicense.Type == PelroZoLicenseType.Evaluation)
+			if (environment.Licensing.Licenses.PlanningLicense.Type == SkyDemonLicenseType.Evaluation)
 			{
 				EmptyText = LanguageStrings.NoticeSubscribersOnly;
 			}
@@ -275,7 +275,7 @@ namespace Garvelix.PelroZo.Briefing
 			
 			// This check must match the one in the constructor, otherwise evaluation users would
 			// see rows or non-evaluation users would see the subscribers-only text.
-			if (environment.Licensing.Licenses.PlanningLicense.Type != PelroZoLicenseType.Evaluation)
+			if (environment.Licensing.Licenses.PlanningLicense.Type != SkyDemonLicenseType.Evaluation)
 			{
 				{
 					// The result is copied into a list so the same instance can be enumerated for

@@ -133,7 +133,7 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				// TMZ colour depends on whether it is a listening squawk area; other airspaces
 				// take their outline pen colour, lightened.
-				if (airspaceEntity.Type == AirspaceType.Tmz)
+				if (airspaceEntity.Type == AirspaceType.TransponderMandatoryZone)
 				{
 					if (airspaceEntity.IsUKListeningSquawk() || airspaceEntity.IsGermanListeningSquawk())
 					{
@@ -1189,7 +1189,7 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				// Only TMZ airspaces are handled here. Other airspaces go through
 				// GatherPenetratedAirspaceFrequencies.
-				if (result.Airspace.Type == AirspaceType.Tmz)
+				if (result.Airspace.Type == AirspaceType.TransponderMandatoryZone)
 				{
 					passedServices.Add(result);
 				}
@@ -1253,7 +1253,7 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			foreach (PassedGeometryEntity<AirspaceEntity> passedAirspace in this.penetrationResults.GeometryEntityResults)
 			{
-				if (passedAirspace.Penetrated && passedAirspace.Airspace.Type != AirspaceType.Tmz && passedAirspace.Airspace.HasRadioStations)
+				if (passedAirspace.Penetrated && passedAirspace.Airspace.Type != AirspaceType.TransponderMandatoryZone && passedAirspace.Airspace.HasRadioStations)
 				{
 					string squawk;
 					RadioService originalRadioService;
@@ -1461,7 +1461,7 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				case RadioAidType.Ndb:
 				case RadioAidType.Vor:
-				case RadioAidType.Fan:
+				case RadioAidType.InstrumentApproachFan:
 				case RadioAidType.VorDme:
 					// NDB, VOR, fan and VOR/DME aids must be within 3 of the track. Other types
 					// are allowed 15.
@@ -1511,7 +1511,7 @@ namespace Garvelix.PelroZo.Briefing
 				switch (radioAid.Type)
 				{
 					case RadioAidType.Ndb:
-					case RadioAidType.Fan:
+					case RadioAidType.InstrumentApproachFan:
 						// NDB and fan frequencies show one decimal; other types show three.
 						frequency = radioAid.Frequency.ToString("000.0");
 						break;
@@ -1537,7 +1537,7 @@ namespace Garvelix.PelroZo.Briefing
 					return ColorUtility.InterpolateColors(ColorUtility.Green, ColorUtility.White, 0.8f);
 
 				case RadioAidType.Ndb:
-				case RadioAidType.Fan:
+				case RadioAidType.InstrumentApproachFan:
 					return ColorUtility.InterpolateColors(ColorUtility.Red, ColorUtility.White, 0.8f);
 			}
 
@@ -1574,7 +1574,7 @@ namespace Garvelix.PelroZo.Briefing
 			AirspaceEntity airspace = entity as AirspaceEntity;
 			if (airspace != null)
 			{
-				if (airspace.Type == AirspaceType.Tmz)
+				if (airspace.Type == AirspaceType.TransponderMandatoryZone)
 				{
 					category = airspace.SubType;
 					if (category == "FIS")

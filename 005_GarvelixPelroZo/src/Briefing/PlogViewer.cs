@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Printing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Garvelix.Mapping;
@@ -16,9 +15,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Print;
 using Android.Net;
-using Garvelix.PelroZo.Services;
 using Android.Views.InputMethods;
-using Garvelix.Mapping.Drawing;
 using System.Drawing;
 
 

@@ -1,16 +1,12 @@
 using System;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Config;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Config;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.UI;
 using System.Net.Http;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
 using System.Drawing;
-using Garvelix.Mapping.Layers;
 using SearchLayer = Garvelix.Mapping.Layers.SearchLayer;
 
 namespace Garvelix.PelroZo.Briefing

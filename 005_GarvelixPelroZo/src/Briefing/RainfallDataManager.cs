@@ -210,7 +210,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (lonSpan != RainfallDataManager.LONSPAN || latSpan != RainfallDataManager.LATSPAN)
 				return null;
 
-			return new RadarTile(file, isAccurate, timestamp, model, new Point(lonIndex, latIndex));
+			return new RadarTile(file, isAccurate, model, timestamp, new Point(lonIndex, latIndex));
 		}
 
 		public string File { get { return file; } }

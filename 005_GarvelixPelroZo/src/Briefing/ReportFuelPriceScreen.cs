@@ -75,9 +75,9 @@ namespace Garvelix.PelroZo.Briefing
 		public static string GetFuelUnitType()
 		{
 			string fuelUnitType = "Litre";
-			if (FormattingOptions.Default.LiquidVolumeType == LiquidVolumeType.UsGallon)
+			if (FormattingOptions.Default.LiquidVolumeType == LiquidVolumeType.USGallons)
 				fuelUnitType = "US Gallon";
-			else if (FormattingOptions.Default.LiquidVolumeType == LiquidVolumeType.ImperialGallon)
+			else if (FormattingOptions.Default.LiquidVolumeType == LiquidVolumeType.ImperialGallons)
 				fuelUnitType = "Imperial Gallon";
 			return fuelUnitType;
 		}
@@ -161,9 +161,9 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			List<TableViewItem> items = new List<TableViewItem>();
 			
-			object[] fuelTypes = new object[] { FuelType.Avgas, FuelType.Diesel, FuelType.Jet1, FuelType.AvtagJp8 };
-			string[] fuelNames = new[] { WeightBalanceFuel.GetFriendlyFuelType(FuelType.Avgas), WeightBalanceFuel.GetFriendlyFuelType(FuelType.Diesel),
-				WeightBalanceFuel.GetFriendlyFuelType(FuelType.Jet1), WeightBalanceFuel.GetFriendlyFuelType(FuelType.AvtagJp8) };
+			object[] fuelTypes = new object[] { FuelType.AvGas100LL, FuelType.MoDiesel, FuelType.JetA, FuelType.AvtagJp8 };
+			string[] fuelNames = new[] { WeightBalanceFuel.GetFriendlyFuelType(FuelType.AvGas100LL), WeightBalanceFuel.GetFriendlyFuelType(FuelType.MoDiesel),
+				WeightBalanceFuel.GetFriendlyFuelType(FuelType.JetA), WeightBalanceFuel.GetFriendlyFuelType(FuelType.AvtagJp8) };
 			items.Add(new TableViewEnumItem2(this,
 				SettingsScreen.TrimColon(Garvelix.PelroZo.Properties.LanguageStrings.LabelFuelType), this, "FuelType",
 				fuelTypes, fuelNames) { Style = TableCellLayout.Value1 });

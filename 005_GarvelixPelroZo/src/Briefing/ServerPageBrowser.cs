@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using Garvelix.PelroZo.Std;
-using Garvelix.PelroZo.Android;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Android.App;

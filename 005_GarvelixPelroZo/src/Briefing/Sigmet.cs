@@ -5,10 +5,6 @@ using Garvelix.Aviation.Weather;
 using System.Collections.Generic;
 using System.IO;
 using System.Globalization;
-using Garvelix.UI;
-using Garvelix.PelroZo.Config;
-using Garvelix.PelroZo.Utility;
-using Garvelix.Aviation.Charts;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -17,6 +17,7 @@ namespace Garvelix.PelroZo.Briefing
 	/// </summary>
 	internal static class SigmetDecoding
 	{
+#if false // Second copy of AbbreviationEntry (SigmetCasing in Sigmet.cs), out of the build: nothing here uses it.
 		private struct AbbreviationEntry
 		{
 			public string Abbreviation;
@@ -48,6 +49,7 @@ namespace Garvelix.PelroZo.Briefing
 				return new AbbreviationEntry(entry.Substring(0, num), entry.Substring(num + 1));
 			}
 		}
+#endif
 
 		public static Geometry[] GetLateralGeometries(Sigmet sigmet, AirspaceManager airspaceManager, bool fallbackToFir)
 		{

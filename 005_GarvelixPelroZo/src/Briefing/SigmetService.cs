@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Garvelix.Aviation;
-using Garvelix.Aviation.WinUI;
 
 namespace Garvelix.PelroZo.Briefing
 {

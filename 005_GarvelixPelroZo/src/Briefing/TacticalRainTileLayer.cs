@@ -3,7 +3,6 @@ using Android.Content;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Services;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Briefing

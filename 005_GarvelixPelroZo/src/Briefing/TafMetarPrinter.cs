@@ -234,7 +234,7 @@ namespace Garvelix.PelroZo.Briefing
             result.Children.Add(CreateMetarTitle(dataManager.WaypointManager.AerodromeManager, weatherOptions, metar));
             if (metar.Decode.Automatic)
                 result.Children.Add(new FlowImageParagraph(PelroZoGraphicResources.InfoImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1), LanguageStrings.NoticeBulletinAutomatic));
-            if (metar.Decode.MilitaryColorCode != MilitaryColorCode.None)
+            if (metar.Decode.MilitaryColorCode != MilitaryColorCode.NotSpecified)
                 result.Children.Add(new FlowMilitaryColorBlock(WeatherDrawing.GetMilitaryColor(metar.Decode.MilitaryColorCode)));
             if (metar.Decode.ClosedDueSnow)
                 result.Children.Add(new FlowImageParagraph(PelroZoGraphicResources.WarningImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1), LanguageStrings.NoticeSnowClosed));
@@ -322,7 +322,7 @@ namespace Garvelix.PelroZo.Briefing
             Image image = null;
             // The wind arrow is drawn only when the direction is known. Calm or variable wind
             // still gets a text line below, just without an image.
-            if (wind != null && wind.DirectionType == WindDirectionType.OK)
+            if (wind != null && wind.DirectionType == WindDirectionType.Specific)
             {
                 image = ExampleMapImages.CreateExampleImage(64, 64, (context, bounds) =>
 				{
@@ -418,9 +418,9 @@ namespace Garvelix.PelroZo.Briefing
                     itemString += FormattingOptions.Default.FormatVisibility((float)rvr.UpperValueInMetres);
                 }
 
-                if (rvr.Tendency == RunwayVisualRangeTendency.Increasing)
+                if (rvr.Tendency == RunwayVisualRangeTendency.Up)
                     itemString += " (increasing)";
-                else if (rvr.Tendency == RunwayVisualRangeTendency.Decreasing)
+                else if (rvr.Tendency == RunwayVisualRangeTendency.Down)
                     itemString += " (decreasing)";
 
                 // Only the lower value is compared, so a "Between" range is coloured by its lower
@@ -468,7 +468,7 @@ namespace Garvelix.PelroZo.Briefing
             // Only CAVOK, NSC and SKC print a coverage line. Any other value adds nothing here.
             if (cloudCoverage != CloudCoverageDescription.NotAvailable)
             {
-                if (cloudCoverage == CloudCoverageDescription.CAVOK)
+                if (cloudCoverage == CloudCoverageDescription.Cavok)
                     result.Children.Add(new FlowParagraph("CAVOK") { ForeColor = PelroZoColorTable.WeatherOKColor });
                 else if (cloudCoverage == CloudCoverageDescription.NoSignificantCloud)
                     result.Children.Add(new FlowParagraph("No Significant Cloud") { ForeColor = PelroZoColorTable.WeatherOKColor });

@@ -13,9 +13,7 @@ using Garvelix.Aviation;
 
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Graphics;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.MapSetup;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

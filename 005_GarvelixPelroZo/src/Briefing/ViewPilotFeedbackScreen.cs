@@ -2,22 +2,16 @@ using System.Globalization;
 using Android.Views;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Overlays;
-using Garvelix.PelroZo.People;
 using Garvelix.PelroZo.UI;
 
 #if __IOS__
-using MapKit;
-using UIKit;
 #endif
 
 #if __ANDROID__
 using Android.Widget;
-using PelroZo.Renderers;
 using System.Drawing;
 using Android.Graphics;
 using AColor = Android.Graphics.Color;
-using PelroZo.Droid.M3;
 #endif
 namespace Garvelix.PelroZo.Briefing
 {

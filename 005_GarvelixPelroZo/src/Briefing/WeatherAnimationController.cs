@@ -6,9 +6,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.Mapping.Managers;
-using Garvelix.PelroZo.Mapping.Drawing;
 using System.Drawing.Drawing2D;
-using Garvelix.PelroZo.Mapping.Drawing.Svg;
 
 namespace Garvelix.PelroZo.Briefing
 {

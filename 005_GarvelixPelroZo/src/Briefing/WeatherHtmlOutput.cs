@@ -243,7 +243,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (metar.Decode == null)
 				throw new ArgumentNullException("metar.Decode");
 
-			if (metar.Decode.MilitaryColorCode != MilitaryColorCode.None)
+			if (metar.Decode.MilitaryColorCode != MilitaryColorCode.NotSpecified)
 			{
 				html.AppendLine(CreateMilitaryColorBlock(metar.Decode.MilitaryColorCode));
 			}
@@ -258,7 +258,7 @@ namespace Garvelix.PelroZo.Briefing
 				html.AppendLine(CreateAirInformation(metar.Decode.Wind, metar.Decode.TemperatureInformation, metar.Decode.Qnh, metar.Decode.PrevailingVisibility, metar.Decode.Visibility, metar.Decode.RunwayVisualRanges, metar.Decode.VerticalVisibility, weatherOptions));
 			}
 
-			if (metar.Decode.CloudLayers.Count != 0 || metar.Decode.CloudCoverage != CloudCoverageDescription.None)
+			if (metar.Decode.CloudLayers.Count != 0 || metar.Decode.CloudCoverage != CloudCoverageDescription.Absent)
 			{
 				html.AppendLine(CreateCloudInformation(metar.Decode.CloudLayers, metar.Decode.CloudCoverage, weatherOptions));
 			}
@@ -371,7 +371,7 @@ namespace Garvelix.PelroZo.Briefing
 				html.AppendLine(CreateAirInformation(part.Wind, part.TemperatureInformation, part.Pressure, part.PrevailingVisibility, part.Visibility, new RunwayVisualRange[0], part.VerticalVisibility, weatherOptions));
 			}
 
-			if (part.CloudLayers.Count != 0 || part.CloudCoverage != CloudCoverageDescription.None)
+			if (part.CloudLayers.Count != 0 || part.CloudCoverage != CloudCoverageDescription.Absent)
 			{
 				html.AppendLine(CreateCloudInformation(part.CloudLayers, part.CloudCoverage, weatherOptions));
 			}
@@ -472,14 +472,14 @@ namespace Garvelix.PelroZo.Briefing
 				}
 			}
 
-			if (cloudCoverage != CloudCoverageDescription.None)
+			if (cloudCoverage != CloudCoverageDescription.Absent)
 			{
 				sb.Append("<div class=\"weatherbubble weathergood\">");
-				if (cloudCoverage == CloudCoverageDescription.CAVOK)
+				if (cloudCoverage == CloudCoverageDescription.Cavok)
 					sb.Append("CAVOK");
 				else if (cloudCoverage == CloudCoverageDescription.NoSignificantCloud)
 					sb.Append("No Significant Cloud");
-				else if (cloudCoverage == CloudCoverageDescription.Clear)
+				else if (cloudCoverage == CloudCoverageDescription.SkyClear)
 					sb.Append("Sky Clear");
 				sb.Append("</div>");
 			}
@@ -553,7 +553,7 @@ namespace Garvelix.PelroZo.Briefing
 
 				if (prevailingVisibility != null)
 				{
-					var visConditions = WeatherWarningOptions.GetVisibilityConditionsWithUnknown(weatherOptions, AlterVisibilityForTest(prevailingVisibility), CloudCoverageDescription.None);
+					var visConditions = WeatherWarningOptions.GetVisibilityConditionsWithUnknown(weatherOptions, AlterVisibilityForTest(prevailingVisibility), CloudCoverageDescription.Absent);
 					sb.Append("<div class=\"" + ((visConditions != VfrConditionsType.Unknown) ? "weatherbubble " : String.Empty) + GetWeatherClassForConditions(visConditions) + "\">");
 					sb.Append(FormattingOptions.Default.FormatVisibility(prevailingVisibility.Value) + "</div>");
 				}
@@ -564,7 +564,7 @@ namespace Garvelix.PelroZo.Briefing
 				{
 					if (v.DirectionSpecified)
 					{
-						var visConditions = WeatherWarningOptions.GetVisibilityConditionsWithUnknown(weatherOptions, AlterVisibilityForTest(v), CloudCoverageDescription.None);
+						var visConditions = WeatherWarningOptions.GetVisibilityConditionsWithUnknown(weatherOptions, AlterVisibilityForTest(v), CloudCoverageDescription.Absent);
 						sb.Append("<div class=\"" + ((visConditions != VfrConditionsType.Unknown) ? "weatherbubble " : String.Empty) + GetWeatherClassForConditions(visConditions) + "\">");
 						sb.Append(v.Direction.ToString() + ": " + FormattingOptions.Default.FormatVisibility(v.Value) + "</div>");
 					}
@@ -610,11 +610,11 @@ namespace Garvelix.PelroZo.Briefing
 					value += FormattingOptions.Default.FormatVisibility((float)item.UpperValueInMetres);
 				}
 
-				if (item.Tendency == RunwayVisualRangeTendency.Increasing)
+				if (item.Tendency == RunwayVisualRangeTendency.Up)
 				{
 					value += " (increasing)";
 				}
-				else if (item.Tendency == RunwayVisualRangeTendency.Decreasing)
+				else if (item.Tendency == RunwayVisualRangeTendency.Down)
 				{
 					value += " (decreasing)";
 				}
@@ -632,7 +632,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			// The wind graphic is drawn only for a directional wind of at least 5; the image is
 			// disposed once it is embedded as a data source.
-			if (wind != null && wind.DirectionType == WindDirectionType.Direction && wind.Speed >= 5)
+			if (wind != null && wind.DirectionType == WindDirectionType.Specific && wind.Speed >= 5)
 			{
 				var windImageSize = (int)ScaledRendering.MM(15f);
 				using (var img = ExampleMapImages.CreateExampleImage(windImageSize, windImageSize, (context, bounds) =>

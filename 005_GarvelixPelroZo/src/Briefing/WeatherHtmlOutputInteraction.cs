@@ -212,7 +212,7 @@ namespace Garvelix.PelroZo.Briefing
 			// The evaluation flag applies only to evaluation licences on journeys with a
 			// TotalDistance over 50. A missing device login never sets it.
 			bool evaluation = environment.Licensing.DeviceLogin != null &&
-				environment.Licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation &&
+				environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation &&
 				environment.Trip.SelectedJourney.TotalDistance > 50;
 
 			return HtmlOutput.CreateHtmlDocument(parts, false, evaluation);

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using Android.Content;
-using CoordinateSharp;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;

@@ -15,7 +15,7 @@ namespace Garvelix.PelroZo.Briefing
 			var parts = GenerateHtmlOutput(dataManager, journey, pageSizeMM);
 			// A watermark is added when no device login exists or the licence is only an
 			// evaluation.
-			bool embedWatermark = licensing.DeviceLogin == null || licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation;
+			bool embedWatermark = licensing.DeviceLogin == null || licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation;
 			return HtmlOutput.CreateHtmlDocument(parts, embedWatermark);
 		}
 
@@ -68,11 +68,11 @@ namespace Garvelix.PelroZo.Briefing
 			// Arm and moment columns appear only for CG models; the lateral pair only for
 			// CentreOfGravityLat. AddCalculationRow must follow the same rules, or the columns
 			// shift.
-			if (journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravity || journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravityLat)
+			if (journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Standard || journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Helicopter)
 			{
 				html.Append("<th>Arm (lon)</th><th>Moment (lon)</th>");
 			}
-			if (journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravityLat)
+			if (journey.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Helicopter)
 			{
 				html.Append("<th>Arm (lat)</th><th>Moment (lat)</th>");
 			}
@@ -133,12 +133,12 @@ namespace Garvelix.PelroZo.Briefing
 				html.Append("<tr>");
 			html.Append("<td>" + entry.Name + "</td>");
 			html.Append("<td>" + FormattingOptions.Default.FormatMass(entry.Weight) + "</td>");
-			if (model == WeightBalanceType.CentreOfGravity || model == WeightBalanceType.CentreOfGravityLat)
+			if (model == WeightBalanceType.Standard || model == WeightBalanceType.Helicopter)
 			{
 				html.Append("<td>" + entry.ArmLon.ToString("f2") + "</td>");
 				html.Append("<td>" + FormattingOptions.Default.FormatMass(entry.MomentLon, false) + "</td>");
 			}
-			if (model == WeightBalanceType.CentreOfGravityLat)
+			if (model == WeightBalanceType.Helicopter)
 			{
 				html.Append("<td>" + entry.ArmLat.ToString("f2") + "</td>");
 				html.Append("<td>" + FormattingOptions.Default.FormatMass(entry.MomentLat, false) + "</td>");

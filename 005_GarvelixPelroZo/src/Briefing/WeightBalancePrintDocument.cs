@@ -183,12 +183,12 @@ namespace Garvelix.PelroZo.Briefing
 			List<TableCell> cells = new List<TableCell>();
 			cells.Add(new TableCell(string.Empty, true));
 			cells.Add(new TableCell("Weight", true));
-			if (model == Garvelix.Aviation.WeightBalanceType.LongitudinalMoments || model == Garvelix.Aviation.WeightBalanceType.LateralAndLongitudinalMoments)
+			if (model == Garvelix.Aviation.WeightBalanceType.Standard || model == Garvelix.Aviation.WeightBalanceType.Helicopter)
 			{
 				cells.Add(new TableCell("Arm (lon)", true));
 				cells.Add(new TableCell("Mom (lon)", true));
 			}
-			if (model == Garvelix.Aviation.WeightBalanceType.LateralAndLongitudinalMoments)
+			if (model == Garvelix.Aviation.WeightBalanceType.Helicopter)
 			{
 				cells.Add(new TableCell("Arm (lat)", true));
 				cells.Add(new TableCell("Mom (lat)", true));
@@ -202,14 +202,14 @@ namespace Garvelix.PelroZo.Briefing
 			List<TableCell> cells = new List<TableCell>();
 			cells.Add(new TableCell(entry.Name));
 			cells.Add(new TableCell(Garvelix.Aviation.FormattingOptions.Default.FormatMass(entry.Weight)));
-			if (model == Garvelix.Aviation.WeightBalanceType.LongitudinalMoments || model == Garvelix.Aviation.WeightBalanceType.LateralAndLongitudinalMoments)
+			if (model == Garvelix.Aviation.WeightBalanceType.Standard || model == Garvelix.Aviation.WeightBalanceType.Helicopter)
 			{
 				cells.Add(new TableCell(entry.ArmLon.ToString("f2")));
 				// Moments are converted to the display mass unit and then rounded to whole
 				// numbers, while arms keep 2 decimals in their own unit.
 				cells.Add(new TableCell(Garvelix.Aviation.FormattingOptions.Default.ConvertMass(entry.MomentLon).ToString("f0")));
 			}
-			if (model == Garvelix.Aviation.WeightBalanceType.LateralAndLongitudinalMoments)
+			if (model == Garvelix.Aviation.WeightBalanceType.Helicopter)
 			{
 				cells.Add(new TableCell(entry.ArmLat.ToString("f2")));
 				cells.Add(new TableCell(Garvelix.Aviation.FormattingOptions.Default.ConvertMass(entry.MomentLat).ToString("f0")));
@@ -245,7 +245,7 @@ namespace Garvelix.PelroZo.Briefing
 			doc.Children.Add(new ColumnFlow(new StackFlow(weightBalanceTable), (int)ScaledRendering.MM(100), Printing.ItemSpacingPixels) { MarginBottom = (int)ScaledRendering.MM(2) });
 			// The graph and its explanatory note appear only for moment-based models, matching the
 			// columns the table shows.
-			if (journey.Trip.Aircraft.WeightBalanceType == Garvelix.Aviation.WeightBalanceType.LongitudinalMoments || journey.Trip.Aircraft.WeightBalanceType == Garvelix.Aviation.WeightBalanceType.LateralAndLongitudinalMoments)
+			if (journey.Trip.Aircraft.WeightBalanceType == Garvelix.Aviation.WeightBalanceType.Standard || journey.Trip.Aircraft.WeightBalanceType == Garvelix.Aviation.WeightBalanceType.Helicopter)
 			{
 				doc.Children.Add(new FlowParagraph(LanguageStrings.HelpWeightBalanceTakeoffFigures));
 				doc.Children.Add(new WeightBalanceGraphFlow(journey));

@@ -68,7 +68,7 @@ namespace Garvelix.PelroZo.Briefing
                 categories.Add(new TableViewCategory(null, items));
 
                 // The envelope.
-                if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravity || SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravityLat)
+                if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Standard || SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Helicopter)
                 {
                     // The envelope view is reused across repopulates and discarded only when the
                     // journey changes.
@@ -90,11 +90,11 @@ namespace Garvelix.PelroZo.Briefing
 
                 // Aircraft weight, CG.
                 items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelWeight), FormattingOptions.Default.FormatMass(initialSituation.Total.Weight)) { Style = TableCellLayout.Value1 });
-                if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravity)
+                if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Standard)
                 {
                     AddCGOrMomentItem(selectedJourney.Trip.Aircraft, items, initialSituation.Total);
                 }
-                else if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravityLat)
+                else if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Helicopter)
                 {
                     items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelCentreOfGravityLon), initialSituation.Total.ArmLon.ToString("f2")) { Style = TableCellLayout.Value1 });
                     items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelCentreOfGravityLat), initialSituation.Total.ArmLat.ToString("f2")) { Style = TableCellLayout.Value1 });
@@ -112,11 +112,11 @@ namespace Garvelix.PelroZo.Briefing
 
                     // Aircraft weight, CG.
                     items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelWeight), FormattingOptions.Default.FormatMass(sit.Total.Weight)) { Style = TableCellLayout.Value1 });
-                    if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravity)
+                    if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Standard)
                     {
                         AddCGOrMomentItem(selectedJourney.Trip.Aircraft, items, sit.Total);
                     }
-                    else if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.CentreOfGravityLat)
+                    else if (SelectedJourney.Trip.Aircraft.WeightBalanceType == WeightBalanceType.Helicopter)
                     {
                         items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelCentreOfGravityLon), sit.Total.ArmLon.ToString("f2")) { Style = TableCellLayout.Value1 });
                         items.Add(new TableViewDetailItem(SettingsScreen.TrimColon(Properties.LanguageStrings.LabelCentreOfGravityLat), sit.Total.ArmLat.ToString("f2")) { Style = TableCellLayout.Value1 });

@@ -5,9 +5,7 @@ using System.Linq;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Drawing.Utility;
 using System.Windows.Forms;
-using Garvelix.PelroZo.Drawing.Meteorology.WeatherCharts;
 using System.Diagnostics;
 using System.Security.AccessControl;
 

@@ -1,10 +1,7 @@
 using System;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Rulesets;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Localization;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Data;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -155,7 +152,7 @@ namespace Garvelix.PelroZo.Briefing
 			else if (double.IsNaN(legModel.GroundSpeed))
 				cell = CreateWarningCell("ERR");
 			else
-				cell = new TableCell(FormattingOptions.Default.FormatSpeed(legModel.GroundSpeed, false, UnitFormatDecimals.Zero));
+				cell = new TableCell(FormattingOptions.Default.FormatSpeed(legModel.GroundSpeed, false, UnitFormatDecimals.None));
 			// Set after the branch so blank and warning cells keep the same width as value cells.
 			cell.MinWidth = (int) ScaledRendering.MM(10);
 			return cell;
@@ -294,7 +291,7 @@ namespace Garvelix.PelroZo.Briefing
 				airspeed = leg.EffectiveCruiseProfile.GetIndicatedAirspeed(leg.EffectiveLevel.GetAltitude(0));
 			else
 				airspeed = leg.EffectiveCruiseProfile.GetTrueAirspeed(leg.EffectiveLevel.GetAltitude(0));
-			return new TableCell(FormattingOptions.Default.FormatSpeed(airspeed, false, UnitFormatDecimals.Zero)) { BackColor = PilotLogWaypoints.ControlColumnBackground, Bold = true };
+			return new TableCell(FormattingOptions.Default.FormatSpeed(airspeed, false, UnitFormatDecimals.None)) { BackColor = PilotLogWaypoints.ControlColumnBackground, Bold = true };
 		}
 	}
 

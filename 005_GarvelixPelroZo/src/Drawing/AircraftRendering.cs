@@ -190,7 +190,7 @@ namespace Garvelix.PelroZo.Drawing
                     options.ShadowDetails,
                     options.ShadowColor);
             }
-            else if (symbol == AircraftSymbolType.Drone)
+            else if (symbol == AircraftSymbolType.Quadcopter)
             {
                 DrawPlanDrone(
                     graphics,

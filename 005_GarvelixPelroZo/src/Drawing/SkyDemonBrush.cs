@@ -3,10 +3,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Drawing;
-using Garvelix.SandDock;
 
-using Garvelix.PelroZo.Util;
 
 namespace Garvelix.PelroZo.Drawing
 {

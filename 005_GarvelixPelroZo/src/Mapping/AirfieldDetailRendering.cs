@@ -191,7 +191,7 @@ namespace Garvelix.PelroZo.Mapping
 				( entity is AirfieldHold ) ||
 				( entity is AirfieldMainPerimeter ) ||
 				( entity is AirfieldSpotEntity && ( ( (AirfieldSpotEntity) entity ).Type == AirfieldSpotEntityType.FuelPump ||
-				  ( (AirfieldSpotEntity) entity ).Type == AirfieldSpotEntityType.Yellow_C ||
+				  ( (AirfieldSpotEntity) entity ).Type == AirfieldSpotEntityType.YellowC ||
 				  ( (AirfieldSpotEntity) entity ).Type == AirfieldSpotEntityType.Windsock ||
 				  ( (AirfieldSpotEntity) entity ).Type == AirfieldSpotEntityType.Freetext ) ) );
 		}
@@ -233,7 +233,7 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		private static bool ShouldDrawOutlineAroundSurface( AirfieldSurfaceType surface )
 		{
-			return surface == AirfieldSurfaceType.Paved || surface == AirfieldSurfaceType.Unpaved;
+			return surface == AirfieldSurfaceType.PavedMovementArea || surface == AirfieldSurfaceType.Unpaved;
 		}
 
 		/// <summary>
@@ -272,7 +272,7 @@ namespace Garvelix.PelroZo.Mapping
 			switch ( detail.Type )
 			{
 				case AirfieldDetail2DType.Surface:
-					DrawAirfieldSurface( context, projectedDataCache, projection, (AreaGeometry) detail.Geometry, ( (AirfieldSurfaceDetail) detail ).Surface, AirfieldSurfaceBorderType.None, draft, renderer );
+					DrawAirfieldSurface( context, projectedDataCache, projection, (AreaGeometry) detail.Geometry, ( (AirfieldSurfaceDetail) detail ).Surface, AirfieldSurfaceBorderType.Unknown, draft, renderer );
 					return null;
 				case AirfieldDetail2DType.BorderedSurface:
 					DrawAirfieldSurface( context, projectedDataCache, projection, (AreaGeometry) detail.Geometry, ( (AirfieldBorderedSurface) detail ).Surface, ( (AirfieldBorderedSurface) detail ).Border, draft, renderer );
@@ -289,7 +289,7 @@ namespace Garvelix.PelroZo.Mapping
 					return DrawHold( context, projectedDataCache, projection, (AirfieldHold) detail, fonts.SmallFont, printing );
 				case AirfieldDetail2DType.Text:
 					return DrawLineLabel( context, projectedDataCache, projection, (AirfieldLineLabel) detail, fonts.SmallFont, draft, printing, options );
-				case AirfieldDetail2DType.Border:
+				case AirfieldDetail2DType.BorderLine:
 					return DrawBorderLine( context, projectedDataCache, projection, detail, ( (AirfieldBorderLine) detail ).Border );
 				case AirfieldDetail2DType.LeadInLine:
 					TrafficGuidanceRendering.DrawTrafficGuidance( context, projection, runways, (AirfieldTrafficGuidance) detail, new AirfieldTrafficGuidance[] { (AirfieldTrafficGuidance) detail }, options,
@@ -499,7 +499,7 @@ namespace Garvelix.PelroZo.Mapping
 			// Draw the inner lines the hold type requires
 			switch ( hold.HoldType )
 			{
-				case AirfieldHoldType.Normal:
+				case AirfieldHoldType.StandardHold:
 
 					// Normal holds draw a solid yellow line in one half of the band and a dashed
 					// one in the other.
@@ -508,7 +508,7 @@ namespace Garvelix.PelroZo.Mapping
 
 					break;
 
-				case AirfieldHoldType.Intermediate:
+				case AirfieldHoldType.IntermediateRunwayHold:
 
 					PelroZoPen outlinePen = new PelroZoPen( ColorUtility.Yellow, lineThickness * 0.25f );
 					DrawLineWithinLine( context, detailPositions, lineThickness, 0.75f, outlinePen );
@@ -673,7 +673,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			// The hedgerow style draws a 0.5 mm band with ticks every 1 mm. It is handled here
 			// because CreateBorderPen returns no pen for it.
-			if ( border == AirfieldSurfaceBorderType.HedgerowOnEarthBank )
+			if ( border == AirfieldSurfaceBorderType.EmbankmentDitch )
 			{
 				// Create a scaled pen to use
 				float barWidth = ScaledRendering.MM( 0.5f );
@@ -685,7 +685,7 @@ namespace Garvelix.PelroZo.Mapping
 			else
 			{
 				PelroZoPen pen = null;
-				if ( border != AirfieldSurfaceBorderType.None )
+				if ( border != AirfieldSurfaceBorderType.Unknown )
 					pen = CreateBorderPen ( border );
 
 				if ( pen != null )
@@ -738,7 +738,7 @@ namespace Garvelix.PelroZo.Mapping
 				if ( !draft )
 					drawingBrush = new PelroZoSolidBrush( GetSurfaceColor( surface ) );
 				PelroZoPen borderPen = null;
-				if ( border != AirfieldSurfaceBorderType.None )
+				if ( border != AirfieldSurfaceBorderType.Unknown )
 					borderPen = CreateBorderPen( border );
 				else if ( draft )
 					borderPen = new PelroZoPen( GetSurfaceColor( surface ), 2 );
@@ -757,11 +757,11 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				// Unknown surfaces share the paved colour.
 				default:
-				case AirfieldSurfaceType.Paved:
+				case AirfieldSurfaceType.PavedMovementArea:
 					return ColorUtility.FromArgb( 211, 185, 148 );
 				case AirfieldSurfaceType.Unpaved:
 					return ColorUtility.FromArgb( 191, 197, 204 );
-				case AirfieldSurfaceType.Grass:
+				case AirfieldSurfaceType.GrassMovementArea:
 					return ColorUtility.FromArgb( 146, 185, 99 );
 				case AirfieldSurfaceType.Snow:
 					return ColorUtility.FromArgb( 240, 240, 240 );
@@ -775,20 +775,20 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			switch ( border )
 			{
-				case AirfieldSurfaceBorderType.SolidBlack:
+				case AirfieldSurfaceBorderType.BlackFence:
 					return new PelroZoPen( ColorUtility.Black );
-				case AirfieldSurfaceBorderType.SolidBrown:
+				case AirfieldSurfaceBorderType.BrownFence:
 					return new PelroZoPen( ColorUtility.Brown );
-				case AirfieldSurfaceBorderType.DashedGray:
+				case AirfieldSurfaceBorderType.Footpath:
 					// DashedGray is a 25% alpha black dash. DashedDarkGreen, despite its name, is
 					// drawn solid.
 					return new PelroZoPen( ColorUtility.FromArgb( 64, ColorUtility.Black ), ScaledRendering.MM( 0.5f ) ) { DashStyle = PelroZoDashStyle.Dash };
-				case AirfieldSurfaceBorderType.DashedDarkGreen:
+				case AirfieldSurfaceBorderType.Hedge:
 					return new PelroZoPen( ColorUtility.DarkGreen, ScaledRendering.MM( 0.5f ) );
 
 				// No pen for these two types
-				case AirfieldSurfaceBorderType.HedgerowOnEarthBank:
-				case AirfieldSurfaceBorderType.None:
+				case AirfieldSurfaceBorderType.EmbankmentDitch:
+				case AirfieldSurfaceBorderType.Unknown:
 					return null;
 			}
 
@@ -814,7 +814,7 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					case AirfieldSpotEntityType.Windsock:
 						return DrawWindsock( context, projection, radius * 2, fonts.SmallFont, (AirfieldWindsock) entity, wind );
-					case AirfieldSpotEntityType.Yellow_C:
+					case AirfieldSpotEntityType.YellowC:
 						DrawYellowC( context, projection.WorldToLocalPlatform( spotEntity.Position ), radius );
 						break;
 					case AirfieldSpotEntityType.FuelPump:
@@ -880,7 +880,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				case AirfieldBusinessType.FlyingClub:
 					return PelroZoGraphicResources.BusinessFlyingClubImage;
-				case AirfieldBusinessType.Restaurant:
+				case AirfieldBusinessType.CafeRestaurant:
 					return PelroZoGraphicResources.BusinessRestaurantImage;
 				default:
 					return null;
@@ -954,7 +954,7 @@ namespace Garvelix.PelroZo.Mapping
 			PointF[] polygonPoints;
 
 			// Use the wind if it has a true direction
-			if ( wind != null && wind.DirectionType == WindDirectionType.TrueHeading )
+			if ( wind != null && wind.DirectionType == WindDirectionType.Specific )
 			{
 				// Set the last wind so that the print dialog can use it
 				windsock.LastDisplayedWind = wind;

@@ -50,7 +50,7 @@ namespace Garvelix.PelroZo.Mapping
 				// Just the symbol as we should have already rendered the airfield details in the "background" pass
 				RenderAirfieldSymbol(e.Context, airfield, renderer, symbolBounds, false, false, e.Projection.Rotation);
 			}
-			else if (e.Projection.Scale <= 250000 && airfield.TrafficType != AirfieldPrimaryTrafficType.ClosedNotUsable
+			else if (e.Projection.Scale <= 250000 && airfield.TrafficType != AirfieldPrimaryTrafficType.Disused
 				&& !(renderer is HeatmapChartRenderer))
 			{
 				// Just render the airfield details (runways, etc) as we will render the symbol in the "foreground" pass
@@ -105,7 +105,7 @@ namespace Garvelix.PelroZo.Mapping
 					// stop at the first non-airfield entity after the airfields
 					break;
 				}
-				if (airfield != null && airfield.TrafficType != AirfieldPrimaryTrafficType.ClosedNotUsable)
+				if (airfield != null && airfield.TrafficType != AirfieldPrimaryTrafficType.Disused)
 				{
 					var wind = CommonRenderer.GetWindForAirfield(e, dataManagerHost, airfield);
 					AirfieldDetailRendering.RenderAirfieldRunwaysAndEntities(e, renderer, airfield, wind, airfieldDetailRenderingOptions);
@@ -187,20 +187,20 @@ namespace Garvelix.PelroZo.Mapping
 			}
 
 			// Secondary symbology - gliding, parachuting, seaplanes, microlights...
-			if (airfield.TrafficType != AirfieldPrimaryTrafficType.Aircraft)
+			if (airfield.TrafficType != AirfieldPrimaryTrafficType.Airfield)
 			{
 				// The secondary marks use a thinner floor (1 pixel) than the outline.
 				var pen = context.ConfigureSharedPen(symbol.Pen, Math.Max(bounds.Width / 10, 1));
 
 				switch (airfield.TrafficType)
 				{
-					case AirfieldPrimaryTrafficType.Microlight:
+					case AirfieldPrimaryTrafficType.MicrolightSite:
 						context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.3f, bounds.Y + bounds.Height * 0.25f), new PointF(bounds.X + bounds.Width * 0.3f, bounds.Y + bounds.Height * 0.75f));
 						context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.7f, bounds.Y + bounds.Height * 0.25f), new PointF(bounds.X + bounds.Width * 0.7f, bounds.Y + bounds.Height * 0.75f));
 						context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.3f, bounds.Y + bounds.Height * 0.5f), new PointF(bounds.X + bounds.Width * 0.7f, bounds.Y + bounds.Height * 0.5f));
 						break;
 
-					case AirfieldPrimaryTrafficType.Seaplane:
+					case AirfieldPrimaryTrafficType.SeaplaneBase:
 						if (seaplanePolygon == null)
 						{
 							seaplanePolygon = new PointF[9];
@@ -232,12 +232,12 @@ namespace Garvelix.PelroZo.Mapping
 						context.DrawLines(pen, fivePolygon);
 						break;
 
-					case AirfieldPrimaryTrafficType.ClosedNotUsable:
+					case AirfieldPrimaryTrafficType.Disused:
 						context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.25f, bounds.Y + bounds.Height * 0.25f), new PointF(bounds.X + bounds.Width * 0.75f, bounds.Y + bounds.Height * 0.75f));
 						context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.75f, bounds.Y + bounds.Height * 0.25f), new PointF(bounds.X + bounds.Width * 0.25f, bounds.Y + bounds.Height * 0.75f));
 						break;
 
-					case AirfieldPrimaryTrafficType.Gliding:
+					case AirfieldPrimaryTrafficType.GlidingSite:
 						var centre = new PointF(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
 						if (glidingPolygon == null)
 						{
@@ -255,7 +255,7 @@ namespace Garvelix.PelroZo.Mapping
 						context.DrawLines(pen, glidingPolygon);
 						break;
 
-					case AirfieldPrimaryTrafficType.Balloon:
+					case AirfieldPrimaryTrafficType.BallooningSite:
 						if (fivePolygon == null)
 						{
 							fivePolygon = new PointF[5];
@@ -339,7 +339,7 @@ namespace Garvelix.PelroZo.Mapping
 			// Ok next stage to over plot 'hard' runways using a 'duotone' system.
 			if (drawRunways
 				&& symbol.Brush != null
-				&& airfield.TrafficType == AirfieldPrimaryTrafficType.Aircraft)
+				&& airfield.TrafficType == AirfieldPrimaryTrafficType.Airfield)
 			{
 				// Concrete and asphalt runways are drawn again as a full thick line with a
 				// fill-colour core on top of the circle, so they read as paved across the whole
@@ -382,22 +382,22 @@ namespace Garvelix.PelroZo.Mapping
 
 			switch (airfield.TrafficType)
 			{
-				case AirfieldPrimaryTrafficType.ClosedNotUsable:
+				case AirfieldPrimaryTrafficType.Disused:
 					size = 2.5f;
 					break;
 
-				case AirfieldPrimaryTrafficType.Balloon:
-				case AirfieldPrimaryTrafficType.Seaplane:
+				case AirfieldPrimaryTrafficType.BallooningSite:
+				case AirfieldPrimaryTrafficType.SeaplaneBase:
 					size = 3;
 					break;
 
-				case AirfieldPrimaryTrafficType.Microlight:
+				case AirfieldPrimaryTrafficType.MicrolightSite:
 					size = airfield.FacilityType == AirfieldFacilityType.PaveRunway
 						? 3.5f
 						: 3;
 					break;
 
-				case AirfieldPrimaryTrafficType.Aircraft:
+				case AirfieldPrimaryTrafficType.Airfield:
 					size = airfield.FacilityType == AirfieldFacilityType.Heliport || airfield.FacilityType == AirfieldFacilityType.PaveRunway
 						? 4
 						: 3;

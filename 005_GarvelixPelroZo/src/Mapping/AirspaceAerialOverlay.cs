@@ -53,11 +53,11 @@ internal class AirspaceAerialOverlay : MapOverlay
         // Only want to show a subset, danger and CTR. Otherwise the map is just filled with grey.
         switch (airspace.Type)
         {
-            case AirspaceType.Controlled:
+            case AirspaceType.CtrCta:
                 // Of the controlled types only the CTR subtype is drawn, and the match is an
                 // exact, case-sensitive string comparison.
                 return airspace.SubType == "CTR";
-            case AirspaceType.Danger:
+            case AirspaceType.DangerArea:
                 return true;
             default:
                 return false;

@@ -196,8 +196,8 @@ namespace Garvelix.PelroZo.Mapping
 						case AirspaceType.Special:
 						
 						case AirspaceType.Fir:
-						case AirspaceType.Danger:
-						case AirspaceType.Prohibited:
+						case AirspaceType.DangerArea:
+						case AirspaceType.ProhibitedArea:
 						case AirspaceType.RestrictedArea:
 						{
 							LabelAirspace(e, airspace, state.ChartRenderer, geometry, polygon, outline);
@@ -478,7 +478,7 @@ namespace Garvelix.PelroZo.Mapping
 				else
 					text = verticalGeometryText;
 			}
-			else if(airspace.Type == AirspaceType.Danger)
+			else if(airspace.Type == AirspaceType.DangerArea)
 			{
 				text = verticalGeometryText;
 			}

@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			// Placeholder NOTAM is shared by all renderers through DummyNotam. Its limits run from
 			// 0 to 999 and it is valid at all times.
-			dummyNotam = new Notam(NotamIdentifier.Empty, IcaoEntity.GetIcaoEntity("XXXX"), "XX", "XX", NotamTraffic.VfrAndIfr, NotamPurpose.Miscellaneous, NotamScope.Aerodrome, 0, 999, EarthPosition.Unknown, 5, "EGTT", DateTime.MinValue, DateTime.MaxValue, false, String.Empty, String.Empty, String.Empty, String.Empty);
+			dummyNotam = new Notam(NotamIdentifier.Empty, IcaoEntity.GetIcaoEntity("XXXX"), "XX", "XX", NotamTraffic.IfrVfr, NotamPurpose.M, NotamScope.Aerodrome, 0, 999, EarthPosition.Unknown, 5, "EGTT", DateTime.MinValue, DateTime.MaxValue, false, String.Empty, String.Empty, String.Empty, String.Empty);
 			// Current is never null until someone assigns null.
 			current = new SkyDemonTerrainChartRenderer();
 			
@@ -178,7 +178,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			switch (route.Type)
 			{
-				case AirwayType.Military: return Color.FromArgb(192, ColorUtility.DarkBlue);
+				case AirwayType.MilitaryRoute: return Color.FromArgb(192, ColorUtility.DarkBlue);
 				case AirwayType.Senet: return Color.FromArgb(192, ColorUtility.DarkGreen);
 				case AirwayType.Rnav: return ColorUtility.FromArgb(192, ColorUtility.Gray);
 				case AirwayType.Sul: return ColorUtility.DarkRed;
@@ -210,7 +210,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			float penSize;
 
-			if (route.Type == AirwayType.Senet || route.Type == AirwayType.Military || route.Type == AirwayType.Sul)
+			if (route.Type == AirwayType.Senet || route.Type == AirwayType.MilitaryRoute || route.Type == AirwayType.Sul)
 			{
 				penSize = GetMiscRouteThickness(scale);
 			}
@@ -422,7 +422,7 @@ namespace Garvelix.PelroZo.Mapping
 		internal static float GetOpacityModifier(AirspaceEntity airspace, AirspaceRenderFlags renderFlags)
 		{
 			// Faded drawing, inactive airspace and unknown activity all render at 20% opacity.
-			if ((renderFlags & AirspaceRenderFlags.DrawFaded) != 0 || airspace.Active == AirspaceActive.Inactive || airspace.Active == AirspaceActive.Unknown)
+			if ((renderFlags & AirspaceRenderFlags.DrawFaded) != 0 || airspace.Active == AirspaceActive.Inactive || airspace.Active == AirspaceActive.Unspecified)
 			{
 				return 0.2f;
 			}

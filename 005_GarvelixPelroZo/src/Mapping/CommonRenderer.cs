@@ -440,7 +440,7 @@ namespace Garvelix.PelroZo.Mapping
                             case GroundCoverType.Building:
                             case GroundCoverType.Barrage:
                             case GroundCoverType.IrrigationFeature:
-                            case GroundCoverType.River:
+                            case GroundCoverType.InlandWaterRiver:
                                 return;
                         }
                     }

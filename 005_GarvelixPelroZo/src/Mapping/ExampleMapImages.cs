@@ -49,11 +49,11 @@ namespace Garvelix.PelroZo.Mapping
         #region Demo Geometries
 
         public static readonly Aerodrome ExampleAirfield = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty);
-        public static readonly Aerodrome ExamplePrivateHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Helicopter, FacilityType = AirfieldFacilityType.Private };
-        public static readonly Aerodrome ExampleHospitalHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Helicopter, FacilityType = AirfieldFacilityType.Hospital };
-        public static readonly Aerodrome ExampleMilitaryHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Helicopter, FacilityType = AirfieldFacilityType.Military };
+        public static readonly Aerodrome ExamplePrivateHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Heliport, FacilityType = AirfieldFacilityType.PrivateAerodrome };
+        public static readonly Aerodrome ExampleHospitalHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Heliport, FacilityType = AirfieldFacilityType.Hospital };
+        public static readonly Aerodrome ExampleMilitaryHeliport = new Aerodrome(String.Empty, EarthPosition.SkyDemon, null, String.Empty) { TrafficType = AirfieldPrimaryTrafficType.Heliport, FacilityType = AirfieldFacilityType.Military };
 
-        public static readonly VisualReportingPoint ExampleVrp = new VisualReportingPoint(EarthPosition.SkyDemon, String.Empty, String.Empty, ReportingPointType.Vrp, WaypointFlags.None, String.Empty);
+        public static readonly VisualReportingPoint ExampleVrp = new VisualReportingPoint(EarthPosition.SkyDemon, String.Empty, String.Empty, ReportingPointType.VisualReportingPoint, WaypointFlags.None, String.Empty);
         public static readonly VisualReportingPoint ExampleIrp = new VisualReportingPoint(EarthPosition.SkyDemon, String.Empty, String.Empty, ReportingPointType.Irp, WaypointFlags.None, String.Empty);
 
         public static readonly Town ExampleTown = new Town(String.Empty, EarthPosition.SkyDemon, TownImportance.Major);
@@ -64,7 +64,7 @@ namespace Garvelix.PelroZo.Mapping
         /// A sample NOTAM with fixed placeholder fields, used only to build default NOTAM airspace
         /// geometry for the sample image.
         /// </summary>
-        public static readonly AirspaceEntity ExampleNotamAirspace = NotamDefaultAirspace.CreateWithDefaultGeometry(new Notam(new NotamIdentifier(), IcaoEntity.GetIcaoEntity("EGTT"), "XX", "XX", NotamTraffic.All, NotamPurpose.DoWhatYouWant, NotamScope.Airport, 0, 100, EarthPosition.SkyDemon, 9, "EGTT", DateTime.MinValue, DateTime.MaxValue, false, String.Empty, String.Empty, String.Empty, String.Empty));
+        public static readonly AirspaceEntity ExampleNotamAirspace = NotamDefaultAirspace.CreateWithDefaultGeometry(new Notam(new NotamIdentifier(), IcaoEntity.GetIcaoEntity("EGTT"), "XX", "XX", NotamTraffic.All, NotamPurpose.DoWhatYouWant, NotamScope.Aerodrome, 0, 100, EarthPosition.SkyDemon, 9, "EGTT", DateTime.MinValue, DateTime.MaxValue, false, String.Empty, String.Empty, String.Empty, String.Empty));
 
         /// <summary>
         /// Picks the renderer by entity type, in a fixed order; types not listed return null.
@@ -142,7 +142,7 @@ namespace Garvelix.PelroZo.Mapping
                     // A wildlife area is drawn as a temporary sanctuary airspace so it reuses the
                     // airspace sample styling. Its geometry must be an AreaGeometry, or the cast
                     // throws.
-                    AirspaceEntity airspaceStandIn = new AirspaceEntity(AirspaceType.WildlifeSanctuary, AirspaceClassification.NotApplicable, AirspaceActive.No, AirspaceApplicability.NotSpecified, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, (AreaGeometry)wildlifeArea.Geometry, new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Unlimited));
+                    AirspaceEntity airspaceStandIn = new AirspaceEntity(AirspaceType.WildlifeSanctuary, AirspaceClassification.Unknown, AirspaceActive.No, AirspaceApplicability.Unspecified, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, (AreaGeometry)wildlifeArea.Geometry, new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Unlimited));
                     DrawExampleAirspace(context, airspaceStandIn, Rectangle.Round(new RectangleF(
                         imageSize * .083f, imageSize * .083f,
                         imageSize * .833f, imageSize * .833f)),
@@ -212,7 +212,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             DrawExampleAirspace(context, new[] { airspace }, bounds);
 
-            if (airspace.Classification != AirspaceClassification.NotApplicable && includeClass)
+            if (airspace.Classification != AirspaceClassification.Unknown && includeClass)
             {
                 // First character of the enum name is used as the class letter.
                 String letter = airspace.Classification.ToString().Substring(0, 1);

@@ -648,7 +648,7 @@ namespace Garvelix.PelroZo.Mapping
         /// ordinary road or railway, so tunnel entrance marks match those lines.
         /// </summary>
         static Road dummyRoadForTunnelEntranceColoring = new Road(RoadType.Type4, false, new PolylineGeometry(EarthPosition.SkyDemon, EarthPosition.SkyDemon));
-        static Railway dummyRailway = new Railway(RailwayFlags.None, new PolylineGeometry(EarthPosition.SkyDemon, EarthPosition.SkyDemon));
+        static Railway dummyRailway = new Railway(RailwayFlags.Default, new PolylineGeometry(EarthPosition.SkyDemon, EarthPosition.SkyDemon));
 
         public static void RenderTunnelEntrance(RenderEntityEventArgs e, TunnelEntrance te, ChartRenderer chartRenderer)
         {
@@ -723,7 +723,7 @@ namespace Garvelix.PelroZo.Mapping
 
         public static void RenderBuiltUp(RenderEntityEventArgs e, BuiltUpGeography entity, float opacity, ChartRenderer chartRenderer)
         {
-            RenderGroundCover(e.Context, e.RenderingEnvironment, e.Projection, (AreaGeometry)entity.Geometry, GroundCoverType.BuiltUp, e.Printing, opacity, e.Job.IsRenderAhead, chartRenderer);
+            RenderGroundCover(e.Context, e.RenderingEnvironment, e.Projection, (AreaGeometry)entity.Geometry, GroundCoverType.Urban, e.Printing, opacity, e.Job.IsRenderAhead, chartRenderer);
         }
 
         public static void RenderPowerLineScenery(RenderEntityEventArgs e, PowerLineScenery powerLine, ChartRenderer chartRenderer)
@@ -1036,8 +1036,8 @@ namespace Garvelix.PelroZo.Mapping
         /// classification select the style.
         /// </summary>
         public static AirspaceEntity DummyNatureZone = new AirspaceEntity(
-            AirspaceType.NatureReserve,
-            AirspaceClassification.None, AirspaceActive.AtAllTimes, AirspaceApplicability.None, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
+            AirspaceType.NatureZone,
+            AirspaceClassification.Unknown, AirspaceActive.EveryDay, AirspaceApplicability.Unspecified, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
             new CircleGeometry(EarthPosition.SkyDemon, 1),
             new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Unlimited));
     }

@@ -117,8 +117,8 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		public override bool CanAirspaceBeAggregated(AirspaceEntity airspace)
 		{
-			if ((airspace.Type == AirspaceType.ControlledAirspace) &&
-				(airspace.Classification == AirspaceClassification.Class_E) &&
+			if ((airspace.Type == AirspaceType.CtrCta) &&
+				(airspace.Classification == AirspaceClassification.E) &&
 				(airspace.SubType.Length == 0))
             {
                 return true;
@@ -157,7 +157,7 @@ namespace Garvelix.PelroZo.Mapping
 
             switch (type)
             {
-                case GroundCoverType.CITY:
+                case GroundCoverType.Urban:
 
                     // Urban areas whose largest dimension is under 1.3 NM are not drawn at all. A
                     // null brush tells the caller to skip the area.
@@ -170,14 +170,14 @@ namespace Garvelix.PelroZo.Mapping
                     return urbanBrush; 
 
                 case GroundCoverType.WOOD:
-                case GroundCoverType.FOREST:
+                case GroundCoverType.Trees:
                 case GroundCoverType.PLANTED:
                     return treesBrush;
 
                 // Sand is given the same brush and border as rivers and lakes.
-                case GroundCoverType.SAND:
-                case GroundCoverType.RIVER:
-                case GroundCoverType.LAKE:
+                case GroundCoverType.Sand:
+                case GroundCoverType.InlandWaterRiver:
+                case GroundCoverType.InlandWaterBody:
                     borderPen = waterBodyPen;
                     return waterBodyBrush;
 
@@ -343,7 +343,7 @@ namespace Garvelix.PelroZo.Mapping
 
             if (airspace != null)
             {
-                if (airspace.Type == AirspaceType.ATZ)
+                if (airspace.Type == AirspaceType.Atz)
                 {
                     return PelroZoLabelStyle.Empty;
                 }
@@ -465,7 +465,7 @@ namespace Garvelix.PelroZo.Mapping
 
             switch (airspace.Type)
             {
-                case AirspaceType.ATZ:
+                case AirspaceType.Atz:
                     return null;
 
                 case AirspaceType.MOA:
@@ -483,13 +483,13 @@ namespace Garvelix.PelroZo.Mapping
                     };
 
                 case AirspaceType.RadioMandatoryZone:
-                case AirspaceType.ControlledAirspace:
+                case AirspaceType.CtrCta:
 
                     float penSize;
 
                     // The class check comes before the CTR check, so a Class E CTR gets the wider
                     // 1.5 pen but is still dashed below.
-                    if (airspace.Classification == AirspaceClassification.Class_E)
+                    if (airspace.Classification == AirspaceClassification.E)
                     {
                         penSize = eighthMile * 1.5f;
                     }
@@ -552,7 +552,7 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Bird_Sanctuary:
                 case AirspaceType.Microlight_Training_Area:
                 case AirspaceType.Glider_Site:
-                case AirspaceType.Para_Jumping:
+                case AirspaceType.Parachuting:
                     // The zone tests run in this order and the first match wins, so a bird zone is
                     // green even if it is also transponder or radio mandatory.
                     if (AirspaceEntity.IsBirdZone(airspace))
@@ -595,7 +595,7 @@ namespace Garvelix.PelroZo.Mapping
 
             switch (airspace.Type)
             {
-                case AirspaceType.ATZ:
+                case AirspaceType.Atz:
                     return null;
 
                 case AirspaceType.MOA:
@@ -629,7 +629,7 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.NoGliding:
                     return null;
 
-                case AirspaceType.ControlledAirspace:
+                case AirspaceType.CtrCta:
                     
                     if (airspace.SubType == "CTR")
                     {
@@ -638,7 +638,7 @@ namespace Garvelix.PelroZo.Mapping
 
                     // Class E and F controlled airspace get no fill and are shown by outline only.
                     // The CTR check above runs first, so a CTR is pink whatever its class.
-                    if ((airspace.Classification == AirspaceClassification.Class_E) || (airspace.Classification == AirspaceClassification.Class_F))
+                    if ((airspace.Classification == AirspaceClassification.E) || (airspace.Classification == AirspaceClassification.F))
                     {
                         return null;
                     }
@@ -661,7 +661,7 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Glider_Site:
                     return new PelroZoSolidBrush(ColorUtility.FromArgb((int)(quarterBlueColor.A * opacityModifier), quarterBlueColor));
                 
-                case AirspaceType.Para_Jumping:
+                case AirspaceType.Parachuting:
                     fillRule = AirspaceFillRule.NeverFill;
                     return new PelroZoHatchBrush(PelroZoHatchStyle.Dots, ColorUtility.FromArgb((int)(0x80 * opacityModifier), 20, 124, 20), ColorUtility.Transparent);
                 
@@ -691,7 +691,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             switch (classification)
             {
-                case AirspaceClassification.Class_A:
+                case AirspaceClassification.A:
                     return pinkColor;
 
                 // The default arm sits in the middle of the switch. C# matches by label, not by
@@ -699,11 +699,11 @@ namespace Garvelix.PelroZo.Mapping
                 default:
                     return halfBlueColor;
 
-                case AirspaceClassification.Class_E:
-                case AirspaceClassification.Class_F:
+                case AirspaceClassification.E:
+                case AirspaceClassification.F:
                     return Color.Transparent;
 
-                case AirspaceClassification.Class_G:
+                case AirspaceClassification.G:
                     // Class G has no controlled-airspace colour, so asking for one throws. Callers
                     // must not pass Class G.
                     throw new NotSupportedException();
@@ -714,13 +714,13 @@ namespace Garvelix.PelroZo.Mapping
         {
             switch (classification)
             {
-                case AirspaceClassification.Class_A:
+                case AirspaceClassification.A:
                     return classAOutlineColor;
 
                 default:
                     return solidBlueColor;
 
-                case AirspaceClassification.Class_G:
+                case AirspaceClassification.G:
                     throw new NotSupportedException();
             }
         }
@@ -796,7 +796,7 @@ namespace Garvelix.PelroZo.Mapping
                         OutlineColor = (!showBorder) ? ColorUtility.Transparent : ColorUtility.AdjustColorBrightness(roadColor, -75)
                     };
 
-                 case RoadType.Minor_Road:
+                 case RoadType.Local:
                     return new PelroZoPen(ColorUtility.FromArgb(128, 92, 92), standardSize * 1.5f)
                     {
                         DashStyle = PelroZoDashStyle.Dot

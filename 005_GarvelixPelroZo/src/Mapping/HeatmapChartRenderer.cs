@@ -153,7 +153,7 @@ namespace Garvelix.PelroZo.Mapping
             {
                 case AirspaceType.ClassCTZ:
                 case AirspaceType.ClassDTZ:
-                case AirspaceType.Restricted:
+                case AirspaceType.RestrictedArea:
                     PelroZoPen p = new PelroZoPen(ColorUtility.FromArgb((int)(255f * activeScale), 255, 0, 0), (eighthMile * 1.0f));
                     // A dashed red outline appears only for a CTZ that is Active. ActiveMilitary
                     // CTZs, DTZs and restricted areas keep a solid line.
@@ -163,7 +163,7 @@ namespace Garvelix.PelroZo.Mapping
                     }
                     return p;
 
-                case AirspaceType.MatZone:
+                case AirspaceType.Matz:
                     {
                         Color col = Color.FromArgb((int)(255f * activeScale), 10, 203, 238);
 
@@ -189,7 +189,7 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Atz:
                     return new PelroZoPen(Color.FromArgb((int)(255f * activeScale), 115, 37, 117), eighthMile * 1.5f) { DashStyle = PelroZoDashStyle.Dot, RoundEnds = true };
 
-                case AirspaceType.Danger:
+                case AirspaceType.DangerArea:
                     // Only parachute drop zones are outlined among danger areas. Every other
                     // danger area breaks out of the switch and returns null.
                     if (airspace.IsParachuteDropzone())

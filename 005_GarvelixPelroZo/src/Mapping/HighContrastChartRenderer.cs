@@ -130,9 +130,9 @@ namespace Garvelix.PelroZo.Mapping
             {
                 case AirwayType.ClassD:
                     return HighContrastChartRenderer.classDOutlineColor;
-                case AirwayType.RNav:
+                case AirwayType.Rnav:
                     return Color.Lime;
-                case AirwayType.MTR:
+                case AirwayType.MilitaryRoute:
                     return Color.FromArgb(0x40, 0xFF, 0xFF, 0xFF);
                 default:
                     return Color.Yellow;
@@ -168,9 +168,9 @@ namespace Garvelix.PelroZo.Mapping
 
             // The order matters: a closed aerodrome takes the disused colour even if it is civil
             // or military. Facility types other than civil and military get the farm strip colour.
-            if (airfield.TrafficType == AirfieldPrimaryTrafficType.Closed)
+            if (airfield.TrafficType == AirfieldPrimaryTrafficType.Disused)
                 pen = new PelroZoPen(DisusedAirfieldColor);
-            else if (airfield.FacilityType == AirfieldFacilityType.Civil)
+            else if (airfield.FacilityType == AirfieldFacilityType.Civilian)
                 pen = new PelroZoPen(CivilianAirfieldColor);
             else if (airfield.FacilityType == AirfieldFacilityType.Military)
                 pen = new PelroZoPen(MilitaryAirfieldColor);
@@ -199,7 +199,7 @@ namespace Garvelix.PelroZo.Mapping
                 Color color = ColorUtility.FromArgb(255, 255, 255);
                 Color backColor = ColorUtility.FromArgb(0, 0, 0);
 
-                if(aerodrome.TrafficType == AirfieldPrimaryTrafficType.Closed)
+                if(aerodrome.TrafficType == AirfieldPrimaryTrafficType.Disused)
                     color = DisusedAirfieldColor;
 
                 return PelroZoBaseChartRenderer.GetAirfieldLabelStyle(aerodrome, color, backColor, scale, printing);
@@ -240,12 +240,12 @@ namespace Garvelix.PelroZo.Mapping
                     default:
                         // none
                         break;
-                    case AirspaceType.Danger:
-                    case AirspaceType.Prohibited:
+                    case AirspaceType.DangerArea:
+                    case AirspaceType.ProhibitedArea:
                     case AirspaceType.DangerExercise:
                     case AirspaceType.ControlledUpper:
                     case AirspaceType.ControlledLower:
-                    case AirspaceType.RMZ:
+                    case AirspaceType.RadioMandatoryZone:
                         return new PelroZoLabelStyle(airspaceLabelColor, 20, PelroZoLabelStyle.SmallFontSize)
                         {
                             OutlineColor = ColorUtility.Black
@@ -273,7 +273,7 @@ namespace Garvelix.PelroZo.Mapping
                 // An MTR at a scale of 1000000 or less gets a white label straight away. At larger
                 // scale numbers it goes through the route pen test like the other types, and with
                 // no matching branch it ends up unlabelled.
-                if (route.Type == AirwayType.MTR && scale <= 1000000)
+                if (route.Type == AirwayType.MilitaryRoute && scale <= 1000000)
                     return new PelroZoLabelStyle(Color.White, 20, 1.0f);
 
                 PelroZoPen pen = CreateRoutePen(route, 1.0f, (float)scale);
@@ -282,7 +282,7 @@ namespace Garvelix.PelroZo.Mapping
                 // black text.
                 if (pen != null)
                 {
-                    if (route.Type == AirwayType.RNav || route.Type == AirwayType.ClassD || route.Type == AirwayType.OneMinute)
+                    if (route.Type == AirwayType.Rnav || route.Type == AirwayType.ClassD || route.Type == AirwayType.OneMinute)
                         return new PelroZoLabelStyle(ColorUtility.Black, 20, 1.0f) { BackColor = pen.Color };
                     else if (route.Type == AirwayType.MilAerobatic)
                         return new PelroZoLabelStyle(ColorUtility.Black, 20, 1.0f) { BackColor = ColorUtility.White };
@@ -309,8 +309,8 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Information:
                     return null;
 
-                case AirspaceType.Danger:
-                case AirspaceType.Prohibited:
+                case AirspaceType.DangerArea:
+                case AirspaceType.ProhibitedArea:
                 case AirspaceType.DangerExercise:
                     // The fourth argument is a black outline pen colour, which keeps red borders
                     // visible over dark terrain.
@@ -324,10 +324,10 @@ namespace Garvelix.PelroZo.Mapping
                     }
                     return pen;
 
-                case AirspaceType.MATZ:
+                case AirspaceType.Matz:
                     return new PelroZoPen(ColorUtility.FromArgb((int)(255f * opacityModifier), matzOutlineColor), eighthMile * 1.66f) { DashStyle = PelroZoDashStyle.Dot, RoundEnds = true };
 
-                case AirspaceType.ATZ:
+                case AirspaceType.Atz:
                     return new PelroZoPen(ColorUtility.FromArgb((int)(255f * opacityModifier), atzOutlineColor), eighthMile * 1.66f) { DashStyle = PelroZoDashStyle.Dot, RoundEnds = true };
 
                 case AirspaceType.ControlledUpper:
@@ -350,8 +350,8 @@ namespace Garvelix.PelroZo.Mapping
                     // used, so CreateNotamPen always receives a notam.
                     return CreateNotamPen(notamAirspace != null ? notamAirspace.Notam : ChartRenderer.DummyNotam, eighthMile);
 
-                case AirspaceType.RMZ:
-                case AirspaceType.FIR:
+                case AirspaceType.RadioMandatoryZone:
+                case AirspaceType.Fir:
                 case AirspaceType.UpperFIR:
                 case AirspaceType.UpperInformation:
                     return new PelroZoPen(ColorUtility.FromArgb((int)(otherOutlineColor.A * opacityModifier), otherOutlineColor), eighthMile) { DashStyle = PelroZoDashStyle.Dash };
@@ -397,8 +397,8 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Information:
                     return null;
 
-                case AirspaceType.Danger:
-                case AirspaceType.Prohibited:
+                case AirspaceType.DangerArea:
+                case AirspaceType.ProhibitedArea:
                 case AirspaceType.DangerExercise:
                     // HIRTA uses hatch style 2 and fills at ground level. Every other danger,
                     // prohibited or exercise area uses style 0 and is never filled. The hatch
@@ -411,8 +411,8 @@ namespace Garvelix.PelroZo.Mapping
                         fillRule = AirspaceFillRule.NeverFill;    // so annoying when this fills over new airspaces that appear after DMGs change
                     return new PelroZoHatchBrush((PelroZoHatchStyle)style, ColorUtility.FromArgb((int)(128f * opacityModifier), suaOutlineColor), ColorUtility.FromArgb(0, 255, 255, 255));
 
-                case AirspaceType.MATZ:
-                case AirspaceType.ATZ:
+                case AirspaceType.Matz:
+                case AirspaceType.Atz:
                     return null;
 
                 case AirspaceType.ControlledLower:
@@ -429,8 +429,8 @@ namespace Garvelix.PelroZo.Mapping
                     // always receives a notam.
                     return CreateNotamBrush(notamAirspace != null ? notamAirspace.Notam : ChartRenderer.DummyNotam);
 
-                case AirspaceType.RMZ:
-                case AirspaceType.FIR:
+                case AirspaceType.RadioMandatoryZone:
+                case AirspaceType.Fir:
                 case AirspaceType.UpperFIR:
                 case AirspaceType.UpperInformation:
                     return null;
@@ -480,7 +480,7 @@ namespace Garvelix.PelroZo.Mapping
                             return new PelroZoPen(roadColor, medianLineWidth * 1.7f);
                         return new PelroZoPen(roadColor, medianLineWidth * 1.1f);
 
-                    case RoadType.Minor:
+                    case RoadType.Local:
                         return new PelroZoPen(roadColor, medianLineWidth);
                 }
 

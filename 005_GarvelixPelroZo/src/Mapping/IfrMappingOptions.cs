@@ -93,15 +93,15 @@ namespace Garvelix.PelroZo.Mapping
 			// Airspaces
 			switch (airspace.Type)
 			{
-				case Aviation.AirspaceType.Prohibited:
-				case Aviation.AirspaceType.Restricted:
-				case Aviation.AirspaceType.Danger:
+				case Aviation.AirspaceType.ProhibitedArea:
+				case Aviation.AirspaceType.RestrictedArea:
+				case Aviation.AirspaceType.DangerArea:
 					if (!ShowProhibitedRestrictedDanger)
 					{
 						return true;
 					}
 					break;
-				case Aviation.AirspaceType.SportingActivity:
+				case Aviation.AirspaceType.Sporting:
 				case Aviation.AirspaceType.AreaSixHundred:
 				case Aviation.AirspaceType.TemporaryReservedArea:
 					// These airspace types are always hidden in IFR.
@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (airspace is Aviation.NotamDefaultAirspace notamDefaultAirspace)
 			{
 				// NOTAM airspace with traffic type V is hidden in IFR.
-				if (notamDefaultAirspace.Notam.Traffic == Aviation.NotamTraffic.V)
+				if (notamDefaultAirspace.Notam.Traffic == Aviation.NotamTraffic.Vfr)
 				{
 					return true;
 				}

@@ -3,7 +3,6 @@ using System.Drawing;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using ClipperLib;
-using CoordinateSharp;
 using System.Collections.Generic;
 using System.Diagnostics;
 

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			// The default planning ceiling depends on the likely country, with higher values for
 			// some country codes. Other codes fall back to 4000 ft.
-			switch (SkyDemonOptions.GetLikelyCountryCode())
+			switch (Options.GetLikelyCountryCode())
 			{
 				case "CH":
 				case "AT":
@@ -119,14 +119,14 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			// Night airspace stays visible if either the user switch or the automatic switch is
 			// on.
-			if (airspace.Applicability != Aviation.AirspaceApplicability.None)
+			if (airspace.Applicability != Aviation.AirspaceApplicability.Unspecified)
 			{
-				if ((airspace.Applicability & Aviation.AirspaceApplicability.Night) == Aviation.AirspaceApplicability.Night &&
+				if ((airspace.Applicability & Aviation.AirspaceApplicability.NightFlying) == Aviation.AirspaceApplicability.NightFlying &&
 					!ShowNightAirspace && !ShowNightAirspaceAutomatic)
 				{
 					return false;
 				}
-				if ((airspace.Applicability & Aviation.AirspaceApplicability.Glider) == Aviation.AirspaceApplicability.Glider &&
+				if ((airspace.Applicability & Aviation.AirspaceApplicability.Gliders) == Aviation.AirspaceApplicability.Gliders &&
 					!ShowGliderLayers)
 				{
 					return false;
@@ -173,7 +173,7 @@ namespace Garvelix.PelroZo.Mapping
 				switch (vrp.Type)
 				{
 					case Aviation.ReportingPointType.Decoy:
-					case Aviation.ReportingPointType.StandardVisual: // visual reporting point
+					case Aviation.ReportingPointType.VisualReportingPoint: // visual reporting point
 						if (!showVisualReportingPoints)
 						{
 							return true;
@@ -185,17 +185,17 @@ namespace Garvelix.PelroZo.Mapping
 							return true;
 						}
 						break;
-					case Aviation.ReportingPointType.AerodromeDesignated: // aerodrome designated point
+					case Aviation.ReportingPointType.AerodromeDesignatedPoint: // aerodrome designated point
 						// Designated points are decided entirely by the override. The base class
 						// always hides them.
 						return ShouldCullAerodromeDesignatedPoint(vrp);
-					case Aviation.ReportingPointType.Helicopter: // helicopter reporting 
+					case Aviation.ReportingPointType.HelicopterReportingPoint: // helicopter reporting 
 						if (!ShowHelicopterRoutes)
 						{
 							return true;
 						}
 						break;
-					case Aviation.ReportingPointType.Glider:
+					case Aviation.ReportingPointType.GliderTurningPoint:
 						if (!ShowGliderLayers)
 						{
 							return true;
@@ -232,7 +232,7 @@ namespace Garvelix.PelroZo.Mapping
 				}
 			}
 
-			if (entity is Aviation.TunnelEntrance && !showRailways && ((Aviation.TunnelEntrance)entity).Type == Aviation.TunnelEntranceType.Rail)
+			if (entity is Aviation.TunnelEntrance && !showRailways && ((Aviation.TunnelEntrance)entity).Type == Aviation.TunnelEntranceType.Railway)
 			{
 				return true;
 			}
@@ -288,7 +288,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (!showUrbanAreas)
 			{
 				if (entity is Aviation.BuiltUpGeography || 
-					entity is Aviation.GroundCover gc && gc.Type == Aviation.GroundCoverType.Settlement)
+					entity is Aviation.GroundCover gc && gc.Type == Aviation.GroundCoverType.Urban)
 				{
 					return true;
 				}
@@ -297,7 +297,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				switch (groundCover.Type)
 				{
-					case Aviation.GroundCoverType.Settlement:
+					case Aviation.GroundCoverType.Urban:
 					case Aviation.GroundCoverType.UrbanArea:
 					case Aviation.GroundCoverType.UrbanAreaWalled:
 						return true;
@@ -311,7 +311,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				switch (groundCover.Type)
 				{
-					case Aviation.GroundCoverType.Woodland:
+					case Aviation.GroundCoverType.Trees:
 					case Aviation.GroundCoverType.TreeRows:
 					case Aviation.GroundCoverType.WoodlandOpen:
 					case Aviation.GroundCoverType.Orchard:
@@ -354,14 +354,14 @@ namespace Garvelix.PelroZo.Mapping
 		internal virtual bool AerodromePassesMappingFilter(Aviation.Aerodrome airfield)
 		{
 			// Heliports
-			if (airfield.TrafficType == Aviation.AirfieldPrimaryTrafficType.Helicopter
+			if (airfield.TrafficType == Aviation.AirfieldPrimaryTrafficType.Heliport
 					&& !HasSignificantRunways(airfield))
 			{
 				if (airfield.FacilityType == Aviation.AirfieldFacilityType.PrivateHeliport && !ShowPrivateHeliports)
 				{
 					return false;
 				}
-				if (airfield.FacilityType == Aviation.AirfieldFacilityType.HospitalHeliport && !ShowHospitalHeliports)
+				if (airfield.FacilityType == Aviation.AirfieldFacilityType.Hospital && !ShowHospitalHeliports)
 				{
 					return false;
 				}
@@ -398,7 +398,7 @@ namespace Garvelix.PelroZo.Mapping
 			}
 
 			// Airway route hides
-			if (section.Type == Aviation.AirwayType.Helicopter && !ShowHelicopterRoutes)
+			if (section.Type == Aviation.AirwayType.HeliRoute && !ShowHelicopterRoutes)
 			{
 				return true;
 			}

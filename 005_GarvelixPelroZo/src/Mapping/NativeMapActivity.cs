@@ -446,7 +446,7 @@ namespace Garvelix.PelroZo.Mapping
                 }
                 else if (e.ButtonIndex == 1)
                 {
-                    environment.DataManager.WaypointManager.UserWaypointManager.RemoveLooseItems(new UserWaypoint[] { waypoint });
+                    environment.DataManager.WaypointManager.UserWaypointManager.RemoveLooseItemsForegroundThread(new UserWaypoint[] { waypoint });
                 }
             };
             
@@ -479,9 +479,9 @@ namespace Garvelix.PelroZo.Mapping
                 // The waypoint is removed before moving and added again afterwards, so the manager
                 // re-indexes it under its new position. Each call may raise EntitiesChanged, which
                 // rebuilds all markers.
-                environment.DataManager.WaypointManager.UserWaypointManager.RemoveLooseItems(new UserWaypoint[] { this.draggingWaypoint });
+                environment.DataManager.WaypointManager.UserWaypointManager.RemoveLooseItemsForegroundThread(new UserWaypoint[] { this.draggingWaypoint });
                 this.draggingWaypoint.Position = new EarthPosition(e.Marker.Position.Longitude, e.Marker.Position.Latitude);
-                environment.DataManager.WaypointManager.UserWaypointManager.AddLooseItems(new UserWaypoint[] { this.draggingWaypoint });
+                environment.DataManager.WaypointManager.UserWaypointManager.AddLooseItemsForegroundThread(new UserWaypoint[] { this.draggingWaypoint });
             }
         }
     }

@@ -242,7 +242,7 @@ namespace Garvelix.PelroZo.Mapping
                 int foundCount = 0;
                 foreach (var firAirspace in airspaceManager.FindAirspacesByIdentifier(fir.Identifier))
                 {
-                    if (firAirspace.Type == AirspaceType.FlightInformationRegion)
+                    if (firAirspace.Type == AirspaceType.Fir)
                     {
                         firBoundaries.Add(firAirspace.Geometry);
                         foundCount++;

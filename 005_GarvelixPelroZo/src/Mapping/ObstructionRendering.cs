@@ -18,8 +18,8 @@ namespace Garvelix.PelroZo.Mapping
 		public static void RenderObstructionOnMap(RenderEntityEventArgs e, Obstruction obstruction, EntityLabellingOptions labellingOptions, ChartRenderer chartRenderer)
 		{
 			if (
-				(obstruction.Type == ObstructionType.High_Tension_Power_Line ||
-				 obstruction.Type == ObstructionType.Power_Pylon ||
+				(obstruction.Type == ObstructionType.PowerLine ||
+				 obstruction.Type == ObstructionType.HighTensionPylon ||
 				 obstruction.Type == ObstructionType.Electric_Transmission_Pole)
 				&& obstruction.IsConnected)
 			{
@@ -213,8 +213,8 @@ namespace Garvelix.PelroZo.Mapping
 		private static Color GetConnectedObstacleColor(ObstructionRenderingStyle style, ObstructionType type)
 		{
 			return (type == ObstructionType.Electric_Transmission_Pole
-				|| type == ObstructionType.High_Tension_Power_Line
-				|| type == ObstructionType.Power_Pylon)
+				|| type == ObstructionType.PowerLine
+				|| type == ObstructionType.HighTensionPylon)
 				? style.PowerlinePen.Color
 				: style.DetailPen.Color;
 		}
@@ -259,8 +259,8 @@ namespace Garvelix.PelroZo.Mapping
 
 		public static RectangleF RenderObstructionInVirtualRadar(VirtualRadarBase virtualRadar, PassedPositionedEntity entity, VirtualRadarRenderingContext context, PointF topPosition, Obstruction obstruction, ChartRenderer chartRenderer)
 		{
-			if (obstruction.Type == ObstructionType.High_Tension_Power_Line ||
-				obstruction.Type == ObstructionType.Power_Pylon ||
+			if (obstruction.Type == ObstructionType.PowerLine ||
+				obstruction.Type == ObstructionType.HighTensionPylon ||
 				obstruction.Type == ObstructionType.Electric_Transmission_Pole)
 			{
 				// This gives the profile's millimetres of output per mile: 1 / MilesPerPixel is
@@ -473,7 +473,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			switch (obstruction.Type)
 			{
-				case ObstructionType.Wind_Turbine:
+				case ObstructionType.Turbine:
 					// The position hash gives each turbine a rotor angle that is the same on every
 					// redraw.
 					DrawWindTurbine(context, bounds, renderingStyle, obstruction.Position.GetHashCode(), forceDraft, ref lighting);
@@ -498,7 +498,7 @@ namespace Garvelix.PelroZo.Mapping
 					DrawBuilding(context, bounds, renderingStyle, forceDraft);
 					break;
 
-				case ObstructionType.High_Tension_Power_Pylon:
+				case ObstructionType.HighTensionPylon:
 					DrawHighTensionPylon(context, bounds, renderingStyle, forceDraft);
 					break;
 
@@ -507,7 +507,7 @@ namespace Garvelix.PelroZo.Mapping
 					break;
 			}
 
-			if (obstruction.Lit == ObstructionLit.Lit)
+			if (obstruction.Lit == ObstructionLit.Yes)
 			{
 				PelroZoPen lightingPen = context.ConfigureSharedPen(chartRenderer.ObstructionRenderingStyle.LightingPen, lineWidth);
 
@@ -891,7 +891,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			// Wind turbines always use 80% of the scale height, whatever their real height.
 			// Buildings are also scaled to 80%, but still vary with height.
-			if (type == ObstructionType.Wind_Turbine)
+			if (type == ObstructionType.Turbine)
 			{
 				mmHeight *= 0.8f;
 				sizeFixed = true;
@@ -938,9 +938,9 @@ namespace Garvelix.PelroZo.Mapping
 					return Math.Max(heightInPixels * 0.33f, 3);
 				case ObstructionType.Late_Announced_Construction:
 					return Math.Max(heightInPixels * 0.4f, 3);
-				case ObstructionType.High_Tension_Power_Pylon:
+				case ObstructionType.HighTensionPylon:
 					return Math.Max(heightInPixels * 0.62f, 3);
-				case ObstructionType.Wind_Turbine:
+				case ObstructionType.Turbine:
 					return Math.Max(heightInPixels * 0.6f, 3);
 			}
 

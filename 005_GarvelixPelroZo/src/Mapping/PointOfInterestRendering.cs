@@ -49,7 +49,7 @@ namespace Garvelix.PelroZo.Mapping
         public static Rectangle RenderPointOfInterest(DrawingContext context, Rectangle bounds, PoiType type, SkyDemonWaypointSymbol symbol)
         {
             // Race tracks are centred in the bounds; other symbols stand on the bottom centre.
-            if (type == PoiType.Racetrack)
+            if (type == PoiType.RaceTrack)
             {
                 return RenderPointOfInterest(context, new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2), bounds.Height, type, symbol);
             }
@@ -69,9 +69,9 @@ namespace Garvelix.PelroZo.Mapping
                     return RenderLighthouse(context, origin, (int)(height * 0.85f), symbol);
                 case PoiType.Castle:
                     return RenderCastle(context, origin, height, symbol);
-                case PoiType.Racetrack:
+                case PoiType.RaceTrack:
                     return RenderRaceTrack(context, origin, (int)(height * 0.75f), symbol);
-                case PoiType.Home:
+                case PoiType.StatelyHome:
                     return RenderStatelyHome(context, origin, (int)(height * 0.75f), symbol);
                 case PoiType.Monument:
                     return RenderMonument(context, origin, (int)(height * 0.85f), symbol);

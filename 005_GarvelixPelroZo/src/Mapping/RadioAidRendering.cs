@@ -104,7 +104,7 @@ namespace Garvelix.PelroZo.Mapping
 				DrawNdb(context, bounds, radioAidSymbol);
 				break;
 			case RadioAidType.Tacan:
-			case RadioAidType.Vortac:
+			case RadioAidType.VorTac:
 				DrawTacan(context, bounds, radioAidSymbol);
 				break;
 			case RadioAidType.Localiser:

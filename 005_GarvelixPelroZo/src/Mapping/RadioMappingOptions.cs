@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (entity is Aviation.Aerodrome airfield)
 			{
 				// All helicopter-primary aerodromes are hidden, whatever their runways.
-				if (airfield.TrafficType == Aviation.AirfieldPrimaryTrafficType.Helicopter)
+				if (airfield.TrafficType == Aviation.AirfieldPrimaryTrafficType.Heliport)
 				{
 					return true;
 				}

@@ -104,7 +104,7 @@ namespace Garvelix.PelroZo.Mapping {
 
             // ATS airways are drawn segment by segment with their own labels. The polyline, arrow
             // and end-marker steps below never run for them.
-            if (airwaySection.Type == AirwayType.AirTrafficService) {
+            if (airwaySection.Type == AirwayType.AtsRoute) {
                 RenderAtsRouteSection(e, airwaySection, dataManager, skipSegments, routePen, labelStyle, waypointScale, maximumDrawnFlightLevel);
                 return;
             }
@@ -116,7 +116,7 @@ namespace Garvelix.PelroZo.Mapping {
 
             // Draw direction indicators
             var projectedPoints = MapDrawingUtilities.ProjectPositions(e.RenderingEnvironment, e.Projection, airwaySection.Geometry);
-            if (airwaySection.Direction == AirwayDirection.Forward || airwaySection.Direction == AirwayDirection.Backward) {
+            if (airwaySection.Direction == AirwayDirection.Forwards || airwaySection.Direction == AirwayDirection.Backwards) {
                 if (airwaySection.Type != AirwayType.Flyway) // Flyways have their own marker, indicating the direction inside it
                     DrawRouteSegmentDirectionIndicators(airwaySection.Direction, e.Context, e.RenderingEnvironment, e.Projection, projectedPoints, routePen);
             }
@@ -128,14 +128,14 @@ namespace Garvelix.PelroZo.Mapping {
                 var segmentEnd = GetRouteSegmentStart(airwaySection, e.Projection, projectedPoints);
                 // A forward flyway has no cap at its start, because the direction marker points
                 // away from it. Joins are always marked.
-                if (segmentEnd.Type == RouteSegmentEndMarkerType.Join || airwaySection.Direction != AirwayDirection.Forward) {
+                if (segmentEnd.Type == RouteSegmentEndMarkerType.Join || airwaySection.Direction != AirwayDirection.Forwards) {
                     DrawFlywaySegmentEndMarker(e.Context, e.Projection, segmentEnd, routePen);
                 }
 
                 // Flyway finish
                 segmentEnd = GetRouteSegmentFinish(airwaySection, e.Projection, projectedPoints);
                 // The mirror rule applies here: a backward flyway has no cap at its finish.
-                if (segmentEnd.Type == RouteSegmentEndMarkerType.Join || airwaySection.Direction != AirwayDirection.Backward) {
+                if (segmentEnd.Type == RouteSegmentEndMarkerType.Join || airwaySection.Direction != AirwayDirection.Backwards) {
                     DrawFlywaySegmentEndMarker(e.Context, e.Projection, segmentEnd, routePen);
                 }
 
@@ -321,7 +321,7 @@ namespace Garvelix.PelroZo.Mapping {
             float arrowRadius = routePen.Thickness * 3;                                    
 
             float lineLength = Geometry.MeasureLine(points);
-            int angleReverse = direction == AirwayDirection.Backward ? 180 : 0;
+            int angleReverse = direction == AirwayDirection.Backwards ? 180 : 0;
 
             float margin = ScaledRendering.MM(marginMM);                    
             // The count keeps about one margin between arrows and leaves half an arrow gap or more
@@ -591,7 +591,7 @@ namespace Garvelix.PelroZo.Mapping {
             if (radioAid != null) {
                 return RadioAidRendering.GetRadioAidSize(radioAid) * entityScale;
             } else if (waypoint is ReportingPoint) {
-                return SpotEntityRendering.GetReportingPointSizePixels(ReportingPointType.Compulsory) * entityScale;
+                return SpotEntityRendering.GetReportingPointSizePixels(ReportingPointType.Mandatory) * entityScale;
             } else {
                 // Other waypoint types fall back to 10 px before scaling.
                 return 10 * entityScale;
@@ -618,7 +618,7 @@ namespace Garvelix.PelroZo.Mapping {
             var opposite = Geometry.GetCirclePoint(midPointOfText, textSize.Height, angle + 90);
 
             PointF[] arrowPoints;
-            if (direction == AirwayDirection.Forward) {
+            if (direction == AirwayDirection.Forwards) {
                 // The point order traces the box outline. The forward shape adds a pointed tip
                 // past endOfText, the backward shape adds one before midPointOfText, the two-way
                 // shape has both, and any other direction gets a plain rectangle.
@@ -629,7 +629,7 @@ namespace Garvelix.PelroZo.Mapping {
                    endOfArrow,
                    opposite
                 ];
-            } else if (direction == AirwayDirection.Backward) {
+            } else if (direction == AirwayDirection.Backwards) {
                 arrowPoints = [
                    midPointOfText,
                    endOfText,
@@ -637,7 +637,7 @@ namespace Garvelix.PelroZo.Mapping {
                    opposite,
                    Geometry.GetCirclePoint(Geometry.GetCirclePoint(midPointOfText, textSize.Height / 2, angle + 90), textSize.Height / 2, angle - 180)
                 ];
-            } else if (direction == AirwayDirection.Both) {
+            } else if (direction == AirwayDirection.ForwardsAndBackwards) {
                 arrowPoints = [
                    midPointOfText,
                    endOfText,

@@ -270,7 +270,7 @@ namespace Garvelix.PelroZo.Mapping
 				return this.glacierBrush;
 			case GroundCoverType.Snow:
 				return new SkyDemonSolidBrush(ColorUtility.FromArgb(200, 255, 255, 255));
-			case GroundCoverType.WaterBody:
+			case GroundCoverType.InlandWaterBody:
 			case GroundCoverType.Glacier2:
 			case GroundCoverType.IceShelf:
 				// Water is outlined only at scales above 250000. Closer in, the fill alone shows
@@ -280,9 +280,9 @@ namespace Garvelix.PelroZo.Mapping
 					borderPen = this.waterBodyPen;
 				}
 				return this.waterBodyBrush;
-			case GroundCoverType.SeaA:
+			case GroundCoverType.Sea:
 				return new SkyDemonSolidBrush(SeaColor);
-			case GroundCoverType.Mudflat:
+			case GroundCoverType.Mudflats:
 				return this.mudflatBrush;
 			case GroundCoverType.Sand:
 				return this.sandBrush;
@@ -303,7 +303,7 @@ namespace Garvelix.PelroZo.Mapping
 					borderPen = this.urbanPen;
 					return this.urbanBrushHard;
 				}
-			case GroundCoverType.SportsField:
+			case GroundCoverType.Sporting:
 				if (projection.Scale >= 250000 && projection.Scale < 1000000)
 				{
 					borderPen = this.sportingPen;
@@ -500,7 +500,7 @@ namespace Garvelix.PelroZo.Mapping
 			case ReportingPointType.EnRouteReportingPoint:
 			case ReportingPointType.DesignatedWp:
 				return this.irpSymbol;
-			case ReportingPointType.GliderTurnPoint:
+			case ReportingPointType.GliderTurningPoint:
 				return this.gliderTurnpointSymbol;
 			}
 		}
@@ -516,14 +516,14 @@ namespace Garvelix.PelroZo.Mapping
 
 			switch (airfield.FacilityType)
 			{
-			case AirfieldFacilityType.Airport:
+			case AirfieldFacilityType.Civilian:
 				return this.civilianAirfieldSymbol;
-			case AirfieldFacilityType.Airbase:
+			case AirfieldFacilityType.Military:
 				return this.militaryAirfieldSymbol;
-			case AirfieldFacilityType.Airstrip:
+			case AirfieldFacilityType.PrivateAerodrome:
 				return this.privateAirfieldSymbol;
-			case AirfieldFacilityType.HospitalHelipad:
-			case AirfieldFacilityType.OffshorePlatformHelipad:
+			case AirfieldFacilityType.Hospital:
+			case AirfieldFacilityType.OffshorePlatform:
 				return this.hospitalOffshoreHelipadSymbol;
 			default:
 				return this.civilianAirfieldSymbol;
@@ -557,7 +557,7 @@ namespace Garvelix.PelroZo.Mapping
 			case AirfieldPrimaryTrafficType.CivilianMixed:
 				// Mixed-traffic airports and airbases rank one step above mixed-traffic strips and
 				// helipads.
-				if (airfield.FacilityType == AirfieldFacilityType.Airport || airfield.FacilityType == AirfieldFacilityType.Airbase)
+				if (airfield.FacilityType == AirfieldFacilityType.Civilian || airfield.FacilityType == AirfieldFacilityType.Military)
 				{
 					priority = 3;
 				}
@@ -567,7 +567,7 @@ namespace Garvelix.PelroZo.Mapping
 				}
 				break;
 			case AirfieldPrimaryTrafficType.MilitaryMixed:
-				if (airfield.FacilityType == AirfieldFacilityType.Airport || airfield.FacilityType == AirfieldFacilityType.Airbase)
+				if (airfield.FacilityType == AirfieldFacilityType.Civilian || airfield.FacilityType == AirfieldFacilityType.Military)
 				{
 					priority = 5;
 				}
@@ -579,7 +579,7 @@ namespace Garvelix.PelroZo.Mapping
 			case AirfieldPrimaryTrafficType.Disused:
 				priority = 99;
 				break;
-			case AirfieldPrimaryTrafficType.Glider:
+			case AirfieldPrimaryTrafficType.GlidingSite:
 				priority = 27;
 				break;
 			default:
@@ -763,7 +763,7 @@ namespace Garvelix.PelroZo.Mapping
 				color = ColorUtility.HsvToColor(hsv);
 			}
             byte priority;
-            if (airspace.Type == AirspaceType.FlightInformationRegion)
+            if (airspace.Type == AirspaceType.Fir)
             {
                 // FIR
                 priority = 21;
@@ -773,13 +773,13 @@ namespace Garvelix.PelroZo.Mapping
                 // TRA, R, D airspace
                 priority = 22;
             }
-            else if (airspace.Type == AirspaceType.TerminalControlArea || airspace.Type == AirspaceType.ControlArea)
+            else if (airspace.Type == AirspaceType.TerminalControlArea || airspace.Type == AirspaceType.CtrCta)
             {
-                if (airspace.Classification == AirspaceClassification.ClassA)
+                if (airspace.Classification == AirspaceClassification.A)
                 {
                     priority = 23;
                 }
-                else if (airspace.Classification == AirspaceClassification.ClassB || airspace.Classification == AirspaceClassification.ClassC || airspace.Classification == AirspaceClassification.ClassD)
+                else if (airspace.Classification == AirspaceClassification.B || airspace.Classification == AirspaceClassification.C || airspace.Classification == AirspaceClassification.D)
                 {
                     priority = 24;
                 }
@@ -805,11 +805,11 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				size = 1.2f;
 			}
-			else if (airspace.Type == AirspaceType.FlightInformationRegion)
+			else if (airspace.Type == AirspaceType.Fir)
 			{
 				size = 1.0f;
 			}
-			else if (airspace.Type == AirspaceType.TerminalControlArea || airspace.Type == AirspaceType.ControlArea)
+			else if (airspace.Type == AirspaceType.TerminalControlArea || airspace.Type == AirspaceType.CtrCta)
 			{
 				size = 0.9f;
 			}
@@ -855,7 +855,7 @@ namespace Garvelix.PelroZo.Mapping
 				}
 				return thick;
 			}
-			case AirspaceType.ControlArea:
+			case AirspaceType.CtrCta:
 				return new SkyDemonPen(
 					this.GetControlledAirspaceBorderColor(airspace.Classification),
 					eighthMile);
@@ -866,7 +866,7 @@ namespace Garvelix.PelroZo.Mapping
 			case AirspaceType.TerminalControlArea:
 			{
 				float scale = eighthMile;
-                if (airspace.Classification == AirspaceClassification.ClassA)
+                if (airspace.Classification == AirspaceClassification.A)
 				{
 					scale *= 1.4f;
 				}
@@ -875,7 +875,7 @@ namespace Garvelix.PelroZo.Mapping
                 // alpha of 255 with a modifier of 0.5 gives 127.
                 System.Drawing.Color color = ColorUtility.FromArgb((int)(originalColor.A * opacityModifier), originalColor);
 				SkyDemonPen pen = new SkyDemonPen(color, scale);
-                if (airspace.SubType == "CTR" && airspace.Classification != AirspaceClassification.ClassA)
+                if (airspace.SubType == "CTR" && airspace.Classification != AirspaceClassification.A)
 				{
 					pen.DashStyle = SkyDemonDashStyle.Dash82;
 				}
@@ -919,7 +919,7 @@ namespace Garvelix.PelroZo.Mapping
 				// NOTAM pen is never given a null.
 				return CreateNotamPen(defaultAirspace != null ? defaultAirspace.Notam : DummyNotam, eighthMile);
 			}
-			case AirspaceType.FlightInformationRegion:
+			case AirspaceType.Fir:
 			{
                 if (airspace.SubType == "FIS")
                 {
@@ -963,21 +963,21 @@ namespace Garvelix.PelroZo.Mapping
         {
             // Any B to E area whose floor is 0 counts as a US CTR here. The classification alone
             // decides it, since the country is not checked.
-            return (airspace.Classification == AirspaceClassification.ClassB
-                || airspace.Classification == AirspaceClassification.ClassC
-                || airspace.Classification == AirspaceClassification.ClassD
-                || airspace.Classification == AirspaceClassification.ClassE) && airspace.VerticalGeometry.Bottom.Value == 0;
+            return (airspace.Classification == AirspaceClassification.B
+                || airspace.Classification == AirspaceClassification.C
+                || airspace.Classification == AirspaceClassification.D
+                || airspace.Classification == AirspaceClassification.E) && airspace.VerticalGeometry.Bottom.Value == 0;
         }
 
         public static bool IsUsaClassE(AirspaceEntity airspace)
         {
-            return airspace.Classification == AirspaceClassification.ClassE
+            return airspace.Classification == AirspaceClassification.E
                 && airspace.SubType.Length == 8 && airspace.SubType.StartsWith("Class E") && char.IsDigit(airspace.SubType, 7);
         }
 
         public override bool CanAirspaceBeAggregated(AirspaceEntity airspace)
         {
-			if (airspace.Type == AirspaceType.ControlArea || airspace.Type == AirspaceType.TerminalControlArea)
+			if (airspace.Type == AirspaceType.CtrCta || airspace.Type == AirspaceType.TerminalControlArea)
 			{
                 // Class E areas are kept out of aggregation. They are filled one by one in
                 // CreateAirspaceFillBrush.
@@ -1002,9 +1002,9 @@ namespace Garvelix.PelroZo.Mapping
 
         public override bool IsAirspaceAggregateWith(AirspaceEntity aggregate, AirspaceEntity candidate)
         {
-            if (aggregate.Type == AirspaceType.TerminalControlArea || aggregate.Type == AirspaceType.ControlArea)
+            if (aggregate.Type == AirspaceType.TerminalControlArea || aggregate.Type == AirspaceType.CtrCta)
             {
-                if (candidate.Type == AirspaceType.TerminalControlArea || candidate.Type == AirspaceType.ControlArea)
+                if (candidate.Type == AirspaceType.TerminalControlArea || candidate.Type == AirspaceType.CtrCta)
                 {
 					// Control areas and terminal control areas join one aggregate only when their
 					// classification and active state both match. A class mismatch falls through
@@ -1066,9 +1066,9 @@ namespace Garvelix.PelroZo.Mapping
 			switch (airspace.Type)
 			{
 			case AirspaceType.TerminalControlArea:
-			case AirspaceType.ControlArea:
+			case AirspaceType.CtrCta:
 			{
-                if (airspace.Classification == AirspaceClassification.ClassA)
+                if (airspace.Classification == AirspaceClassification.A)
 				{
 					// Class A fill bands are drawn half again as wide.
 					fillPenSize *= 1.5f;
@@ -1137,11 +1137,11 @@ namespace Garvelix.PelroZo.Mapping
                     // all others in red.
                     if (airspace.SubType == "CTR" || IsUsaCtr(airspace))
                     {
-                        if (airspace.Classification == AirspaceClassification.ClassA)
+                        if (airspace.Classification == AirspaceClassification.A)
                         {
                             return new SkyDemonSolidBrush(ColorUtility.FromArgb((int)(47 * opacityModifier), GetControlledAirspaceFillColor(airspace.Classification)));
                         }
-                        else if (airspace.Classification == AirspaceClassification.ClassE)
+                        else if (airspace.Classification == AirspaceClassification.E)
                         {
 							return new SkyDemonSolidBrush(ColorUtility.FromArgb((int)(32 * opacityModifier), 0, 92, 0));
                         }
@@ -1198,16 +1198,16 @@ namespace Garvelix.PelroZo.Mapping
         {
             switch (classification)
             {
-                case AirspaceClassification.ClassA:
-                case AirspaceClassification.ClassB:
+                case AirspaceClassification.A:
+                case AirspaceClassification.B:
                     return ColorUtility.FromArgb(45, 255, 0, 0);
-                case AirspaceClassification.ClassE:
+                case AirspaceClassification.E:
                     return ColorUtility.FromArgb(30, 0, 128, 0);
-                case AirspaceClassification.ClassF:
+                case AirspaceClassification.F:
                     // Class F fill is fully transparent, so ConvertColorToBrush returns null and
                     // the area is left unfilled.
                     return ColorUtility.FromArgb(0, 0, 0, 0);
-                case AirspaceClassification.ClassG:
+                case AirspaceClassification.G:
                     // Class G has no fill colour. A Class G control area or terminal control area
                     // that reaches a caller of this method will throw.
                     throw new NotSupportedException();
@@ -1220,14 +1220,14 @@ namespace Garvelix.PelroZo.Mapping
         {
             switch (classification)
             {
-                case AirspaceClassification.ClassA:
-                case AirspaceClassification.ClassB:
+                case AirspaceClassification.A:
+                case AirspaceClassification.B:
                     return ColorUtility.FromArgb(142, 30, 94);
-                case AirspaceClassification.ClassE:
+                case AirspaceClassification.E:
                     return ColorUtility.FromArgb(0, 92, 0);
-                case AirspaceClassification.ClassF:
+                case AirspaceClassification.F:
                     return ColorUtility.FromArgb(60, 128, 0);
-                case AirspaceClassification.ClassG:
+                case AirspaceClassification.G:
                     // Class G borders are transparent, so the outline is invisible but the pen is
                     // not null.
                     return ColorUtility.Transparent;

@@ -4,7 +4,6 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.DataInterfaces;
 using System.Drawing;
-using DemonMaps;
 
 namespace Garvelix.PelroZo.Mapping
 {
@@ -40,7 +39,7 @@ namespace Garvelix.PelroZo.Mapping
       {
         case GroundCoverType.Trees:
         case GroundCoverType.Shrubs:
-        case GroundCoverType.TreesMedium:
+        case GroundCoverType.TreesMiddle:
           // Returning null here leaves these covers unfilled in this look, so forests and shrubs
           // do not paint over the elevation tints.
           return null; // These are covered by the Ground Cover layer
@@ -60,7 +59,7 @@ namespace Garvelix.PelroZo.Mapping
         case GroundCoverType.Industrial:
           return industrialBrush;
 
-        case GroundCoverType.MineralExtraction:
+        case GroundCoverType.MinesDumps:
           return mineBrush;
 
         default:
@@ -251,7 +250,7 @@ namespace Garvelix.PelroZo.Mapping
       {
         case GroundCoverType.Trees:
           return treesBrush;
-        case GroundCoverType.TreesMedium:
+        case GroundCoverType.TreesMiddle:
           return treesMiddleBrush;
         case GroundCoverType.Shrubs:
           return treesDarkerBrush;

@@ -791,7 +791,7 @@ namespace Garvelix.PelroZo.Mapping
             foreach (var airfieldEntity in airfield.MappedEntities)
             {
                 if (airfieldEntity is AirfieldDetail2D ad2 &&
-                    ad2.Type == AirfieldDetail2DType.Perimeter)
+                    ad2.Type == AirfieldDetail2DType.MainPerimeter)
                 {
                     return ad2;
                 }

@@ -354,7 +354,7 @@ namespace Garvelix.PelroZo.Mapping
 			switch (waypointType)
 			{
 				case ReportingPointType.Normal:
-				case ReportingPointType.Compulsory:
+				case ReportingPointType.Mandatory:
 				case ReportingPointType.Navigation:
 					DrawVisualReportingPointSymbol(context, bounds, waypointType, flags, symbol);
 					break;
@@ -424,7 +424,7 @@ namespace Garvelix.PelroZo.Mapping
 			// the filled circle. Compulsory points get a cross and the other types get a V.
 			if (pen != null)
 			{
-				if (type == ReportingPointType.Compulsory)
+				if (type == ReportingPointType.Mandatory)
 				{
 					context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.3f, bounds.Y + bounds.Height * 0.3f), new PointF(bounds.X + bounds.Width * 0.7f, bounds.Y + bounds.Height * 0.7f));
 					context.DrawLine(pen, new PointF(bounds.X + bounds.Width * 0.3f, bounds.Y + bounds.Height * 0.7f), new PointF(bounds.X + bounds.Width * 0.7f, bounds.Y + bounds.Height * 0.3f));

@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo.Mapping
 					}
 					// A circuit on the right runway is still hidden if its left/right direction
 					// differs from the one the approach uses.
-					if (applies && detail.GuidanceType == AirfieldTrafficGuidanceType.Circuit && AirfieldTrafficGuidance.GetCircuitDirection(detail, options.SelectedApproach.RunwayEnd) != approach.Direction)
+					if (applies && detail.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && AirfieldTrafficGuidance.GetCircuitDirection(detail, options.SelectedApproach.RunwayEnd) != approach.Direction)
 					{
 						applies = false;
 					}
@@ -129,7 +129,7 @@ namespace Garvelix.PelroZo.Mapping
 			ReadOnlySpan<PointF> poly = MapDrawingUtilities.ProjectPositions(null, projection, geometry);
 
 			// Single-fragment circuits are drawn without a left / right marker etc.
-			if (detail.GuidanceType == AirfieldTrafficGuidanceType.Circuit && detail.Geometry.GetPointsUnfiltered().Length < 6)
+			if (detail.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && detail.Geometry.GetPointsUnfiltered().Length < 6)
 			{
 				DrawCircuitFragment(context, projection, detail.TrafficLevels, poly, pen, false, textColor, font);
 				return;
@@ -155,7 +155,7 @@ namespace Garvelix.PelroZo.Mapping
 				DrawArrowAtEndOfLine(context, pen.Color, poly[1], poly[0], arrowRadius, false);
 			}
 
-			if (detail.GuidanceType == AirfieldTrafficGuidanceType.Circuit && detail.Geometry.GetPointsUnfiltered().Length < 6)
+			if (detail.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && detail.Geometry.GetPointsUnfiltered().Length < 6)
 			{
 				DrawArrowAtEndOfLine(context, pen.OutlineColor, poly[poly.Length - 2], poly[poly.Length - 1], arrowRadius, true);
 				DrawArrowAtEndOfLine(context, pen.Color, poly[poly.Length - 2], poly[poly.Length - 1], arrowRadius, false);
@@ -163,7 +163,7 @@ namespace Garvelix.PelroZo.Mapping
 			
 
 			// labels for the circuit diagram
-			if (detail.GuidanceType == AirfieldTrafficGuidanceType.Circuit && projection.Scale <= 100000)
+			if (detail.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && projection.Scale <= 100000)
 			{
 				DrawCircuitDiagramLabel(context, projection, runways, detail, otherTrafficGuidance, textColor, options, font);
 			}
@@ -177,7 +177,7 @@ namespace Garvelix.PelroZo.Mapping
 			}
 
 			// Add the direction markers along circuits
-			if (detail.GuidanceType == AirfieldTrafficGuidanceType.Circuit && detail.Geometry.GetPointsUnfiltered().Length >= 6)
+			if (detail.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && detail.Geometry.GetPointsUnfiltered().Length >= 6)
 			{
 				// && binds tighter than ||. Markers are drawn either when no approach is selected
 				// and the circuit is single-direction, or when this is the selected approach's own
@@ -422,7 +422,7 @@ namespace Garvelix.PelroZo.Mapping
 				RunwayEnd reverseRunwayEnd = runwayEnd.OppositeEnd;
 				CircuitDirection direction = detail.GetCircuitDirection();
 				DrawSimpleCircuitArrow(context, projection, runwayEnd, detail, direction, pen, traffics.ToArray(), foreColor, font);
-				CircuitDirection reverseDirection = direction == CircuitDirection.Left ? CircuitDirection.Right : CircuitDirection.Left;
+				CircuitDirection reverseDirection = direction == CircuitDirection.LeftHand ? CircuitDirection.RightHand : CircuitDirection.LeftHand;
 				DrawSimpleCircuitArrow(context, projection, reverseRunwayEnd, detail, reverseDirection, pen, traffics.ToArray(), foreColor, font);
 			}
 			else
@@ -465,7 +465,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				EarthPosition p = GreatCircle.CalculatePosition(geometry[i - 1], bearing, .05);
 				geometry[i] = p;
-				bearing += (circuitDirection == CircuitDirection.Left) ? -3 : 3;
+				bearing += (circuitDirection == CircuitDirection.LeftHand) ? -3 : 3;
 			}
 
 			// Shorten stubby ends
@@ -491,11 +491,11 @@ namespace Garvelix.PelroZo.Mapping
 
 			foreach (AirfieldTrafficGuidanceLevel level in trafficLevels)
 			{
-				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.FixedWing) == AirfieldTrafficGuidanceTrafficType.FixedWing)
+				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft) == AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft)
 				{
 					labelItems.Add(AircraftSymbolType.SingleEngineFixedWingPlane);
 				}
-				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.PowerHelicopter) == AirfieldTrafficGuidanceTrafficType.PowerHelicopter)
+				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.Helicopters) == AirfieldTrafficGuidanceTrafficType.Helicopters)
 				{
 					labelItems.Add(AircraftSymbolType.Helicopter);
 				}
@@ -503,7 +503,7 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					labelItems.Add(AircraftSymbolType.MotorGlider);
 				}
-				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.UnpoweredGlider) == AirfieldTrafficGuidanceTrafficType.UnpoweredGlider)
+				if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.Gliders) == AirfieldTrafficGuidanceTrafficType.Gliders)
 				{
 					labelItems.Add(AircraftSymbolType.Glider);
 				}
@@ -602,7 +602,7 @@ namespace Garvelix.PelroZo.Mapping
 			PointF mid = PolygonUtilities.GetCirclePoint(l1, length / 2, heading);
 
 			// Two-way routes get a label arrowed in both directions.
-			RouteRendering.DrawDirectionalLabel(context, runwayDirection, mid, heading, detail.GuidanceType == AirfieldTrafficGuidanceType.TwoWayCircuit ? AirwayDirection.Both : AirwayDirection.Forward, font, ColorUtility.White, ColorUtility.Black, ColorUtility.Black);
+			RouteRendering.DrawDirectionalLabel(context, runwayDirection, mid, heading, detail.GuidanceType == AirfieldTrafficGuidanceType.TwoWayCircuit ? AirwayDirection.ForwardsAndBackwards : AirwayDirection.Forwards, font, ColorUtility.White, ColorUtility.Black, ColorUtility.Black);
 		}
 
 		static void DrawArrowAtEndOfLine(DrawingContext context, Color color, PointF justBeforeEnd, PointF end, float arrowRadius, bool outer)
@@ -745,11 +745,11 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			// work out what aircraft symbols we need.
 			List<AircraftSymbolType> aircraft = new List<AircraftSymbolType>();
-			if ((traffic & AirfieldTrafficGuidanceTrafficType.FixedWing) == AirfieldTrafficGuidanceTrafficType.FixedWing)
+			if ((traffic & AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft) == AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft)
 			{
 				aircraft.Add(AircraftSymbolType.SingleEngineFixedWingPlane);
 			}
-			if ((traffic & AirfieldTrafficGuidanceTrafficType.PowerHelicopter) == AirfieldTrafficGuidanceTrafficType.PowerHelicopter)
+			if ((traffic & AirfieldTrafficGuidanceTrafficType.Helicopters) == AirfieldTrafficGuidanceTrafficType.Helicopters)
 			{
 				aircraft.Add(AircraftSymbolType.Helicopter);
 			}
@@ -757,7 +757,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				aircraft.Add(AircraftSymbolType.MotorGlider);
 			}
-			if ((traffic & AirfieldTrafficGuidanceTrafficType.UnpoweredGlider) == AirfieldTrafficGuidanceTrafficType.UnpoweredGlider)
+			if ((traffic & AirfieldTrafficGuidanceTrafficType.Gliders) == AirfieldTrafficGuidanceTrafficType.Gliders)
 			{
 				aircraft.Add(AircraftSymbolType.Glider);
 			}
@@ -803,7 +803,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			switch (detail.GuidanceType)
 			{
-				case AirfieldTrafficGuidanceType.Circuit:
+				case AirfieldTrafficGuidanceType.CircuitDiagram:
 					return true;
 
 				case AirfieldTrafficGuidanceType.Standard:

@@ -75,7 +75,7 @@ namespace Garvelix.PelroZo.Mapping
 						return new PelroZoPen(ColorUtility.FromArgb((int)(200 * alpha), ColorUtility.FromArgb(38, 67, 99)), eighthMile);
 					}
 
-				case AirspaceType.Controlled: {
+				case AirspaceType.CtrCta: {
 					// Classification G throws NotSupportedException from the colour lookup, so G
 					// airspace of this type must not reach here.
 					PelroZoPen pen = new PelroZoPen(GetControlledAirspaceBorderColor(airspace.Classification), eighthMile * 1.33f);
@@ -90,7 +90,7 @@ namespace Garvelix.PelroZo.Mapping
 				case AirspaceType.TemporaryReservation:
 					return new PelroZoPen(ColorUtility.FromArgb((int)(255 * alpha), ColorUtility.FromArgb(0, 0, 138)), eighthMile) {DashStyle = PelroZoDashStyle.Dot};
 
-				case AirspaceType.Restricted:
+				case AirspaceType.RestrictedArea:
 					return new PelroZoPen(ColorUtility.FromArgb((int)(255 * alpha), ColorUtility.FromArgb(0, 0, 138)), eighthMile) { DashStyle = PelroZoDashStyle.Dot };
 
 				case AirspaceType.Military: {
@@ -107,7 +107,7 @@ namespace Garvelix.PelroZo.Mapping
 					return pen;
 				}
 				
-				case AirspaceType.ParachuteDropping:
+				case AirspaceType.Parachuting:
 				case AirspaceType.Nas:
 					return new PelroZoPen(ColorUtility.Gray, eighthMile);
 
@@ -167,19 +167,19 @@ namespace Garvelix.PelroZo.Mapping
 						return new PelroZoHatchBrush(PelroZoHatchStyle.LightUpwardDiagonal, ColorUtility.FromArgb((int)(175 * alpha), ColorUtility.FromArgb(38, 67, 99)), Color.Transparent);
 					}
 
-				case AirspaceType.Controlled:
+				case AirspaceType.CtrCta:
 					// Classes D, E and F give a transparent fill, so only the dotted or solid
 					// border shows.
 					return new PelroZoSolidBrush(GetControlledAirspaceFillColor(airspace.Classification));
 
 				case AirspaceType.TemporaryReservation:
-				case AirspaceType.Restricted:
+				case AirspaceType.RestrictedArea:
 					return null;
 
 				case AirspaceType.Military:
 					return null;
 
-				case AirspaceType.ParachuteDropping:
+				case AirspaceType.Parachuting:
 				case AirspaceType.Nas:
 					return new PelroZoSolidBrush(ColorUtility.FromArgb(40, ColorUtility.Gray));
 

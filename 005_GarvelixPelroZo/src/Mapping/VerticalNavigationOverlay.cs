@@ -267,7 +267,7 @@ namespace Garvelix.PelroZo.Mapping
                             });
                             break;
                         }
-                    case VerticalNavigationLabelType.BeginClimb:
+                    case VerticalNavigationLabelType.BottomOfClimb:
                         {
                             labels.Add(new VRRouteLabel
                             {
@@ -277,7 +277,7 @@ namespace Garvelix.PelroZo.Mapping
                             });
                             break;
                         }
-                    case VerticalNavigationLabelType.BeginDescent:
+                    case VerticalNavigationLabelType.BottomOfDescent:
                         {
                             labels.Add(new VRRouteLabel
                             {

@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Mapping
 		internal override bool ShouldCullAirwaySection(Aviation.AirwaySection section)
 		{
 			// HMR sections are always hidden in the VFR options.
-			if (section.Type == Aviation.AirwayType.Hmr)
+			if (section.Type == Aviation.AirwayType.HeliRoute)
 			{
 				return true;
 			}
@@ -37,7 +37,7 @@ namespace Garvelix.PelroZo.Mapping
 			}
 			// Sporting areas that involve winch launching or parachute drop zones stay visible
 			// even when ShowSporting is off.
-			if (airspace.Type == Aviation.AirspaceType.SportingActivity && !ShowSporting)
+			if (airspace.Type == Aviation.AirspaceType.Sporting && !ShowSporting)
 			{
 				if (!airspace.IsWinchLaunching() && !airspace.IsParachuteDropzone())
 				{

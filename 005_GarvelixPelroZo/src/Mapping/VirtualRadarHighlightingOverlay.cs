@@ -6,7 +6,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using ClipperLib;
-using CoordinateSharp;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -350,7 +350,7 @@ namespace Garvelix.PelroZo.Mapping
                                     });
                                     break;
                                 }
-                            case VerticalNavigationLabelType.BeginClimb:
+                            case VerticalNavigationLabelType.BottomOfClimb:
                                 {
                                     routeLabels.Add(new VRRouteLabel
                                     {
@@ -360,7 +360,7 @@ namespace Garvelix.PelroZo.Mapping
                                     });
                                     break;
                                 }
-                            case VerticalNavigationLabelType.BeginDescent:
+                            case VerticalNavigationLabelType.BottomOfDescent:
                                 {
                                     routeLabels.Add(new VRRouteLabel
                                     {

@@ -279,14 +279,14 @@ namespace Garvelix.PelroZo.Mapping
 			// second storm cloud is not added.
 			foreach (CloudInformation c in cloud)
 
-				cloudsMatchingVariants = cloudsMatchingVariants || (c.Type == CloudType.ToweringCumulus || c.Type == CloudType.CumuloNimbus);
+				cloudsMatchingVariants = cloudsMatchingVariants || (c.Type == CloudType.ToweringCumulus || c.Type == CloudType.Cumulonimbus);
 
             // Stronger weather gives a more opaque fill: 50 for light, 120 for moderate, 200 for
             // heavy. Any other strength throws.
             int alpha;
             switch (weather.Strength)
             {
-                case WeatherStrength.Low:
+                case WeatherStrength.Light:
                     alpha = 50;
                     break;
                 case WeatherStrength.Moderate:
@@ -374,7 +374,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			// Default thicknesses in feet: 5000 for towering cumulus and cumulonimbus, 2000 for
 			// overcast, 1500 for broken, 1000 for scattered, and 800 for anything else.
-			if (cloud.Type == CloudType.ToweringCumulus || cloud.Type == CloudType.CumuloNimbus)
+			if (cloud.Type == CloudType.ToweringCumulus || cloud.Type == CloudType.Cumulonimbus)
 				thickness = 5000;
 			else
 			{
@@ -399,7 +399,7 @@ namespace Garvelix.PelroZo.Mapping
 			// Seeded, so the image choice stays the same between redraws and does not flicker.
 			Random r = new Random(seed);
 
-			if (cloud.Type == CloudType.ToweringCumulus || cloud.Type == CloudType.CumuloNimbus)
+			if (cloud.Type == CloudType.ToweringCumulus || cloud.Type == CloudType.Cumulonimbus)
 			{
 				WeatherDrawing.DrawCloud(context, Rectangle.Ceiling(new RectangleF(cloudBounds.X + cloudBounds.Width * 0, cloudBounds.Y, cloudBounds.Width * 1.0f, cloudBounds.Height)), CloudImageType.CumuloNimbus);
 			}

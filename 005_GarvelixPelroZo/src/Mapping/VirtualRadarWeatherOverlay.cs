@@ -432,7 +432,7 @@ namespace Garvelix.PelroZo.Mapping
 
             Boolean hasTowering = false;
             foreach (var layer in cloud)
-                hasTowering = hasTowering || layer.Type == CloudType.Cumulonimbus || layer.Type == CloudType.ToweringCumulous;
+                hasTowering = hasTowering || layer.Type == CloudType.Cumulonimbus || layer.Type == CloudType.ToweringCumulus;
 
             // Alpha channel value depends on the weather severity
             Int32 alpha;
@@ -496,7 +496,7 @@ namespace Garvelix.PelroZo.Mapping
 
                 case WeatherType.Snow:
                 case WeatherType.SnowGrains:
-                case WeatherType.SnowPellets:
+                case WeatherType.SmallHail:
                     if (cloudBase == Int32.MaxValue)
                         return; // Cannot calculate height - don't draw
                     else
@@ -536,7 +536,7 @@ namespace Garvelix.PelroZo.Mapping
             Single cloudHeight = 1000f;
 
             // Towering cloud determines height for graphic
-            if (cloud.Type == CloudType.Cumulonimbus || cloud.Type == CloudType.ToweringCumulous) cloudHeight = 5000f;
+            if (cloud.Type == CloudType.Cumulonimbus || cloud.Type == CloudType.ToweringCumulus) cloudHeight = 5000f;
             else
             {
                 if (cloud.Coverage == CloudCoverage.Sparse) cloudHeight = 1200f;
@@ -550,7 +550,7 @@ namespace Garvelix.PelroZo.Mapping
             // px.
             var actualBounds = new RectangleF(bounds.X, actualBottom.Y, bounds.Width, cloudHeight / VirtualRadar.FeetPerPixel);
 
-            if (cloud.Type == CloudType.Cumulonimbus || cloud.Type == CloudType.ToweringCumulous)
+            if (cloud.Type == CloudType.Cumulonimbus || cloud.Type == CloudType.ToweringCumulus)
                 WeatherDrawing.DrawCloud(context, Rectangle.Ceiling(new RectangleF(actualBounds.X + actualBounds.Width * 0, actualBounds.Y, actualBounds.Width * 1.0f, actualBounds.Height)), CloudImageType.CumuloNimbus);
             else
             {

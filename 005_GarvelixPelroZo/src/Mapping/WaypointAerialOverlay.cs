@@ -110,7 +110,7 @@ internal class WaypointAerialOverlay : MapOverlay
         // Any type not listed is left off, including new types added later.
         switch (waypoint.Type)
         {
-            case ReportingPointType.Compulsory:
+            case ReportingPointType.Mandatory:
             case ReportingPointType.Discretionary:
             case ReportingPointType.Intersection:
             case ReportingPointType.Holding:

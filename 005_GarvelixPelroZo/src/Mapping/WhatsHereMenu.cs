@@ -560,7 +560,7 @@ namespace Garvelix.PelroZo.Mapping
 
 					// A classification letter is overlaid on the icon only for control zones whose
 					// classification lies above None and up to E.
-					if (airspaceEntity != null && airspaceEntity.Type == AirspaceType.ControlZone && airspaceEntity.Classification > AirspaceClassification.None && airspaceEntity.Classification <= AirspaceClassification.E)
+					if (airspaceEntity != null && airspaceEntity.Type == AirspaceType.ControlZone && airspaceEntity.Classification > AirspaceClassification.Unknown && airspaceEntity.Classification <= AirspaceClassification.E)
 					{
 						html.Append("<div class=\"airspaceclassificationannotation\">" + airspaceEntity.Classification.ToString() + "</div>");
 					}

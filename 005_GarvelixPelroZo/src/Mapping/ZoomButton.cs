@@ -3,7 +3,6 @@ using Garvelix.PelroZo.Drawing;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using PocketCC.Android;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping

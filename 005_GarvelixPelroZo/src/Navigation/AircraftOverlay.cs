@@ -501,7 +501,7 @@ namespace Garvelix.PelroZo.Navigation
                 // wing symbol is drawn.
                 if (symbolType == AircraftSymbolType.FastJet && !effectiveOptions.EnableFastJetSymbol)
                 {
-                    symbolType = AircraftSymbolType.FixedWing;
+                    symbolType = AircraftSymbolType.Aeroplane;
                 }
 
                 AircraftRendering.DrawPlanAircraft(context, symbolType,
@@ -632,7 +632,7 @@ namespace Garvelix.PelroZo.Navigation
             AircraftSymbolType symbolType = this.trip.Aircraft.AirframeType;
             if (symbolType == AircraftSymbolType.FastJet && !this.options.EnableFastJetSymbol)
             {
-                symbolType = AircraftSymbolType.FixedWing;
+                symbolType = AircraftSymbolType.Aeroplane;
             }
 
             AircraftRendering.DrawPlanAircraft(context, symbolType,

@@ -233,7 +233,7 @@ namespace Garvelix.PelroZo.Navigation
 				WindInformation surfaceWind = ApproachInformationHtmlOutput.GetSurfaceWind(airfield, host.TafMetarContainer, host.AtmosphericModelManager, out _);
 				// Calm, variable or light winds under 5 units draw no arrows. Each component is
 				// then filtered again at 5 units.
-				if (surfaceWind != null && surfaceWind.DirectionType == WindDirectionType.Bearing && surfaceWind.Speed >= 5)
+				if (surfaceWind != null && surfaceWind.DirectionType == WindDirectionType.Specific && surfaceWind.Speed >= 5)
 				{
 					DrawSurfaceWindAroundRunway(context, landBounds, runwayBounds,
 						runwayTrueBearing, surfaceWind);
@@ -371,7 +371,7 @@ namespace Garvelix.PelroZo.Navigation
 				{
 					string circuitHeightText = AirfieldTrafficGuidanceLevel.FormatCircuitLevel(circuitApproach.Circuit.TrafficLevel.Level);
 					// If the height is MSL then convert it to height AAL for the user
-					if (circuitApproach.Circuit.TrafficLevel.Level.Type == VerticalPositionType.Msl && airfield.HasElevation)
+					if (circuitApproach.Circuit.TrafficLevel.Level.Type == VerticalPositionType.Altitude && airfield.HasElevation)
 					{
 						// The bracketed figure is the airfield elevation plus the circuit level
 						// value, formatted as an altitude.

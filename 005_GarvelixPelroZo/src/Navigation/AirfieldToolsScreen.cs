@@ -212,7 +212,7 @@ namespace Garvelix.PelroZo.Navigation
 				{
 					items.Add(new Briefing.TableViewThreeItem(
 						radioStation.Callsign.Length != 0 ? radioStation.Callsign : radioStation.Designation,
-						radioStation.Qualifier, radioStation.Frequency.ToString("000.000"), Color.Transparent));
+						radioStation.Qualifier, radioStation.FrequencyMhz.ToString("000.000"), Color.Transparent));
 					// Stops after two rows as a guard, even though Count <= 2 already limits the
 					// loop.
 					if (++count == 2)
@@ -239,7 +239,7 @@ namespace Garvelix.PelroZo.Navigation
 			var items = new List<TableViewItem>();
 			foreach (var radioStation in this.airfield.Frequencies)
 				items.Add(new Briefing.TableViewThreeItem(radioStation.Callsign.Length != 0 ? radioStation.Callsign : radioStation.Designation,
-					radioStation.Qualifier, radioStation.Frequency.ToString("000.000"), Color.Transparent));
+					radioStation.Qualifier, radioStation.FrequencyMhz.ToString("000.000"), Color.Transparent));
 			categories.Add(new TableViewCategory(null, items));
 
 			var screen = new PredefinedListScreen(this, categories) { Title = Properties.LanguageStrings.HeadingFrequencies };

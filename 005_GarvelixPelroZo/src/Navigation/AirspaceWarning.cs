@@ -103,13 +103,13 @@ namespace Garvelix.PelroZo.Navigation
 
             switch (passedAirspace.Airspace.Type)
             {
-                case AirspaceType.Prohibited:
+                case AirspaceType.ProhibitedArea:
                     speech = "Prohibited Area";
                     break;
-                case AirspaceType.Restricted:
+                case AirspaceType.RestrictedArea:
                     speech = "Restricted Area";
                     break;
-                case AirspaceType.Danger:
+                case AirspaceType.DangerArea:
                     speech = "Danger Area";
                     break;
                 case AirspaceType.Class:
@@ -206,7 +206,7 @@ namespace Garvelix.PelroZo.Navigation
                 string verticalString;
                 // A fixed flight-level base is shown in its own wording, such as a flight level,
                 // rather than as a converted altitude.
-                if (passedAirspace.Airspace.VerticalGeometry.BottomMax == VerticalPosition.Invalid && passedAirspace.Airspace.VerticalGeometry.Bottom.Type == VerticalPositionType.Flight)
+                if (passedAirspace.Airspace.VerticalGeometry.BottomMax == VerticalPosition.Invalid && passedAirspace.Airspace.VerticalGeometry.Bottom.Type == VerticalPositionType.FlightLevel)
                 {
                     verticalString = passedAirspace.Airspace.VerticalGeometry.Bottom.ToPlainString();
                 }
@@ -405,9 +405,9 @@ namespace Garvelix.PelroZo.Navigation
         {
             switch (airspace.Type)
             {
-                case AirspaceType.Prohibited:
-                case AirspaceType.Restricted:
-                case AirspaceType.Danger:
+                case AirspaceType.ProhibitedArea:
+                case AirspaceType.RestrictedArea:
+                case AirspaceType.DangerArea:
                     return SkyDemonColorTable.RedPlanningWarningColors;
                 case AirspaceType.Hazardous:
                 case AirspaceType.Matz:
@@ -415,7 +415,7 @@ namespace Garvelix.PelroZo.Navigation
                     return SkyDemonColorTable.BluePlanningWarningColors;
                 case AirspaceType.Class:
                 case AirspaceType.Controller:
-                    if (airspace.Classification == AirspaceClassification.Class_A)
+                    if (airspace.Classification == AirspaceClassification.A)
                     {
                         return SkyDemonColorTable.RedPlanningWarningColors;
                     }
@@ -434,9 +434,9 @@ namespace Garvelix.PelroZo.Navigation
         {
             switch (airspace.Type)
             {
-                case AirspaceType.Prohibited:
-                case AirspaceType.Restricted:
-                case AirspaceType.Danger:
+                case AirspaceType.ProhibitedArea:
+                case AirspaceType.RestrictedArea:
+                case AirspaceType.DangerArea:
                     return airspace.GetNameForDisplay();
                 default:
                     return airspace.GetNameForDisplay();

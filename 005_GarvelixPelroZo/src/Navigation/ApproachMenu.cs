@@ -59,11 +59,11 @@ namespace Garvelix.PelroZo.Navigation
 			}
 			if(hasLeftCircuit && !hasRightCircuit)
 			{
-				this.circuitDirection = CircuitDirection.Left;
+				this.circuitDirection = CircuitDirection.LeftHand;
 			}
 			else if(hasRightCircuit && !hasLeftCircuit)
 			{
-				this.circuitDirection = CircuitDirection.Right;
+				this.circuitDirection = CircuitDirection.RightHand;
 			}
 		}
 		private void AddRunwayNotamWarnings(List<View> warningViews)
@@ -97,26 +97,26 @@ namespace Garvelix.PelroZo.Navigation
 				categories.Add(new TableViewCategory(null, items));
 			}
 			List<TableViewItem> options = new List<TableViewItem>();
-			options.Add(new TableViewItem("Left Hand") { Accessory = (CircuitDirection == CircuitDirection.Left) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
-			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.Left);
-			options.Add(new TableViewItem("Right Hand") { Accessory = (CircuitDirection == CircuitDirection.Right) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
-			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.Right);
+			options.Add(new TableViewItem("Left Hand") { Accessory = (CircuitDirection == CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.LeftHand);
+			options.Add(new TableViewItem("Right Hand") { Accessory = (CircuitDirection == CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.RightHand);
 			categories.Add(new TableViewCategory("Circuit Direction", options));
 			options = new List<TableViewItem>();
 			// The overhead join is listed first when offered; the other joins are always shown.
 			if (ShouldOfferStandardOverheadJoin())
 			{
 				options.Add(new TableViewItem("Standard Overhead"));
-				options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.OverheadJoin);
+				options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.StandardOverhead);
 			}
 			options.Add(new TableViewItem("Downwind"));
 			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.Downwind);
 			options.Add(new TableViewItem("Downwind 45°"));
-			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.Downwind45);
+			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.StandardDownwind45);
 			options.Add(new TableViewItem("Base"));
 			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.Base);
 			options.Add(new TableViewItem("Long Finals"));
-			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.Final);
+			options[options.Count - 1].Clicked += (sender, e) => this.CreateApproach(CircuitJoinType.LongFinals);
 			categories.Add(new TableViewCategory("Join", options));
 			return new TableViewItemSource(categories);
 		}

@@ -427,7 +427,7 @@ namespace Garvelix.PelroZo.Navigation
             // distance along the runway bearing.
             var runwayCenterLine = GreatCircle.CalculatePosition(runwayEnd1, ithresholdAngleBlahThing, GreatCircle.CalculateDistance(runwayEnd1, runwayEnd2) / 2);
 
-            float angleSign = (circuitApproach.Direction == CircuitDirection.Left) ? -90 : +90;
+            float angleSign = (circuitApproach.Direction == CircuitDirection.LeftHand) ? -90 : +90;
 
             var pt1 = projection.WorldToLocalPlatform(runwayEnd1);
             var pt2 = projection.WorldToLocalPlatform(runwayEnd2);
@@ -536,7 +536,7 @@ namespace Garvelix.PelroZo.Navigation
 
             var runwayPixelLength = pt1.CalculateDistance(pt2);
 
-            float angleSign = circuitApproach.Direction == CircuitDirection.Left ? -90 : 90;
+            float angleSign = circuitApproach.Direction == CircuitDirection.LeftHand ? -90 : 90;
 
             // The generic circuit is sized by screen pixels for 1,500 m and 2,000 m along the
             // runway bearing. Its width is the runway plus 1,500 m at each end, and its depth is
@@ -717,7 +717,7 @@ namespace Garvelix.PelroZo.Navigation
 
                     break;
                 }
-                case CircuitJoinType.Final:
+                case CircuitJoinType.LongFinals:
                 {
                     var arrowEnd = turnToFinal.GetCirclePoint(maxDimension, runwayScreenAngle + circuitAngle * 2);
                     DrawStraightArrow(

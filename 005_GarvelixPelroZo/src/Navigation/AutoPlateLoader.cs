@@ -192,12 +192,12 @@ namespace Garvelix.PelroZo.Navigation
 			if (plate.Icao != null && plate.Icao.Identifier.StartsWith("LF")
 				&& plate.Type == AirfieldDocumentType.AreaChart)
 			{
-				return (georef.PageIndex != 0) ? AirfieldDocumentType.Visual : AirfieldDocumentType.AreaChart;
+				return (georef.PageIndex != 0) ? AirfieldDocumentType.VisualApproachChart : AirfieldDocumentType.AreaChart;
 			}
 
-			if (plate.ProductCode == pooleysGuid && plate.Type == AirfieldDocumentType.Visual)
+			if (plate.ProductCode == pooleysGuid && plate.Type == AirfieldDocumentType.VisualApproachChart)
 			{
-				return (georef.PageIndex != 0) ? AirfieldDocumentType.AreaChart : AirfieldDocumentType.Visual;
+				return (georef.PageIndex != 0) ? AirfieldDocumentType.AreaChart : AirfieldDocumentType.VisualApproachChart;
 			}
 
 			return plate.Type;
@@ -212,7 +212,7 @@ namespace Garvelix.PelroZo.Navigation
 			switch (GetPageType(plate, georef))
 			{
 				case AirfieldDocumentType.AlternativeLayout:
-				case AirfieldDocumentType.Visual:
+				case AirfieldDocumentType.VisualApproachChart:
 					// Show aerodrome diagrams only below flying speed, and only
 					// where the airfield has no mapped taxiways.
 					return !airfield.HasMappedGroundFeatures()
@@ -231,7 +231,7 @@ namespace Garvelix.PelroZo.Navigation
 					// No circling levels chart, nor MSA chart
 					return false;
 
-				case AirfieldDocumentType.StandardDepartureRoute:
+				case AirfieldDocumentType.SidChart:
 					// No standard departure routes
 					return false;
 

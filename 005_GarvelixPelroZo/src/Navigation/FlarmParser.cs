@@ -245,10 +245,10 @@ namespace Garvelix.PelroZo.Navigation
                     symbolType = AircraftSymbolType.Jet;
                     break;
                 case FlarmAircraftType.PilotAwareFastJet:
-                    symbolType = AircraftSymbolType.JetFast;
+                    symbolType = AircraftSymbolType.FastJet;
                     break;
                 case FlarmAircraftType.PilotAwareMicrolight:
-                    symbolType = AircraftSymbolType.MicroLight;
+                    symbolType = AircraftSymbolType.Microlight;
                     break;
                 case FlarmAircraftType.Uav:
                     symbolType = AircraftSymbolType.Uav;

@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.Navigation
 			for (int i = plates.Count - 1; i >= 0; i--)
 			{
 				AirfieldDocumentName name = (AirfieldDocumentName) plates[i].Tag;
-				if (plates[i].Type == AirfieldDocumentType.InstrumentApproachPlate &&
+				if (plates[i].Type == AirfieldDocumentType.InstrumentApproachChart &&
 				    name.AppliesToRunway(selectedRunway.RunwayEnd.Identifier))
 				{
 					instrumentPlates.Add(plates[i]);

@@ -185,7 +185,7 @@ namespace Garvelix.PelroZo.Navigation
 
         public Trip Trip { get { return trip; } }
 
-        public SkyDemonOptions Options { get { return environment.Options; } }
+        public Options Options { get { return environment.Options; } }
 
         public DataManager DataManager { get { return dataManager; } }
 

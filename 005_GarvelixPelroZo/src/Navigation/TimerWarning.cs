@@ -22,7 +22,7 @@ namespace Garvelix.PelroZo.Navigation
 
 		public override SpeechItem ProduceSound(NavigationData navigationData)
 		{
-			return new SpeechItem(PelroZoSound.Information, Timer.Text, SpeechPriority.Low);
+			return new SpeechItem(SkyDemonSound.Information, Timer.Text, SpeechPriority.Low);
 		}
 
 		public override void GetPresentationParameters(NavigationData navigationData, out PelroZoWarningColors colors, out string headerText, out string detailText, out bool allowDismiss, out bool allowMoreInformation)

@@ -229,8 +229,8 @@ namespace Garvelix.PelroZo.Navigation
             {
                 // The reference is the next end-of-climb or end-of-descent marker; the last entry
                 // stands in when no marker follows.
-                if (model.LinearEntries[i].Label == VerticalNavigationLabel.AfterClimb ||
-                    model.LinearEntries[i].Label == VerticalNavigationLabel.AfterDescent ||
+                if (model.LinearEntries[i].Label == VerticalNavigationLabelType.TopOfClimb ||
+                    model.LinearEntries[i].Label == VerticalNavigationLabelType.BottomOfDescent ||
                     i == model.LinearEntries.Length - 1)
                 {
                     if (i == model.LinearEntries.Length - 1)

@@ -57,12 +57,12 @@ namespace Garvelix.PelroZo.Navigation
             if (warningViews.Count > 0)
                 HeaderView = headerView;
 
-            leftOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.Left);
+            leftOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.LeftHand);
             // Copied into lists because GetFullCircuits is lazy; the counts and indexes used below
             // need a fixed, re-readable set.
-            leftFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.Left));
-            rightOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.Right);
-            rightFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.Right));
+            leftFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.LeftHand));
+            rightOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.RightHand);
+            rightFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.RightHand));
 
             List<AirfieldCircuit> allCircuits = new List<AirfieldCircuit>();
             allCircuits.AddRange(leftFullCircuits);
@@ -90,19 +90,19 @@ namespace Garvelix.PelroZo.Navigation
                 }
                 else if (leftOrientationCircuit != null && IsGenericCircuitSuitableForAircraftType(leftOrientationCircuit, environment.Trip.Aircraft.AirframeType))
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.Left;
+                    selectedGenericCircuitDirection = CircuitDirection.LeftHand;
                 }
                 else if (rightOrientationCircuit != null && IsGenericCircuitSuitableForAircraftType(rightOrientationCircuit, environment.Trip.Aircraft.AirframeType))
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.Right;
+                    selectedGenericCircuitDirection = CircuitDirection.RightHand;
                 }
                 else if (leftOrientationCircuit == null && rightOrientationCircuit != null)
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.Right;
+                    selectedGenericCircuitDirection = CircuitDirection.RightHand;
                 }
                 else
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.Left;
+                    selectedGenericCircuitDirection = CircuitDirection.LeftHand;
                 }
             }
         }
@@ -186,8 +186,8 @@ namespace Garvelix.PelroZo.Navigation
             List<TableViewItem> circuitItems = new List<TableViewItem>();
             bool extraAvailable = false;
 
-            AddFullCircuits(circuitItems, CircuitDirection.Left, ref extraAvailable);
-            AddFullCircuits(circuitItems, CircuitDirection.Right, ref extraAvailable);
+            AddFullCircuits(circuitItems, CircuitDirection.LeftHand, ref extraAvailable);
+            AddFullCircuits(circuitItems, CircuitDirection.RightHand, ref extraAvailable);
 
             // With no full circuit on this side, the generic row is held back behind "Show More
             // Circuits" when other circuits exist and this side has no suitable orientation
@@ -205,17 +205,17 @@ namespace Garvelix.PelroZo.Navigation
 
                     // The traffic label is added only with exactly one level that is not
                     // Unlimited; several levels could not be summed up on one line.
-                    if (leftOrientationCircuit != null && leftOrientationCircuit.TrafficLevels.Length == 1 && leftOrientationCircuit.TrafficLevels[0].Traffic != AirfieldTrafficGuidanceTrafficType.Unlimited)
+                    if (leftOrientationCircuit != null && leftOrientationCircuit.TrafficLevels.Length == 1 && leftOrientationCircuit.TrafficLevels[0].Traffic != AirfieldTrafficGuidanceTrafficType.Unspecified)
                         text += " (" + leftOrientationCircuit.TrafficLevels[0].GetFriendlyApplicableTraffic(", ") + ")";
 
                     if (leftOrientationCircuit != null && leftOrientationCircuit.TrafficLevels.Length == 1)
                         detail = AirfieldTrafficGuidanceLevel.FormatCircuitLevel(leftOrientationCircuit.TrafficLevels[0].Level) + ", " + detail;
 
-                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.Left) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
                     // Only an existing orientation circuit is tinted; a direction with no known
                     // circuit stays uncoloured even when checked.
                     circuitItems[circuitItems.Count - 1].BackColor = (leftOrientationCircuit != null) ? suitableColor : Color.Empty;
-                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.Left); };
+                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.LeftHand); };
                 }
             }
 
@@ -230,15 +230,15 @@ namespace Garvelix.PelroZo.Navigation
                     string text = "Right Hand";
                     string detail = "Orientation Purposes Only";
 
-                    if (rightOrientationCircuit != null && rightOrientationCircuit.TrafficLevels.Length == 1 && rightOrientationCircuit.TrafficLevels[0].Traffic != AirfieldTrafficGuidanceTrafficType.Unlimited)
+                    if (rightOrientationCircuit != null && rightOrientationCircuit.TrafficLevels.Length == 1 && rightOrientationCircuit.TrafficLevels[0].Traffic != AirfieldTrafficGuidanceTrafficType.Unspecified)
                         text += " (" + rightOrientationCircuit.TrafficLevels[0].GetFriendlyApplicableTraffic(", ") + ")";
 
                     if (rightOrientationCircuit != null && rightOrientationCircuit.TrafficLevels.Length == 1)
                         detail = AirfieldTrafficGuidanceLevel.FormatCircuitLevel(rightOrientationCircuit.TrafficLevels[0].Level) + ", " + detail;
 
-                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.Right) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
                     circuitItems[circuitItems.Count - 1].BackColor = (rightOrientationCircuit != null) ? suitableColor : Color.Empty;
-                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.Right); };
+                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.RightHand); };
                 }
             }
 
@@ -264,10 +264,10 @@ namespace Garvelix.PelroZo.Navigation
             joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.Downwind); };
 
             joinItems.Add(new TableViewItem("Downwind 45°"));
-            joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.Downwind45); };
+            joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.StandardDownwind45); };
 
             joinItems.Add(new TableViewItem("Downwind 90°"));
-            joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.Downwind90); };
+            joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.StandardDownwind90); };
 
             joinItems.Add(new TableViewItem("Base"));
             joinItems[joinItems.Count - 1].Clicked += (sender, e) => { CreateApproach(CircuitJoinType.Base); };
@@ -295,7 +295,7 @@ namespace Garvelix.PelroZo.Navigation
         /// </summary>
         void AddFullCircuits(List<TableViewItem> items, CircuitDirection direction, ref bool extraAvailable)
         {
-            IEnumerable<AirfieldCircuit> circuits = (direction == CircuitDirection.Left) ? leftFullCircuits : rightFullCircuits;
+            IEnumerable<AirfieldCircuit> circuits = (direction == CircuitDirection.LeftHand) ? leftFullCircuits : rightFullCircuits;
 
             foreach (AirfieldCircuit circuit in circuits)
             {
@@ -307,12 +307,12 @@ namespace Garvelix.PelroZo.Navigation
                     continue;
                 }
 
-                string text = (direction == CircuitDirection.Left) ? "Left Hand" : "Right Hand";
+                string text = (direction == CircuitDirection.LeftHand) ? "Left Hand" : "Right Hand";
                 string detail;
 
                 // Base traffic gets no label in brackets; every other level names the traffic it
                 // applies to.
-                if (circuit.TrafficLevel != null && circuit.TrafficLevel.Traffic != AirfieldTrafficGuidanceTrafficType.Base)
+                if (circuit.TrafficLevel != null && circuit.TrafficLevel.Traffic != AirfieldTrafficGuidanceTrafficType.Unspecified)
                     text += " (" + circuit.TrafficLevel.GetFriendlyApplicableTraffic(", ") + ")";
 
                 // A missing traffic level is passed as VerticalPosition.Invalid so

@@ -79,7 +79,7 @@ namespace Garvelix.PelroZo.Navigation
                     {
                         description += ", ";
                     }
-                    description += regularAirpsace[i].ToString(EntityInformationFormattingType.Simple);
+                    description += regularAirpsace[i].ToString(EntityInformationFormattingType.SingleLine);
                 }
                 warningService.AddAlert(new Alert(message, description, sound));
             }
@@ -115,7 +115,7 @@ namespace Garvelix.PelroZo.Navigation
                     {
                         description += ", ";
                     }
-                    description += regularAirspace[i].ToString(EntityInformationFormattingType.Simple);
+                    description += regularAirspace[i].ToString(EntityInformationFormattingType.SingleLine);
                 }
                 // Only entry alerts flash; exit alerts don't.
                 warningService.AddAlert(new Alert(message, description, sound) { Flash = true});

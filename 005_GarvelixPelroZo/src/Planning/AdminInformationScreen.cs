@@ -153,7 +153,7 @@ namespace Garvelix.PelroZo.Planning
 
 				foreach ( RadioStation f in airfield.Frequencies )
 				{
-					items.Add( new TableViewThreeItem( GetCallsign( f ), f.Qualifier, f.Frequency.ToString( "000.000" ), System.Drawing.Color.Transparent ) );
+					items.Add( new TableViewThreeItem( GetCallsign( f ), f.Qualifier, f.FrequencyMhz.ToString( "000.000" ), System.Drawing.Color.Transparent ) );
 				}
 				
 				cats.Add( new TableViewCategory( LanguageStrings.HeadingFrequencies, items ) );

@@ -332,11 +332,11 @@ namespace Garvelix.PelroZo.Planning
       {
         switch (journey.Trip.Aircraft.FuelType)
         {
-          case FuelType.AvGas: fuelCost = (decimal)fuelOptions.AvGasPrice; break;
-          case FuelType.MoGas: fuelCost = (decimal)fuelOptions.MogasPrice; break;
+          case FuelType.AvGas100LL: fuelCost = (decimal)fuelOptions.AvGasPrice; break;
+          case FuelType.Mogas: fuelCost = (decimal)fuelOptions.MogasPrice; break;
           case FuelType.JetA: fuelCost = (decimal)fuelOptions.JetAPrice; break;
-          case FuelType.Ul91: fuelCost = (decimal)fuelOptions.UL91Price; break;
-          case FuelType.Diesel: fuelCost = (decimal)fuelOptions.DieselPrice; break;
+          case FuelType.AvGasUL91: fuelCost = (decimal)fuelOptions.UL91Price; break;
+          case FuelType.MoDiesel: fuelCost = (decimal)fuelOptions.DieselPrice; break;
           default: fuelCost = 0; break;
         }
       }
@@ -351,7 +351,7 @@ namespace Garvelix.PelroZo.Planning
 
       // Prices are per unit of the aircraft's measurement; for litres the fuel amount is first
       // converted to a volume for its fuel type.
-      if (journey.Trip.Aircraft.FuelMeasurementType == FuelMeasurementType.Litres)
+      if (journey.Trip.Aircraft.FuelMeasurementType == FuelMeasurementType.Volume)
         fuelRequired = WeightBalanceFuel.GetFuelVolume(fuelRequired, journey.Trip.Aircraft.FuelType);
 
       try

@@ -186,16 +186,16 @@ namespace Garvelix.PelroZo.Planning
 						subTitle = AirspaceEntity.FormatFriendlyVerticalGeometry(firstAirspace.VerticalGeometry, false, false) ?? "";
 						// The class is appended only for classified airspace other than G that has
 						// a non-empty subtype.
-						if (firstAirspace.Classification != AirspaceClassification.G && firstAirspace.Classification != AirspaceClassification.Undefined && firstAirspace.SubType.Length != 0)
+						if (firstAirspace.Classification != AirspaceClassification.G && firstAirspace.Classification != AirspaceClassification.Unknown && firstAirspace.SubType.Length != 0)
 							subTitle += "; Class " + firstAirspace.Classification;
 					}
 
 					html.AppendLine("<div class=\"buttonsubtitle\">" + HtmlOutput.HtmlEncode(subTitle) + "</div>");
-					if (firstAirspace.Active == AirspaceActive.Notam)
+					if (firstAirspace.Active == AirspaceActive.ByNotam)
 					{
 						html.AppendLine("<div class=\"buttonsubtitle\">Active by NOTAM</div>");
 					}
-					else if (firstAirspace.Active == AirspaceActive.Aup)
+					else if (firstAirspace.Active == AirspaceActive.ByAup)
 					{
 						html.AppendLine("<div class=\"buttonsubtitle\">Active by AUP</div>");
 					}
@@ -223,11 +223,11 @@ namespace Garvelix.PelroZo.Planning
 					decimal fuelPrice;
 					switch (journey.Trip.Aircraft.FuelType)
 					{
-					case FuelType.AvGas100: fuelPrice = (decimal)options.AvGasPrice; break;
+					case FuelType.AvGas100LL: fuelPrice = (decimal)options.AvGasPrice; break;
 					case FuelType.JetA: fuelPrice = (decimal)options.JetAPrice; break;
 					case FuelType.Mogas: fuelPrice = (decimal)options.MogasPrice; break;
-					case FuelType.UL91: fuelPrice = (decimal)options.UL91Price; break;
-					case FuelType.Diesel: fuelPrice = (decimal)options.DieselPrice; break;
+					case FuelType.AvGasUL91: fuelPrice = (decimal)options.UL91Price; break;
+					case FuelType.MoDiesel: fuelPrice = (decimal)options.DieselPrice; break;
 					default:
 						throw new NotSupportedException();
 					}
@@ -237,7 +237,7 @@ namespace Garvelix.PelroZo.Planning
 					// are not charged. Fuel measured by mass is turned into volume first, so the
 					// price is always applied per unit of volume.
 					double totalFuel = fuelResults.TaxiFuel + fuelResults.CruiseFuel + fuelResults.LandingFuel;
-					if (journey.Trip.Aircraft.FuelMeasurementType == FuelMeasurementType.Mass)
+					if (journey.Trip.Aircraft.FuelMeasurementType == FuelMeasurementType.Weight)
 						totalFuel = WeightBalanceFuel.GetFuelVolume(totalFuel, journey.Trip.Aircraft.FuelType);
 					hourCost += (decimal)totalFuel * fuelPrice;
 				}

@@ -130,7 +130,7 @@ namespace Garvelix.PelroZo.Planning
 				highSpeed = 220;
 				speedStep = 10;
 			}
-			else if (FormattingOptions.Default.SpeedType == SpeedType.Mph)
+			else if (FormattingOptions.Default.SpeedType == SpeedType.MilesPerHour)
 			{
 				lowSpeed = 70;
 				highSpeed = 140;
@@ -171,7 +171,7 @@ namespace Garvelix.PelroZo.Planning
 			var journey = this.environment.Trip.SelectedJourney;
 			var menu = new ToolStripDropDownMenu();
 
-			var flightRules = new JourneyFlightRules[] { JourneyFlightRules.VFR, JourneyFlightRules.IFR, JourneyFlightRules.SVFR };
+			var flightRules = new JourneyFlightRules[] { JourneyFlightRules.Vfr, JourneyFlightRules.Ifr, JourneyFlightRules.SVFR };
 
             // The loop copies each entry into a local so that every click handler captures its own
             // rule.
@@ -312,13 +312,13 @@ namespace Garvelix.PelroZo.Planning
 			{
 				// Any rule not listed is treated as VFR.
 				default:
-				case JourneyFlightRules.VFR:
+				case JourneyFlightRules.Vfr:
 					bottom = 1500;
 					interval = 1000;
 					vfrHeadingName = string.Format(LanguageStrings.HeadingVfrIfrCruiseLevels, "VFR");
 					break;
 
-				case JourneyFlightRules.IFR:
+				case JourneyFlightRules.Ifr:
 					bottom = 1000;
 					interval = 1000;
 					vfrHeadingName = string.Format(LanguageStrings.HeadingVfrIfrCruiseLevels, "IFR");

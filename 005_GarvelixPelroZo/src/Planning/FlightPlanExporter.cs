@@ -82,8 +82,8 @@ namespace Garvelix.PelroZo.Planning
 				flightPlan.AircraftIdentification = callsign;
 			}
 
-			flightPlan.FlightRules = FlightRules.Visual;
-			flightPlan.FlightType = FlightType.GeneralAviation;
+			flightPlan.FlightRules = FlightRules.Vfr;
+			flightPlan.FlightType = FlightType.General;
 
 			flightPlan.NumberOfAircraft = 1;
 
@@ -138,18 +138,18 @@ namespace Garvelix.PelroZo.Planning
 			// Speed and level are taken from the first leg only. Later changes appear in the route
 			// as /Nxxxx tokens.
 			double speed = journey.Legs[0].EffectiveCruiseProfile.GetTrueAirspeed(journey.Legs[0].EffectiveLevel.GetAltitude(0));
-			flightPlan.CruisingSpeedType = CruisingSpeedType.KnotsTrue;
+			flightPlan.CruisingSpeedType = CruisingSpeedType.Knots;
 			flightPlan.CruisingSpeedValue = (int)Math.Round(speed);
 
 			VerticalPosition level = journey.Legs[0].EffectiveLevel;
 			if (options.UseVfrOnFlightplans)
 			{
-				flightPlan.CruisingLevelType = CruisingLevelType.VFR;
+				flightPlan.CruisingLevelType = CruisingLevelType.Vfr;
 			}
 			else
 			{
-				flightPlan.CruisingLevelType = (level.Type == VerticalPositionType.AltitudeAmsl) ?
-					CruisingLevelType.FeetAmsl : CruisingLevelType.FlightLevel;
+				flightPlan.CruisingLevelType = (level.Type == VerticalPositionType.Altitude) ?
+					CruisingLevelType.Altitude : CruisingLevelType.FlightLevel;
 			}
 
 			if (flightPlan.CruisingLevelType == CruisingLevelType.FlightLevel)
@@ -734,7 +734,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			switch (level.Type)
 			{
-				case VerticalPositionType.AltitudeAmsl: // Altitude
+				case VerticalPositionType.Altitude: // Altitude
 					{
 						double hundreds = level.Value / 100.0;
 						return "A" + hundreds.ToString("000", CultureInfo.InvariantCulture);

@@ -151,7 +151,7 @@ namespace Garvelix.PelroZo.Planning
 			items.Add(textField);
 			// These steppers have no practical bound.
 			items.Add(new TableViewBoundStepperItem(LanguageStrings.LabelNumberFormationsOnly, Double.MinValue, Double.MaxValue, 1, flightPlan, "NumberOfAircraft"));
-			items.Add(new TableViewEnumItem2(this, LanguageStrings.LabelFlightType, flightPlan, "FlightType", FlightType.Scheduled, FlightType.Tactical, FlightType.Exercise, FlightType.NonSchedule, FlightType.Vfr));
+			items.Add(new TableViewEnumItem2(this, LanguageStrings.LabelFlightType, flightPlan, "FlightType", FlightType.Scheduled, FlightType.Tactical, FlightType.Exercise, FlightType.NonScheduled, FlightType.Vfr));
 			textField = new TableViewBoundTextFieldItem(LanguageStrings.LabelIcaoAircraftType, flightPlan, "AircraftType");
 			textField.MakeUppercase = true;
 			items.Add(textField);
@@ -171,18 +171,18 @@ namespace Garvelix.PelroZo.Planning
 			items.Add(textField);
 			items.Add(new TableViewBoundDateTimeItem(SettingsScreen.TrimColon(LanguageStrings.LabelDepartureTime), flightPlan, "DepartureTime") { Style = TableCellLayout.Value1 });
 			items.Add(new TableViewBoundStepperItem(SettingsScreen.TrimColon(LanguageStrings.LabelCruisingSpeed), 1, 9999, 1, flightPlan, "CruisingSpeedValue") { FormatString = "{0} kt" });
-            var levels = new object[] { CruisingLevelType.VFR, CruisingLevelType.Altitude, CruisingLevelType.Flight_Level };
-			var names = new[] { GetFriendlyCruisingLevel(CruisingLevelType.VFR), GetFriendlyCruisingLevel(CruisingLevelType.Altitude), GetFriendlyCruisingLevel(CruisingLevelType.Flight_Level) };
+            var levels = new object[] { CruisingLevelType.Vfr, CruisingLevelType.Altitude, CruisingLevelType.FlightLevel };
+			var names = new[] { GetFriendlyCruisingLevel(CruisingLevelType.Vfr), GetFriendlyCruisingLevel(CruisingLevelType.Altitude), GetFriendlyCruisingLevel(CruisingLevelType.FlightLevel) };
 			items.Add(new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelCruisingLevel), flightPlan, "CruisingLevelType", levels, names));
 			// The level stepper is added only when the level type isn't VFR. It is built from the
 			// type at population time, so switching the type needs the list to be repopulated
 			// before this row appears or disappears.
-			if (flightPlan.CruisingLevelType != CruisingLevelType.VFR)
+			if (flightPlan.CruisingLevelType != CruisingLevelType.Vfr)
 			{
 				var name = GetFriendlyCruisingLevel(flightPlan.CruisingLevelType);
 				if (flightPlan.CruisingLevelType == CruisingLevelType.Altitude)
 					name = "Altitude (hundreds of feet)";
-				else if (flightPlan.CruisingLevelType == CruisingLevelType.Flight_Level)
+				else if (flightPlan.CruisingLevelType == CruisingLevelType.FlightLevel)
 					name = "Flight Level";
 				// Level values run from 0 to 999, in hundreds of feet or as a flight level number.
 				items.Add(new TableViewBoundStepperItem(name, 0, 999, 1, flightPlan, "CruisingLevelValue"));
@@ -321,15 +321,15 @@ namespace Garvelix.PelroZo.Planning
 		{
 			switch (type)
 			{
-				case CruisingLevelType.VFR:
+				case CruisingLevelType.Vfr:
 					return "VFR";
 				case CruisingLevelType.Altitude:
 					return "Altitude";
-				case CruisingLevelType.Flight_Level:
+				case CruisingLevelType.FlightLevel:
 					return "Flight Level";
 				case CruisingLevelType.Metric:
 					return "Metric";
-				case CruisingLevelType.Standard_Level:
+				case CruisingLevelType.StandardLevel:
 					return "Standard Level";
 				default:
 					// Any level type not listed here throws. Metric and Standard Level have names

@@ -56,7 +56,7 @@ namespace Garvelix.PelroZo.Planning
 				decimal fuelPrice;
 				switch(this.journey.Trip.Aircraft.FuelType)
                 {
-					case FuelType.Avgas:
+					case FuelType.AvGas100LL:
 						fuelPrice = (decimal)this.fuelOptions.AvGasPrice;
 						break;
 					case FuelType.Mogas:
@@ -65,7 +65,7 @@ namespace Garvelix.PelroZo.Planning
 					case FuelType.JetA:
 						fuelPrice = (decimal)this.fuelOptions.JetAPrice;
 						break;
-					case FuelType.UL91:
+					case FuelType.AvGasUL91:
 						fuelPrice = (decimal)this.fuelOptions.UL91Price;
 						break;
 					// A fuel type with no price option adds no fuel cost.

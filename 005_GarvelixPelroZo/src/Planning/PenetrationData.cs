@@ -331,7 +331,7 @@ namespace Garvelix.PelroZo.Planning
                 // Only penetrated FIR entries with a valid ICAO identifier are counted; the
                 // HashSet removes duplicates.
                 if (penetrated.Penetrated
-                    && penetrated.Airspace.Type == AirspaceType.FlightInfomationRegion
+                    && penetrated.Airspace.Type == AirspaceType.Fir
                     && IcaoEntity.IsValidIdentifier(penetrated.Airspace.Identifier))
                 {
                     IcaoEntity fir = IcaoEntity.GetIcaoEntity(penetrated.Airspace.Identifier);

@@ -221,7 +221,7 @@ namespace Garvelix.PelroZo.Planning
 			{
 				// filter out non-FIRs.
 
-				if (intersectResult.Penetrated == false || intersectResult.Airspace.Type != AirspaceType.FlightInformationRegion || !IcaoEntity.IsValidIdentifier(intersectResult.Airspace.Identifier))
+				if (intersectResult.Penetrated == false || intersectResult.Airspace.Type != AirspaceType.Fir || !IcaoEntity.IsValidIdentifier(intersectResult.Airspace.Identifier))
 					continue;
 
 				var fir = IcaoEntity.GetIcaoEntity(intersectResult.Airspace.Identifier);

@@ -408,7 +408,7 @@ namespace Garvelix.PelroZo.Planning
         {
             // For the time being; we really only want this for airfields used by full-size aircraft.
             AirfieldPrimaryTrafficType trafficType = airfield.TrafficType;
-            if (trafficType == AirfieldPrimaryTrafficType.Microlight || trafficType == AirfieldPrimaryTrafficType.HelicopterAndMicrolight)
+            if (trafficType == AirfieldPrimaryTrafficType.MicrolightSite || trafficType == AirfieldPrimaryTrafficType.HelicopterAndMicrolight)
             {
                 return false;
             }
@@ -539,15 +539,15 @@ namespace Garvelix.PelroZo.Planning
                     {
                         case AirspaceType.Control:
                         case AirspaceType.TerminalControl:
-                            if (pa.Airspace.Classification == AirspaceClassification.ClassA)
+                            if (pa.Airspace.Classification == AirspaceClassification.A)
                             {
                                 return true;
                             }
-                            else if (pa.Airspace.Classification == AirspaceClassification.ClassB || pa.Airspace.Classification == AirspaceClassification.ClassC || pa.Airspace.Classification == AirspaceClassification.ClassD)
+                            else if (pa.Airspace.Classification == AirspaceClassification.B || pa.Airspace.Classification == AirspaceClassification.C || pa.Airspace.Classification == AirspaceClassification.D)
                             {
                                 return this.planningWarningOptions.WarnAboutClassBCD;
                             }
-                            else if (pa.Airspace.Classification == AirspaceClassification.ClassE)
+                            else if (pa.Airspace.Classification == AirspaceClassification.E)
                             {
                                 return this.planningWarningOptions.WarnAboutClassE;
                             }
@@ -560,7 +560,7 @@ namespace Garvelix.PelroZo.Planning
                             return this.planningWarningOptions.WarnAboutAtz;
                         case AirspaceType.Military:
                         case AirspaceType.Clearance:
-                        case AirspaceType.Danger:
+                        case AirspaceType.DangerArea:
                             return true;
                     }
                 }

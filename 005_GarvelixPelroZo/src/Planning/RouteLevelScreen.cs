@@ -86,12 +86,12 @@ namespace Garvelix.PelroZo.Planning
 			// VFR/IFR gives 1000, 1500, 2000; VFR gives 1500, 2500, 3500.
 			switch (journey.FlightRules)
 			{
-				case JourneyFlightRules.IFR:
+				case JourneyFlightRules.Ifr:
 					altMin = 1000;
 					altIncrement = 1000;
 					commentary = string.Format(LanguageStrings.HeadingVfrIfrCruiseLevels, "IFR");
 					break;
-				case JourneyFlightRules.VFRIFR:
+				case JourneyFlightRules.Mixed:
 					altMin = 1000;
 					altIncrement = 500;
 					commentary = string.Format(LanguageStrings.HeadingVfrIfrCruiseLevels, "VFR/IFR");

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Properties;
 using LightJson;
-using LightJson.Serialization;
 
 namespace Garvelix.PelroZo.Setup
 {

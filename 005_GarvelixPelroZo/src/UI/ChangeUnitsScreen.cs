@@ -36,8 +36,8 @@ namespace Garvelix.PelroZo.UI
 			items.Add(new(null, subitems));
 
 			subitems = new();
-			vals = new object[] { PositionType.DegreesMinutesSeconds, PositionType.DegreesMinutes, PositionType.Degrees };
-			texts = new string[] { GetFriendlyPositionText(PositionType.DegreesMinutesSeconds), GetFriendlyPositionText(PositionType.DegreesMinutes), GetFriendlyPositionText(PositionType.Degrees) };
+			vals = new object[] { PositionType.Dms, PositionType.Dm, PositionType.Degrees };
+			texts = new string[] { GetFriendlyPositionText(PositionType.Dms), GetFriendlyPositionText(PositionType.Dm), GetFriendlyPositionText(PositionType.Degrees) };
 			backItem = new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelPosition), options, nameof(options.PositionType), vals, texts);
 			subitems.Add(backItem);
 			// Time opens a sub-screen instead of offering inline choices. Its detail text is read
@@ -58,7 +58,7 @@ namespace Garvelix.PelroZo.UI
 			backItem = new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelFuelVolume), options, nameof(options.LiquidVolumeType), vals, texts);
 			subitems.Add(backItem);
 
-			vals = new object[] { PressureType.Millibars, PressureType.Inches };
+			vals = new object[] { PressureType.Hpa, PressureType.Inches };
 			// Pressure labels use the enum names directly.
 			texts = new string[] { vals[0].ToString(), vals[1].ToString() };
 			backItem = new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelPressure), options, nameof(options.PressureType), vals, texts);
@@ -118,9 +118,9 @@ namespace Garvelix.PelroZo.UI
 		public static string GetFriendlyPositionText(PositionType positionType)
 		{
 			switch (positionType) {
-				case PositionType.DegreesMinutesSeconds:
+				case PositionType.Dms:
 					return LanguageStrings.OptionDegreesMinutesSeconds;
-				case PositionType.DegreesMinutes:
+				case PositionType.Dm:
 					return LanguageStrings.OptionDegreesMinutes;
 				case PositionType.Degrees:
 					return LanguageStrings.OptionDegrees;

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using PocketCC.Android;
 using System.Linq;
 
 namespace Garvelix.PelroZo.UI

@@ -169,7 +169,7 @@ namespace Garvelix.PelroZo.UI
 
 		private void OnPlayTestWarning(object sender, EventArgs e)
 		{
-			SpeechItem item = new SpeechItem(PelroZoSound.EnterAirspaceNormal, "This is an example warning. Do not run with scissors.", SpeechPriority.High);
+			SpeechItem item = new SpeechItem(SkyDemonSound.EnterAirspaceNormal, "This is an example warning. Do not run with scissors.", SpeechPriority.High);
 			SpeechQueue.Instance.EnqueueSpeech(item);
 		}
 

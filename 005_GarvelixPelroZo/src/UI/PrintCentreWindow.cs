@@ -465,7 +465,7 @@ namespace Garvelix.PelroZo.UI
 						// The HTML is generated from live in-flight data, not from the previewed
 						// document.
 						HtmlParts body = PilotLogHtmlOutput.GeneratePilotLog(PilotLog.Create(environment.InFlightServices), null, float.NaN, forPrinting: false);
-						bool evaluationMode = environment.Licensing.DeviceLogin.LicenseType == PelroZoLicenseType.Evaluation;
+						bool evaluationMode = environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation;
 						string value = HtmlOutput.CreateHtmlDocument(body, evaluationMode);
 						System.IO.File.WriteAllText(saveFileDialog.FileName, value);
 					}

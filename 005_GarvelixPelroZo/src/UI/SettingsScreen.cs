@@ -688,10 +688,10 @@ namespace Garvelix.PelroZo.UI
 		public AircraftTypeSelector(bool allowFastJet)
 		{
 			List<AircraftSymbolType> optionsList
-				= new List<AircraftSymbolType>(new AircraftSymbolType[] { AircraftSymbolType.Single, AircraftSymbolType.SingleTurbo, AircraftSymbolType.Multi, AircraftSymbolType.MultiTurbo, AircraftSymbolType.RotorCopter });
+				= new List<AircraftSymbolType>(new AircraftSymbolType[] { AircraftSymbolType.Single, AircraftSymbolType.SingleTurbo, AircraftSymbolType.Multi, AircraftSymbolType.MultiTurbo, AircraftSymbolType.Helicopter });
 			if (allowFastJet)
 			{
-				optionsList.Add(AircraftSymbolType.FixedWing);
+				optionsList.Add(AircraftSymbolType.Aeroplane);
 			}
 			options = optionsList.ToArray();
 			optionBounds = new Rectangle[options.Length];

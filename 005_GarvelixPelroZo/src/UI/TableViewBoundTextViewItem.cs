@@ -1,5 +1,4 @@
 using System;
-using SkyDemonMono.Droid;
 using Android.Widget;
 using System.Reflection;
 

@@ -15,7 +15,7 @@ namespace Garvelix.PelroZo.UI
 		private ApplicationEnvironment environment;
 		private Waypoint waypoint;
 
-		public WaypointMenu(ApplicationEnvironment environment, Waypoint waypoint) : base(waypoint.ToString(EntityInformationFormattingType.Short))
+		public WaypointMenu(ApplicationEnvironment environment, Waypoint waypoint) : base(waypoint.ToString(EntityInformationFormattingType.SingleLine))
 		{
 			this.environment = environment;
 			this.waypoint = waypoint;
@@ -108,7 +108,7 @@ namespace Garvelix.PelroZo.UI
 		private void Populate()
 		{
 			// Disabled header repeating the waypoint name, shown above the actions.
-			this.DropDownItems.Add(new ToolStripMenuItem(this.waypoint.ToString(EntityInformationFormattingType.Short)) { Enabled = false });
+			this.DropDownItems.Add(new ToolStripMenuItem(this.waypoint.ToString(EntityInformationFormattingType.SingleLine)) { Enabled = false });
 			this.DropDownItems.Add(new ToolStripSeparator());
 
 			if (this.waypoint is Aerodrome)

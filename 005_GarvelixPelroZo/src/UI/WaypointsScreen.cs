@@ -207,7 +207,7 @@ namespace Garvelix.PelroZo.UI
 			UserWaypointItem ti = item as UserWaypointItem;
 			if (ti != null)
 			{
-				dataManager.WaypointManager.UserWaypointManager.RemoveSingleItem(ti.Waypoint);
+				dataManager.WaypointManager.UserWaypointManager.RemoveLooseItemsForegroundThread(new UserWaypoint[] { ti.Waypoint });
 			}
 		}
 
@@ -364,11 +364,11 @@ namespace Garvelix.PelroZo.UI
 				// alongside them.
 				if (!existing.Temporary)
 				{
-					this.dataManager.WaypointManager.UserWaypointManager.RemoveSingleItem(existing);
+					this.dataManager.WaypointManager.UserWaypointManager.RemoveLooseItemsForegroundThread(new UserWaypoint[] { existing });
 				}
 			}
 
-			this.dataManager.WaypointManager.UserWaypointManager.AddLooseItems(waypoints.ToArray());
+			this.dataManager.WaypointManager.UserWaypointManager.AddLooseItemsForegroundThread(waypoints.ToArray());
 		}
 
 		void ShowSaveToCloud()

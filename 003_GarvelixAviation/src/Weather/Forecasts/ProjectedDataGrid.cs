@@ -139,7 +139,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
 			// The size is computed as a long so that a hostile header cannot overflow the int
 			// product before this check.
 			long requiredSize = (long)width * height * channelCount;
-			if (requiredSize > Array.MaxLength)
+			if (requiredSize > 0x7FFFFFC7) // Array.MaxLength, which net48 lacks
 				throw new InvalidOperationException();
 
 			ProjectedDataGrid result;

@@ -522,10 +522,10 @@ namespace Garvelix.PelroZo.IO.Devices
             switch(aircraftType)
             {
                 case FlarmAircraftType.Glider:
-                    type = AircraftSymbolType.GenericGlider;
+                    type = AircraftSymbolType.Glider;
                     break;
                 case FlarmAircraftType.Helicopter:
-                    type = AircraftSymbolType.GenericRotaryWing;
+                    type = AircraftSymbolType.Helicopter;
                     break;
                 case FlarmAircraftType.HangGlider:
                 case FlarmAircraftType.ParaGlider:

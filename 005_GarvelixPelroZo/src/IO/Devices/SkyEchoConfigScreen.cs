@@ -210,7 +210,7 @@ namespace Garvelix.PelroZo.IO.Devices
 		{
 			switch(airframeType)
 			{
-				case AircraftSymbolType.FixedWing:
+				case AircraftSymbolType.Aeroplane:
 					return FriendlyEmitterCategory.LightAircraft;
 				case AircraftSymbolType.FastRotor:
 				case AircraftSymbolType.Microlight:

@@ -3,6 +3,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.IO.Devices.Transport;
 using Garvelix.PelroZo.Navigation;
 using FlarmDecode;
+using AircraftType = FlarmDecode.AircraftType;
 using LightJson;
 using System;
 using System.Collections.Generic;

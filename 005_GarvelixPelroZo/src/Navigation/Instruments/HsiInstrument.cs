@@ -575,7 +575,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			{
 				if (courseGuard.TargetPosition != EarthPosition.Unknown && navigationData.Position != EarthPosition.Unknown && !float.IsNaN(trackToDisplay))
 				{
-					if (courseGuard.Course != null && courseGuard.Course.CourseType == Aviation.CourseType.Rhumb)
+					if (courseGuard.Course != null && courseGuard.Course.CourseType == Aviation.CourseType.RhumbLine)
 						bugToDisplay = (float)RhumbLine.CalculateHeading(navigationData.Position, courseGuard.TargetPosition);
 					else
 						bugToDisplay = (float)GreatCircle.CalculateHeading(navigationData.Position, courseGuard.TargetPosition);

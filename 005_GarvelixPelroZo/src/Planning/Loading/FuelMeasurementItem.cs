@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo.Planning.Loading
         public string FormatFuel(double fuel)
         {
             FormattingOptions options = CreateFuelFormatting();
-            if (MeasurementType == FuelMeasurementType.ByWeight)
+            if (MeasurementType == FuelMeasurementType.Weight)
                 return options.FormatMass(fuel, false);
             return options.FormatLiquidVolume(fuel, false);
         }
@@ -46,7 +46,7 @@ namespace Garvelix.PelroZo.Planning.Loading
         public double ConvertFuel(double fuel)
         {
             FormattingOptions options = CreateFuelFormatting();
-            if (MeasurementType == FuelMeasurementType.ByWeight)
+            if (MeasurementType == FuelMeasurementType.Weight)
                 return options.ConvertMass(fuel);
             return options.ConvertLiquidVolume(fuel);
 
@@ -58,14 +58,14 @@ namespace Garvelix.PelroZo.Planning.Loading
         public double ConvertFuelBack(string fuel)
         {
             FormattingOptions options = CreateFuelFormatting();
-            if (MeasurementType == FuelMeasurementType.ByWeight)
+            if (MeasurementType == FuelMeasurementType.Weight)
                 return options.ConvertMassBack(fuel);
             return options.ConvertLiquidVolumeBack(fuel);
         }
         public double ConvertFuelBack(double fuel)
         {
             FormattingOptions options = CreateFuelFormatting();
-            if (MeasurementType == FuelMeasurementType.ByWeight)
+            if (MeasurementType == FuelMeasurementType.Weight)
                 return options.ConvertMassBack(fuel);
             return options.ConvertLiquidVolumeBack(fuel);
         }
@@ -109,16 +109,16 @@ namespace Garvelix.PelroZo.Planning.Loading
         /// </summary>
         public override string ToString()
         {
-            if (measurementType == FuelMeasurementType.ByVolume)
+            if (measurementType == FuelMeasurementType.Volume)
             {
                 string name = "By Volume";
-                if (liquidVolumeType == LiquidVolumeType.LiquidLitres) name += " (Litres)";
+                if (liquidVolumeType == LiquidVolumeType.Litres) name += " (Litres)";
                 else if (liquidVolumeType == LiquidVolumeType.ImperialGallons) name += " (Imperial Gallons)";
                 else if (liquidVolumeType == LiquidVolumeType.USGallons) name += " (US Gallons)";
                 else throw new NotSupportedException();
                 return name;
             }
-            else if (measurementType == FuelMeasurementType.ByWeight)
+            else if (measurementType == FuelMeasurementType.Weight)
             {
                 string name = "By Mass";
                 if (massType == MassType.Kilograms) name += " (Kilograms)";

@@ -2,7 +2,6 @@ using System;
 
 using Garvelix.PelroZo.GeoMath;
 
-using LightJson.Serialization;
 using System.Collections.Generic;
 
 using Android.Bluetooth;

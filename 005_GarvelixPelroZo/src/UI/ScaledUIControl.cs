@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+
+namespace Garvelix.PelroZo.UI
+{
+	/// <summary>
+	/// Base of the WinForms panels that lay themselves out to the display's scale (each sets
+	/// AutoScaleMode.Dpi from 96 dpi). Its OnLoad runs when the control loads, for subclasses to
+	/// lay out their content; TitleBarBorder tells a host whether to draw a border under its title
+	/// bar.
+	/// </summary>
+	internal class ScaledUIControl : UserControl
+	{
+		public ScaledUIControl()
+		{
+			Load += delegate (object sender, EventArgs e) { OnLoad(e); };
+		}
+
+		protected internal new virtual void OnLoad(EventArgs e)
+		{
+		}
+
+		protected internal virtual bool TitleBarBorder
+		{
+			get { return true; }
+		}
+	}
+}

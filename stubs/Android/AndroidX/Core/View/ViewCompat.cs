@@ -1,0 +1,23 @@
+// Part of the stand-in for the AndroidX Core binding: window insets. The launcher's window has no
+// system bars or cut-outs, so there are no insets and no listener is ever called.
+namespace AndroidX.Core.View
+{
+	public interface IOnApplyWindowInsetsListener
+	{
+		WindowInsetsCompat OnApplyWindowInsets(Android.Views.View v, WindowInsetsCompat insets);
+	}
+
+	public sealed class WindowInsetsCompat : Java.Lang.Object
+	{
+		WindowInsetsCompat()
+		{
+		}
+	}
+
+	public static class ViewCompat
+	{
+		public static void SetOnApplyWindowInsetsListener(Android.Views.View v, IOnApplyWindowInsetsListener listener)
+		{
+		}
+	}
+}
