@@ -1698,6 +1698,11 @@ namespace Garvelix.Aviation
 
 
 		/// <summary>
+		/// The aircraft's checklists.
+		/// </summary>
+		public Garvelix.PelroZo.Checklists.ChecklistBundle Checklists { get; } = new Garvelix.PelroZo.Checklists.ChecklistBundle();
+
+		/// <summary>
 		/// Gets the collection of loading points
 		/// </summary>
 		public AircraftLoadingPointCollection LoadingPoints

@@ -478,7 +478,7 @@ public static class AircraftSerializationServices {
 						if (reader.Name == "FuelLoadingPoint") {
 							double capacity = double.Parse(reader.GetAttribute("Capacity")!, CultureInfo.InvariantCulture);
 							double unusable = reader.GetAttribute("Unusable") is not null ? double.Parse(reader.GetAttribute("Unusable")!, CultureInfo.InvariantCulture) : 0;
-							aircraft.LoadingPoints.Add(new FuelLoadingPoint(name, leverArmLon, leverArmLat, defaultValue, capacity) { Unusable = unusable });
+							aircraft.LoadingPoints.Add(new FuelLoadingPoint(name, leverArmLon, leverArmLat, defaultValue, capacity, unusable));
 						}
 						else {
 							// default when deserializing old files

@@ -11,10 +11,11 @@ namespace Garvelix.Aviation
 		private double capacity;
 		private double unusable;
 
-		public FuelLoadingPoint(string name, double leverArmLon, double leverArmLat, double defaultValue, double capacity)
+		public FuelLoadingPoint(string name, double leverArmLon, double leverArmLat, double defaultValue, double capacity, double unusable = 0)
 			: base(name, leverArmLon, leverArmLat, defaultValue)
 		{
 			this.capacity = capacity;
+			this.unusable = unusable;
 		}
 
 		public double Capacity
@@ -70,7 +71,7 @@ namespace Garvelix.Aviation
 		/// </summary>
 		public override LoadingPointBase Clone()
 		{
-			return new FuelLoadingPoint(Name, LeverArmLon, LeverArmLat, DefaultValue, Capacity) { Unusable = Unusable };
+			return new FuelLoadingPoint(Name, LeverArmLon, LeverArmLat, DefaultValue, Capacity, Unusable);
 		}
 
 

@@ -35,6 +35,14 @@ namespace Garvelix.PelroZo
         private static Image monster3;
 
         /// <summary>
+        /// Called as each activity starts. The images load from this assembly on first use and do
+        /// not depend on the activity, so there is nothing to set up for it.
+        /// </summary>
+        public static void Initialize(Android.Content.Context context)
+        {
+        }
+
+        /// <summary>
         /// Every resource name below must match the manifest name built from the project's default
         /// namespace and folder path, such as "Resources.BusinessTypes.flyingclub.png". A mismatch
         /// makes GetManifestResourceStream return null, and the Bitmap and Image.FromStream calls

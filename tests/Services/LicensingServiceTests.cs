@@ -58,7 +58,7 @@ namespace GarvelixPelroZo.Tests.Services
             WriteLicenseFile(new PelroZoLicense(Guid.NewGuid(), PelroZoLicensing.PlanningProductGuid, SkyDemonLicenseType.Personal, "A. Pilot", DateTime.UtcNow.AddDays(30)));
             byte[] bytes = File.ReadAllBytes(LicenseFile);
             // The owner's name sits inside the hashed record; changing it breaks the SHA1 check.
-            int i = Array.LastIndexOf(bytes, (byte)'A');
+            int i = System.Text.Encoding.ASCII.GetString(bytes).IndexOf("A. Pilot");
             bytes[i] = (byte)'B';
             File.WriteAllBytes(LicenseFile, bytes);
 

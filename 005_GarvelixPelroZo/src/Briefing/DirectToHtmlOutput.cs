@@ -11,6 +11,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Math = System.Math;
 using Color = System.Drawing.Color;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.Briefing;
 

@@ -13,6 +13,7 @@ using Android.Util;
 using Android.Content;
 
 using Color = System.Drawing.Color;
+using Bitmap = System.Drawing.Bitmap;
 using Point = System.Drawing.Point;
 using PointF = System.Drawing.PointF;
 using Size = System.Drawing.Size;

@@ -13,7 +13,7 @@ using Garvelix.PelroZo.Mapping;
 
 namespace Garvelix.PelroZo.Briefing
 {
-    internal class TafMetarPrinter : Garvelix.PelroZo.Drawing.PelroZoPrintDocument
+    internal class TafMetarPrinter : PelroZoPrintDocument
     {
         public TafMetarPrinter(PlanningServices planningServices, BulletinDownloadManager bulletinDownloadManager, SigmetContainer sigmetContainer, TafMetarContainer tafMetarContainer, WeatherWarningOptions weatherOptions, DeviceLogin license, BriefingPackOptions printingOptions)
           : base(license, printingOptions)

@@ -6,3 +6,4 @@ global using PelroZoHatchBrush = Garvelix.PelroZo.Drawing.SkyDemonHatchBrush;
 global using PelroZoHatchStyle = Garvelix.PelroZo.Drawing.SkyDemonHatchStyle;
 global using SkyDemonPen = Garvelix.PelroZo.Drawing.PelroZoPen;
 global using SkyDemonDashStyle = Garvelix.PelroZo.Drawing.PelroZoDashStyle;
+global using SkyDemonColorTable = Garvelix.PelroZo.Drawing.PelroZoColorTable;

@@ -8,7 +8,7 @@ namespace Garvelix.PelroZo.Drawing
 	/// <summary>
 	/// Handles scaling of various units for drawing of the user interface
 	/// </summary>
-	static class ScaledRendering
+	static partial class ScaledRendering
 	{
 		/// <summary>
 		/// Starts at 96 until the static constructor reads the system DPI.

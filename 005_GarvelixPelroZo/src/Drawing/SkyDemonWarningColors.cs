@@ -7,17 +7,16 @@ namespace Garvelix.PelroZo.Drawing
     /// Colour scheme for richer warning banners, with four background shades plus border, text and
     /// text shadow.
     /// </summary>
-    class SkyDemonWarningColors
+    class SkyDemonWarningColors : SimpleWarningColors
     {
         public Color Background1;
         public Color Background2;
         public Color Background3;
         public Color Background4;
-        public Color Border;
-        public Color Text;
         public Color TextShadow;
         public SkyDemonWarningColors(Color background1, Color background2, Color background3, Color background4, Color border, Color text, Color textShadow)
         {
+            this.Background = background1;
             this.Background1 = background1;
             this.Background2 = background2;
             this.Background3 = background3;

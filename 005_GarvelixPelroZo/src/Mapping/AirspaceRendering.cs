@@ -7,10 +7,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using Garvelix.Mapping;
-using Garvelix.Graphics;
-using Garvelix.Graphics.Primitives2D;
 using Garvelix.Aviation;
-using Garvelix.Utilities;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Drawing;
 using RenderingFlags=Garvelix.PelroZo.Drawing.AirspaceRenderFlags;

@@ -12,11 +12,8 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Position;
 using Garvelix.PelroZo.Setup;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Utilities;
-using Garvelix.PelroZo.Tools;
 
 namespace Garvelix.PelroZo.Mapping
 {
@@ -61,7 +58,7 @@ namespace Garvelix.PelroZo.Mapping
         Garvelix.PelroZo.Mapping.NorthIndicatorOverlay statusOverlay;
         MapScaleOverlay scaleOverlay;
 
-		public AviationMapController(ApplicationEnvironment environment, frmMain mainScreen)
+		public AviationMapController(ApplicationEnvironment environment, PlanningScreen mainScreen)
 		{
 			this.environment = environment;
 

@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
-using Garvelix.SDObjects;
 using System.Drawing.Imaging;
-using Garvelix.ScStrings;
 
 namespace Garvelix.PelroZo.Mapping
 {

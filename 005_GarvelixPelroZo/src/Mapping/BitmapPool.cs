@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Graphics;
 using System.Collections.Generic;
 using System.Drawing;
+using Bitmap = Android.Graphics.Bitmap;
 
 namespace Garvelix.PelroZo.Mapping
 {

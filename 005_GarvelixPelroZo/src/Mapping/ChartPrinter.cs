@@ -1,14 +1,9 @@
 using System;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Drawing.Geography;
-using Garvelix.PelroZo.Drawing.Mapping;
-using Garvelix.PelroZo.Geometry;
-using Garvelix.PelroZo.Planning.Tasks;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Planning.UI;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping

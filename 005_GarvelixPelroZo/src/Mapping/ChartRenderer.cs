@@ -5,9 +5,6 @@ using System;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Util;
-using Garvelix.PelroZo.Resources;
-using Garvelix.Core;
 
 namespace Garvelix.PelroZo.Mapping
 {

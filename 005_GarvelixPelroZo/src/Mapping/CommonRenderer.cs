@@ -8,7 +8,6 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

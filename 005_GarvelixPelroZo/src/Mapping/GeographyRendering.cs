@@ -6,7 +6,6 @@ using System.Globalization;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Models;
 using Garvelix.Mapping;
 
 namespace Garvelix.PelroZo.Mapping

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using Android.Views;
 using Garvelix.PelroZo.Drawing;

@@ -5,7 +5,6 @@ using System.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Mapping.ImagePacks;
 
 namespace Garvelix.PelroZo.Mapping
 {

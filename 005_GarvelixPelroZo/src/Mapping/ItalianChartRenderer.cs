@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.Mapping.PropertyTypes;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

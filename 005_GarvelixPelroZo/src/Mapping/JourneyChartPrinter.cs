@@ -1,6 +1,5 @@
 using System.Drawing;
 using Garvelix.Aviation;
-using Garvelix.OnlineServices;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 

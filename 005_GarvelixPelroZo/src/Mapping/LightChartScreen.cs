@@ -1,4 +1,3 @@
-using Garvelix.Charting;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

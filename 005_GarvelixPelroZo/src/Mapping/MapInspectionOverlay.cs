@@ -10,7 +10,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.UI.Layers;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -1,6 +1,6 @@
-using Garvelix.Charting;
+using System;
+using System.Collections.Generic;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Maths;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

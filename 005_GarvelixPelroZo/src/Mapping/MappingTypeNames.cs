@@ -2,3 +2,5 @@
 // serve them.
 global using QuickHitTestResults = Garvelix.PelroZo.Mapping.MapHitTestResults;
 global using HitTestResult = Garvelix.PelroZo.Mapping.MapHitTestResults;
+global using PelroZoWaypointSymbol = Garvelix.PelroZo.Mapping.SkyDemonWaypointSymbol;
+global using FullLegModel = Garvelix.Aviation.RhumbLineLegFlightModel;

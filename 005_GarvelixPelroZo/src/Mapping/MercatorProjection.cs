@@ -561,7 +561,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				// When rotated, half the client diagonal is used as the east-west half-width, so
 				// the longitude span covers any rotation.
-				halfNotRotatedClientWidth = (float)SkyDemon.Drawing.PolygonUtilities.CalculateDistance(new PointF(this.ClientBounds.X, this.ClientBounds.Y), new PointF(this.ClientBounds.X + this.ClientBounds.Width / 2, this.ClientBounds.Y + this.ClientBounds.Height / 2));
+				halfNotRotatedClientWidth = (float)Garvelix.PelroZo.Drawing.PolygonUtilities.CalculateDistance(new PointF(this.ClientBounds.X, this.ClientBounds.Y), new PointF(this.ClientBounds.X + this.ClientBounds.Width / 2, this.ClientBounds.Y + this.ClientBounds.Height / 2));
 			}
 
 			// Pixels are converted to degrees using the same scale as WorldToLocalCore; 57.29578

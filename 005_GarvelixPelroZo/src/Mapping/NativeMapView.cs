@@ -6,7 +6,6 @@ using Garvelix.PelroZo.Drawing;
 using Android.Gms.Maps;
 using Android.OS;
 using Android.Views;
-using Garvelix.PelroZo.Graphics;
 using Garvelix.PelroZo.UI;
 using AndroidX.Core.Content;
 using Android.Gms.Maps.Model;

@@ -65,8 +65,8 @@ namespace Garvelix.PelroZo.Mapping
 		/// Creates a new in-flight virtual radar.
 		/// </summary>
 		/// <param name="environment">The environment.</param>
-		/// <param name="mainScreen">The main screen form.</param>
-		public NavigationVirtualRadar(ApplicationEnvironment environment, frmMain mainScreen)
+		/// <param name="mainScreen">The main screen.</param>
+		public NavigationVirtualRadar(ApplicationEnvironment environment, PlanningScreen mainScreen)
 			: base(environment.DataManager!, environment.Options.MappingOptions)
 		{
 			// VSPS and other service sets are reached only through this reference, so every

@@ -10,7 +10,6 @@ using ClipperLib;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Algorithms;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Scraping;
 

@@ -1,4 +1,3 @@
-using Garvelix.PelroZo.Drawing.Mapping;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;
 

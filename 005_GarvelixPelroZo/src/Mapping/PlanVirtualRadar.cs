@@ -26,7 +26,7 @@ namespace Garvelix.PelroZo.Mapping
         VirtualRadarRouteOverlay routeOverlay;
 
 		// Public constructor
-		public PlanVirtualRadar(ApplicationEnvironment environment, frmMain mainScreen) : base(environment.DataManager, environment.Options.MappingOptions)
+		public PlanVirtualRadar(ApplicationEnvironment environment, PlanningScreen mainScreen) : base(environment.DataManager, environment.Options.MappingOptions)
 		{
 			this.environment = environment;
 			this.trip = environment.Trip;

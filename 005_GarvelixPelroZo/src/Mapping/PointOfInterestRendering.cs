@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Algorithms;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

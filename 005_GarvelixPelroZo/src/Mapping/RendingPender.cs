@@ -1,4 +1,3 @@
-using Garvelix.Mapping.GoogleMaps;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.DataInterfaces;
 using System.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using Garvelix.Mapping;
 using Garvelix.Aviation;
-using Garvelix.Mapping.Drawing;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo.Mapping
 			analysisThresholdOptions.HorizontalTerrainClearance = 0;
 		}
 		
-		public TrackLogVirtualRadar(ApplicationEnvironment environment, frmMain mainScreen, SavedFlightLog flightLog, bool interactive, FlightLogsOverlay mapOverlay)
+		public TrackLogVirtualRadar(ApplicationEnvironment environment, PlanningScreen mainScreen, SavedFlightLog flightLog, bool interactive, FlightLogsOverlay mapOverlay)
 			: base(environment.DataManager, environment.Options.MappingOptions)
 		{
 			this.flightLog = flightLog;

@@ -5,8 +5,6 @@ using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Drawing.Primitives;
-using Garvelix.PelroZo.Drawing.Sinks;
 
 
 namespace Garvelix.PelroZo.Mapping

@@ -6,15 +6,11 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.Windows.Forms;
-using Garvelix.IO.Abstraction;
 using Garvelix.Aviation.Managers;
-using Garvelix.IO.Abstraction.Stream;
-using Garvelix.IO.File;
 
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Parameters;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

@@ -81,8 +81,8 @@ namespace Garvelix.PelroZo.Mapping
             return false;
 		}
 
-		protected internal virtual void DrawForeground(SkyDemon.Drawing.DrawingContext context, FontCache fonts, RectangleF clippingRectangle, bool printing) {}
-		protected internal virtual void DrawChrome(SkyDemon.Drawing.DrawingContext context) { }
+		protected internal virtual void DrawForeground(Garvelix.PelroZo.Drawing.DrawingContext context, FontCache fonts, RectangleF clippingRectangle, bool printing) {}
+		protected internal virtual void DrawChrome(Garvelix.PelroZo.Drawing.DrawingContext context) { }
 
 		/// <summary>
 		/// Does nothing while the overlay is detached from a virtual radar.

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.SandScript;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 
@@ -421,7 +420,7 @@ namespace Garvelix.PelroZo.Mapping
         /// </summary>
         private RouteSegmentDrawing CreateLegDrawing(FullLegModel legModel, double baseDistance, int thickness)
         {
-            ReadOnlySpan<FlightModelPositionEntry> entries = legModel.GetEntries();
+            ReadOnlySpan<FlightModelPositionEntry> entries = legModel.Entries;
             double initialDistanceAlongRoute = entries[0].DistanceAlongRoute;
             PointF[] line = new PointF[entries.Length];
             for (int i = 0; i < line.Length; i++)

@@ -5,7 +5,6 @@ using System.Drawing;
 using Garvelix.Mapping;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.PelroZo.Printing;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Mapping;

@@ -13,9 +13,9 @@ namespace Garvelix.PelroZo.Mapping
 	{
 		private readonly WhatsHereAirspace airspaceStack;
 		private readonly WhatsHereMenu menu;
-		private readonly SkyDemon.Navigation.Instruments.QuickTrackView quickTrack;
+		private readonly Garvelix.PelroZo.Navigation.Instruments.QuickTrackView quickTrack;
 
-		public WhatsHereScreenLayout(WhatsHereAirspace airspaceStack, WhatsHereMenu menu, SkyDemon.Navigation.Instruments.QuickTrackView quickTrack) 
+		public WhatsHereScreenLayout(WhatsHereAirspace airspaceStack, WhatsHereMenu menu, Garvelix.PelroZo.Navigation.Instruments.QuickTrackView quickTrack) 
 			: base(UserInterfaceHelpers.CurrentActivity)
 		{
 			this.airspaceStack = airspaceStack;

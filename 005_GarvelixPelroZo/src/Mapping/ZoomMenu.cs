@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Android.Widget;
 using Android.Content;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Geometry;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Planning;
 using Android.Graphics;

@@ -1,11 +1,8 @@
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Analysis;
-using Garvelix.PelroZo.Components;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Mapping.LayerTypes;
-using Garvelix.PelroZo.Platform;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -216,8 +213,8 @@ namespace Garvelix.PelroZo.Navigation
 			for (int i = 0; i < polygon.Length; i++)
 			{
 				float lensTheta = (((float) i) / polygon.Length) * 360f;
-				double semiMajor = blobLengthPixels * Math.Cos(lensTheta * Constant.DegreesToRadians);
-				double semiMinor = blobWidthPixels * Math.Sin(lensTheta * Constant.DegreesToRadians);
+				double semiMajor = blobLengthPixels * Math.Cos(lensTheta * Common.DegreesToRadians);
+				double semiMinor = blobWidthPixels * Math.Sin(lensTheta * Common.DegreesToRadians);
 				PointF offsetPoint = PolygonUtilities.GetCirclePoint(origin, semiMajor, angle + 180f);
 				PointF lensPoint = PolygonUtilities.GetCirclePoint(offsetPoint, semiMinor, angle - 90);
 				polygon[i] = lensPoint;

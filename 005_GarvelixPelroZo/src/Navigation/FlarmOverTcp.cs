@@ -302,7 +302,7 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			// The checksum skips the first character, which is the leading '$' of the NMEA
 			// sentence.
-			int checkSum = NmeaSentenceParser.GenerateChecksum(sentence.Substring(1));
+			int checkSum = NmeaSentenceParser.GenerateChecksum(sentence, 1, sentence.Length - 1);
 			// Example: checksum 10 gives "*0A" followed by CR LF.
 			sentence = sentence + "*" + checkSum.ToString("X2") + "\r\n";
 			SendData(sentence);

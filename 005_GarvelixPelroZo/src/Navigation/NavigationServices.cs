@@ -10,7 +10,6 @@ using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation.Instruments;
-using Garvelix.PelroZo.Navigation.Instruments.Instruments;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 

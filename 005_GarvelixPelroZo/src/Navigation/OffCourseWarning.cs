@@ -25,21 +25,17 @@ namespace Garvelix.PelroZo.Navigation
             out string headerText,
             out string detailText,
             out bool allowDismiss,
-            out bool allowMoreInformation,
-            out SpeechItem speechItem)
+            out bool allowMoreInformation)
         {
             // The distance comes from the CourseGuard's current value each time this runs, so the
             // header shows the latest deviation and not the one at the moment the warning was
             // raised.
-            headerText = string.Format(Properties.LanguageStrings.NoticeOffCourseBy, FormattingOptions.Default.FormatDistance(CourseGuard.DistanceOffTrack));
+            headerText = string.Format(Properties.LanguageStrings.NoticeOffCourseBy, FormattingOptions.Default.FormatDistance(Math.Abs(CourseGuard.CourseDetails.CrossTrackError)));
             detailText = null;
 
             colors = SkyDemonColorTable.WhitePlanningWarningColors;
             allowDismiss = true;
             allowMoreInformation = false;
-            // No spoken alert is given; the warning is shown on screen only and the pilot can
-            // dismiss it.
-            speechItem = null;
         }
 	
 		/// <summary>

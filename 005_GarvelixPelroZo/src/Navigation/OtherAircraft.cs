@@ -1,7 +1,6 @@
 using System;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Navigation.Other;
 
 namespace Garvelix.PelroZo.Navigation
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Navigation.Other;
 using System.Diagnostics;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Navigation.Other;
+using Garvelix.Mapping;
 using System.Diagnostics;
 
 namespace Garvelix.PelroZo.Navigation

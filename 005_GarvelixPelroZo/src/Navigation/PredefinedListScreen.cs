@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Garvelix.Aviation.Iso6709;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
 

@@ -10,7 +10,6 @@ using Garvelix.PelroZo.Planning;
 using Color = System.Drawing.Color;
 using Garvelix.PelroZo.UI;
 using Android.Views;
-using Garvelix.Android;
 
 namespace Garvelix.PelroZo.Navigation
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Utility;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Mapping;
 

@@ -37,6 +37,8 @@ namespace Garvelix.PelroZo.Planning
             penetrationData.ResultsChanged += this.OnDependentItemChanged;
             planningWarningOptions.OptionsChanged += this.OnDependentItemChanged;
             this.environment.Options.MappingOptions.OptionsChanged += this.OnDependentItemChanged;
+            this.environment.Trip.SelectedJourneyChanged += this.OnSelectedJourneyChanged;
+            this.SelectedJourney = this.environment.Trip.SelectedJourney;
         }
 
         /// <summary>

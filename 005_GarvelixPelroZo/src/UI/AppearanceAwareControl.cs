@@ -10,7 +10,7 @@ namespace Garvelix.PelroZo.UI
 	/// </summary>
 	internal class AppearanceAwareControl : Control, IAppearanceAwareControl
 	{
-		private NavigationController navigationController;
+		private Primitives.NavigationController navigationController;
 
 		protected void Close()
 		{
@@ -39,13 +39,13 @@ namespace Garvelix.PelroZo.UI
 			// Nothing by default
 		}
 
-		protected NavigationController FindNavigationController()
+		protected Primitives.NavigationController FindNavigationController()
 		{
 			// The first controller found is cached. A null result is not cached, so the lookup
 			// repeats until a controller is found.
 			if (this.navigationController != null)
 				return this.navigationController;
-			this.navigationController = NavigationController.FindNavigationController(this);
+			this.navigationController = Primitives.NavigationController.FindNavigationController(this);
 			return this.navigationController;
 		}
 

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI.Primitives;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
 	/// <summary>
 	/// A stack of views where only the top one is shown. Pushing slides the old view out to the
@@ -315,7 +315,7 @@ namespace Garvelix.PelroZo.UI
 				if (this.backButton == null)
 				{
 					// One back button is created on first use and reused in every view's toolbar.
-					backButton = new ToolStripButton("Back") { Image = new Bitmap(typeof(SkyDemonGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.back.png")) };
+					backButton = new ToolStripButton("Back") { Image = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.back.png")) };
 					backButton.Click += OnBackButtonActivate;
 				}
 				toolstrip.Items.Insert(0, backButton);

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.PropertyPages;
 
 namespace Garvelix.PelroZo.Navigation.Instruments
 {

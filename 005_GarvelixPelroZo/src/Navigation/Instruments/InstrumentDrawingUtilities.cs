@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using Garvelix.PelroZo.Coordinates;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation.Instruments;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Garvelix.PelroZo.Coordinates;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
 
