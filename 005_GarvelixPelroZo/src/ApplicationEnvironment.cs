@@ -17,44 +17,27 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Achievements;
-using Garvelix.Aviation.Aerodromes;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Mathematics;
-using Garvelix.Aviation.Navigation;
-using Garvelix.Aviation.NMEA;
-using Garvelix.Aviation.Units;
 using Garvelix.Aviation.Weather;
-using Garvelix.Graphics2D;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.FrontEndServices;
-using Garvelix.PelroZo.Helpers;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.IO.Garmin;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.PelroZo.Navigation.Properties;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Planning.Roles.Planning;
-using Garvelix.PelroZo.Planning.Theory;
-using Garvelix.PelroZo.Planning.Theory.Mapping;
-using Garvelix.PelroZo.Planning.Theory.Mapping.Styles;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.UI.Dialogs;
-using Garvelix.PelroZo.UI.Planning;
 using LanguageStrings = Garvelix.PelroZo.Properties.LanguageStrings;
-using Plates = Garvelix.Aviation.Plates;
+using SigmetContainer = Garvelix.PelroZo.Briefing.SigmetContainer;
 
 namespace Garvelix.PelroZo {
 	/// <summary>
 	/// Composition root for the planning application: builds every service once in the constructor
 	/// and exposes each through a read-only property. Most services are created before Go is
-	/// called, so handlers must not touch Interface until a form is attached.
+	/// called, so handlers must not touch Interface until the main activity is attached.
 	/// </summary>
-	internal class ApplicationEnvironment : IDataManagerHost {
+	internal partial class ApplicationEnvironment : IDataManagerHost {
 		private string autoLoadRoute;
 		private StateSerialization stateSerialization;
 		private LicensingService licensing;
@@ -78,7 +61,7 @@ namespace Garvelix.PelroZo {
 		private CompositeTileManager compositeTileManager;
 		private CompositeDownloader compositeDownloader;
 		private PlateFileManager plateFileManager;
-		private frmMain @interface;
+		private Activity1 @interface;
 		private Trip trip;
 		private DocumentManagement documentManagement;
 		private UndoManager undoManager;
@@ -96,6 +79,9 @@ namespace Garvelix.PelroZo {
 		private AirfieldLiveExtendedDataManager airfieldExtendedFeedbackManager;
 		private AirfieldFeedbackService airfieldFeedbackService;
 		private AirfieldExtendedFeedbackDownloader airfieldExtendedFeedbackDownloader;
+		private FuelPriceManager fuelPriceManager;
+		private FuelDownloader fuelDownloader;
+		private CloudStorage cloudStorage;
 
 		private PlateOverlay plateOverlay;
 
@@ -186,6 +172,9 @@ namespace Garvelix.PelroZo {
 			airfieldFeedbackService = new AirfieldFeedbackService(connectivityQueue, bulletinDownloadManager, airfieldFeedbackManager);
 			airfieldExtendedFeedbackManager = new AirfieldLiveExtendedDataManager();
 			airfieldExtendedFeedbackDownloader = new AirfieldExtendedFeedbackDownloader(bulletinDownloadManager, airfieldExtendedFeedbackManager);
+			fuelPriceManager = new FuelPriceManager();
+			fuelDownloader = new FuelDownloader(connectivityQueue, fuelPriceManager);
+			cloudStorage = new CloudStorage(connectivityQueue);
 			
 			planningServices = new PlanningServices(this);
 			inFlightServices = new NavigationServices(this, trip, dataManager, options.InFlightWarningThresholdOptions);
@@ -540,26 +529,6 @@ namespace Garvelix.PelroZo {
 		}
 
 
-		public static string NewLine {
-			get { return Environment.NewLine; }
-		}
-
-		public static string FriendlyDeviceType {
-			get { return "PC"; }
-		}
-
-		public static string ProductName {
-			get {
-				return "PelroZo Plan";
-			}
-		}
-
-		public static Version ProductVersion {
-			// Parsed from the assembly's product version. A string that is not a valid version
-			// makes this throw.
-			get { return new Version(Application.ProductVersion); }
-		}
-
 		public PointToPointInspector PointToPointInspector {
 			get {
 				return pointToPointInspector;
@@ -600,6 +569,25 @@ namespace Garvelix.PelroZo {
 
 		public AirfieldExtendedFeedbackDownloader AirfieldExtendedFeedbackDownloader {
 			get { return airfieldExtendedFeedbackDownloader; }
+		}
+
+		public FuelPriceManager FuelPriceManager {
+			get { return fuelPriceManager; }
+		}
+
+		public FuelDownloader FuelDownloader {
+			get { return fuelDownloader; }
+		}
+
+		public CloudStorage CloudStorage {
+			get { return cloudStorage; }
+		}
+
+		/// <summary>
+		/// The flight log shown on the main screen's map, or null when none is loaded.
+		/// </summary>
+		public FlightLogsOverlay FlightLogsOverlay {
+			get { return Interface.MainScreen.FlightLogsOverlay; }
 		}
 
 		public AirfieldLiveDataManager AirfieldFeedbackManager {
@@ -789,12 +777,12 @@ namespace Garvelix.PelroZo {
 			}
 		}
 
-		public void Go(frmMain @interface) {
+		public void Go(Activity1 @interface) {
 			this.@interface = @interface;
 			GoInternal();
 		}
 
-		public frmMain Interface {
+		public Activity1 Interface {
 			get { return @interface; }
 		}
 
@@ -815,20 +803,25 @@ namespace Garvelix.PelroZo {
 		}
 
 		/// <summary>
-		/// Marshals an operation onto the UI thread without waiting for it. If no form is attached,
-		/// or it has been disposed, the operation is dropped silently.
+		/// Marshals an operation onto the UI thread through the main activity. If no activity is
+		/// attached, or it is finishing, the operation is dropped silently.
 		/// </summary>
 		public void EnqueueOperation(Action operation) {
-			if (Interface != null && !Interface.IsDisposed) {
-				// BeginInvoke needs a window handle, so this blocks the calling thread in 100 ms
-				// steps until the form has one. Calling this from the UI thread before the handle
-				// exists would never return.
-				while (!Interface.IsHandleCreated) {
-					Thread.Sleep(100);
-				}
-
-				Interface.BeginInvoke(operation);
+			if (Interface != null && !Interface.IsFinishing) {
+				Interface.RunOnUiThread(operation);
 			}
+		}
+
+		/// <summary>
+		/// Runs the action on the UI thread as EnqueueOperation does; false when there is no
+		/// activity to run it on.
+		/// </summary>
+		public bool RunOnUIThread(Action action) {
+			if (Interface == null || Interface.IsFinishing) {
+				return false;
+			}
+			Interface.RunOnUiThread(action);
+			return true;
 		}
 
 		/// <summary>

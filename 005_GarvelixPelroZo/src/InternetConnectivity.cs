@@ -47,10 +47,11 @@ namespace Garvelix.PelroZo
 
 		public static string GetUrlForApi(string api)
 		{
-			return "https://" + ServerAddress + "/core/" + api;
+			return (Environment.GetEnvironmentVariable("PELROZO_SERVER_SCHEME") ?? "https") + "://" + ServerAddress + "/core/" + api;
 		}
 
-		public static string ServerAddress => "api.flightservice.example";
+		// The environment variables PELROZO_SERVER (host[:port]) and PELROZO_SERVER_SCHEME point the program at another server, such as the local replacement in stubs/Server.
+		public static string ServerAddress => Environment.GetEnvironmentVariable("PELROZO_SERVER") ?? "api.flightservice.example";
 
 		public void CreateOrUpdateHttpClient(ref HttpClient httpClient)
 		{

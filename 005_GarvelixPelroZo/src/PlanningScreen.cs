@@ -7,7 +7,6 @@ using Android.Media;
 using Android.Content;
 
 using Garvelix.Mapping;
-using Garvelix.Mapping.Android;
 
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
@@ -15,15 +14,12 @@ using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.In3D;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Setup;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Analysis;
-using Garvelix.PelroZo.Mapping.Android;
-using Garvelix.PelroZo.Analytics;
 using Garvelix.PelroZo.Properties;
 
 namespace Garvelix.PelroZo
@@ -134,6 +130,14 @@ namespace Garvelix.PelroZo
         void OnSplitViewTabChanged(object sender, EventArgs e)
         {
             this.environment.Interface.MapController.MapFollower.ResumeFollowing();
+        }
+
+        public FlightLogsOverlay FlightLogsOverlay
+        {
+            get
+            {
+                return this.loadedFlightLogOverlay;
+            }
         }
 
         public SkyDemonTopLevelLayout TopLevelLayout

@@ -423,7 +423,7 @@ internal class SkyDemonTopLevelLayout : ViewGroup
         if (positionHost != null)
         {
             Size hostSize;
-            using (DrawingContext ctx = new DrawingContext(null))
+            using (DrawingContext ctx = new DrawingContext((Android.Graphics.Canvas)null))
                 hostSize = Size.Ceiling(positionHost.GetRequiredSize(bounds.Size, ctx));
             if (landscape)
                 positionHost.Layout(new Rectangle((int)Math.Round(bounds.X + bounds.Width / 2d - hostSize.Width / 2), 
@@ -597,7 +597,7 @@ internal class SkyDemonTopLevelLayout : ViewGroup
         // after the map has been laid out. For that reason OnLayout calls it after mapView.Layout.
         Rectangle frame = new Rectangle(mapView.Left, mapView.Top, mapView.Width, mapView.Height);
         Size dihSize;
-        using (DrawingContext ctx = new DrawingContext(null))
+        using (DrawingContext ctx = new DrawingContext((Android.Graphics.Canvas)null))
             dihSize = Size.Ceiling(directionIndicatorHost.GetRequiredSize(Size.Empty, ctx));
 
         if (directionIndicatorHost.DisplayStyle == DirectionIndicatorDisplayStyle.FixedTop || 

@@ -150,7 +150,7 @@ namespace Garvelix.PelroZo
 		/// </summary>
 		void EnsureLoginHelper() {
 			if (loginHelper == null) {
-				loginHelper = new LoginHelper(welcomeView);
+				loginHelper = new LoginHelper(new LicensingService());
 				// A successful login reruns the agreement flow, which rechecks whether the
 				// software may start.
 				loginHelper.LoginSucceeded += new EventHandler(OnUserAgreed);

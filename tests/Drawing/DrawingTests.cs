@@ -115,5 +115,26 @@ namespace GarvelixPelroZo.Tests.Drawing
             Assert.Equal(Color.FromArgb(255, 255, 50, 100), ColorUtility.AdjustColorBrightness(Color.FromArgb(230, 10, 60), 40));
             Assert.Equal(Color.FromArgb(255, 0, 10, 20), ColorUtility.FromArgb(300, -5, 10, 20));
         }
+            [Fact]
+        public void TablesShareOutWidthAndWrapCellsThatNoLongerFit()
+        {
+            Assert.Equal(new[] { 3, 2, 5 }, GraphicsTable.ExpandProportionally(new[] { 1, 1, 2 }, 10));
+            Assert.Equal(new[] { 4, 3, 3 }, GraphicsTable.ExpandProportionally(new[] { 0, 0, 0 }, 10));
+
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                TableRow row = new TableRow(new[] { new TableCell("Name"), new TableCell("Several words of text") });
+                GraphicsTable table = new GraphicsTable(new[] { row }, new[] { new TableColumn(), new TableColumn() }, 2, 2);
+                Size wide = table.Measure(measuring, font, 10000);
+
+                // Narrower than it wants, the table fits the width and its text wraps onto more lines.
+                int[] heights, baselines;
+                Size narrow = table.Measure(measuring, font, wide.Width / 2, out heights, out baselines);
+                Assert.True(narrow.Width <= wide.Width / 2);
+                Assert.True(narrow.Height > wide.Height);
+                Assert.Equal(narrow.Height, heights[0]);
+            }
+        }
     }
 }

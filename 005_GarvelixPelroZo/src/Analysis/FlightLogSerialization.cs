@@ -2,7 +2,6 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Network.Analysis;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -345,7 +344,7 @@ namespace Garvelix.PelroZo.Analysis
             while (reader.BaseStream.Position < reader.BaseStream.Length)
             {
                 var marker = (FlightLogSerializationMarkerType)reader.ReadByte();
-                if (marker == FlightLogSerializationMarkerType.RouteSnapshotData)
+                if (marker == FlightLogSerializationMarkerType.SerializedRoute)
                 {
                     var type = (PlannedRouteSnapshotType)reader.ReadByte();
                     byte[] pfd = null;
@@ -568,7 +567,7 @@ namespace Garvelix.PelroZo.Analysis
 
         public static void WriteSerializedRoute(BinaryWriter writer, NewFlightLog log)
         {
-            writer.Write((byte)FlightLogSerializationMarkerType.RouteSnapshotData);
+            writer.Write((byte)FlightLogSerializationMarkerType.SerializedRoute);
 
             writer.Write((byte)(log.RouteSnapshotType));
             // The length and data are only written when there is a snapshot type and data to go

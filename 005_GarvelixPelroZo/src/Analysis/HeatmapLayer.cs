@@ -3,7 +3,6 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.UI.Mapping;
 using System.Drawing;
 using Color = System.Drawing.Color;
 

@@ -1,8 +1,6 @@
 using System;
 using Android.Print;
 using Android.Runtime;
-using Garvelix.PelroZo.Std;
-using Garvelix.PelroZo.Android;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
@@ -14,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.SkySync;
 using System.Globalization;
 
 namespace Garvelix.PelroZo.Analysis

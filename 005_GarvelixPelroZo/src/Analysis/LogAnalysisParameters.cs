@@ -12,12 +12,26 @@ namespace Garvelix.PelroZo.Analysis
     class LogAnalysisParameters : PenetrationCalculationParameters
     {
         FlightLog flightLog;
+        DataManager dataManager;
 
         public LogAnalysisParameters(FlightLog flightLog, DataManager dataManager)
-            : base(GetFlightLogRoutes(flightLog), dataManager.AirspaceManager, dataManager, null)
+            : base(GetFlightLogRoutes(flightLog))
         {
             this.flightLog = flightLog;
-            GetAltitude = GetAltitudeBasedOnFlightLog;
+            this.dataManager = dataManager;
+        }
+
+        public override IEnumerable<AirspaceEntity> InputAirspace
+        {
+            get { return dataManager.AirspaceManager; }
+        }
+
+        /// <summary>
+        /// Only airspace is checked along a flown track.
+        /// </summary>
+        public override IEnumerable<SpotEntity> InputSpotEntities
+        {
+            get { return new SpotEntity[0]; }
         }
 
         /// <summary>
@@ -49,8 +63,7 @@ namespace Garvelix.PelroZo.Analysis
             return lines;
         }
 
-        float GetAltitudeBasedOnFlightLog(PenetrationCalculationParameters parameters, EarthPosition position,
-                                          double distance)
+        public override float GetAltitude(double distance)
         {
             // Positions outside the log, or with no altitude, are treated as altitude 0.
             double altitude = flightLog.GetAltitudeSnapshot(distance);

@@ -337,7 +337,7 @@ namespace Garvelix.PelroZo.Analysis
 			SavedFlightLog flightLog;
 			try
 			{
-				flightLog = FlightLogSerialization.Deserialize(path, withTrackFilter: false);
+				flightLog = FlightLogSerialization.Deserialize(path, headersOnly: false);
 				// A null result and a thrown exception both end with an error message, and no
 				// screen is launched.
 				if (flightLog == null)
@@ -372,15 +372,15 @@ namespace Garvelix.PelroZo.Analysis
 			logs.Sort((TrackLogFile s1, TrackLogFile s2) => { return s1.LogStartTime.CompareTo(s2.LogStartTime); });
 
 			UserInterfaceHelpers.DismissPopovers();
-			UserInterfaceHelpers.LaunchModally(new FlightLogScreen(mainScreen.Environment, flightLog, logs), mainScreen, modal: true);
+			new FlightLogWindow(flightLog).ShowDialog();
 		}
 
 		void OnOpenClicked(object sender, EventArgs e)
 		{
 			// Only ".flightlog" files are offered, and the chosen file is passed to OpenFile.
-			HybridOpenScreen openScreen = new HybridOpenScreen(mainScreen.Environment.ConnectivityQueue, StorageServices.Instance.LogsPath, null, new string[] { ".flightlog" }, OpenFile);
+			HybridOpenScreen openScreen = new HybridOpenScreen(mainScreen.Environment.InternetConnectivity, StorageServices.Instance.LogsPath, null, new string[] { ".flightlog" }, OpenFile);
 			openScreen.ConfigureForFlightLogs();
-			UserInterfaceHelpers.PushOnStack(openScreen);
+			openScreen.ShowDialog();
 		}
 
 		void OpenFile(object sender, System.IO.Stream stream, string filename)

@@ -1,6 +1,4 @@
 using System;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using Android.Content;
 using Android.Graphics;
 using Android.Webkit;

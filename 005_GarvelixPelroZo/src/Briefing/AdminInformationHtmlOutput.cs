@@ -355,7 +355,7 @@ namespace Garvelix.PelroZo.Briefing
             {
                 // The stored price is converted into the user's chosen volume unit, so the number
                 // agrees with the unit label added below.
-                var priceAsDecimal = FormattingOptions.Default.ConvertLiquidVolumeBack(price.Price);
+                var priceAsDecimal = FormattingOptions.Default.ConvertLiquidVolumeBack((double)price.Price);
                 var formattedPrice = CurrencyInformation.FormatCurrency(price.Currency, (decimal)priceAsDecimal);
                 // Recorded date uses the invariant culture, so month abbreviations come out in
                 // English whatever the system locale.

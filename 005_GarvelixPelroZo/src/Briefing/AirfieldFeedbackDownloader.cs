@@ -95,7 +95,7 @@ namespace Garvelix.PelroZo.Briefing
 			get { return checkTimer.IsEnabled; }
 			set
 			{
-				checkTimer.IsEnabled = value;
+				if (value) checkTimer.Start(); else checkTimer.Stop();
 				
 				if (value && ReadyForNextDownload())
 					PerformBulkDownload();

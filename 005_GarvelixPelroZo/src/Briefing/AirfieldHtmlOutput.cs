@@ -69,14 +69,14 @@ namespace Garvelix.PelroZo.Briefing
 			if (environment.InFlightServices.GpsServices.IsDeviceOpen == false)
 			{
 				html.AppendLine(@"<div class=""horizontalbuttonstrip"">");
-				AddFlexiButton(html, SkyDemonGraphicResources.FeedbackIcon, "1.75em", LanguageStrings.ButtonSendFeedback, "ios:sendFeedback()");
+				AddFlexiButton(html, PelroZoGraphicResources.FeedbackIcon, "1.75em", LanguageStrings.ButtonSendFeedback, "ios:sendFeedback()");
 
 				string notesCount = null;
 				// The badge is shown only for a positive unread count; with null data or a zero
 				// count the notes button has no number.
 				if (extendedData?.UnreadNotes > 0)
 					notesCount = ((int)extendedData.UnreadNotes).ToString();
-				AddFlexiButton(html, SkyDemonGraphicResources.NotesIcon, "1.75em", LanguageStrings.ButtonPilotNotes, "ios:pilotNotes()", notesCount);
+				AddFlexiButton(html, PelroZoGraphicResources.NotesIcon, "1.75em", LanguageStrings.ButtonPilotNotes, "ios:pilotNotes()", notesCount);
 				html.AppendLine(@"</div>");
 			}
 
@@ -366,14 +366,14 @@ namespace Garvelix.PelroZo.Briefing
 			html.AppendLine(@"<div class=""horizontalbuttonstrip simplecontactmethodscontainer"">");
 
 			if (email != null)
-				AddFlexiButton(html, SkyDemonGraphicResources.EmailIcon, "1.1em", "Email", "mailto:" + email);
+				AddFlexiButton(html, PelroZoGraphicResources.EmailIcon, "1.1em", "Email", "mailto:" + email);
 
 			if (phone != null)
-                AddFlexiButton(html, SkyDemonGraphicResources.CallIcon, "1.1em", "Call", "tel:" + AirfieldContact.SanitizeTelephoneNumber(phone));
+                AddFlexiButton(html, PelroZoGraphicResources.CallIcon, "1.1em", "Call", "tel:" + AirfieldContact.SanitizeTelephoneNumber(phone));
 
 			// Only http(s) or scheme-less addresses become links; other schemes are dropped.
 			if (url != null && IsWebAddress(url))
-				AddFlexiButton(html, SkyDemonGraphicResources.WebsiteIcon, "1.1em", "Website", url);
+				AddFlexiButton(html, PelroZoGraphicResources.WebsiteIcon, "1.1em", "Website", url);
 
 			html.AppendLine(@"</div>");
 		}
@@ -423,7 +423,7 @@ namespace Garvelix.PelroZo.Briefing
 				if ((liveData.Flags & AirfieldLiveDataFlags.StaffedByDeskPerson) == AirfieldLiveDataFlags.StaffedByDeskPerson)
 				{
 					html.AppendLine(@"<div class=""airfieldfacility""><img src='" +
-					                HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.KnifeForkImage) +
+					                HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.KnifeForkImage) +
 					                @"' /></div>");
 				}
 			}

@@ -65,7 +65,7 @@ namespace Garvelix.PelroZo.Briefing {
 
             buttonFiltering = new ToolStripButton(LanguageStrings.ButtonFiltering);
             buttonFiltering.Alignment = ToolStripItemAlignment.Right;
-            buttonFiltering.Image = new Bitmap(typeof(SkyDemonGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.filter.png"));
+            buttonFiltering.Image = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.filter.png"));
 
             buttonFiltering.Click += OnFilteringButtonActivate;
 

@@ -44,7 +44,7 @@ namespace Garvelix.PelroZo.Briefing
 			buttonFind.Click += new EventHandler(OnFindButtonActivate);
 
 			menuDownload = new ToolStripDropDownButton("Download") { Alignment = ToolStripItemAlignment.Right };
-			menuDownload.Image = new Bitmap(typeof(SkyDemonGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.download.png"));
+			menuDownload.Image = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.download.png"));
 
 			ToolBar.Items.AddRange(new ToolStripItem[] { buttonFind, menuDownload });
 
@@ -417,7 +417,7 @@ div.verticalbuttonstrip .emptytext2
 
 i.warning
 {
-	background: url(" + HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.WarningImage) + @");
+	background: url(" + HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.WarningImage) + @");
 	background-size: contain;
 	display: block;
 	width: 1em;
@@ -451,7 +451,7 @@ img.flaginbutton
 			html.AppendLine("<div class=\"sections\">");
 
 			html.Append("<div class=\"horizontalbuttonstrip\">");
-			html.Append("<a class=\"button\" href=\"ios:selectCountries()\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.AipsImage) + "\" style='width: 7mm' />" + LanguageStrings.HeadingAllCountries + "</a>");
+			html.Append("<a class=\"button\" href=\"ios:selectCountries()\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.AipsImage) + "\" style='width: 7mm' />" + LanguageStrings.HeadingAllCountries + "</a>");
 			html.AppendLine("</div>");
 
 			// Generate overflown FIRs group

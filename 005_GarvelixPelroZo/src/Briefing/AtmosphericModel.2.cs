@@ -121,7 +121,7 @@ namespace Garvelix.PelroZo.Briefing
 			outOfBounds = true;
 			if (level.Type == VerticalPositionType.Altitude)
 			{
-				int altitude = level.GetAltitude();
+				int altitude = level.GetAltitude(0);
 				// Altitudes at or below 1000 ft, including the surface region and negative values,
 				// use the 1000 ft grid without extrapolating.
 				if (altitude <= 1000)

@@ -179,7 +179,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			if (level.Type == VerticalPositionType.Altitude)
 			{
-				int altitude = level.GetAltitude();
+				int altitude = level.GetAltitude(0);
 				// Anything at or below 1000 ft, including negative altitudes, clamps to the 1000
 				// ft level without a next level.
 				if (altitude <= 1000)

@@ -315,7 +315,7 @@ namespace Garvelix.PelroZo.Briefing
 					// phase group, so it still finds the checklist after grouping reorders it.
 					var path = checklistPath + "," + bundle.IndexOf(checklist).ToString(CultureInfo.InvariantCulture);
 					html.Append("<a class=\"button\" href='ios:selectChecklist(" + path + ")'>");
-					html.Append("<div class=\"imagecontainer\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.ChecklistImage) + "\" /></div>");
+					html.Append("<div class=\"imagecontainer\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.ChecklistImage) + "\" /></div>");
 					html.Append("<div class=\"textcontainer\">");
 					html.Append("<div class=\"buttontitle\">" + HtmlOutput.HtmlEncode(checklist.Name) + "</div>");
 					html.Append("</div>");

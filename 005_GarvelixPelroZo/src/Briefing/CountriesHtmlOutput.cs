@@ -96,7 +96,7 @@ namespace Garvelix.PelroZo.Briefing
 			html.AppendLine(@"<div class=""bulletin"" style=""border-top-color: " + ColorUtility.GetHtmlColor(GetPublicationColor(publication)) + @""">");
 
 			html.AppendLine(@"<div class=""bulletinheader"">");
-			html.Append(@"<img src=""" + HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.ThirdPartyDocumentsImage) + @""" style=""width: 1.5em"" />");
+			html.Append(@"<img src=""" + HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.ThirdPartyDocumentsImage) + @""" style=""width: 1.5em"" />");
 			html.Append(@"<div class=""textcontainer title"">" + HtmlOutput.HtmlEncode(GetPublicationHeader(publication)) + "</div>");
 			html.AppendLine(@"</div>");
 

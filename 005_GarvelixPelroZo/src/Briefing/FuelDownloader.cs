@@ -85,7 +85,7 @@ namespace Garvelix.PelroZo.Briefing
 			get { return this.checkTimer.IsEnabled; }
 			set
 			{
-				this.checkTimer.IsEnabled = value;
+				if (value) this.checkTimer.Start(); else this.checkTimer.Stop();
 
 				if (value && !this.connectivity.Offline)
 				{

@@ -77,7 +77,7 @@ namespace Garvelix.PelroZo.Briefing
                 if (value != interested)
                 {
                     interested = value;
-                    refreshTimer.IsEnabled = value;
+                    if (value) refreshTimer.Start(); else refreshTimer.Stop();
 
                     // Runs only when the five-minute period has passed since lastUpdated; the
                     // timer handles later refreshes while interest lasts.

@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		public override System.Drawing.SizeF Measure(float originalAvailableWidth, float availableHeight)
 		{
-			using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
+			using (System.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
 				// Width left for the label after the outer margins, three paddings and the arrow;
 				// this must match the space Draw leaves.
 				float availableWidth = originalAvailableWidth - margin * 2 - UIElementSize.StandardPadding * 3 - ARROWSIZE;
@@ -104,7 +104,7 @@ namespace Garvelix.PelroZo.Briefing
 			// padding.
 			b.Width -= ARROWSIZE + UIElementSize.StandardPadding * 2;
 
-			using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
+			using (System.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
 				context.DrawText(this.Text, font, b, TextHAlign.Left, TextVAlign.Middle, false, foreColor);
 				// Notams must not be null here; an empty array shows "0".
 				context.DrawText(this.notams.Length.ToString(), font, b, TextHAlign.Right, TextVAlign.Middle, false, foreColor);

@@ -80,7 +80,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			foreach (PlanningWarning warning in briefing.Warnings)
 			{
-				System.Drawing.Image image = SkyDemonGraphicResources.WarningImage;
+				System.Drawing.Image image = PelroZoGraphicResources.WarningImage;
 
 				flow.Children.Add(new FlowImageParagraph(image, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1.0f), warning.Text));
 			}

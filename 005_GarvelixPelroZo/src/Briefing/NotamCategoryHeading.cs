@@ -10,7 +10,7 @@ namespace Garvelix.PelroZo.Briefing
 	/// </summary>
 	internal class NotamCategoryHeading : BasicView
 	{
-		private static Garvelix.PelroZo.Drawing.Font headingFont;
+		private static System.Drawing.Font headingFont;
 		private static int sidePadding;
 		private static int vPadding;
 		private string text;
@@ -22,7 +22,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			// The base font is only used to derive a bold variant at 1.2 times size, so it is
 			// disposed straight away.
-			using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
+			using (System.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium)) {
 				headingFont = FontSizing.CreateFontVariant(font, true, false, 1.2f);
 			}
 		}

@@ -16,7 +16,7 @@ namespace Garvelix.PelroZo.Briefing
 	/// </summary>
 	internal class NotamView : BasicView, Android.Views.GestureDetector.IOnGestureListener
 	{
-		private static Garvelix.PelroZo.Drawing.Font titleFont, whenFont, itemEFont;
+		private static System.Drawing.Font titleFont, whenFont, itemEFont;
 		private static int buttonSize;
 		private static int topPadding;
 		private static int bottomPadding;

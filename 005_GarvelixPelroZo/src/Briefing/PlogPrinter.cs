@@ -14,6 +14,7 @@ using Color = System.Drawing.Color;
 using Size = System.Drawing.Size;
 using Rectangle = System.Drawing.Rectangle;
 using PointF = System.Drawing.PointF;
+using Font = System.Drawing.Font;
 using Double = System.Double;
 
 namespace Garvelix.PelroZo.Briefing

@@ -210,11 +210,11 @@ namespace Garvelix.PelroZo.Briefing
 			// Notices
 			if (taf.Decode.ParsingErrors != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinParsingError, HtmlOutput.HtmlEncode(taf.Decode.ParsingErrors))));
+				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinParsingError, HtmlOutput.HtmlEncode(taf.Decode.ParsingErrors))));
 			}
 			if (taf.Decode.UndecodedTokens != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(taf.Decode.UndecodedTokens))));
+				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(taf.Decode.UndecodedTokens))));
 			}
 
 			// Base items
@@ -317,7 +317,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			if (metar.Decode.ClosedDueSnow)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", LanguageStrings.NoticeSnowClosed));
+				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", LanguageStrings.NoticeSnowClosed));
 			}
 			// Decoded air information is emitted only when at least one of its fields is present,
 			// so no empty block is produced.
@@ -342,7 +342,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			if (metar.Decode.UndecodedTokens != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(metar.Decode.UndecodedTokens))));
+				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(metar.Decode.UndecodedTokens))));
 			}
 
 			html.Append("<div style='clear: both'></div>");

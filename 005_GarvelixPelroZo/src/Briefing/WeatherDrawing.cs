@@ -446,7 +446,7 @@ namespace Garvelix.PelroZo.Briefing
           PointF p2 = GetCirclePoint(ball, spaceSize * 0.65f, wind.Direction + 180);
           p2 = GetCirclePoint(p2, blobSize, wind.Direction + 90);
 
-          Span<PointF> points = stackalloc PointF[] { p1, ball, p2, p1 };
+          PointF[] points = new PointF[] { p1, ball, p2, p1 };
           path.AddPolygon(points);
 
           ball = GetCirclePoint(ball, spaceSize * 2.05f, wind.Direction + 180);

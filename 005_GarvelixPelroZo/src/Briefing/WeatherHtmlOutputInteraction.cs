@@ -94,7 +94,7 @@ namespace Garvelix.PelroZo.Briefing
 			// page does not depend on the route.
 			if (e.ChangeType == RouteChangeType.Update)
 			{
-				if (environment.Options.WeatherWarningOptions.SortType == WeatherWarningSortType.Path)
+				if (environment.Options.WeatherWarningOptions.SortType == TafMetarSortType.DistanceAlongRoute)
 				{
 					OnDependentItemChanged(sender, e);
 				}

@@ -7,7 +7,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -233,12 +233,12 @@ namespace Garvelix.PelroZo.Briefing
 			// appear.
 			if (!journey.WeightBalanceFuel.Results.AllLongitudinalWithinLimits)
 			{
-				doc.Children.Add(new FlowImageParagraph(SkyDemonGraphicResources.WarningImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1),
+				doc.Children.Add(new FlowImageParagraph(PelroZoGraphicResources.WarningImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1),
 					LanguageStrings.NoticeWeightBalanceEnvelope));
 			}
 			if (!journey.WeightBalanceFuel.Results.AllLateralWithinLimits)
 			{
-				doc.Children.Add(new FlowImageParagraph(SkyDemonGraphicResources.WarningImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1),
+				doc.Children.Add(new FlowImageParagraph(PelroZoGraphicResources.WarningImage, Printing.ImageAnnotationSize, (int)ScaledRendering.MM(1),
 					LanguageStrings.NoticeWeightBalanceEnvelopeLateral));
 			}
 			FlowPaginatedTable weightBalanceTable = new FlowPaginatedTable(CreateWeightBalanceTable(journey));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Drawing;
 using Garvelix.Aviation.Managers;
+using Garvelix.PelroZo.Navigation;
 
 namespace Garvelix.PelroZo.Drawing {
 	/// <summary>

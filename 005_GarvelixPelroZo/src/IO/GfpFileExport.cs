@@ -64,7 +64,7 @@ namespace Garvelix.PelroZo.IO
 			stream.Write(bytes, 0, bytes.Length);
 		}
 
-		private void AppendWaypoint(StringBuilder s, Mapping.EarthPosition position, DI.DataManager dataManager)
+		private void AppendWaypoint(StringBuilder s, Garvelix.Mapping.EarthPosition position, DI.DataManager dataManager)
 		{
 			// The nearest known waypoint supplies an identifier. Position text is always written,
 			// so an unidentified point is still exported.
@@ -100,7 +100,7 @@ namespace Garvelix.PelroZo.IO
 			s.Append(ConvertPositionToString(position));
 		}
 
-		private string ConvertPositionToString(Mapping.EarthPosition position)
+		private string ConvertPositionToString(Garvelix.Mapping.EarthPosition position)
 		{
 			// The decimal point and spaces are removed from the one-decimal degrees-minutes text,
 			// so each point becomes a single compact token.

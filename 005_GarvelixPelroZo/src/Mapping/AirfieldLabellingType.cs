@@ -3,7 +3,7 @@ namespace Garvelix.PelroZo.Mapping
 	/// <summary>
 	/// What an airfield's label on the map shows.
 	/// </summary>
-	internal enum AirfieldLabellingType
+	public enum AirfieldLabellingType
 	{
 		NameOnly,
 		IdentifierOnly,

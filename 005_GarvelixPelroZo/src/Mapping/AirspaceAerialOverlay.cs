@@ -116,7 +116,7 @@ internal class AirspaceAerialOverlay : MapOverlay
         AreaGeometry geometry = airspace.Geometry;
         if (airspaceFillBrush is not null)
         {
-            Android.Graphics.Path path = MapDrawingUtilities.ConfigurePath(e.RenderingEnvironment, e.Projection, geometry);
+            var path = MapDrawingUtilities.ConfigurePath(e.RenderingEnvironment, e.Projection, geometry);
             // The fill follows the inside of the edges, penHalfSize wide, rather than the whole
             // area.
             e.Context.FillPathEdges(path, airspaceFillBrush, penHalfSize);
@@ -131,7 +131,7 @@ internal class AirspaceAerialOverlay : MapOverlay
             // two dimensional projection.
             if (airspaceOutlinePen.DashStyle == PelroZoDashStyle.CloseDots)
             {
-                Android.Graphics.Path path = MapDrawingUtilities.ConfigurePath(e.RenderingEnvironment, e.Projection, geometry);
+                var path = MapDrawingUtilities.ConfigurePath(e.RenderingEnvironment, e.Projection, geometry);
                 e.Context.StrokeInsidePath(path, airspaceOutlinePen);
             }
             else

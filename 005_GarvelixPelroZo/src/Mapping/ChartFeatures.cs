@@ -3,7 +3,7 @@ namespace Garvelix.PelroZo.Mapping
 	/// <summary>
 	/// The set of features a chart shows: VFR, IFR or radio.
 	/// </summary>
-	internal enum ChartFeatures
+	public enum ChartFeatures
 	{
 		Vfr,
 		Ifr,

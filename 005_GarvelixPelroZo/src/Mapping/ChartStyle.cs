@@ -4,7 +4,7 @@ namespace Garvelix.PelroZo.Mapping
 	/// The chart style the map is drawn in; MappingOptions.CreateChartRenderer makes its renderer.
 	/// The PelroZo names are the same styles under the newer prefix.
 	/// </summary>
-	internal enum ChartStyle
+	public enum ChartStyle
 	{
 		SkyDemon,
 		SkyDemon2,

@@ -66,7 +66,7 @@ namespace Garvelix.PelroZo.Mapping
             return null;
         }
 
-        private static string GetInformationText(object o, DataManager dataManager)
+        internal static string GetInformationText(object o, DataManager dataManager)
         {
             AirspaceEntity airspace = o as AirspaceEntity;
 
@@ -109,7 +109,7 @@ namespace Garvelix.PelroZo.Mapping
             return o.ToString();
         }
 
-        private static string GetInformationDetailText(object o, DataManager dataManager)
+        internal static string GetInformationDetailText(object o, DataManager dataManager)
         {
             AirspaceEntity airspace = o as AirspaceEntity;
 

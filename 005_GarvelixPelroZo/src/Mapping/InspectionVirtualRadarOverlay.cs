@@ -71,7 +71,7 @@ namespace Garvelix.PelroZo.Mapping
 					new float[2] { 0, 1 });
 		}
 
-		protected internal override void DrawForeground(DrawingContext context, RectangleF clippingRectangle)
+		protected internal override void DrawForeground(DrawingContext context, FontCache fonts, RectangleF clippingRectangle, bool printing)
 		{
 			if (this.VirtualRadar.Results == null)
 				return;

@@ -59,7 +59,7 @@ namespace Garvelix.PelroZo.Mapping
 		void OnCreateWaypointClick(object sender, EventArgs e)
 		{
 			UserInterfaceHelpers.DismissPopovers();
-			WaypointEditor editor = new WaypointEditor(Context, dataManager.WaypointManager.UserWaypointManager, createWaypointPosition);
+			WaypointEditor editor = new WaypointEditor(dataManager.WaypointManager.UserWaypointManager, null, string.Empty, createWaypointPosition, null);
 			UserInterfaceHelpers.LaunchModally(editor, mainScreen, true);
 		}
 

@@ -27,6 +27,11 @@ namespace Garvelix.PelroZo.Mapping
 
 		public CancellationTokenSource CancellationTokenSource2 { get; private set; }
 
+		public bool IsRenderAhead
+		{
+			get { return (Flags & MapRenderJobFlags.RenderAhead) == MapRenderJobFlags.RenderAhead; }
+		}
+
 		public virtual void Dispose()
 		{
 			CancellationTokenSource2.Dispose();

@@ -440,7 +440,7 @@ namespace Garvelix.PelroZo.Mapping
                 {
                     this.dvg.Post(() => {
                         // Posted so the editor opens after the action sheet has closed.
-                        WaypointEditor waypointEditor = new WaypointEditor (environment.DataManager.WaypointManager.UserWaypointManager, waypoint, (WaypointsScreen)null);
+                        WaypointEditor waypointEditor = new WaypointEditor (environment.DataManager.WaypointManager.UserWaypointManager, environment.DataManager.WaypointManager.UserWaypointManager.FindFolder(waypoint), waypoint, (WaypointsScreen)null);
                         UserInterfaceHelpers.LaunchModally (waypointEditor, this.dvg, true);
                     });
                 }
@@ -463,7 +463,7 @@ namespace Garvelix.PelroZo.Mapping
 
         private void CreateNewWaypoint(EarthPosition position)
         {
-            WaypointEditor waypointEditor = new WaypointEditor (environment.DataManager.WaypointManager.UserWaypointManager, position, (WaypointsScreen)null);
+            WaypointEditor waypointEditor = new WaypointEditor (environment.DataManager.WaypointManager.UserWaypointManager, null, string.Empty, position, (WaypointsScreen)null);
             UserInterfaceHelpers.LaunchModally (waypointEditor, this.dvg, true);
         }
 

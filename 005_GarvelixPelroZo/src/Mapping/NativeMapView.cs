@@ -530,6 +530,23 @@ namespace Garvelix.PelroZo.Mapping
             this.ZoomToRegion(region, animated);
         }
 
+        /// <summary>
+        /// Over satellite or hybrid imagery a label is drawn light on a dark outline, as on the
+        /// aerial chart, so that it can be read; over the road map it is left as it is.
+        /// </summary>
+        public PelroZoLabelStyle AdjustLabelStyle(PelroZoLabelStyle style)
+        {
+            if (this.googleMap == null || this.googleMap.MapType == GoogleMap.MapTypeNormal)
+                return style;
+
+            if (style.OutlineColor.A != 0 || style.ForeColor.A != 0)
+            {
+                style.OutlineColor = ColorUtility.Black;
+                style.ForeColor = ColorUtility.White;
+            }
+            return style;
+        }
+
         internal PortableProjection CreateProjection()
         {
             // Returns null until the Google map is ready, so callers must allow for no projection.

@@ -341,7 +341,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (!postFlight)
 			{
 				string prompt = LanguageStrings.HelpNavigationVirtualRadarPreFlight;
-				var promptSize = context.MeasureText(prompt, standardReadingFont, new(viewportBounds.Width, int.MaxValue));
+				var promptSize = context.MeasureText(prompt, standardReadingFont, new Size(viewportBounds.Width, int.MaxValue));
 				// When the prompt leaves too little room, the titles are dropped first; the prompt
 				// is drawn only if the stack then fits beneath it.
 				if (viewportBounds.Height - promptSize.Height - UIElementSize.StandardPadding < stackHeight)

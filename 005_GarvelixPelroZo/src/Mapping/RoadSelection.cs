@@ -3,7 +3,7 @@ namespace Garvelix.PelroZo.Mapping
 	/// <summary>
 	/// Which roads the chart shows.
 	/// </summary>
-	internal enum RoadSelection
+	public enum RoadSelection
 	{
 		None,
 		MajorOnly,

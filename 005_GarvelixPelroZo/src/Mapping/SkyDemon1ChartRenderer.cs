@@ -4,7 +4,7 @@ using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping
 {
-	sealed class SkyDemon1ChartRenderer : SkyDemonBaseChartRenderer
+	class SkyDemon1ChartRenderer : SkyDemonBaseChartRenderer
 	{
 		/// <summary>
 		/// Upper elevation bounds in ascending order, each with a tint; the top band is 15000.

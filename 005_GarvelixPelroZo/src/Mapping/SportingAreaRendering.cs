@@ -40,7 +40,7 @@ namespace Garvelix.PelroZo.Mapping
 
             // The strokes below use a solid shared pen of the same colour and width because dashes
             // would break up the small symbol details.
-            if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid)
+            if (pen.DashStyle != PelroZoDashStyle.Solid)
                 pen = e.Context.ConfigureSharedPen(pen.Color, pen.Thickness);
 
             var center = PolygonUtilities.GetCirclePoint(origin, radius * 0.75f, 132);

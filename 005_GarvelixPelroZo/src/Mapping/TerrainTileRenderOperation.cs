@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
+using CancellationToken = System.Threading.CancellationToken;
 using System.Threading.Tasks;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;

@@ -900,6 +900,11 @@ namespace Garvelix.PelroZo.Mapping
 			context.ClipToRect(new RectangleF(LeftMargin, 0, HorizontalPixels, VerticalPixels));
 			context.Translate(LeftMargin - XOffset, 0);
 
+			// Every overlay's background goes down before any overlay's foreground.
+			foreach (VirtualRadarOverlay c in overlays)
+				if (c.Visibility == MapOverlayVisibility.Visible || (c.Visibility == MapOverlayVisibility.VisibleWhenNoTouch && !touchInProgress))
+					c.DrawBackground(context, clippingRectangle);
+
 			foreach (VirtualRadarOverlay c in overlays)
 			{
 				// Each overlay is isolated, so one failing overlay is logged and the rest still

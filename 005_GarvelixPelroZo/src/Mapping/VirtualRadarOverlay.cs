@@ -81,6 +81,7 @@ namespace Garvelix.PelroZo.Mapping
             return false;
 		}
 
+		protected internal virtual void DrawBackground(Garvelix.PelroZo.Drawing.DrawingContext context, RectangleF clippingRectangle) {}
 		protected internal virtual void DrawForeground(Garvelix.PelroZo.Drawing.DrawingContext context, FontCache fonts, RectangleF clippingRectangle, bool printing) {}
 		protected internal virtual void DrawChrome(Garvelix.PelroZo.Drawing.DrawingContext context) { }
 

@@ -136,7 +136,7 @@ namespace Garvelix.PelroZo.Navigation
 
         public static string GetWaypointName(WaypointManager waypointManager, EarthPosition position)
         {
-            Waypoint waypoint = FlightLogUtilities.FindNearestWaypoint(waypointManager, position);
+            Waypoint waypoint = FlightLogSerialization.FindNearestWaypointForFlightLogFilename(waypointManager, position, false);
             if (waypoint == null)
                 return null;
             return waypoint.Name;

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Navigation
 			return new SpeechItem(SkyDemonSound.Information, Timer.Text, SpeechPriority.Low);
 		}
 
-		public override void GetPresentationParameters(NavigationData navigationData, out PelroZoWarningColors colors, out string headerText, out string detailText, out bool allowDismiss, out bool allowMoreInformation)
+		public override void GetPresentationParameters(NavigationData navigationData, out SkyDemonWarningColors colors, out string headerText, out string detailText, out bool allowDismiss, out bool allowMoreInformation)
 		{
 			headerText = Timer.Text;
 			// The interval is formatted with the current culture so the number matches the user's

@@ -11,10 +11,8 @@ using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Services;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
-using Garvelix.Blipkit.Text;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Planning;
 

@@ -115,7 +115,7 @@ namespace Garvelix.PelroZo.Planning
                             // call.
                             if (reader.Name == "Aircraft")
                             {
-                                Aircraft aircraft = new Aircraft("temp");
+                                Aircraft aircraft = Aircraft.CreateBasic("temp");
 
                                 AircraftSerializationServices.DeserializeAircraft(aircraft, reader);
 

@@ -198,7 +198,7 @@ namespace Garvelix.PelroZo.Planning
 			Close();
 		}
 
-		private AircraftEditorScreen aircraftEditorScreen;
+		private AircraftPropertiesWindow aircraftEditorScreen;
 
 		private void EditAircraft(Aircraft aircraft)
 		{
@@ -207,8 +207,8 @@ namespace Garvelix.PelroZo.Planning
 
 		public void LaunchAircraftEditor(Aircraft aircraft, bool addToLibraryOnCompletion)
 		{
-			this.aircraftEditorScreen = new AircraftEditorScreen(aircraftManager, aircraft, addToLibraryOnCompletion, environment.Options.AircraftDisplayOptions.EnableFastJetSymbol);
-			UserInterfaceHelpers.PushOnStack(this.aircraftEditorScreen);
+			this.aircraftEditorScreen = new AircraftPropertiesWindow(aircraftManager, aircraft, addToLibraryOnCompletion);
+			this.aircraftEditorScreen.ShowDialog();
 		}
 
 		private void AddToLibrary(Aircraft aircraft)

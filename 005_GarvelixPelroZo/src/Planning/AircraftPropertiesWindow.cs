@@ -8,6 +8,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
 using System.Globalization;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {

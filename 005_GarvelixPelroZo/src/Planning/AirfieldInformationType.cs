@@ -1,6 +1,5 @@
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
-using Garvelix.PelroZo.Configuration;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.UI;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -1,5 +1,6 @@
 using Garvelix.Aviation;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -1,4 +1,5 @@
 using Garvelix.Aviation;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {

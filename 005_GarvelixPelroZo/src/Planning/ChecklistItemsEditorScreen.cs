@@ -9,6 +9,7 @@ using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {

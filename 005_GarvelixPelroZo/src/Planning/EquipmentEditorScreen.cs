@@ -11,7 +11,6 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.Util;
 
 using Math = System.Math;
 

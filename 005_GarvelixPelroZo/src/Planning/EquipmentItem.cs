@@ -6,7 +6,6 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
-using Garvelix.Util;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Platform;
 using System.IO;
 using Android.Graphics;
 using Android.Views;

@@ -49,7 +49,7 @@ namespace Garvelix.PelroZo.Planning
 				takeoffTime = FormattingOptions.Default.FormatDateTime(journey.TakeoffTime, true);
 			else if (environment.PlanningServices.TakeoffTimeWindow == UnplannedTakeoffTimeWindow.Today)
 				takeoffTime = LanguageStrings.LabelToday;
-			else if (environment.PlanningServices.TakeoffTimeWindow == UnplannedTakeoffTimeWindow.TodayAndTomorrow)
+			else if (environment.PlanningServices.TakeoffTimeWindow == UnplannedTakeoffTimeWindow.TodayOrTomorrow)
 				takeoffTime = LanguageStrings.LabelTodayOrTomorrow;
 			else
 				throw new NotSupportedException();

@@ -3,9 +3,7 @@ using System.IO;
 using System.Net.Http;
 
 using Garvelix.Aviation;
-using Garvelix.PelroZo.ApplicationProperties;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Platform;
 using Garvelix.PelroZo.Properties;
 
 namespace Garvelix.PelroZo.Planning

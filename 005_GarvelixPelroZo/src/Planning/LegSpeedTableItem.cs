@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.PelroZo.Data;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

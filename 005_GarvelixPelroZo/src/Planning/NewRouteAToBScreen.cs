@@ -15,13 +15,8 @@ using Android.Annotation;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 
-using Garvelix.PelroZo.Airspace;
-using Garvelix.PelroZo.AppIndexing;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.DataManagement;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.NavigationalData;
-using Garvelix.PelroZo.Notams;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

@@ -12,23 +12,12 @@ using AndroidX.Core.Content;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 
-using Garvelix.PelroZo.Airspace;
 using Garvelix.PelroZo.Analysis;
-using Garvelix.PelroZo.AppIndexing;
-using Garvelix.PelroZo.Aviation;
-using Garvelix.PelroZo.Custom;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.DataManagement;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.NavigationalData;
-using Garvelix.PelroZo.Notams;
 
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Services;
-using Garvelix.PelroZo.Site;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Weather;
-using Garvelix.PelroZo.Weather.Software;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -252,7 +252,7 @@ namespace Garvelix.PelroZo.Planning
 					waypointFinder.DefaultItems = new List<TableViewCategory>() { category };
 			}
 
-			UserInterfaceHelpers.LaunchModally(waypointFinder, mainScreen, true);
+			waypointFinder.ShowDialog();
 
 			ApplicationEnvironment.RegisterFeatureUseInPeriod(UsageFeature.OpenedSearch);
 		}
@@ -480,7 +480,7 @@ namespace Garvelix.PelroZo.Planning
 					PlanningShellFunctions.Home(environment.Interface.MapController.MapView, environment.Options.PlanningOptions);
 				};
 
-				UserInterfaceHelpers.LaunchModally(homeFinder, mainScreen, true);
+				homeFinder.ShowDialog();
 			}
 			else
 			{

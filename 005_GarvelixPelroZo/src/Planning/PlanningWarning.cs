@@ -5,7 +5,6 @@ namespace Garvelix.PelroZo.Planning
     using System.Text;
     using Garvelix.PelroZo.Briefing;
     using Garvelix.PelroZo.Drawing;
-    using Garvelix.PelroZo.Pdf;
 
     /// <summary>
     /// Base warning with text, colour and optional action; its panel CSS class is chosen from the

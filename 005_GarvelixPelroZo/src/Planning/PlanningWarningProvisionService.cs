@@ -8,7 +8,6 @@ namespace Garvelix.PelroZo.Planning
     using Garvelix.PelroZo.Briefing;
     using Garvelix.PelroZo.Drawing;
     using Garvelix.PelroZo.Mapping;
-    using Garvelix.PelroZo.Pdf;
     using Garvelix.PelroZo.Properties;
 
     /// <summary>

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Garvelix.PelroZo.Briefing_Pages;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Shared;
 using Garvelix.Mapping;
 using System.Globalization;
-using Garvelix.PelroZo.CloudBase;
-using Garvelix.Aviation.Performance;
 
 namespace Garvelix.PelroZo.Planning
 {

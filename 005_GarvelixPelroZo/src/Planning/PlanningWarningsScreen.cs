@@ -1,16 +1,11 @@
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Garvelix.PelroZo.Briefing_Pages;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Shared;
 using Garvelix.PelroZo.UI;
 using Garvelix.Mapping;
 using PointF = System.Drawing.PointF;
-using Garvelix.Graphics.Shading;
-using Garvelix.PelroZo.CloudBase;
-using Garvelix.Aviation.Performance;
 
 namespace Garvelix.PelroZo.Planning
 {

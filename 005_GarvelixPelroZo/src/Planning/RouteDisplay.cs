@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Forms;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Planning

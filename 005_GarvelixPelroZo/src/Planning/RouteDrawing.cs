@@ -1,9 +1,7 @@
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.CompiledData;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Maths;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

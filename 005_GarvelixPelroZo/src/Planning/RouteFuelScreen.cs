@@ -13,7 +13,6 @@ using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.Util;
 
 namespace Garvelix.PelroZo.Planning
 {

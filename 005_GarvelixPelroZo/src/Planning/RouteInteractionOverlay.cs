@@ -7,18 +7,12 @@ using System.Linq;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Datums;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Graphics;
-using Garvelix.PelroZo.Logging;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Mapping.Print;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Utility;
 using LanguageStrings = Garvelix.PelroZo.Properties.LanguageStrings;
-using Garvelix.WebServices;
 
 #endregion
 

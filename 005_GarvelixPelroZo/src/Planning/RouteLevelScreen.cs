@@ -12,7 +12,6 @@ using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.Util;
 
 using SD = Garvelix.PelroZo;
 using Math = System.Math;

@@ -5,14 +5,10 @@ using System.Linq;
 using Android.Content;
 using Android.OS;
 using Garvelix.Aviation;
-using Garvelix.Data;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Filing;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Logging;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Report;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Planning
@@ -321,16 +317,16 @@ namespace Garvelix.PelroZo.Planning
 				".gpx"
 			};
 
-			UserInterfaceHelpers.PushOnStack(
+			(
 				new HybridOpenScreen(
-					this.environment.ConnectivityQueue,
+					this.environment.InternetConnectivity,
 					StorageServices.Instance.RoutesPath,
 					SkyDemonGraphicResources.FlightPlanFileImage,
 					formats,
 					this.OpenFile)
 				{
 					SortByLastModified = this.environment.Options.LastDisplayOptions.PreferLastModifiedSorting
-				});
+				}).ShowDialog();
 		}
 
 		private void OpenFile(object sender, Stream stream, string filename)

@@ -1,6 +1,4 @@
 using Garvelix.Aviation;
-using Garvelix.Aviation.Calculator;
-using Garvelix.Imaging;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

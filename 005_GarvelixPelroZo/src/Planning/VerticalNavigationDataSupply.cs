@@ -58,6 +58,11 @@ namespace Garvelix.PelroZo.Planning
 			return TerrainElevationProvider.SimplifyElevation(dataManager.TerrainElevation.GetMaximumElevationFeet(position));
 		}
 
+		public double GetAltitude(EarthPosition position)
+		{
+			return GetTakeoffOrLandingElevation(position);
+		}
+
 		public double CalculateMagneticDeclination(DateTime date, float latitude, float longitude, float altitude, out MagneticDeclinationWarning warning)
 		{
 			return dataManager.MagneticDeclination.CalculateDeclination(date, latitude, longitude, altitude, out warning);

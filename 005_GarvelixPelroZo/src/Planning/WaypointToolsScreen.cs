@@ -6,7 +6,6 @@ using Android.Views;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Inspection;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;

@@ -2,7 +2,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Ui;
 using Android.Views;
 using Android.Content;
 using System.Drawing.Drawing2D;

@@ -5,7 +5,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Ui;
 using Android.Views;
 using Android.Content;
 using System.Drawing.Drawing2D;
@@ -43,13 +42,13 @@ namespace Garvelix.PelroZo.UI
 
             // The range 0..3 in steps of 1 assumes AircraftSymbolType has four values numbered 0
             // to 3. Update these limits if symbols are added.
-            symbolStepper = new PelroZoStepper(this.Context) { MinimumValue = 0, MaximumValue = 3, StepValue = 1, Value = (int)options.SymbolType };
+            symbolStepper = new PelroZoStepper() { MinimumValue = 0, MaximumValue = 3, StepValue = 1, Value = (int)options.SymbolType };
             symbolStepper.ValueChanged += OnItemChanged;
             this.AddView(symbolStepper);
 
             // Symbol size in inches, from 0.3 to 2 in steps of 0.1. The value is stored as double
             // here and as float in the options.
-            sizeStepper = new PelroZoStepper(this.Context) { MinimumValue = 0.3, MaximumValue = 2, StepValue = 0.1, Value = options.SymbolSizeInches };
+            sizeStepper = new PelroZoStepper() { MinimumValue = 0.3, MaximumValue = 2, StepValue = 0.1, Value = options.SymbolSizeInches };
             sizeStepper.ValueChanged += OnItemChanged;
             this.AddView(sizeStepper);
 

@@ -2,7 +2,6 @@ using System;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.PelroZo.Ui;
 using Android.Views;
 using Android.Content;
 using Android.Graphics;

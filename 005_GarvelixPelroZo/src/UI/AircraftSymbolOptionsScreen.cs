@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Components;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Garvelix.PelroZo.Charting;
 using Garvelix.PelroZo.Drawing;
 using System;
 using System.Drawing;

@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Widget;
 using Garvelix.PelroZo.Drawing;
 using PointF = System.Drawing.PointF;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.UI
 {

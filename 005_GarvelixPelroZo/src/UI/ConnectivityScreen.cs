@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
-using Garvelix.Mapping.Connectors;
-using Garvelix.PelroZo.IO.Devices.Connectivity;
-using Garvelix.PelroZo.IO.Devices.Flarm;
 using Garvelix.PelroZo.IO.Devices.Transport;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.UI.TableViews;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -177,7 +177,7 @@ namespace Garvelix.PelroZo.UI
 			}
 		}
 
-		protected internal override void OnAppeared()
+		public override void OnAppeared()
 		{
 			base.OnAppeared();
 			if (saving)
@@ -288,7 +288,7 @@ namespace Garvelix.PelroZo.UI
 				((TextView)Control).SetSingleLine(true);
 			}
 
-			protected override void OnReturnKeyPressed()
+			protected override void OnReturnKeyPressed(EventArgs e)
 			{
 				screen.OnFileNameReturnPressed(((TextView)Control).Text);
 			}

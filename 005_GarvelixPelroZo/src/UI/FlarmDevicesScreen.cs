@@ -35,13 +35,13 @@ namespace Garvelix.PelroZo.UI
             return new TableViewItemSource(categories);
         }
 
-        protected internal override void OnAppearing()
+        public override void OnAppearing()
         {
             base.OnAppearing();
             environment.Options.ThirdPartyDeviceOptions.OptionsChanged += OnOptionsChanged;
         }
 
-        protected internal override void OnDisappearing()
+        public override void OnDisappearing()
         {
             environment.Options.ThirdPartyDeviceOptions.OptionsChanged -= OnOptionsChanged;
             base.OnDisappearing();

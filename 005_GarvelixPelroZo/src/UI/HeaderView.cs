@@ -5,13 +5,13 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Ui;
 using Android.Views;
 using Android.Content;
 using System.Drawing.Drawing2D;
 using Android.Graphics;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.UI
 {

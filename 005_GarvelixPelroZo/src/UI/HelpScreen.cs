@@ -4,10 +4,8 @@ using System.IO;
 using Android.Content;
 using Android.Graphics;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Components;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Licensing;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 

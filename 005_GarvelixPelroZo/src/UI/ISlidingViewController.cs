@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Garvelix.Imaging;
 using Garvelix.PelroZo.Properties;
 
 namespace Garvelix.PelroZo.UI

@@ -9,8 +9,9 @@ using Android.Widget;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Drawing;
 using Color = System.Drawing.Color;
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 using PointF = System.Drawing.PointF;
+using Bitmap = System.Drawing.Bitmap;
 
 
 namespace Garvelix.PelroZo.UI

@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Icu.Text;
 using Android.Webkit;
 using Android.Widget;
-using Garvelix.PelroZo.Data;
 using Garvelix.PelroZo.Drawing;
 using Java.Util;
 

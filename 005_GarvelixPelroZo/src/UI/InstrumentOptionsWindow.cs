@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 
-using Garvelix.PelroZo.Briefing.WeatherBriefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;

@@ -1,8 +1,5 @@
 using System;
-using Garvelix.PelroZo.Geometry;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Menus;
-using Garvelix.PelroZo.Shell.Android;
 using Android.Views;
 using Android.Widget;
 using Android.Content;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Garvelix.PelroZo.Parsing.Download;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.UI

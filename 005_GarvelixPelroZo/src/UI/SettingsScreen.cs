@@ -9,7 +9,6 @@ using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Xml;
 using IO = System.IO;
 using System;
 using System.Drawing;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Garvelix.PelroZo.Settings;
 using Garvelix.Aviation;
 
 namespace Garvelix.PelroZo.UI

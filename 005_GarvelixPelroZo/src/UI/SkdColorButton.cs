@@ -107,7 +107,7 @@ namespace Garvelix.PelroZo.UI
             bounds.Inflate(-1, -1);
 
             bounds.Inflate(-(ScaledRendering.ScaleInt(2)), -(ScaledRendering.ScaleInt(2)));
-            SkyDemon.Navigation.Instruments.InstrumentDrawingUtilities.DrawGlowingText(graphics, text, font, bounds, TextFormattingInformation.CentreCentreTextFormat, Color.White, Color.Black);
+            Garvelix.PelroZo.Navigation.Instruments.InstrumentDrawingUtilities.DrawGlowingText(graphics, text, font, bounds, TextFormattingInformation.CentreCentreTextFormat, Color.White, Color.Black);
         }
 
         /// <summary>

@@ -623,7 +623,7 @@ namespace Garvelix.PelroZo.UI
 		private SlidingViewDelegate slidingDelegate;
 		private BasicView hostedView;
 
-		private Garvelix.PelroZo.Drawing.Font font;
+		private System.Drawing.Font font;
 
 		private PointF dragStartPoint;
 

@@ -2,13 +2,12 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using Garvelix.PelroZo.App;
-using Garvelix.PelroZo.WebServices;
 
-using SkyDemon;
 using System;
 using System.Drawing;
 using Color = System.Drawing.Color;
+using Bitmap = System.Drawing.Bitmap;
+using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.UI
 			using (Font font = CreateFont())
 			{
 				// Only the width constrains the table; availableHeight is not used.
-				measured = this.table.Measure(new DrawingContext(null), font, availableWidth);
+				measured = this.table.Measure(new DrawingContext((Android.Graphics.Canvas)null), font, availableWidth);
 			}
 
 			measured.Width += this.hPadding * 2;

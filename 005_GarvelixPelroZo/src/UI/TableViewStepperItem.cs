@@ -12,8 +12,6 @@ using Object = Java.Lang.Object;
 using AView = Android.Views.View;
 using Garvelix.PelroZo.Drawing;
 using CheckBox = Android.Widget.CheckBox;
-using Garvelix.PelroZo.Library;
-using Garvelix.PelroZo.Maths;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -12,7 +12,6 @@ using Android.Text;
 using Object = Java.Lang.Object;
 using AView = Android.Views.View;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.UIExtensions;
 using Android.Util;
 
 namespace Garvelix.PelroZo.UI

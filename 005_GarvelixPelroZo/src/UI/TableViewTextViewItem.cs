@@ -13,7 +13,6 @@ using Garvelix.PelroZo.Drawing;
 
 using Object = Java.Lang.Object;
 using AView = Android.Views.View;
-using Garvelix.PelroZo.UIExtensions;
 
 namespace Garvelix.PelroZo.UI
 {

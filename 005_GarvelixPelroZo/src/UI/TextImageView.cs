@@ -7,6 +7,7 @@ using Android.Views;
 using Garvelix.PelroZo.Drawing;
 using Color = System.Drawing.Color;
 using Garvelix.PelroZo.Briefing;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Garvelix.PelroZo.Drawing;
+using Color = System.Drawing.Color;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -30,7 +31,7 @@ namespace Garvelix.PelroZo.UI
 			// drawing must be enabled.
 			SetWillNotDraw(false);
 
-			moreButton = new ToolBarButton() { Image = SkyDemonGraphicResources.MoreIcon };
+			moreButton = new ToolBarButton() { Image = PelroZoGraphicResources.MoreIcon };
 			moreButton.Click += OnMoreButtonClick;
 			SetLayerType(LayerType.Hardware, null);
 			AddView(moreButton);

@@ -4,6 +4,7 @@ using Android.Graphics;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Color = System.Drawing.Color;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.UI
 {

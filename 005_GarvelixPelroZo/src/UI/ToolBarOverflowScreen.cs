@@ -5,8 +5,6 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Platform;
-using Garvelix.PelroZo.Dialogs;
 using System.Xml.Serialization;
 using Android.Graphics;
 using Java.Util;

@@ -5,6 +5,7 @@ using Android.Graphics;
 using Garvelix.PelroZo.Drawing;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -7,8 +7,6 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Planning.AirspaceExtensions;
-using SkyDemon.Interfaces;
 using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
@@ -482,12 +480,12 @@ namespace Garvelix.PelroZo.UI
 		#endregion
 	}
 	#endregion
-	#region SkyDemonStepper
+	#region PelroZoStepper
 
 	/// <summary>
 	/// A stepper with two buttons for incrementing
 	/// </summary>
-	internal class SkyDemonStepper : ViewGroup
+	internal class PelroZoStepper : ViewGroup
 	{
 		#region Members
 		SkdStepperButton minusButton;
@@ -506,9 +504,9 @@ namespace Garvelix.PelroZo.UI
 		#endregion
 		#region Constructor
 		/// <summary>
-		/// Create a new instance of <see cref="SkyDemonStepper"/>
+		/// Create a new instance of <see cref="PelroZoStepper"/>
 		/// </summary>
-		public SkyDemonStepper() : base(UserInterfaceHelpers.CurrentActivity)
+		public PelroZoStepper() : base(UserInterfaceHelpers.CurrentActivity)
 		{
 			minusButton = new SkdStepperButton(false);
 			minusButton.Click += OnMinusButtonActivate;

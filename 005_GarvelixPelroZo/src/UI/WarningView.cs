@@ -141,7 +141,7 @@ namespace Garvelix.PelroZo.UI
 			}
 		}
 
-		private void ShowInformationMessage(Mapping.Entity entity)
+		private void ShowInformationMessage(Garvelix.Mapping.Entity entity)
 		{
 			EntityInformationScreen informationScreen = new EntityInformationScreen(dataManager, entity);
 			UserInterfaceHelpers.LaunchInPopup(informationScreen, this, informationButtonBounds, false);

@@ -91,6 +91,8 @@ namespace Garvelix.PelroZo.UI
 				if (aeronauticalResults.CodedLocationResult != null)
 					AddPositionedResult(aeronauticalResults.CodedLocationResult.Header, aeronauticalResults.CodedLocationResult.Waypoint);
 			}
+			else if (SearchText.Length == 0 && defaultItems != null)
+				PopulateFromDefaultItems();
 
 			lvwResults.EndUpdate();
 
@@ -501,14 +503,15 @@ namespace Garvelix.PelroZo.UI
 			// The checks run in this order, so a Tag that is a Waypoint is always reported with
 			// its position, whatever else it is.
 			if (waypoint != null)
-				OnWaypointSelected(new WaypointFinderEventArgs(item.Text, waypoint, waypoint.Position));
+				OnWaypointSelected(new WaypointFinderEventArgs(item.Text, waypoint, waypoint.Position) { Information = EnableAirfieldInformation && waypoint is Aerodrome });
 			else if (geometry != null)
 				OnWaypointSelected(new WaypointFinderEventArgs(item.Text, geometry));
 			else if (spot != null)
 				OnWaypointSelected(new WaypointFinderEventArgs(item.Text, spot));
 
-			// Setting DialogResult closes the modal dialog.
-			DialogResult = DialogResult.OK;
+			// Setting DialogResult closes the modal dialog, unless the caller closes the finder itself.
+			if (dismissType != WaypointFinderDismissType.None)
+				DialogResult = DialogResult.OK;
 		}
 	}
 }

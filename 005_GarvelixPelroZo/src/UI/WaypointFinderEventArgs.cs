@@ -68,5 +68,11 @@ namespace Garvelix.PelroZo.UI
                 return entity;
             }
         }
+
+        /// <summary>
+        /// Set when the selection asks for the airfield's information page rather than only its
+        /// place on the map.
+        /// </summary>
+        public bool Information { get; set; }
     }
 }

@@ -340,11 +340,11 @@ namespace Garvelix.PelroZo.UI
                                 // Only aerodromes with an ICAO entity get the "(CODE)" suffix.
                                 // This "Name (CODE)" form parses back to the same aerodrome when
                                 // edited.
-                                String value = Waypoint.Name;
+                                String displayText = Waypoint.Name;
                                 Aerodrome identifiedAerodrome = Waypoint as Aerodrome;
                                 if (identifiedAerodrome != null && identifiedAerodrome.IcaoEntity != null)
-                                    value += " (" + identifiedAerodrome.IcaoEntity.Identifier + ")";
-                                Text = value;
+                                    displayText += " (" + identifiedAerodrome.IcaoEntity.Identifier + ")";
+                                Text = displayText;
                             }
                         }
                         finally

@@ -215,14 +215,14 @@ namespace Garvelix.PelroZo.UI
 		/// The handler is attached on appear and detached on disappear, so a hidden screen is never
 		/// repopulated and no handler is left attached to the manager.
 		/// </summary>
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 
 			dataManager.WaypointManager.UserWaypointManager.EntitiesChanged += OnWaypointsChanged;
 		}
 
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			dataManager.WaypointManager.UserWaypointManager.EntitiesChanged -= OnWaypointsChanged;
 			base.OnDisappeared();

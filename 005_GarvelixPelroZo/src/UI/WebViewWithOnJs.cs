@@ -32,6 +32,10 @@ namespace Garvelix.PelroZo.UI
 		public Action PageStarted;
 		public Action PageFinished;
 
+		public DetectionClient()
+		{
+		}
+
 		public DetectionClient(WebViewWithScrollPreservation parent)
 		{
 			this.parent = parent;
@@ -58,11 +62,11 @@ namespace Garvelix.PelroZo.UI
 		public override WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request)
 		{
 			string url = request.Url.ToString();
-			if (url.StartsWith("skydemon:") && parent.CustomSchemeRequest != null)
+			if (url.StartsWith("pelrozo:") && parent != null && parent.CustomSchemeRequest != null)
 			{
-				// Strips the 9-character "skydemon:" prefix; the rest names the resource the host
+				// Strips the 8-character "pelrozo:" prefix; the rest names the resource the host
 				// provides.
-				string resource = url.Substring(9);
+				string resource = url.Substring(8);
 				CustomSchemeResourceProvider provider = parent.CustomSchemeRequest(resource);
 
 				if (provider != null)

@@ -116,8 +116,8 @@ namespace Garvelix.PelroZo.UI
                 return;
             }
 
-            // Nine is the length of "pelrozo:".
-            string customSchemePath = e.Request.Uri.Substring(9);
+            // Eight is the length of "pelrozo:".
+            string customSchemePath = e.Request.Uri.Substring(8);
 
             // The deferral keeps the request open while the provider runs on the thread pool. If
             // the provider returns null, the deferral completes with no response set.
@@ -140,9 +140,9 @@ namespace Garvelix.PelroZo.UI
 
             if (CoreWebView2 == null)
             {
-                // Initialization starts once the handle exists. Loads requested earlier wait in
-                // the pending fields.
-                EnsureCoreWebView2Async(Program.WebView2Environment);
+                // Initialization starts once the handle exists, in the default WebView2
+                // environment. Loads requested earlier wait in the pending fields.
+                EnsureCoreWebView2Async(null);
             }
         }
 

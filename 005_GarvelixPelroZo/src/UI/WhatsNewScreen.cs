@@ -1,5 +1,4 @@
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Components;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Planning;

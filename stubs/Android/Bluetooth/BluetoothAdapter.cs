@@ -8,6 +8,9 @@ namespace Android.Bluetooth
 	public sealed class BluetoothAdapter : Java.Lang.Object
 	{
 		public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
+		public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
+		public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
+		public const int Error = int.MinValue;
 
 		public interface ILeScanCallback
 		{

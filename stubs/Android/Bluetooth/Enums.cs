@@ -3,6 +3,14 @@ using System;
 
 namespace Android.Bluetooth
 {
+	public enum State
+	{
+		Off = 10,
+		TurningOn = 11,
+		On = 12,
+		TurningOff = 13
+	}
+
 	public enum BluetoothTransports
 	{
 		Auto = 0,

@@ -33,6 +33,8 @@ namespace Android.Content
 
 		public Looper MainLooper { get { return Looper.MainLooper; } }
 
+		public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
+
 		/// <summary>The app's private files folder: on this host, under the user's local application data,
 		/// in a folder named after the app's package.</summary>
 		public Java.IO.File FilesDir

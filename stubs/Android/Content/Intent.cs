@@ -53,6 +53,12 @@ namespace Android.Content
 			return this;
 		}
 
+		public int GetIntExtra(string name, int defaultValue)
+		{
+			object value;
+			return extras.TryGetValue(name, out value) && value is int ? (int)value : defaultValue;
+		}
+
 		public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value)
 		{
 			extras[name] = value;

@@ -6,6 +6,8 @@ namespace Android.Net
 {
 	public sealed class ConnectivityManager : Java.Lang.Object
 	{
+		public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
 		internal ConnectivityManager()
 		{
 		}

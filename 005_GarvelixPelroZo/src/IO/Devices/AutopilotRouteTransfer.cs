@@ -14,13 +14,13 @@ namespace Garvelix.PelroZo.IO.Devices
 
     class AutopilotRouteWaypoint
     {
-        public AutopilotRouteWaypoint(string identifier, Mapping.EarthPosition position)
+        public AutopilotRouteWaypoint(string identifier, Garvelix.Mapping.EarthPosition position)
         {
             Identifier = identifier;
             Position = position;
         }
 
         public string Identifier { get; set; }
-        public Mapping.EarthPosition Position { get; set; }
+        public Garvelix.Mapping.EarthPosition Position { get; set; }
     }
 }

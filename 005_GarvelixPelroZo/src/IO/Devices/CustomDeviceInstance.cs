@@ -50,7 +50,7 @@ namespace Garvelix.PelroZo.IO.Devices
                 case RadioType.TQKrt2:
                     return new RadioKrt2(transport);
                 case RadioType.Becker:
-                    return new RadioBeckerAR620X(transport);
+                    return new RadioBecker(transport);
                 default:
                     return null;
             }

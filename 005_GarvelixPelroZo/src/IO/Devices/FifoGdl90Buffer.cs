@@ -70,8 +70,8 @@ namespace Garvelix.PelroZo.IO.Devices
 					}
 					catch (Exception e)
 					{
-						packet = null;
 						CrashReporter.LogException(e, "Unescaping GDL90 Packet " + Convert.ToBase64String(packet));
+						packet = null;
 					}
 
 					buffer.RemoveRange(0, packetLength + 1);

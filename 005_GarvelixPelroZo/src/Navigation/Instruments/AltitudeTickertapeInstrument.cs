@@ -1,4 +1,5 @@
 using System;
+using Garvelix.Aviation;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;
 

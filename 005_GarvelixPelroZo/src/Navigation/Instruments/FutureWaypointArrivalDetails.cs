@@ -1,4 +1,4 @@
-namespace Garvelix.PelroZo.Navigation.Instruments
+namespace Garvelix.PelroZo.Navigation
 {
     using System;
 

@@ -106,7 +106,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			// Hidden instruments are measured too, so the cell size does not change when
 			// visibility options change.
 			instrumentSize = Size.Empty;
-			using (DrawingContext context = new DrawingContext(null))
+			using (DrawingContext context = new DrawingContext((Android.Graphics.Canvas)null))
 			{
 				foreach (InstrumentHostControl host in new InstrumentHostControl[]{ distanceHost, speedHost, 
 					altitudeHost, timeHost, trackHost, windHost })

@@ -9,8 +9,21 @@ namespace AndroidX.Core.View
 
 	public sealed class WindowInsetsCompat : Java.Lang.Object
 	{
+		public static readonly WindowInsetsCompat Consumed = new WindowInsetsCompat();
+
 		WindowInsetsCompat()
 		{
+		}
+
+		public AndroidX.Core.Graphics.Insets GetInsets(int typeMask)
+		{
+			return AndroidX.Core.Graphics.Insets.None;
+		}
+
+		public static class Type
+		{
+			public static int SystemBars() { return 1 | 2 | 4; }
+			public static int DisplayCutout() { return 128; }
 		}
 	}
 

@@ -1,0 +1,9 @@
+namespace Garvelix.PelroZo.IO.Devices.Transport
+{
+  internal enum SerialPortConnectionStatus
+  {
+    Disconnected,
+    Connecting,
+    Connected
+  }
+}

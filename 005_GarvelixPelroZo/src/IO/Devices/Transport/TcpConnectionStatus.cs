@@ -1,0 +1,9 @@
+namespace Garvelix.PelroZo.IO.Devices.Transport
+{
+  internal enum TcpConnectionStatus
+  {
+    Disconnected,
+    Connecting,
+    Connected
+  }
+}

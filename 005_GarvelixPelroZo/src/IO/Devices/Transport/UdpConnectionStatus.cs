@@ -1,0 +1,9 @@
+namespace Garvelix.PelroZo.IO.Devices.Transport
+{
+    internal enum UdpConnectionStatus
+    {
+        Disconnected,
+        WaitingForData,
+        Connected
+    }
+}

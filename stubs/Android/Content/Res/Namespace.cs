@@ -1,8 +1,0 @@
-// Part of the stand-in for the Android platform (Mono.Android): the app imports Android.Content.Res but uses
-// nothing from it, so the stand-in gives the namespace only this hidden placeholder.
-namespace Android.Content.Res
-{
-	static class NamespacePlaceholder
-	{
-	}
-}

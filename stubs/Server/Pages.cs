@@ -1,0 +1,159 @@
+// Local replacement for the program's server: the login (always refused), the usage and crash
+// uploads (kept in usage/ and crash/ of the data folder), the web pages (made from the request and
+// the user's cloud folder) and the legacy pages (plate PDFs from plates/<id>.pdf).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Garvelix.PelroZo.Server
+{
+	static class Pages
+	{
+		/// <summary>
+		/// Login/LoginDevice is refused with the 404 message the program shows; no licence is made.
+		/// Login/GetUICookie gives the web pages a token made from the device in the user agent.
+		/// </summary>
+		public static void Login(Request request)
+		{
+			if (request.Api == "Login/GetUICookie")
+			{
+				using (MD5 md5 = MD5.Create())
+					request.Reply("\"" + new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(request.UserAgent ?? string.Empty))) + "\"");
+			}
+			else
+			{
+				request.Reply(Program.LoginRefused, "text/plain", 404);
+			}
+		}
+
+		public static void Handle(Request request, string head)
+		{
+			switch (head)
+			{
+				case "Usage":
+					Upload(request);
+					break;
+				case "Gar":
+					Gar(request);
+					break;
+				case "Logbook":
+				case "Flightplans":
+				case "LogSummary":
+					CloudFilesPage(request, head);
+					break;
+				default:
+					Page(request, HtmlEncode(request.Api), "This page is not kept by the local replacement of the server.");
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Usage/PostRawUsage?date= keeps the day's usage log; Usage/CrashReport keeps the report.
+		/// An empty upload is refused with 400, which makes the program drop the file.
+		/// </summary>
+		static void Upload(Request request)
+		{
+			if (request.Body.Length == 0)
+			{
+				request.Reply("Empty upload", "text/plain", 400);
+				return;
+			}
+			string file;
+			if (request.Api == "Usage/PostRawUsage")
+			{
+				DateTime date;
+				if (!DateTime.TryParseExact(request.Query["date"], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+				{
+					request.Reply("Bad date", "text/plain", 400);
+					return;
+				}
+				file = Program.Data("usage", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ".usage");
+			}
+			else if (request.Api == "Usage/CrashReport")
+			{
+				file = Program.Data("crash", DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture) + ".txt");
+			}
+			else
+			{
+				request.Reply("Unknown usage request", "text/plain", 404);
+				return;
+			}
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllBytes(file, request.Body);
+			request.Reply(string.Empty);
+		}
+
+		/// <summary>
+		/// Gar/GetUrl answers the address of a page that shows the report the program sent
+		/// (Gar/Report, with the report as its query).
+		/// </summary>
+		static void Gar(Request request)
+		{
+			if (request.Api == "Gar/GetUrl")
+			{
+				StringBuilder url = new StringBuilder("http://" + request.Host + "/core/Gar/Report?");
+				foreach (var pair in request.Json())
+					url.Append(Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(Convert.ToString(pair.Value, CultureInfo.InvariantCulture)) + "&");
+				request.Reply(url.ToString().TrimEnd('&'));
+			}
+			else
+			{
+				StringBuilder rows = new StringBuilder("<table>");
+				foreach (string key in request.Query.AllKeys)
+					rows.Append("<tr><th>" + HtmlEncode(key) + "</th><td>" + HtmlEncode(request.Query[key]) + "</td></tr>");
+				Page(request, "General Aviation Report", rows.Append("</table>").ToString());
+			}
+		}
+
+		/// <summary>
+		/// The logbook and the flight plans pages list the user's cloud files of that kind.
+		/// </summary>
+		static void CloudFilesPage(Request request, string head)
+		{
+			string pattern = head == "Flightplans" ? "*.flightplan" : "*.flightlog";
+			string folder = Program.Data("cloud", "User");
+			string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder, pattern) : new string[0];
+			StringBuilder list = new StringBuilder("<p>" + files.Length + " file(s)</p><ul>");
+			foreach (string file in files.OrderByDescending(File.GetLastWriteTimeUtc))
+				list.Append("<li>" + HtmlEncode(Path.GetFileNameWithoutExtension(file)) + " (" + File.GetLastWriteTimeUtc(file).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + " UTC)</li>");
+			Page(request, head == "Flightplans" ? "Flight plans" : head == "Logbook" ? "Logbook" : "Log summary", list.Append("</ul>").ToString());
+		}
+
+		public static void Page(Request request, string title, string body)
+		{
+			request.Reply("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + title + "</title></head><body><h1>" + title + "</h1>" + body + "</body></html>", "text/html");
+		}
+
+		public static string HtmlEncode(string text)
+		{
+			return WebUtility.HtmlEncode(text ?? string.Empty);
+		}
+	}
+
+	static class Legacy
+	{
+		/// <summary>
+		/// The pages the program reaches at http://ServerAddress/...: the plate download
+		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf); the others are not kept.
+		/// </summary>
+		public static void Handle(Request request)
+		{
+			if (request.Api.Equals("/data/plates.aspx", StringComparison.OrdinalIgnoreCase) && request.Query["action"] == "download")
+			{
+				int id;
+				if (!int.TryParse(request.Query["plateid"], NumberStyles.None, CultureInfo.InvariantCulture, out id))
+					request.Reply("Bad plate id", "text/plain", 400);
+				else
+					request.ReplyFile(Program.Data("plates", id.ToString(CultureInfo.InvariantCulture) + ".pdf"), "application/pdf");
+			}
+			else
+			{
+				request.Reply("Not kept by the local replacement of the server: " + request.Api, "text/plain", 404);
+			}
+		}
+	}
+}
