@@ -586,7 +586,7 @@ namespace Garvelix.PelroZo {
 		/// <summary>
 		/// The flight log shown on the main screen's map, or null when none is loaded.
 		/// </summary>
-		public FlightLogsOverlay FlightLogsOverlay {
+		public Analysis.FlightLogsOverlay FlightLogsOverlay {
 			get { return Interface.MainScreen.FlightLogsOverlay; }
 		}
 

@@ -456,7 +456,7 @@ namespace Garvelix.PelroZo
         public void ShowScratchPad()
         {
             UserInterfaceHelpers.DismissPopovers();
-            SkyDemon.UI.Scratchpad scratch = new SkyDemon.UI.Scratchpad();
+            UI.Scratchpad scratch = new UI.Scratchpad();
             PushScreen(scratch);
         }
 
@@ -525,7 +525,7 @@ namespace Garvelix.PelroZo
                     break;
 
                 case MajorFeature.AddFavouriteAirfield:
-                    SkyDemon.UI.WaypointFinder wpf = new SkyDemon.UI.WaypointFinder(environment.DataManager, 
+                    UI.WaypointFinder wpf = new UI.WaypointFinder(environment.DataManager, 
                         null, WaypointFinderDismissType.Modal);
                     wpf.AirfieldMode = true;
                     wpf.WaypointSelected += (object sender, WaypointFinderEventArgs e) =>

@@ -9,12 +9,11 @@ using Android.Widget;
 
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Positioning;
 using Garvelix.PelroZo.UI;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 
 namespace Garvelix.PelroZo
 {

@@ -1,7 +1,6 @@
 using System;
 using Android.Hardware;
 using Garvelix.Aviation;
-using Garvelix.Workshop;
 using Java.Lang;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;

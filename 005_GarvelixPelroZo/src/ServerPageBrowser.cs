@@ -9,9 +9,7 @@ using Garvelix.Aviation;
 
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Printing;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Controls;
 using Garvelix.PelroZo.Planning;
 
 namespace Garvelix.PelroZo

@@ -56,6 +56,7 @@ namespace Garvelix.PelroZo
             // as plateFilteringOptions does.
             plateFilteringOptions.OptionsChanged += OnPlateFilteringOptionsChanged;
             communicationOptions = new CommunicationOptions();
+            registrationOptions = new ProxyServerOptions();
             thirdPartyDeviceOptions = new ThirdPartyDeviceOptions();
             customDeviceOptions = new CustomDeviceOptions();
             timeAnimationOptions = new TimeAnimationOptions();
@@ -159,6 +160,9 @@ namespace Garvelix.PelroZo
         private CommunicationOptions communicationOptions;
 
         public CommunicationOptions CommunicationOptions => communicationOptions;
+        private ProxyServerOptions registrationOptions;
+
+        public ProxyServerOptions RegistrationOptions => registrationOptions;
         private ThirdPartyDeviceOptions thirdPartyDeviceOptions;
 
         public ThirdPartyDeviceOptions ThirdPartyDeviceOptions => thirdPartyDeviceOptions;

@@ -146,10 +146,10 @@ namespace Garvelix.PelroZo
             try
             {
                 PromptBuilder builder = new PromptBuilder();
-                builder.AppendText(item.Phrase, item.Priority == SpeechPriority.Important ? PromptEmphasis.Moderate : PromptEmphasis.None);
+                builder.AppendText(item.Phrase, item.Priority == SpeechPriority.High ? PromptEmphasis.Moderate : PromptEmphasis.None);
 
-                // Important items are spoken faster and with moderate emphasis.
-                synth.Rate = item.Priority == SpeechPriority.Important ? 2 : 0;
+                // High-priority items are spoken faster and with moderate emphasis.
+                synth.Rate = item.Priority == SpeechPriority.High ? 2 : 0;
 
                 synth.SpeakAsync(builder);
             }

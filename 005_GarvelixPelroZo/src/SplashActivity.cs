@@ -316,11 +316,11 @@ namespace Garvelix.PelroZo
 			buttonAgree.Text = LanguageStrings.ButtonIAgree;
 		}
 		
-		Garvelix.PelroZo.Drawing.Font CreateTitleFont() {
+		System.Drawing.Font CreateTitleFont() {
 			return FontSizing.CreateReadingFont(FontSizing.NormalFontType.ExtraHuge);
 		}
 
-		Garvelix.PelroZo.Drawing.Font CreateTextFont() {
+		System.Drawing.Font CreateTextFont() {
 			return FontSizing.CreateReadingFont(FontSizing.NormalFontType.ExtraLarge);
 		}
 
@@ -328,7 +328,7 @@ namespace Garvelix.PelroZo
 			base.Draw(canvas);
 			using (DrawingContext context = new DrawingContext(canvas)) {
 				if (LicenseText != null) {
-					using (Garvelix.PelroZo.Drawing.Font font = CreateLicenseFont()) {
+					using (System.Drawing.Font font = CreateLicenseFont()) {
 						Size licenseSize = context.MeasureText(LicenseText, font, new Size(Width - UIElementSize.StandardPadding * 2, Height));
 						licenseSize.Height += UIElementSize.StandardPadding * 2;
 						context.DrawText(LicenseText, font, new Rectangle(0, Height - licenseSize.Height, Width, licenseSize.Height), TextHAlign.Center, TextVAlign.Middle, false, ColorUtility.FromArgb(255, 105, 180), ColorUtility.Black);
@@ -339,7 +339,7 @@ namespace Garvelix.PelroZo
 				// license line show.
 				if (!Busy) {
 					Rectangle titleBounds = textBounds;
-					using (Garvelix.PelroZo.Drawing.Font font = CreateTitleFont()) {
+					using (System.Drawing.Font font = CreateTitleFont()) {
 						Size size = IndependentText.MeasureTextSingleLine(context, LanguageStrings.HeadingWelcome, font);
 						IndependentText.DrawTextSingleLine(context, LanguageStrings.HeadingWelcome, font, new PointF(titleBounds.X + titleBounds.Width / 2, titleBounds.Y), size, TextHAlign.Center, TextVAlign.Top, ColorUtility.Yellow, ColorUtility.Black);
 						// Moves the remaining area below the title so the disclaimer does not
@@ -348,7 +348,7 @@ namespace Garvelix.PelroZo
 						titleBounds.Height -= size.Height + UIElementSize.StandardPadding;
 					}
 		
-					using (Garvelix.PelroZo.Drawing.Font font = CreateTextFont()) {
+					using (System.Drawing.Font font = CreateTextFont()) {
 						IndependentText.DrawTextToFit(context, LanguageStrings.NoticeDisclaimer, font, titleBounds, TextHAlign.Center, TextVAlign.Middle, ColorUtility.White, ColorUtility.Black);
 					}
 				}
@@ -365,7 +365,7 @@ namespace Garvelix.PelroZo
 			SetMeasuredDimension(width, height);
 		}
 		
-		Garvelix.PelroZo.Drawing.Font CreateLicenseFont() {
+		System.Drawing.Font CreateLicenseFont() {
 			return FontSizing.CreateReadingFont(FontSizing.NormalFontType.Medium);
 		}
 		protected override void OnLayout (bool changed, int l, int t, int r, int b)
@@ -374,7 +374,7 @@ namespace Garvelix.PelroZo
 			// the orb, notice and buttons are centred in what remains.
 			Rectangle clientBounds = new Rectangle(0, 0, r - l, b - t);
 			if (LicenseText != null) {
-				using (Garvelix.PelroZo.Drawing.Font licenseFont = CreateLicenseFont()) {
+				using (System.Drawing.Font licenseFont = CreateLicenseFont()) {
 					// Measured with the same font and horizontal padding that Draw uses, so the
 					// reserved strip matches the drawn text height.
 					Size licenseSize = IndependentText.MeasureText(LicenseText, licenseFont, new SizeF(clientBounds.Width - UIElementSize.StandardPadding * 2, float.MaxValue));
@@ -389,11 +389,11 @@ namespace Garvelix.PelroZo
 			clientBounds = new Rectangle(clientBounds.X + clientBounds.Width / 2 - width / 2, clientBounds.Y, width, clientBounds.Height);
 		
 			Size titleSize;
-			using (Garvelix.PelroZo.Drawing.Font titleFont = CreateTitleFont()) {
+			using (System.Drawing.Font titleFont = CreateTitleFont()) {
 				titleSize = IndependentText.MeasureText(LanguageStrings.HeadingWelcome, titleFont, new SizeF(clientBounds.Width, float.MaxValue));
 			}
 			Size textSize;
-			using (Garvelix.PelroZo.Drawing.Font textFont = CreateTextFont()) {
+			using (System.Drawing.Font textFont = CreateTextFont()) {
 				textSize = IndependentText.MeasureText(LanguageStrings.NoticeDisclaimer, textFont, new SizeF(clientBounds.Width, float.MaxValue));
 			}
 		

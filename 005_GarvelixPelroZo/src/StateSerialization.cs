@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Downloader;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;

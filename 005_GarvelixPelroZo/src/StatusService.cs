@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Downloader;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.IO;

@@ -3,10 +3,8 @@ using System.Windows.Forms;
 
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Utilities;
 using Garvelix.Aviation.Weather;
 
-using Garvelix.PelroZo.Controls;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

@@ -5,11 +5,9 @@ using System.Linq;
 
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Utilities;
 using Garvelix.Aviation.Weather;
 
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Controls;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;

@@ -1,5 +1,6 @@
 // Local replacement for the program's server: Bulletin/Refresh, answering each typed request record
-// from the data folder (metar/, taf/: NOAA station files; notam/<FIR>.txt: ICAO NOTAM texts).
+// from the data folder (metar/, taf/: NOAA station files; sigmet/, notam/: ICAO texts a FIR; the
+// rest from the files Briefing and Plates read).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,9 +69,30 @@ namespace Garvelix.PelroZo.Server
 				case 0:
 					responseType = 0;
 					return TafMetar(record);
+				case 3:
+					responseType = 1;
+					return Sigmets.Answer(record);
+				case 4:
+					responseType = 3;
+					return Briefing.DynamicData(record);
+				case 6:
+					responseType = 5;
+					return Briefing.Aup(record);
+				case 7:
+					responseType = 6;
+					return Briefing.Model(record);
 				case 8:
 					responseType = 7;
 					return Notams.Differences(record);
+				case 9:
+					responseType = 8;
+					return Briefing.Feedback(record);
+				case 10:
+					responseType = 9;
+					return Briefing.ExtendedFeedback(record);
+				case 11:
+					responseType = 10;
+					return Plates.Answer(record);
 				default:
 					responseType = 0;
 					return null;

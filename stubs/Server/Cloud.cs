@@ -39,7 +39,8 @@ namespace Garvelix.PelroZo.Server
 
 				DateTime? verify = null;
 				if (request.Query["verifyclientlastmodified"] != null)
-					verify = DateTime.Parse(request.Query["verifyclientlastmodified"], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime();
+					// The program sends the time unescaped, so a "+" of its offset arrives as a space.
+					verify = DateTime.Parse(request.Query["verifyclientlastmodified"].Replace(' ', '+'), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime();
 
 				string error;
 				byte[] answer;

@@ -132,9 +132,9 @@ namespace Garvelix.PelroZo.Server
 				longitude = (Number(position.Groups[4].Value, 0) + Number(position.Groups[5].Value, 0) / 60.0) * (position.Groups[6].Value == "W" ? -1 : 1);
 				radius = Number(position.Groups[7].Value, 999);
 			}
-			// Longitude first: the order Notam.Deserialize reads.
-			writer.Write((float)longitude);
+			// Latitude first, as Notam.Serialize writes it.
 			writer.Write((float)latitude);
+			writer.Write((float)longitude);
 			writer.Write(radius);
 
 			writer.Write(Item(items, 'A'));

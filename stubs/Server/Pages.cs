@@ -1,6 +1,6 @@
 // Local replacement for the program's server: the login (always refused), the usage and crash
 // uploads (kept in usage/ and crash/ of the data folder), the web pages (made from the request and
-// the user's cloud folder) and the legacy pages (plate PDFs from plates/<id>.pdf).
+// the user's cloud folder), an empty heatmap composite and the legacy pages (plate PDFs from plates/<id>.pdf).
 using System;
 using System.Globalization;
 using System.IO;
@@ -39,6 +39,9 @@ namespace Garvelix.PelroZo.Server
 					break;
 				case "Gar":
 					Gar(request);
+					break;
+				case "Heatmap":
+					Heatmap(request);
 					break;
 				case "Logbook":
 				case "Flightplans":
@@ -107,6 +110,44 @@ namespace Garvelix.PelroZo.Server
 					rows.Append("<tr><th>" + HtmlEncode(key) + "</th><td>" + HtmlEncode(request.Query[key]) + "</td></tr>");
 				Page(request, "General Aviation Report", rows.Append("</table>").ToString());
 			}
+		}
+
+		/// <summary>
+		/// Heatmap/CreateLogComposite?fromDate&amp;todate: a log composite for the period asked for,
+		/// in the layout LogCompositeFile reads; it holds no tracks, for this replacement keeps no
+		/// flight logs of its own.
+		/// </summary>
+		static void Heatmap(Request request)
+		{
+			DateTime from, to;
+			if (!DateTime.TryParse(Plus(request.Query["fromDate"]), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out from)
+				|| !DateTime.TryParse(Plus(request.Query["todate"]), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out to))
+			{
+				request.Reply("Bad period", "text/plain", 400);
+				return;
+			}
+			using (MemoryStream stream = new MemoryStream())
+			{
+				BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+				writer.Write(1499783267u);
+				writer.Write(from.ToUniversalTime().ToFileTimeUtc());
+				writer.Write(to.ToUniversalTime().ToFileTimeUtc());
+				writer.Write(new byte[32]);
+				writer.Write(0); // flights
+				writer.Write(0f);
+				writer.Write(0f);
+				writer.Write(string.Empty);
+				writer.Flush();
+				request.Reply(stream.ToArray(), "application/octet-stream");
+			}
+		}
+
+		/// <summary>
+		/// The program sends times unescaped, so a "+" of their offset arrives as a space.
+		/// </summary>
+		static string Plus(string text)
+		{
+			return text == null ? null : text.Replace(' ', '+');
 		}
 
 		/// <summary>

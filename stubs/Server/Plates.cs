@@ -1,8 +1,9 @@
 // Local replacement for the program's server: the plate index. plates/index.xml of the data folder
 // holds the plates kept (an AirfieldPlateIndex: Publishers, then Airfield elements with their
 // Plate elements); a search answers the airfields of the country or the product asked for, each
-// plate's Size being that of its plates/<ID>.pdf.
+// plate's Size being that of its plates/<ID>.pdf; Bulletin/Refresh asks for airfields' plates.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -15,22 +16,56 @@ namespace Garvelix.PelroZo.Server
 		public static void Handle(Request request)
 		{
 			string[] parts = request.Api.Split('/');
-			string index = Program.Data("plates", "index.xml");
 			if (parts.Length != 3 || (parts[1] != "SearchByAip" && parts[1] != "SearchByProduct"))
 			{
 				request.Reply("Unknown plate request", "text/plain", 404);
 				return;
 			}
 
+			Guid product = parts[1] == "SearchByProduct" ? new Guid(parts[2]) : Guid.Empty;
+			XElement answer = Select(airfield => parts[1] == "SearchByAip"
+				? string.Equals((string)airfield.Attribute("CountryCode"), parts[2], StringComparison.OrdinalIgnoreCase)
+				: airfield.Elements("Plate").Any(p => Guid.TryParse((string)p.Attribute("ProductCode"), out Guid code) && code == product));
+
+			MemoryStream compressed = new MemoryStream();
+			using (DeflateStream deflate = new DeflateStream(compressed, CompressionMode.Compress))
+				answer.Save(deflate);
+			request.Reply(compressed.ToArray(), "application/x-skydemon-plateindex");
+		}
+
+		/// <summary>
+		/// Bulletin/Refresh request: (ICAO, Int64 position) an airfield. Reply: the index of those
+		/// airfields, found by ICAO or position.
+		/// </summary>
+		public static byte[] Answer(byte[] record)
+		{
+			HashSet<string> icaos = new HashSet<string>();
+			HashSet<long> positions = new HashSet<long>();
+			for (int offset = 0; offset + 11 <= record.Length; offset += 11)
+			{
+				if (record[offset] != 0 || record[offset + 1] != 0 || record[offset + 2] != 0)
+					icaos.Add(Bulletins.ReadIcao(record, offset));
+				positions.Add(BitConverter.ToInt64(record, offset + 3));
+			}
+			XElement answer = Select(airfield => icaos.Contains((string)airfield.Attribute("ICAO") ?? string.Empty)
+				|| (airfield.Attribute("Position") != null && positions.Contains((long)airfield.Attribute("Position"))));
+			using (MemoryStream stream = new MemoryStream())
+			{
+				answer.Save(stream);
+				return stream.ToArray();
+			}
+		}
+
+		/// <summary>
+		/// The publishers and the kept airfields chosen, each plate's Size being its PDF's.
+		/// </summary>
+		static XElement Select(Func<XElement, bool> wanted)
+		{
+			string index = Program.Data("plates", "index.xml");
 			XElement kept = File.Exists(index) ? XDocument.Load(index).Root : new XElement("AirfieldPlateIndex");
 			XElement answer = new XElement("AirfieldPlateIndex", kept.Elements("Publishers"));
-			foreach (XElement airfield in kept.Elements("Airfield"))
+			foreach (XElement airfield in kept.Elements("Airfield").Where(wanted))
 			{
-				bool wanted = parts[1] == "SearchByAip"
-					? string.Equals((string)airfield.Attribute("CountryCode"), parts[2], StringComparison.OrdinalIgnoreCase)
-					: airfield.Elements("Plate").Any(p => Guid.TryParse((string)p.Attribute("ProductCode"), out Guid code) && code == new Guid(parts[2]));
-				if (!wanted)
-					continue;
 				XElement copy = new XElement(airfield);
 				foreach (XElement plate in copy.Elements("Plate"))
 				{
@@ -39,11 +74,7 @@ namespace Garvelix.PelroZo.Server
 				}
 				answer.Add(copy);
 			}
-
-			MemoryStream compressed = new MemoryStream();
-			using (DeflateStream deflate = new DeflateStream(compressed, CompressionMode.Compress))
-				answer.Save(deflate);
-			request.Reply(compressed.ToArray(), "application/x-skydemon-plateindex");
+			return answer;
 		}
 	}
 }

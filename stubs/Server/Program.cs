@@ -100,7 +100,9 @@ namespace Garvelix.PelroZo.Server
 					context.Request.InputStream.CopyTo(body);
 					request.Body = body.ToArray();
 				}
-				string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+				// Names in paths are escaped by WebUtility.UrlEncode, which writes a space as "+".
+				string path = context.Request.RawUrl.Split('?')[0];
+				path = Uri.UnescapeDataString(path.Replace("+", "%20"));
 				Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
 				if (path.StartsWith("/core/", StringComparison.OrdinalIgnoreCase))
 				{
@@ -150,6 +152,18 @@ namespace Garvelix.PelroZo.Server
 					break;
 				case "Plate":
 					Plates.Handle(request);
+					break;
+				case "Gfs":
+					Briefing.ModelData(request);
+					break;
+				case "CompositeWeather":
+					Composite.Images(request, false);
+					break;
+				case "Rainfall":
+					Composite.Images(request, true);
+					break;
+				case "AirfieldFeedback":
+					Briefing.FeedbackForAirfield(request);
 					break;
 				default:
 					Pages.Handle(request, head);

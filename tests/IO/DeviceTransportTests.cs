@@ -152,7 +152,8 @@ namespace GarvelixPelroZo.Tests.IO
                     WaitFor(() => { lock (received) return received.Count == 3; });
                     Assert.Equal(new byte[] { 1, 2, 3 }, received.ToArray());
 
-                    transport.SendBytes(new byte[] { 7, 8 }, 0, 2);
+                    // Only the given part of the buffer goes out.
+                    transport.SendBytes(new byte[] { 0, 7, 8, 9 }, 1, 2);
                     IPEndPoint from = null;
                     Assert.Equal(new byte[] { 7, 8 }, device.Receive(ref from));
                 }

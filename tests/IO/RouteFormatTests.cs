@@ -81,6 +81,30 @@ namespace GarvelixPelroZo.Tests.IO
         }
 
         [Fact]
+        public void AGoogleEarthFileDrawsTheRouteAndFliesAlongIt()
+        {
+            DataManager dataManager;
+            XDocument kml = XDocument.Parse(Export(new KmlFileImportExport(), out dataManager));
+            XNamespace k = "http://www.opengis.net/kml/2.2";
+            XNamespace gx = "http://www.google.com/kml/ext/2.2";
+
+            XElement line = kml.Descendants(k + "LineString").Single();
+            Assert.Equal("-2,51,0 -1.25,51.5,0 -2,51,0", line.Element(k + "coordinates").Value);
+            Assert.Equal(3, kml.Descendants(k + "Point").Count());
+
+            // One stop a turning point, each looking along the leg it starts; the last keeps the
+            // heading of the leg that reaches it.
+            var stops = kml.Descendants(gx + "FlyTo").Select(f => f.Element(k + "LookAt")).ToList();
+            Assert.Equal(3, stops.Count);
+            double outbound = double.Parse(stops[0].Element(k + "heading").Value, System.Globalization.CultureInfo.InvariantCulture);
+            double back = double.Parse(stops[1].Element(k + "heading").Value, System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(outbound, 30, 50);
+            Assert.InRange(back, 210, 230);
+            Assert.Equal(stops[1].Element(k + "heading").Value, stops[2].Element(k + "heading").Value);
+            Assert.False(new KmlFileImportExport().CanImport);
+        }
+
+        [Fact]
         public void ExportOnlyFormatsRefuseToImport()
         {
             string warnings;

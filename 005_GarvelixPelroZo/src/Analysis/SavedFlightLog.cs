@@ -58,7 +58,7 @@ namespace Garvelix.PelroZo.Analysis
 		{
 			try
 			{
-				FileSystem.WriteFileContents( Path.Combine( PelroZo.IO.StorageServices.Instance.LogsPath, "dirty" ), new byte[1] );
+				FileSystem.WriteFileContents( Path.Combine( StorageServices.Instance.LogsPath, "dirty" ), new byte[1] );
 			}
 			catch
 			{
@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Analysis
 		{
 			if( AreFlightlogsDirty )
 			{
-				FileSystem.TryDeleteFile( Path.Combine( PelroZo.IO.StorageServices.Instance.LogsPath, "dirty" ) );
+				FileSystem.TryDeleteFile( Path.Combine( StorageServices.Instance.LogsPath, "dirty" ) );
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Garvelix.PelroZo.Analysis
 		{
 			get
 			{
-				return FileSystem.FileExists( Path.Combine( PelroZo.IO.StorageServices.Instance.LogsPath, "dirty" ) );
+				return FileSystem.FileExists( Path.Combine( StorageServices.Instance.LogsPath, "dirty" ) );
 			}
 		}
 

@@ -171,7 +171,7 @@ namespace Garvelix.PelroZo.Briefing
                     }
 
                     if (plates.Count != 0)
-                        PlateHtmlOutput.AddDocuments(contents, plates, airfield.FriendlyNameAndIdentifier, environment.PlateFileManager, this.environment.Licensing.DeviceLogin, false, false, true);
+                        PlateHtmlOutput.AddDocuments2(contents, plates, airfield.FriendlyNameAndIdentifier, environment.PlateFileManager, this.environment.Licensing.DeviceLogin, false, false, true);
                 }
             }
 
@@ -179,7 +179,7 @@ namespace Garvelix.PelroZo.Briefing
             if (contents.Length == 0)
                 return HtmlParts.GenerateEmpty("No plates were found.");
 
-            HtmlParts htmlParts = new HtmlParts("PelroZo Plates List", PlateHtmlOutput.PlatesCss + PlateHtmlOutput.DeleteJavascript, contents.ToString());
+            HtmlParts htmlParts = new HtmlParts("PelroZo Plates List", PlateHtmlOutput.PlatesCss2 + PlateHtmlOutput.DeleteJavascript, contents.ToString());
             htmlParts.EmbeddedStylesheets = new string[] { "general.css", "buttons.css" };
             return htmlParts;
         }

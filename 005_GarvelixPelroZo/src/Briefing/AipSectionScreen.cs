@@ -49,13 +49,13 @@ namespace Garvelix.PelroZo.Briefing
 
                 plates.Sort((AirfieldPlate s1, AirfieldPlate s2) => { return s1.Name.CompareTo(s2.Name); });
                 if (plates.Count != 0)
-                    PlateHtmlOutput.AddDocuments(contents, plates, string.Empty, environment.PlateFileManager, this.environment.Licensing.DeviceLogin, false, false, true);
+                    PlateHtmlOutput.AddDocuments2(contents, plates, string.Empty, environment.PlateFileManager, this.environment.Licensing.DeviceLogin, false, false, true);
             }
 
             if (contents.Length == 0)
                 return HtmlParts.GenerateEmpty("No plates were found.");
 
-            HtmlParts htmlParts = new HtmlParts("PelroZo Plates List", PlateHtmlOutput.PlatesCss + PlateHtmlOutput.DeleteJavascript, contents.ToString());
+            HtmlParts htmlParts = new HtmlParts("PelroZo Plates List", PlateHtmlOutput.PlatesCss2 + PlateHtmlOutput.DeleteJavascript, contents.ToString());
             htmlParts.EmbeddedStylesheets = new string[] { "general.css", "buttons.css" };
             return htmlParts;
         }

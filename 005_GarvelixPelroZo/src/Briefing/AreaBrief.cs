@@ -78,7 +78,7 @@ namespace Garvelix.PelroZo.Briefing
 
             foreach (Notam notam in notams)
             {
-                NotamCategory cat = comparer.GetPrimaryCategory(notam);
+                int cat = comparer.GetPrimaryCategory(notam);
                 notamGroupHeadingTable[notam] = comparer.GetNarrowRouteGroupHeadingText(notam, cat);
             }
 
@@ -116,7 +116,7 @@ namespace Garvelix.PelroZo.Briefing
         /// <summary>
         /// Computes the set of FIRs intersecting the given area
         /// </summary>
-        public static HashSet<IcaoEntity> GetFirsFromArea(IEnumerable<AirspaceEntity> airspaceSupply, Mapping.EarthPosition centre, double radius)
+        public static HashSet<IcaoEntity> GetFirsFromArea(IEnumerable<AirspaceEntity> airspaceSupply, EarthPosition centre, double radius)
         {
             var firs = new HashSet<IcaoEntity>();
 
@@ -140,7 +140,7 @@ namespace Garvelix.PelroZo.Briefing
             return firs;
         }
 
-        public static IEnumerable<AirspaceEntity> GetAirspacesFromArea(IEnumerable<AirspaceEntity> airspaces, Mapping.EarthPosition centre, double radius)
+        public static IEnumerable<AirspaceEntity> GetAirspacesFromArea(IEnumerable<AirspaceEntity> airspaces, EarthPosition centre, double radius)
         {
             var clippingRegion = new SphereRegion(centre, radius);
 

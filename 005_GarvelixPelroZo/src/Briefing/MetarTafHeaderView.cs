@@ -5,6 +5,7 @@ using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Drawing;
+using Bitmap = System.Drawing.Bitmap;
 
 namespace Garvelix.PelroZo.Briefing
 {

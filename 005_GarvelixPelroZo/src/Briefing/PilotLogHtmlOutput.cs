@@ -457,7 +457,7 @@ namespace Garvelix.PelroZo.Briefing
 			html.Append("<div class=\"waypointimageandtext\">");
 			if (waypointRow.Waypoint != null)
 			{
-				Bitmap waypointImage = SkyDemon.Mapping.ExampleMapImages.GetOrCreateEntityImage(waypointRow.Waypoint, 64);
+				Bitmap waypointImage = Mapping.ExampleMapImages.GetOrCreateEntityImage(waypointRow.Waypoint, 64);
 				html.Append("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(waypointImage) + "\" />");
 			}
 			// "p0" gives a whole percentage, for example 0.9 gives "90 %".

@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.Briefing
 {
     internal class PilotLogWaypoints
     {
-        public static readonly SkyDemon.Mapping.ChartRenderer PlogChartRenderer = new SkyDemon.Mapping.SkyDemonGroundCoverChartRenderer();
+        public static readonly Mapping.ChartRenderer PlogChartRenderer = new Mapping.SkyDemonGroundCoverChartRenderer();
         public static Color ControlColumnBackground = Printing.AlternateRowColor;
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -84,7 +85,7 @@ namespace Garvelix.PelroZo.Briefing
             List<TableViewItem> items;
 
             // Download products section.
-            List<Guid> productCodes = new List<Guid>(environment.PlanningServices.PlateDownloadManager.GetPurchasedProducts(environment.Licensing.Licenses));
+            List<Guid> productCodes = environment.Licensing.DeviceLogin == null ? new List<Guid>() : environment.Licensing.DeviceLogin.CurrentPlateProducts.Select(p => p.ProductGuid).ToList();
 						
             // A purchased product with no plates gets no row. The heading is added only if at
             // least one product has plates.
@@ -95,7 +96,7 @@ namespace Garvelix.PelroZo.Briefing
                     List<AirfieldPlate> plates = new List<AirfieldPlate>(environment.PlanningServices.PlateDownloadManager.GetPlatesWithProductCode(code));
 
                     if (plates.Count != 0) {
-                        string name = PlateDownloadManager.GetProductName(code, environment.Licensing.Licenses);
+                        string name = environment.Licensing.DeviceLogin.CurrentPlateProducts.First(p => p.ProductGuid == code).ProductName;
                         items.Add(new SmallTableViewItem(name, plates.Count + " documents") { Accessory = TableCellAccessory.RightArrow });
                         items[items.Count - 1].Tag = code;
                         items[items.Count - 1].Clicked += OnProductItemClicked;
@@ -246,7 +247,7 @@ namespace Garvelix.PelroZo.Briefing
         void OnDirectoryClicked(object sender, EventArgs e)
         {
             string directory = (string)((TableViewItem)sender).Tag;
-            directoryScreen = new DirectoryScreen(environment, parent, directory);
+            directoryScreen = new DirectoryScreen(environment, directory);
             PushViewController(directoryScreen);
         }
 
@@ -273,14 +274,14 @@ namespace Garvelix.PelroZo.Briefing
         void OnAipItemClicked(object sender, EventArgs e)
         {
             Aip aip = (Aip)((TableViewItem)sender).Tag;
-            aipScreen = new AipScreen(environment, parent, aip.Country, aip.PublisherID);
+            aipScreen = new AipScreen(environment, aip.Country, aip.PublisherID);
             PushViewController(aipScreen);
         }
 
         void OnProductItemClicked(object sender, EventArgs e)
         {
             Guid code = (Guid)((TableViewItem)sender).Tag;
-            plateProductScreen = new PlateProductScreen(environment, parent, code);
+            plateProductScreen = new PlateProductScreen(environment, code);
             PushViewController(plateProductScreen);
         }
     }

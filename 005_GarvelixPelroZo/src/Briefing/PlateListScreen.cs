@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			if (georef != null)
 			{
-				plateOverlay.ShowVectorPlateUser(cachedPlate, georef);
+				plateOverlay.ShowVectorPlateUser(cachedPlate, georef, false);
 				return;
 			}
 

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
 using System.Drawing;
-using SearchLayer = Garvelix.Mapping.Layers.SearchLayer;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.IO.Devices.Transport;
-using Garvelix.PelroZo.Localisation;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.IO

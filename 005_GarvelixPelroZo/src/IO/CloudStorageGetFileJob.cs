@@ -1,6 +1,5 @@
 using System;
 using Garvelix.PelroZo;
-using Garvelix.Web;
 
 namespace Garvelix.PelroZo.IO
 {

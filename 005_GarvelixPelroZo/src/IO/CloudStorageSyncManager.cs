@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Reports;
-using Garvelix.Aviation.FlightLog;
 
 #endregion
 

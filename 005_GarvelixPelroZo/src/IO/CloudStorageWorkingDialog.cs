@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Networking;
 using System.IO;
 
 namespace Garvelix.PelroZo.IO

@@ -5,7 +5,6 @@ using System.Text;
 using Android.Graphics;
 using Garvelix.PelroZo.IO.Devices;
 using Garvelix.PelroZo.IO.Devices.Transport;
-using Garvelix.PelroZo.Localisation;
 using Garvelix.PelroZo.UI;
 
 using Color = System.Drawing.Color;

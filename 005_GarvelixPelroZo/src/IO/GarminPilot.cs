@@ -58,7 +58,7 @@ namespace Garvelix.PelroZo.IO
 			}
 
 			// Waypoints are separated by spaces, which the URL builder turns into "+".
-			return string.Join(' ', toReturn);
+			return string.Join(" ", toReturn);
 		}
 
 		private static string GetWaypointString(EarthPosition position, DataManager dataManager)

@@ -10,7 +10,7 @@ namespace Garvelix.PelroZo.IO
 	using Garvelix.Aviation.Managers;
 	using Garvelix.Mapping;
 
-	using SkyDemon.Analysis;
+	using Garvelix.PelroZo.Analysis;
 
 	internal class GpxFileImportExport : FileImportExportBase
 	{

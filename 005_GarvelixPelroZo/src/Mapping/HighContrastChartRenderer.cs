@@ -346,9 +346,9 @@ namespace Garvelix.PelroZo.Mapping
 
                 case AirspaceType.TemporaryNotam:
                     NotamDefaultAirspace notamAirspace = airspace as NotamDefaultAirspace;
-                    // If the airspace is not a NotamDefaultAirspace, ChartRenderer.DummyNotam is
+                    // If the airspace is not a NotamDefaultAirspace, DummyNotam is
                     // used, so CreateNotamPen always receives a notam.
-                    return CreateNotamPen(notamAirspace != null ? notamAirspace.Notam : ChartRenderer.DummyNotam, eighthMile);
+                    return CreateNotamPen(notamAirspace != null ? notamAirspace.Notam : DummyNotam, eighthMile);
 
                 case AirspaceType.RadioMandatoryZone:
                 case AirspaceType.Fir:
@@ -427,7 +427,7 @@ namespace Garvelix.PelroZo.Mapping
                     NotamDefaultAirspace notamAirspace = airspace as NotamDefaultAirspace;
                     // The same DummyNotam fallback as the outline pen, so the NOTAM brush also
                     // always receives a notam.
-                    return CreateNotamBrush(notamAirspace != null ? notamAirspace.Notam : ChartRenderer.DummyNotam);
+                    return CreateNotamBrush(notamAirspace != null ? notamAirspace.Notam : DummyNotam);
 
                 case AirspaceType.RadioMandatoryZone:
                 case AirspaceType.Fir:

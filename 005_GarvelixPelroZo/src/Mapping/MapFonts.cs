@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Garvelix.PelroZo.Drawing;
 using Android.Graphics;
+using Font = System.Drawing.Font;
 
 namespace Garvelix.PelroZo.Mapping
 {
@@ -26,15 +27,15 @@ namespace Garvelix.PelroZo.Mapping
             float mediumFontSize = Math.Max(19f * scale, 19f);
             float largeFontSize = Math.Max(22f * scale, 22f);
 
-            this.smallFont = new Font("Droid Sans", TypefaceStyle.Normal, smallFontSize);
-            this.smallItalicFont = new Font("serif", TypefaceStyle.Italic, smallFontSize);
-            this.smallBoldFont = new Font("Droid Sans", TypefaceStyle.Bold, smallFontSize);
+            this.smallFont = FontSizing.CreateReadingFont(smallFontSize, TypefaceStyle.Normal);
+            this.smallItalicFont = new Font(FontSizing.SerifFontFamily, smallFontSize, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Pixel);
+            this.smallBoldFont = FontSizing.CreateReadingFont(smallFontSize, TypefaceStyle.Bold);
 
-            this.mediumFont = new Font("Droid Sans", TypefaceStyle.Normal, mediumFontSize);
-            this.mediumItalicFont = new Font("serif", TypefaceStyle.Italic, mediumFontSize);
-            this.mediumBoldFont = new Font("Droid Sans", TypefaceStyle.Bold, mediumFontSize);
+            this.mediumFont = FontSizing.CreateReadingFont(mediumFontSize, TypefaceStyle.Normal);
+            this.mediumItalicFont = new Font(FontSizing.SerifFontFamily, mediumFontSize, System.Drawing.FontStyle.Italic, System.Drawing.GraphicsUnit.Pixel);
+            this.mediumBoldFont = FontSizing.CreateReadingFont(mediumFontSize, TypefaceStyle.Bold);
 
-            this.largeFont = new Font("Droid Sans", TypefaceStyle.Normal, largeFontSize);
+            this.largeFont = FontSizing.CreateReadingFont(largeFontSize, TypefaceStyle.Normal);
 
             // Only the six SkyDemonFontStyle values are mapped; the bold small and large fonts are
             // reachable only through their properties.

@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Mapping
 			var alteration = notam.OverrideRepresentation;
 			if (alteration != null)
 			{
-				if (alteration is NotamAirspaceRepresentation airAlt && airAlt.Airspace.Length > 0)
+				if (alteration is NotamAirspaceRepresentation airAlt && airAlt.Airspace.Count > 0)
 				{
 					var list = new List<Geometry>();
 					foreach (var entity in airAlt.Airspace)

@@ -2,6 +2,7 @@ using System.Drawing;
 
 using Android.Content;
 using Android.Graphics;
+using Bitmap = Android.Graphics.Bitmap;
 using Android.Views;
 using Android.Widget;
 

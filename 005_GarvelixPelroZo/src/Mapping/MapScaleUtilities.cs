@@ -105,7 +105,7 @@ namespace Garvelix.PelroZo.Mapping {
         }
 
         public static void DrawRectangleBehindText(DrawingContext context, RectangleF bounds) {
-            using (GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(bounds, bounds.Height * 0.4f)) {
+            using (var path = DrawingExtensions.CreateRoundedRectangle(bounds, bounds.Height * 0.4f)) {
                 context.DrawPath(path, new SkyDemonSolidBrush(ColorUtility.FromArgb(92, ColorUtility.White)), null);
             }
         }

@@ -6,7 +6,6 @@ namespace Garvelix.PelroZo.Mapping
 	using Garvelix.Aviation;
 	using Garvelix.Mapping;
     using Garvelix.PelroZo.Drawing;
-	using Garvelix.PelroZo.Databases;
 	using Garvelix.PelroZo.Planning;
     using Garvelix.PelroZo.Properties;
 

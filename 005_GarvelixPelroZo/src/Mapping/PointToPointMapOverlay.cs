@@ -111,7 +111,7 @@ namespace Garvelix.PelroZo.Mapping
 					}
 				}
 				string text2 = FormattingOptions.Default.FormatDistance(GreatCircle.CalculateDistance(inspector.Position1, inspector.Position2));
-				using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.ExtraHuge))
+				using (Font font = FontSizing.CreateReadingFont(SdFontSize.ExtraHuge))
 				{
 					SizeF size = (SizeF)context.MeasureText(text2, font);
 					// Padding is added to both ends so the dark box extends past the text on each
@@ -139,7 +139,7 @@ namespace Garvelix.PelroZo.Mapping
 			rulerPolygon = null;
 		}
 		
-		private static void DrawRotatedLabel(DrawingContext context, Garvelix.PelroZo.Drawing.Font font, string text, PointF point, float angle, TextVAlign vAlign, Color color, Color shadowColor)
+		private static void DrawRotatedLabel(DrawingContext context, Font font, string text, PointF point, float angle, TextVAlign vAlign, Color color, Color shadowColor)
 		{
 			// The shared helper measures angles 90 degrees apart from the line angle, so the angle
 			// is converted first.
@@ -164,7 +164,7 @@ namespace Garvelix.PelroZo.Mapping
 			// point, so it does not overlap the ruler.
 			PointF circlePoint = PolygonUtilities.GetCirclePoint(p1, (double)ScaledRendering.MM(3f), (double)(angleBetween - 180f));
 			string positionName = dataManager.WaypointManager.GetPositionName(position);
-			using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
+			using (Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
 			{
 				SizeF size = (SizeF)IndependentText.MeasureText(context, positionName, font);
 				size.Width += ScaledRendering.MM(2f);
@@ -217,7 +217,7 @@ namespace Garvelix.PelroZo.Mapping
 			// height.
 			PointF circlePoint = PolygonUtilities.GetCirclePoint(p1, (double)(PolygonUtilities.CalculateDistance(p1, p2) / 2f), (double)angleBetween);
 			string rulerStats = this.GetRulerStats(position1, position2);
-			using (Garvelix.PelroZo.Drawing.Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
+			using (Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
 			{
 				SizeF size = (SizeF)IndependentText.MeasureText(context, rulerStats, font);
 				size.Width += ScaledRendering.MM(2f);

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
+using Font = System.Drawing.Font;
 
 using Garvelix.Aviation;
 

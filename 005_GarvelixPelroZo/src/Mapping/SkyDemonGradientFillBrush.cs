@@ -34,10 +34,10 @@ namespace Garvelix.PelroZo.Mapping
         #endregion
 
         /// <summary>
-        /// This brush cannot set up a Paint; any caller that asks it to throws
+        /// This brush cannot be turned into a plain brush; any caller that asks it to throws
         /// NotSupportedException.
         /// </summary>
-        public override void ConfigurePaint(Paint paint)
+        public override Brush CreateSdb()
         {
             throw new NotSupportedException();
         }

@@ -6,7 +6,6 @@ namespace Garvelix.PelroZo.Mapping
 
 	using Garvelix.Aviation;
 	using Garvelix.PelroZo.Drawing;
-	using Garvelix.PelroZo.Printing;
 	using Garvelix.Mapping;
 
 	internal static class TrafficGuidanceRendering

@@ -241,8 +241,8 @@ namespace Garvelix.PelroZo.Planning
 					this.modifiedText = value;
 					if (ModifiedText != null)
 					{
-						PlanningWarning warning = new PlanningWarning(Guid.NewGuid(), ModifiedText, PelroZoColorTable.YellowPlanningWarningColors);
-						PlanningWarningView displayWarning = new PlanningWarningView(Context, warning);
+						PlanningWarning warning = new PlanningWarning(ModifiedText, PelroZoColorTable.YellowPlanningWarningColors);
+						Garvelix.PelroZo.PlanningWarningView displayWarning = new Garvelix.PelroZo.PlanningWarningView(Context, warning);
 						HeaderView = displayWarning;
 					}
 					else

@@ -121,7 +121,7 @@ namespace Garvelix.PelroZo.Planning
 
       foreach (PlanningWarning warning in environment.PlanningServices.PlanningWarningService.ConfigurationWarnings)
       {
-        PlanningWarningView warningView = new PlanningWarningView(warning);
+        Garvelix.PelroZo.PlanningWarningView warningView = new Garvelix.PelroZo.PlanningWarningView(Context, warning);
         warningsView.AddView(warningView);
       }
 

@@ -206,10 +206,7 @@ namespace Garvelix.PelroZo.Planning
 
 		private void ShowWeightBalance()
 		{
-			using (var form = new WeightBalanceWindow(this.environment.Trip.SelectedJourney))
-			{
-				form.ShowDialog(this);
-			}
+			UserInterfaceHelpers.PushOnStack(new WeightBalanceScreen(this.environment.DataManager, this.environment.Trip, this.environment.Licensing));
 		}
 
 		private void ChooseFuel()

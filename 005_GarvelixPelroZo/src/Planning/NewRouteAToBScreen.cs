@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.Planning
 			{
 				String errorMessage, specialMessage;
 				Int32 defaultFlightLevel;
-				Trip parsedTrip = FlightPlanImporter.ParseFlightPlan(this.route, this.environment.DataManager, this.startWaypoint.Position, this.finishWaypoint.Position, out defaultFlightLevel, out errorMessage, out specialMessage);
+				RhumbLineLeg[] parsedTrip = FlightPlanImporter.ParseFlightPlan(this.route, this.environment.DataManager, this.startWaypoint.Position, this.finishWaypoint.Position, new FlightPlanParseParameters(), out defaultFlightLevel, out errorMessage, out specialMessage);
 				if (parsedTrip == null)
 				{
 					UserInterfaceServices.Instance.ShowWarningMessage(errorMessage);
@@ -98,12 +98,12 @@ namespace Garvelix.PelroZo.Planning
 					this.environment.DocumentManagement,
 					this.environment.Trip,
 					this.environment.DataManager,
-					this.environment.PlanningServices.PenetrationCalculation,
 					this.environment.Options.NotamBriefingOptions,
 					this.startWaypoint,
 					this.finishWaypoint,
 					this.alternatePosition,
 					this.aircraft,
+					new FlightPlanParseParameters(),
 					this.route,
 					this.editing);
 				UserInterfaceHelpers.CloseModal();

@@ -217,19 +217,19 @@ namespace Garvelix.PelroZo.Planning
 		void OnHelpButtonClick(object sender, EventArgs e)
 		{
 			var screen = new HelpScreen(environment, mainScreen);
-			UserInterfaceHelpers.LaunchInPopup(screen, buttonHelp);
+			UserInterfaceHelpers.LaunchInPopup(screen, buttonHelp, true);
 		}
 		
 		void OnLogsButtonClick(object sender, EventArgs e)
 		{
 			var screen = new LogsScreen(mainScreen);
-			UserInterfaceHelpers.LaunchInPopup(screen, toolbar.GetButtonOrOverflow(buttonLogs));
+			UserInterfaceHelpers.LaunchInPopup(screen, toolbar.GetButtonOrOverflow(buttonLogs), true);
 		}
 		
 		void OnSetupButtonClick(object sender, EventArgs e)
 		{
 			var screen = new SettingsScreen(environment, mainScreen);
-			UserInterfaceHelpers.LaunchInPopup(screen, toolbar.GetButtonOrOverflow(buttonSetup));
+			UserInterfaceHelpers.LaunchInPopup(screen, toolbar.GetButtonOrOverflow(buttonSetup), true);
 		}
 		
 		/// <summary>
@@ -490,12 +490,12 @@ namespace Garvelix.PelroZo.Planning
 		
 		void OnRouteButtonClick(object sender, EventArgs e)
 		{
-			UserInterfaceHelpers.LaunchInPopup(new RouteMenu(environment, mainScreen), toolbar.GetButtonOrOverflow(buttonRoute));
+			UserInterfaceHelpers.LaunchInPopup(new RouteMenu(environment, mainScreen), toolbar.GetButtonOrOverflow(buttonRoute), true);
 		}
 		
 		void OnWeatherButtonClick(object sender, EventArgs e)
 		{
-			UserInterfaceHelpers.LaunchInPopup(new WeatherToolsScreen(environment), buttonWeather);
+			UserInterfaceHelpers.LaunchInPopup(new WeatherToolsScreen(environment), buttonWeather, true);
 		}
 	}
 }

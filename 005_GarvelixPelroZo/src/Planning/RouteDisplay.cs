@@ -161,10 +161,7 @@ namespace Garvelix.PelroZo.Planning
 
 		private void btnEditSegment_Activate (object sender, EventArgs e)
 		{
-			using (LegPropertiesWindow form = new LegPropertiesWindow(SelectedLeg, Environment.DataManager.WaypointManager))
-			{
-				form.ShowDialog(Environment.Interface);
-			}
+			UserInterfaceHelpers.PushOnStack(new LegPropertiesTableView(SelectedLeg, Environment.DataManager.WaypointManager));
 		}
 
 		#region Component Designer generated code

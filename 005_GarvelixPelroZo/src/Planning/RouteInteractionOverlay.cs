@@ -256,10 +256,7 @@ namespace Garvelix.PelroZo.Planning
 
         private void ShowLegProperties(RhumbLineLeg leg)
         {
-            using (LegPropertiesWindow window = new LegPropertiesWindow(leg, dataManager.WaypointManager))
-            {
-                window.ShowDialog();
-            }
+            UserInterfaceHelpers.PushOnStack(new LegPropertiesTableView(leg, dataManager.WaypointManager));
         }
 
         public override void TouchTap(PointF point)

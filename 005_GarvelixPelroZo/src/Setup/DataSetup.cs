@@ -458,7 +458,7 @@ namespace Garvelix.PelroZo.Setup
 						{
 							throw new InvalidOperationException();
 						}
-						archive.Entries[0].ExtractTo(targetFile);
+						archive.Entries[0].ExtractToFile(targetFile, true);
 					}
 				}
 				FileSystem.TryDeleteFile(tempFile);

@@ -6,21 +6,16 @@ using Android.Views;
 using Android.Widget;
 using Android.Runtime;
 
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 using Rectangle = System.Drawing.Rectangle;
 using PointF = System.Drawing.PointF;
 using Size = System.Drawing.Size;
 using SizeF = System.Drawing.SizeF;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Events;
-using Garvelix.PelroZo.Positioning;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Pirep;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Waypoints;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Collections;
 
 namespace Garvelix.PelroZo.Setup
 {

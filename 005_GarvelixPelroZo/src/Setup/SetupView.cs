@@ -6,17 +6,14 @@ using Android.Views;
 using Android.Widget;
 using Android.Runtime;
 
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 using Color = System.Drawing.Color;
 using Rectangle = System.Drawing.Rectangle;
 using RectangleF = System.Drawing.RectangleF;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Events;
-using Garvelix.PelroZo.Positioning;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Pirep;
 
 namespace Garvelix.PelroZo.Setup
 {

@@ -12,7 +12,8 @@ namespace Garvelix.PelroZo.UI.Primitives
 	/// <summary>
 	/// A stack of views where only the top one is shown. Pushing slides the old view out to the
 	/// left and the new one in from the right; popping slides the other way. Views get lifecycle
-	/// events only while this controller is itself on screen.
+	/// events only while this controller is itself on screen. This is the desktop form; the
+	/// Android program uses Garvelix.PelroZo.UI.NavigationController (NavigationController.Mobile.cs).
 	/// </summary>
 	internal class NavigationController : Control, IAppearanceAwareControl, IDesiredPCWindowSize
 	{

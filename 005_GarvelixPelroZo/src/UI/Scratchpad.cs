@@ -4,6 +4,7 @@ using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Navigation.Instruments;
 
 namespace Garvelix.PelroZo.UI
 {

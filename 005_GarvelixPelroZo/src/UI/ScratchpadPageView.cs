@@ -7,6 +7,7 @@ using Android.Views;
 using Garvelix.PelroZo.Drawing;
 using PointF = System.Drawing.PointF;
 using Color = System.Drawing.Color;
+using Garvelix.PelroZo.Navigation.Instruments;
 
 namespace Garvelix.PelroZo.UI
 {

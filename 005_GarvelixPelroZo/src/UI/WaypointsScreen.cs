@@ -12,6 +12,7 @@ using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Navigation.Instruments;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -165,6 +165,12 @@ namespace Android.Bluetooth
 		{
 			return false;
 		}
+
+		/// <summary>The value last read or notified; with no device there is none.</summary>
+		public byte[] GetValue()
+		{
+			return null;
+		}
 	}
 
 	public sealed class BluetoothGattDescriptor : Java.Lang.Object

@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.PelroZo.Options;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

@@ -67,7 +67,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
     }
 
 
-    protected override void DrawBackground(SkyDemon.Drawing.DrawingContext context, Rectangle bounds)
+    protected override void DrawBackground(Drawing.DrawingContext context, Rectangle bounds)
     {
       // Remembered so the foreground, drawn afterwards, can clip and scale to the full instrument
       // area.
@@ -122,7 +122,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
       return bitmap;
     }
 
-    protected override void DrawForeground(SkyDemon.Drawing.DrawingContext context, Rectangle bounds)
+    protected override void DrawForeground(Drawing.DrawingContext context, Rectangle bounds)
     {
       if (float.IsNaN(Speed))
         InstrumentDrawingUtilities.DrawNoDataFlag(context.Graphics, bounds);

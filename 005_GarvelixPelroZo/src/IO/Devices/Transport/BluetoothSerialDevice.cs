@@ -1,6 +1,5 @@
 using System;
 
-using Garvelix.PelroZo.GeoMath;
 
 using System.Collections.Generic;
 
@@ -227,12 +226,11 @@ namespace Garvelix.PelroZo.IO.Devices.Transport
 
 			lock(sendSync)
 			{
-				byte[] bytes;
 				// Runs under the lock, so SendBytes cannot see sendInProgress cleared while a
 				// packet is still queued.
-				if(pendingPackets.TryDequeue(out bytes))
+				if(pendingPackets.Count != 0)
 				{
-					SendBytesCore(bytes);
+					SendBytesCore(pendingPackets.Dequeue());
 				}
 				else
 				{

@@ -182,7 +182,7 @@ namespace Garvelix.PelroZo.IO.Devices.Transport
                 return;
             try
             {
-                udpClient.Send(buffer, buffer.Length, lastDataReceivedFrom);
+                udpClient.Send(start == 0 ? buffer : buffer.Skip(start).ToArray(), length, lastDataReceivedFrom);
             }
             catch
             {

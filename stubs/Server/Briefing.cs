@@ -1,0 +1,185 @@
+// Local replacement for the program's server: the briefing data kept whole in the data folder, in
+// the layouts the program's loaders read, each sent only when it differs from what the request says
+// the program holds: dynamic/package.bin (dynamic data), aup/aup.bin (consolidated AUP),
+// gfs/model.bin and gfs/<yyyyMMddHH>.bin (atmospheric model and its forecast data),
+// feedback/live.bin and feedback/<position>.xml / .bin (airfield feedback).
+using System;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml.Linq;
+
+namespace Garvelix.PelroZo.Server
+{
+	static class Briefing
+	{
+		static int Minutes(DateTime time)
+		{
+			return time == DateTime.MinValue ? 0 : (int)Math.Round((time - Bulletins.Datum).TotalMinutes);
+		}
+
+		static byte[] MinutesBytes(params DateTime[] times)
+		{
+			byte[] buffer = new byte[times.Length * 3];
+			for (int i = 0; i < times.Length; i++)
+			{
+				int minutes = Minutes(times[i]) % (1 << 24);
+				buffer[i * 3] = (byte)(minutes >> 16);
+				buffer[i * 3 + 1] = (byte)(minutes >> 8);
+				buffer[i * 3 + 2] = (byte)minutes;
+			}
+			return buffer;
+		}
+
+		static int ReadMinutes(byte[] buffer, int offset)
+		{
+			return (buffer[offset] << 16) + (buffer[offset + 1] << 8) + buffer[offset + 2];
+		}
+
+		/// <summary>
+		/// A file time (Int64) at an offset of a data file; MinValue for 0.
+		/// </summary>
+		static DateTime FileTimeAt(byte[] data, int offset)
+		{
+			long value = BitConverter.ToInt64(data, offset);
+			return value == 0 ? DateTime.MinValue : DateTime.FromFileTimeUtc(value);
+		}
+
+		static byte[] ReadData(params string[] parts)
+		{
+			string file = Program.Data(parts);
+			return File.Exists(file) ? File.ReadAllBytes(file) : null;
+		}
+
+		/// <summary>
+		/// Request: the SHA-256 of the package held (empty for none). Reply: the package, or
+		/// nothing when it is the one held or there is none.
+		/// </summary>
+		public static byte[] DynamicData(byte[] record)
+		{
+			byte[] package = ReadData("dynamic", "package.bin");
+			if (package == null)
+				return new byte[0];
+			using (SHA256 sha = SHA256.Create())
+				return sha.ComputeHash(package).SequenceEqual(record) ? new byte[0] : package;
+		}
+
+		/// <summary>
+		/// Request: the minutes of the AUP held and of its validity. Reply: 6 bytes (its time and a
+		/// new validity; zero time for no AUP) when the one held is current, otherwise the validity
+		/// and the AUP. The validity runs half an hour, to the AUP's end at most.
+		/// </summary>
+		public static byte[] Aup(byte[] record)
+		{
+			byte[] aup = ReadData("aup", "aup.bin");
+			if (aup == null)
+				return new byte[6];
+			DateTime timestamp = FileTimeAt(aup, 8), end = FileTimeAt(aup, 24);
+			DateTime now = DateTime.UtcNow;
+			DateTime valid = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0, DateTimeKind.Utc).AddMinutes(30);
+			if (end != DateTime.MinValue && end > now && end < valid)
+				valid = end;
+			if (ReadMinutes(record, 0) == Minutes(timestamp))
+				return MinutesBytes(timestamp, valid);
+			return MinutesBytes(valid).Concat(aup).ToArray();
+		}
+
+		/// <summary>
+		/// Request: the minutes of the model held. Reply: its minutes when it is the latest (zero
+		/// for no model), otherwise the latest model.
+		/// </summary>
+		public static byte[] Model(byte[] record)
+		{
+			byte[] model = ReadData("gfs", "model.bin");
+			if (model == null)
+				return new byte[3];
+			DateTime produced = FileTimeAt(model, 8);
+			return ReadMinutes(record, 0) == Minutes(produced) ? MinutesBytes(produced) : model;
+		}
+
+		/// <summary>
+		/// Gfs/ModelData: a ForecastRequest for a model; its forecast data, or the not-found header
+		/// when the data folder holds no data for that model.
+		/// </summary>
+		public static void ModelData(Request request)
+		{
+			string model = (string)XDocument.Parse(Encoding.UTF8.GetString(request.Body)).Root.Attribute("Model");
+			byte[] data = model != null && model.All(char.IsDigit) ? ReadData("gfs", model + ".bin") : null;
+			if (data == null)
+			{
+				request.Response.Headers["X-SkyDemon-WeatherForecasts-ModelNotFound"] = "true";
+				data = new byte[0];
+			}
+			request.Reply(data, "application/x-skydemon-weatherbriefing");
+		}
+
+		/// <summary>
+		/// Request: the minutes of the feedback held. Reply: the feedback of every airfield, when it
+		/// changed since (its time is at offset 9 of the file); nothing otherwise.
+		/// </summary>
+		public static byte[] Feedback(byte[] record)
+		{
+			byte[] live = ReadData("feedback", "live.bin");
+			if (live == null || live.Length < 21 || ReadMinutes(record, 0) == Minutes(FileTimeAt(live, 9)))
+				return null;
+			return live;
+		}
+
+		/// <summary>
+		/// AirfieldFeedback/&lt;position&gt;: the feedback of one airfield, feedback/&lt;position&gt;.bin.
+		/// </summary>
+		public static void FeedbackForAirfield(Request request)
+		{
+			long position;
+			if (!long.TryParse(request.Api.Substring(request.Api.IndexOf('/') + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out position))
+				request.Reply("Bad position", "text/plain", 400);
+			else
+				request.ReplyFile(Program.Data("feedback", position.ToString(CultureInfo.InvariantCulture) + ".bin"), "application/x-skydemon-airfieldfeedback");
+		}
+
+		/// <summary>
+		/// Request: (Int64 position, minutes held, or 0 0 1 for "none") an airfield. Reply for each:
+		/// its position, row version 1 and either nothing (length 0: none kept), length 1 (the one
+		/// held is current) or its feedback/&lt;position&gt;.xml (AirfieldData), deflated.
+		/// </summary>
+		public static byte[] ExtendedFeedback(byte[] record)
+		{
+			using (MemoryStream stream = new MemoryStream())
+			{
+				BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+				for (int offset = 0; offset + 11 <= record.Length; offset += 11)
+				{
+					long position = BitConverter.ToInt64(record, offset);
+					string file = Program.Data("feedback", position.ToString(CultureInfo.InvariantCulture) + ".xml");
+					writer.Write(position);
+					writer.Write((byte)1);
+					if (!File.Exists(file))
+					{
+						writer.Write(0);
+					}
+					else if (ReadMinutes(record, offset + 8) == Minutes(File.GetLastWriteTimeUtc(file)))
+					{
+						writer.Write(1);
+					}
+					else
+					{
+						MemoryStream compressed = new MemoryStream();
+						using (DeflateStream deflate = new DeflateStream(compressed, CompressionMode.Compress))
+						{
+							byte[] xml = File.ReadAllBytes(file);
+							deflate.Write(xml, 0, xml.Length);
+						}
+						byte[] data = compressed.ToArray();
+						writer.Write(data.Length);
+						writer.Write(data);
+					}
+				}
+				writer.Flush();
+				return stream.ToArray();
+			}
+		}
+	}
+}
