@@ -161,6 +161,51 @@ namespace Garvelix.Aviation
 		}
 
 		/// <summary>
+		/// The landing fee, operator and remarks. The aerodrome data files do not store them (the
+		/// loaders write them empty), so they are empty strings.
+		/// </summary>
+		public string LandingFee
+		{
+			get { return string.Empty; }
+		}
+
+		public string Operator
+		{
+			get { return string.Empty; }
+		}
+
+		public string Remarks
+		{
+			get { return string.Empty; }
+		}
+
+		/// <summary>
+		/// Further published information; the aerodrome data files carry none, so it is empty.
+		/// </summary>
+		public AerodromeMetadata Metadata
+		{
+			get { return AerodromeMetadata.Empty; }
+		}
+
+		/// <summary>The drawn circuits of this aerodrome; alternateType includes orientation-only circuits.</summary>
+		public IEnumerable<AirfieldTrafficGuidance> GetLateralCircuits(bool alternateType)
+		{
+			return AirfieldTrafficGuidance.GetLateralCircuits(this, alternateType);
+		}
+
+		/// <summary>The drawn circuits for a runway end; alternateType includes orientation-only circuits.</summary>
+		public IEnumerable<AirfieldTrafficGuidance> GetLateralCircuitsForRunway(RunwayEnd runway, bool alternateType)
+		{
+			return AirfieldTrafficGuidance.GetLateralCircuitsForRunway(this, runway, alternateType);
+		}
+
+		/// <summary>The drawn circuits for either end of a runway, each once.</summary>
+		public IEnumerable<AirfieldTrafficGuidance> GetLateralCircuitsForRunway(Runway runway, bool alternateType)
+		{
+			return System.Linq.Enumerable.Union(GetLateralCircuitsForRunway(runway.BaseEnd, alternateType), GetLateralCircuitsForRunway(runway.FarEnd, alternateType));
+		}
+
+		/// <summary>
 		/// Returns the date that this aerodrome's data was last verified.
 		/// </summary>
 		public System.DateTime LastUpdated

@@ -60,6 +60,7 @@ namespace Garvelix.Aviation
 		private double fuelContingencyMultiplier;
 		private double hourlyCost;
 		private bool hourlyCostIncludesFuel;
+		private bool ballisticRecoverySystem;
 		private string type = string.Empty;
 		private string colourMarkings = string.Empty;
 		private string pbnEquipment = string.Empty;
@@ -304,6 +305,29 @@ namespace Garvelix.Aviation
 		public override string ToString()
 		{
 			return FriendlyNameAndRegistration;
+		}
+
+		/// <summary>
+		/// Finds the library aircraft with this name and registration (case ignored): name and
+		/// registration together first, then registration alone, then name alone; null if none.
+		/// A blank registration never counts as a match.
+		/// </summary>
+		public static Aircraft Find(IEnumerable<Aircraft> aircraftLibrary, string name, string registration)
+		{
+			Aircraft found = null;
+			Aircraft foundReg = null;
+			Aircraft foundNameReg = null;
+			bool hasRegistration = !string.IsNullOrEmpty(registration);
+
+			foreach (Aircraft known in aircraftLibrary)
+			{
+				bool nameMatch = System.StringComparer.InvariantCultureIgnoreCase.Compare(name ?? string.Empty, known.Name) == 0;
+				bool regMatch = hasRegistration && System.StringComparer.InvariantCultureIgnoreCase.Compare(registration, known.Registration) == 0;
+				if (nameMatch && regMatch) foundNameReg = known;
+				else if (nameMatch) found = known;
+				else if (regMatch) foundReg = known;
+			}
+			return foundNameReg ?? foundReg ?? found;
 		}
 
 		/// <summary>
@@ -993,6 +1017,27 @@ namespace Garvelix.Aviation
 			}
 		}
 
+
+		/// <summary>
+		/// Gets or sets if the aircraft carries a ballistic recovery system (a parachute for the
+		/// whole aircraft), which a filed flight plan states in its remarks.
+		/// </summary>
+		public bool BallisticRecoverySystem
+		{
+			get
+			{
+				return ballisticRecoverySystem;
+			}
+
+			set
+			{
+				if (value != ballisticRecoverySystem)
+				{
+					ballisticRecoverySystem = value;
+					NotifyPropertyChanged();
+				}
+			}
+		}
 
 		/// <summary>
 		/// Gets or sets if the hourly cost includes fuel.

@@ -79,6 +79,7 @@ public static class AircraftSerializationServices {
 		writer.WriteAttributeString("HoldingMinutes", aircraft.HoldingMinutes.ToString(CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("HourlyCost", aircraft.HourlyCost.ToString(CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("HourlyCostIncludesFuel", aircraft.HourlyCostIncludesFuel.ToString(CultureInfo.InvariantCulture));
+		writer.WriteAttributeString("BallisticRecoverySystem", aircraft.BallisticRecoverySystem.ToString(CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("GlideAirspeed", aircraft.GlideAirspeed.ToString("f2", CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("GlideRatio", aircraft.GlideRatio.ToString("f2", CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("DefaultLevel", aircraft.DefaultLevel.ToPlainString());
@@ -302,6 +303,9 @@ public static class AircraftSerializationServices {
 		// With default for backwards compatibility:
 		if (reader.GetAttribute("HourlyCostIncludesFuel") is not null)
 			aircraft.HourlyCostIncludesFuel = bool.Parse(reader.GetAttribute("HourlyCostIncludesFuel")!);
+		// With default for backwards compatibility:
+		if (reader.GetAttribute("BallisticRecoverySystem") is not null)
+			aircraft.BallisticRecoverySystem = bool.Parse(reader.GetAttribute("BallisticRecoverySystem")!);
 
 		// With default for backwards compatibility:
 		if (reader.GetAttribute("GlideAirspeed") is not null) {

@@ -119,6 +119,16 @@ namespace Garvelix.Aviation
 			return null;
 		}
 
+		/// <summary>
+		/// The currency the live data of the airfield at the given position is given in, as the
+		/// data holds it; CurrencyType.None when there is no live data there.
+		/// </summary>
+		public CurrencyType FindProbableCurrency(Mapping.EarthPosition position)
+		{
+			AirfieldLiveData liveData = FindLiveData(position);
+			return liveData != null ? liveData.Currency : CurrencyType.None;
+		}
+
 		/// <summary>All data contained in the manager.</summary>
 		public IEnumerable<AirfieldLiveData> Data
 		{

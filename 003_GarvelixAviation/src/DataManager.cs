@@ -1004,6 +1004,18 @@ Reschen,1504,465053N 0103018E,0,";
 		}
 
 		/// <summary>
+		/// The loaded data packages: the loaded charts, then the user's custom data (which has no
+		/// chart headers), if any.
+		/// </summary>
+		public IEnumerable<LoadedChartFile> GetPackages()
+		{
+			foreach (LoadedChartFile chart in chartLoader.GetLoadedCharts())
+				yield return chart;
+			if (customPackage != null)
+				yield return customPackage;
+		}
+
+		/// <summary>
 		/// Gets or sets an object for determining the magnetic declination from true north if magnetic data is available.
 		/// </summary>
 		public MagneticDeclination MagneticDeclination

@@ -109,6 +109,9 @@ public class IcaoCountry
 		}
 	}
 
+	/// <summary>Gets the ICAO country code of an ICAO identifier (a FIR or aerodrome): its two-letter prefix.</summary>
+	public static string GetCountryCodeFromIdentifier(string identifier) => identifier.Substring(0, 2);
+
 	/// <summary>Finds ICAO country by code.</summary>
 	/// <param name="code">Code.</param>
 	/// <returns>An ICAO country, or null if not found.</returns>

@@ -17,6 +17,7 @@ namespace Garvelix.Aviation
 		private uint data1;
 		private int altitude;
 		Obstruction connectedTo;
+		Obstruction connectedFrom;
 
 		public Obstruction(string name, EarthPosition position, ObstructionType type, int count, ObstructionLit lit, int altitudeFeet, ushort heightFeet)
 			: base(position)
@@ -142,7 +143,33 @@ namespace Garvelix.Aviation
 		public Obstruction ConnectedTo
 		{
 			get { return connectedTo; }
-			set { connectedTo = value; }
+			set
+			{
+				connectedTo = value;
+				if (value != null)
+					value.connectedFrom = this;
+			}
+		}
+
+		/// <summary>The link to the obstruction this one is connected to, or null.</summary>
+		public ObstructionLink NextLink
+		{
+			get { return connectedTo != null ? new ObstructionLink(this, connectedTo) : null; }
+		}
+
+		/// <summary>The link from the obstruction connected to this one, or null.</summary>
+		public ObstructionLink PreviousLink
+		{
+			get { return connectedFrom != null ? new ObstructionLink(connectedFrom, this) : null; }
+		}
+
+		/// <summary>
+		/// The greatest height above ground of the links at this obstruction, in feet. The
+		/// obstruction data carries no such height, so it is 0 (not known).
+		/// </summary>
+		public int MaxHeightAboveGround
+		{
+			get { return 0; }
 		}
 		public int Altitude
 		{

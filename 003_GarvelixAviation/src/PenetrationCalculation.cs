@@ -32,6 +32,8 @@ public class PenetrationCalculation
 
 	private WarningThresholdOptions thresholdOptions;
 
+	private IPenetrationDataSupply supply;
+
 	public PenetrationCalculationParameters Parameters => parameters;
 
 	public PenetrationCalculation(PenetrationCalculationParameters parameters, TerrainElevationProvider terrainElevation, WarningThresholdOptions thresholdOptions)
@@ -39,6 +41,26 @@ public class PenetrationCalculation
 		this.parameters = parameters;
 		this.terrainElevation = terrainElevation;
 		this.thresholdOptions = thresholdOptions;
+	}
+
+	/// <summary>
+	/// A calculation whose terrain and thresholds come from the supply, which also receives the
+	/// results of CalculateAsync.
+	/// </summary>
+	public PenetrationCalculation(IPenetrationDataSupply supply, PenetrationCalculationParameters parameters)
+		: this(parameters, supply.TerrainElevation, supply.ThresholdOptions)
+	{
+		this.supply = supply;
+	}
+
+	/// <summary>
+	/// Runs the calculation on the calling thread (callers start it on a worker thread) and hands
+	/// the results to the supply's SignalCalculationComplete through its Invoke.
+	/// </summary>
+	public void CalculateAsync()
+	{
+		PenetrationCalculationResults results = CalculateSync();
+		supply.Invoke(delegate { supply.SignalCalculationComplete(results); });
 	}
 
 	/// <summary>

@@ -44,6 +44,15 @@ namespace Garvelix.Aviation
         }
 
         /// <summary>
+        /// Formats a frequency; a radio aid's frequency is given as its own information shows it
+        /// (three decimals, as in 113.900), any other as FormatFrequency(decimal) does.
+        /// </summary>
+        public static string FormatFrequency(decimal frequencyMhz, bool radioAid)
+        {
+            return radioAid ? frequencyMhz.ToString("n3", CultureInfo.CurrentCulture) : FormatFrequency(frequencyMhz);
+        }
+
+        /// <summary>
         /// The name to call the service by: "ATIS" for an ATIS, else its callsign, or its
         /// designation where it has no callsign.
         /// </summary>

@@ -235,6 +235,12 @@ namespace Garvelix.Aviation
 			set { msa = value; }
 		}
 
+		/// <summary>Gets whether the leg is planned below its minimum sector altitude (false when no MSA is assigned).</summary>
+		public bool PlannedBelowMsa
+		{
+			get { return !double.IsNaN(msa) && EffectiveLevel.GetAltitude(0) < msa; }
+		}
+
 		/// <summary>Get or sets the wind speed set for this leg. This is an explicit wind speed entered by the user, as opposed to a wind speed imported into this leg.</summary>
 		public Velocity OverrideWind
 		{

@@ -321,6 +321,19 @@ namespace Garvelix.Aviation
             }
         }
 
+        /// <summary>
+        /// The metadata section holding this runway end's declared distances, or null.
+        /// </summary>
+        public AerodromeMetadataSection GetDistancesMetadataSection(AerodromeMetadata metadata)
+        {
+            foreach (var section in metadata.Sections)
+            {
+                if (section.Purpose == AerodromeMetadataSectionPurpose.RunwayDistances && section.Header == Identifier)
+                    return section;
+            }
+            return null;
+        }
+
         public Runway Runway
         {
             get

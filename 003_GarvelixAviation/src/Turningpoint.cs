@@ -12,6 +12,7 @@ namespace Garvelix.Aviation
 		EarthPosition position;
 		Journey ownerJourney;
 		string userName;
+		ResolvedWaypointType waypointType;
 		
 		/// <summary>Occurs when the position has been changed.</summary>
 		public event EventHandler PositionChanged;
@@ -26,6 +27,19 @@ namespace Garvelix.Aviation
 			if(!EarthPosition.IsValid(position))
 				throw new ArgumentException();
 			this.position = position;
+		}
+
+		/// <summary>Initializes a new instance of the Turningpoint class at a position that stands for the given kind of waypoint.</summary>
+		public Turningpoint(EarthPosition position, ResolvedWaypointType waypointType)
+			: this(position)
+		{
+			this.waypointType = waypointType;
+		}
+
+		/// <summary>Initializes a new instance of the Turningpoint class at a waypoint.</summary>
+		public Turningpoint(Waypoint waypoint)
+			: this(waypoint.Position, GetResolvedWaypointType(waypoint))
+		{
 		}
 		
 		private Turningpoint()
@@ -95,6 +109,8 @@ namespace Garvelix.Aviation
 				if(value != position)
 				{
 					position = value;
+					// A position set on its own no longer says which waypoint it stands for.
+					waypointType = ResolvedWaypointType.UnknownOrAmbiguous;
 					Journey journey = (routeStartingFrom != null ? routeStartingFrom.Journey : (routeFinishingAt != null ? routeFinishingAt.Journey : null));
 					// Bulk mode merges the change events of both legs that share this point into
 					// one journey notification.
@@ -105,6 +121,43 @@ namespace Garvelix.Aviation
 			}
 		}
 		
+		/// <summary>Gets what the position stands for (a kind of waypoint or a plain position).</summary>
+		public ResolvedWaypointType WaypointType
+		{
+			get { return waypointType; }
+		}
+
+		/// <summary>Sets the position and what it stands for.</summary>
+		public void SetPosition(EarthPosition position, ResolvedWaypointType waypointType)
+		{
+			Position = position;
+			this.waypointType = waypointType;
+		}
+
+		/// <summary>Moves the turning point onto a waypoint.</summary>
+		public void SetPosition(Waypoint waypoint)
+		{
+			SetPosition(waypoint.Position, GetResolvedWaypointType(waypoint));
+		}
+
+		/// <summary>Unsets the position; only a journey's start without legs may be cleared.</summary>
+		public void ClearPosition()
+		{
+			Position = EarthPosition.Unknown;
+		}
+
+		/// <summary>Gets the kind of a waypoint; Empty when there is none.</summary>
+		public static ResolvedWaypointType GetResolvedWaypointType(Waypoint waypoint)
+		{
+			if (waypoint == null) return ResolvedWaypointType.Empty;
+			if (waypoint is Aerodrome) return ResolvedWaypointType.Aerodrome;
+			if (waypoint is RadioAid) return ResolvedWaypointType.RadioAid;
+			if (waypoint is ReportingPoint) return ResolvedWaypointType.ReportingPoint;
+			if (waypoint is UserWaypoint) return ResolvedWaypointType.UserWaypoint;
+			if (waypoint is Town) return ResolvedWaypointType.Town;
+			return ResolvedWaypointType.OtherWaypoint;
+		}
+
 		/// <summary>Raises the PositionChanged event.</summary>
 		/// <param name="e">The event args passed to the event</param>
 		protected virtual void OnPositionChanged(EventArgs e)

@@ -37,6 +37,34 @@ namespace Garvelix.PelroZo
         }
 
         /// <summary>
+        /// The user's choice of where the app may go online: Offline keeps the "user" offline
+        /// reason; otherwise OnlineEverywhere is UseInternetWhileFlying and OnlinePlanning is not.
+        /// </summary>
+        public OfflineModeSetting OfflineModeSetting
+        {
+            get
+            {
+                if ( offlineReasons.Contains( "user" ) )
+                {
+                    return OfflineModeSetting.Offline;
+                }
+                return UseInternetWhileFlying ? OfflineModeSetting.OnlineEverywhere : OfflineModeSetting.OnlinePlanning;
+            }
+            set
+            {
+                if ( value == OfflineModeSetting.Offline )
+                {
+                    SetOfflineReason( "user" );
+                }
+                else
+                {
+                    ClearOfflineReason( "user" );
+                    UseInternetWhileFlying = value == OfflineModeSetting.OnlineEverywhere;
+                }
+            }
+        }
+
+        /// <summary>
         /// Raises a notification without changing state, so listeners can re-evaluate after a
         /// change that this class cannot see.
         /// </summary>

@@ -448,7 +448,7 @@ namespace Garvelix.PelroZo
 					return;
 				}
 				
-				float routeThickness = Garvelix.PelroZo.Planning.RouteInteractionOverlay.GetRouteThickness(size * 0.2F);
+				float routeThickness = Garvelix.PelroZo.Planning.RouteDrawing.GetRouteThickness(size * 0.2F);
 				// Both route endpoints sit half a height in from the edges, so the turning point
 				// circles fit inside the view.
 				PointF p0 = new PointF(clientBounds.X + size / 2F, clientBounds.Y + clientBounds.Height / 2);
@@ -459,12 +459,16 @@ namespace Garvelix.PelroZo
 					PolygonUtilities.GetCirclePoint(p1, routeThickness / 2F, 180),
 					PolygonUtilities.GetCirclePoint(p0, routeThickness / 2F, 180)
 				};
-				Garvelix.PelroZo.Planning.RouteInteractionOverlay.DrawRoute(context, points, false, false, false, true, false);
+				// The route is drawn as the polygon above: a line as thick as the route between the
+				// two turning points.
+				Garvelix.PelroZo.Planning.RouteSegmentDrawing route = Garvelix.PelroZo.Planning.RouteSegmentDrawing.FromLine(new PointF[] { p0, p1 }, routeThickness, false);
+				route.Polygon = points;
+				Garvelix.PelroZo.Planning.RouteDrawing.DrawRouteSegment(context, route, Garvelix.PelroZo.Planning.RouteSegmentDrawingFlags.None, false);
 				
 				// Draw turning points
 				float turningPointRadius = size * 0.2F;
-				Garvelix.PelroZo.Planning.RouteInteractionOverlay.DrawTurningPoint(context, new RectangleF(p0.X - turningPointRadius, p0.Y - turningPointRadius, turningPointRadius * 2, turningPointRadius * 2), false, true, false, false);
-				Garvelix.PelroZo.Planning.RouteInteractionOverlay.DrawTurningPoint(context, new RectangleF(p1.X - turningPointRadius, p1.Y - turningPointRadius, turningPointRadius * 2, turningPointRadius * 2), false, true, false, false);
+				Garvelix.PelroZo.Planning.RouteDrawing.DrawTurningPoint(context, new RectangleF(p0.X - turningPointRadius, p0.Y - turningPointRadius, turningPointRadius * 2, turningPointRadius * 2), false, null, null, false);
+				Garvelix.PelroZo.Planning.RouteDrawing.DrawTurningPoint(context, new RectangleF(p1.X - turningPointRadius, p1.Y - turningPointRadius, turningPointRadius * 2, turningPointRadius * 2), false, null, null, false);
 				
 				// Draw some plane
 				float centrelineLength = clientBounds.Width - size;

@@ -74,6 +74,20 @@ namespace Garvelix.Aviation.Managers
         }
 
         /// <summary>
+        /// The country code of the terrain (country outline) that contains the position, or null
+        /// when none does; the first containing terrain wins.
+        /// </summary>
+        public string GetCountryCodeFromPosition(Garvelix.Mapping.EarthPosition position)
+        {
+            foreach (GeographyEntity geography in this)
+            {
+                if (geography is TerrainGeography terrainGeography && ((Garvelix.Mapping.MultiplePointsGeometry)terrainGeography.Geometry).ContainsPosition(position))
+                    return terrainGeography.CountryCode;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Relies on TerrainGeographyType ordering, where a higher value means more detail. An
         /// unknown country or an empty list yields Unknown.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
 
@@ -372,6 +373,26 @@ namespace Garvelix.Aviation.Managers
         public Waypoint FindNearest(EarthPosition position, double maximumRadius)
         {
             return FindNearest(AllWaypoints, position, maximumRadius);
+        }
+
+        /// <summary>
+        /// Finds the nearest waypoint of the kind given; a type that names no kind of waypoint
+        /// (a plain position, or unknown) lets any waypoint match.
+        /// </summary>
+        public Waypoint FindNearest(EarthPosition position, double maximumRadius, ResolvedWaypointType waypointType)
+        {
+            switch (waypointType)
+            {
+                case ResolvedWaypointType.Aerodrome:
+                case ResolvedWaypointType.RadioAid:
+                case ResolvedWaypointType.ReportingPoint:
+                case ResolvedWaypointType.UserWaypoint:
+                case ResolvedWaypointType.Town:
+                case ResolvedWaypointType.OtherWaypoint:
+                    return FindNearest(AllWaypoints.Where(w => Turningpoint.GetResolvedWaypointType(w) == waypointType), position, maximumRadius);
+                default:
+                    return FindNearest(position, maximumRadius);
+            }
         }
 
         public Waypoint FindNearest(IEnumerable waypoints, EarthPosition position, double maximumRadius)

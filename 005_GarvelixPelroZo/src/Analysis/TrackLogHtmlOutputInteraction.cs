@@ -6,7 +6,7 @@ using Android.Net;
 using Android.OS;
 using AndroidX.Activity;
 using DA = Garvelix.Aviation;
-using SavedFlightLog = Garvelix.PelroZo.SavedFlightLog;
+using SavedFlightLog = Garvelix.PelroZo.Analysis.SavedFlightLog;
 using Garvelix.PelroZo.Briefing;
 using Uri = Android.Net.Uri;
 

@@ -24,26 +24,26 @@ namespace Garvelix.PelroZo.Briefing
             List<TableViewCategory> categories = new List<TableViewCategory>();
             List<TableViewItem> items = new List<TableViewItem>();
 
-            List<SkyDataPackage> packages = new List<SkyDataPackage>();
-            foreach (SkyDataPackage package in environment.DataManager.GetPackages())
+            List<LoadedChartFile> packages = new List<LoadedChartFile>();
+            foreach (LoadedChartFile package in environment.DataManager.GetPackages())
             {
-                // Packages without headers are skipped, since the sort and item titles below read
-                // Headers.Name.
-                if (package.Headers != null)
+                // Packages without chart headers are skipped, since the sort and item titles below read
+                // Chart.Name.
+                if (package.Chart != null)
                 {
                     packages.Add(package);
                 }
             }
 
             // Orders packages by name with the current culture's string comparison.
-            packages.Sort(delegate(SkyDataPackage s1, SkyDataPackage s2) { return s1.Headers.Name.CompareTo(s2.Headers.Name); });
-            foreach (SkyDataPackage package in packages)
+            packages.Sort(delegate(LoadedChartFile s1, LoadedChartFile s2) { return s1.Chart.Name.CompareTo(s2.Chart.Name); });
+            foreach (LoadedChartFile package in packages)
             {
                 List<Aerodrome> icaoFields = TafMetarDownloadManager.GetIcaoAirfields(package);
                 // Packages with no ICAO airfields get no row, so the list can end up empty.
                 if (icaoFields.Count > 0)
                 {
-                    TableViewItem item = new TableViewDetailItem(package.Headers.Name, icaoFields.Count + " ICAO Airfields");
+                    TableViewItem item = new TableViewDetailItem(package.Chart.Name, icaoFields.Count + " ICAO Airfields");
                     // The airfield list rides on the row so the click handler can fetch weather
                     // for exactly these fields.
                     item.Tag = icaoFields;

@@ -24,9 +24,9 @@ namespace Garvelix.PelroZo.Briefing
     static Image cloudCumulus1Image;
     static Image cloudCumulus2Image;
     static Image cloudCumulus3Image;
-    static Image weatherGoodImage;
-    static Image weatherMarginalImage;
-    static Image weatherBadImage;
+    static Bitmap weatherGoodImage;
+    static Bitmap weatherMarginalImage;
+    static Bitmap weatherBadImage;
     static Image cloudFew1Image;
     static Image cloudFew2Image;
     static Image cloudFew3Image;
@@ -133,7 +133,7 @@ namespace Garvelix.PelroZo.Briefing
     /// Returns null for Unknown so callers can skip drawing, and throws for any enum value not
     /// listed.
     /// </summary>
-    public static Image GetConditionsImage(VfrConditionsType conditions)
+    public static Bitmap GetConditionsImage(VfrConditionsType conditions)
     {
       switch (conditions)
       {
@@ -158,7 +158,7 @@ namespace Garvelix.PelroZo.Briefing
     /// Renders the badge on first request and stores it through the ref field, so later calls reuse
     /// the same 48 by 48 image.
     /// </summary>
-    static Image GetOrCreateConditionsImage(VfrConditionsType conditions, ref Image image)
+    static Bitmap GetOrCreateConditionsImage(VfrConditionsType conditions, ref Bitmap image)
     {
       const int imageSize = 48;
       DrawPreviewDelegate drawer = delegate(DrawingContext context, Rectangle bounds)
@@ -379,6 +379,15 @@ namespace Garvelix.PelroZo.Briefing
         return ColorUtility.Yellow;
       outlineColor = ColorUtility.Red;
       return ColorUtility.Yellow;
+    }
+
+    /// <summary>
+    /// The shaft colour of a wind barb, as GetWindColor(Velocity, out Color) gives it.
+    /// </summary>
+    public static Color GetWindColor(Velocity wind)
+    {
+      Color outlineColor;
+      return GetWindColor(wind, out outlineColor);
     }
 
     public static void DrawWind(DrawingContext graphics, PointF centre, int radius, Velocity wind)

@@ -8,6 +8,7 @@ using Garvelix.Aviation.Loaders;
 
 namespace Garvelix.PelroZo.IO
 {
+	using Mapping = Garvelix.Mapping;
 	/// <summary>
 	/// Reads and writes the XML flight plan format. Files whose root element is "SkyAngel" are also
 	/// accepted on open.

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.Title = LanguageStrings.HeadingMapping;
 		}
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			ShowAirspaceClippingSummary();
 			// Subscribed while visible only and removed in OnDisappeared, so a hidden screen is
@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo.Mapping
 			base.OnAppearing();
 		}
 
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			this.environment.Options.MappingOptions.OptionsChanged -= OnMappingOptionsChanged;
 

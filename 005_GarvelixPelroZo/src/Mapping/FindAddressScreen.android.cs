@@ -200,7 +200,7 @@ namespace Garvelix.PelroZo.Mapping
             this.OnWaypointSelected(new WaypointFinderEventArgs(ssr.Position, false));
         }
 
-        protected internal override void OnAppeared()
+        public override void OnAppeared()
         {
             base.OnAppeared();
 

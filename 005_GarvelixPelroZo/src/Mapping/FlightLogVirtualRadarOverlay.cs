@@ -519,7 +519,7 @@ namespace Garvelix.PelroZo.Mapping
 					dstRect.X = center.X + symbolSizePixels;
 				}
 
-				using(GraphicsPath path = ((RectangleF)dstRect).CreateRoundedRectangle(UIElementSize.StandardPadding))
+				using(var path = ((RectangleF)dstRect).CreateRoundedRectangle(UIElementSize.StandardPadding))
 				{
 					context.DrawPath(path, new SkyDemonSolidBrush(SkyDemonColorTable.NotamItemEBackgroundColor1),  new SkyDemonPen(ColorUtility.FromArgb(76, 76, 76)));
 				}

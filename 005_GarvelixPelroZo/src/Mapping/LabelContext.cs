@@ -973,7 +973,7 @@ namespace Garvelix.PelroZo.Mapping {
 			}
 
 			if (label.Style.BackColor.A != 0) {
-				using (System.Drawing.Drawing2D.GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(bounds, Math.Min(textSize.Width, textSize.Height) * 0.2f)) {
+				using (var path = DrawingExtensions.CreateRoundedRectangle(bounds, Math.Min(textSize.Width, textSize.Height) * 0.2f)) {
 					context.DrawPath(path, new SkyDemonSolidBrush(label.Style.BackColor), null);
 				}
 			}

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

@@ -51,7 +51,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.removeWaypointItem.Color = SkyDemonColorTable.RedButtonColor;
 		}
 
-		protected internal override void OnAppeared()
+		public override void OnAppeared()
 		{
 			base.OnAppeared();
 		}
@@ -191,7 +191,7 @@ namespace Garvelix.PelroZo.Mapping
 				if (waypoints.Count == 0)
 				{
 					createWaypointPosition = position;
-					waypoints.Add(new Waypoint(position.ToPlainString(), String.Empty, position));
+					waypoints.Add(new Waypoint(position.ToPlainString(), position));
 				}
 
 				foreach (Waypoint waypoint in waypoints)

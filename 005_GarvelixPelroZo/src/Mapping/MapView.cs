@@ -790,7 +790,7 @@ namespace Garvelix.PelroZo.Mapping
         /// last position, the array holds several rings joined end to end, and each ring is tested
         /// separately. Example: A B C A D E F D is tested as A B C A and D E F D.
         /// </summary>
-        private static bool IsPointInPolygon(PointF[] points, PointF point)
+        internal static bool IsPointInPolygon(PointF[] points, PointF point)
         {
             var firstPoint = points[0];
             var selfClosingPolygon = false;
@@ -1367,7 +1367,7 @@ namespace Garvelix.PelroZo.Mapping
             this.LayoutSubviews();
         }
 
-        private void RenderOverlays(DrawingContext context, FontCache mapFonts, object state)
+        internal void RenderOverlays(DrawingContext context, FontCache mapFonts, object state)
         {
             var e = new OverlayRenderEventArgs(context, this.Projection, this.overlaysRenderingEnvironment, mapFonts, false, state);
             // VisibleWhenNoTouch overlays are left out while touching or animating, which keeps

@@ -32,8 +32,8 @@ namespace Garvelix.PelroZo.Mapping
 			// callers must not apply that scale again.
 			this.waypointScale = waypointScale * ScaledRendering.Scale;
 			lastSpotEntityPositions = new Dictionary<Entity, float>();
-			fonts = new MapFonts(0F, textScale);
-			labelContext = new LabelContext(fonts, fonts);
+			fonts = new MapFonts(textScale);
+			labelContext = new LabelContext(FontCache.DefaultFontSize * textScale);
 		}
 
 		/// <summary>

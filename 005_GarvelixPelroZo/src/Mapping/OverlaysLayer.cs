@@ -98,8 +98,9 @@ namespace Garvelix.PelroZo.Mapping
             base.Draw(canvas);
 
             using (DrawingContext context = new DrawingContext(canvas))
+            using (FontCache fonts = new FontCache(FontCache.DefaultFontSize))
             {
-                this.mapView.RenderOverlays(context);
+                this.mapView.RenderOverlays(context, fonts, null);
             }
         }
     }

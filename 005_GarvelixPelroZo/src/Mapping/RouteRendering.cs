@@ -440,6 +440,37 @@ namespace Garvelix.PelroZo.Mapping {
             return parts;
         }
 
+        /// <summary>
+        /// Other airways along the same segment are drawn with this one: their identifiers are
+        /// joined, the level band covers them all and the direction becomes both ways when theirs
+        /// differs (a part running the other way counts reversed). Their parts go on skipSegments,
+        /// so that they are not drawn again when their own section is rendered.
+        /// </summary>
+        private static void MergeCoincidentSegments(AirwaySection airwaySection, LinearSegment segment, ref string identifier,
+            ref VerticalPosition minimumLevel, ref VerticalPosition maximumLevel, ref AirwayDirection direction, ref PelroZoPen pen,
+            List<CoincidentSectionPart> parts, List<LinearSegment> skipSegments) {
+            foreach (var part in parts) {
+                var other = part.Section;
+                if (!identifier.Split('/').Contains(other.Parent.Identifier))
+                    identifier += "/" + other.Parent.Identifier;
+                if (other.MinimumLevel.GetAltitude(0) < minimumLevel.GetAltitude(0))
+                    minimumLevel = other.MinimumLevel;
+                if (other.MaximumLevel.GetAltitude(0) > maximumLevel.GetAltitude(0))
+                    maximumLevel = other.MaximumLevel;
+
+                var otherDirection = other.Direction;
+                if (part.Part.Position1 != segment.Position1) {
+                    if (otherDirection == AirwayDirection.Forwards) otherDirection = AirwayDirection.Backwards;
+                    else if (otherDirection == AirwayDirection.Backwards) otherDirection = AirwayDirection.Forwards;
+                }
+                if (otherDirection != direction)
+                    direction = AirwayDirection.ForwardsAndBackwards;
+
+                if (skipSegments != null)
+                    skipSegments.Add(part.Part);
+            }
+        }
+
         private static Waypoint ResolveRouteWaypoint(WaypointManager waypointManager, EarthPosition position) {
             Waypoint result;
             // A null result from FindNearest is cached too, so a miss is not searched again. The

@@ -55,7 +55,7 @@ namespace Garvelix.PelroZo.Mapping
             // hint hides as soon as any weather display or animation starts.
             Showing =  (Map != null) &&
                         TerrainColouring.ShouldDisplayColouredCountries(Map.Projection.Scale) &&
-                        (weatherOptions.CompositeType == VisibilityMode.None) &&
+                        (weatherOptions.CompositeType == CompositeWeatherType.None) &&
                         !weatherOptions.ShowRainfall &&
                         !timeService.IsAnimating;
         }

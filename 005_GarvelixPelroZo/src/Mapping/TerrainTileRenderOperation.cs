@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Graphics;
+using Bitmap = Android.Graphics.Bitmap;
 using Android.Runtime;
 using Android.Views;
 using Garvelix.Aviation;

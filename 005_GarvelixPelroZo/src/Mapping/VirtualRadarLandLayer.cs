@@ -22,7 +22,7 @@ namespace Garvelix.PelroZo.Mapping
 
         protected internal override void Draw(VirtualRadarRenderingContext context, FontCache fonts, RectangleF clippingRectangle, bool printing)
         {
-            Aviation.Managers.EnrouteElevationEntry[] entries = GetTerrainEntriesInViewport(this.VirtualRadar, clippingRectangle);
+            Aviation.EnrouteElevationEntry[] entries = GetTerrainEntriesInViewport(this.VirtualRadar, clippingRectangle);
             // No terrain in view means nothing is drawn.
             if (entries.Length == 0)
             {
@@ -113,7 +113,7 @@ namespace Garvelix.PelroZo.Mapping
         /// entry before the left edge and one past the right edge are included so the profile
         /// reaches both edges.
         /// </summary>
-        public static Aviation.Managers.EnrouteElevationEntry[] GetTerrainEntriesInViewport(VirtualRadarBase virtualRadar,
+        public static Aviation.EnrouteElevationEntry[] GetTerrainEntriesInViewport(VirtualRadarBase virtualRadar,
             RectangleF clippingRectangle)
         {
             double minWorldDistance = virtualRadar.LocalToWorldCore(new PointF(clippingRectangle.X, 0)).X;
@@ -122,8 +122,8 @@ namespace Garvelix.PelroZo.Mapping
                 virtualRadar.Results.Parameters.TotalDistance);
 
             // Use a linear search to find the terrain
-            List<Aviation.Managers.EnrouteElevationEntry> visibleTerrainEntries = new List<Aviation.Managers.EnrouteElevationEntry>();
-            Aviation.Managers.EnrouteElevationEntry previousEntry = new Aviation.Managers.EnrouteElevationEntry();
+            List<Aviation.EnrouteElevationEntry> visibleTerrainEntries = new List<Aviation.EnrouteElevationEntry>();
+            Aviation.EnrouteElevationEntry previousEntry = new Aviation.EnrouteElevationEntry();
             bool added = false;
             foreach (var entry in EnumerateAllTerrainElevations(virtualRadar.Results))
             {
@@ -174,14 +174,14 @@ namespace Garvelix.PelroZo.Mapping
         /// Each leg stores distances relative to its own start; adding the lengths of the earlier
         /// legs gives distance along the whole route.
         /// </summary>
-        private static IEnumerable<Aviation.Managers.EnrouteElevationEntry> EnumerateAllTerrainElevations(Aviation.PenetrationCalculationResults results)
+        private static IEnumerable<Aviation.EnrouteElevationEntry> EnumerateAllTerrainElevations(Aviation.PenetrationCalculationResults results)
         {
             float baseDistance = 0.0f;
             for (int i = 0; i < results.Parameters.Legs.Length; ++i)
             {
                 for (int j = 0; j < results.EnrouteElevations[i].Length; ++j)
                 {
-                    var entry = new Aviation.Managers.EnrouteElevationEntry()
+                    var entry = new Aviation.EnrouteElevationEntry()
                     {
                         Distance = baseDistance + results.EnrouteElevations[i][j].Distance,
                         Elevation = results.EnrouteElevations[i][j].Elevation,

@@ -176,7 +176,7 @@ namespace Garvelix.PelroZo.Mapping
 
                 if (context.AllowSpotEntity(airfield, point.X) && rectangle.IntersectsWith(clippingRectangle))
                 {
-                    AirfieldSymbolRendering.RenderAirfieldSymbol(context.Context, airfield, ChartRenderer.Current, rectangle, true, false);
+                    AirfieldSymbolRendering.RenderAirfieldSymbol(context.Context, airfield, ChartRenderer.Current, rectangle, true, false, 0);
                     var style = ChartRenderer.Current.GetEntityLabelStyle(airfield);
                     if (!IsEntityTurningpoint(entity.Entity.Position) && !style.IsEmpty)
                     {

@@ -144,7 +144,7 @@ namespace Garvelix.PelroZo.Mapping
 
 							if (useTaf && taf != null)
 							{
-								TafPart part = taf.Decode.GetPart(inspectionTime, ref temporaryConditions);
+								TafPart part = taf.Decode.GetPart(inspectionTime, out temporaryConditions);
 
 								if (part != null)
 								{

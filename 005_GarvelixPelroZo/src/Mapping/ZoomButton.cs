@@ -2,6 +2,7 @@ using System;
 using Garvelix.PelroZo.Drawing;
 using Android.Content;
 using Android.Graphics;
+using Font = System.Drawing.Font;
 using Android.Widget;
 using Garvelix.PelroZo.UI;
 

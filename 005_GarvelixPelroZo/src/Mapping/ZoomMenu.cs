@@ -66,7 +66,7 @@ namespace Garvelix.PelroZo.Mapping
             zoomLevels = levels.ToArray();
         }
 
-        protected internal override void OnAppeared()
+        public override void OnAppeared()
         {
             base.OnAppeared();
             // The scroll is delayed so the cells exist and have positions before the list scrolls

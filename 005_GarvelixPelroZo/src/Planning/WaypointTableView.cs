@@ -46,7 +46,7 @@ namespace Garvelix.PelroZo.Planning
 			this.navigationServices = navigationServices;
 
 			Aerodrome aerodrome = waypoint as Aerodrome;
-			this.Title = aerodrome != null ? aerodrome.NameWithIdentifierPrefix : waypoint.ToString(EntityInformationFormattingType.Terse);
+			this.Title = aerodrome != null ? aerodrome.FriendlyNameAndIdentifier : waypoint.ToString(EntityInformationFormattingType.Terse);
 		}
 
 		protected override TableViewItemSource PopulateCore()

@@ -116,14 +116,14 @@ namespace Garvelix.PelroZo.UI
 						context.DrawText(textAbove, font, new Rectangle(bounds.X,
 							bounds.Y + bounds.Height / 2 - textPartHeight / 2,
 							bounds.Width, sizeAboveText.Height),
-							TextHAlign.Left, TextVAlign.Middle, true, SkyDemon.Drawing.ColorUtility.Black);
+							TextHAlign.Left, TextVAlign.Middle, true, Garvelix.PelroZo.Drawing.ColorUtility.Black);
 					}
 					if (textBelow != null)
 					{
 						context.DrawText(textBelow, font, new Rectangle(bounds.X,
 							bounds.Y + bounds.Height / 2 + textPartHeight / 2 - sizeBelowText.Height,
 							bounds.Width, sizeBelowText.Height),
-							TextHAlign.Left, TextVAlign.Middle, true, SkyDemon.Drawing.ColorUtility.Black);
+							TextHAlign.Left, TextVAlign.Middle, true, Garvelix.PelroZo.Drawing.ColorUtility.Black);
 					}
 				}
 				else
@@ -136,10 +136,10 @@ namespace Garvelix.PelroZo.UI
 						// button.
 						if (textBelow == null && image == null)
 							context.DrawText(textAbove, font, bounds,
-								TextHAlign.Center, TextVAlign.Middle, true, SkyDemon.Drawing.ColorUtility.Black);
+								TextHAlign.Center, TextVAlign.Middle, true, Garvelix.PelroZo.Drawing.ColorUtility.Black);
 						else
 							context.DrawText(textAbove, font, new Rectangle(bounds.X, bounds.Y, bounds.Width, textSize.Height),
-								TextHAlign.Center, TextVAlign.Middle, true, SkyDemon.Drawing.ColorUtility.Black);
+								TextHAlign.Center, TextVAlign.Middle, true, Garvelix.PelroZo.Drawing.ColorUtility.Black);
 						bounds.Y += textSize.Height + UIElementSize.StandardPadding;
 					}
 
@@ -167,8 +167,8 @@ namespace Garvelix.PelroZo.UI
 								Rectangle tagRect = new Rectangle(
 									(int)tagCenter.X - tagSize.Width / 2, (int)tagCenter.Y - tagSize.Height / 2,
 									tagSize.Width, tagSize.Height);
-								context.DrawEllipse(tagRect, new SkyDemonSolidBrush(SkyDemon.Drawing.ColorUtility.Red), null);
-								context.DrawText(TextTag, tagFont, tagRect, TextHAlign.Center, TextVAlign.Middle, false, SkyDemon.Drawing.ColorUtility.White);
+								context.DrawEllipse(tagRect, new SkyDemonSolidBrush(Garvelix.PelroZo.Drawing.ColorUtility.Red), null);
+								context.DrawText(TextTag, tagFont, tagRect, TextHAlign.Center, TextVAlign.Middle, false, Garvelix.PelroZo.Drawing.ColorUtility.White);
 							}
 						}
 
@@ -186,7 +186,7 @@ namespace Garvelix.PelroZo.UI
 					{
 						Size textSize = context.MeasureText(textBelow, font, bounds.Width);
 						context.DrawText(textBelow, font, new Rectangle(bounds.X, bounds.Y, bounds.Width, textSize.Height),
-							TextHAlign.Center, TextVAlign.Middle, true, SkyDemon.Drawing.ColorUtility.Black);
+							TextHAlign.Center, TextVAlign.Middle, true, Garvelix.PelroZo.Drawing.ColorUtility.Black);
 						bounds.Y += textSize.Height + UIElementSize.StandardPadding;
 					}
 				}

@@ -122,7 +122,7 @@ namespace Garvelix.PelroZo.UI
 				foreach (InfoViewLine infoLine in infoLines)
 				{
 					if (infoLine.ActivateObject != null &&
-						infoLine.LastDrawBounds.Contains(SkyDemon.Drawing.DrawingExtensions.Round(point)))
+						infoLine.LastDrawBounds.Contains(Garvelix.PelroZo.Drawing.DrawingExtensions.Round(point)))
 					{
 						OnLineClicked(new InfoViewLineEventArgs(infoLine));
 						return;

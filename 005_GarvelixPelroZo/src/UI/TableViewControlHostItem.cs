@@ -17,9 +17,9 @@ namespace Garvelix.PelroZo.UI
         private AView hostedView;
 
         /// <summary>
-        /// The padding argument is not used.
+        /// The padding argument is not used, and callers may leave it out.
         /// </summary>
-        public TableViewControlHostItem(AView hostedView, float padding) : base(string.Empty)
+        public TableViewControlHostItem(AView hostedView, float padding = 0f) : base(string.Empty)
         {
             this.hostedView = hostedView;
         }

@@ -41,7 +41,7 @@ namespace Garvelix.PelroZo.UI
 			SetBackgroundColor(ColorUtility.FromArgb(243, 243, 243));
 			// In single-choice mode the first option starts selected, so options must contain at
 			// least one item. In multiple-choice mode nothing starts selected.
-			if (behavior == MultiSelectorBehavior.SelectSingle)
+			if (behavior == MultiSelectorBehavior.SelectOne)
 				SelectedItem = options[0];
 		}
 		#endregion
@@ -264,7 +264,7 @@ namespace Garvelix.PelroZo.UI
 			{
 				// In multiple-choice mode this getter always returns null, even when items are
 				// selected.
-				if (behavior == MultiSelectorBehavior.SelectSingle)
+				if (behavior == MultiSelectorBehavior.SelectOne)
 					foreach (MultiItem option in options)
 						if (option.Selected)
 							return option;

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Garvelix.Mapping;
+using Garvelix.PelroZo.Analysis;
+using Garvelix.PelroZo.Scraping;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Planning
+{
+    public class FlightLogTests
+    {
+        static readonly DateTime Start = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc);
+
+        // One fix every 10 seconds eastwards; the speed is 0 on the ground and 100 kt in the air.
+        static SavedFlightLog Record(DateTime start, int fixes, int airborneFrom, int airborneTo)
+        {
+            var snapshots = new List<NewFlightLogSnapshot>();
+            for (int i = 0; i < fixes; i++)
+            {
+                bool airborne = i >= airborneFrom && i < airborneTo;
+                snapshots.Add(new NewFlightLogSnapshot
+                {
+                    ElapsedTime = (uint)(i * 10000),
+                    Position = new EarthPosition(-1 + i * 0.0045, 51.5),
+                    Altitude = airborne ? 2000 : 0,
+                    SpeedKnots = airborne ? 100 : 0
+                });
+            }
+            return SavedFlightLog.FromLegacyData(start, snapshots, "Smooth air");
+        }
+
+        [Fact]
+        public void TwoLogsOfOneTripAreMergedIntoOneLogWithBothFlights()
+        {
+            SavedFlightLog outbound = Record(Start, 60, 0, 60);
+            outbound.Events.Add(new FlightLogEvent(30000, FlightLogEventType.TakeOff));
+            outbound.Events.Add(new FlightLogEvent(500000, FlightLogEventType.Landing));
+            SavedFlightLog back = Record(Start.AddHours(2), 60, 0, 60);
+            back.Events.Add(new FlightLogEvent(20000, FlightLogEventType.TakeOff));
+            back.Events.Add(new FlightLogEvent(560000, FlightLogEventType.Landing));
+
+            SavedFlightLog merged = SavedFlightLog.Merge(outbound, back);
+
+            Assert.Equal(120, merged.Snapshots.Count);
+            Assert.True((merged.Flags & FlightLogFlags.Merged) != 0);
+            FlightLogFlight[] flights = merged.Flights.ToArray();
+            Assert.Equal(2, flights.Length);
+            Assert.Equal(Start.AddSeconds(30), flights[0].FlightTimes.StartTime);
+            Assert.Equal(Start.AddHours(2).AddSeconds(20), flights[1].FlightTimes.StartTime);
+            Assert.Equal(TimeSpan.FromSeconds(540), flights[1].FlightTimes.ElapsedTime);
+            // The joining line between the two logs counts in the distance.
+            Assert.True(merged.TotalDistance > outbound.TotalDistance + back.TotalDistance);
+
+            // The second log must begin after the first has ended.
+            Assert.Throws<InvalidOperationException>(() => SavedFlightLog.Merge(back, outbound));
+        }
+
+        [Fact]
+        public void WithoutTakeoffAndLandingTheFlightIsWhereTheSpeedIsThirtyKnotsOrMore()
+        {
+            SavedFlightLog log = Record(Start, 100, 20, 80);
+
+            FlightLogFlight flight = Assert.Single(log.Flights);
+            Assert.Equal(Start.AddSeconds(200), flight.FlightTimes.StartTime);
+            // The fix after the last fast one ends the flight, so the slowing down is in it.
+            Assert.Equal(Start.AddSeconds(800), flight.FlightTimes.StopTime);
+            Assert.Equal(2000, flight.MaximumAltitude);
+        }
+
+        [Fact]
+        public void ATakeoffWithoutALandingRunsToTheEndOfTheLogAndBlocksAroundAFlightAreItsBlockTimes()
+        {
+            SavedFlightLog open = Record(Start, 60, 0, 60);
+            open.Events.Add(new FlightLogEvent(100000, FlightLogEventType.TakeOff));
+            Assert.Equal(Start.AddSeconds(590), Assert.Single(open.Flights).FlightTimes.StopTime);
+
+            SavedFlightLog blocks = Record(Start, 60, 0, 60);
+            blocks.Events.Add(new FlightLogEvent(10000, FlightLogEventType.OffBlocks));
+            blocks.Events.Add(new FlightLogEvent(100000, FlightLogEventType.TakeOff));
+            blocks.Events.Add(new FlightLogEvent(400000, FlightLogEventType.Landing));
+            blocks.Events.Add(new FlightLogEvent(450000, FlightLogEventType.OnBlocks));
+            FlightLogFlight flight = Assert.Single(blocks.Flights);
+            Assert.Equal(Start.AddSeconds(100), flight.FlightTimes.StartTime);
+            Assert.Equal(Start.AddSeconds(400), flight.FlightTimes.StopTime);
+            Assert.Equal(Start.AddSeconds(10), flight.BlockTimes.StartTime);
+            Assert.Equal(Start.AddSeconds(450), flight.BlockTimes.StopTime);
+        }
+    }
+}
