@@ -449,6 +449,8 @@ namespace Garvelix.Aviation
 				if (value == null)
 					throw new ArgumentNullException();
 				runways = value;
+				foreach (Runway runway in runways)
+					runway.Airfield = this;
 				// Array.Sort reorders the caller's array in place, longest first; LongestRunway
 				// depends on that order.
 				if (runways.Length > 1)

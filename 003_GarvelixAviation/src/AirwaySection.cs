@@ -44,6 +44,19 @@ namespace Garvelix.Aviation
 			return new VerticalGeometry(MinimumLevel, MaximumLevel);
 		}
 
+		/// <summary>
+		/// The section's levels as text, "minimum - maximum" (or "minimum+" without a maximum), with
+		/// units on altitudes if units is set; null when neither level is known.
+		/// </summary>
+		public string GetFriendlyLevels(bool units)
+		{
+			if (MinimumLevel == VerticalPosition.Invalid && MaximumLevel == VerticalPosition.Invalid)
+				return null;
+			if (MaximumLevel == VerticalPosition.Invalid)
+				return FormattingOptions.Default.FormatLevel(MinimumLevel, units) + "+";
+			return FormattingOptions.Default.FormatLevel(MinimumLevel, units) + " - " + FormattingOptions.Default.FormatLevel(MaximumLevel, units);
+		}
+
 		public VerticalPosition MinimumLevel
 		{
 			get { return minimumLevel; }

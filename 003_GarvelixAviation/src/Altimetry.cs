@@ -97,6 +97,15 @@ namespace Garvelix.Aviation
 			return pressureAltitudeFeet + altitudeFeet;
 		}
 
+		/// <summary>
+		/// The standard (ISA) temperature change in degrees Celsius over a rise of the given number of
+		/// feet: 1.9812 degrees per 1000 feet, as in ConvertPressureAltitudeToDensityAltitude.
+		/// </summary>
+		public static double EstimateTemperatureDifference(double elevationDifferenceFeet)
+		{
+			return 0.0019812 * elevationDifferenceFeet;
+		}
+
 		/// <summary>Convert a pressure altitude in feet (1000) plus a temperature in degrees Celsius (30.0) into a density altitude in feet.</summary>
 		public static float ConvertPressureAltitudeToDensityAltitude(float pressureAltitudeFeet, float temperatureDegreesC)
 		{

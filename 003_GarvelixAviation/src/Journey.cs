@@ -57,6 +57,7 @@ public class Journey
         writer.WriteStartElement(elementName);
         writer.WriteAttributeString("CourseType", journey.CourseType.ToString());
         writer.WriteAttributeString("Start", journey.Start.Position.ToPlainString());
+        writer.WriteAttributeString("StartType", journey.Start.WaypointType.ToString());
         writer.WriteAttributeString("Level", journey.Level.ToPlainString());
 
         // A placeholder aircraft's profiles are not written, and neither is its WeightBalance
@@ -81,6 +82,7 @@ public class Journey
             writer.WriteStartElement(leg == journey.Alternate ? "Alternate" : "RhumbLineRoute");
 
             writer.WriteAttributeString("To", leg.Finish.Position.ToPlainString());
+            writer.WriteAttributeString("ToType", leg.Finish.WaypointType.ToString());
             if (leg.Finish.UserName != null && leg.Finish.UserName.Length != 0)
                 writer.WriteAttributeString("UserName", leg.Finish.UserName);
 

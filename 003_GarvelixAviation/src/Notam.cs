@@ -865,6 +865,13 @@ namespace Garvelix.Aviation
 			}
 		}
 
+		/// <summary>Gets the vertical limits of the NOTAM: its Q-line flight levels, overridden by items F and G where given.</summary>
+		public VerticalGeometry VerticalGeometry {
+			get {
+				return CreateNotamVerticalGeometry(LowerFlightLevel, UpperFlightLevel, ItemF, ItemG);
+			}
+		}
+
 		/// <summary>Tells whether the NOTAM's subject code indicates that this NOTAM does not relate to airspace, but rather an aerodrome.</summary>
 		public bool IsAerodrome { get { return Scope2 == NotamScope.Aerodrome || Scope2 == NotamScope.AerodromeEnroute || Scope2 == NotamScope.AerodromeWarning; } }
 

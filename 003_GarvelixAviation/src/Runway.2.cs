@@ -48,6 +48,12 @@ namespace Garvelix.Aviation
 		}
 
 		/// <summary>
+		/// The aerodrome whose runways include this one (set when the aerodrome takes its runways);
+		/// null until then.
+		/// </summary>
+		public Aerodrome Airfield { get; internal set; }
+
+		/// <summary>
 		/// True only when both threshold positions are known. Bearings and end positions depend on
 		/// this.
 		/// </summary>

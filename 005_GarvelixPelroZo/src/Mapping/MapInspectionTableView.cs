@@ -9,6 +9,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping

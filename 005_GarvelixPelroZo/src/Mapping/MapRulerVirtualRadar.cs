@@ -7,6 +7,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 using System.Threading.Tasks;
 using Android.Views.Animations;
 

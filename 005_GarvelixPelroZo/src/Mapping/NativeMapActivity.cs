@@ -16,6 +16,7 @@ using Android.Widget;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping
@@ -40,7 +41,7 @@ namespace Garvelix.PelroZo.Mapping
         private ToolBarButton                 buttonLayers;
         private ToolBarButton                 buttonViewInMaps;
 
-        private MapView                       mapView;
+        private Android.Gms.Maps.MapView      mapView;
         private GoogleMap                     googleMap;
         private Marker                        findResultMarker;
         /// <summary>
@@ -64,7 +65,7 @@ namespace Garvelix.PelroZo.Mapping
                 .InvokeZoomControlsEnabled(true)
                 .InvokeCompassEnabled(true);
 
-            this.mapView = new MapView(this, mapOptions);
+            this.mapView = new Android.Gms.Maps.MapView(this, mapOptions);
             // MapView does not follow the activity lifecycle by itself, so each lifecycle override
             // forwards the matching call to it.
             this.mapView.OnCreate(bundle);

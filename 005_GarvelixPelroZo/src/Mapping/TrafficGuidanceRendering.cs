@@ -73,7 +73,7 @@ namespace Garvelix.PelroZo.Mapping
 				arrowColor = PelroZoColorTable.RouteDirectionMarkerColor;
 				// Half the pixels-per-NM value is fed to the route thickness and scaled by 0.6, so
 				// this circuit appears slightly thinner than a full route.
-				lineThickness = Planning.RouteDrawing.GetRouteThickness(projection.RoughPixelsPerNauticalMile / 2f) * 0.6f;
+				lineThickness = Planning.RouteDrawing.GetRouteThickness((float)(projection.RoughPixelsPerNauticalMile / 2f)) * 0.6f;
 				arrowRadius = lineThickness * 2.0f;
 				arrowThickness = lineThickness * 0.4f;
 			}

@@ -227,7 +227,7 @@ namespace Garvelix.PelroZo.Mapping
                         ChartRenderer.Current,
                         firstAirspace,
                         geomUnion,
-					    RectangleF.Empty, defaultThinPenSize, defaultFillPenSize, this.mappingOptions.WeekendView);
+					    RectangleF.Empty, defaultThinPenSize, defaultFillPenSize, this.mappingOptions.WeekendView, context.LabelContext);
 
                     // Each union polygon is drawn with NaN terrain, so merged shapes get no
                     // terrain-based treatment.

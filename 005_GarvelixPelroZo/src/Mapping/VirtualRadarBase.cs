@@ -12,6 +12,7 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 

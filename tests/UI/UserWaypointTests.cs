@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
+using Garvelix.Mapping;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.UI;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.UI
+{
+    public class UserWaypointTests
+    {
+        class Host : IDataManagerHost
+        {
+            public void EnqueueOperation(Action operation) { operation(); }
+            public bool RunOnUIThread(Action action) { action(); return true; }
+            public bool CanLoadData(Garvelix.Aviation.Loaders.ChartFileEmbeddedFile file) { return true; }
+        }
+
+        static UserWaypointManager Manager(out string directory)
+        {
+            StorageServices.Initialize(new Activity());
+            directory = Path.Combine(Path.GetTempPath(), "ui-userwpt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            var manager = new DataManager(new Host(), directory, directory, directory).WaypointManager.UserWaypointManager;
+            manager.UserWaypointVisibilityOptions = new UserWaypointVisibilityOptions();
+            return manager;
+        }
+
+        [Fact]
+        public void AWaypointIsSavedToItsFolderAndAnEditedOneMovesWithItsFolder()
+        {
+            string directory;
+            var manager = Manager(out directory);
+            var strips = manager.AddNewFolder(directory, "Strips");
+            var farms = manager.AddNewFolder(directory, "Farms");
+
+            var created = new UserWaypoint("Manor Farm", "MNRF", new EarthPosition(-1.5, 51.2));
+            Assert.True(UserWaypointShell.AddOrEditWaypoint(manager, null, strips, created));
+            Assert.Equal(new[] { "Manor Farm" }, strips.Waypoints.Entities.Select(w => w.Name));
+            // The folder on disk holds it too.
+            Assert.Single(UserWaypointManager.ImportFromGpx(File.OpenRead(strips.File)));
+
+            var renamed = new UserWaypoint("Manor Farm Strip", "MNRF", created.Position);
+            Assert.True(UserWaypointShell.AddOrEditWaypoint(manager, created, farms, renamed));
+            Assert.Empty(strips.Waypoints.Entities);
+            Assert.Equal(new[] { "Manor Farm Strip" }, farms.Waypoints.Entities.Select(w => w.Name));
+        }
+
+        [Fact]
+        public void TemporaryFoldersTakeNoNewWaypointsAndAreNeverTheDefault()
+        {
+            string directory;
+            var manager = Manager(out directory);
+            Assert.Null(UserWaypointShell.GetMostRecentlyUpdatedWaypointFolder(manager));
+
+            var strips = manager.AddNewFolder(directory, "Strips");
+            var dropped = manager.AddNewFolder(directory, UserWaypointManager.DroppedWaypointsFileTitle);
+            var legacy = manager.AddNewFolder(directory, UserWaypointManager.LegacyWaypointsFileTitle);
+            UserWaypointShell.AddOrEditWaypoint(manager, null, dropped, new UserWaypoint("Waypoint 01", "", new EarthPosition(0, 51)));
+
+            Assert.True(UserWaypointShell.IsTemporaryWaypointFolder(dropped));
+            Assert.True(UserWaypointShell.IsTemporaryWaypointFolder(legacy));
+            Assert.False(UserWaypointShell.CanUserCreateWaypointsIn(dropped));
+            Assert.True(UserWaypointShell.CanUserCreateWaypointsIn(strips));
+            // The dropped folder was written last, but the user's folder is the default.
+            Assert.Same(strips, UserWaypointShell.GetMostRecentlyUpdatedWaypointFolder(manager));
+        }
+    }
+}
