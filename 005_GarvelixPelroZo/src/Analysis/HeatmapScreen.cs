@@ -10,6 +10,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.UI;
 using Bitmap = Android.Graphics.Bitmap;
+using TableCell = Garvelix.PelroZo.Drawing.TableCell;
 
 namespace Garvelix.PelroZo.Analysis
 {

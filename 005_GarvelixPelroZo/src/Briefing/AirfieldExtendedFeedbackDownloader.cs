@@ -138,7 +138,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             get
             {
-                return Path.Combine(IO.StorageServices.Instance.SettingsPath, "airfieldliveextendeddata.dat");
+                return Path.Combine(StorageServices.Instance.SettingsPath, "airfieldliveextendeddata.dat");
             }
         }
 

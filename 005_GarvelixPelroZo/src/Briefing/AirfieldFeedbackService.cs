@@ -128,7 +128,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             get
             {
-                return Path.Combine(IO.StorageServices.Instance.SettingsPath, "airfieldlivedata.dat");
+                return Path.Combine(StorageServices.Instance.SettingsPath, "airfieldlivedata.dat");
             }
         }
     }

@@ -401,7 +401,7 @@ namespace Garvelix.PelroZo.Briefing {
 
             // The airfield is identified by its position packed into a long; the liquid volume
             // type is passed as its integer value so the server shows fuel in the user's units.
-            string url = InternetConnectivity.GetUrlForApi("AirfieldFeedbackUI/" + airfield.Position.ConvertToLong().ToString(CultureInfo.InvariantCulture) + "?lvt=" + ((int)FormattingOptions.Default.LiquidVolumeType).ToString(CultureInfo.InvariantCulture));
+            string url = InternetConnectivity.GetUrlForApi("AirfieldFeedbackUI/" + EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture) + "?lvt=" + ((int)FormattingOptions.Default.LiquidVolumeType).ToString(CultureInfo.InvariantCulture));
             ServerPageBrowser screen = new ServerPageBrowser(environment, false, url);
             PushScreen(screen);
         }
@@ -417,7 +417,7 @@ namespace Garvelix.PelroZo.Briefing {
 
             ApplicationEnvironment.RegisterFeatureUseInPeriod(UsageFeature.PilotNotes);
 
-            string url = InternetConnectivity.GetUrlForApi("PilotNotes/" + airfield.Position.ConvertToLong().ToString(CultureInfo.InvariantCulture));
+            string url = InternetConnectivity.GetUrlForApi("PilotNotes/" + EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture));
             ServerPageBrowser screen = new ServerPageBrowser(environment, true, url);
             UserInterfaceHelpers.LaunchModally(screen, this, true);
         }

@@ -78,7 +78,7 @@ namespace Garvelix.PelroZo.Briefing {
             if (surfaceWind != null) {
                 // The list separator follows the current culture, so it is not mistaken for a
                 // decimal separator. Model winds are labelled "Forecast".
-                htmlKeyValueStrip.Entries.Add(new HtmlKeyValue(LanguageStrings.LabelWind, surfaceWind.ToString(includeKnotSuffix: true, CultureInfo.CurrentCulture.TextInfo.ListSeparator + " "), (windSource == WindSource.Gfs) ? "Forecast" : null));
+                htmlKeyValueStrip.Entries.Add(new HtmlKeyValue(LanguageStrings.LabelWind, surfaceWind.ToString(true, CultureInfo.CurrentCulture.TextInfo.ListSeparator + " "), (windSource == WindSource.Gfs) ? "Forecast" : null));
             }
             stringBuilder.AppendLine("<a class=\"noattributes\" href=\"ios:showLocation()\">");
             stringBuilder.AppendLine("<div class=\"pageheader\">");

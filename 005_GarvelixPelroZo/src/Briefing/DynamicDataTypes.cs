@@ -1,6 +1,7 @@
 using System;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
+using Garvelix.Mapping;
 
 namespace Garvelix.PelroZo.Briefing
 {

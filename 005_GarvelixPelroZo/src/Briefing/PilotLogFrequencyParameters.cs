@@ -2,7 +2,6 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 
 using GarvelixEntity = Garvelix.Mapping.Entity;
-using GarvelixFeature = Garvelix.Mapping.Feature;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -4,6 +4,7 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Loaders;
+using AirwayRawSegment = Garvelix.Aviation.Loaders.AirwayRawSegment;
 
 namespace Garvelix.PelroZo.Planning
 {

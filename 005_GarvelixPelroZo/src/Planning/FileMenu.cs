@@ -205,7 +205,7 @@ namespace Garvelix.PelroZo.Planning
 		/// <summary>
 		/// Focuses the filename box when saving.
 		/// </summary>
-		protected internal override void OnAppeared()
+		public override void OnAppeared()
 		{
 			base.OnAppeared();
 
@@ -329,7 +329,7 @@ namespace Garvelix.PelroZo.Planning
 			/// <summary>
 			/// Execute on return keypresses.
 			/// </summary>
-			protected override void OnReturnKeyPressed()
+			protected override void OnReturnKeyPressed(EventArgs e)
 			{
 				screen.OnFileNameReturnPressed(Control.Text);
 			}

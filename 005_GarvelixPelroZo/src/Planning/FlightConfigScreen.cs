@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.Planning
       mainScreen.MapController.ZoomToRoute();
     }
 
-    protected internal override void OnAppearing()
+    public override void OnAppearing()
     {
       base.OnAppearing();
 
@@ -67,7 +67,7 @@ namespace Garvelix.PelroZo.Planning
       RefreshWarningsView();
     }
 
-    protected internal override void OnDisappeared()
+    public override void OnDisappeared()
     {
       base.OnDisappeared();
 

@@ -6,6 +6,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using TableCell = Garvelix.PelroZo.UI.TableCell;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -63,7 +63,7 @@ namespace Garvelix.PelroZo.UI
 					SortByLastModified = true;
 				}
 			};
-			sheet.Show(sortButton.GetToolBarButton(Context));
+			sheet.Show(this, sortButton.GetToolBarButton(Context));
 		}
 
 		public bool SortByLastModified
@@ -207,7 +207,7 @@ namespace Garvelix.PelroZo.UI
 					// the banner.
 					if (ModifiedText != null)
 					{
-						Planning.PlanningWarningView view = new Planning.PlanningWarningView(new Planning.PlanningWarning(Guid.NewGuid(), ModifiedText, Drawing.SkyDemonColorTable.YellowPlanningWarningColors));
+						Planning.PlanningWarningView view = new Planning.PlanningWarningView(new Planning.PlanningWarning(Guid.NewGuid(), ModifiedText, Drawing.PelroZoColorTable.YellowPlanningWarningColors));
 						HeaderView = view;
 					}
 					else

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
+using HeaderItem = Garvelix.PelroZo.Briefing.WeatherBriefing.HeaderItem;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -48,7 +49,7 @@ namespace Garvelix.PelroZo.UI
 			list.Dock = DockStyle.Fill;
 			Controls.Add(list);
 
-			saveButton = SkdColorButton.CreateGreen("Save");
+			saveButton = Primitives.SkdColorButton.CreateGreen("Save");
 			saveButton.Activate += OnOkButtonActivate;
 			Buttons.AddRange(new SkdButtonBase[] { saveButton });
 		}

@@ -121,14 +121,14 @@ namespace Garvelix.PelroZo.UI
                     bounds.Width -= textSize.Width + ScaledRendering.ScaleInt(4);
                 }
 
-                Size minButtonSize = SkdColorButton.MinimumButtonSize;
+                Size minButtonSize = Primitives.SkdColorButton.MinimumButtonSize;
                 // Buttons shrink to fit short rows but never grow beyond the minimum size.
                 minButtonSize.Height = Math.Min(minButtonSize.Height, bounds.Height);
 
                 // Hit bounds are recorded during drawing; before the first Draw they are empty, so
                 // clicks fall through to the base.
                 minusButtonBounds = new Rectangle(bounds.X, bounds.Y + bounds.Height / 2 - minButtonSize.Height / 2, minButtonSize.Width, minButtonSize.Height);
-                SkdColorButton.DrawGrayButton(graphics, minusButtonBounds, "-", smallFont);
+                Primitives.SkdColorButton.DrawGrayButton(graphics, minusButtonBounds, "-", smallFont);
                 bounds.X += minButtonSize.Width + ScaledRendering.ScaleInt(2);
                 bounds.Width -= minButtonSize.Width + ScaledRendering.ScaleInt(2);
 
@@ -148,7 +148,7 @@ namespace Garvelix.PelroZo.UI
                 bounds.Width -= valueBounds.Width + ScaledRendering.ScaleInt(2);
 
                 plusButtonBounds = new Rectangle(bounds.X, bounds.Y + bounds.Height / 2 - minButtonSize.Height / 2, minButtonSize.Width, minButtonSize.Height);
-                SkdColorButton.DrawGrayButton(graphics, plusButtonBounds, "+", smallFont);
+                Primitives.SkdColorButton.DrawGrayButton(graphics, plusButtonBounds, "+", smallFont);
                 bounds.X += minButtonSize.Width + ScaledRendering.ScaleInt(4);
                 bounds.Width -= minButtonSize.Width + ScaledRendering.ScaleInt(4);
 

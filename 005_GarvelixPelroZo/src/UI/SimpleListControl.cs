@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.UI
                 int contentHeight = size.Height;
 
                 // make sure it's not too small for interaction
-                Size minButtonSize = SkdColorButton.MinimumButtonSize;
+                Size minButtonSize = Primitives.SkdColorButton.MinimumButtonSize;
                 size.Height = Math.Max(contentHeight, minButtonSize.Height);
 
                 return size;

@@ -4,10 +4,11 @@ using System.Drawing;
 
 using Garvelix.PelroZo.Drawing;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
     /// <summary>
-    /// Describes a custom button control of SkyDemon.
+    /// Describes a custom button control of SkyDemon. This is the desktop form; the Android
+    /// screens use Garvelix.PelroZo.UI.SkdColorButton (SkdColorButton.Mobile.cs).
     /// </summary>
     class SkdColorButton : SkdButtonBase
     {

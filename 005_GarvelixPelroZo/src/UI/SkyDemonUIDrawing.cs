@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
     static class SkyDemonUIDrawing
     {

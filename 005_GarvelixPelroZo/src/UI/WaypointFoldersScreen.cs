@@ -56,7 +56,7 @@ namespace Garvelix.PelroZo.UI
                     title = IO.CloudStorageSync.AddNoSyncPrefix( title );
                 // A local-only folder is marked by its name prefix alone, so the prefix added
                 // above is what keeps it out of syncing.
-                waypointsFolder = userWaypointManager.AddNewFolder( IO.StorageServices.Instance.WaypointsPath, title );
+                waypointsFolder = userWaypointManager.AddNewFolder( StorageServices.Instance.WaypointsPath, title );
             }
             catch( Exception ex )
             {
@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.UI
         {
             try
             {
-                userWaypointManager.DeleteFile( IO.StorageServices.Instance.WaypointsPath, waypointsFile );
+                userWaypointManager.DeleteFile( StorageServices.Instance.WaypointsPath, waypointsFile );
             }
             catch( Exception ex )
             {
@@ -104,7 +104,7 @@ namespace Garvelix.PelroZo.UI
         {
             // Passed to the sync screen as its callback, so the list reloads from disk after
             // syncing may have changed files.
-            userWaypointManager.RefreshFromDisk( IO.StorageServices.Instance.WaypointsPath );
+            userWaypointManager.RefreshFromDisk( StorageServices.Instance.WaypointsPath );
             Populate();
         }
 
@@ -113,7 +113,7 @@ namespace Garvelix.PelroZo.UI
         {
             // Reloads before subscribing and before the base call, so the first populate sees the
             // current files on disk.
-            userWaypointManager.RefreshFromDisk( IO.StorageServices.Instance.WaypointsPath );
+            userWaypointManager.RefreshFromDisk( StorageServices.Instance.WaypointsPath );
 
             environment.Options.UserWaypointVisibilityOptions.OptionsChanged += OnUserWaypointVisibilityOptionsChanged;
 
@@ -131,7 +131,7 @@ namespace Garvelix.PelroZo.UI
             base.OnAppeared();
 
             // If legacy waypoints have just been migrated, alert the user after everything has been displayed
-            string markerFile = Path.Combine( IO.StorageServices.Instance.WaypointsPath, "waypointsmigrated" );
+            string markerFile = Path.Combine( StorageServices.Instance.WaypointsPath, "waypointsmigrated" );
             if( Garvelix.Aviation.FileSystem.FileExists( markerFile ) )
             {
                 // Deferred so the message appears after the screen is shown, and the marker is
