@@ -372,7 +372,7 @@ namespace Garvelix.PelroZo.Analysis
 			logs.Sort((TrackLogFile s1, TrackLogFile s2) => { return s1.LogStartTime.CompareTo(s2.LogStartTime); });
 
 			UserInterfaceHelpers.DismissPopovers();
-			new FlightLogWindow(flightLog).ShowDialog();
+			UserInterfaceHelpers.LaunchModally(new FlightLogScreen(mainScreen.Environment, flightLog, logs), mainScreen, true);
 		}
 
 		void OnOpenClicked(object sender, EventArgs e)

@@ -50,7 +50,7 @@ namespace Garvelix.PelroZo.Analysis
 		/// </summary>
 		public string GenerateHtml( int imageWidth )
 		{
-			string body = TrackLogHtmlOutput.GenerateHtmlOutput( this.flightLog, this.dataManager, this.options, imageWidth );
+			HtmlParts body = TrackLogHtmlOutput.GenerateHtmlOutput( this.flightLog, false, this.dataManager, this.options, imageWidth );
 			return HtmlOutput.CreateHtmlDocument( body, false );
 		}
     }
