@@ -74,11 +74,11 @@ namespace Garvelix.PelroZo.Navigation
                case "flarm": ConnectWithFlarmViaAirConnect(environment); break;
                case "AirAvionicsAT1":
                   ApplicationEnvironment.RegisterFeatureUseInPeriod(UsageFeature.UsedAirAvionicsAT1);
-                  ConnectWithFlarmOverTcp(environment, new IPEndPoint(IPAddress.Parse("192.168.1.1"), 2000));
+                  ConnectWithFlarmOverTcp(environment, new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") ?? "192.168.1.1"), 2000));
                   break;
                case "PowerFlarmFusion":
                   ApplicationEnvironment.RegisterFeatureUseInPeriod(UsageFeature.UsedPowerFlarmFusion);
-                  ConnectWithFlarmOverTcp(environment, new IPEndPoint(IPAddress.Parse("10.10.10.10"), 2000));
+                  ConnectWithFlarmOverTcp(environment, new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") ?? "10.10.10.10"), 2000));
                   break;
                case "skyecho2":
                   ConnectWithSkyEcho(environment); break;
@@ -222,6 +222,8 @@ namespace Garvelix.PelroZo.Navigation
             else
                endPoint = new IPEndPoint(IPAddress.Parse("169.254.1.1"), 2000);
          }
+         // PELROZO_DEVICE_HOST, when set, points the end point at another host, such as a device stand-in (stubs/Devices).
+         if (Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") != null) endPoint = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST")), endPoint.Port);
 
          // Now go with that.
          TcpTransport transport = new TcpTransport();

@@ -35,6 +35,26 @@ namespace Android.Graphics
 			return argb;
 		}
 
+		public static bool operator ==(Color a, Color b)
+		{
+			return a.argb == b.argb;
+		}
+
+		public static bool operator !=(Color a, Color b)
+		{
+			return a.argb != b.argb;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is Color && ((Color)obj).argb == argb;
+		}
+
+		public override int GetHashCode()
+		{
+			return argb;
+		}
+
 		internal System.Drawing.Color ToDrawing()
 		{
 			return System.Drawing.Color.FromArgb(argb);

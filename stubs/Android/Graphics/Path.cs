@@ -39,6 +39,14 @@ namespace Android.Graphics
 			current = path.GetLastPoint();
 		}
 
+		/// <summary>As ArcTo(oval, startAngle, sweepAngle), starting a new figure at the arc when forceMoveTo is set.</summary>
+		public void ArcTo(RectF oval, float startAngle, float sweepAngle, bool forceMoveTo)
+		{
+			if (forceMoveTo)
+				path.StartFigure();
+			ArcTo(oval, startAngle, sweepAngle);
+		}
+
 		public void Close()
 		{
 			path.CloseFigure();

@@ -43,6 +43,17 @@ namespace Android.Views
 			return y;
 		}
 
+		/// <summary>The mouse is the one pointer there is: every pointer index reads it.</summary>
+		public float GetX(int pointerIndex)
+		{
+			return x;
+		}
+
+		public float GetY(int pointerIndex)
+		{
+			return y;
+		}
+
 		internal MotionEvent Offset(float dx, float dy)
 		{
 			return new MotionEvent(Action, x + dx, y + dy, RawX, RawY, EventTime);

@@ -126,6 +126,7 @@ namespace Android.Views
 		public Java.Lang.Object Tag { get; set; }
 		public IViewParent Parent { get; internal set; }
 		public ViewStates Visibility { get; set; }
+		public float Alpha { get; set; } = 1;
 		public virtual bool Enabled { get; set; }
 		public bool Focusable { get; set; }
 		public bool FocusableInTouchMode { get; set; }

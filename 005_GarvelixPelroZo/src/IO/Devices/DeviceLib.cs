@@ -736,7 +736,7 @@ namespace Garvelix.PelroZo.IO.Devices
     {
         const double USECOMPASSTHRESHOLDSPEED = 2;
 
-        public static IPEndPoint DefaultEndPoint => new IPEndPoint(IPAddress.Parse("192.168.4.1"), 9876);
+        public static IPEndPoint DefaultEndPoint => new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") ?? "192.168.4.1"), 9876);
 
         IDeviceTransport transport;
         ApplicationEnvironment environment;

@@ -339,6 +339,6 @@ namespace Garvelix.PelroZo.IO.Devices
       return strippedValue;
     }
 
-    private static readonly string baseUrl = "http://192.168.4.1";
+    private static readonly string baseUrl = "http://" + (Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") ?? "192.168.4.1");
   }
 }

@@ -72,6 +72,8 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 
 		public void Connect(IPEndPoint target)
 		{
+			// PELROZO_DEVICE_HOST, when set, points the end point at another host, such as a device stand-in (stubs/Devices).
+			if (Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") != null) target = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST")), target.Port);
 			// Only one connection attempt at a time; call HardDisconnect before reconnecting.
 			if (ConnectionStatus != ConnectionStatus.Disconnected)
 			{

@@ -195,6 +195,11 @@ namespace Android.Views.Animations
 			this.toYType = toYType; toY = toYValue;
 		}
 
+		public TranslateAnimation(float fromXDelta, float toXDelta, float fromYDelta, float toYDelta)
+			: this(Dimension.Absolute, fromXDelta, Dimension.Absolute, toXDelta, Dimension.Absolute, fromYDelta, Dimension.Absolute, toYDelta)
+		{
+		}
+
 		internal override void Apply(float t, Transformation transformation, View view)
 		{
 			float x0 = Resolve(fromXType, fromX, view.Width, ParentWidth(view)), x1 = Resolve(toXType, toX, view.Width, ParentWidth(view));
