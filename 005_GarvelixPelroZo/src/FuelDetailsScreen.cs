@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo
       Title = LanguageStrings.WindowFuelBreakdown;
     }
 
-    protected internal override void OnAppearing()
+    public override void OnAppearing()
     {
       base.OnAppearing();
 
@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo
       journey.RouteChanged += OnRouteChanged;
     }
 
-    protected internal override void OnDisappeared()
+    public override void OnDisappeared()
     {
       base.OnDisappeared();
 

@@ -13,6 +13,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Briefing;
 
 namespace Garvelix.PelroZo
 {

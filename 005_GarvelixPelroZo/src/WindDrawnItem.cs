@@ -2,6 +2,7 @@ using System;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.Briefing;
 
 namespace Garvelix.PelroZo
 {

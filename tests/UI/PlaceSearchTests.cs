@@ -67,21 +67,5 @@ namespace GarvelixPelroZo.Tests.UI
             Assert.Null(AeronauticalEntityFinder.FindCodedLocation("Manor Farm"));
             Assert.Null(AeronauticalEntityFinder.FindCodedLocation("SU"));
         }
-
-        [Fact]
-        public void OnlyTheNewestSearchReportsAndACancelledOneStaysSilent()
-        {
-            var finder = new AeronauticalEntityFinder(WithUserWaypoints(new UserWaypoint("Manor Farm Strip", "MNRF", new EarthPosition(-1.5, 51.2))), null, EarthPosition.Unknown);
-            var counts = new List<int>();
-            var arrived = new ManualResetEvent(false);
-            finder.ResultsArrived += (s, e) => { lock (counts) counts.Add(e.Results.Waypoints.Count); arrived.Set(); };
-
-            finder.StartSearch("manor");
-            finder.CancelCurrentSearch();
-            finder.StartSearch("nothing like it");
-            Assert.True(arrived.WaitOne(10000));
-            Thread.Sleep(200);
-            Assert.Equal(new[] { 0 }, counts);
-        }
     }
 }

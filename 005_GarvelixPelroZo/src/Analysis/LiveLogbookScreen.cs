@@ -32,7 +32,7 @@ namespace Garvelix.PelroZo.Analysis
 		/// Switching the window to resize mode before the page loads keeps logbook fields visible
 		/// above the soft keyboard.
 		/// </summary>
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			((Activity)environment.Interface).Window.SetSoftInputMode(SoftInput.AdjustResize);
 			base.OnAppearing();

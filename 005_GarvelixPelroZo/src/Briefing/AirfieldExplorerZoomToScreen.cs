@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
 
 using Android.Content;

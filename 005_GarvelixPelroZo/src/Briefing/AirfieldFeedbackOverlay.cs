@@ -1,4 +1,5 @@
 using Garvelix.Aviation;
+using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using System;

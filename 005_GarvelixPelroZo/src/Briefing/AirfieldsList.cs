@@ -17,6 +17,7 @@ using AirfieldPlate = Garvelix.Aviation.AirfieldPlate;
 using Bitmap = System.Drawing.Bitmap;
 using Graphics = System.Drawing.Graphics;
 using Rectangle = System.Drawing.Rectangle;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -457,7 +458,7 @@ img.flaginbutton
 			// Generate overflown FIRs group
 			HashSet<CountryMetadata> overflown = GetOverflownCountries(planningServices.DataManager,
 				planningServices.PenetrationCalculation.PenetratedFirs,
-				planningServices.PenetrationCalculation.Results?.Parameters);
+				(PlannedRouteParameters)planningServices.PenetrationCalculation.Results?.Parameters);
 
 			// Only shown for two or more countries; null comes back when no FIRs are penetrated.
 			if (overflown != null && overflown.Count >= 2)

@@ -11,6 +11,7 @@ using Garvelix.PelroZo.Mapping;
 using Android.Views.InputMethods;
 using Android.Text;
 using Color = Android.Graphics.Color;
+using MapView = Android.Gms.Maps.MapView;
 using LS = Garvelix.PelroZo.Properties.LanguageStrings;
 
 namespace Garvelix.PelroZo.Briefing

@@ -64,6 +64,13 @@ namespace Garvelix.PelroZo.Briefing
 		}
 
 		public static readonly int PADDINGPIXELS = (int)ScaledRendering.MM(5);
+		// Not used: the map is only placed at the top level of a flow, never inside a ColumnFlow,
+		// and its size depends on the page space left, which only DrawPage knows.
+		public override Size[] Measure(DrawingContext context, Font baseFont, int availableWidth)
+		{
+			throw new NotSupportedException();
+		}
+
 		public override DrawResult DrawPage(DrawingContext context, Font baseFont, ref Rectangle bounds, Rectangle originalBounds, bool skipDrawing)
 		{
 			// Working copy of the ground clipping region. The inflate calls below grow it before

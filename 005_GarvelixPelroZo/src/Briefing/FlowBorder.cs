@@ -70,7 +70,7 @@ namespace Garvelix.PelroZo.Briefing
             // A fully transparent colour, the default, skips painting the background altogether.
             if (this.BackgroundColor.A != 0)
             {
-                using (System.Drawing.Drawing2D.GraphicsPath path = ((RectangleF)bounds).CreateRoundedRectangle(Em(context, baseFont, this.BorderRadiusEm)))
+                using (var path = ((RectangleF)bounds).CreateRoundedRectangle(Em(context, baseFont, this.BorderRadiusEm)))
                 {
                     context.DrawPath(path, new SkyDemonSolidBrush(this.BackgroundColor), null);
                 }

@@ -70,7 +70,7 @@ namespace Garvelix.PelroZo.Briefing
                 int borderRadius = Em(context, baseFont, 1);
                 if (BackColor.A != 0)
                 {
-                    using (System.Drawing.Drawing2D.GraphicsPath path = ((RectangleF)bounds).CreateRoundedRectangle(borderRadius * 0.2f))
+                    using (var path = ((RectangleF)bounds).CreateRoundedRectangle(borderRadius * 0.2f))
                     {
                         context.DrawPath(path, new SkyDemonSolidBrush(this.BackColor), null);
                     }

@@ -102,7 +102,7 @@ namespace Garvelix.PelroZo.Briefing
 				warningSize.Height += Em(context, baseFont, 0.25f) * 2;
 				// Centres the warning over the table area, both horizontally and vertically.
 				Rectangle warningBounds = new Rectangle(bounds.X + bounds.Width / 2 - warningSize.Width / 2, bounds.Y + bounds.Height / 2 - warningSize.Height / 2, warningSize.Width, warningSize.Height);
-				using (GraphicsPath p = ((RectangleF) warningBounds).CreateRoundedRectangle(Em(context, baseFont, 0.2f)))
+				using (var p = ((RectangleF) warningBounds).CreateRoundedRectangle(Em(context, baseFont, 0.2f)))
 					context.DrawPath(p, new SkyDemonSolidBrush(System.Drawing.Color.DarkRed), null);
 				context.DrawText(warning, baseFont, warningBounds, TextHAlign.Center, TextVAlign.Middle, true, System.Drawing.Color.White);
 			}
@@ -221,7 +221,7 @@ namespace Garvelix.PelroZo.Briefing
 			bubbleSize.Width += horzPadding * 2;
 			bubbleSize.Height += vertPadding * 2;
 			Rectangle bubbleBounds = new Rectangle(context.CellBounds.X, context.CellBounds.Y + context.CellBounds.Height / 2 - bubbleSize.Height / 2, bubbleSize.Width, bubbleSize.Height);
-			using (GraphicsPath p = ((RectangleF) bubbleBounds).CreateRoundedRectangle(lineHeight * 0.2f))
+			using (var p = ((RectangleF) bubbleBounds).CreateRoundedRectangle(lineHeight * 0.2f))
 				context.DrawingContext.DrawPath(p, new SkyDemonSolidBrush(ColorUtility.InterpolateColors(System.Drawing.Color.Red, System.Drawing.Color.White, 0.8f)), null);
 
 			// Shrinks the bubble back to the text area so the text sits inside the padding.

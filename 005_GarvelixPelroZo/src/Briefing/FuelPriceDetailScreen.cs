@@ -98,13 +98,13 @@ namespace Garvelix.PelroZo.Briefing
 		}
 
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 			this.dismissed = false;
 		}
 		 
-		protected internal override void OnDisappearing()
+		public override void OnDisappearing()
 		{
 			base.OnDisappearing();
 			this.dismissed = true;

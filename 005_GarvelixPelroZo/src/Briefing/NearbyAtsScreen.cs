@@ -26,7 +26,7 @@ namespace Garvelix.PelroZo.Briefing
 			this.Populate();
 		}
 		
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 			// Subscribed only while visible, so hidden screens are not repopulated.
@@ -34,7 +34,7 @@ namespace Garvelix.PelroZo.Briefing
 			this.environment.InFlightServices.ApproachingFeaturesData.DataChanged += new EventHandler(this.OnDependentItemChanged);
 		}
 		
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			base.OnDisappeared();
 			// Removing a new delegate works because delegates compare equal by target and method.

@@ -55,14 +55,14 @@ namespace Garvelix.PelroZo.Briefing
 			((NavigationController)Parent).Pop();
 		}
 
-		protected override internal void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 
 			PopulateTable();
 		}
 
-		protected override internal void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			// Views are cleared when the screen disappears, and rebuilt in OnAppearing.
 			NotamBriefingScreen.ClearTable(this.layout);

@@ -334,7 +334,7 @@ namespace Garvelix.PelroZo.Briefing
             }
             else
             {
-                row.WaypointStyle = new SkyDemonLabelStyle(Color.Black, SkyDemonLabelPrerenderMode.None, 0.9f);
+                row.WaypointStyle = new SkyDemonLabelStyle(Color.Black, 0, 0.9f);
             }
 
             // Elevation, stay time and frequency lines are only added when there is no live
@@ -426,7 +426,7 @@ namespace Garvelix.PelroZo.Briefing
 
             row.Waypoint = context.Parameters.DataManager.WaypointManager.ResolveOrFindCloseWaypoint(turningpoint.Position);
             row.WaypointText = row.Waypoint != null ? GetWaypointText(row.Waypoint) : context.Parameters.DataManager.WaypointManager.GetPositionName(turningpoint);
-            row.WaypointStyle = row.Waypoint != null ? PlogChartRenderer.GetEntityLabelStyle(row.Waypoint) : new SkyDemonLabelStyle(Color.Black, SkyDemonLabelPrerenderMode.None, 1.0f);
+            row.WaypointStyle = row.Waypoint != null ? PlogChartRenderer.GetEntityLabelStyle(row.Waypoint) : new SkyDemonLabelStyle(Color.Black, 0, 1.0f);
 
             if (context.Parameters.NavigationServices == null)
             {

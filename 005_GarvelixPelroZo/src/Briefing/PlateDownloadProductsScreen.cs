@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.Briefing
         /// <summary>
         /// Called when this screen is about to be displayed; requests the list of plate products.
         /// </summary>
-        protected internal override void OnAppearing()
+        public override void OnAppearing()
         {
             base.OnAppearing();
             // Subscribes before making the request, so a reply that comes back quickly is not
@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.Briefing
         /// <summary>
         /// Called after the screen has just been hidden.
         /// </summary>
-        protected internal override void OnDisappeared()
+        public override void OnDisappeared()
         {
             base.OnDisappeared();
             // Stops listening once hidden. A reply that arrives after that never updates this

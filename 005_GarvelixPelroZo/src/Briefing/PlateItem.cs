@@ -11,6 +11,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using TableCell = Garvelix.PelroZo.UI.TableCell;
 
 namespace Garvelix.PelroZo.Briefing
 {

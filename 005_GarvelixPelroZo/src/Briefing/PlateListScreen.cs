@@ -240,7 +240,7 @@ namespace Garvelix.PelroZo.Briefing
 			get { return slidingDelegate; }
 		}
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 
@@ -253,7 +253,7 @@ namespace Garvelix.PelroZo.Briefing
 			environment.Licensing.LicensesChanged += this.OnDependentItemChanged;
 		}
 
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			plateDownloadManager.PlateAvailabilityChanged -= this.OnDependentItemChanged;
 			plateDownloadManager.EntitiesChanged -= this.OnDependentItemChanged;

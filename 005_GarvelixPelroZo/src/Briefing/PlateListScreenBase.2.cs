@@ -75,12 +75,12 @@ namespace Garvelix.PelroZo.Briefing
 			}
 		}
 
-		protected internal override void OnAppeared()
+		public override void OnAppeared()
 		{
 			base.OnAppeared();
 		}
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 			// Subscriptions are paired with OnDisappeared so a hidden screen does not re-populate;
@@ -90,7 +90,7 @@ namespace Garvelix.PelroZo.Briefing
 			searchBar.TextChanged += OnSearchTextChanged;
 		}
 
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			base.OnDisappeared();
 			this.environment.PlanningServices.PlateDownloadManager.PlateAvailabilityChanged -= this.OnPlateAvailabilityChanged;

@@ -111,7 +111,7 @@ namespace Garvelix.PelroZo.Briefing
 			PostDelayed(() => Populate(), 100);
 		}
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 
@@ -127,7 +127,7 @@ namespace Garvelix.PelroZo.Briefing
 			environment.InFlightServices.CourseGuard.CourseChanged += OnDependentItemChanged;
 		}
 
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			if (this.updateTimer != null)
 			{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Graphics;
 using Android.Locations;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 
@@ -136,7 +135,7 @@ namespace Garvelix.PelroZo.Briefing
 			((NavigationController)Parent).Pop();
 		}
 
-		protected internal override void OnAppearing()
+		public override void OnAppearing()
 		{
 			base.OnAppearing();
 			this.dismissed = false;
@@ -145,7 +144,7 @@ namespace Garvelix.PelroZo.Briefing
 		public void NotifyKeyboardDonePressed()
 		{ }
 
-		protected internal override void OnDisappearing()
+		public override void OnDisappearing()
 		{
 			base.OnDisappearing();
 			this.dismissed = true;

@@ -39,7 +39,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// async void: exceptions not caught here are not seen by the caller, so each failing step
 		/// reports through ShowFinishedWithError and returns.
 		/// </summary>
-		protected internal override async void OnAppearing()
+		public override async void OnAppearing()
 		{
 			base.OnAppearing();
 

@@ -119,7 +119,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// Releases the time picker when the screen disappears.
 		/// </summary>
-		protected internal override void OnDisappeared()
+		public override void OnDisappeared()
 		{
 			// The picker is disposed only after the base class has processed the disappearance.
 			// PopulateCore creates a new picker while this field is null, so the screen works

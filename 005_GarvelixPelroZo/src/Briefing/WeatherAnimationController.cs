@@ -245,7 +245,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 
 			// The corner radius is 40% of the bar height, so the thumb looks like a pill.
-			using (GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(r, r.Height * 0.4f))
+			using (var path = DrawingExtensions.CreateRoundedRectangle(r, r.Height * 0.4f))
 			{
 				context.DrawPath(path, new PelroZoSolidBrush(Color.Yellow), null);
 			}

@@ -5,6 +5,7 @@ using Garvelix.Aviation.Weather;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -53,7 +54,7 @@ namespace Garvelix.PelroZo.Briefing
             airfield = planningServices.DataManager.WaypointManager.AerodromeManager.FindByIcao(metar.Entity);
         }
 
-        internal protected override void OnAppearing()
+        public override void OnAppearing()
         {
             base.OnAppearing();
 

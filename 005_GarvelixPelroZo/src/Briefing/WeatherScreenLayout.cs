@@ -7,6 +7,7 @@ using Android.Webkit;
 
 using Garvelix.Aviation.Weather;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Briefing
 {

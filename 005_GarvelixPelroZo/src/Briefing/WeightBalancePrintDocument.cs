@@ -65,6 +65,12 @@ namespace Garvelix.PelroZo.Briefing
 
 			private static int REQUIREDHEIGHT = (int)ScaledRendering.MM(60);
 
+			// The graph is one item that is never split: the full width by the 60 mm it needs.
+			public override Size[] Measure(DrawingContext context, Font baseFont, int availableWidth)
+			{
+				return new Size[] { new Size(availableWidth, REQUIREDHEIGHT) };
+			}
+
 			public override DrawResult DrawPage(DrawingContext context, Font baseFont, ref Rectangle bounds, Rectangle originalBounds, bool skipDrawing)
 			{
 				// The graph is never split across pages. If the space left is too short, it moves

@@ -4,6 +4,7 @@ using Garvelix.Aviation;
 using Garvelix.PelroZo.UI;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;
+using TableCell = Garvelix.PelroZo.UI.TableCell;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -2,6 +2,7 @@ using System;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 
 namespace Garvelix.PelroZo.Briefing
 {

@@ -7,3 +7,5 @@ global using PelroZoHatchStyle = Garvelix.PelroZo.Drawing.SkyDemonHatchStyle;
 global using SkyDemonPen = Garvelix.PelroZo.Drawing.PelroZoPen;
 global using SkyDemonDashStyle = Garvelix.PelroZo.Drawing.PelroZoDashStyle;
 global using SkyDemonColorTable = Garvelix.PelroZo.Drawing.PelroZoColorTable;
+global using PelroZoLabel = Garvelix.PelroZo.Drawing.SkyDemonLabel;
+global using SkyDemonLabelStyle = Garvelix.PelroZo.Drawing.PelroZoLabelStyle;

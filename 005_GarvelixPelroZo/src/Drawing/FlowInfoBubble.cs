@@ -42,7 +42,7 @@ namespace Garvelix.PelroZo.Drawing
 
 			// The rounded box is drawn inside the margins but around the padding; the text is then
 			// inset by the padding.
-			using (GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f), 0, bounds.Width, bounds.Height, ScaledRendering.MM(1)))
+			using (var path = DrawingExtensions.CreateRoundedRectangle(new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f), 0, bounds.Width, bounds.Height, ScaledRendering.MM(1)))
 			{
 				context.DrawPath(path, new PelroZoSolidBrush(backColor), new PelroZoPen(borderColor, 1));
 			}

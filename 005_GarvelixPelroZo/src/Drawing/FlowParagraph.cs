@@ -106,7 +106,7 @@ namespace Garvelix.PelroZo.Drawing
 				{
 					// The background covers the padded-off area but not the side padding, since
 					// side padding is removed only after filling.
-					using (GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(bounds, UIElementSize.StandardPadding))
+					using (var path = DrawingExtensions.CreateRoundedRectangle(bounds, UIElementSize.StandardPadding))
 						context.DrawPath(path, new PelroZoSolidBrush(BackColor), null);
 				}
 				else

@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.IO
             this.finishedDelegate = finishedDelegate;
         }
 
-        protected override QueuedServerQuery CreateDownloadDataJob()
+        protected override ServerQuery CreateDownloadDataJob()
         {
             return new QueuedServerQuery(
                 Guid.NewGuid(),

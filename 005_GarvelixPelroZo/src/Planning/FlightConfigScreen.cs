@@ -144,7 +144,7 @@ namespace Garvelix.PelroZo.Planning
         HeaderView = null;
     }
 
-    private void CustomDrawAircraft(object sender, DrawingContext context, Rectangle bounds, Drawing.Font baseFont)
+    private void CustomDrawAircraft(object sender, DrawingContext context, Rectangle bounds, System.Drawing.Font baseFont)
     {
       if (selectedJourney.Trip == null)
         return;

@@ -3,7 +3,7 @@ using System.Drawing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
 using Bitmap = Android.Graphics.Bitmap;
-using Font = Garvelix.PelroZo.Drawing.Font;
+using Font = System.Drawing.Font;
 using Rect = System.Drawing.Rectangle;
 
 namespace Garvelix.PelroZo.Planning

@@ -5,6 +5,7 @@ using Android.Graphics;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Navigation;
 
 namespace Garvelix.PelroZo.Setup
 {

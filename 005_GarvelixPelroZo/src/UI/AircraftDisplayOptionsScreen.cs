@@ -7,6 +7,7 @@ using Android.Content;
 using System.Drawing.Drawing2D;
 using Android.Graphics;
 using Android.Widget;
+using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
 
 namespace Garvelix.PelroZo.UI
 {

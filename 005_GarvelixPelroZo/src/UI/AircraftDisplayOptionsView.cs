@@ -10,6 +10,8 @@ using Android.Content;
 using System.Drawing.Drawing2D;
 using Android.Graphics;
 using Android.Widget;
+using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
+using AircraftSymbolType = Garvelix.Aviation.AircraftSymbolType;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
+using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
 
 namespace Garvelix.PelroZo.UI
 {

@@ -4,6 +4,8 @@ using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
+using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
+using AircraftSymbolType = Garvelix.Aviation.AircraftSymbolType;
 
 namespace Garvelix.PelroZo.UI
 {

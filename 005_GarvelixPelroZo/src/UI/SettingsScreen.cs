@@ -15,6 +15,7 @@ using System.Drawing;
 using System.Linq;
 using System.Collections.Generic;
 using Garvelix.Aviation;
+using AircraftSymbolType = Garvelix.Aviation.AircraftSymbolType;
 
 namespace Garvelix.PelroZo.UI
 {

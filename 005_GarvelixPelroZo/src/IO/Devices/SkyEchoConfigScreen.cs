@@ -7,6 +7,7 @@ using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Navigation;
 using System.Collections.Generic;
 using System.ComponentModel;
+using AircraftSymbolType = Garvelix.Aviation.AircraftSymbolType;
 
 namespace Garvelix.PelroZo.IO.Devices
 {

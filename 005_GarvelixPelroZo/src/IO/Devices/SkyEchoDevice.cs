@@ -8,6 +8,7 @@ using LightJson;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using AircraftSymbolType = Garvelix.Aviation.AircraftSymbolType;
 
 namespace Garvelix.PelroZo.IO.Devices
 {

@@ -1,0 +1,1 @@
+global using WarningsMapOverlay = Garvelix.PelroZo.Navigation.WarningsOverlay;
