@@ -36,9 +36,23 @@ namespace Garvelix.PelroZo
             set { interval = value; }
         }
 
+        /// <summary>
+        /// Enabling a stopped timer starts it; enabling a running one leaves its interval running.
+        /// </summary>
         public bool IsEnabled
         {
             get { return tickHandler != null; }
+            set
+            {
+                if (!value)
+                {
+                    Stop();
+                }
+                else if (tickHandler == null)
+                {
+                    Start();
+                }
+            }
         }
 
         /// <summary>

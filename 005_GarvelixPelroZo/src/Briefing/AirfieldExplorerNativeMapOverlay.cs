@@ -47,12 +47,12 @@ namespace Garvelix.PelroZo.Briefing
             FontCache fonts = new FontCache(FontCache.DefaultFontSize);
             LabelContext labelContext = new LabelContext(FontCache.DefaultFontSize);
             List<AirfieldTrafficGuidance> guidance = new List<AirfieldTrafficGuidance>();
-            EarthClippingRegion ecr = e.Projection.ClippingRegion;
+            SphereRegion ecr = e.Projection.ClippingRegion;
             foreach (Entity entity in airfield.MappedEntities)
             {
                 // Entities are culled against the current clipping region with a 1 mm margin
                 // before any drawing work.
-                if (AirfieldExplorerZoomToScreen.ShouldDrawMappedEntityOnNativeMap(entity) && !entity.ShouldCull(ecr, e.Projection.WholeMile, e.Projection.Scale, ScaledRendering.MM(1)))
+                if (AirfieldExplorerZoomToScreen.ShouldDrawMappedEntityOnNativeMap(entity) && !entity.ShouldCull(ecr, e.Projection.Scale, ScaledRendering.MM(1), ScaledRendering.MM(1) / (float)e.Projection.RoughPixelsPerNauticalMile))
                 {
                     AirfieldTrafficGuidance atg = entity as AirfieldTrafficGuidance;
                     if (atg != null)
@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Briefing
             }
             foreach (Entity other in otherEntities)
             {
-                if (!other.ShouldCull(ecr, e.Projection.WholeMile, e.Projection.Scale, ScaledRendering.MM(1)))
+                if (!other.ShouldCull(ecr, e.Projection.Scale, ScaledRendering.MM(1), ScaledRendering.MM(1) / (float)e.Projection.RoughPixelsPerNauticalMile))
                 {
                     VisualReportingPoint rp = other as VisualReportingPoint;
                     if (rp != null)

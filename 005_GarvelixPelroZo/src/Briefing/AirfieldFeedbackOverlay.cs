@@ -440,7 +440,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			if ((p.Flags & AirfieldLiveDataFlags.SpecialProcedure) == AirfieldLiveDataFlags.SpecialProcedure)
 			{
-				using (GraphicsPath path = ((RectangleF)new Rectangle(bounds.X + (int)penSize, bounds.Y + (int)penSize, bounds.Width - (int)(penSize * 2), controlPad)).CreateRoundedRectangle(pad - penSize, pad - penSize, 0, 0))
+				using (var path = ((RectangleF)new Rectangle(bounds.X + (int)penSize, bounds.Y + (int)penSize, bounds.Width - (int)(penSize * 2), controlPad)).CreateRoundedRectangle(pad - penSize, pad - penSize, 0, 0))
 				{
 					context.DrawPath(path, new PelroZoSolidBrush(WeatherDrawing.GoodWeatherColor), new PelroZoPen(WeatherDrawing.GoodWeatherColor, penSize));
 				}

@@ -99,11 +99,17 @@ namespace Garvelix.PelroZo.Drawing
 			Color.FromArgb(80, 80, 80), Color.FromArgb(50, 50, 50), Color.FromArgb(25, 25, 25), Color.FromArgb(0, 0, 0),
 			Color.FromArgb(0, 0, 0), Color.White, Color.FromArgb(128, 0, 0, 0));
 
-		// Warning strips while planning: pale background, coloured border
-		public static readonly SimpleWarningColors RedPlanningWarningColors = new SimpleWarningColors { Background = Color.FromArgb(255, 225, 225), Border = Color.FromArgb(200, 0, 0), Text = Color.Black };
-		public static readonly SimpleWarningColors YellowPlanningWarningColors = new SimpleWarningColors { Background = Color.FromArgb(255, 246, 205), Border = Color.FromArgb(230, 180, 0), Text = Color.Black };
-		public static readonly SimpleWarningColors GreenPlanningWarningColors = new SimpleWarningColors { Background = Color.FromArgb(225, 245, 220), Border = Color.FromArgb(0, 150, 0), Text = Color.Black };
-		public static readonly SimpleWarningColors BluePlanningWarningColors = new SimpleWarningColors { Background = Color.FromArgb(225, 236, 255), Border = Color.FromArgb(60, 120, 200), Text = Color.Black };
-		public static readonly SimpleWarningColors WhitePlanningWarningColors = new SimpleWarningColors { Background = Color.White, Border = Color.FromArgb(200, 200, 200), Text = Color.Black };
+		// Warning strips while planning: pale background, coloured border; one shade, no text shadow,
+		// so the in-flight warnings and alerts can show them too
+		public static readonly SkyDemonWarningColors RedPlanningWarningColors = new SkyDemonWarningColors(
+			Color.FromArgb(255, 225, 225), Color.FromArgb(255, 225, 225), Color.FromArgb(255, 225, 225), Color.FromArgb(255, 225, 225), Color.FromArgb(200, 0, 0), Color.Black, Color.Transparent);
+		public static readonly SkyDemonWarningColors YellowPlanningWarningColors = new SkyDemonWarningColors(
+			Color.FromArgb(255, 246, 205), Color.FromArgb(255, 246, 205), Color.FromArgb(255, 246, 205), Color.FromArgb(255, 246, 205), Color.FromArgb(230, 180, 0), Color.Black, Color.Transparent);
+		public static readonly SkyDemonWarningColors GreenPlanningWarningColors = new SkyDemonWarningColors(
+			Color.FromArgb(225, 245, 220), Color.FromArgb(225, 245, 220), Color.FromArgb(225, 245, 220), Color.FromArgb(225, 245, 220), Color.FromArgb(0, 150, 0), Color.Black, Color.Transparent);
+		public static readonly SkyDemonWarningColors BluePlanningWarningColors = new SkyDemonWarningColors(
+			Color.FromArgb(225, 236, 255), Color.FromArgb(225, 236, 255), Color.FromArgb(225, 236, 255), Color.FromArgb(225, 236, 255), Color.FromArgb(60, 120, 200), Color.Black, Color.Transparent);
+		public static readonly SkyDemonWarningColors WhitePlanningWarningColors = new SkyDemonWarningColors(
+			Color.White, Color.White, Color.White, Color.White, Color.FromArgb(200, 200, 200), Color.Black, Color.Transparent);
 	}
 }

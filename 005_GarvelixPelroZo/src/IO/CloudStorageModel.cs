@@ -582,7 +582,7 @@ namespace Garvelix.PelroZo.IO
 	/// Base class for one request to the cloud service. It maps HTTP status codes and the error
 	/// header to CloudException, and records the timestamp headers.
 	/// </summary>
-	abstract class CloudStorageJob
+	abstract partial class CloudStorageJob
 	{
 		private CloudStorageRoot root;
 		private ServerQuery dataJob;

@@ -6,6 +6,7 @@ namespace Garvelix.PelroZo.Mapping
 	using Garvelix.Mapping;
 	using Garvelix.PelroZo.Navigation;
     using Garvelix.PelroZo.Drawing;
+    using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
 
 	// A virtual radar layer representing the
 	// current aircraft position on the virtual

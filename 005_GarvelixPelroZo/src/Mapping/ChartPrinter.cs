@@ -5,6 +5,7 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
+using SkyDemonLicense = Garvelix.PelroZo.PelroZoLicense;
 
 namespace Garvelix.PelroZo.Mapping
 {

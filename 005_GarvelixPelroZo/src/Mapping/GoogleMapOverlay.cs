@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Android.Views;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping;
 

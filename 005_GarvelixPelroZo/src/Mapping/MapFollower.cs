@@ -8,6 +8,7 @@ using Garvelix.PelroZo;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Drawing;
+using AircraftDisplayOptions = Garvelix.PelroZo.Drawing.AircraftDisplayOptions;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -38,6 +38,14 @@ namespace Garvelix.PelroZo.Mapping
 		public MapOverlayVisibility Visibility { get; set; }
 
 		/// <summary>
+		/// The projection of the map drawing this overlay: the map view's, or the aerial map's.
+		/// </summary>
+		protected PortableProjection Projection
+		{
+			get { return Map != null ? Map.Projection : NativeMap.CreateProjection(); }
+		}
+
+		/// <summary>
 		/// Asks the map to draw its overlays again.
 		/// </summary>
 		public void Invalidate()

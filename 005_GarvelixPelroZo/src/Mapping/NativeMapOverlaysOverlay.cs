@@ -6,6 +6,7 @@ using Android.Content;
 using Android.Views;
 
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping
 {

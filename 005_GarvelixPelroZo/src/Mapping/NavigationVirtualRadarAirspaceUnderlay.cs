@@ -83,7 +83,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				return;
 			}
-			Rectangle polygonBounds = SystemDrawingGraphicsExtensions.Round(PolygonUtilities.GetPolygonBounds(polygon));
+			Rectangle polygonBounds = DrawingExtensions.Round(PolygonUtilities.GetPolygonBounds(polygon));
 			// Work with "sensible" bounds (Top of CTR is often buried under the VR top bounds, rendering the FIS useless)
 			int aboveTop = -polygonBounds.Y;
 			if (aboveTop > 0)

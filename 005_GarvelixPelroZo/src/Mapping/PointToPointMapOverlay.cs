@@ -65,7 +65,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			if (inspector.Position1 != EarthPosition.Unknown)
 			{
-				RequestRedraw();
+				Invalidate();
 			}
 		}
 		
@@ -333,7 +333,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.pendingPosition = base.Map.Projection.LocalToWorldPlatform(point);
 			// The first point snaps to a nearby waypoint, as does the second point in ShowRuler.
 			this.pendingPosition = RouteInteractionOverlay.SnapPosition(base.Map, null, this.pendingPosition);
-			this.RequestRedraw();
+			this.Invalidate();
 		}
 		
 		public override void TouchTap(PointF point)
@@ -372,7 +372,7 @@ namespace Garvelix.PelroZo.Mapping
 		
 		private void OnInspectionChanged(object sender, EventArgs e)
 		{
-			this.RequestRedraw();
+			this.Invalidate();
 		}
 	}
 }

@@ -6,6 +6,7 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping
 {

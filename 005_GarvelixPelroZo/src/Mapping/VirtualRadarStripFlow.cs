@@ -49,6 +49,15 @@ namespace Garvelix.PelroZo.Mapping
 			overlapMiles = overlap / pixelsPerMile;
 		}
 
+		/// <summary>
+		/// The strips are laid out from the space left on each page, so they cannot be measured
+		/// ahead; the flow is only drawn page by page, as FlowAirfieldMap is.
+		/// </summary>
+		public override Size[] Measure(DrawingContext context, Font baseFont, int availableWidth)
+		{
+			throw new NotSupportedException();
+		}
+
 		public override DrawResult DrawPage(DrawingContext context, Font baseFont, ref Rectangle bounds, Rectangle originalBounds, bool skipDrawing)
 		{
 			int leftMarginWidth = VirtualRadarBase.GetLeftMarginWidth(bounds.Width);

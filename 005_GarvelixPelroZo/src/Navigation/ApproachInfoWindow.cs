@@ -6,9 +6,7 @@ using Garvelix.Aviation.Weather;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Text;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.WebWrappers;
 
 namespace Garvelix.PelroZo.Navigation
 {

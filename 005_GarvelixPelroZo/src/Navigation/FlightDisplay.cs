@@ -59,7 +59,7 @@ namespace Garvelix.PelroZo.Navigation
 		AirfieldBrief airfieldBrief;
 
 		WarningView warningInterface;
-		AlertInterface alertInterface;
+		AlertView alertInterface;
 
 		#endregion
 
@@ -94,8 +94,8 @@ namespace Garvelix.PelroZo.Navigation
 			// front, so they draw over them.
 			warningInterface.BringToFront();
 
-			this.alertInterface = new AlertInterface(this, environment.InFlightServices.WarningService);
-			this.alertInterface.MeasureNeeded += new EventHandler(OnMeasureNeeded);
+			this.alertInterface = new AlertView(environment.InFlightServices.WarningService);
+			this.alertInterface.DisplayChanged += new EventHandler(OnMeasureNeeded);
 			Controls.Add(this.alertInterface);
 			alertInterface.BringToFront();
 

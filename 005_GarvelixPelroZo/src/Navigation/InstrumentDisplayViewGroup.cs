@@ -20,7 +20,7 @@ namespace Garvelix.PelroZo.Navigation
         /// The host is detached from Content before it is disposed, so the view never keeps a
         /// disposed control.
         /// </summary>
-        protected internal override void OnDisappeared()
+        public override void OnDisappeared()
         {
             Content = null;
             host.Dispose();

@@ -293,7 +293,7 @@ namespace Garvelix.PelroZo.Planning
 
 			if ( InformationType == AirfieldInformationType.Admin )
 			{
-				if ( airfield.Fuel.Count > 0 )
+				if ( airfield.Fuel.Length > 0 )
 				{
 					items = new List<TableViewItem>();
 					

@@ -11,6 +11,7 @@ using Android.Text;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
+using Path = System.IO.Path;
 
 namespace Garvelix.PelroZo.Planning
 {

@@ -9,6 +9,7 @@ using Android.Widget;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using Environment = System.Environment;
 
 namespace Garvelix.PelroZo.Planning
 {

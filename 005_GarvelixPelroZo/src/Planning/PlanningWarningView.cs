@@ -17,7 +17,7 @@ namespace Garvelix.PelroZo.Planning
 		string text;
 		SimpleWarningColors colors;
 		WarningActionType actionType;
-		Bitmap actionButtonImage;
+		Image actionButtonImage;
 
 		public event EventHandler Click;
 
@@ -28,7 +28,7 @@ namespace Garvelix.PelroZo.Planning
 		/// </summary>
 		static int buttonSize = (int)ScaledRendering.MM(7);
 		static int edgePadding = (int)(UIElementSize.StandardPadding * 1.5);
-		static int borderSize = (int)ScaledRendering.MM(0.66);
+		static int borderSize = (int)ScaledRendering.MM(0.66f);
 
 		Rect actionButtonBounds = new Rect();
 

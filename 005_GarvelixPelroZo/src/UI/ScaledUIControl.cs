@@ -6,7 +6,7 @@ namespace Garvelix.PelroZo.UI
 	/// <summary>
 	/// Base of the WinForms panels that lay themselves out to the display's scale (each sets
 	/// AutoScaleMode.Dpi from 96 dpi). Its OnLoad runs when the control loads, for subclasses to
-	/// lay out their content; TitleBarBorder tells a host whether to draw a border under its title
+	/// lay out their content; Title is the text a host shows in its title bar, and TitleBarBorder tells a host whether to draw a border under its title
 	/// bar.
 	/// </summary>
 	internal class ScaledUIControl : UserControl
@@ -18,6 +18,15 @@ namespace Garvelix.PelroZo.UI
 
 		protected internal new virtual void OnLoad(EventArgs e)
 		{
+		}
+
+		/// <summary>
+		/// The title a host shows in its title bar; it is the control's Text.
+		/// </summary>
+		public string Title
+		{
+			get { return Text; }
+			set { Text = value; }
 		}
 
 		protected internal virtual bool TitleBarBorder

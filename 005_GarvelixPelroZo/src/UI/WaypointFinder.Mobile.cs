@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Garvelix.Aviation;
@@ -21,6 +22,18 @@ namespace Garvelix.PelroZo.UI
 			: this(dataManager, postCodeSearch)
 		{
 			this.dismissType = dismissType;
+		}
+
+		/// <summary>
+		/// Raised when the finder is dismissed with Cancel (the Cancel button, Escape or the close box).
+		/// </summary>
+		public event EventHandler CancelSelected;
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			base.OnFormClosed(e);
+			if (DialogResult == DialogResult.Cancel && CancelSelected != null)
+				CancelSelected(this, EventArgs.Empty);
 		}
 
 		public DataManager DataManager

@@ -84,9 +84,18 @@ namespace Garvelix.PelroZo.Navigation.Instruments
                 // square is 48 px wide.
                 if (this.CreateDragRectangle().Contains(point))
                 {
-                    this.instrument.NotifyClick(point);
+                    this.OnTap(point);
                 }
             }
+        }
+
+        /// <summary>
+        /// A tap (a click within the drag rectangle) goes to the instrument as a click at the
+        /// point, rounded to whole pixels; hosts that handle taps themselves override it.
+        /// </summary>
+        protected virtual void OnTap(PointF point)
+        {
+            this.instrument.NotifyClick(Point.Round(point));
         }
 
         private Rectangle CreateDragRectangle()
@@ -111,6 +120,23 @@ namespace Garvelix.PelroZo.Navigation.Instruments
             // Graphics.
             this.desiredSize = this.instrument.GetRequiredSize(graphics);
             return this.desiredSize;
+        }
+
+        /// <summary>
+        /// The size the instrument needs, measured with the context's Graphics; a context that
+        /// only measures (over no canvas) has none, so the control's own Graphics measures then.
+        /// </summary>
+        public virtual Size GetRequiredSize(Size availableSize, DrawingContext context)
+        {
+            if (context.Graphics != null)
+            {
+                return this.GetRequiredSize(context.Graphics);
+            }
+
+            using (Graphics graphics = this.CreateGraphics())
+            {
+                return this.GetRequiredSize(graphics);
+            }
         }
     }
 }

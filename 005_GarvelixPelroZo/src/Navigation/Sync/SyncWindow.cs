@@ -16,6 +16,8 @@ using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using SkyDemonLicense = Garvelix.PelroZo.PelroZoLicense;
+using SkyDemonLicensing = Garvelix.PelroZo.PelroZoLicensing;
 
 namespace Garvelix.PelroZo.Navigation.Sync
 {
