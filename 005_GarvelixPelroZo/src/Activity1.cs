@@ -134,6 +134,34 @@ namespace Garvelix.PelroZo
 			Finish();
 		}
 
+		/// <summary>
+		/// The main screen's map view.
+		/// </summary>
+		public MapView Map
+		{
+			get { return MapController.MapView; }
+		}
+
+		public void ShowWarningMessage(string message)
+		{
+			UserInterfaceServices.Instance.ShowWarningMessage(message);
+		}
+
+		public void ShowInfoMessage(string message)
+		{
+			UserInterfaceServices.Instance.ShowMessage(message);
+		}
+
+		public void LaunchFeature(MajorFeature feature, object parameters)
+		{
+			MainScreen.LaunchFeature(feature, parameters);
+		}
+
+		public void LaunchAircraftManager(bool showImmediateCreate)
+		{
+			MainScreen.ShowAircraftManagement(showImmediateCreate);
+		}
+
 		public void ShowFlightPlanUI()
 		{
 			MainScreen.LaunchFileFlightplan();

@@ -66,8 +66,8 @@ namespace Garvelix.PelroZo
                 if (activeFor.TotalMinutes >= InactiveAfterMinutes && EligibleForInactivity())
                 {
                     showing = true;
-                    // showing is set first because MessageBox.Show runs a nested message loop in
-                    // which this timer or NotifyActivity can run again.
+                    // showing is set first: while the notice is open this timer shows no second
+                    // one, and any activity (NotifyActivity) or closing the notice ends offline mode.
                     EnterOfflineModeAndShowWarning();
                 }
             }
@@ -121,10 +121,8 @@ namespace Garvelix.PelroZo
         {
             environment.Options.CommunicationOptions.SetOfflineReason("inactive");
 
-            MessageBox.Show(environment.Interface, LanguageStrings.NoticeInactiveOffline,
-                ApplicationEnvironment.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
-
-            ExitOfflineMode();
+            // The app stays offline until the user closes the notice.
+            UserInterfaceServices.Instance.ShowMessage(LanguageStrings.NoticeInactiveOffline, ExitOfflineMode);
         }
 
         public void Start()

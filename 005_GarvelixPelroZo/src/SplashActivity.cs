@@ -476,13 +476,13 @@ namespace Garvelix.PelroZo
 				// The symbol box is one height square, shifted slightly left so the symbol drawn
 				// at 55% of its width stays centred over the route point.
 				RectangleF symbolArea = new RectangleF((float)clientBounds.X + centreOffset - size * 0.05F, clientBounds.Y, size, size);
-				Garvelix.PelroZo.Navigation.AircraftDisplayOptions options = new Garvelix.PelroZo.Navigation.AircraftDisplayOptions();
-				// Converts the box height from pixels to inches for the aircraft renderer, with a
+				Garvelix.PelroZo.Drawing.AircraftDisplayOptions options = new Garvelix.PelroZo.Drawing.AircraftDisplayOptions();
+				// Converts the box height from pixels to millimetres for the aircraft renderer, with a
 				// 5% margin so the symbol stays inside the box.
-				options.SymbolSizeInches = symbolArea.Height / Garvelix.PelroZo.Drawing.ScaledRendering.DotsPerInch * 0.95F;
+				options.SymbolSizeMM = symbolArea.Height / Garvelix.PelroZo.Drawing.ScaledRendering.DotsPerInch * 0.95F * 25.4F;
 				// A heading of 90 points the aircraft along the route towards the right-hand
 				// endpoint.
-				Garvelix.PelroZo.Navigation.AircraftRendering.DrawPlanAircraft(context, options, new PointF(symbolArea.X + symbolArea.Width * 0.55F, symbolArea.Y + symbolArea.Height / 2), 90);
+				Garvelix.PelroZo.Drawing.AircraftRendering.DrawPlanAircraft(context, Garvelix.Aviation.AircraftSymbolType.Aeroplane, options, new PointF(symbolArea.X + symbolArea.Width * 0.55F, symbolArea.Y + symbolArea.Height / 2), 90);
 			}
 		}
 	}

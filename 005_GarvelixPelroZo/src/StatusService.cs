@@ -211,7 +211,7 @@ namespace Garvelix.PelroZo
         {
             ApplicationEnvironment environment = (ApplicationEnvironment)dataManager.Host;
             Program.ShowUpgradeUI = true;
-            environment.Interface.Close();
+            environment.Interface.Finish();
         }
 
 		private bool CheckForUpdatedCharts(List<ChartFile> availableCharts)

@@ -214,7 +214,7 @@ namespace Garvelix.PelroZo.Planning
 			{
 				// Focusing is posted so that it runs after the table has been laid out and the
 				// filename item exists.
-				base.Post(FocusFirstItem);
+				base.Post(() => FocusFirstItem());
 			}
 		}
 

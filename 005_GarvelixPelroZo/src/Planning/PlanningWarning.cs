@@ -96,7 +96,7 @@ namespace Garvelix.PelroZo.Planning
             if (this.ActionType != WarningActionType.None)
             {
                 html.Append("<a class='shadowbutton spanner' href=\"" + linkHref + "\">");
-                Image image = this.ActionType == WarningActionType.Fix ? SkyDemonGraphicResources.WrenchIcon : SkyDemonGraphicResources.BinocularsIcon;
+                Image image = this.ActionType == WarningActionType.Fix ? PelroZoGraphicResources.WrenchIcon : PelroZoGraphicResources.BinocularsIcon;
                 html.Append("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(image) + "\" style=\"width: 1.2em\" />");
                 html.Append("</a>");
             }

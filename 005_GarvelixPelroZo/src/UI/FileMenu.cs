@@ -207,7 +207,7 @@ namespace Garvelix.PelroZo.UI
 					// the banner.
 					if (ModifiedText != null)
 					{
-						Planning.PlanningWarningView view = new Planning.PlanningWarningView(new Planning.PlanningWarning(Guid.NewGuid(), ModifiedText, Drawing.PelroZoColorTable.YellowPlanningWarningColors));
+						Garvelix.PelroZo.PlanningWarningView view = new Garvelix.PelroZo.PlanningWarningView(Context, new Planning.PlanningWarning(ModifiedText, Drawing.PelroZoColorTable.YellowPlanningWarningColors));
 						HeaderView = view;
 					}
 					else
