@@ -484,6 +484,17 @@ namespace Garvelix.PelroZo
             return true;
         }
 
+        /// <summary>
+        /// Opens the approach information of the airfield in its own activity, which reads the
+        /// environment and airfield from its statics.
+        /// </summary>
+        public void ShowApproachInfoScreen(Garvelix.Aviation.Aerodrome airfield)
+        {
+            ApproachInfoActivity.environment = this.environment;
+            ApproachInfoActivity.airfield = airfield;
+            this.Context.StartActivity(typeof(ApproachInfoActivity));
+        }
+
         public bool ShowAircraftManagement(bool showImmediateCreate)
         {
             // Nothing opens if aircraft failed to load, and the caller is told through false.
