@@ -1220,6 +1220,32 @@ namespace Garvelix.Mapping
             return len;
         }
 
+        /// <summary>
+        /// The distance in nautical miles from a position to the nearest edge of a geometry, or 0
+        /// when the position lies inside it. An area's outline is closed from its last point back
+        /// to its first.
+        /// </summary>
+        public static double DistanceFromGeometry(TwoDimensionalGeometry geometry, EarthPosition position)
+        {
+            if (geometry.ContainsPosition(position))
+                return 0;
+
+            EarthPosition[] points = geometry.GetPointsUnfiltered();
+            int edges = (geometry is AreaGeometry) ? points.Length : points.Length - 1;
+            double result = double.MaxValue;
+            for (int i = 0; i < edges; i++)
+            {
+                EarthPosition start = points[i], finish = points[(i + 1) % points.Length];
+                double alongTrack;
+                double crossTrack = Math.Abs(GreatCircle.CalculateCrossTrackError(start, finish, position, out alongTrack));
+                // Abeam the edge the cross-track distance counts; beyond either end, the nearer end.
+                double distance = (alongTrack > 0 && alongTrack < GreatCircle.CalculateDistance(start, finish)) ? crossTrack :
+                    Math.Min(GreatCircle.CalculateDistance(start, position), GreatCircle.CalculateDistance(finish, position));
+                result = Math.Min(result, distance);
+            }
+            return result;
+        }
+
       
     }
 }

@@ -149,6 +149,11 @@ namespace Garvelix.Mapping
 
 		public double FurthestNorth { get { return furthestNorth; } set { furthestNorth = (float)value; } }
 
+		public double FurthestWest { get { return LongitudeStart; } }
+
+		// As FromWNES takes it: past 180 when the region crosses the date line.
+		public double FurthestEast { get { return LongitudeStart + LongitudeSpan; } }
+
 		/// <summary>
 		/// Writes latitude span rather than north; DeserializeFromString rebuilds north as south
 		/// plus span. Float storage limits precision despite the six decimals.

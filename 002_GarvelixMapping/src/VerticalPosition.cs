@@ -23,6 +23,14 @@ namespace Garvelix.Mapping
 		}
 
 		/// <summary>
+		/// Returns an altitude of the specified number of feet, as <see cref="Altitude"/> does.
+		/// </summary>
+		public VerticalPosition(int altitudeFeet)
+			: this(VerticalPositionType.Altitude, altitudeFeet)
+		{
+		}
+
+		/// <summary>
 		/// Bit layout: low 8 bits hold the Type, upper 24 bits hold a signed Value, giving about
 		/// ±8.3 million.
 		/// </summary>

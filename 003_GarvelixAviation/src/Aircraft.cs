@@ -757,6 +757,20 @@ namespace Garvelix.Aviation
 
 
 		/// <summary>
+		/// Whether a GPS fix shows this aircraft in flight: at 30 knots or more (the flying speed
+		/// the navigation code uses elsewhere), or more than 300 ft above the highest terrain at
+		/// the position, so that a slow aircraft (a helicopter or balloon) counts once airborne.
+		/// </summary>
+		public bool ReachedFlyingCriteria(Mapping.EarthPosition position, float speed, float altitude, float verticalSpeed, Managers.TerrainElevationProvider terrainElevation)
+		{
+			if (speed >= 30)
+				return true;
+
+			float terrain = terrainElevation.GetMaximumElevationFeet(position);
+			return !float.IsNaN(terrain) && altitude > terrain + 300;
+		}
+
+		/// <summary>
 		/// Gets or sets the glide airspeed of the aircraft. The value will be
 		/// coerced to lie between 1 and 500.
 		/// Raises the PropertyChanged Event unless we're in bulk change mode.

@@ -451,12 +451,26 @@ namespace Garvelix.Aviation
 
 		public static string FormatFriendlyVerticalGeometry(VerticalGeometry geometry, int vfrLimitsFlightLevel)
 		{
+			return FormatFriendlyVerticalGeometry(geometry, vfrLimitsFlightLevel, false, false, false);
+		}
+
+		public static string FormatFriendlyVerticalGeometry(VerticalGeometry geometry, bool units, bool thousandsSeparator)
+		{
+			return FormatFriendlyVerticalGeometry(geometry, 195, units, thousandsSeparator, false);
+		}
+
+		/// <summary>
+		/// The levels are formatted as FormattingOptions.FormatLevel does with units,
+		/// thousandsSeparator and friendly.
+		/// </summary>
+		public static string FormatFriendlyVerticalGeometry(VerticalGeometry geometry, int vfrLimitsFlightLevel, bool units, bool thousandsSeparator, bool friendly)
+		{
 			// A single level with no ranges, where bottom equals top, is shown as just that level.
 			if (geometry.BottomMax == VerticalPosition.Invalid &&
 				geometry.TopMax == VerticalPosition.Invalid &&
 				geometry.Bottom.Type == geometry.Top.Type &&
 				geometry.Bottom.Value == geometry.Top.Value)
-				return FormattingOptions.Default.FormatLevel(geometry.Bottom, false);
+				return FormattingOptions.Default.FormatLevel(geometry.Bottom, units, thousandsSeparator, friendly);
 
 			// When the top is at or above the VFR limit, the result becomes "<bottom>+" and the
 			// top is left out.
@@ -468,24 +482,24 @@ namespace Garvelix.Aviation
 				geometry.Bottom.Value > 0 ||
 				aboveVfrLimits)
 			{
-				vfrString = FormattingOptions.Default.FormatLevel(geometry.Bottom, false);
+				vfrString = FormattingOptions.Default.FormatLevel(geometry.Bottom, units, thousandsSeparator, friendly);
 
 				if (geometry.BottomMax != VerticalPosition.Invalid)
 				{
 					if (geometry.Bottom.Type == VerticalPositionType.Altitude &&
 						geometry.BottomMax.Type == VerticalPositionType.Height)
 						vfrString += " AMSL";
-					vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.BottomMax, false) + ")";
+					vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.BottomMax, units, thousandsSeparator, friendly) + ")";
 				}
 			}
 
 			if (aboveVfrLimits)
 				return vfrString + "+";
 
-			// A zero bottom with no range becomes "SFC". For example, 0 to 2500 ft gives "SFC-2500
-			// ft" (level text as FormattingOptions renders it).
-			vfrString = (vfrString == null) ? "SFC-" : vfrString + "-";
-			vfrString += FormattingOptions.Default.FormatLevel(geometry.Top, false);
+			// A zero bottom with no range becomes "SFC" ("Surface" when friendly). For example, 0 to
+			// 2500 ft gives "SFC-2500 ft" (level text as FormattingOptions renders it).
+			vfrString = (vfrString == null) ? (friendly ? "Surface-" : "SFC-") : vfrString + "-";
+			vfrString += FormattingOptions.Default.FormatLevel(geometry.Top, units, thousandsSeparator, friendly);
 
 			if (geometry.TopMax != VerticalPosition.Invalid)
 			{
@@ -494,7 +508,7 @@ namespace Garvelix.Aviation
 				if (geometry.Top.Type == VerticalPositionType.Altitude &&
 					geometry.TopMax.Type == VerticalPositionType.Height)
 					vfrString += " AMSL";
-				vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.TopMax, false) + ")";
+				vfrString += " (" + FormattingOptions.Default.FormatLevel(geometry.TopMax, units, thousandsSeparator, friendly) + ")";
 			}
 
 			return vfrString;
@@ -629,7 +643,7 @@ namespace Garvelix.Aviation
 			return s;
 		}
 
-		string GetFriendlyActive()
+		internal string GetFriendlyActive()
 		{
 			switch (Active)
 			{

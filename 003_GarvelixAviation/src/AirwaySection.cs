@@ -79,6 +79,18 @@ namespace Garvelix.Aviation
 			get { return (AirwayDirection)(byte)(cleverData >> 24); }
 		}
 
+		public byte LeftWidthByte
+		{
+			// Bits 0-7 hold the width, as AirwayRawSegment.PackData lays them out.
+			get { return (byte)cleverData; }
+		}
+
+		public AirwaySectionFlags Flags
+		{
+			// Bits 8-15 hold the flags.
+			get { return (AirwaySectionFlags)(byte)(cleverData >> 8); }
+		}
+
 		public override int MapLayer => 123;
 
 		public override string GetNameForDisplay()

@@ -136,6 +136,11 @@ namespace Garvelix.Aviation
         [Obsolete]
         public double FuelBurn { get { return this.FirstEntry.FuelBurn; } set { this.FirstEntry.FuelBurn = value; } }
 
+        /// <summary>
+        /// The first entry's airspeed, as FuelBurn is its fuel burn.
+        /// </summary>
+        public double Airspeed { get { return this.FirstEntry.Airspeed; } }
+
         #endregion Public properties
 
         #region Aircraft Performance model

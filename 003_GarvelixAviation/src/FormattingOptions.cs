@@ -670,6 +670,22 @@ namespace Garvelix.Aviation
 		}
 
 		/// <summary>
+		/// Renders speed in according to the current settings, with a set number of decimals.
+		/// </summary>
+		/// <param name="speed">The speed to format.</param>
+		/// <param name="includeSuffix">Indiates whether the units should be rendered.</param>
+		/// <param name="decimals">The decimals to show; Auto keeps the rule of FormatSpeed(speed, units).</param>
+		/// <returns>The formatted string.</returns>
+		public string FormatSpeed(double speed, bool includeSuffix, UnitFormatDecimals decimals)
+		{
+			if (decimals == UnitFormatDecimals.Auto)
+				return FormatSpeed(speed, includeSuffix);
+
+			string unitString = includeSuffix ? " " + GetSpeedUnits() : String.Empty;
+			return ConvertSpeed(speed).ToString(decimals == UnitFormatDecimals.One ? "n1" : "n0") + unitString;
+		}
+
+		/// <summary>
 		/// Converts a speed in the current display speed unit, with an optional unit suffix, into knots.
 		/// </summary>
 		/// <param name="input">The input string.</param>
@@ -1039,8 +1055,20 @@ namespace Garvelix.Aviation
 		/// <returns>The formatted string.</returns>
 		public string FormatDateTime(DateTime dateTime, bool friendly)
 		{
-			// The time part always includes its unit suffix, for example "12 Mar 2024 14:05 Z".
-			return FormatDate(dateTime, friendly) + " " + FormatTime(dateTime);
+			return FormatDateTime(dateTime, friendly, true);
+		}
+
+		/// <summary>
+		/// Formats a date and time together.
+		/// </summary>
+		/// <param name="dateTime">The UTC based date to format.</param>
+		/// <param name="friendly">Indicates whether to use friendly (but non-standard) forms.</param>
+		/// <param name="units">Indicates whether the time's unit suffix is rendered, for example
+		/// "12 Mar 2024 14:05 Z".</param>
+		/// <returns>The formatted string.</returns>
+		public string FormatDateTime(DateTime dateTime, bool friendly, bool units)
+		{
+			return FormatDate(dateTime, friendly) + " " + FormatTime(dateTime, units);
 		}
 
 		/// <summary>
@@ -1066,28 +1094,41 @@ namespace Garvelix.Aviation
 		/// <param name="units">Indicates whether to show units.</param>
 		public string FormatLevel(VerticalPosition level, bool units = false)
 		{
+			return FormatLevel(level, units, false, false);
+		}
+
+		/// <summary>
+		/// Formats an altitude value.
+		/// </summary>
+		/// <param name="level">The altitude to format.</param>
+		/// <param name="units">Indicates whether to show units.</param>
+		/// <param name="thousandsSeparator">Indicates whether to use the thousands separator.</param>
+		/// <param name="friendly">Indicates whether to write the surface, sea level and unlimited
+		/// out in words, as VerticalPosition.ToString does, rather than as SFC, MSL and UNL.</param>
+		public string FormatLevel(VerticalPosition level, bool units, bool thousandsSeparator, bool friendly = false)
+		{
 			// Sentinel levels are tested before the numeric types, so their Value is never
 			// formatted.
 			if (level == VerticalPosition.Invalid)
 				return String.Empty;
 			else if (level == VerticalPosition.SeaLevel)
-				return "MSL";
+				return friendly ? "Sea Level" : "MSL";
 			else if (level == VerticalPosition.Surface)
-				return "SFC";
+				return friendly ? "Surface" : "SFC";
 			else if (level == VerticalPosition.Unlimited)
-				return "UNL";
+				return friendly ? "Unlimited" : "UNL";
 			else if (level.Type == VerticalPositionType.Altitude)
-				return FormatVerticalDistance(level.Value, units, false);
+				return FormatVerticalDistance(level.Value, units, thousandsSeparator);
 			else if (level.Type == VerticalPositionType.FlightLevel)
 			{
 				// Flight level 0 is shown as the surface rather than "FL00".
 				if (level.Value == 0)
-					return "SFC";
+					return friendly ? "Surface" : "SFC";
 				else
 					return "FL" + level.Value.ToString("00");
 			}
 			else
-				return FormatVerticalDistance(level.Value, units, false) + " AGL";
+				return FormatVerticalDistance(level.Value, units, thousandsSeparator) + " AGL";
 		}
 
 		/// <summary>

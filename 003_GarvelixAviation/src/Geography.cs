@@ -383,6 +383,20 @@ namespace Garvelix.Aviation
 		{
 			get { return name; }
 		}
+
+		/// <summary>
+		/// The kind of border. The geography files give none, so a loaded border stays a Border.
+		/// </summary>
+		public GeographicalBorderType Type { get; set; }
+	}
+
+	/// <summary>
+	/// The kinds of geographical border, which the chart draws with different pens.
+	/// </summary>
+	public enum GeographicalBorderType
+	{
+		Border,
+		River,
 	}
 
 	/// <summary>

@@ -24,6 +24,21 @@ namespace Garvelix.Aviation
 			get { return Previous.Type; }
 		}
 
+		/// <summary>True when the height of either end is known.</summary>
+		public bool HasMaximumHeight
+		{
+			get { return Previous.HasHeight || Next.HasHeight; }
+		}
+
+		/// <summary>
+		/// The greatest height above ground of the link in feet: that of its higher end, which
+		/// the line hangs from.
+		/// </summary>
+		public int MaximumHeightFeet
+		{
+			get { return System.Math.Max(Previous.GetHeightForClipping(), Next.GetHeightForClipping()); }
+		}
+
 		public static string GetFriendlyLinkType(ObstructionType type)
 		{
 			return Obstruction.GetFriendlyEnum(typeof(ObstructionType), type);

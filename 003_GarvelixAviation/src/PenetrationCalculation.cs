@@ -105,6 +105,16 @@ public class PenetrationCalculation
 		return entries;
 	}
 
+	/// <summary>
+	/// As CalculateSync, giving null once the token is cancelled: the token cancels the
+	/// parameters' own token, which the calculation checks as it goes.
+	/// </summary>
+	public PenetrationCalculationResults CalculateSync(System.Threading.CancellationToken cancellationToken)
+	{
+		using (cancellationToken.Register(parameters.CancellationToken.Cancel))
+			return CalculateSync();
+	}
+
 	public PenetrationCalculationResults CalculateSync()
 	{
 		// A journey with no legs, or whose first leg has zero length, returns empty results. When

@@ -141,7 +141,7 @@ namespace Garvelix.Aviation
 		/// Each designation is searched in its own pass, so an APP station wins even if a RAD
 		/// station comes before it in the list.
 		/// </summary>
-		private RadioStation FindApproachFrequency(Aerodrome airfield)
+		internal static RadioStation FindApproachFrequency(Aerodrome airfield)
 		{
 			// Approach has highest precedence over RAD etc
 			foreach (RadioStation station in airfield.RadioServices)

@@ -64,13 +64,28 @@ namespace Garvelix.Aviation
 
 		public double GetTotalPlannedFuel()
 		{
+			double usable;
+			return GetTotalPlannedFuel(out usable);
+		}
+
+		/// <summary>
+		/// The planned fuel in all tanks; usable receives the part of it above each tank's
+		/// unusable fuel.
+		/// </summary>
+		public double GetTotalPlannedFuel(out double usable)
+		{
 			double result = 0.0;
+			usable = 0.0;
 
 			foreach (LoadingPointBase lp in journey.Trip.Aircraft.LoadingPoints)
 			{
 				FuelLoadingPoint fuellp = lp as FuelLoadingPoint;
 				if (fuellp != null)
-					result += journey.WeightBalanceFuel.GetLoadingPointValue(fuellp);
+				{
+					double value = journey.WeightBalanceFuel.GetLoadingPointValue(fuellp);
+					result += value;
+					usable += Math.Max(value - fuellp.Unusable, 0.0);
+				}
 			}
 
 			return result;

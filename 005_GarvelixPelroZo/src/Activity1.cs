@@ -42,6 +42,9 @@ namespace Garvelix.PelroZo
 		protected override void OnCreate(Bundle bundle)
 		{
 			base.OnCreate(bundle);
+			// Started on its own (a restored process, or by name), the activity also sets up the
+			// storage that SplashActivity sets up before it.
+			StorageServices.Initialize(this);
 			InitializeActivityServices();
 
 			ConnectionMonitor = new AndroidInternetConnectionMonitor(this);
@@ -77,6 +80,10 @@ namespace Garvelix.PelroZo
 		{
 			UnregisterReceiver(connectivityChangeReceiver);
 			UnregisterReceiver(bluetoothStateReceiver);
+			if (Program.ShowUpgradeUI)
+			{
+				UserInterfaceServices.Instance.OpenUrl("market://details?id=aero.pelrozo.pelrozoandroid");
+			}
 			base.OnDestroy();
 		}
 
@@ -170,6 +177,52 @@ namespace Garvelix.PelroZo
 		public void LaunchFileGar()
 		{
 			MainScreen.LaunchFileGar();
+		}
+
+		/// <summary>
+		/// The desktop status bar line (what lies under the pointer) is the activity's title here.
+		/// </summary>
+		public void SetStatusText(string text)
+		{
+			Title = text;
+		}
+
+		public void ClearStatusText()
+		{
+			Title = ApplicationEnvironment.ProductName;
+		}
+
+		/// <summary>
+		/// The desktop shortcut menu at the position readout is the in-flight menu, opened in a
+		/// popover at that point as the start button opens it.
+		/// </summary>
+		public void ShowShortcutMenu(View host, System.Drawing.Point location)
+		{
+			UserInterfaceHelpers.LaunchInPopup(new Navigation.NavigationMenu(Environment, MainScreen), host, new System.Drawing.RectangleF(location, System.Drawing.SizeF.Empty), true);
+		}
+
+		/// <summary>
+		/// There is no main window to place the print centre over, so it opens in the middle of
+		/// the screen.
+		/// </summary>
+		public void ConfigurePrintCentre(System.Windows.Forms.Form printCentre)
+		{
+			printCentre.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+		}
+
+		/// <summary>
+		/// Minimizing the desktop window is moving the task to the back; the activity has no other
+		/// window states.
+		/// </summary>
+		public System.Windows.Forms.FormWindowState WindowState
+		{
+			set
+			{
+				if (value == System.Windows.Forms.FormWindowState.Minimized)
+				{
+					MoveTaskToBack(true);
+				}
+			}
 		}
 
 		/// <summary>

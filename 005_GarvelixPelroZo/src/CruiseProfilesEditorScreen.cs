@@ -4,6 +4,7 @@ using Android.Content;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Garvelix.Aviation;
+using FlightPerformanceCruiseProfile = Garvelix.Aviation.CruiseProfile;
 
 namespace Garvelix.PelroZo
 {
@@ -25,7 +26,7 @@ namespace Garvelix.PelroZo
 		{
 			// The new profile is added to the aircraft and the list repopulated before the editor
 			// opens, so it is already listed and edits go straight to the stored object.
-			FlightPerformanceCruiseProfile flightPerformanceCruiseProfile = new FlightPerformanceCruiseProfile ("New Power Setting", 100, AirspeedType.Indicated, 30d);
+			FlightPerformanceCruiseProfile flightPerformanceCruiseProfile = new FlightPerformanceCruiseProfile ("New Power Setting", AirspeedType.Indicated, new CruiseProfileEntry[] { new CruiseProfileEntry (Garvelix.Mapping.VerticalPosition.Altitude (1000), 100, 30d) });
 			aircraft.AddPerformanceProfile (flightPerformanceCruiseProfile);
 			Populate ();
 
@@ -103,11 +104,11 @@ namespace Garvelix.PelroZo
 			if (showSaveButton)
 			{
 				this.saveButton = new TableViewButton(LanguageStrings.ButtonSave, OnSaveButtonClick);
-				this.saveButton.Color = Drawing.SkyDemonColorTable.GreenButtonColor;
+				this.saveButton.Color = Drawing.PelroZoColorTable.GreenButtonColor;
 				RightButton = this.saveButton;
 
 				this.cancelButton = new TableViewButton(LanguageStrings.ButtonCancel, OnCancelButtonClick);
-				this.cancelButton.Color = Drawing.SkyDemonColorTable.RedButtonColor;
+				this.cancelButton.Color = Drawing.PelroZoColorTable.RedButtonColor;
 				LeftButton = this.cancelButton;
 			}
 		}

@@ -89,7 +89,7 @@ namespace Garvelix.PelroZo
 			int notamAlterations = 0;
 			// A null alterations result is treated as an empty set, so both the NOTAM and AUP
 			// loops simply run zero times.
-			foreach (var notam in alterations != null ? alterations.Notams : new Notam[0])
+			foreach (var notam in alterations != null ? alterations.Notams : new List<Notam>())
 			{
 				AddNotamAlteration(categories, airspace, notam);
 				notamAlterations++;
@@ -120,7 +120,7 @@ namespace Garvelix.PelroZo
 			}
 
 			int aupAlterations = 0;
-			foreach (var aupChange in alterations != null ? alterations.AupChanges : new AupAirspaceChange[0])
+			foreach (var aupChange in alterations != null ? alterations.AupChanges : new List<AupAirspaceChange>())
 			{
 				AddAupAlteration(categories, airspace, aupChange);
 				aupAlterations++;

@@ -61,6 +61,31 @@ namespace Garvelix.PelroZo
         }
 
         /// <summary>
+        /// Asks the server for this device's login again, as once the subscription has run out
+        /// and may since have been renewed; the server knows the device by the key in the user
+        /// agent. The answer is stored as a login is, and is checked as any login is. A refusal,
+        /// a failed connection or an answer that is not a login leaves the licences as they were,
+        /// to be asked for again later.
+        /// </summary>
+        public async void TriggerLicenseUpdate(InternetConnectivity connectivity)
+        {
+            try
+            {
+                ServerQuery query = new ServerQuery(InternetConnectivity.GetUrlForApi("Login/UpdateDevice"), null);
+                ServerQueryFinishedEventArgs e = await query.ExecuteAsync(connectivity, true);
+                DeviceLogin newDeviceLogin;
+                using (MemoryStream stream = new MemoryStream(e.DownloadedBytes))
+                {
+                    newDeviceLogin = DeviceLogin.Deserialize(stream);
+                }
+                AdviseNewDeviceLoginFromInternet(newDeviceLogin);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
         /// Removes the licence file, so the software cannot start again until the user logs in.
         /// </summary>
         public void LogOut()

@@ -105,13 +105,13 @@ namespace Garvelix.PelroZo
 
 			if (fuelTanks)
 			{
-				FuelLoadingPoint[] tanks = aircraft.GetFuelTanks();
+				var tanks = aircraft.GetFuelTanks();
 				foreach (FuelLoadingPoint loadingPoint in tanks)
 					items.Add(new LoadingPointItem(this, loadingPoint));
 			}
 			else
 			{
-				LoadingPointBase[] weightPoints = aircraft.GetWeightPoints();
+				var weightPoints = aircraft.GetWeightPoints();
 				foreach (LoadingPointBase loadingPoint in weightPoints)
 					items.Add(new LoadingPointItem(this, loadingPoint));
 			}

@@ -33,6 +33,53 @@ namespace Garvelix.PelroZo
         private static Image monster1;
         private static Image monster2;
         private static Image monster3;
+        private static Bitmap minusIcon;
+        private static Bitmap plusIcon;
+        private static Bitmap layersIcon;
+        private static Bitmap moreIcon;
+        private static Bitmap homeIcon;
+        private static Bitmap gearIcon;
+        private static Bitmap searchIcon;
+        private static Bitmap downloadIcon;
+        private static Image flyableIcon;
+        private static Image rainfallIcon;
+        private static Image closerLookButtonImage;
+        private static Image pauseButton;
+        private static Image playButton;
+        private static Android.Graphics.Bitmap exitImage;
+        private static Android.Graphics.Bitmap syncWithCloudImage;
+        private static Android.Graphics.Bitmap documentBrowserImage;
+        private static Android.Graphics.Bitmap openImage;
+        private static Android.Graphics.Bitmap heatmapImage;
+        private static Android.Graphics.Bitmap pencilImage;
+        private static Android.Graphics.Bitmap logSummaryImage;
+        private static Android.Graphics.Bitmap documentAircraftImage;
+        private static Android.Graphics.Bitmap goFlyingImage;
+        private static Android.Graphics.Bitmap animateIcon;
+        private static Android.Graphics.Bitmap fuelImage;
+        private static Android.Graphics.Bitmap folderImage;
+        private static Android.Graphics.Bitmap newImage;
+        private static Android.Graphics.Bitmap createImage;
+        private static Android.Graphics.Bitmap editDocumentImage;
+        private static Android.Graphics.Bitmap reverseImage;
+        private static Android.Graphics.Bitmap flightDetailsImage;
+        private static Android.Graphics.Bitmap briefingPackImage;
+        private static Android.Graphics.Bitmap sendRouteByEmailImage;
+        private static Android.Graphics.Bitmap flightplanImage;
+        private static Android.Graphics.Bitmap saveImage;
+        private static Android.Graphics.Bitmap saveAsImage;
+        private static Android.Graphics.Bitmap documentImage;
+        private static Android.Graphics.Bitmap documentChartImage;
+        private static Android.Graphics.Bitmap documentApproachPlateImage;
+        private static Android.Graphics.Bitmap documentTextImage;
+        private static Android.Graphics.Bitmap ukFlag;
+        private static Android.Graphics.Bitmap germanyFlag;
+        private static Android.Graphics.Bitmap franceFlag;
+        private static Android.Graphics.Bitmap italyFlag;
+        private static Android.Graphics.Bitmap swedenFlag;
+        private static Android.Graphics.Bitmap hungaryFlag;
+        private static Android.Graphics.Bitmap spainFlag;
+        private static Android.Graphics.Bitmap polandFlag;
 
         /// <summary>
         /// Called as each activity starts. The images load from this assembly on first use and do
@@ -367,6 +414,628 @@ namespace Garvelix.PelroZo
         }
 
         /// <summary>
+        /// The information notice image; the same cached image as InfoImage.
+        /// </summary>
+        public static Image InformationImage
+        {
+            get
+            {
+                return PelroZoGraphicResources.InfoImage;
+            }
+        }
+
+        public static Bitmap MinusIcon
+        {
+            get
+            {
+                if (minusIcon == null)
+                {
+                    minusIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.minus.png"));
+                }
+
+                return minusIcon;
+            }
+        }
+
+        public static Bitmap PlusIcon
+        {
+            get
+            {
+                if (plusIcon == null)
+                {
+                    plusIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.plus.png"));
+                }
+
+                return plusIcon;
+            }
+        }
+
+        public static Bitmap LayersIcon
+        {
+            get
+            {
+                if (layersIcon == null)
+                {
+                    layersIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.layers.png"));
+                }
+
+                return layersIcon;
+            }
+        }
+
+        public static Bitmap MoreIcon
+        {
+            get
+            {
+                if (moreIcon == null)
+                {
+                    moreIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.more.png"));
+                }
+
+                return moreIcon;
+            }
+        }
+
+        public static Bitmap HomeIcon
+        {
+            get
+            {
+                if (homeIcon == null)
+                {
+                    homeIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.home.png"));
+                }
+
+                return homeIcon;
+            }
+        }
+
+        public static Bitmap GearIcon
+        {
+            get
+            {
+                if (gearIcon == null)
+                {
+                    gearIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.gear.png"));
+                }
+
+                return gearIcon;
+            }
+        }
+
+        public static Bitmap SearchIcon
+        {
+            get
+            {
+                if (searchIcon == null)
+                {
+                    searchIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.search.png"));
+                }
+
+                return searchIcon;
+            }
+        }
+
+        public static Bitmap DownloadIcon
+        {
+            get
+            {
+                if (downloadIcon == null)
+                {
+                    downloadIcon = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.download.png"));
+                }
+
+                return downloadIcon;
+            }
+        }
+
+        public static Image FlyableIcon
+        {
+            get
+            {
+                if (flyableIcon == null)
+                {
+                    flyableIcon = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.flyable.png"));
+                }
+
+                return flyableIcon;
+            }
+        }
+
+        public static Image RainfallIcon
+        {
+            get
+            {
+                if (rainfallIcon == null)
+                {
+                    rainfallIcon = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.rainfall.png"));
+                }
+
+                return rainfallIcon;
+            }
+        }
+
+        public static Image CloserLookButtonImage
+        {
+            get
+            {
+                if (closerLookButtonImage == null)
+                {
+                    closerLookButtonImage = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.closerlookbutton.png"));
+                }
+
+                return closerLookButtonImage;
+            }
+        }
+
+        public static Image PauseButton
+        {
+            get
+            {
+                if (pauseButton == null)
+                {
+                    pauseButton = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.pausebutton.png"));
+                }
+
+                return pauseButton;
+            }
+        }
+
+        public static Image PlayButton
+        {
+            get
+            {
+                if (playButton == null)
+                {
+                    playButton = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.PelroZo.Resources.playbutton.png"));
+                }
+
+                return playButton;
+            }
+        }
+
+        public static Android.Graphics.Bitmap ExitImage
+        {
+            get
+            {
+                if (exitImage == null)
+                {
+                    exitImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.exit.png");
+                }
+
+                return exitImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SyncWithCloudImage
+        {
+            get
+            {
+                if (syncWithCloudImage == null)
+                {
+                    syncWithCloudImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.syncwithcloud.png");
+                }
+
+                return syncWithCloudImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentBrowserImage
+        {
+            get
+            {
+                if (documentBrowserImage == null)
+                {
+                    documentBrowserImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.documentbrowser.png");
+                }
+
+                return documentBrowserImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap OpenImage
+        {
+            get
+            {
+                if (openImage == null)
+                {
+                    openImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.open.png");
+                }
+
+                return openImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap HeatmapImage
+        {
+            get
+            {
+                if (heatmapImage == null)
+                {
+                    heatmapImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.heatmap.png");
+                }
+
+                return heatmapImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap PencilImage
+        {
+            get
+            {
+                if (pencilImage == null)
+                {
+                    pencilImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.pencil.png");
+                }
+
+                return pencilImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap LogSummaryImage
+        {
+            get
+            {
+                if (logSummaryImage == null)
+                {
+                    logSummaryImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.logsummary.png");
+                }
+
+                return logSummaryImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentAircraftImage
+        {
+            get
+            {
+                if (documentAircraftImage == null)
+                {
+                    documentAircraftImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.document_aircraft.png");
+                }
+
+                return documentAircraftImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap GoFlyingImage
+        {
+            get
+            {
+                if (goFlyingImage == null)
+                {
+                    goFlyingImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.goflying.png");
+                }
+
+                return goFlyingImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap AnimateIcon
+        {
+            get
+            {
+                if (animateIcon == null)
+                {
+                    animateIcon = LoadAndroidBitmap("Garvelix.PelroZo.Resources.animate.png");
+                }
+
+                return animateIcon;
+            }
+        }
+
+        public static Android.Graphics.Bitmap FuelImage
+        {
+            get
+            {
+                if (fuelImage == null)
+                {
+                    fuelImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.fuel.png");
+                }
+
+                return fuelImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap FolderImage
+        {
+            get
+            {
+                if (folderImage == null)
+                {
+                    folderImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.folder.png");
+                }
+
+                return folderImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap NewImage
+        {
+            get
+            {
+                if (newImage == null)
+                {
+                    newImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.new.png");
+                }
+
+                return newImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap CreateImage
+        {
+            get
+            {
+                if (createImage == null)
+                {
+                    createImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.create.png");
+                }
+
+                return createImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap EditDocumentImage
+        {
+            get
+            {
+                if (editDocumentImage == null)
+                {
+                    editDocumentImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.editdocument.png");
+                }
+
+                return editDocumentImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap ReverseImage
+        {
+            get
+            {
+                if (reverseImage == null)
+                {
+                    reverseImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.reverse.png");
+                }
+
+                return reverseImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap FlightDetailsImage
+        {
+            get
+            {
+                if (flightDetailsImage == null)
+                {
+                    flightDetailsImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.flightdetails.png");
+                }
+
+                return flightDetailsImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap BriefingPackImage
+        {
+            get
+            {
+                if (briefingPackImage == null)
+                {
+                    briefingPackImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.briefingpack.png");
+                }
+
+                return briefingPackImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SendRouteByEmailImage
+        {
+            get
+            {
+                if (sendRouteByEmailImage == null)
+                {
+                    sendRouteByEmailImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.sendroutebyemail.png");
+                }
+
+                return sendRouteByEmailImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap FlightplanImage
+        {
+            get
+            {
+                if (flightplanImage == null)
+                {
+                    flightplanImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.flightplan.png");
+                }
+
+                return flightplanImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SaveImage
+        {
+            get
+            {
+                if (saveImage == null)
+                {
+                    saveImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.save.png");
+                }
+
+                return saveImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SaveAsImage
+        {
+            get
+            {
+                if (saveAsImage == null)
+                {
+                    saveAsImage = LoadAndroidBitmap("Garvelix.PelroZo.Resources.saveas.png");
+                }
+
+                return saveAsImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentImage
+        {
+            get
+            {
+                if (documentImage == null)
+                {
+                    documentImage = LoadAndroidBitmap("Garvelix.SkyDemon.Resources.document.png");
+                }
+
+                return documentImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentChartImage
+        {
+            get
+            {
+                if (documentChartImage == null)
+                {
+                    documentChartImage = LoadAndroidBitmap("Garvelix.SkyDemon.Resources.document_chart.png");
+                }
+
+                return documentChartImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentApproachPlateImage
+        {
+            get
+            {
+                if (documentApproachPlateImage == null)
+                {
+                    documentApproachPlateImage = LoadAndroidBitmap("Garvelix.SkyDemon.Resources.document_approachplate.png");
+                }
+
+                return documentApproachPlateImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap DocumentTextImage
+        {
+            get
+            {
+                if (documentTextImage == null)
+                {
+                    documentTextImage = LoadAndroidBitmap("Garvelix.SkyDemon.Resources.document_text.png");
+                }
+
+                return documentTextImage;
+            }
+        }
+
+        public static Android.Graphics.Bitmap UkFlag
+        {
+            get
+            {
+                if (ukFlag == null)
+                {
+                    ukFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.uk.png");
+                }
+
+                return ukFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap GermanyFlag
+        {
+            get
+            {
+                if (germanyFlag == null)
+                {
+                    germanyFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.germany.png");
+                }
+
+                return germanyFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap FranceFlag
+        {
+            get
+            {
+                if (franceFlag == null)
+                {
+                    franceFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.france.png");
+                }
+
+                return franceFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap ItalyFlag
+        {
+            get
+            {
+                if (italyFlag == null)
+                {
+                    italyFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.italy.png");
+                }
+
+                return italyFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SwedenFlag
+        {
+            get
+            {
+                if (swedenFlag == null)
+                {
+                    swedenFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.sweden.png");
+                }
+
+                return swedenFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap HungaryFlag
+        {
+            get
+            {
+                if (hungaryFlag == null)
+                {
+                    hungaryFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.hungary.png");
+                }
+
+                return hungaryFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap SpainFlag
+        {
+            get
+            {
+                if (spainFlag == null)
+                {
+                    spainFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.spain.png");
+                }
+
+                return spainFlag;
+            }
+        }
+
+        public static Android.Graphics.Bitmap PolandFlag
+        {
+            get
+            {
+                if (polandFlag == null)
+                {
+                    polandFlag = LoadAndroidBitmap("Garvelix.PelroZo.Resources.Flags.poland.png");
+                }
+
+                return polandFlag;
+            }
+        }
+
+        /// <summary>
         /// Returns null on any failure, including a missing resource (a null stream makes
         /// FromStream throw) or bad image data. Callers must check the result for null.
         /// </summary>
@@ -379,6 +1048,17 @@ namespace Garvelix.PelroZo
             catch
             {
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// The embedded image as an Android bitmap, for the table cells and views that draw one.
+        /// </summary>
+        private static Android.Graphics.Bitmap LoadAndroidBitmap(string path)
+        {
+            using (Image image = Image.FromStream(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream(path)))
+            {
+                return Drawing.DrawingContext.ToAndroidBitmap(image, 255);
             }
         }
     }

@@ -547,7 +547,7 @@ namespace Garvelix.PelroZo
                                 environment.Options.FavouriteAirfieldOptions.Airfields.AddAirfield (aerodrome);
                             }
                         };
-                    UserInterfaceHelpers.LaunchModally(wpf, this, true);
+                    wpf.ShowDialog();
                     break;
 
                 case MajorFeature.ShowAirfieldPage:

@@ -103,7 +103,7 @@ namespace Garvelix.PelroZo
 		{
 			using (DrawingContext context = new DrawingContext(canvas))
 			{
-				PelroZoWarningColors colors = planningWarning.Colors;
+				SkyDemonWarningColors colors = (SkyDemonWarningColors)planningWarning.Colors;
 				Rectangle bounds = new Rectangle(0, 0, Width, Height);
 				// Stops 0.5 and 0.5 coincide, which gives a hard split between two gradients at
 				// the vertical middle.

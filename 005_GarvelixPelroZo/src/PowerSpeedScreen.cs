@@ -5,6 +5,7 @@ namespace Garvelix.PelroZo
 	using Garvelix.PelroZo.Properties;
 	using Garvelix.PelroZo.UI;
 	using Garvelix.Aviation;
+	using FlightPerformanceCruiseProfile = Garvelix.Aviation.CruiseProfile;
 	using Garvelix.PelroZo.Planning;
 	
 	
@@ -70,7 +71,7 @@ namespace Garvelix.PelroZo
         {
 			// The editor starts from these defaults; nothing is added to the aircraft unless the
 			// save event fires.
-			FlightPerformanceCruiseProfile profile = new FlightPerformanceCruiseProfile("New Power Setting", 100.0, AirspeedType.True, 30.0);
+			FlightPerformanceCruiseProfile profile = new FlightPerformanceCruiseProfile("New Power Setting", AirspeedType.True, new CruiseProfileEntry[] { new CruiseProfileEntry(Garvelix.Mapping.VerticalPosition.Altitude(1000), 100.0, 30.0) });
 			UserInterfaceHelpers.DismissPopovers();
 			this.editorScreen = new CruiseProfileEditorScreen(this.Context, this.journey.Trip.Aircraft, 
 			    profile, true);

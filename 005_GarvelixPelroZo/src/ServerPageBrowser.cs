@@ -11,6 +11,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Briefing;
 
 namespace Garvelix.PelroZo
 {
@@ -119,6 +120,21 @@ namespace Garvelix.PelroZo
             WebView.NavigationCompleted += OnNavigationCompleted;
         }
 
+#if __ANDROID__
+        private void ReplaceWebViewWithSpinningOrb()
+        {
+            // The page stays hidden until it has loaded.
+            WebView.Visibility = Android.Views.ViewStates.Invisible;
+        }
+
+        private void OnNavigationCompleted(object sender, EventArgs e)
+        {
+            WebView.Visibility = Android.Views.ViewStates.Visible;
+
+            // The screen title follows the loaded document.
+            this.Title = WebView.Title;
+        }
+#else
         private void ReplaceWebViewWithSpinningOrb()
         {
             WebView.Visible = false;
@@ -151,5 +167,6 @@ namespace Garvelix.PelroZo
             // replaces "Error" after an error page loads.
             this.Title = WebView.CoreWebView2.DocumentTitle;
         }
+#endif
     }
 }

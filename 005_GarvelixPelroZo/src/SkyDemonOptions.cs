@@ -76,6 +76,9 @@ namespace Garvelix.PelroZo
             glideSafeOptions = new GlideSafeOptions();
             otherAircraftDisplayOptions = new OtherAircraftDisplayOptions();
             speechSynthesisOptions = new SpeechSynthesisOptions();
+            connectivityOptions = new ConnectivityOptions();
+            advancedToolsOptions = new AdvancedToolsOptions();
+            powerFlarmOptions = new IO.PowerFlarm.PowerFlarmOptions();
         }
         #endregion
         #region Domain specific options (possibly on more than one page) - data handling
@@ -227,6 +230,15 @@ namespace Garvelix.PelroZo
         private SpeechSynthesisOptions speechSynthesisOptions;
 
         public SpeechSynthesisOptions SpeechSynthesisOptions => speechSynthesisOptions;
+        private ConnectivityOptions connectivityOptions;
+
+        public ConnectivityOptions ConnectivityOptions => connectivityOptions;
+        private AdvancedToolsOptions advancedToolsOptions;
+
+        internal AdvancedToolsOptions AdvancedToolsOptions => advancedToolsOptions;
+        private IO.PowerFlarm.PowerFlarmOptions powerFlarmOptions;
+
+        public IO.PowerFlarm.PowerFlarmOptions PowerFlarmOptions => powerFlarmOptions;
         #endregion
 
         #region Implementation of the Database serialization mechanism

@@ -220,6 +220,39 @@ namespace Garvelix.PelroZo
         }
 
         /// <summary>
+        /// Splits an Android voice name, such as "en-us-x-sfg#male_1-local", into the language
+        /// its locale names ("English (United States)") and the rest ("x sfg male_1 local"), by
+        /// which voices of one language are told apart.
+        /// </summary>
+        public void GetVoiceParts(string voiceName, out string language, out string name)
+        {
+            string[] parts = voiceName.Split(new char[] { '-', '#' }, StringSplitOptions.RemoveEmptyEntries);
+            int localeParts = parts.Length > 1 && parts[1].Length == 2 ? 2 : 1;
+            try
+            {
+                language = new System.Globalization.CultureInfo(string.Join("-", parts, 0, Math.Min(localeParts, parts.Length))).DisplayName;
+            }
+            catch (System.Globalization.CultureNotFoundException)
+            {
+                language = parts.Length != 0 ? parts[0] : voiceName;
+            }
+            name = parts.Length > localeParts ? string.Join(" ", parts, localeParts, parts.Length - localeParts) : voiceName;
+        }
+
+        /// <summary>
+        /// The name to show for a stored voice; no stored voice is the device's default one.
+        /// </summary>
+        public string GetVoiceName(string voiceName)
+        {
+            if (string.IsNullOrEmpty(voiceName))
+                return "Default";
+            string language;
+            string name;
+            GetVoiceParts(voiceName, out language, out name);
+            return language + ", " + name;
+        }
+
+        /// <summary>
         /// Selects a voice by name, falling back to an adult female voice
         /// </summary>
         public void SetVoice(string windowsVoice)

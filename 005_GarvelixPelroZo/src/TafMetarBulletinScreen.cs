@@ -1,5 +1,5 @@
 using System;
-using System.Windows.Forms;
+using Garvelix.PelroZo.Briefing;
 
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
@@ -20,7 +20,7 @@ namespace Garvelix.PelroZo
         Taf taf;
         Metar metar;
 
-        ToolStripButton buttonDecode;
+        ToolBarButton buttonDecode;
 
         /// <summary>
         /// Shared setup for both public constructors. Exactly one of taf or metar is set
@@ -31,17 +31,17 @@ namespace Garvelix.PelroZo
             this.dataManager = dataManager;
             this.weatherOptions = weatherOptions;
 
-            buttonDecode = new ToolStripButton()
+            buttonDecode = new ToolBarButton()
             {
                 Text = "Decode",
-                Alignment = ToolStripItemAlignment.Right,
+                Alignment = ToolBarButtonAlignment.Right,
                 Checked = weatherOptions.Decode
             };
             // The button only flips the shared option. The checked state and the redisplay follow
             // from OptionsChanged, so other screens that share the options stay in step.
             buttonDecode.Click += OnDecodeActivate;
 
-            ToolBar.Items.Add(buttonDecode);
+            ToolBar.AddButton(buttonDecode);
         }
 
         public TafMetarBulletinScreen(DataManager dataManager, WeatherWarningOptions weatherOptions, Taf taf)

@@ -373,7 +373,7 @@ namespace Garvelix.PelroZo
                 warningArea.Offset(-area.Width * 0.3f, -area.Height * 0.3f);
                 warningArea.Width *= 0.7f;
                 warningArea.Height *= 0.7f;
-                graphics.DrawImage(SkyDemonGraphicResources.WarningImage, warningArea);
+                graphics.DrawImage(PelroZoGraphicResources.WarningImage, warningArea);
             }
 
             return area;

@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo
                 // draws it from nothing again. A zero Width makes the modulo throw.
                 rect = new System.Drawing.Rectangle(0, 0, test % Width, 6);
                 
-                Drawing.DrawingExtensions.DrawRectangle(context, rect, new Drawing.PelroZoSolidBrush(Garvelix.PelroZo.Drawing.ColorUtility.Black), null);
+                Drawing.DrawingExtensions.DrawRectangle(context, rect, new Drawing.SkyDemonSolidBrush(Garvelix.PelroZo.Drawing.ColorUtility.Black), null);
 
             }
         }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Xml;
+using PelroZoOptions = Garvelix.PelroZo.Options;
 
 namespace Garvelix.PelroZo
 {

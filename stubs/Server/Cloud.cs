@@ -49,6 +49,9 @@ namespace Garvelix.PelroZo.Server
 					case "ListFiles":
 						answer = List(request, folder, deleted, out error);
 						break;
+					case "GetFile":
+						answer = GetOne(request, folder, out error);
+						break;
 					case "GetFiles":
 						answer = Get(request, folder, out error);
 						break;
@@ -181,6 +184,27 @@ namespace Garvelix.PelroZo.Server
 				writer.Flush();
 				return stream.ToArray();
 			}
+		}
+
+		/// <summary>
+		/// The file named by the query's filename: its bytes alone.
+		/// </summary>
+		static byte[] GetOne(Request request, string folder, out string error)
+		{
+			error = null;
+			string name = request.Query["filename"];
+			if (!GoodName(name))
+			{
+				error = "filename_malformed";
+				return null;
+			}
+			string file = Path.Combine(folder, name);
+			if (!File.Exists(file))
+			{
+				error = "notfound";
+				return null;
+			}
+			return File.ReadAllBytes(file);
 		}
 
 		/// <summary>

@@ -37,6 +37,8 @@ namespace System.Speech.Synthesis
 		}
 
 		public CultureInfo Culture { get; }
+
+		public string Name { get; }
 	}
 
 	public class InstalledVoice

@@ -56,7 +56,7 @@ namespace GarvelixPelroZo.Tests.UI
 
                 // The second option of the group sits under the first one.
                 list.Refresh();
-                Press(list, x, tops[2] + options[0].desiredSize.Height + 8);
+                Press(list, x, tops[2] + options[0].desiredSize.Height + options[1].desiredSize.Height / 2);
                 Assert.Same(options[1], units.SelectedOption);
                 Assert.True(options[1].IsChecked);
                 Assert.False(options[0].IsChecked);

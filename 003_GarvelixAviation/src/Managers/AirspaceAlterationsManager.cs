@@ -104,5 +104,21 @@ namespace Garvelix.Aviation.Managers
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// As FindAlterations, keeping only the alterations in effect at some time between the
+		/// options' MinDate and MaxDate.
+		/// </summary>
+		public AirspaceAlterations FindAlterations(AirspaceEntity airspace, bool sort, NotamMappingOptions options)
+		{
+			AirspaceAlterations alterations = FindAlterations(airspace, sort);
+			if (alterations == null)
+				return null;
+
+			SimpleDateTimePeriod period = new SimpleDateTimePeriod(options.MinDate, options.MaxDate);
+			alterations.Notams.RemoveAll(notam => !notam.EffectiveDatesIntersectWith(period));
+			alterations.AupChanges.RemoveAll(change => change.Start >= period.Finish || change.Finish <= period.Start);
+			return alterations;
+		}
 	}
 }

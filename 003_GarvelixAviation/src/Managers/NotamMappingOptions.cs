@@ -176,7 +176,7 @@ namespace Garvelix.Aviation.Managers
             {
                 return vfr;
             }
-            private set
+            internal set
             {
                 if (value != vfr)
                 {
@@ -196,7 +196,7 @@ namespace Garvelix.Aviation.Managers
             {
                 return ifr;
             }
-            private set
+            internal set
             {
                 if (value != ifr)
                 {

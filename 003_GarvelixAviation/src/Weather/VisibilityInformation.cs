@@ -13,7 +13,7 @@ namespace Garvelix.Aviation.Weather
 		private bool directionSpecified;
 		private float value;
 
-		private VisibilityInformation() { }
+		internal VisibilityInformation() { }
 
 		/// <summary>
 		/// Gets the visibility in metres.
@@ -21,6 +21,7 @@ namespace Garvelix.Aviation.Weather
 		public float Value
 		{
 			get { return value; }
+			internal set { this.value = value; }
 		}
 
 		/// <summary>
@@ -30,6 +31,7 @@ namespace Garvelix.Aviation.Weather
 		public CompassPoint Direction
 		{
 			get { return direction; }
+			internal set { direction = value; }
 		}
 
 		/// <summary>
@@ -38,6 +40,7 @@ namespace Garvelix.Aviation.Weather
 		public bool DirectionSpecified
 		{
 			get { return directionSpecified; }
+			internal set { directionSpecified = value; }
 		}
 
 		/// <summary>

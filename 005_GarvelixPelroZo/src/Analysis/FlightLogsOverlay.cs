@@ -293,7 +293,7 @@ namespace Garvelix.PelroZo.Analysis
 				}
 			}
 			this.broken = broken;
-			positions = GeometryUtilities.ReduceLineComplexity(positions, precision);
+			positions = GeometryUtilities.ReduceLineComplexity(positions, precision, false);
 			this.geometry = new PolylineGeometry(positions);
 		}
 
@@ -303,6 +303,14 @@ namespace Garvelix.PelroZo.Analysis
 
 	internal static class FlightLogUtilities
 	{
+		/// <summary>
+		/// The airspace check along a flown track, at the altitudes the log recorded.
+		/// </summary>
+		public static PenetrationCalculationParameters CreateParameters(DataManager dataManager, FlightLog flightLog)
+		{
+			return new LogAnalysisParameters(flightLog, dataManager);
+		}
+
 		/// <summary>
 		/// Orders the two logs by start time before merging, so argument order does not matter.
 		/// Throws InvalidOperationException when the logs are unsuitable; gap holds the time

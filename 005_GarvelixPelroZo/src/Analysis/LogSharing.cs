@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 using Android.Content;
@@ -89,9 +90,9 @@ namespace Garvelix.PelroZo.Analysis
             }
             // Writes one paragraph per flight. An empty Flights list leaves just the header lines
             // and the closing sentence.
-            for (int i = 0; i < flightLog.Flights.Count; i++)
+            for (int i = 0; i < flightLog.Flights.Count(); i++)
             {
-                var flight = flightLog.Flights[i];
+                var flight = flightLog.Flights.ElementAt(i);
                 var flightStartWaypoint = FlightLogSerialization.FindNearestWaypointForFlightLogFilename(dataManager.WaypointManager, flight.FlightTimes.StartPosition, options.MappingOptions.CurrentMappingOptions.HelicopterThingsEnabled);
                 string flightStartAirfield = (flightStartWaypoint == null) ? "Unknown" : flightStartWaypoint.Name;
                 var flightEndWaypoint = FlightLogSerialization.FindNearestWaypointForFlightLogFilename(dataManager.WaypointManager, flight.FlightTimes.StopPosition, options.MappingOptions.CurrentMappingOptions.HelicopterThingsEnabled);

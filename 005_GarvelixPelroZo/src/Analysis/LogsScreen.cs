@@ -64,7 +64,7 @@ namespace Garvelix.PelroZo.Analysis
 				Busy = false;
 				if (visitedAirfield != null)
 				{
-					PlanningWarningView warning = new PlanningWarningView(
+					Planning.PlanningWarningView warning = new Planning.PlanningWarningView(
 						string.Format(LanguageStrings.NoticeFeedbackNeeded, visitedAirfield.Airfield.Name),
 						PelroZoColorTable.BlueWarningColors,
 						WarningActionType.Fix,

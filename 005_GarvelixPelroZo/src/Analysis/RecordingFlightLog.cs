@@ -406,7 +406,7 @@ namespace Garvelix.PelroZo.Analysis
 
 			if (this.courseGuard.Course != null)
 			{
-				this.LogEvent(FlightLogEventType.CourseSet);
+				this.LogEvent(FlightLogEventType.CourseChanged);
 			}
 		}
 

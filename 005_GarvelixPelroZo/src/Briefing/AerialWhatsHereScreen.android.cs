@@ -85,7 +85,7 @@ namespace Garvelix.PelroZo.Briefing
             WaypointTableViewItem wtvi = (WaypointTableViewItem)sender;
             // The cast holds because only airfield rows subscribe to this handler.
             UserInterfaceHelpers.PushOnStack(new AirfieldExplorerZoomToScreen(
-                this.airfieldExplorer, (Aerodrome)wtvi.Waypoint, true));
+                this.airfieldExplorer, (Aerodrome)wtvi.Waypoint));
         }
 
         private void OnCreateUserWaypointClicked(object sender, EventArgs e)

@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (countries.Length == 0)
 				return;
 
-			UserInterfaceHelpers.LaunchModally(PlateDownloadAllScreen.CreateForAip(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, countries, includeVfr: true, environment.Options.PlateFilteringOptions), this, true);
+			UserInterfaceHelpers.LaunchModally(PlateDownloadAllScreen.CreateForAip(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, countries, includeNonAirfield: true, environment.Options.PlateFilteringOptions), this, true);
 		}
 
 		#region Populate

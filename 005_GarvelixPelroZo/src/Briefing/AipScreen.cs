@@ -54,7 +54,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             IcaoCountry[] countries = new IcaoCountry[] {  country };
 
-            PlateDownloadAllScreen screen = PlateDownloadAllScreen.CreateForAip(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, countries, includeVfr: true, environment.Options.PlateFilteringOptions);
+            PlateDownloadAllScreen screen = PlateDownloadAllScreen.CreateForAip(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, countries, includeNonAirfield: true, environment.Options.PlateFilteringOptions);
             // Called before the modal screen is launched.
             NotifyBulkDownloadStarting(screen);
 
@@ -147,7 +147,7 @@ namespace Garvelix.PelroZo.Briefing
                     contents.AppendLine("<div class=\"buttons\">");
                     foreach (string section in sections)
                     {
-                        AirfieldHtmlOutput2.AddVerticalButtonOld(contents, GetFriendlyAipSection(section), "ios:launchSection(" + section + ")");
+                        AirfieldHtmlOutput.AddVerticalButton(contents, GetFriendlyAipSection(section), "ios:launchSection(" + section + ")");
                     }
                     contents.AppendLine("</div>");
                 }

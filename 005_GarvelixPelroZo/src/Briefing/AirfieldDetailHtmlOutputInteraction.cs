@@ -185,7 +185,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             // This time is recorded for the timer's 5-minute check.
             lastGeneratedTime = DateTime.UtcNow;
-            HtmlParts parts = AirfieldHtmlOutput2.GenerateDetailHtmlOutput(airfield, environment);
+            HtmlParts parts = AirfieldHtmlOutput.GenerateDetailHtmlOutput(airfield, environment);
             parts.NoBorder = true;
             return HtmlOutput.CreateHtmlDocument(parts, false);
         }

@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.Briefing
             {
                 foreach (VisualReportingPoint reportingPoint in dataManager.WaypointManager.VisualReportingPointManager)
                 {
-                    if (reportingPoint.AssociatedEntity == airfield.IcaoEntity.Identifier)
+                    if (Array.IndexOf(reportingPoint.GetAssociatedEntities(), airfield.IcaoEntity.Identifier) >= 0)
                     {
                         otherEntities.Add(reportingPoint);
                     }
@@ -63,7 +63,7 @@ namespace Garvelix.PelroZo.Briefing
                     }
                     else
                     {
-                        AirfieldDetailRendering.RenderAirfieldDetail(airfield, airfield.Runways, e.Context, ChartRenderer.Current, null, e.Projection, entity, fonts, null, false, false);
+                        AirfieldDetailRendering.RenderAirfieldDetail(airfield, airfield.Runways, e.Context, ChartRenderer.Current, null, e.Projection, entity, fonts, null, false, false, null);
                     }
                 }
             }
@@ -74,26 +74,26 @@ namespace Garvelix.PelroZo.Briefing
                     VisualReportingPoint rp = other as VisualReportingPoint;
                     if (rp != null)
                     {
-                        float size = SpotEntityRendering.GetReportingPointSizeNew(rp.Type, e.Projection.Scale);
+                        float size = SpotEntityRendering.GetReportingPointSizePixels(rp.Type);
                         var screen = e.Projection.WorldToLocalPlatform(rp.Position);
                         // Centres a square of the computed symbol size on the projected point; for
                         // example, a size of 20 at screen (100, 50) gives a rectangle from (90,
                         // 40) sized 20 by 20.
                         var rect = new Rectangle((int)(screen.X - size / 2f), (int)(screen.Y - size / 2f), (int)size, (int)size);
-                        SpotEntityRendering.DrawVisualReportingPointSymbol(e.Context, rect, rp.Type, rp.Flags);
+                        SpotEntityRendering.DrawReportingPointSymbol(e.Context, rect, rp.Type, rp.Flags, ChartRenderer.Current);
 
-                        var label = ChartRenderer.Current.CreateEntityLabel(rp);
-                        if (label != null)
+                        var style = ChartRenderer.Current.GetEntityLabelStyle(rp, e.Projection.Scale, false);
+                        if (!style.IsEmpty)
                         {
-                            labelContext.AddPointLabel(rect, label, false);
+                            labelContext.AddLabel(new MapRequestedLabel(rp.FriendlyNameAndIdentifier, style, MapLabelAlignmentStrategy.CreatePoint(rect)));
                         }
                     }
                 }
             }
             AirfieldTrafficGuidance[] guidanceArray = guidance.ToArray();
-            TrafficGuidanceRendering.DrawTrafficGuidances(e.Context, e.Projection, airfield.Runways, guidanceArray);
+            TrafficGuidanceRendering.DrawTrafficGuidances(e.Context, e.Projection, airfield, airfield.Runways, guidanceArray, null, fonts.SmallFont, ChartRenderer.Current);
             // Labels are drawn last so they stay on top of every symbol and guidance mark.
-            labelContext.Draw(e.Context, e.Projection);
+            labelContext.Draw(e.Context, Rectangle.Round(e.Projection.ClientBounds));
         }
     }
 }

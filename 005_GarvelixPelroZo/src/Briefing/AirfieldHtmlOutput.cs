@@ -580,6 +580,21 @@ namespace Garvelix.PelroZo.Briefing
 				}
 			}
 
+			return Generate3DViewKml(cameraPosition, heading, elevation);
+		}
+
+		/// <summary>
+		/// A 3D view of a mountain pass: the camera sits at the pass, at the terrain's elevation,
+		/// looking north.
+		/// </summary>
+		public static string Generate3DViewKml(MountainPass pass, DataManager dataManager)
+		{
+			// 0.3048 converts feet to metres for the KML altitude.
+			return Generate3DViewKml(pass.Position, 0, dataManager.TerrainElevation.GetPreciseElevationFeet(pass.Position) * 0.3048);
+		}
+
+		static string Generate3DViewKml(Garvelix.Mapping.EarthPosition cameraPosition, double heading, double elevation)
+		{
 			// The invariant culture keeps decimal points regardless of the user's locale.
 			return
 				"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" +
@@ -601,7 +616,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// The view and point parameters are not used by this code.
 		/// </summary>
-		public static void LaunchTemporaryKmlFile(string kml, Control view, PointF point)
+		public static void LaunchTemporaryKmlFile(string kml, object view, PointF point)
 		{
 			// The file has a fixed name, so each launch overwrites the previous file.
 			string tempLocation = Path.Combine(Path.GetTempPath(), "temp.kml");

@@ -107,7 +107,7 @@ namespace Garvelix.PelroZo.Briefing
         public string GenerateHtml()
         {
             // This also refreshes displayingAirfields, which page indices are resolved against.
-            HtmlParts parts = AirfieldHtmlOutput2.GenerateListHtmlOutput(environment.PlanningServices, environment.InFlightServices, environment.TafMetarContainer, environment.AirfieldExtendedFeedbackManager, out displayingAirfields);
+            HtmlParts parts = AirfieldsListHtmlOutput.GenerateListHtmlOutput(environment.PlanningServices, environment.InFlightServices, environment.TafMetarContainer, environment.AirfieldExtendedFeedbackManager, out displayingAirfields);
             parts.NoBorder = true;
             return HtmlOutput.CreateHtmlDocument(parts, false);
         }

@@ -164,7 +164,7 @@ namespace Garvelix.PelroZo.Briefing
 			StackFlow stack = new StackFlow();
 
 			List<TableRow> rows = new List<TableRow>();
-			rows.Add(new TableRow(new TableCell("Visual Reporting Points", true) { ColumnSpan = 3 }));
+			rows.Add(new TableRow(new TableCell[] { new TableCell("Visual Reporting Points", true) { ColumnSpan = 3 } }));
 
 			foreach(VisualReportingPoint vrp in vrps)
 			{
@@ -353,7 +353,7 @@ namespace Garvelix.PelroZo.Briefing
 				return;
 
 			List<TableRow> rows = new List<TableRow>();
-			rows.Add(new TableRow(new TableCell(LanguageStrings.OptionRadioNavigationAids, true) { ColumnSpan = 3 }));
+			rows.Add(new TableRow(new TableCell[] { new TableCell(LanguageStrings.OptionRadioNavigationAids, true) { ColumnSpan = 3 } }));
 			foreach(RadioAid radio in radios)
 			{
 				string name;
@@ -484,7 +484,7 @@ namespace Garvelix.PelroZo.Briefing
 				string title = "Circuits " + runway.Identifier;
 
 				string direction =
-					AirfieldTrafficGuidance.GetCircuitDirection(circuit, runway) == HandOfTurn.LeftHand ? "LH" : "RH";
+					AirfieldTrafficGuidance.GetCircuitDirection(circuit, runway) == CircuitDirection.LeftHand ? "LH" : "RH";
 
 				// Level details are added when heights are not summarised, or when several
 				// circuits exist for this end and would otherwise look the same. Even then,
@@ -618,7 +618,7 @@ namespace Garvelix.PelroZo.Briefing
 			// The heading is inserted only above real rows, so an airfield with no radio services
 			// adds no table.
 			if(rows.Count != 0)
-				rows.Insert(0, new TableRow(new TableCell("Frequencies", true) { ColumnSpan = 2 }));
+				rows.Insert(0, new TableRow(new TableCell[] { new TableCell("Frequencies", true) { ColumnSpan = 2 } }));
 
 			if(rows.Count != 0)
 				stack.Children.Add(new FlowPaginatedTable(rows, null, false));
@@ -726,7 +726,7 @@ namespace Garvelix.PelroZo.Briefing
 			double           distLatLon = double.MaxValue;
 			// Only towns with importance 2 or lower within 20 are considered. The closest one
 			// wins, and null is returned when none qualifies.
-			foreach (Town candidate in dataManager.WaypointManager.TownManager.FindWithin(airfield.Position, 20, delegate (Town t) { return t.Importance <= 2; }))
+			foreach (Town candidate in dataManager.WaypointManager.TownManager.FindWithin(airfield.Position, 20, delegate (Town t) { return t.Importance <= TownImportance.ShowBelow1Mil; }))
 			{
 				double dist = GreatCircle.CalculateDistance(candidate.Position, airfield.Position);
 				if (dist < distLatLon)

@@ -15,6 +15,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using ToolBarButton = Garvelix.PelroZo.UI.ToolBarButton;
 
 namespace Garvelix.PelroZo.Briefing {
     /// <summary>
@@ -28,10 +29,10 @@ namespace Garvelix.PelroZo.Briefing {
         private Aerodrome airfield;
 
         // UI elements
-        private ToolStripDropDownButton buttonPin;
-        private ToolStripButton buttonFiltering;
-        private ToolStripMenuItem menuPinFavourites;
-        private ToolStripMenuItem menuPinRoute;
+        private ToolBarButton buttonPin;
+        private ToolBarButton buttonFiltering;
+        private TableViewItem menuPinFavourites;
+        private TableViewItem menuPinRoute;
 
         private DateTime lastClosed;
         private DateTime lastRefreshed;
@@ -50,39 +51,36 @@ namespace Garvelix.PelroZo.Briefing {
             this.airfield = airfield;
 
             // Tool bar
-            buttonPin = new ToolStripDropDownButton("Pin");
-            buttonPin.DropDownOpening += OnPinBeforePopup;
+            buttonPin = new ToolBarButton("Pin", OnPinBeforePopup);
 
             // Placeholder text; OnPinBeforePopup sets the real text before the menu is ever shown.
-            menuPinFavourites = new ToolStripMenuItem("blah");
-            menuPinFavourites.Click += OnPinFavouritesActivate;
+            menuPinFavourites = new TableViewItem("blah");
+            menuPinFavourites.Clicked += OnPinFavouritesActivate;
 
-            menuPinRoute = new ToolStripMenuItem("blah");
-            menuPinRoute.Click += OnPinRouteActivate;
+            menuPinRoute = new TableViewItem("blah");
+            menuPinRoute.Clicked += OnPinRouteActivate;
 
-            buttonPin.DropDownItems.Add(menuPinFavourites);
-            buttonPin.DropDownItems.Add(menuPinRoute);
-
-            buttonFiltering = new ToolStripButton(LanguageStrings.ButtonFiltering);
-            buttonFiltering.Alignment = ToolStripItemAlignment.Right;
+            buttonFiltering = new ToolBarButton(LanguageStrings.ButtonFiltering, null);
+            buttonFiltering.Alignment = ToolBarButtonAlignment.Right;
             buttonFiltering.Image = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.filter.png"));
 
             buttonFiltering.Click += OnFilteringButtonActivate;
 
-            ToolBar.Items.AddRange(new ToolStripItem[] { buttonPin,  buttonFiltering });
+            ToolBar.AddButton(buttonPin);
+            ToolBar.AddButton(buttonFiltering);
             
-            Text = airfield.FriendlyNameAndIdentifier;
+            Title = airfield.FriendlyNameAndIdentifier;
         }
 
-        protected override void OnEnter(EventArgs e) {
-            base.OnEnter(e);
-            // Recorded each time the screen gains focus, not only when it first appears.
+        public override void OnAppeared() {
+            base.OnAppeared();
+            // Recorded each time the screen is shown, not only when it first appears.
             ApplicationEnvironment.RegisterFeatureUseInPeriod(UsageFeature.OpenedAirfieldsTab);
         }
 
         /// <summary>
-        /// Menu texts are set each time the drop-down opens, since favourites and the route can
-        /// change while the screen is open.
+        /// Menu texts are set each time the pin button opens its list, since favourites and the
+        /// route can change while the screen is open.
         /// </summary>
         private void OnPinBeforePopup(Object sender, EventArgs e) {
             if (environment.Options.FavouriteAirfieldOptions.Airfields.Contains(airfield)) {
@@ -93,16 +91,21 @@ namespace Garvelix.PelroZo.Briefing {
 
             // Route pinning is hidden where the planning services say it is not available for this
             // airfield.
-            menuPinRoute.Visible = environment.PlanningServices.IsRoutePinningAvailable(airfield);
+            List<TableViewItem> items = new List<TableViewItem> { menuPinFavourites };
+            if (environment.PlanningServices.IsRoutePinningAvailable(airfield))
+                items.Add(menuPinRoute);
 
             if (environment.Trip.SelectedJourney.ReferencedAirfields.Contains(airfield)) {
                 menuPinRoute.Text = "Unpin from Route";
             } else {
                 menuPinRoute.Text = Properties.LanguageStrings.ButtonPinToRoute;
             }
+
+            UserInterfaceHelpers.LaunchInPopup(new UI.PredefinedListScreen(items), buttonPin, false);
         }
 
         private void OnPinRouteActivate(Object sender, EventArgs e) {
+            UserInterfaceHelpers.DismissPopovers();
             // Removing from the route keeps the screen open so the change can be seen; adding
             // leaves the screen.
             if (environment.Trip.SelectedJourney.ReferencedAirfields.Contains(airfield)) {
@@ -114,6 +117,7 @@ namespace Garvelix.PelroZo.Briefing {
         }
 
         private void OnPinFavouritesActivate(Object sender, EventArgs e) {
+            UserInterfaceHelpers.DismissPopovers();
             // Same rule as the route pin: unpinning stays, pinning goes back.
             if (environment.Options.FavouriteAirfieldOptions.Airfields.Contains(airfield)) {
                 environment.Options.FavouriteAirfieldOptions.Airfields.RemoveAirfield(airfield);
@@ -135,10 +139,21 @@ namespace Garvelix.PelroZo.Briefing {
             }
         }
 
-        private void OnFilteringButtonActivate(Object sender, EventArgs e) {
-            using (PlateFilteringWindow window = new PlateFilteringWindow(environment.Options.PlateFilteringOptions)) {
-                window.ShowDialog();
+        /// <summary>
+        /// Whether the app with the given package name is installed on the device.
+        /// </summary>
+        public static bool IsPackageInstalled(string packageName, Android.Content.PM.PackageManager packageManager) {
+            try {
+                packageManager.GetPackageInfo(packageName, Android.Content.PM.PackageInfoFlags.Activities);
+                return true;
             }
+            catch (Android.Content.PM.PackageManager.NameNotFoundException) {
+                return false;
+            }
+        }
+
+        private void OnFilteringButtonActivate(Object sender, EventArgs e) {
+            UserInterfaceHelpers.PushOnStack(new PlateFilteringScreen(environment.Options.PlateFilteringOptions));
         }
 
         public override void OnAppearing() {
@@ -462,7 +477,7 @@ namespace Garvelix.PelroZo.Briefing {
             // The single-document print set is disposed when the dialog closes.
             using (PrintCentreWindow printers = new PrintCentreWindow(environment, new MultiPrintDocument(new SkyDemonPrintDocument[] { airfieldPrinter }, true), "Airfield Information", PrintCentreMode.AdHoc)) {
                 environment.Interface.ConfigurePrintCentre(printers);
-                printers.ShowDialog(environment.Interface);
+                printers.ShowDialog();
             }
         }
 

@@ -54,7 +54,7 @@ namespace Garvelix.PelroZo.Briefing
 				// Only plates that are licensed and pass the current filtering options are offered
 				// for download.
 				IEnumerable<AirfieldPlate> plates = PlateDownloadAllScreen.GetLicensedPlatesInList(environment.PlanningServices.PlateDownloadManager, environment.Options.PlateFilteringOptions, environment.Licensing);
-				UserInterfaceHelpers.PushOnStack(new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.ConnectivityQueue, plates));
+				UserInterfaceHelpers.PushOnStack(new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, plates));
 			}
 		}
 

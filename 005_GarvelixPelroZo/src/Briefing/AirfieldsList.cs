@@ -13,6 +13,7 @@ using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using ToolBarButton = Garvelix.PelroZo.UI.ToolBarButton;
 using AirfieldPlate = Garvelix.Aviation.AirfieldPlate;
 using Bitmap = System.Drawing.Bitmap;
 using Graphics = System.Drawing.Graphics;
@@ -25,12 +26,17 @@ namespace Garvelix.PelroZo.Briefing
 	{
 		private ApplicationEnvironment environment;
 
-		private ToolStripButton buttonFind;
-		private ToolStripDropDownButton menuDownload;
-		private ToolStripMenuItem menuDownloadList;
-		private ToolStripMenuItem menuDownloadProduct;
-		private ToolStripMenuItem menuDownloadAip;
-		private ToolStripMenuItem menuClearCache;
+		/// <summary>
+		/// The navigation controller of the airfields tab, which the main screen sets.
+		/// </summary>
+		internal NavigationController navigationController;
+
+		private ToolBarButton buttonFind;
+		private ToolBarButton menuDownload;
+		private TableViewItem menuDownloadList;
+		private TableViewItem menuDownloadProduct;
+		private TableViewItem menuDownloadAip;
+		private TableViewItem menuClearCache;
 
 		// Must populate when rendering
 		private Aerodrome[] displayingAirfields;
@@ -41,32 +47,37 @@ namespace Garvelix.PelroZo.Briefing
 
 			Title = LanguageStrings.HeadingAirfields;
 
-			buttonFind = new ToolStripButton(LanguageStrings.ButtonFind);
+			buttonFind = new ToolBarButton(LanguageStrings.ButtonFind, null);
 			buttonFind.Click += new EventHandler(OnFindButtonActivate);
 
-			menuDownload = new ToolStripDropDownButton("Download") { Alignment = ToolStripItemAlignment.Right };
+			menuDownload = new ToolBarButton("Download", OnDownloadButtonActivate) { Alignment = ToolBarButtonAlignment.Right };
 			menuDownload.Image = new Bitmap(typeof(PelroZoGraphicResources).Assembly.GetManifestResourceStream("Garvelix.SkyDemon.Resources.download.png"));
 
-			ToolBar.Items.AddRange(new ToolStripItem[] { buttonFind, menuDownload });
+			ToolBar.AddButton(buttonFind);
+			ToolBar.AddButton(menuDownload);
 
-			menuDownloadList = new ToolStripMenuItem(LanguageStrings.ButtonDownloadAllInList, null, OnDownloadList);
-			menuDownload.DropDownItems.Add(menuDownloadList);
+			menuDownloadList = new TableViewItem(LanguageStrings.ButtonDownloadAllInList);
+			menuDownloadList.Clicked += OnDownloadList;
 
-			menuDownloadProduct = new ToolStripMenuItem(LanguageStrings.ButtonDownloadProduct);
-			menuDownloadProduct.DropDownItems.Add("dummy");
-			menuDownloadProduct.DropDownOpening += menuDownloadProduct_DropDownOpening;
-			menuDownload.DropDownItems.Add(menuDownloadProduct);
+			menuDownloadProduct = new TableViewItem(LanguageStrings.ButtonDownloadProduct) { Accessory = TableCellAccessory.RightArrow };
+			menuDownloadProduct.Clicked += menuDownloadProduct_DropDownOpening;
 
-			menuDownloadAip = new ToolStripMenuItem("Download AIP");
-			menuDownloadAip.DropDownItems.Add("dummy");
-			menuDownloadAip.DropDownOpening += menuDownloadAip_BeforePopup;
-			menuDownload.DropDownItems.Add(menuDownloadAip);
+			menuDownloadAip = new TableViewItem("Download AIP") { Accessory = TableCellAccessory.RightArrow };
+			menuDownloadAip.Clicked += menuDownloadAip_BeforePopup;
 
-			menuDownload.DropDownItems.Add(new ToolStripSeparator());
+			menuClearCache = new TableViewItem(LanguageStrings.ButtonClearDocumentCache);
+			menuClearCache.Clicked += (o, e) => ShowClearPlateCachePrompt();
+		}
 
-			menuClearCache = new ToolStripMenuItem(LanguageStrings.ButtonClearDocumentCache);
-			menuClearCache.Click += (o, e) => ShowClearPlateCachePrompt();
-			menuDownload.DropDownItems.Add(menuClearCache);
+		/// <summary>
+		/// The download list: the three downloads, then clearing the cache in a group of its own.
+		/// </summary>
+		private void OnDownloadButtonActivate(object sender, EventArgs e)
+		{
+			var categories = new List<TableViewCategory>();
+			categories.Add(new TableViewCategory(null, new List<TableViewItem> { menuDownloadList, menuDownloadProduct, menuDownloadAip }));
+			categories.Add(new TableViewCategory(null, new List<TableViewItem> { menuClearCache }));
+			UserInterfaceHelpers.LaunchInPopup(new UI.PredefinedListScreen(categories), menuDownload, true);
 		}
 
 		protected override void OnWebViewCommand(string command, string parameters, PointF point)
@@ -128,16 +139,16 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void menuDownloadAip_BeforePopup(object sender, EventArgs e)
 		{
-			// Items are rebuilt each time the menu opens so licensing and loaded charts are read
-			// fresh. The placeholder added in the constructor exists only so the drop-down arrow
-			// shows and this event fires.
-			menuDownloadAip.DropDownItems.Clear();
+			// Items are rebuilt each time the list opens so licensing and loaded charts are read
+			// fresh.
+			List<TableViewItem> items = new List<TableViewItem>();
 
 			// Can only download for licensed countries
 			if (environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation)
 			{
-				var option = new ToolStripMenuItem("This feature is only available to subscribers.") { Enabled = false };
-				menuDownloadAip.DropDownItems.Add(option);
+				var option = new TableViewItem("This feature is only available to subscribers.") { IsEnabled = false };
+				items.Add(option);
+				UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items));
 				return;
 			}
 
@@ -156,7 +167,7 @@ namespace Garvelix.PelroZo.Briefing
 				// Countries with no publications, or whose ICAO code matches no known country, are
 				// skipped; several metadata entries that map to the same country collapse into one
 				// menu item.
-				if (metadata.Publications.Count == 0) continue;
+				if (metadata.Publications.Length == 0) continue;
 				IcaoCountry country = IcaoCountry.Find(metadata.IcaoCode);
 				if (country == null) continue;
 
@@ -165,17 +176,19 @@ namespace Garvelix.PelroZo.Briefing
 
 			if (icaoCountries.Count == 0)
 			{
-				ToolStripMenuItem option = new ToolStripMenuItem("None found") { Enabled = false };
-				menuDownloadAip.DropDownItems.Add(option);
+				TableViewItem option = new TableViewItem("None found") { IsEnabled = false };
+				items.Add(option);
+				UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items));
 				return;
 			}
 
 			foreach (var icaoCountry in icaoCountries)
 			{
-				var option = new ToolStripMenuItem(icaoCountry.Name) { Tag = icaoCountry };
-				option.Click += OnDownloadAipCountryClick;
-				menuDownloadAip.DropDownItems.Add(option);
+				var option = new TableViewItem(icaoCountry.Name) { Tag = icaoCountry };
+				option.Clicked += OnDownloadAipCountryClick;
+				items.Add(option);
 			}
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items));
 		}
 
 		private void OnDownloadAipCountryClick(object sender, EventArgs e)
@@ -187,7 +200,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 
 			// Get from tag
-			ToolStripMenuItem option = (ToolStripMenuItem)sender;
+			TableViewItem option = (TableViewItem)sender;
 			IcaoCountry[] selectedCountries = null;
 			// The tag may hold one country or a list; any other tag leaves selectedCountries null,
 			// and that null is passed on as it stands.
@@ -200,14 +213,12 @@ namespace Garvelix.PelroZo.Briefing
 				selectedCountries = new IcaoCountry[] { (IcaoCountry)option.Tag };
 			}
 
-			using (PlateDownloadAllScreen screen = PlateDownloadAllScreen.CreateForAip(
+			PlateDownloadAllScreen screen = PlateDownloadAllScreen.CreateForAip(
 				environment.PlanningServices.PlateDownloadManager,
 				environment.PlateFileManager,
 				environment.InternetConnectivity, selectedCountries, false,
-				environment.Options.PlateFilteringOptions))
-			{
-				screen.ShowDialog(environment.Interface);
-			}
+				environment.Options.PlateFilteringOptions);
+			UserInterfaceHelpers.PushOnStack(screen);
 		}
 
 		private void OnDownloadList(object sender, EventArgs e)
@@ -221,44 +232,41 @@ namespace Garvelix.PelroZo.Briefing
 			IEnumerable<AirfieldPlate> plates = PlateDownloadAllScreen.GetLicensedPlatesInList(environment.PlanningServices.PlateDownloadManager,
 				environment.Options.PlateFilteringOptions, environment.Licensing);
 
-			using (PlateDownloadAllScreen screen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager,
-				environment.PlateFileManager, environment.InternetConnectivity, plates))
-			{
-				screen.ShowDialog(this);
-			}
+			PlateDownloadAllScreen screen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager,
+				environment.PlateFileManager, environment.InternetConnectivity, plates);
+			UserInterfaceHelpers.PushOnStack(screen);
 		}
 
 		private void menuDownloadProduct_DropDownOpening(object sender, EventArgs e)
 		{
 			// The list is rebuilt from the current licences on every opening; an empty list gets a
-			// disabled notice so the menu never opens blank.
-			menuDownloadProduct.DropDownItems.Clear();
+			// disabled notice so the list never opens blank.
+			List<TableViewItem> items = new List<TableViewItem>();
 
 			foreach (ProductLicense license in environment.Licensing.DeviceLogin.CurrentPlateProducts)
 			{
 				// Only the licence's GUID and name are carried; the third argument is always 0
 				// here.
 				var product = new PlateProduct(license.ProductGuid, license.ProductName, 0);
-				ToolStripMenuItem item = new ToolStripMenuItem(product.Name) { Tag = product };
-				item.Click += OnPlateProductItemActivate;
-				menuDownloadProduct.DropDownItems.Add(item);
+				TableViewItem item = new TableViewItem(product.Name) { Tag = product };
+				item.Clicked += OnPlateProductItemActivate;
+				items.Add(item);
 			}
 
-			if (menuDownloadProduct.DropDownItems.Count == 0)
+			if (items.Count == 0)
 			{
-				ToolStripMenuItem item = new ToolStripMenuItem("No products found.");
-				item.Enabled = false;
-				menuDownloadProduct.DropDownItems.Add(item);
+				TableViewItem item = new TableViewItem("No products found.");
+				item.IsEnabled = false;
+				items.Add(item);
 			}
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items));
 		}
 
 		private void OnPlateProductItemActivate(object sender, EventArgs e)
 		{
-			PlateProduct product = (PlateProduct)((ToolStripMenuItem)sender).Tag;
-			using (PlateDownloadAllScreen screen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, product))
-			{
-				screen.ShowDialog(environment.Interface);
-			}
+			PlateProduct product = (PlateProduct)((TableViewItem)sender).Tag;
+			PlateDownloadAllScreen screen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, product);
+			UserInterfaceHelpers.PushOnStack(screen);
 		}
 
 		private void OnFindButtonActivate(object sender, EventArgs e)
@@ -274,7 +282,43 @@ namespace Garvelix.PelroZo.Briefing
 					if (airfield == null) return;
 					ShowAirfield(airfield);
 				};
-				finder.ShowDialog(this);
+				finder.ShowDialog();
+			}
+		}
+
+		/// <summary>
+		/// Opens an airfields-tab feature the main screen hands on: an airfield's page (parameters
+		/// is the Aerodrome), an AIP section (parameters holds the ICAO code, publisher id and
+		/// section, as CountriesHtmlOutput writes them), the checklists, or the Find a Destination
+		/// window.
+		/// </summary>
+		public void LaunchFeature(MajorFeature feature, object parameters)
+		{
+			switch (feature)
+			{
+				case MajorFeature.ShowAirfieldPage:
+					ShowAirfield((Aerodrome)parameters);
+					break;
+
+				case MajorFeature.ShowAipSection:
+					string[] parts = (string[])parameters;
+					EnsureDisplayingThisScreen();
+					PushScreen(new AipSectionScreen(environment, IcaoCountry.Find(parts[0]), int.Parse(parts[1], CultureInfo.InvariantCulture), parts[2]));
+					break;
+
+				case MajorFeature.Checklists:
+					EnsureDisplayingThisScreen();
+					PushScreen(new ChecklistListScreen(environment));
+					break;
+
+				case MajorFeature.FindDestination:
+					// One window at a time; it clears Instance when it closes.
+					if (FindDestinationScreen.Instance == null)
+					{
+						FindDestinationScreen.Instance = new FindDestinationScreen(environment);
+						FindDestinationScreen.Instance.Show();
+					}
+					break;
 			}
 		}
 

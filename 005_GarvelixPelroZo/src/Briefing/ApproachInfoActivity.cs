@@ -123,7 +123,7 @@ namespace Garvelix.PelroZo.Briefing
             
             // NOTAMs are requested for the flight information region that contains the airfield;
             // when no region covers it, nothing is requested.
-            FlightInformationRegion fir = environment.DataManager.AirspaceManager.GetFirFromPoint(airfield.Position);
+            IcaoEntity fir = environment.DataManager.AirspaceManager.GetFirFromPoint(airfield.Position);
             if (fir != null)
             {
                 environment.NotamDownloadManager.AddFlightInformationRegion(fir);
@@ -198,7 +198,7 @@ namespace Garvelix.PelroZo.Briefing
             {
                 foreach (var plate in plates.Results)
                 {
-                    if (environment.Options.PlateFilteringOptions.DocumentPassesFiltering(plate, environment.Licensing.Licenses))
+                    if (environment.Options.PlateFilteringOptions.DocumentPassesFiltering(plate, environment.Licensing.DeviceLogin))
                     {
                         filteredPlates.Add(plate);
                     }
@@ -249,7 +249,7 @@ namespace Garvelix.PelroZo.Briefing
             }
             if (weather != null)
             {
-                UserInterfaceHelpers.LaunchInPopup(new WeatherBulletinScreen(weather, environment.DataManager, environment.Options.WeatherWarningOptions), buttonMetar, false);
+                UserInterfaceHelpers.LaunchInPopup(new WeatherBulletinScreen(weather, environment.PlanningServices, environment.Options.WeatherWarningOptions), buttonMetar, false);
             }
             else
             {
@@ -281,7 +281,7 @@ namespace Garvelix.PelroZo.Briefing
             }
             if (weather != null)
             {
-                UserInterfaceHelpers.LaunchInPopup(new WeatherBulletinScreen(weather, environment.DataManager, environment.Options.WeatherWarningOptions), buttonTaf, false);
+                UserInterfaceHelpers.LaunchInPopup(new WeatherBulletinScreen(weather, environment.PlanningServices, environment.Options.WeatherWarningOptions), buttonTaf, false);
             }
             else
             {
@@ -317,7 +317,7 @@ namespace Garvelix.PelroZo.Briefing
             scroll.AddView(inner);
             foreach (var notam in notams)
             {
-                var view = new NotamView(this, notam, NotamSwipeMode.None, false);
+                var view = new NotamView(notam, NotamSwipeMode.None, false);
                 inner.AddView(view);
             }
 
@@ -336,7 +336,7 @@ namespace Garvelix.PelroZo.Briefing
             var items = GetAirfieldMapViews();
             if (items.Count > 1)
             {
-                var screen = new PredefinedListScreen(this.screen, items);
+                var screen = new Navigation.PredefinedListScreen(this.screen, items);
                 UserInterfaceHelpers.LaunchInPopup(screen, buttonSatellite, false);
             }
             else

@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo.Briefing
         Android.Gms.Maps.MapView gmsMapView = null;
         CommonRenderer commonRenderer = null;
         View mainView = null;
-        AdminInformationScreen adminInfoScreen = null;
+        Planning.AdminInformationScreen adminInfoScreen = null;
         ApproachInfoDisplayMode displayMode = ApproachInfoDisplayMode.Runways;
         AircraftOverlay aircraftOverlay = null;
         int mapSize;
@@ -80,16 +80,15 @@ namespace Garvelix.PelroZo.Briefing
 
         void OnBeforeRender(object sender, BeforeRenderEventArgs e)
         {
-            e.ScaledFonts = new MapFonts(0, commonRenderer.TextScale);
+            e.ScaledFonts = new MapFonts(commonRenderer.TextScale);
             // Unscaled fonts take half the extra text scale: a scale of 2.0 gives 1.5.
-            e.UnscaledFonts = new MapFonts(0, 1.0f + ((commonRenderer.TextScale - 1.0f) / 2.0f));
+            e.UnscaledFonts = new MapFonts(1.0f + ((commonRenderer.TextScale - 1.0f) / 2.0f));
 
-            var extra = new Dictionary<Aerodrome, List<RectangleF>>();
-            // Element 0 is the dictionary OnRenderEntity reads back; it is new for each render, so
-            // collected rectangles start empty every pass.
-            e.State = new object[] { extra, true };
+            // The render session OnRenderEntity reads back; it is new for each render, so what a
+            // pass collects starts empty every pass.
+            e.State = new SkyDemonRenderSession(environment.Options.MappingOptions, environment.Options.NotamMappingOptions, ChartRenderer.Current);
 
-            commonRenderer.OnBeforeRender(e, false, environment.Options.NotamMappingOptions, environment.Options.MappingOptions.CurrentMappingOptions, e.CancellationToken);
+            commonRenderer.OnBeforeRender(e, false, environment.Options.NotamMappingOptions, environment.Options.MappingOptions.CurrentMappingOptions);
         }
 
         void OnAfterRender(object sender, AfterRenderEventArgs e)
@@ -99,23 +98,19 @@ namespace Garvelix.PelroZo.Briefing
 
         void OnRenderEntity(object sender, RenderEntityEventArgs e)
         {
-            var state = (object[])e.State;
+            var state = (SkyDemonRenderSession)e.State;
 
             var terrain = e.Entity as TerrainGeography;
             if (terrain != null)
             {
                 var fillBrush = new PelroZoSolidBrush(PelroZoColorTable.ApproachInfoLandFillColor);
                 var borderPen = new PelroZoPen(PelroZoColorTable.ApproachInfoLandBorderColor);
-                MapDrawingUtilities.DrawTwoDimensionalGeometry(e.Context, e.ProjectedDataCache, e.Projection, terrain.Geometry, fillBrush, borderPen);
+                MapDrawingUtilities.DrawTwoDimensionalGeometry(e.Context, e.RenderingEnvironment, e.Projection, terrain.Geometry, fillBrush, borderPen);
             }
 
             if (e.Entity is RadioAid || e.Entity is Obstruction || e.Entity is VisualReportingPoint || e.Entity is InstrumentReportingPoint || e.Entity is Aerodrome)
             {
-                var extra = (Dictionary<Aerodrome, List<RectangleF>>)state[0];
-                commonRenderer.DrawPositionedEntity(e,
-                                                    ChartRenderer.Current,
-                                                    extra,
-                                                    environment.Options.MappingOptions.CurrentMappingOptions.EntityLabelling);
+                commonRenderer.DrawPositionedEntity(e, state, environment.Options.MappingOptions);
             }
         }
 
@@ -141,21 +136,21 @@ namespace Garvelix.PelroZo.Briefing
             var aircraftOptions = new AircraftDisplayOptions();
             aircraftOptions.FillColor = environment.Options.AircraftDisplayOptions.FillColor;
             aircraftOptions.OutlineColor = environment.Options.AircraftDisplayOptions.OutlineColor;
-            aircraftOptions.SymbolType = environment.Options.AircraftDisplayOptions.SymbolType;
+            aircraftOptions.EnableFastJetSymbol = environment.Options.AircraftDisplayOptions.EnableFastJetSymbol;
             aircraftOptions.SolidFill = environment.Options.AircraftDisplayOptions.SolidFill;
-            aircraftOptions.SymbolSizeInches = environment.Options.AircraftDisplayOptions.SymbolSizeInches;
+            aircraftOptions.SymbolSizeMM = environment.Options.AircraftDisplayOptions.SymbolSizeMM;
             // Own aircraft is drawn with the user's symbol style but without a trajectory.
             aircraftOptions.TrajectoryDisplay = TrajectoryDisplayType.None;
-            aircraftOverlay = new AircraftOverlay(environment.InFlightServices.GpsServices, environment.InFlightServices.NavigationData, aircraftOptions, true, false);
+            aircraftOverlay = new AircraftOverlay(environment.Trip, environment.InFlightServices.GpsServices, environment.InFlightServices.NavigationData, environment.InFlightServices.JourneyLogger, aircraftOptions, true);
             mapView.AddOverlay(aircraftOverlay);
 
             // Google map view is added first, so the chart and panel are drawn above it.
-            commonRenderer = new CommonRenderer(environment.DataManager, environment, false);
+            commonRenderer = new CommonRenderer(environment.DataManager, environment, false, environment.TerrainTileDiskCache);
 
             this.AddView(mapView);
             mainView = mapView;
 
-            adminInfoScreen = new AdminInformationScreen(Context, airfield, environment.FuelPriceManager);
+            adminInfoScreen = new Planning.AdminInformationScreen(Context, airfield, environment.FuelPriceManager);
             adminInfoScreen.OnAppearing();
             adminInfoScreen.OnAppeared();
             // With GPS active the panel opens on approach information, otherwise on admin

@@ -120,7 +120,7 @@ namespace Garvelix.PelroZo.Briefing {
                 list.Sort(AirfieldPrinter.CompareFrequencies);
                 List<PlogFrequency> list2 = new List<PlogFrequency>();
                 foreach (RadioStation item in list) {
-                    PlogFrequency item2 = PlogFrequency.FromRadioService(item, usePrintName: true);
+                    PlogFrequency item2 = PlogFrequency.FromRadioService(item, separateQualifier: true);
                     list2.Add(item2);
                 }
                 // Buttons for sending a frequency to the radio are offered only when the in-flight

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Briefing
    
         void OnClicked(object sender, EventArgs e)
         {
-            HighlightRequestedEventArgs args = new HighlightRequestedEventArgs(frequency.Entity, frequency.Entity.Geometry);
+            HighlightRequestedEventArgs args = new HighlightRequestedEventArgs(frequency.Entity, Garvelix.Mapping.Entity.GetGeometry(frequency.Entity));
           
             // Tapping a row only highlights the entity; the map view stays where it is.
             args.ZoomAndScrollMap = false;

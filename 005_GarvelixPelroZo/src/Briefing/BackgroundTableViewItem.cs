@@ -17,7 +17,7 @@ namespace Garvelix.PelroZo.Briefing
         /// </summary>
         static BackgroundTableViewItem()
         {
-            normalBackgroundColor = TableCell.DefaultBackgroundColor;
+            normalBackgroundColor = UI.TableCell.DefaultBackgroundColor;
             cachedBackgroundColor = ColorUtility.InterpolateColors(
                 ColorUtility.Green, ColorUtility.White, 0.85f).ToAndroidColor();
         }

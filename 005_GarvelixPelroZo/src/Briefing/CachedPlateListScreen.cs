@@ -39,7 +39,7 @@ namespace Garvelix.PelroZo.Briefing
             List<TableViewItem> items = new List<TableViewItem>();
 
             foreach (AirfieldPlate plate in plates)
-                items.Add(new PlateItem(displayPlate, environment, plate, false));
+                items.Add(new PlateItem(displayPlate, environment, plate, PlateGeorefButtonBehaviour.AlwaysHide, true));
 
             categories.Add(new TableViewCategory(null, items));
 

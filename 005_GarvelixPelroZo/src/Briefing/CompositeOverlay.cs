@@ -49,7 +49,7 @@ namespace Garvelix.PelroZo.Briefing
       this.timeService = timeService;
       this.weatherOptions = weatherOptions;
 
-      this.Layer = RendererLayer.Tactical;
+      this.Layer = 14;
 
       this.loadedInputTiles = new List<CompositeWeatherInputTile>();
       this.onscreenTiles = new Dictionary<Point, OnscreenTile<CompositeWeatherOutputTile>>();
@@ -194,9 +194,9 @@ namespace Garvelix.PelroZo.Briefing
       else
       {
         return new CompositeWeatherPersonalThresholdParameters(
-          goodCloudBase: weatherOptions.GoodOvercastBrokenCloudBase,
+          goodCloudbase: weatherOptions.GoodOvercastBrokenCloudBase,
           goodVisibility: (int)weatherOptions.GoodHorizontalVisibility,
-          marginalCloudBase: weatherOptions.MarginalOvercastBrokenCloudBase,
+          marginalCloudbase: weatherOptions.MarginalOvercastBrokenCloudBase,
           marginalVisibility: (int)weatherOptions.MarginalHorizontalVisibility);
       }
     }

@@ -29,7 +29,7 @@ internal class DirectToScreen : SimpleWebViewController
 			finder.SetNavigationData(environment.InFlightServices.NavigationData);
 			finder.Title = LanguageStrings.WindowDirectTo;
 			finder.WaypointSelected += OnWaypointSelected;
-			PushScreen(finder);
+			finder.ShowDialog();
 		}
 
 		private void OnWaypointSelected(object sender, Garvelix.PelroZo.UI.WaypointFinderEventArgs e)

@@ -56,7 +56,7 @@ namespace Garvelix.PelroZo.Briefing
 				int numberOfPages;
 				// A 1x1 bitmap only supplies a canvas for measuring text while counting pages;
 				// nothing is drawn to it.
-				using (Canvas canvas = new Canvas(Bitmap.CreateBitmap(1, 1, Android.Graphics.Bitmap.Config.Argb8888)))
+				using (Canvas canvas = new Canvas(Android.Graphics.Bitmap.CreateBitmap(1, 1, Android.Graphics.Bitmap.Config.Argb8888)))
 				using (DrawingContext context = new DrawingContext(canvas))
 				{
 					numberOfPages = document.CalculateNumberOfPages(context, printingArea.Size);

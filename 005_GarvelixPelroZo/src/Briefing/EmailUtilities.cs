@@ -67,7 +67,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		public static void AttachHtmlPlogToEmail(ApplicationEnvironment environment, List<IParcelable> attachments)
 		{
-			HtmlParts body = PilotLogHtmlOutput.GeneratePilotLog(PilotLog.Create(environment.InFlightServices), null, float.NaN, forPrinting: false);
+			HtmlParts body = PilotLogHtmlOutput.GeneratePilotLog(PilotLog.Create(environment.InFlightServices), null, float.NaN, canSendFrequencyToRadio: false);
 			string html = HtmlOutput.CreateHtmlDocument(body, IsEvaluation(environment));
 			AttachTemporaryFile(attachments, GetRouteFiletitle(environment) + " PLOG.html", "text/html", Encoding.UTF8.GetBytes(html));
 		}

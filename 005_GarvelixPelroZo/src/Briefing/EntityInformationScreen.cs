@@ -251,7 +251,7 @@ div.notes
                 UserWaypointManager manager = this.environment.DataManager.WaypointManager.UserWaypointManager;
                 UserWaypointFile folder = manager.FindFolder(waypoint);
                 if (folder != null)
-                    UserWaypointsWindow2.DeleteWaypointsCore(manager, folder, new List<UserWaypoint> { waypoint });
+                    WaypointsScreen2.DeleteWaypointsCore(manager, folder, new List<UserWaypoint> { waypoint });
             });
         }
 
@@ -261,7 +261,7 @@ div.notes
             this.Close();
 
             UserWaypoint waypoint = (UserWaypoint)this.Entity;
-            UserWaypointsWindow2.ShowStandaloneEdit(this.environment, this.environment.Interface, waypoint);
+            Navigation.Instruments.WaypointEditor.ShowStandaloneEdit(this.environment, this.environment.Interface.MainScreen, waypoint);
         }
 
         private void RouteDirect()
@@ -809,7 +809,7 @@ div.notes
 
             int notamCount = 0;
             // A missing alterations result is treated as an empty list, so the count stays zero.
-            foreach (Notam notam in (alterations == null) ? new Notam[0] : alterations.Notams)
+            foreach (Notam notam in (alterations == null) ? new List<Notam>() : alterations.Notams)
             {
                 this.AddNotamAlteration(html, airspace, notam);
                 notamCount++;
@@ -840,7 +840,7 @@ div.notes
             }
 
             int aupCount = 0;
-            foreach (AupAirspaceChange aupChange in (alterations == null) ? new AupAirspaceChange[0] : alterations.AupChanges)
+            foreach (AupAirspaceChange aupChange in (alterations == null) ? new List<AupAirspaceChange>() : alterations.AupChanges)
             {
                 this.AddAupAlteration(html, airspace, aupChange);
                 aupCount++;
@@ -959,7 +959,7 @@ div.notes
             if (airwaySection != null)
             {
                 // Airway sections take their notes from the parent airway.
-                return airwaySection.Parent.Notes;
+                return airwaySection.Parent.CreatorNote;
             }
 
             return null;

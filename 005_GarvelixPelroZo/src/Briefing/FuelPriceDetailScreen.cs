@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			List<TableViewItem> items = new List<TableViewItem>();
 			items.Add(new TableViewDetailItem("Price per " + ReportFuelPriceScreen.GetFuelUnitType(),
-				CurrencyInformation.FormatCurrency(this.price.Currency, (decimal)FormattingOptions.Default.ConvertLiquidVolumeBack(this.price.Price)))
+				CurrencyInformation.FormatCurrency(this.price.Currency, (decimal)FormattingOptions.Default.ConvertLiquidVolumeBack((double)this.price.Price)))
 				{ Style = TableCellLayout.Value1 });
 			items.Add(new TableViewDetailItem("Recorded",
 				FormattingOptions.Default.FormatDate(this.price.Recorded, true)) { Style = TableCellLayout.Value1 });

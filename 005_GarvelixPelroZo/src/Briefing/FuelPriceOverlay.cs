@@ -48,7 +48,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void OnDependentItemChanged( object sender, EventArgs e )
 		{
-			RequestRedraw();
+			Invalidate();
 		}
 
 		#endregion
@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Briefing
 				{
 					string format = ( WeightBalanceFuel.GetFriendlyFuelType( item.Value.FuelType ) ) + " at " +
 						( item.Value.GetAerodrome( this.dataManager.WaypointManager.AerodromeManager ).ToString( default( EntityInformationFormattingType ) ) ) + Environment.NewLine +
-						CurrencyInformation.FormatCurrency( item.Value.Currency, (decimal)FormattingOptions.Default.ConvertLiquidVolumeBack( item.Value.Price ) ) + "/" + FormattingOptions.Default.GetLiquidVolumeUnits() + Environment.NewLine +
+						CurrencyInformation.FormatCurrency( item.Value.Currency, (decimal)FormattingOptions.Default.ConvertLiquidVolumeBack( (double)item.Value.Price ) ) + "/" + FormattingOptions.Default.GetLiquidVolumeUnits() + Environment.NewLine +
 						"Recorded " + FormattingOptions.Default.FormatDate( item.Value.Recorded, true);
 					data.Add( format );
 				}

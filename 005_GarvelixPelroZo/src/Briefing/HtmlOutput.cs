@@ -182,6 +182,44 @@ namespace Garvelix.PelroZo.Briefing
 			}
 		}
 
+		/// <summary>
+		/// As CreateDynamicColumnFlex, for a caller that has opened a table: the columns are the
+		/// cells of one row, each an equal share of the width.
+		/// </summary>
+		public static void CreateDynamicColumnTable(StringBuilder html, int columns, int totalEntries, DynamicColumnHeaderFooterCallback startColumnCallback, DynamicColumnHeaderFooterCallback finishColumnCallback, DynamicColumnContentCallback rowCallback)
+		{
+			int entryIndex = 0;
+
+			html.AppendLine("<tr>");
+			for (int columnIndex = 0; columnIndex < columns; columnIndex++)
+			{
+				html.AppendLine("<td valign=\"top\" width=\"" + (100 / columns).ToString(CultureInfo.InvariantCulture) + "%\">");
+
+				startColumnCallback();
+
+				int maxEntriesInColumn = (totalEntries - entryIndex) / (columns - columnIndex);
+				int entriesInColumn = 0;
+
+				while (entryIndex < totalEntries && entriesInColumn < maxEntriesInColumn)
+				{
+					int rowsTaken = rowCallback();
+					if (rowsTaken == -1)
+					{
+						entryIndex = totalEntries;
+						break;
+					}
+
+					entriesInColumn += rowsTaken;
+					entryIndex += rowsTaken;
+				}
+
+				finishColumnCallback();
+
+				html.AppendLine("</td>");
+			}
+			html.AppendLine("</tr>");
+		}
+
 		public static string InsertWordBreaks(string s)
 		{
 			for (int i = s.IndexOf('/', 0); i != -1; i = s.IndexOf('/', i + 1))

@@ -576,7 +576,7 @@ namespace Garvelix.PelroZo.Briefing
                     RadioAid radioAid = entry.Entity as RadioAid;
                     if (radioAid != null)
                     {
-                        Bitmap image = ExampleMapImages.GetOrCreateEntityImage(radioAid, 32);
+                        System.Drawing.Bitmap image = ExampleMapImages.GetOrCreateEntityImage(radioAid, 32);
                         airframeImg = "<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(image) + "\" style='width: 6mm; padding-right: 1mm; vertical-align: middle; margin-bottom: .25em' />";
                     }
 
@@ -727,7 +727,7 @@ namespace Garvelix.PelroZo.Briefing
             Color gradient1 = ColorUtility.InterpolateColors(green, ColorUtility.White, 0.9f);
             Color gradient2 = ColorUtility.InterpolateColors(green, ColorUtility.White, 0.7f);
 
-            using (Bitmap i = ExampleMapImages.CreateExampleImage(100, 32, delegate(DrawingContext context, Rectangle bounds)
+            using (System.Drawing.Bitmap i = ExampleMapImages.CreateExampleImage(100, 32, delegate(DrawingContext context, Rectangle bounds)
                     {
                         context.DrawVerticalGradient(new RectangleF(0, 0, percentage * 100, 32), new Color[] { gradient1, gradient2 }, new Single[] { 0f, 1f });
                         context.DrawRectangle(new RectangleF((Int32)(percentage * 100f), 0f, 1f, 32f), new PelroZoSolidBrush(green), null);

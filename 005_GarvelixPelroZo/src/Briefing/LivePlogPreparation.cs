@@ -41,7 +41,7 @@ namespace Garvelix.PelroZo.Briefing
 			if(( navigationServices.NavigationData.Position != EarthPosition.Unknown ) && ( !float.IsNaN(navigationServices.NavigationData.Altitude) ))
 			{
 				// The search radius is 30nm.
-				RadioAid[] nearbyRadioAids = dataManager.WaypointManager.RadioAidManager.FindWithin(navigationServices.NavigationData.Position, 30);
+				var nearbyRadioAids = dataManager.WaypointManager.RadioAidManager.FindWithin(navigationServices.NavigationData.Position, 30);
 				foreach(RadioAid radioAid in nearbyRadioAids)
 				{
 					// Aids already in the plan are left out, so they don't appear in both lists.
@@ -79,14 +79,14 @@ namespace Garvelix.PelroZo.Briefing
 			// so the NOW/NEXT split is then measured from the start of the results.
 			double aircraftDistanceAlongRoute = 0;
 			
-			InFlightParameters parameters = approaching.Results.Parameters;
+			InFlightParameters parameters = (InFlightParameters)approaching.Results.Parameters;
 			if(parameters.IsCurrentDataAligned(navigationServices.NavigationData))
 				aircraftDistanceAlongRoute = GreatCircle.CalculateDistance(parameters.Position, navigationServices.NavigationData.Position);
 			
 			// Get ATIS frequencies within 25nm
 			if(navigationServices.SituationService.Situation == Garvelix.PelroZo.Navigation.FlightSituation.Flying)
 			{
-				Aerodrome[] close = dataManager.WaypointManager.AerodromeManager.FindWithin(navigationServices.NavigationData.Position, 25);
+				var close = dataManager.WaypointManager.AerodromeManager.FindWithin(navigationServices.NavigationData.Position, 25);
 				foreach(Aerodrome ad in close)
 				{
 					foreach(RadioStation radioStation in ad.RadioServices)
@@ -411,7 +411,7 @@ namespace Garvelix.PelroZo.Briefing
 					{
 						Entity				= airfield,
 						Designation			= designation,
-						Callsign			= AirfieldHtmlOutput.GetCallsign(radioStation),
+						Callsign			= RadioService.GetCallsign(radioStation),
 						FormattedFrequency	= RadioStation.FormatFrequency(radioStation.FrequencyMhz),
 						Distance			= distNm,
 						OriginalRadioService = radioStation,

@@ -50,7 +50,7 @@ namespace Garvelix.PelroZo.Briefing
 			List<PlogFrequencyDetail> informationNows;
 			List<PlogFrequencyDetail> informationNexts;
 			List<PlogFrequencyDetail> plogFrequencyDetailList;
-			LivePlogPreparation.GetCommunicationFrequencies(this.environment.DataManager, this.environment.InFlightServices, this.environment.Trip.SelectedJourney, out informationNows, out informationNexts, out plogFrequencyDetailList);
+			LivePlogPreparation.GetCommunicationFrequencies(this.environment.DataManager, this.environment.InFlightServices, this.environment.Trip.SelectedJourney, out informationNows, out informationNexts, out _, out plogFrequencyDetailList);
 			Aerodrome bestAirfield;
 			float qnh = this.FindPressureSetting(out bestAirfield);
 			// NaN means the position is unknown or no aerodrome qualified, so the pressure section
@@ -63,7 +63,7 @@ namespace Garvelix.PelroZo.Briefing
 				// bestAirfield is set whenever qnh is not NaN.
 				string fromAerodrome = "From " + ((Waypoint) bestAirfield).FriendlyNameAndIdentifier;
 				string formattedPressure = FormattingOptions.Default.FormatPressure(qnh);
-				ColorRef transparent = ColorUtility.Transparent;
+				var transparent = ColorUtility.Transparent;
 				TableViewThreeItem tableViewThreeItem = new TableViewThreeItem(title, fromAerodrome, formattedPressure, transparent);
 				tableViewItemList2.Add(tableViewThreeItem);
 				tableViewCategoryList.Add(new TableViewCategory((string) null, tableViewItemList1));
@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Briefing
 				// Older reports, or ones without a QNH, are skipped.
 				if ((object) entityCachedMetar != null && entityCachedMetar.Observed >= DateTime.UtcNow.AddHours(-1.5) && !float.IsNaN(entityCachedMetar.Decode.Qnh))
 				{
-					float distance = (float) GreatCircle.CalculateDistance(((Entity) entity).Position, this.environment.InFlightServices.NavigationData.Position);
+					float distance = (float) GreatCircle.CalculateDistance(((SpotEntity) entity).Position, this.environment.InFlightServices.NavigationData.Position);
 					// A NaN num means no candidate has been taken yet. After that, only a strictly
 					// closer aerodrome replaces the current one, so the first one found wins a
 					// tie.

@@ -530,11 +530,65 @@ namespace Garvelix.PelroZo.Briefing
         }
 
         /// <summary>
+        /// Whether the briefing follows the route or covers the area around CentrePosition.
+        /// </summary>
+        public BriefingType BriefingType
+        {
+            get { return briefingType; }
+            set
+            {
+                if (value != briefingType)
+                {
+                    briefingType = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The centre of an area brief.
+        /// </summary>
+        public EarthPosition CentrePosition
+        {
+            get { return centrePosition; }
+            set
+            {
+                if (value != centrePosition)
+                {
+                    centrePosition = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The radius of an area brief in nautical miles.
+        /// </summary>
+        public double Radius
+        {
+            get { return radius; }
+            set
+            {
+                if (value != radius)
+                {
+                    radius = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
         /// The defaults, 10 and 5, lie inside the clamp ranges, and the setters keep them there.
         /// </summary>
         private int verticalProximity = 10;
 
         private double horizontalProximity = 5;
+
+        private BriefingType briefingType = BriefingType.NarrowRoute;
+
+        private EarthPosition centrePosition = EarthPosition.Unknown;
+
+        private double radius;
 
         #endregion
     }

@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Briefing
 
         private void OnOptionsChanged(object sender, EventArgs e)
         {
-            RequestRedraw();
+            Invalidate();
         }
 
         protected internal override void Draw(DrawingContext context, MercatorProjection projection, MapFonts mapFonts, bool printing)

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
@@ -16,8 +15,8 @@ namespace Garvelix.PelroZo.Briefing
         private readonly Aerodrome airfield;
         private NotamHtmlOutputInteraction html;
         private DateTime lastClosed;
-        private readonly System.Windows.Forms.ToolStripButton buttonFiltering;
-        private readonly System.Windows.Forms.ToolStripButton buttonShowOnMap;
+        private readonly ToolBarButton buttonFiltering;
+        private readonly ToolBarButton buttonShowOnMap;
 
         public NotamBriefingScreen(ApplicationEnvironment environment) : this(environment, null)
         {
@@ -29,10 +28,10 @@ namespace Garvelix.PelroZo.Briefing
             this.airfield = airfield;
             Title = "NOTAM";
 
-            buttonFiltering = new ToolStripButton(Properties.LanguageStrings.ButtonFiltering);
+            buttonFiltering = new ToolBarButton(Properties.LanguageStrings.ButtonFiltering, null);
             buttonFiltering.Click += OnFilteringButtonActivate;
 
-            buttonShowOnMap = new ToolStripButton("Show on Map") { Alignment = ToolStripItemAlignment.Right };
+            buttonShowOnMap = new ToolBarButton("Show on Map", null) { Alignment = ToolBarButtonAlignment.Right };
             buttonShowOnMap.Checked = environment.Options.MappingOptions.CurrentMappingOptions.ShowNotam;
             buttonShowOnMap.Image = ExampleMapImages.GetOrCreateEntityImage(ExampleMapImages.ExampleNotamAirspace, 16);
             buttonShowOnMap.Click += OnShowOnMapActivate;
@@ -41,7 +40,8 @@ namespace Garvelix.PelroZo.Briefing
             // one aerodrome gets no toolbar buttons.
             if (airfield == null)
             {
-                ToolBar.Items.AddRange(new ToolStripItem[] { buttonFiltering, buttonShowOnMap });
+                ToolBar.AddButton(buttonFiltering);
+                ToolBar.AddButton(buttonShowOnMap);
             }
         }
 
@@ -72,11 +72,58 @@ namespace Garvelix.PelroZo.Briefing
 
         private void OnFilteringButtonActivate(object sender, EventArgs e)
         {
+            LaunchFilteringScreen();
+        }
+
+        public Planning.PlanningServices PlanningServices
+        {
+            get { return environment.PlanningServices; }
+        }
+
+        public NotamBriefingOptions NotamBriefingOptions
+        {
+            get { return environment.Options.NotamBriefingOptions; }
+        }
+
+        /// <summary>
+        /// Shows again every NOTAM the user has hidden.
+        /// </summary>
+        public void UnhideAll()
+        {
+            environment.DataManager.NotamManager.UnhideAllNotams();
+        }
+
+        /// <summary>
+        /// Returns one hidden NOTAM to the briefing and the map.
+        /// </summary>
+        public void RequestNotamUnhide(Notam notam)
+        {
+            environment.DataManager.NotamManager.UnhideNotam(notam);
+        }
+
+        /// <summary>
+        /// Shows the NOTAM's area on the map.
+        /// </summary>
+        public void NotifyNotamRequiresHighlight(Notam notam)
+        {
+            MapHighlightingUtilities.HighlightNotam(environment.HighlightingService, notam, environment.DataManager, true);
+        }
+
+        /// <summary>
+        /// Opens the NOTAM filtering screen on the options the briefing uses.
+        /// </summary>
+        public void LaunchFilteringScreen()
+        {
             bool allowManualDates = Garvelix.Aviation.Managers.NotamMappingOptions.ShouldAllowManualDates(environment.Trip.SelectedJourney);
-            using (NotamFilterWindow form = new NotamFilterWindow(environment.DataManager, environment.PlanningServices.PenetrationCalculation, environment.NotamDownloadManager, environment.Options.NotamBriefingOptions, environment.Options.NotamMappingOptions, allowManualDates))
-			{
-				form.ShowDialog(this);
-			}
+            UserInterfaceHelpers.LaunchModally(new NotamFilteringScreen(environment.Options.NotamBriefingOptions, environment.Options.NotamMappingOptions, allowManualDates, environment.DataManager, environment.NotamDownloadManager, environment.PlanningServices.PenetrationCalculation), this, true);
+        }
+
+        /// <summary>
+        /// Removes the NOTAM views of a list.
+        /// </summary>
+        public static void ClearTable(Android.Widget.LinearLayout layout)
+        {
+            layout.RemoveAllViews();
         }
 
         private void OnShowOnMapActivate(object sender, EventArgs e)

@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Briefing
 		bool allowManualDates;
 		DataManager dataManager;
 		NotamDownloadManager notamDownloadManager;
-		PenetrationData penetrationData;
+		PlanningPenetrationCalculation penetrationData;
 		TableViewButton buttonCancel;
 		TableViewButton buttonSave;
 		DateTime minDate;
@@ -31,7 +31,7 @@ namespace Garvelix.PelroZo.Briefing
 		NotamBriefingOptions fakeBriefingOptions;
 		WaypointFinder waypointFinder;
 
-		public NotamFilteringScreen(NotamBriefingOptions notamBriefingOptions, NotamMappingOptions notamMappingOptions, bool allowManualDates, DataManager dataManager, NotamDownloadManager notamDownloadManager, PenetrationData penetrationData)
+		public NotamFilteringScreen(NotamBriefingOptions notamBriefingOptions, NotamMappingOptions notamMappingOptions, bool allowManualDates, DataManager dataManager, NotamDownloadManager notamDownloadManager, PlanningPenetrationCalculation penetrationData)
 		{
 			this.notamBriefingOptions = notamBriefingOptions;
 			this.notamMappingOptions = notamMappingOptions;

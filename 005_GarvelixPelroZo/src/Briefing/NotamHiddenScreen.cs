@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			NotamBriefingScreen.ClearTable(this.layout);
 
-			PlanningWarningView warningView = new PlanningWarningView(new PlanningWarning(Guid.NewGuid(), "Slide NOTAM to the left to return them to the briefing and to the map.", SkyDemonColorTable.WhitePlanningWarningColors));
+			PlanningWarningView warningView = new PlanningWarningView(Context, new PlanningWarning(Guid.NewGuid(), "Slide NOTAM to the left to return them to the briefing and to the map.", SkyDemonColorTable.WhitePlanningWarningColors));
 			this.layout.AddView(warningView);
 
 			foreach (var notam in this.notams) {

@@ -14,7 +14,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// Builds the printable NOTAM briefing page; an area brief is used when a local flight
 		/// centre is set, otherwise a narrow route brief along the journey.
 		/// </summary>
-		public static HtmlParts GenerateHtmlOutput(PlanningServices planningServices, NotamMappingOptions mappingOptions, NotamBriefingOptions notamBriefingOptions, DataManager dataManager, NotamDownloadManager notamDownloadManager, Journey journey, PenetrationData penetrationData)
+		public static HtmlParts GenerateHtmlOutput(PlanningServices planningServices, NotamMappingOptions mappingOptions, NotamBriefingOptions notamBriefingOptions, DataManager dataManager, NotamDownloadManager notamDownloadManager, Journey journey, PlanningPenetrationCalculation penetrationData)
 		{
 			NotamBriefing briefing;
 			if (planningServices.LocalFlightCentre != Garvelix.Mapping.EarthPosition.Unknown) {
@@ -50,7 +50,7 @@ namespace Garvelix.PelroZo.Briefing
 			// text.
 			if (briefing.Warnings.Count > 0) {
 				foreach (PlanningWarning warning in briefing.Warnings) {
-					content.Append("<div style='background: " + Drawing.ColorUtility.GetHtmlColor(warning.Colors.Background2) + "; color: " + Drawing.ColorUtility.GetHtmlColor(warning.Colors.Text) + "'>");
+					content.Append("<div style='background: " + Drawing.ColorUtility.GetHtmlColor(warning.Colors.Background) + "; color: " + Drawing.ColorUtility.GetHtmlColor(warning.Colors.Text) + "'>");
 					content.AppendLine(warning.Text);
 					content.AppendLine("</div>");
 				}

@@ -38,7 +38,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			foreach (PlanningWarning warning in briefing.Warnings)
 			{
-				html.Append("<div class=\"warning\" style=\"background: " + ColorUtility.GetHtmlColor(warning.Colors.Background2) + "; color: " + ColorUtility.GetHtmlColor(warning.Colors.Text) + "; padding: 1mm; margin-bottom: 1mm\">");
+				html.Append("<div class=\"warning\" style=\"background: " + ColorUtility.GetHtmlColor(warning.Colors.Background) + "; color: " + ColorUtility.GetHtmlColor(warning.Colors.Text) + "; padding: 1mm; margin-bottom: 1mm\">");
 				html.Append(HtmlOutput.HtmlEncode(warning.Text));
 				html.AppendLine("</div>");
 			}

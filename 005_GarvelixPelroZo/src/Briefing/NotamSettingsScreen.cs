@@ -76,7 +76,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			// The distance cells are shown only while the local flight centre is unknown;
 			// otherwise the distance block is left out.
-			if (environment.PlanningServices.LocalFlightCentre == Mapping.EarthPosition.Unknown)
+			if (environment.PlanningServices.LocalFlightCentre == Garvelix.Mapping.EarthPosition.Unknown)
 			{
 				items.Add(new HorizontalDistanceTableCell(LanguageStrings.LabelHorizontal, environment.Options.NotamBriefingOptions, "HorizontalProximity", 1) { Style = TableCellLayout.Value1 });
 				items.Add(new VerticalProximityTableCell(environment.Options.NotamBriefingOptions) { Style = TableCellLayout.Value1 });

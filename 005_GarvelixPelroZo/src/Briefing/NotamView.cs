@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Views.Animations;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Math = System.Math;
@@ -245,7 +246,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		private string GetSubtitleText()
 		{
-			return NotamInterpretation.GetNotamWhen(notam) + "; " + notam.VerticalGeometry.ToFriendlyVfrString();
+			return NotamInterpretation.GetNotamWhen(notam, false) + "; " + notam.VerticalGeometry.ToFriendlyVfrString();
 		}
 
 		public override System.Drawing.SizeF Measure(float originalAvailableWidth, float availableHeight)
@@ -291,7 +292,7 @@ namespace Garvelix.PelroZo.Briefing
 			
 			if (allowRequestView) {
 				buttonBounds = new Rectangle(topArea.Right - buttonSize, topArea.Y + topArea.Height / 2 - buttonSize / 2, buttonSize, buttonSize);
-				context.DrawImage(SkyDemonGraphicResources.CloserLookButtonImage, buttonBounds);
+				context.DrawImage(PelroZoGraphicResources.CloserLookButtonImage, buttonBounds);
 				topArea.Width -= buttonSize + UIElementSize.StandardPadding;
 			}
 

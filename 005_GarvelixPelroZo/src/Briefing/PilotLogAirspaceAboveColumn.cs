@@ -6,6 +6,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 
 namespace Garvelix.PelroZo.Briefing
 {

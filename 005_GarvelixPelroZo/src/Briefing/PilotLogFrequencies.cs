@@ -8,6 +8,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
+using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 
 namespace Garvelix.PelroZo.Briefing
 {

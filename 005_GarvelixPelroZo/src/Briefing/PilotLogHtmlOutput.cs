@@ -429,7 +429,7 @@ namespace Garvelix.PelroZo.Briefing
 					}
 					if (cell.ForeColor.A != 0 && cell.ForeColor != ColorUtility.Black)
 						html.Append("color: " + ColorUtility.GetHtmlColor(cell.ForeColor) + ";");
-					if (cell.HorizontalAlignment != HorizontalAlignment.Left)
+					if (cell.HorizontalAlignment != TextHAlign.Left)
 						html.Append("text-align: " + cell.HorizontalAlignment.ToString() + ";");
 					if (cell.FontSizeMultiplier != 1.0f)
 						html.Append("font-size: " + cell.FontSizeMultiplier.ToString("p") + ";");

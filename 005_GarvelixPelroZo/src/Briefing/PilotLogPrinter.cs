@@ -207,7 +207,7 @@ namespace Garvelix.PelroZo.Briefing
             // If the aid has no name, just draw the call sign
             if (container.RadioAid.Name.Length == 0)
             {
-                radioAid.Add(new CompactStack(symbol, identifier) { GapEm = 0.4f });
+                radioAid.Add(new CompactStack(new FlowContentElement[] { symbol, identifier }) { GapEm = 0.4f });
             }
             else
             {
@@ -216,7 +216,7 @@ namespace Garvelix.PelroZo.Briefing
                     FontSizeMultiplier = 1.0f,
                 };
 
-                radioAid.Add(new CompactStack(symbol, identifier, name) { GapEm = 0.4f });
+                radioAid.Add(new CompactStack(new FlowContentElement[] { symbol, identifier, name }) { GapEm = 0.4f });
             }
 
             FlowInline morse = new FlowInline(MorseCode.GetMorseForRadioAidIdentifier(container.RadioAid.Identifier))
@@ -262,12 +262,12 @@ namespace Garvelix.PelroZo.Briefing
                 (container.Entity.Entity is AirspaceEntity &&
                  ((AirspaceEntity)container.Entity.Entity).Type != AirspaceType.TransponderMandatoryZone))
             {
-                stationName = new CompactStack(
+                stationName = new CompactStack(new FlowContentElement[] {
                     new FlowImage(DrawEntitySymbol, new Size((int)ScaledRendering.MM(5), (int)ScaledRendering.MM(5)))
                     {
                         Tag = container.Entity.Entity,
                     },
-                    text) { GapEm = 0.4f };
+                    text }) { GapEm = 0.4f };
             }
             else
             {
@@ -357,7 +357,7 @@ namespace Garvelix.PelroZo.Briefing
 
                 // Key sits above its value with no gap, so each header entry reads as a single
                 // cell.
-                e.Add(new CompactStack(key, value) { Direction = CompactStackDirection.Vertical, GapEm = 0 });
+                e.Add(new CompactStack(new FlowContentElement[] { key, value }) { Direction = CompactStackDirection.Vertical, GapEm = 0 });
             }
 
             result.Children.Add(e);

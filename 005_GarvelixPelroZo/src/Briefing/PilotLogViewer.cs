@@ -169,7 +169,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void OnDependentItemChanged(object? sender, EventArgs e)
 		{
-			if (environment.Trip.SelectedJourney.Legs.Count == 0 && !environment.PlanningServices.LocalFlightCentre.IsValid())
+			if (environment.Trip.SelectedJourney.Legs.Count == 0 && !EarthPosition.IsValid(environment.PlanningServices.LocalFlightCentre))
 			{
 				// When the last leg is deleted from a journey, we can find ourselves in a state where we want to maintain our nav/CoG, but could not reasonably display a meaningful PLOG.
 				// Close down, popping ourselves off the parent.
@@ -297,7 +297,7 @@ namespace Garvelix.PelroZo.Briefing
 			items = new List<TableViewItem>();
 			// A shortcut is offered only with a valid current position and when CanTakeShortcut
 			// allows it.
-			if (navigationServices.NavigationData.Position.IsValid() && Garvelix.PelroZo.Navigation.NavigationServices.CanTakeShortcut(navigationServices.CourseGuard, turningpoint.Position))
+			if (EarthPosition.IsValid(navigationServices.NavigationData.Position) && Garvelix.PelroZo.Navigation.NavigationServices.CanTakeShortcut(navigationServices.CourseGuard, turningpoint.Position))
 			{
 				items.Add(new TableViewItem(Properties.LanguageStrings.ButtonTakeShortcut));
 				items[items.Count - 1].Clicked += OnTakeShortcut;
@@ -342,9 +342,9 @@ namespace Garvelix.PelroZo.Briefing
 
 			// ...present the waypoint finder...
 			WaypointFinder finder = new WaypointFinder(dataManager, null, WaypointFinderDismissType.Modal);
-			UserInterfaceHelpers.LaunchModally(finder, parent, true);
-
 			finder.WaypointSelected += OnWaypointSelected;
+
+			finder.ShowDialog();
 		}
 
 		private void OnWaypointSelected(object? sender, WaypointFinderEventArgs e)

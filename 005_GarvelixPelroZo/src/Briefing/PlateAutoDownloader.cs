@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.Briefing
 
             // Airfields are scanned in the order returned, and the first eligible plate found
             // wins; the rest wait for later rounds.
-            Aerodrome[] airfields = planningServices.GetInterestedAirfields(true);
+            List<Aerodrome> airfields = planningServices.GetInterestedAirfields(true);
             foreach (Aerodrome airfield in airfields) {
                 AirfieldPlateResults plates = planningServices.PlateDownloadManager.FindPlates(airfield);
                 // An airfield with no plate results is skipped.

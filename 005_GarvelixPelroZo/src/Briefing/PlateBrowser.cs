@@ -12,10 +12,26 @@ namespace Garvelix.PelroZo.Briefing
 	internal class PlateBrowser
 	{
 		ApplicationEnvironment environment;
+		PlateIndexScreen indexScreen;
 
 		public PlateBrowser(ApplicationEnvironment environment)
 		{
 			this.environment = environment;
+		}
+
+		/// <summary>
+		/// The browser's first screen, from which the pilot browses plates; created on first use.
+		/// </summary>
+		public PlateIndexScreen IndexScreen
+		{
+			get
+			{
+				if (indexScreen == null)
+				{
+					indexScreen = new PlateIndexScreen(environment, this);
+				}
+				return indexScreen;
+			}
 		}
 
 		internal void LaunchPlate(View controller, View launchView, AirfieldPlate[] allDocuments, AirfieldPlate plate)

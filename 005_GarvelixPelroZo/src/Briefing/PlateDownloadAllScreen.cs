@@ -1,4 +1,5 @@
 using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.UI;
 using System;
 using System.Collections.Generic;
@@ -69,6 +70,34 @@ namespace Garvelix.PelroZo.Briefing
                 Title = Properties.LanguageStrings.ButtonDownloadAIP
             };
             return screen;
+        }
+
+        /// <summary>
+        /// Re-downloads each cached plate that the index now holds in a newer version. Airfields
+        /// whose cached plates are current are asked for a fresh index when theirs is stale, so a
+        /// later update can find their new versions.
+        /// </summary>
+        public static PlateDownloadAllScreen CreateForUpdate(PlateDownloadManager plateDownloadManager, PlateFileManager plateFileManager, InternetConnectivity connectivity, AerodromeManager aerodromeManager)
+        {
+            List<AirfieldPlate> plates = new List<AirfieldPlate>();
+            foreach (AirfieldPlate plate in plateDownloadManager.AllPlates)
+            {
+                PlateCacheStatus status = plateFileManager.GetPlateCacheStatus(plate);
+                if (status == PlateCacheStatus.OldVersionCached)
+                {
+                    plates.Add(plate);
+                }
+                else if (status == PlateCacheStatus.CurrentVersionCached && plate.Icao != null)
+                {
+                    Aerodrome aerodrome = aerodromeManager.FindByIcao(plate.Icao);
+                    if (aerodrome != null)
+                    {
+                        plateDownloadManager.TriggerIndividualDownload(aerodrome);
+                    }
+                }
+            }
+
+            return new PlateDownloadAllScreen(plateDownloadManager, plateFileManager, connectivity, plates);
         }
 
         public static IEnumerable<AirfieldPlate> GetLicensedPlatesInList(PlateDownloadManager plateDownloadManager, PlateFilteringOptions options, LicensingService licensing)
@@ -307,7 +336,17 @@ namespace Garvelix.PelroZo.Briefing
         {
             base.OnDisappeared();
             InProgress = false;
+            if (Disappeared != null)
+            {
+                Disappeared(this, EventArgs.Empty);
+            }
         }
+
+        /// <summary>
+        /// Occurs when the screen has disappeared, whether the downloads finished or were
+        /// cancelled.
+        /// </summary>
+        public event EventHandler Disappeared;
 
         private bool IsOtherFreePlate(IcaoCountry country, AirfieldPlate plate)
         {

@@ -79,6 +79,58 @@ namespace Garvelix.PelroZo.Briefing
         }
 
         /// <summary>
+        /// Occurs when the list of interested airfields changes.
+        /// </summary>
+        public event EventHandler EntitiesChanged;
+
+        /// <summary>
+        /// Occurs when a RequestPlateProducts query has finished, with the products or the error.
+        /// </summary>
+        public event EventHandler<PlateProductsEventArgs> PlateProductsArrived;
+
+        protected virtual void OnEntitiesChanged(EventArgs e)
+        {
+            if (EntitiesChanged != null)
+                EntitiesChanged(this, e);
+        }
+
+        protected virtual void OnPlateProductsArrived(PlateProductsEventArgs e)
+        {
+            if (PlateProductsArrived != null)
+                PlateProductsArrived(this, e);
+        }
+
+        /// <summary>
+        /// Asks the server for the list of plate products; PlateProductsArrived reports the answer.
+        /// </summary>
+        public async void RequestPlateProducts()
+        {
+            ServerQuery job = new ServerQuery(
+                InternetConnectivity.GetUrlForApi("Plate/Products"),
+                "application/x-skydemon-plateproducts");
+            PlateProductsEventArgs result;
+            try
+            {
+                ServerQueryFinishedEventArgs eventArgs = await job.ExecuteAsync(
+                    connectivity,
+                    runInBackground: true);
+                if (!eventArgs.Success)
+                    throw eventArgs.Exception ?? new IOException(Properties.LanguageStrings.NoticeNoInternetConnection);
+
+                using (MemoryStream stream = new MemoryStream(eventArgs.DownloadedBytes))
+                {
+                    result = new PlateProductsEventArgs(PlateProduct.Deserialize(stream));
+                }
+            }
+            catch (Exception ex)
+            {
+                result = new PlateProductsEventArgs(ex);
+            }
+
+            OnPlateProductsArrived(result);
+        }
+
+        /// <summary>
         /// The InternetConnectivity instance.
         /// </summary>
         public InternetConnectivity Connectivity
@@ -179,6 +231,7 @@ namespace Garvelix.PelroZo.Briefing
             // requested.
             registeredAirfields.Clear();
             registeredAirfields.AddRange(airfields);
+            OnEntitiesChanged(EventArgs.Empty);
 
             // The sequence is enumerated a second time here, so a one-shot enumerable would
             // request nothing.
@@ -206,6 +259,21 @@ namespace Garvelix.PelroZo.Briefing
         public IEnumerable<Aerodrome> InterestedAirfields
         {
             get { return registeredAirfields; }
+        }
+
+        /// <summary>
+        /// Adds one airfield to the interested airfields, then requests its plates if they are
+        /// stale.
+        /// </summary>
+        public void AddEntity(Aerodrome airfield)
+        {
+            if (!registeredAirfields.Contains(airfield))
+            {
+                registeredAirfields.Add(airfield);
+                OnEntitiesChanged(EventArgs.Empty);
+            }
+
+            TriggerIndividualDownload(airfield);
         }
 
         /// <summary>

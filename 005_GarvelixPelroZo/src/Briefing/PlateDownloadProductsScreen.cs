@@ -58,7 +58,7 @@ namespace Garvelix.PelroZo.Briefing
         void OnProductItemClicked(object sender, EventArgs e)
         {
             PlateProduct product = (PlateProduct)((TableViewItem)sender).Tag;
-            plateDownloadAllScreen = new PlateDownloadAllScreen(plateDownloadManager, plateFileManager, connectivityQueue, product);
+            plateDownloadAllScreen = new PlateDownloadAllScreen(plateDownloadManager, plateFileManager, connectivityQueue.Connectivity, product);
             UserInterfaceHelpers.PushOnStack(plateDownloadAllScreen);
         }
 

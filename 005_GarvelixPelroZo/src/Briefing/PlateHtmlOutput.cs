@@ -210,7 +210,7 @@ namespace Garvelix.PelroZo.Briefing
 			// For the Ground heading the built-in plate is appended, so that section shows even
 			// when no extracted document matched.
 			if (heading == LanguageStrings.HeadingGround)
-				extractedPlates.Add(AirfieldsListHtmlOutput.PelroZoPlate);
+				extractedPlates.Add(AirfieldsListHtmlOutput.SkyDemonPlate);
 			if (extractedPlates.Count > 0)
 				AddDocuments2(html, extractedPlates, heading, plateFileManager, deviceLogin, showImage, true, false);
 		}
@@ -248,7 +248,7 @@ namespace Garvelix.PelroZo.Briefing
 			plateFileManager.GetPlateCacheStatus(plate, out cachedFile);
 			// Identity is by reference to the shared instance. It has no cache entry, so a
 			// synthetic current entry gives it the green border.
-			bool isPelroZoPlate = object.ReferenceEquals(plate, AirfieldsListHtmlOutput.PelroZoPlate);
+			bool isPelroZoPlate = object.ReferenceEquals(plate, AirfieldsListHtmlOutput.SkyDemonPlate);
 			if (isPelroZoPlate)
 				cachedFile = new CachedPlateFile(plate, true, string.Empty, plate.EffectiveDate, new List<GeoReferencingInformation>());
 			// The plate metadata or the cached file can each show georeferencing. The caller's

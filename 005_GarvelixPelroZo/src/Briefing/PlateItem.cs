@@ -12,6 +12,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using TableCell = Garvelix.PelroZo.UI.TableCell;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -125,7 +126,7 @@ namespace Garvelix.PelroZo.Briefing
         private void SetText()
         {
             string title, subtitle;
-            PlateFilteringOptions.GetPlateText(plate, environment.Licensing.Licenses, out title, out subtitle);
+            PlateFilteringOptions.GetPlateText(plate, environment.Licensing.DeviceLogin, out title, out subtitle);
             this.Text = title;
 
             // If a "clean" name is in the original plate Tag, use that instead..

@@ -128,7 +128,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void OnMoreButtonClicked(object sender, EventArgs e)
 		{
-			plateMoreScreen = new PlateToolsScreen(this, environment);
+			plateMoreScreen = new PlateToolsScreen(environment, false);
 			UserInterfaceHelpers.LaunchInPopup(plateMoreScreen, this.buttonTools, true);
 		}
 		private void OnFindPlatesButtonClicked(object sender, EventArgs e)
@@ -139,13 +139,13 @@ namespace Garvelix.PelroZo.Briefing
 				waypointFinder.WaypointSelected -= OnWaypointSelected;
 			}
 
-			waypointFinder = new WaypointFinder(this.Context, dataManager.WaypointManager, null, WaypointFinderDismissType.Modal);
+			waypointFinder = new WaypointFinder(dataManager, null, WaypointFinderDismissType.Modal);
 			waypointFinder.AirfieldMode = true;
 			waypointFinder.Title = LanguageStrings.ButtonFindPlates;
 
 			waypointFinder.WaypointSelected += this.OnWaypointSelected;
 
-			UserInterfaceHelpers.LaunchModally(waypointFinder, this, true);
+			waypointFinder.ShowDialog();
 		}
 		private void OnWaypointSelected(object sender, WaypointFinderEventArgs e)
 		{
@@ -154,7 +154,7 @@ namespace Garvelix.PelroZo.Briefing
 			Aerodrome airfield = dataManager.WaypointManager.ResolveOrFindCloseWaypoint(e.Position) as Aerodrome;
 			if (airfield != null)
 			{
-				plateDownloadManager.RegisterAirfieldShell(airfield);
+				plateDownloadManager.AddEntity(airfield);
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace Garvelix.PelroZo.Briefing
 			List<Aerodrome> realAirfields = new List<Aerodrome>();
 
 			// Airfields that are registered but have no plates are left off the list entirely.
-			foreach (Aerodrome airfield in plateDownloadManager.RegisteredAirfields)
+			foreach (Aerodrome airfield in plateDownloadManager.InterestedAirfields)
 			{
 				AirfieldPlateResults results = plateDownloadManager.FindPlates(airfield);
 				if (results != null && results.Results.Count != 0)
@@ -206,9 +206,9 @@ namespace Garvelix.PelroZo.Briefing
 
 				foreach (AirfieldPlate doc in PlateDownloadManager.SortAirfieldPlates(results.Results))
 				{
-					if (this.options.DocumentPassesFiltering(doc, environment.Licensing.Licenses))
+					if (this.options.DocumentPassesFiltering(doc, environment.Licensing.DeviceLogin))
 					{
-						items.Add(new PlateItem(this.LaunchPlate, environment, doc, true));
+						items.Add(new PlateItem(this.LaunchPlate, environment, doc, PlateGeorefButtonBehaviour.ShowWhenAvailable, true));
 					}
 				}
 

@@ -351,7 +351,7 @@ namespace Garvelix.PelroZo.Briefing
 					var textSize = context.MeasureText(exception.Message, font,
 						new Size((int)Math.Min(polygonWidth, polygonHeight), Int32.MaxValue));
 						
-					var textBounds = SystemDrawingGraphicsExtensions.Round(
+					var textBounds = DrawingExtensions.Round(
 						new RectangleF(centerLocal.X - textSize.Width / 2, centerLocal.Y - textSize.Height / 2, textSize.Width, textSize.Height	));
 					context.DrawText(exception.Message, font, textBounds, TextHAlign.Center, TextVAlign.Middle, true,
 						ColorUtility.Red, ColorUtility.Transparent);
@@ -541,11 +541,9 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void OnPlateRenderingFinished(object sender, RenderedPlateEventArgs e)
 		{
-			// Rendering finishes on a thread-pool thread. BeginInvoke moves the handling to the
-			// map's UI thread before any field is touched.
-			Map.BeginInvoke(
-				(EventHandler)((a, b) => OnMarshaledPlateRenderingFinished(sender, e))
-				);
+			// Rendering finishes on a thread-pool thread. Post moves the handling to the map's UI
+			// thread before any field is touched.
+			Map.Post(() => OnMarshaledPlateRenderingFinished(sender, e));
 		}
 
 		private void OnMarshaledPlateRenderingFinished(object sender, RenderedPlateEventArgs e)

@@ -173,7 +173,7 @@ namespace Garvelix.PelroZo.Briefing
 				return;
 			}
 
-			downloadAllScreen = PlateDownloadAllScreen.CreateForUpdate(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.ConnectivityQueue, 
+			downloadAllScreen = PlateDownloadAllScreen.CreateForUpdate(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, 
 			environment.DataManager.WaypointManager.AerodromeManager);
 			
 			UserInterfaceHelpers.PushOnStack(downloadAllScreen);			
@@ -195,7 +195,7 @@ namespace Garvelix.PelroZo.Briefing
 			IEnumerable<AirfieldPlate> plates = PlateDownloadAllScreen.GetLicensedPlatesInList(environment.PlanningServices.PlateDownloadManager, environment.Options.PlateFilteringOptions
 			, environment.Licensing);
 			
-			downloadAllScreen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.ConnectivityQueue, plates);
+			downloadAllScreen = new PlateDownloadAllScreen(environment.PlanningServices.PlateDownloadManager, environment.PlateFileManager, environment.InternetConnectivity, plates);
 			
 			UserInterfaceHelpers.PushOnStack(downloadAllScreen);			
 		}
@@ -348,7 +348,7 @@ namespace Garvelix.PelroZo.Briefing
 			downloadScreen = PlateDownloadAllScreen.CreateForAip(
 			environment.PlanningServices.PlateDownloadManager,
 			environment.PlateFileManager,
-			environment.ConnectivityQueue,
+			environment.InternetConnectivity,
 			countries, false,
 			environment.Options.PlateFilteringOptions);
 			

@@ -219,6 +219,21 @@ namespace Garvelix.PelroZo.Briefing
             }
         }
 
+        private bool showFuelUsed;
+        [DefaultValue(false)]
+        public bool ShowFuelUsed
+        {
+            get => showFuelUsed;
+            set
+            {
+                if (value != showFuelUsed)
+                {
+                    showFuelUsed = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
         private bool showFuelRemaining;
         [DefaultValue(false)]
         public bool ShowFuelRemaining

@@ -132,6 +132,89 @@ namespace Garvelix.PelroZo.Briefing
         }
 
         /// <summary>
+        /// Turns the whole frequencies section of the pilot log on or off; the settings below
+        /// choose which extra stations it gathers.
+        /// </summary>
+        private bool showFrequencies = true;
+        [DefaultValue(true)]
+        public bool ShowFrequencies
+        {
+            get => showFrequencies;
+            set
+            {
+                if (value != showFrequencies)
+                {
+                    showFrequencies = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        private bool showEnrouteAirfieldFrequencies = true;
+        [DefaultValue(true)]
+        public bool ShowEnrouteAirfieldFrequencies
+        {
+            get => showEnrouteAirfieldFrequencies;
+            set
+            {
+                if (value != showEnrouteAirfieldFrequencies)
+                {
+                    showEnrouteAirfieldFrequencies = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        private bool showPenetratedAirspaceFrequencies = true;
+        [DefaultValue(true)]
+        public bool ShowPenetratedAirspaceFrequencies
+        {
+            get => showPenetratedAirspaceFrequencies;
+            set
+            {
+                if (value != showPenetratedAirspaceFrequencies)
+                {
+                    showPenetratedAirspaceFrequencies = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        private bool showEnrouteRadioAidFrequencies = true;
+        [DefaultValue(true)]
+        public bool ShowEnrouteRadioAidFrequencies
+        {
+            get => showEnrouteRadioAidFrequencies;
+            set
+            {
+                if (value != showEnrouteRadioAidFrequencies)
+                {
+                    showEnrouteRadioAidFrequencies = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Text zoom of the on-screen pilot log, 1 being 100%; the viewer's zoom buttons step it
+        /// by 0.1.
+        /// </summary>
+        private float textZoomFactor = 1f;
+        [DefaultValue(1f)]
+        public float TextZoomFactor
+        {
+            get => textZoomFactor;
+            set
+            {
+                if (value != textZoomFactor)
+                {
+                    textZoomFactor = value;
+                    NotifyPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
         /// Both column sets forward their changes, so a change to any column raises a change on
         /// these options too.
         /// </summary>

@@ -268,8 +268,8 @@ namespace Garvelix.PelroZo.Briefing
 
 		TableRow CreateTurningpointReminderCells(string reminder, int cellCount)
 		{
-			return new TableRow(new TableCell(string.Empty),
-				new TableCell(reminder) { ColumnSpan = cellCount - 1 });
+			return new TableRow(new TableCell[] { new TableCell(string.Empty),
+				new TableCell(reminder) { ColumnSpan = cellCount - 1 } });
 		}
 
 		TableRow CreateWaypointLegCells(RhumbLineLeg leg, int legIndex, ref TimeSpan cumulativeTime, ref double cumulativeDistance, ref double fuelUsed, ref double fuelRemaining)
@@ -737,7 +737,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			else
 			{
-				Android.Graphics.Bitmap image = ExampleMapImages.GetOrCreateEntityImage(waypoint, 32);
+				System.Drawing.Bitmap image = ExampleMapImages.GetOrCreateEntityImage(waypoint, 32);
 				return "<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(image) + "\" style='width: " + htmlWidth + "; padding-right: 1mm; vertical-align: middle; margin-bottom: .25em' />";
 			}
 		}
@@ -1324,7 +1324,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		void GatherLocalFlightAirfieldFrequencies(List<RadioStation> usedAirfieldStations)
 		{
-			ReadOnlyCollection<Aerodrome> airfields = this.dataManager.WaypointManager.AerodromeManager.FindWithin(this.planningServices.LocalFlightCentre, this.planningServices.LocalFlightRadius);
+			IEnumerable<Aerodrome> airfields = this.dataManager.WaypointManager.AerodromeManager.FindWithin(this.planningServices.LocalFlightCentre, this.planningServices.LocalFlightRadius);
 
 			foreach (Aerodrome airfield in airfields)
 			{
@@ -1550,7 +1550,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		public static void AddFrequencyIfNotAlreadyThere(List<PlogFrequencyDetail> airfieldDetails, Entity entity, RadioService service, double distanceAlongRoute, Color color)
 		{
-			string callsign = AirfieldHtmlOutput.GetCallsign(service);
+			string callsign = RadioService.GetCallsign(service);
 			RadioStation station = service as RadioStation;
 			// A station's qualifier is appended to the shown callsign.
 			if (station != null && station.Qualifier.Length > 0)

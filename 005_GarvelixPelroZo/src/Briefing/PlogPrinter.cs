@@ -528,7 +528,7 @@ namespace Garvelix.PelroZo.Briefing
 				plannedFuel = selectedFlight.WeightBalanceFuel.GetTotalPlannedFuel(out incompleteTankFuel);
 				fuelInlines.AddText(selectedFlight.Trip.Aircraft.FormatFuel(plannedFuel));
 
-				// The planned figure is shown in bold red when the fuel from incomplete tanks is
+				// The planned figure is shown in bold red when its usable part (the out value) is
 				// below the minimum required.
 				if (incompleteTankFuel < selectedFlight.WeightBalanceFuel.FuelResults.MinimumFuel)
 				{

@@ -75,7 +75,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (waypoint != null)
 			{
 				items = new List<UI.TableViewItem>();
-				EntityInformationScreen.PopulateItemsWithInformation(items, waypoint, dataManager);
+				Garvelix.PelroZo.EntityInformationScreen.PopulateItemsWithInformation(items, waypoint, dataManager);
 
 				// The information section is added only if it has items.
 				if (items.Count > 0)
@@ -107,11 +107,11 @@ namespace Garvelix.PelroZo.Briefing
 			}
 
 			waypointFinder = new UI.WaypointFinder(this.dataManager, null, UI.WaypointFinderDismissType.Modal);
-			UserInterfaceHelpers.LaunchModally(waypointFinder, this.parent, true);
-
-			// The handler is attached after the finder is launched; the selection comes later
-			// through the event.
 			waypointFinder.WaypointSelected += OnWaypointSelected;
+
+			// The handler is attached before the finder opens, since the dialog returns only
+			// once the selection has come through the event.
+			waypointFinder.ShowDialog();
 		}
 
 		private void OnWaypointSelected(Object sender, UI.WaypointFinderEventArgs e)

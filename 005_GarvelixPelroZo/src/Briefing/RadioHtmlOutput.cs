@@ -111,7 +111,7 @@ namespace Garvelix.PelroZo.Briefing
 				html.AppendLine("<a class=\"button\" href='ios:highlightPosition(" + radioAid.Position.LatitudeInDegrees.ToString(CultureInfo.InvariantCulture) + "," + radioAid.Position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture) + ")'>");
 				html.AppendLine("<table class=\"frequency\">"); // Although this is often displayed in a configuration with 3 buttons inline, we don't want to display overly small text so we use a table for positioning, which will wrap text if the buttons are small
 				html.AppendLine("<tr class=\"partofverticalbuttongroup\">");
-				Bitmap radioIcon; 
+				System.Drawing.Bitmap radioIcon; 
 				html.Append("<td class=\"image\">");
 				radioIcon = ExampleMapImages.GetOrCreateEntityImage(radioAid, 64);
 				html.Append("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(radioIcon) + "\" style=\"width: 1.5em; margin-left: 0.25em\" />");

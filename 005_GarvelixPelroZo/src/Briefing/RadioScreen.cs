@@ -182,7 +182,7 @@ namespace Garvelix.PelroZo.Briefing
 				// Context is tried first as a position. If that fails, it is matched against
 				// approaching airspace together with the frequency.
 				EarthPosition position = EarthPosition.ParseForgiving(context);
-				if (position.IsValid())
+				if (EarthPosition.IsValid(position))
 				{
 					environment.HighlightingService.RequestHighlight(null, new PositionGeometry(position));
 				}

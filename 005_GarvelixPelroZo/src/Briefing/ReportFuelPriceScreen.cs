@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo.Briefing
 			this.submitButton = new TableViewButton("Submit", this.OnSubmitButtonClicked);
 			this.RightButton = this.submitButton;
 			
-			this.price = fuelPriceManager.FindPrice(airfield.Position, fuelType, currency);
+			this.price = (double)fuelPriceManager.FindPrice(airfield.Position, fuelType, currency);
 			this.price = FormattingOptions.Default.ConvertLiquidVolumeBack(this.price);
 			
 			this.SetSubmitButtonEnabled();

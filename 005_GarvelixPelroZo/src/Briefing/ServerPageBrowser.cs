@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo.Briefing
 		private ApplicationEnvironment environment;
 		private string url;
 		private WebView webBrowser;
-		public HandleUrlClick UrlHandler;
+		public UI.HandleUrlClick UrlHandler;
 
 		public ServerPageBrowser2(ApplicationEnvironment environment, bool closeButton, string url)
 		{

@@ -10,15 +10,16 @@ using Android.Content.Res;
 
 namespace Garvelix.PelroZo.Briefing
 {
-	class SharePilotFeedbackScreen : ServerPageBrowser
+	class SharePilotFeedbackScreen : ServerPageBrowser2
 	{
 		ApplicationEnvironment environment;
 		Aerodrome airfield;
 
-		public SharePilotFeedbackScreen( ApplicationEnvironment environment, Aerodrome airfield ) : base( environment, LanguageStrings.ButtonSharePilotFeedback, false )
+		public SharePilotFeedbackScreen( ApplicationEnvironment environment, Aerodrome airfield ) : base( environment, false, null )
 		{
 			this.environment = environment;
 			this.airfield = airfield;
+			Title = LanguageStrings.ButtonSharePilotFeedback;
 
 			string countryCode = environment.DataManager.GeographyManager.GetCountryCodeFromPosition( airfield.Position );
 			CurrencyType currency = environment.AirfieldFeedbackManager.FindProbableCurrency( airfield.Position );
@@ -37,7 +38,7 @@ namespace Garvelix.PelroZo.Briefing
 				"&lvt=" + ( (int)FormattingOptions.Default.LiquidVolumeType ).ToString( System.Globalization.CultureInfo.InvariantCulture );
 
 			Url = url;
-			UrlHandler = new HandleUrlClick( HandleShareInformationUrl );
+			UrlHandler = new UI.HandleUrlClick( HandleShareInformationUrl );
 		}
 
 		/// <summary>

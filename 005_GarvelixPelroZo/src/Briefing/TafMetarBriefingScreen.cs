@@ -30,6 +30,50 @@ namespace Garvelix.PelroZo.Briefing
 				html.HandleBrowserCommand (command + '(' + parameters + ')');
 		}
 
+		/// <summary>
+		/// The weather options that the TAF/METAR list follows (decoding, sort order).
+		/// </summary>
+		public WeatherWarningOptions WarningOptions
+		{
+			get { return environment.Options.WeatherWarningOptions; }
+		}
+
+		/// <summary>
+		/// Shows the wind analysis of the selected journey; like the weather tools, it needs a
+		/// route and a real aircraft.
+		/// </summary>
+		public void ShowWindAnalysis()
+		{
+			if (environment.Trip.SelectedJourney.Legs.Count == 0)
+			{
+				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeRouteNeeded);
+				return;
+			}
+
+			if (environment.Trip.Aircraft.IsPlaceholder)
+			{
+				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeNotAvailableSimpleAircraft);
+				return;
+			}
+
+			ApplicationEnvironment.RegisterFeatureUseInPeriod (UsageFeature.FindBestAltitudeForFlight);
+			UserInterfaceHelpers.PushOnStack (new WindAnalysisScreen (environment.Trip.SelectedJourney, environment.AtmosphericModelManager, environment.DataManager.TerrainElevation));
+		}
+
+		/// <summary>
+		/// Opens the enroute wind conditions of the selected journey, which needs at least one leg.
+		/// </summary>
+		public void SetEnrouteWindConditions()
+		{
+			if (environment.Trip.SelectedJourney.Legs.Count == 0)
+			{
+				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeRouteNeeded);
+				return;
+			}
+
+			UserInterfaceHelpers.PushOnStack (new EnrouteWindConditionsScreen (environment.Trip.SelectedJourney, environment.DataManager.WaypointManager));
+		}
+
 		void OnSettingsButtonClicked (object sender, EventArgs e)
 		{
 			DisplayViewGroup popup = new TafMetarSettingsScreen (environment.Options.WeatherWarningOptions, TafMetarSettingsScreenSituation.List);

@@ -39,7 +39,7 @@ namespace Garvelix.PelroZo.Briefing
             packages.Sort(delegate(LoadedChartFile s1, LoadedChartFile s2) { return s1.Chart.Name.CompareTo(s2.Chart.Name); });
             foreach (LoadedChartFile package in packages)
             {
-                List<Aerodrome> icaoFields = TafMetarDownloadManager.GetIcaoAirfields(package);
+                List<Aerodrome> icaoFields = TafMetarService.GetIcaoAirfields(package);
                 // Packages with no ICAO airfields get no row, so the list can end up empty.
                 if (icaoFields.Count > 0)
                 {
@@ -67,7 +67,7 @@ namespace Garvelix.PelroZo.Briefing
             List<Aerodrome> icaoFields = (List<Aerodrome>)item.Tag;
             // Popovers are closed before the weather fetch shell starts.
             UserInterfaceHelpers.DismissPopovers();
-            TafMetarDownloadManager.GetWeatherForChartShell(
+            TafMetarService.GetWeatherForChartShell(
                 icaoFields,
                 environment.TafMetarDownloadManager,
                 environment.RainfallDownloader,

@@ -9,6 +9,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Bitmap = Android.Graphics.Bitmap;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -104,7 +105,7 @@ namespace Garvelix.PelroZo.Briefing
 		static void AddSigmet(StringBuilder html, DataManager dataManager, WeatherWarningOptions weatherOptions, Sigmet sigmet)
 		{
             AirspaceEntity fir = dataManager.AirspaceManager.GetFlightInformationRegion(sigmet.TargetFir);
-            string header = "SIGMET " + sigmet.Header.SequenceNumber + " for " + (fir != null ? fir.ToString(EntityInformationFormattingType.MultipleLine) : sigmet.TargetFir.Identifier);
+            string header = "SIGMET " + sigmet.Header.SequenceNumber + " for " + (fir != null ? fir.ToString(Garvelix.Mapping.EntityInformationFormattingType.MultipleLine) : sigmet.TargetFir.Identifier);
             string subHeader = FormattingOptions.Default.FormatDateTime(sigmet.Header.ValidFrom, true) + " - ";
             // If validity ends within a day of midnight on the start date, only the end time is
             // shown; otherwise the end date is included as well.

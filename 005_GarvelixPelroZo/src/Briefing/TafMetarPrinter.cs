@@ -347,7 +347,7 @@ namespace Garvelix.PelroZo.Briefing
                 var item = CreateInlineHeading("Pressure", FormattingOptions.Default.FormatPressure(pressure));
                 // Index 1 is the value inline; index 0 is the heading added by
                 // CreateInlineHeading.
-                item.Inlines[1].ForeColor = PelroZoColorTable.WeatherQnhColor;
+                ((FlowInline)item.Inlines[1]).ForeColor = PelroZoColorTable.WeatherQnhColor;
                 items.Add(item);
             }
 

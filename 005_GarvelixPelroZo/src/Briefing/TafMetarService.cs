@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Garvelix.Aviation;
+using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
@@ -14,6 +15,7 @@ namespace Garvelix.PelroZo.Briefing {
 	/// <summary>
 	/// Keeps the cached reports and forecasts in step with the registered airfields, loads them
 	/// from the settings folder at start and writes them back only after the cache has changed.
+	/// This is the TAF/METAR download manager (callers also know it as TafMetarDownloadManager).
 	/// </summary>
 	internal class TafMetarService {
 
@@ -67,6 +69,90 @@ namespace Garvelix.PelroZo.Briefing {
 			get {
 				return bulletinDownloadManager;
 			}
+		}
+
+		/// <summary>
+		/// Airfields added between BeginBulkChanges and EndBulkChanges are requested together,
+		/// when the outermost EndBulkChanges is called.
+		/// </summary>
+		public void BeginBulkChanges() {
+			bulletinDownloadManager.RegisteredAirfields.BeginChanges();
+		}
+
+		public void EndBulkChanges() {
+			bulletinDownloadManager.RegisteredAirfields.EndChanges();
+		}
+
+		/// <summary>
+		/// Registers the airfield, so that its TAF and METAR are downloaded and kept up to date.
+		/// </summary>
+		public void AddEntity(IcaoEntity airfield) {
+			bulletinDownloadManager.RegisteredAirfields.AddEntityPermanently(airfield);
+		}
+
+		public Metar GetCachedMetar(IcaoEntity airfield) {
+			return tafMetarContainer.GetCachedMetar(airfield);
+		}
+
+		public Taf GetCachedTaf(IcaoEntity airfield) {
+			return tafMetarContainer.GetCachedTaf(airfield);
+		}
+
+		/// <summary>
+		/// The airfields of a chart package that have an ICAO entity, so can have a TAF or METAR.
+		/// </summary>
+		public static List<Aerodrome> GetIcaoAirfields(LoadedChartFile package) {
+			List<Aerodrome> airfields = new List<Aerodrome>();
+			foreach(EntityPackageBase entityPackage in package.EntityPackages) {
+				EntityPackage<Aerodrome> aerodromePackage = entityPackage as EntityPackage<Aerodrome>;
+				if(aerodromePackage == null) {
+					continue;
+				}
+				foreach(Aerodrome airfield in aerodromePackage.Entities) {
+					if(airfield.IcaoEntity != null) {
+						airfields.Add(airfield);
+					}
+				}
+			}
+			return airfields;
+		}
+
+		/// <summary>
+		/// Gets the weather for the airfields of a chart: registers them all, so their TAFs and
+		/// METARs are requested in one go, asks for the rainfall tiles around them when rainfall is
+		/// shown, and highlights them on the map.
+		/// </summary>
+		public static void GetWeatherForChartShell(List<Aerodrome> icaoFields, TafMetarService tafMetarService, RainfallDownloader rainfallDownloader, MapHighlightingService highlightingService, WeatherWarningOptions weatherOptions) {
+			if(icaoFields.Count == 0) {
+				return;
+			}
+
+			tafMetarService.BeginBulkChanges();
+			try {
+				foreach(Aerodrome airfield in icaoFields) {
+					tafMetarService.AddEntity(airfield.IcaoEntity);
+				}
+			}
+			finally {
+				tafMetarService.EndBulkChanges();
+			}
+
+			EarthPosition[] positions = new EarthPosition[icaoFields.Count];
+			for(int i = 0; i < icaoFields.Count; i++) {
+				positions[i] = icaoFields[i].Position;
+			}
+
+			if(weatherOptions.ShowRainfall) {
+				HashSet<System.Drawing.Point> tiles = new HashSet<System.Drawing.Point>();
+				foreach(EarthPosition position in positions) {
+					tiles.UnionWith(RainfallDataManager.GetTilePositionsFromPosition(position));
+				}
+				rainfallDownloader.SetTemporaryTiles(tiles);
+			}
+
+			highlightingService.RequestHighlight(new HighlightRequestedEventArgs(icaoFields, PositionGeometry.CreateForPositions(positions)) {
+				ZoomAndScrollMap = true
+			});
 		}
 
 		/// <summary>

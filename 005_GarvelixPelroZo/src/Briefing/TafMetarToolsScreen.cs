@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// Manages most TAF and METAR lookups.
 		/// </summary>
-		private TafMetarDownloadManager tafMetarDownloadManager;
+		private TafMetarService tafMetarDownloadManager;
 
 		/// <summary>
 		/// Manages download of atmospheric data.
@@ -88,7 +88,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// Creates a new instance.
 		/// </summary>
-		public TafMetarToolsScreen(TafMetarBriefingScreen parent, ApplicationEnvironment environment, DataManager dataManager, TafMetarDownloadManager tafMetarDownloadManager, AtmosphericModelManager atmosphericModel, WeatherWarningOptions warningOptions, AviationMapController mapController, MapHighlightingService highlightingService)
+		public TafMetarToolsScreen(TafMetarBriefingScreen parent, ApplicationEnvironment environment, DataManager dataManager, TafMetarService tafMetarDownloadManager, AtmosphericModelManager atmosphericModel, WeatherWarningOptions warningOptions, AviationMapController mapController, MapHighlightingService highlightingService)
 			: base(parent.Context)
 		{
 			this.parent = parent;
@@ -204,7 +204,7 @@ namespace Garvelix.PelroZo.Briefing
 			// disposed the same way.
 			if (timePicker == null)
 			{
-				timePicker = new WeatherTimePicker(Context, atmosphericModel.TimeService);
+				timePicker = new WeatherTimePicker(mapController.MapView.Projection, atmosphericModel.TimeService, false);
 			}
 			categoryItems.Add(new TableViewControlHostItem(timePicker, 4));
 			categories.Add(new TableViewCategory(null, categoryItems) { Footer = LanguageStrings.HelpWeatherTimePicker });
@@ -249,13 +249,13 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			// The offline check runs before the charts screen is created, so no screen is pushed
 			// when there is no connectivity.
-			if (tafMetarDownloadManager.ConnectivityQueue.Offline)
+			if (environment.ConnectivityQueue.Offline)
 			{
 				UserInterfaceServices.Instance.ShowWarningMessage(LanguageStrings.NoticeOfflineMode);
 			}
 			else
 			{
-				TafMetarChartsScreen screen = new TafMetarChartsScreen(parent, dataManager, tafMetarDownloadManager, highlightingService);
+				TafMetarChartsScreen screen = new TafMetarChartsScreen(environment);
 				UserInterfaceHelpers.PushOnStack(screen);
 			}
 		}
@@ -269,7 +269,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		void GetWeatherForAirfield()
 		{
-			if (tafMetarDownloadManager.ConnectivityQueue.Offline)
+			if (environment.ConnectivityQueue.Offline)
 			{
 				UserInterfaceServices.Instance.ShowWarningMessage(LanguageStrings.NoticeOfflineMode);
 			}
@@ -288,17 +288,17 @@ namespace Garvelix.PelroZo.Briefing
 
 				// Airfield mode limits the finder to airfields. Weather is requested from the
 				// selection handler, after the pilot picks one.
-				WaypointFinder waypointFinder = new WaypointFinder(Context, dataManager.WaypointManager, null, WaypointFinderDismissType.Modal);
+				WaypointFinder waypointFinder = new WaypointFinder(dataManager, null, WaypointFinderDismissType.Modal);
 				waypointFinder.AirfieldMode = true;
 				waypointFinder.WaypointSelected += (sender, e) =>
 				{
 					// The cast yields null when the resolved waypoint is not an Aerodrome, and
 					// that null is passed straight to GetWeather.
 					Aerodrome airfield = dataManager.WaypointManager.ResolveWaypoint(e.Position) as Aerodrome;
-					PlanningShellFunctions.GetWeather(airfield, tafMetarDownloadManager, parent.Environment.RainfallDownloader, highlightingService, tafMetarDownloadManager.ConnectivityQueue);
+					PlanningShellFunctions.GetWeather(airfield, tafMetarDownloadManager, environment.RainfallDownloader, highlightingService, environment.ConnectivityQueue);
 				};
 
-				UserInterfaceHelpers.LaunchModally(waypointFinder, parent, true);
+				waypointFinder.ShowDialog();
 			}
 		}
 

@@ -189,7 +189,7 @@ namespace Garvelix.PelroZo.Briefing
 					// sees the new file as one change.
 					using (terrainDownloader.terrainElevation.BeginDirectoryChanges())
 					{
-						zipInput.Entries[0].ExtractTo(targetFile);
+						zipInput.Entries[0].ExtractToFile(targetFile, true);
 						FileInfo targetFileInfo = new FileInfo(targetFile);
 						// Extracted files of any other length are deleted and the job fails, so a
 						// truncated tile never stays installed.

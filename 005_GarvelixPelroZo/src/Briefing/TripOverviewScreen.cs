@@ -67,15 +67,15 @@ namespace Garvelix.PelroZo.Briefing
         {
             using (FuelWindow window = new FuelWindow(journey))
             {
-                window.ShowDialog(this);
+                window.ShowDialog();
             }
         }
 
         private void ShowJourney(Journey journey)
         {
-            // The window is closed before the journey is selected, so the map zoom happens with
+            // The screen is popped before the journey is selected, so the map zoom happens with
             // the overview no longer shown.
-            this.FindForm().Close();
+            UserInterfaceHelpers.PopFromStack();
             this.environment.Trip.SelectedJourney = journey;
             this.environment.Interface.MapController.ZoomToRoute();
         }

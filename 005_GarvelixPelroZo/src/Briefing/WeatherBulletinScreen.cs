@@ -24,7 +24,7 @@ namespace Garvelix.PelroZo.Briefing
             this.weatherWarningOptions = weatherWarningOptions;
 
             // Every link click is answered with true and no other action.
-            UrlHandler = new HandleUrlClick(OnHandleHtmlClick);
+            UrlHandler = new UI.HandleUrlClick(OnHandleHtmlClick);
         }
 
 		bool OnHandleHtmlClick(string url)
@@ -70,11 +70,11 @@ namespace Garvelix.PelroZo.Briefing
             // sets only one of them.
             if (taf != null)
             {
-                WeatherHtmlOutput.AddTaf(plainText, taf, planningServices, weatherWarningOptions);
+                WeatherHtmlOutput.AddTaf(plainText, taf, planningServices.DataManager, weatherWarningOptions);
             }
             else if (metar != null)
             {
-                WeatherHtmlOutput.AddMetar(plainText, metar, planningServices, weatherWarningOptions);
+                WeatherHtmlOutput.AddMetar(plainText, metar, planningServices.DataManager, weatherWarningOptions);
             }
 
             HtmlParts p = WeatherHtmlOutput.GenerateHtmlParts(plainText.ToString());

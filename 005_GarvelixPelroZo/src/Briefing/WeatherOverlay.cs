@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		private void OnDependentItemChanged(object sender, EventArgs e)
 		{
-			RequestRedraw();
+			Invalidate();
 		}
 
 		/// <summary>
@@ -83,7 +83,7 @@ namespace Garvelix.PelroZo.Briefing
 			
 			if (options.ShowWind)
 			{
-				DrawWind(context, projection, new VerticalPosition(atmosphericModel.InspectionAltitude));
+				DrawWind(context, projection, atmosphericModel.InspectionLevel);
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace Garvelix.PelroZo.Briefing
 				{
 					Velocity details = (Velocity)artefact.Value;
 					string title = FormattingOptions.Default.FormatAngle(details.Direction) + " @ " + FormattingOptions.Default.FormatSpeed(details.Speed);
-					results.Add(new KeyValuePair<string, string>("Wind @ " + FormattingOptions.Default.FormatVerticalDistance(atmosphericModel.InspectionAltitude, false), title));
+					results.Add(new KeyValuePair<string, string>("Wind @ " + FormattingOptions.Default.FormatLevel(atmosphericModel.InspectionLevel, false), title));
 				}
 			}
 			return results;
@@ -168,7 +168,7 @@ namespace Garvelix.PelroZo.Briefing
 		private IEnumerable<EarthPosition> GetPositions(int requiredSize)
 		{
 			List<EarthPosition> results = new List<EarthPosition>();
-			EarthClippingRegion region = Map.Projection.ClippingRegion;
+			SphereRegion region = Map.Projection.ClippingRegion;
 
 			// Find westmost and eastmost datapoints on screen.
 			double west = (Math.Ceiling((region.FurthestWest + 180) / 0.5) * 0.5) - 180;

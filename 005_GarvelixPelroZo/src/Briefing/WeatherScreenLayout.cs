@@ -17,7 +17,7 @@ namespace Garvelix.PelroZo.Briefing
 		WeatherWarningOptions weatherOptions;
 		WebViewWithScrollPreservation webView;
 
-		public WeatherScreenLayout(ApplicationEnvironment environment, WeatherWarningOptions weatherOptions, HandleUrlClick onCommand)
+		public WeatherScreenLayout(ApplicationEnvironment environment, WeatherWarningOptions weatherOptions, UI.HandleUrlClick onCommand)
 			: base (UserInterfaceHelpers.CurrentActivity)
 		{
 			this.environment = environment;

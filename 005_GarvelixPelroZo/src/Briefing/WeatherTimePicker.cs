@@ -295,7 +295,7 @@ namespace Garvelix.PelroZo.Briefing
                     ScaledRendering.HitTestSize);
 
                 dc.DrawImage(
-                    timeService.IsAnimating ? SkyDemonGraphicResources.PauseButton : SkyDemonGraphicResources.PlayButton,
+                    timeService.IsAnimating ? PelroZoGraphicResources.PauseButton : PelroZoGraphicResources.PlayButton,
                     playButtonBounds);
 
                 bounds.X += UIElementSize.StandardPadding * 4 + ScaledRendering.HitTestSize;
@@ -370,7 +370,7 @@ namespace Garvelix.PelroZo.Briefing
                 var center = bounds.X + bounds.Width / 2;
                 var downTicksSize = tickHeight * 0.7f;
                 var downTicksRect = new RectangleF(center - downTicksSize / 2, bounds.Y, downTicksSize, tickHeight);
-                InstrumentDrawingUtilities.DrawUpArrow(dc, downTicksRect);
+                InstrumentDrawingUtilities.DrawUpArrow((Graphics)dc, downTicksRect);
             }
         }
 

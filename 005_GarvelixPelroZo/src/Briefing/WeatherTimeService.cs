@@ -1,5 +1,6 @@
 using System;
 using Garvelix.Aviation.Weather;
+using Garvelix.PelroZo.Mapping;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -31,6 +32,18 @@ namespace Garvelix.PelroZo.Briefing
         /// loop restarts.
         /// </summary>
         private int waitingAtEnd;
+        /// <summary>
+        /// True while animationTimer drives a glide towards glideTarget (AnimateTo) rather than
+        /// the looping animation.
+        /// </summary>
+        private bool gliding;
+        private DateTime glideStart;
+        private DateTime glideTarget;
+        private DateTime glideStartedAt;
+        /// <summary>
+        /// How long a glide from one inspection time to another takes.
+        /// </summary>
+        private static readonly TimeSpan GlideDuration = TimeSpan.FromMilliseconds(500);
 
         /// <summary>
         /// Creates a new WeatherTimeService.
@@ -55,6 +68,21 @@ namespace Garvelix.PelroZo.Briefing
         /// first frame is drawn.
         /// </summary>
         public event EventHandler<TimeAnimationEventArgs> BeforeAnimation;
+
+        /// <summary>
+        /// Occurs after an animation (the looping animation or a glide) has ended.
+        /// </summary>
+        public event EventHandler AfterAnimation;
+
+        /// <summary>
+        /// Gets or sets whether the user is dragging the time (the time picker sets it for the
+        /// length of a pan). Meanwhile the minute timer leaves the time alone.
+        /// </summary>
+        public bool UserManipulating
+        {
+            get;
+            set;
+        }
 
         /// <summary>
         /// Gets or sets the animation speed. This value can be between 1 and 16.
@@ -129,11 +157,97 @@ namespace Garvelix.PelroZo.Briefing
             paused = false;
             // Clearing the field makes IsAnimating false, so EffectiveInspectionTime goes back to
             // the live or fixed time.
+            gliding = false;
             animationTimer.Stop();
             animationTimer.Dispose();
             animationTimer = null;
 
             OnTimeUpdated(EventArgs.Empty);
+            OnAfterAnimation(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Moves the inspection time smoothly from the effective time to target over half a
+        /// second, then fixes it there (or goes back to live time when target is within two
+        /// minutes of now). Any animation already running is stopped first. The projection is
+        /// that of the map the request comes from; the glide itself needs only the times.
+        /// </summary>
+        public void AnimateTo(DateTime target, MercatorProjection projection)
+        {
+            if (IsAnimating)
+                StopAnimation(false);
+
+            glideStart = EffectiveInspectionTime;
+            glideTarget = DateTime.SpecifyKind(target, DateTimeKind.Utc);
+            glideStartedAt = DateTime.UtcNow;
+            gliding = true;
+            paused = false;
+            animationTime = glideStart;
+
+            // About 25 frames a second.
+            animationTimer = new IndependentTimer(TimeSpan.FromMilliseconds(40));
+            animationTimer.Tick += new EventHandler(OnGlideTimerTick);
+            animationTimer.Start();
+        }
+
+        private void OnGlideTimerTick(object sender, EventArgs e)
+        {
+            double progress = (DateTime.UtcNow - glideStartedAt).TotalMilliseconds / GlideDuration.TotalMilliseconds;
+            if (progress >= 1)
+            {
+                StopAnimation(true);
+                return;
+            }
+
+            // Eases out: fast at first, slowing towards the target.
+            double eased = 1 - (1 - progress) * (1 - progress);
+            animationTime = glideStart + TimeSpan.FromTicks((long)((glideTarget - glideStart).Ticks * eased));
+            OnTimeUpdated(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Stops a glide or the looping animation, whichever is running. The time reached is kept
+        /// as the fixed inspection time; with jumpToEnd a glide goes to its target at once (the
+        /// looping animation to its last frame). A time within two minutes of now goes back to
+        /// live time.
+        /// </summary>
+        public void StopAnimation(bool jumpToEnd)
+        {
+            if (!IsAnimating)
+                return;
+
+            DateTime time = animationTime;
+            if (jumpToEnd)
+                time = gliding ? glideTarget : GetAnimationFinishTime();
+
+            paused = false;
+            waitingAtEnd = 0;
+            gliding = false;
+            animationTimer.Stop();
+            animationTimer.Dispose();
+            animationTimer = null;
+
+            if (Math.Abs((DateTime.UtcNow - time).TotalMinutes) < 2)
+            {
+                now = true;
+            }
+            else
+            {
+                inspectionTime = time;
+                now = false;
+            }
+
+            OnTimeUpdated(EventArgs.Empty);
+            OnAfterAnimation(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Receives the AfterAnimation event.
+        /// </summary>
+        protected virtual void OnAfterAnimation(EventArgs e)
+        {
+            if (AfterAnimation != null)
+                AfterAnimation(this, e);
         }
 
         private void FireBeforeAnimationEvent()
@@ -354,8 +468,8 @@ namespace Garvelix.PelroZo.Briefing
 
         private void OnUpdateTimerTick(object sender, EventArgs e)
         {
-            // Paused animation also blocks the return to live time.
-            if (Paused)
+            // Paused animation, and a drag in progress, also block the return to live time.
+            if (Paused || UserManipulating)
                 return;
 
             if (Now)

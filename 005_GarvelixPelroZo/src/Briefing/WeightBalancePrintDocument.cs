@@ -46,7 +46,7 @@ namespace Garvelix.PelroZo.Briefing
 				document = CreateFlowDocument();
 			}
 
-			Printing.DrawTitle(context, planningServices.DataManager, ref bounds, Printing.GetPrintedJourneyTitle(planningServices), LanguageStrings.HeadingFuelWeightBalance, this.SaveInk, Mapping.EarthPosition.Unknown);
+			Printing.DrawTitle(context, planningServices.DataManager, ref bounds, Printing.GetPrintedJourneyTitle(planningServices), LanguageStrings.HeadingFuelWeightBalance, this.SaveInk, global::Garvelix.Mapping.EarthPosition.Unknown);
 
 			// This 2 mm gap matches the one in CalculateNumberOfPages.
 			bounds.Inflate(0, -(int)ScaledRendering.MM(2));
@@ -132,8 +132,8 @@ namespace Garvelix.PelroZo.Briefing
 			rows.Add(CreateFuelAmountRow(journey, "Minimum", TimeSpan.Zero, journey.WeightBalanceFuel.FuelResults.MinimumFuel));
 
 			double fuel, extraFuel;
-			// Planned fuel may exceed the minimum; extraFuel receives the surplus but is not shown
-			// in this table.
+			// extraFuel receives the usable part of the planned fuel, which this table does not
+			// show.
 			fuel = journey.WeightBalanceFuel.GetTotalPlannedFuel(out extraFuel);
 			var endurance = WeightBalanceFuel.CalculateEndurance(journey.CruiseProfile, fuel, journey.Level, journey.WeightBalanceFuel.FuelResults);
 			// The planned row shows endurance at the selected level for the total planned fuel,

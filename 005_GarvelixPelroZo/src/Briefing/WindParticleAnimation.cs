@@ -85,6 +85,15 @@ namespace Garvelix.PelroZo.Briefing
 			get { return stopwatch != null; }
 		}
 
+		/// <summary>
+		/// Gets a value indicating whether the map is being touched (panned or zoomed); the
+		/// animation does not restart meanwhile.
+		/// </summary>
+		private bool IsTouchInProgress
+		{
+			get { return Map != null && Map.TouchInProgress; }
+		}
+
 		private Velocity GetWind(EarthPosition position)
 		{
 			bool inside_model_limit;

@@ -70,7 +70,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             var velocity = atmosphericModel.GetWind(atmosphericModel.TimeService.EffectiveInspectionTime, position, level);
 
-            var tacMapItem = new WindDrawnItem(position, velocity);
+            var tacMapItem = new WindDrawnItem(atmosphericModel.TimeService.EffectiveInspectionTime, level, position, velocity);
             // No image is drawn when the model has no wind for this level.
             var image = (velocity == Velocity.Invalid) ? null :
                         InspectionTableViewItem.GetInformationImage(tacMapItem, dataManager, atmosphericModel.TimeService, null);

@@ -10,6 +10,7 @@ namespace Garvelix.PelroZo.Drawing {
 	/// </summary>
 	public class AircraftDisplayOptions : BufferedOptions {
 		private float symbolSizeMM;
+		private Garvelix.Aviation.AircraftSymbolType symbolType;
         private MapFollowMode mapFollowMode;
         private bool followEnabled;
 
@@ -282,6 +283,41 @@ namespace Garvelix.PelroZo.Drawing {
 				// the current size raises no notification.
 				if (value != this.symbolSizeMM) {
 					this.symbolSizeMM = value;
+					NotifyPropertyChanged();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Gets or sets the aircraft symbol size in inches; the same setting as SymbolSizeMM.
+		/// </summary>
+		[DoNotSerialize]
+		public float SymbolSizeInches
+		{
+			get
+			{
+				return this.SymbolSizeMM / 25.4f;
+			}
+			set
+			{
+				this.SymbolSizeMM = value * 25.4f;
+			}
+		}
+
+		/// <summary>
+		/// Gets or sets the kind of aircraft the own-aircraft symbol shows.
+		/// </summary>
+		public Garvelix.Aviation.AircraftSymbolType SymbolType
+		{
+			get
+			{
+				return this.symbolType;
+			}
+			set
+			{
+				if (value != this.symbolType)
+				{
+					this.symbolType = value;
 					NotifyPropertyChanged();
 				}
 			}

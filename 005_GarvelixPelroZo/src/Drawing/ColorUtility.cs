@@ -11,6 +11,19 @@ namespace Garvelix.PelroZo.Drawing
 	/// </summary>
 	internal static class ColorUtility
 	{
+		private static int nextColorIndex;
+
+		/// <summary>
+		/// Colours for things told apart side by side, such as printed chart pages: each call gives
+		/// the next of the example colours, starting again after the last.
+		/// </summary>
+		public static Color GetNextColor()
+		{
+			Color color = AircraftRendering.ExampleColors[nextColorIndex % AircraftRendering.ExampleColors.Length];
+			nextColorIndex++;
+			return color;
+		}
+
 		public static Color Black { get { return Color.Black; } }
 		public static Color Blue { get { return Color.Blue; } }
 		public static Color Brown { get { return Color.Brown; } }

@@ -73,6 +73,14 @@ namespace Garvelix.PelroZo.Drawing
 		}
 
 		/// <summary>
+		/// A table of the rows, with as many plain columns as its widest row spans, undivided.
+		/// </summary>
+		public GraphicsTable(TableRow[] rows, int horizontalPadding, int verticalPadding)
+			: this(rows, CreateColumns(rows), horizontalPadding, verticalPadding)
+		{
+		}
+
+		/// <summary>
 		/// A table of the rows of cells, with as many plain columns as its widest row spans,
 		/// divided as the type says in the colour given.
 		/// </summary>

@@ -11,7 +11,7 @@ namespace Garvelix.PelroZo.Drawing
 	internal class MultiPrintDocument : SkyDemonPrintDocument
 	{
 		private readonly SkyDemonPrintDocument[] documents;
-		private readonly bool twoPerPage;
+		private bool twoPerPage;
 		private int[] pageCounts;
 
 		/// <summary>
@@ -33,6 +33,16 @@ namespace Garvelix.PelroZo.Drawing
 		public bool TwoPerPage
 		{
 			get { return twoPerPage; }
+		}
+
+		/// <summary>
+		/// Whether two pages go on each sheet, as the user asks before printing; the same setting
+		/// as TwoPerPage.
+		/// </summary>
+		public bool RequestSplitPage
+		{
+			get { return twoPerPage; }
+			set { twoPerPage = value; }
 		}
 
 		public override int CalculateNumberOfPages(DrawingContext context, Size availableSize)

@@ -68,6 +68,18 @@ namespace Garvelix.PelroZo.Drawing
 		public static readonly Color NotamItemEBackgroundColor2 = Color.FromArgb(255, 248, 200);
 		public static readonly Color NotamItemEBorderColor = Color.FromArgb(200, 180, 100);
 		public static readonly Color NotamItemETextColor = Color.FromArgb(0, 0, 0);
+
+		/// <summary>
+		/// The colours a NOTAM's text (item E) is shown in: every NOTAM takes the item E colours.
+		/// </summary>
+		public static void GetNotamColors(Garvelix.Aviation.Notam notam, out Color textColor, out Color borderColor, out Color backgroundColor1, out Color backgroundColor2)
+		{
+			textColor = NotamItemETextColor;
+			borderColor = NotamItemEBorderColor;
+			backgroundColor1 = NotamItemEBackgroundColor1;
+			backgroundColor2 = NotamItemEBackgroundColor2;
+		}
+
 		public static readonly Color NotamTextTitleColor = Color.FromArgb(0, 0, 0);
 		public static readonly Color NotamTextWhenColor = Color.FromArgb(90, 90, 90);
 		public static readonly Color NotamCoordinateHighlightBackgroundColor = Color.FromArgb(0, 0, 0);

@@ -217,7 +217,7 @@ namespace Garvelix.PelroZo.Drawing
 			titleRect.Width -= indexSize.Width + (int)ScaledRendering.MM(1);
 
 			int buttonSize = titleRect.Height - (int)ScaledRendering.MM(1.5f);
-			context.DrawImage(SkyDemonGraphicResources.StartButtonImage, new Rectangle(titleRect.X, titleRect.Y + titleRect.Height / 2 - buttonSize / 2, buttonSize, buttonSize));
+			context.DrawImage(PelroZoGraphicResources.StartButtonImage, new Rectangle(titleRect.X, titleRect.Y + titleRect.Height / 2 - buttonSize / 2, buttonSize, buttonSize));
 
 			titleRect.X += buttonSize + (int)ScaledRendering.MM(1);
 			titleRect.Width -= buttonSize + (int)ScaledRendering.MM(1);

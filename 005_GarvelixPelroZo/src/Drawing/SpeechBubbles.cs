@@ -19,17 +19,42 @@ namespace Garvelix.PelroZo.Drawing
 			using (GraphicsPath path = CreateSpeechBubblePath(bounds, hotPoint, UIElementSize.StandardPadding))
 			{
 				// The gradient runs vertically from the top of the bubble down to the hot point,
-				// so the tail shares the gradient.
-				using (LinearGradientBrush brush = new LinearGradientBrush(new PointF(bounds.X, bounds.Y), new PointF(bounds.X, hotPoint.Y), color1, color2))
-				{
-					context.Graphics.FillPath(brush, path);
-				}
+				// so the tail shares the gradient. The context draws it, so the bubble can go on a
+				// canvas as well as on a Graphics.
+				path.Flatten();
+				context.DrawGradient(path.PathPoints, new PointF(bounds.X, bounds.Y), new PointF(bounds.X, hotPoint.Y), new Color[] { color1, color2 }, new float[] { 0, 1 });
 
-				using (Pen pen = new System.Drawing.Pen(borderColor, borderThickness))
+				context.DrawPath(path, null, new PelroZoPen(borderColor, borderThickness));
+			}
+		}
+
+		/// <summary>
+		/// A bubble image of the given size, its spike of spikeSize pixels at the bottom centre.
+		/// The image is kept in the caller's cached and cachedSize and only drawn again when the
+		/// size changes, so each colour scheme is drawn once.
+		/// </summary>
+		public Bitmap GetOrCreateCachedLayer(DrawingContext context, ref Bitmap cached, ref Size cachedSize, Size bubbleSize, int spikeSize, Color color1, Color color2, Color borderColor)
+		{
+			if (cached == null || cachedSize != bubbleSize)
+			{
+				if (cached != null)
+					cached.Dispose();
+
+				cached = new Bitmap(Math.Max(bubbleSize.Width, 1), Math.Max(bubbleSize.Height, 1));
+				cachedSize = bubbleSize;
+
+				float borderThickness = Math.Max(ScaledRendering.MM(0.25f), 1);
+				RectangleF body = new RectangleF(borderThickness, borderThickness, bubbleSize.Width - borderThickness * 2, bubbleSize.Height - spikeSize - borderThickness);
+				PointF hotPoint = new PointF(bubbleSize.Width / 2f, bubbleSize.Height - borderThickness);
+
+				using (Graphics graphics = Graphics.FromImage(cached))
+				using (DrawingContext layerContext = new DrawingContext(graphics))
 				{
-					context.Graphics.DrawPath(pen, path);
+					DrawSpeechBubble(layerContext, body, hotPoint, UIElementSize.StandardPadding, color1, color2, borderColor, borderThickness);
 				}
 			}
+
+			return cached;
 		}
 
 		private static GraphicsPath CreateSpeechBubblePath(RectangleF b, PointF hotPoint, float cornerRadius)
@@ -76,7 +101,7 @@ namespace Garvelix.PelroZo.Drawing
 				float innerMarginWidth = ScaledRendering.MM(1);
 				float innerMarginHeight = ScaledRendering.MM(1);
 
-				SizeF measured = (SizeF)IndependentText.MeasureText(context.Graphics, text, font, maximumWidth, formattingInformation);
+				SizeF measured = (SizeF)context.MeasureText(text, font, maximumWidth);
 				measured.Width += innerMarginWidth * 2;
 				measured.Height += innerMarginHeight * 2;
 
@@ -93,7 +118,7 @@ namespace Garvelix.PelroZo.Drawing
 				// The text is drawn inside the bubble bounds shrunk by the same 1 mm margins that
 				// were added to the measured size.
 				textBounds.Inflate(-innerMarginWidth, -innerMarginHeight);
-				IndependentText.DrawText(context.Graphics, text, font, Rectangle.Round(textBounds), formattingInformation, Color.FromArgb(0, 0, 0));
+				context.DrawText(text, font, Rectangle.Round(textBounds), TextHAlign.Center, TextVAlign.Middle, true, Color.FromArgb(0, 0, 0));
 
 				return balloonBounds;
 			}

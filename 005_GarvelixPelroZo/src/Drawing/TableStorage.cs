@@ -61,7 +61,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// The array is stored as given rather than copied, so later changes to it by the caller
 		/// show up in this row.
 		/// </summary>
-		public TableRow(TableCell[] cells)
+		public TableRow(params TableCell[] cells)
 		{
 			this.cells = cells;
 		}

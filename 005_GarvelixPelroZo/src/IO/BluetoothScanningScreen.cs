@@ -97,7 +97,7 @@ namespace Garvelix.PelroZo.IO
 			if (AttemptingConnection == null)
 				return;
 
-			if (AttemptingConnection.ConnectionStatus == BluetoothDeviceConnectionStatus.Disconnected)
+			if (AttemptingConnection.ConnectionStatus == BluetoothDeviceConnectionStatus.NotConnected)
 			{
 				string lastConnectionError = AttemptingConnection.LastConnectionError;
 				AttemptingConnection = null;

@@ -12,7 +12,7 @@ using Garvelix.PelroZo.Properties;
 
 namespace Garvelix.PelroZo.IO
 {
-	class CloudStorageDeleteFileJob
+	partial class CloudStorageDeleteFileJob
 		: CloudStorageJob
 	{
         /// <summary>
@@ -78,7 +78,7 @@ namespace Garvelix.PelroZo.IO
 		}
 	}
 
-	class CloudStorageMoveFileJob
+	partial class CloudStorageMoveFileJob
 		: CloudStorageJob
 	{
 		private string oldFilename;
@@ -133,7 +133,7 @@ namespace Garvelix.PelroZo.IO
         }
     }
 
-	class CloudStorageGetFilesJob : CloudStorageJob
+	partial class CloudStorageGetFilesJob : CloudStorageJob
 	{
 		private string[] filenames;
 		private CloudStorageFile[] downloadedFiles;
@@ -233,7 +233,7 @@ namespace Garvelix.PelroZo.IO
 		}
 	}
 
-	class CloudStorageListFilesJob : CloudStorageJob
+	partial class CloudStorageListFilesJob : CloudStorageJob
 	{
 		private CloudStorageRoot root;
 		private string directory;
@@ -524,7 +524,7 @@ namespace Garvelix.PelroZo.IO
         }
     }
 
-    class CloudStoragePutFileJob
+    partial class CloudStoragePutFileJob
 		: CloudStorageJob
 	{
 		CloudStoragePutFileModel[] Files;

@@ -2,6 +2,7 @@ using System;
 using Garvelix.PelroZo.Properties;
 using System.Windows.Forms;
 using System.IO;
+using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.IO
 {
@@ -12,12 +13,13 @@ namespace Garvelix.PelroZo.IO
 	{
 
 		bool checkFileExists = true;
+		OpenFileDelegate openFile;
 
 
 		public CloudStorageOpenDialog(ConnectivityQueue connectivity, string extension)
 			: base(connectivity, extension)
 		{
-			Text = "Open File from Cloud Storage";
+			Title = "Open File from Cloud Storage";
 		}
 
 
@@ -33,7 +35,7 @@ namespace Garvelix.PelroZo.IO
 			// handling runs only when the check is off or the file exists.
 			if (CheckFileExists && !FileExists(Filename))
 			{
-				MessageBox.Show(this, LanguageStrings.NoticeFileNotFound, ApplicationEnvironment.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				UserInterfaceServices.Instance.ShowErrorMessage(LanguageStrings.NoticeFileNotFound);
 				return false;
 			}
 
@@ -41,42 +43,44 @@ namespace Garvelix.PelroZo.IO
 		}
 
 		/// <summary>
-		/// Returns false if the picker or the download is cancelled or fails. openFile gets the
-		/// bytes as a stream that is disposed when it returns. It also gets the listed file whose
-		/// name matches ignoring case, or null if none does.
+		/// Pushes the picker and returns it. Once a file is picked and downloaded, openFile gets
+		/// the bytes as a stream that is disposed when it returns. It also gets the listed file
+		/// whose name matches ignoring case, or null if none does. Nothing is opened if the download
+		/// is cancelled or fails.
 		/// </summary>
-		public static bool OpenFileShell(ConnectivityQueue connectivity, CloudStorageRoot root, string extension, bool sortByLastModified, GetDisplayFilename getDisplayFilename, OpenFileDelegate openFile)
+		public static CloudStorageOpenDialog OpenFileShell(ConnectivityQueue connectivity, CloudStorageRoot root, string extension, bool sortByLastModified, GetDisplayFilename getDisplayFilename, OpenFileDelegate openFile)
 		{
-			using (CloudStorageOpenDialog dialog = new CloudStorageOpenDialog(connectivity, extension))
-			{
-				dialog.Root = root;
-				dialog.SortByLastModified = sortByLastModified;
-				dialog.GetDisplayFilename = getDisplayFilename;
-				if (dialog.ShowDialog() != DialogResult.OK)
-				{
-					return false;
-				}
+			CloudStorageOpenDialog dialog = new CloudStorageOpenDialog(connectivity, extension);
+			dialog.Root = root;
+			dialog.SortByLastModified = sortByLastModified;
+			dialog.GetDisplayFilename = getDisplayFilename;
+			dialog.openFile = openFile;
+			CloudStorageFileSelector.staticFileSelector = dialog;
+			UserInterfaceHelpers.PushOnStack(dialog);
+			return dialog;
+		}
 
-				using (CloudStorageWorkingDialog working = new CloudStorageWorkingDialog(connectivity, dialog.Root))
+		protected override void OnFilePicked()
+		{
+			base.OnFilePicked();
+			using (CloudStorageWorkingDialog working = new CloudStorageWorkingDialog(Connectivity, Root))
+			{
+				if (!working.ShowOpenDialog(Filename))
 				{
-					if (!working.ShowOpenDialog(dialog.Filename))
+					return;
+				}
+				CloudStorageFile existing = null;
+				foreach (CloudStorageFile file in ExistingFiles)
+				{
+					if (StringComparer.OrdinalIgnoreCase.Compare(file.Name, Filename) == 0)
 					{
-						return false;
+						existing = file;
+						break;
 					}
-					CloudStorageFile existing = null;
-					foreach (CloudStorageFile file in dialog.ExistingFiles)
-					{
-						if (StringComparer.OrdinalIgnoreCase.Compare(file.Name, dialog.Filename) == 0)
-						{
-							existing = file;
-							break;
-						}
-					}
-					using (MemoryStream stream = new MemoryStream(working.Contents))
-					{
-						openFile(dialog.Filename, stream, existing);
-					}
-					return true;
+				}
+				using (MemoryStream stream = new MemoryStream(working.Contents))
+				{
+					openFile(Filename, stream, existing);
 				}
 			}
 		}

@@ -54,6 +54,8 @@ namespace Garvelix.PelroZo.IO
 
         private void FinishedDelegate(CloudStoragePutFileJob job, CloudStorageResponseType status)
         {
+            // The upload has ended, so the button can start another.
+            CurrentCloudJob = null;
             switch (status)
             {
                 case CloudStorageResponseType.OK:

@@ -1,6 +1,7 @@
 using System.IO;
 
 using Android.Graphics;
+using Path = System.IO.Path;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Planning;
@@ -39,7 +40,7 @@ namespace Garvelix.PelroZo.IO
 			switch (Path.GetExtension(file.Name).ToLower())
 			{
 				case ".flightplan":
-					Image = PelroZoGraphicResources.FlightPlanFileImage;
+					Image = Drawing.DrawingContext.ToAndroidBitmap(PelroZoGraphicResources.FlightPlanFileImage, 255);
 					break;
 				case ".aircraft":
 				{

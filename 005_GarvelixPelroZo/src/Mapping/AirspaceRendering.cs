@@ -533,6 +533,40 @@ namespace Garvelix.PelroZo.Mapping
             }
 		}
 
+		/// <summary>
+		/// Draws the text as a label along the line from start to end, centred on it and kept
+		/// upright, on a box of the back colour that stands lineWidth clear of the text.
+		/// </summary>
+		public static void LabelAirspaceCore(DrawingContext context, PointF start, PointF end, float lineWidth, string text, Font font, Color foreColor, Color backColor)
+		{
+			PointF centre = new PointF((start.X + end.X) / 2, (start.Y + end.Y) / 2);
+			// The bearing from start to end turned into a drawing angle, then flipped by 180
+			// degrees where the text would otherwise read upside down.
+			float angle = PolygonUtilities.GetAngleBetween(start, end) - 90;
+			if (angle > 90 && angle < 270)
+				angle -= 180;
+
+			Size textSize = context.MeasureText(text, font);
+			RectangleF box = new RectangleF(-textSize.Width / 2f - lineWidth, -textSize.Height / 2f - lineWidth / 2, textSize.Width + lineWidth * 2, textSize.Height + lineWidth);
+
+			context.Save();
+			context.Translate(centre.X, centre.Y);
+			context.Rotate(angle);
+			context.DrawRectangle(box, new PelroZoSolidBrush(backColor), null);
+			context.DrawText(text, font, Rectangle.Round(box), TextHAlign.Center, TextVAlign.Middle, false, foreColor);
+			context.Restore();
+		}
+
+		/// <summary>
+		/// Gives the rectangle a glassy look: white of the given opacity (0 to 255) at the top,
+		/// fading out by the middle.
+		/// </summary>
+		public static void DrawShine(DrawingContext context, RectangleF bounds, int alpha)
+		{
+			RectangleF upperHalf = new RectangleF(bounds.X, bounds.Y, bounds.Width, bounds.Height / 2);
+			context.DrawVerticalGradient(upperHalf, new Color[] { ColorUtility.FromArgb(alpha, ColorUtility.White), ColorUtility.FromArgb(0, ColorUtility.White) }, new float[] { 0, 1 });
+		}
+
 		public static void FillOrthographicAirspaceView(AirspaceEntity airspace, ChartRenderer renderer, DrawingContext context, PointF[] bounds, AirspaceEdgeDrawMode edgeDrawMode, bool weekendView, float opacityMultiplier, float terrainElevationPoint)
 		{
 			RenderingFlags renderFlags = RenderingFlags.None;

@@ -150,7 +150,7 @@ namespace Garvelix.PelroZo.Mapping
 
 		private void SetFocusAirfieldPosition(EarthPosition position, double proximity)
 		{
-			IWaypoint waypoint = this.planningServices.DataManager.WaypointManager.ResolveWaypoint(position);
+			Waypoint waypoint = this.planningServices.DataManager.WaypointManager.ResolveWaypoint(position);
 
 			Aerodrome airfield = waypoint as Aerodrome;
 

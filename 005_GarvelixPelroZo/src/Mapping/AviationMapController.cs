@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using System.Windows.Forms;
 using System.Linq;
@@ -129,8 +130,10 @@ namespace Garvelix.PelroZo.Mapping
 
 			environment.Options.InstrumentOptions.OptionsChanged += OnInstrumentOptionsChanged;
 			
+#if !__ANDROID__
 			MapView.MouseMove += OnMapMouseMove;
 			MapView.MouseLeave += OnMapMouseLeave;
+#endif
 			
 			environment.MapCentering.CenterOnPosition += OnCenterOnPosition;
 			MapView.AddOverlay(new MapCenteringOverlay(environment.MapCentering, environment.HighlightingService));
@@ -228,6 +231,14 @@ namespace Garvelix.PelroZo.Mapping
 		
 		void OnShowWeatherOptions(object sender, EventArgs e)
 		{
+#if __ANDROID__
+			// The Android screens for the same options: the weather minima of flyable conditions,
+			// or the cloud tops options.
+			if (environment.Options.WeatherWarningOptions.CompositeType == CompositeWeatherType.FlyableConditions)
+				UserInterfaceHelpers.LaunchModally(PlanningOptionsScreen.CreateWeatherMinimaScreen(environment.Options.WeatherWarningOptions, mapView.Width), mapView, true);
+			else
+				UserInterfaceHelpers.LaunchModally(new CloudTopsScreen(environment.Options.WeatherWarningOptions), mapView, true);
+#else
 			if (environment.Options.WeatherWarningOptions.CompositeType == CompositeWeatherType.FlyableConditions)
 			{
 				using (PlanningOptionsWindow optSelect = new PlanningOptionsWindow(environment))
@@ -244,6 +255,7 @@ namespace Garvelix.PelroZo.Mapping
 					optSelect.ShowDialog((IWin32Window) environment.Interface);
 				}
 			}
+#endif
 		}
 
 		void OnSelectedApproachChanged(object sender, ApproachChangedEventArgs e)
@@ -331,6 +343,7 @@ namespace Garvelix.PelroZo.Mapping
 			e.State = session;
 		}
 
+#if !__ANDROID__
 		void OnMapMouseLeave(object sender, EventArgs e)
 		{
 			environment.Interface.ClearStatusText();
@@ -385,7 +398,7 @@ namespace Garvelix.PelroZo.Mapping
 					formatted += ", " + (maximumIsPrecise ? "Precise" : "Max") + " Elevation " + environment.Options.FormattingOptions.FormatVerticalDistance(maximum);
 				}
 
-				MagneticDeclinationWarning warning;
+				Garvelix.Aviation.Managers.MagneticDeclinationWarning warning;
 				float declination = environment.DataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float) pos.LatitudeInDegrees, (float) pos.LongitudeInDegrees, 0, out warning);
 				if (!Single.IsNaN(declination))
 				{
@@ -397,6 +410,7 @@ namespace Garvelix.PelroZo.Mapping
 				environment.Interface.SetStatusText(formatted);
 			}
 		}
+#endif
 
 		void OnInstrumentOptionsChanged(object sender, EventArgs e)
 		{
@@ -412,7 +426,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (environment.Options.LastDisplayOptions.LastMapCentrePosition == EarthPosition.Unknown)
 			{
 				Random rnd = new Random();
-				AerodromeManager aerodromeManager = environment.DataManager.WaypointManager.AerodromeManager;
+				Garvelix.Aviation.Managers.AerodromeManager aerodromeManager = environment.DataManager.WaypointManager.AerodromeManager;
 				if (aerodromeManager.Count > 0)
 				{
 					Aerodrome[] items = aerodromeManager.ToArray();

@@ -43,6 +43,12 @@ namespace Garvelix.PelroZo.Mapping
         public EarthPosition basePosition, farPosition;
         public float runwayWidthInPixels;
 
+        /// <summary>
+        /// The runway's two ends, whose labels are drawn at the threshold points.
+        /// </summary>
+        public RunwayEnd baseEnd { get { return runway.BaseEnd; } }
+        public RunwayEnd farEnd { get { return runway.FarEnd; } }
+
         public bool MappedPrecisely {
             get {
                 return mappedPrecisely;

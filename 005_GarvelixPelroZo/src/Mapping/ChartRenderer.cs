@@ -599,5 +599,29 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			return GetEntityLabelStyle(entity, 500000, false);
 		}
+
+		/// <summary>
+		/// A label for the entity in the style of its map label (at 1:500000, not printing): the
+		/// reporting point text the map shows, otherwise the entity's name.
+		/// </summary>
+		public PelroZoLabel CreateEntityLabel(Entity entity)
+		{
+			SkyDemonLabelStyle style = GetEntityLabelStyle(entity);
+
+			string text = entity.ToString(EntityInformationFormattingType.NameOnly);
+			ReportingPoint reportingPoint = entity as ReportingPoint;
+			if (reportingPoint != null)
+			{
+				string alternativeText;
+				GermanDfsChartRenderer.GetLabelTextFromReportingPoint(reportingPoint, out text, out alternativeText);
+			}
+
+			return new PelroZoLabel(text, style.ForeColor, style.Layer, style.FontSizeMultiplier)
+			{
+				BackColor = style.BackColor,
+				Bold = style.Bold,
+				Italic = style.Italic,
+			};
+		}
 	}
 }

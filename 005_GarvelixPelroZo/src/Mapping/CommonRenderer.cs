@@ -9,6 +9,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -197,7 +197,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             SearchAddressResult ssr = (SearchAddressResult)((TableViewItem)sender).Tag;
             UserInterfaceHelpers.CloseModal();
-            this.OnWaypointSelected(new WaypointFinderEventArgs(ssr.Position, false));
+            this.OnWaypointSelected(new WaypointFinderEventArgs(ssr.Description, null, ssr.Position) { Information = false });
         }
 
         public override void OnAppeared()

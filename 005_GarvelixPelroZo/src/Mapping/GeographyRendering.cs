@@ -884,7 +884,10 @@ namespace Garvelix.PelroZo.Mapping
 
         private static void RenderMaximumElevationFigure(RenderEntityEventArgs e, Aviation.Managers.GridMefService mefService, float latitude, float longitude, Rectangle mapUsableArea)
         {
-            var mef = mefService.GetMaximumObstruction(longitude, latitude);
+            // The service gives the figure negated when an obstruction sets it, and positive when it
+            // comes from terrain and spot elevations alone.
+            float mefValue = mefService.GetMaximumObstruction(longitude, latitude);
+            var mef = new { MaximumElevation = Math.Abs(mefValue), Known = mefValue < 0 };
             // Missing values and figures under 100 are not shown.
             if (Single.IsNaN(mef.MaximumElevation) || mef.MaximumElevation < 100)
             {
@@ -897,8 +900,8 @@ namespace Garvelix.PelroZo.Mapping
             int thousands = maximumElevation / 1000;
             int hundreds = maximumElevation % 1000 / 100;
 
-            // Unknown entries are shown in a fainter blue, known ones in green.
-            var color = mef.Type == Aviation.Managers.MefEntryType.Unknown
+            // Figures from terrain alone are shown in a fainter blue, those an obstruction sets in green.
+            var color = !mef.Known
                 ? ColorUtility.FromArgb(96, 0, 0, 92)
                 : ColorUtility.FromArgb(128, 0, 92, 0);
 

@@ -95,26 +95,18 @@ namespace Garvelix.PelroZo.Mapping
 
 		#region VirtualRadarOverlay Overrides
 
-		protected override void OnAddedToVirtualRadar()
+		/// <summary>
+		/// A long press is the touch form of the desktop right-click; the point arrives already in
+		/// chart space.
+		/// </summary>
+		public override bool WouldLikeGesture(MapGestureType type, PointF location, object data)
 		{
-			base.OnAddedToVirtualRadar();
-			VirtualRadar.MouseUp += OnVirtualRadarMouseUp;
+			return type == MapGestureType.LongPress;
 		}
 
-		private void OnVirtualRadarMouseUp(object sender, MouseEventArgs e)
+		public override void TouchLongPress(PointF point)
 		{
-			if (e.Button != MouseButtons.Right) return;
-			var screenCoord = (PointF)e.Location;
-			// Map touch coordinates into chart space before any hit test or world conversion.
-			VirtualRadar.OnTransformTouchCoordinates(ref screenCoord);
-			ShowInspectionMenu(screenCoord);
-		}
-
-		protected override void OnRemovedFromVirtualRadar()
-		{
-			// Unsubscribe on removal so a detached overlay no longer opens menus.
-			this.VirtualRadar.MouseUp -= OnVirtualRadarMouseUp;
-			base.OnRemovedFromVirtualRadar();
+			ShowInspectionMenu(point);
 		}
 
 		#endregion

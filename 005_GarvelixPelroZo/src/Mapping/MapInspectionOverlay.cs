@@ -18,13 +18,13 @@ namespace Garvelix.PelroZo.Mapping
         #region Fields
 
         private ApplicationEnvironment environment;
-        private Control mainScreen;
+        private PlanningScreen mainScreen;
 
         #endregion
 
         #region Construction
 
-        public MapInspectionOverlay(ApplicationEnvironment environment, Control mainScreen)
+        public MapInspectionOverlay(ApplicationEnvironment environment, PlanningScreen mainScreen)
         {
             this.environment = environment;
             this.mainScreen = mainScreen;
@@ -34,29 +34,24 @@ namespace Garvelix.PelroZo.Mapping
         #endregion
 
         /// <summary>
-        /// This overlay draws nothing; it only handles right-clicks.
+        /// This overlay draws nothing; it only handles long presses.
         /// </summary>
         protected internal override void Draw(OverlayRenderEventArgs e, DrawingContext context, FontCache mapFonts, bool printing)
         {
         }
 
-        protected internal override void OnAddedToMap()
+        /// <summary>
+        /// A long press is the touch form of the desktop right-click; it is taken when no overlay
+        /// above this one wants it.
+        /// </summary>
+        public override bool WouldLikeGesture(MapGestureType type, PointF location, object data)
         {
-            base.OnAddedToMap();
-            Map.MouseUp += OnMapMouseUp;
+            return type == MapGestureType.LongPress;
         }
 
-        private void OnMapMouseUp(object sender, MouseEventArgs e)
+        public override void TouchLongPress(PointF point)
         {
-            if (e.Button != MouseButtons.Right) return;
-            ShowContextMenu((PointF)e.Location);
-        }
-
-        protected internal override void OnRemovedFromMap()
-        {
-            // Unsubscribe so the map does not keep calling an overlay that has been removed.
-            Map.MouseUp -= OnMapMouseUp;
-            base.OnRemovedFromMap();
+            ShowContextMenu(point);
         }
 
         protected virtual void ShowContextMenu(PointF point)
@@ -65,7 +60,7 @@ namespace Garvelix.PelroZo.Mapping
 
             if (!EarthPosition.IsValid(position)) return;
 	        WhatsHereContext context = WhatsHereContext.MainMap;
-	        Control parent = Map;
+	        Android.Views.View parent = Map;
 
             // With no map or no hit results there is nothing to describe, so no popup is shown.
             MapHitTestResults hitTestResults = Map == null ? null : Map.HitTest(point, true);
@@ -117,7 +112,13 @@ namespace Garvelix.PelroZo.Mapping
 
 
             // The airspace part and the quick-track view may each be null here.
+#if __ANDROID__
+            // The Android form of WhatsHereScreen is WhatsHereScreenLayout, shown in a popup view
+            // titled as the menu.
+            DisplayViewGroup content = new DisplayViewGroup(Map.Context) { Content = new WhatsHereScreenLayout(airspaceWhatsHere, whatsHereMenu, quickTrackView), Title = whatsHereMenu.Title };
+#else
             WhatsHereScreen content = new WhatsHereScreen(airspaceWhatsHere, whatsHereMenu, quickTrackView);
+#endif
             UserInterfaceHelpers.LaunchInPopup(content, parent, new RectangleF(point.X, point.Y, 1, 1), true);
         }
 

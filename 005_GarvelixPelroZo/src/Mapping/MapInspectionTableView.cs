@@ -80,7 +80,7 @@ namespace Garvelix.PelroZo.Mapping
 				if (!ScaledRendering.IsPhone)
 				{
 					var highlightingService = mainScreen.Environment.HighlightingService;
-					var args = new HighlightRequestedEventArgs(entity, new Geometry[] { entity.Geometry });
+					var args = new HighlightRequestedEventArgs(entity, new Geometry[] { Entity.GetGeometry(entity) });
 					args.ZoomAndScrollMap = false;
 					highlightingService.RequestHighlight(args);
 				}

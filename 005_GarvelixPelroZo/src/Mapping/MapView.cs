@@ -9,8 +9,9 @@ using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
+using TouchableView = Garvelix.PelroZo.UI.Primitives.TouchableView;
 
-namespace Garvelix.PelroZo.Mapping
+namespace Garvelix.PelroZo.Mapping.Primitives
 {
     /// <summary>
     /// Shows a map and maintains all related state.

@@ -95,7 +95,7 @@ internal class MappingScreen : SimpleTableViewController
 		List<TableViewCategory> categories = [];
 		List<TableViewItem> items = [];
 
-		PlanningWarningView view = new PlanningWarningView(options.MappingOptions.CurrentMappingOptions.FriendlyDeclutteringDescription, PelroZoColorTable.BlueWarningColors, WarningActionType.Fix);
+		Planning.PlanningWarningView view = new Planning.PlanningWarningView(options.MappingOptions.CurrentMappingOptions.FriendlyDeclutteringDescription, PelroZoColorTable.BlueWarningColors, WarningActionType.Fix);
 		view.Click += OnDeclutteringClicked;
 		items.Add(new TableViewControlHostItem(view));
 		categories.Add(new TableViewCategory(null, items));

@@ -215,7 +215,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             WaypointFinder finder = new WaypointFinder(environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.Modal);
             finder.WaypointSelected += this.OnFindWaypointSelected;
-            UserInterfaceHelpers.LaunchModally(finder, this.dvg, true);
+            finder.ShowDialog();
         }
 
         private void OnFindAddressClicked(object sender, EventArgs e)

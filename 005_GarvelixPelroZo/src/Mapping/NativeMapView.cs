@@ -9,6 +9,7 @@ using Android.Views;
 using Garvelix.PelroZo.UI;
 using AndroidX.Core.Content;
 using Android.Gms.Maps.Model;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -63,10 +63,10 @@ namespace Garvelix.PelroZo.Mapping
 				null, null, null,
 				flightLogsOverlay ?? (MapOverlay)routeInteractionOverlay,
 				dataManager, options.MappingOptions, options.NotamMappingOptions,
-				rangeRingsPrinted: true, airwaysPrinted: false,
-				preserveDeclutteringForOverlays: true, inkSaving: SaveInk, drawControls: false,
-				navigationActive: null,
-				terrainTileDiskCache: terrainTileDiskCache, footprintMap: null);
+				showGrid: false, showNorth: false, showScale: false,
+				useWhiteInsteadOfSeaColor: SaveInk, useWhiteInsteadOfLandColor: SaveInk,
+				airfieldDetailRenderingOptions: null,
+				terrainTileDiskCache: terrainTileDiskCache);
 		}
 	}
 }

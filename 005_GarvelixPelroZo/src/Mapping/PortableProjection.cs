@@ -50,6 +50,20 @@ namespace Garvelix.PelroZo.Mapping
 			get { return (float)this.RoughPixelsPerNauticalMile / (1852); }
 		}
 		/// <summary>
+		/// The length of a mile in pixels, which pens of map features are scaled by.
+		/// </summary>
+		public virtual float WholeMile
+		{
+			get { return (float)this.RoughPixelsPerNauticalMile; }
+		}
+		/// <summary>
+		/// The length of an eighth of a mile in pixels.
+		/// </summary>
+		public float EighthMile
+		{
+			get { return this.WholeMile / 8; }
+		}
+		/// <summary>
 		/// Visible part of the Earth's surface.
 		/// </summary>
 		public abstract RectangleF ClientBounds { get; set; }

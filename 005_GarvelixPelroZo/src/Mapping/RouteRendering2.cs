@@ -59,7 +59,7 @@ namespace Garvelix.PelroZo.Mapping
                 // A holding pattern with a zero minimum level gets no label, because the method
                 // falls through to return null.
                 if (airwaySection.MinimumLevel.Value != 0)
-                    return FormattingOptions.Default.FormatVerticalDistance(airwaySection.MinimumLevel.GetAltitude((int) VerticalPosition.UnitOfHeight.Altitude), false) + "+";
+                    return FormattingOptions.Default.FormatVerticalDistance(airwaySection.MinimumLevel.GetAltitude(0), false) + "+";
             }
             else if (airwaySection.Type == AirwayType.UserAirway || airwaySection.Type == AirwayType.AtsRoute || airwaySection.Type == AirwayType.Plog)
                 return airwaySection.Parent.Identifier;

@@ -20,11 +20,11 @@ namespace Garvelix.PelroZo.Mapping
 				new KeyValuePair<int, Color>(15000, ColorUtility.FromArgb(128, 128, 128)),
 			};
 
-		public override KeyValuePair<int, Color>[] GetTerrainColors(double scale)
+		public override TerrainRenderingStyle GetTerrainRendering(double scale)
 		{
-			// The same table is returned at every scale and it is shared, so callers must not
-			// change it.
-			return terrainColors;
+			// The same table is used at every scale and it is shared, so callers must not
+			// change it. The land colours are those of its twin, PelroZoUKChartRenderer.
+			return new TerrainRenderingStyle { LandFillColor = ColorUtility.FromArgb(240, 244, 215), LandBorderColor = ColorUtility.FromArgb(0, 128, 0), ElevationColors = terrainColors };
 		}
 
 		public override string ShortName => string.Empty;

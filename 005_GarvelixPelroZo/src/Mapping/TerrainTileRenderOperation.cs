@@ -194,7 +194,7 @@ namespace Garvelix.PelroZo.Mapping
             int cacheToken = this.DynamicTerrain != null ? this.DynamicTerrain.CacheToken : 0;
 
             bitmap.UnlockPixels();
-            var entry = new TerrainTileEntry(bitmap, dataComplete, this.chartRenderer, tileAddress);
+            var entry = new TerrainTileEntry((System.Drawing.Bitmap)bitmap, dataComplete, this.chartRenderer, tileAddress);
             entry.CacheToken = cacheToken;
             return entry;
         }

@@ -101,6 +101,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 		}
 		
+#if !__ANDROID__
 		protected override void OnMouseLeave(EventArgs e)
 		{
 			base.OnMouseLeave(e);
@@ -149,7 +150,8 @@ namespace Garvelix.PelroZo.Mapping
 
 			environment.Interface.ClearStatusText();
 		}
-		
+#endif
+
 		protected override void DrawNoResults(DrawingContext context)
 		{
 			RectangleF dstRectangle = this.Bounds;

@@ -93,11 +93,10 @@ namespace Garvelix.PelroZo.Mapping
                                     }
                                 }
                             }
-                            // An aggregatable airspace is drawn on its own here only when mapping
-                            // features are None; otherwise it is drawn once, as part of its merged
-                            // group below.
-                            if (mappingOptions.Features == MappingFeatures.None ||
-                                !isINALayer)
+                            // An aggregatable airspace is not drawn on its own here; it is drawn
+                            // once, as part of its merged group below. (The chart features are
+                            // always VFR, IFR or radio, never none.)
+                            if (!isINALayer)
                             {
                                 // NaN when no elevation sample falls within the airspace's
                                 // distance span; NaN is passed through as NaN instead of being

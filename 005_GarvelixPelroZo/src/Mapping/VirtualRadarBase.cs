@@ -15,8 +15,9 @@ using Garvelix.PelroZo.Planning;
 using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using TouchableView = Garvelix.PelroZo.UI.Primitives.TouchableView;
 
-namespace Garvelix.PelroZo.Mapping
+namespace Garvelix.PelroZo.Mapping.Primitives
 {
 	internal class VirtualRadarBase : TouchableView
 	{

@@ -9,6 +9,7 @@ using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
+using CompositeOverlayType = Garvelix.PelroZo.Briefing.CompositeWeatherType;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -76,7 +76,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             var host = (ApplicationEnvironment)this.planningServices.DataManager.Host;
 
-            this.dummyVR = new PlanVirtualRadar(host, host.Interface);
+            this.dummyVR = new PlanVirtualRadar(host, host.Interface.MainScreen);
             // This is a bit dodgy. We turn off zoom limits so the zoom will remain constant,
             // but favourable to printing dimensions.
             this.dummyVR.ignoreZoomLimits = true;

@@ -362,7 +362,7 @@ namespace Garvelix.PelroZo.Mapping
             if (temporaryConditions.Count > 0)
             {
                 Single imageSize = ScaledRendering.MM(5);
-                context.DrawImage(SkyDemonGraphicResources.WarningImage, new RectangleF(bounds.X + bounds.Width / 2 - imageSize / 2, bounds.Y, imageSize, imageSize));
+                context.DrawImage(PelroZoGraphicResources.WarningImage, new RectangleF(bounds.X + bounds.Width / 2 - imageSize / 2, bounds.Y, imageSize, imageSize));
             }
 
             // The whole column is the hit area, so tapping it returns the TAF itself.

@@ -232,11 +232,16 @@ namespace Garvelix.PelroZo.Mapping
 				// screen is created.
 				var entityContext = WhatsHereContextToEntityInformationContext(WhatsHere.Context);
 
+#if __ANDROID__
+				// The Android entity screen is a table screen.
+				PushScreen(new EntityInformationScreen(environment, environment.DataManager, entity));
+#else
 				var entityInformationScreen = new EntityInformationScreen(entity, environment, entityContext) { LaunchScreen = LaunchScreen };
 
 				SetWidthOfChildScreen(entityInformationScreen);
 
 				PushScreen(entityInformationScreen);
+#endif
 			}
 
 			var leg = item.Item as RhumbLineLeg;
@@ -376,10 +381,14 @@ namespace Garvelix.PelroZo.Mapping
 			this.Close();
 
 			// ...and show the properties window
+#if __ANDROID__
+			UserInterfaceHelpers.LaunchModally(new LegPropertiesTableView(leg, dataManager.WaypointManager), this, true);
+#else
 			using (LegPropertiesWindow portrayer = new LegPropertiesWindow(leg, dataManager.WaypointManager))
 			{
 				portrayer.ShowDialog();
 			}
+#endif
 		}
 
 		/// <summary>
@@ -409,6 +418,10 @@ namespace Garvelix.PelroZo.Mapping
 				return;
 			}
 
+#if __ANDROID__
+			// The Android editor offers the folder, creates the waypoint and saves the file itself.
+			UserInterfaceHelpers.LaunchModally(new Garvelix.PelroZo.Navigation.Instruments.WaypointEditor(userManager, waypointFile, string.Empty, position, null), this, true);
+#else
 			// Let the user enter any preferences for a new user waypoint
 			UserWaypoint userWaypoint;
 			using (frmCreateWaypoint form = frmCreateWaypoint.CreateDialogForCreation(environment, position))
@@ -442,9 +455,10 @@ namespace Garvelix.PelroZo.Mapping
 				// then.
 				UserInterfaceServices.Instance.ShowErrorMessage(ex.Message);
 			}
+#endif
 		}
 
-		public Control LaunchScreen { get; set; }
+		public PlanningScreen LaunchScreen { get; set; }
 
 		private static EntityInformationContext WhatsHereContextToEntityInformationContext(WhatsHereContext context)
 		{

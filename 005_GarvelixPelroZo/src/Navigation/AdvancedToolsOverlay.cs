@@ -166,7 +166,7 @@ namespace Garvelix.PelroZo.Navigation
                 {
                     context.DrawPath(path, new SkyDemonSolidBrush(ColorUtility.White), new SkyDemonPen(ColorUtility.Black));
                     context.DrawRotatedLabel(font, text, labelPos, trackAngle - 90,
-                                             TextVAlign.Middle, ColorUtility.Black, centerOutlines: true);
+                                             TextVAlign.Middle, ColorUtility.Black, keepUpright: true);
                     return;
                 }
             }

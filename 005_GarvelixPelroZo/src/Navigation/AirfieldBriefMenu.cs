@@ -266,7 +266,7 @@ namespace Garvelix.PelroZo.Navigation
 				items[items.Count - 1].Clicked += this.OnHighlightEntityClicked;
 			}
 			
-			UserInterfaceHelpers.PushOnStack(new PredefinedListScreen(items) { Title = "Find VRP" });
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items) { Title = "Find VRP" });
 		}
 		
 		void AddGroundFindItems (List<TableViewCategory> categories)
@@ -349,7 +349,7 @@ namespace Garvelix.PelroZo.Navigation
 				}
 			}
 			
-			UserInterfaceHelpers.PushOnStack(new PredefinedListScreen(items) { Title = "Find Taxiway" });
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items) { Title = "Find Taxiway" });
 		}
 		
 		/// <summary>
@@ -398,7 +398,7 @@ namespace Garvelix.PelroZo.Navigation
 				}
 			}
 			
-			UserInterfaceHelpers.PushOnStack(new PredefinedListScreen(items){ Title = "Find Hold" });
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items){ Title = "Find Hold" });
 		}
 		
 		void OnFindBusinessClicked (object sender, EventArgs e)
@@ -420,7 +420,7 @@ namespace Garvelix.PelroZo.Navigation
 			}
 			
 			// The title says "Find Business" while the menu item reads "Find Place".
-			UserInterfaceHelpers.PushOnStack(new PredefinedListScreen(items) { Title = "Find Business" });
+			UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items) { Title = "Find Business" });
 		}
 	}
 }

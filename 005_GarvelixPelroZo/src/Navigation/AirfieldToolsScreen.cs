@@ -14,7 +14,7 @@ namespace Garvelix.PelroZo.Navigation
 			this.mainScreen  = mainScreen;
 			this.airfield    = airfield;
 
-			Title = Instruments.PositionInstrument.GetAirfieldName(airfield);
+			Title = Briefing.PlateListScreenBase.GetAirfieldName(airfield);
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace Garvelix.PelroZo.Navigation
 		/// </summary>
 		private void AddFindItems(List<TableViewCategory> categories)
 		{
-			if (this.airfield.MappedEntities.Count == 0)
+			if (this.airfield.MappedEntities.Length == 0)
 				return;
 
 			bool taxiways = false;
@@ -148,9 +148,9 @@ namespace Garvelix.PelroZo.Navigation
 			// behind it.
 			UserInterfaceHelpers.DismissPopovers();
 
-			var entity = (Mapping.Entity)item.Tag;
+			var entity = (global::Garvelix.Mapping.Entity)item.Tag;
 
-			environment.HighlightingService.RequestHighlight(entity, entity.Geometry);
+			environment.HighlightingService.RequestHighlight(entity, Garvelix.Mapping.Entity.GetGeometry(entity));
 		}
 
 		private void OnFindHoldClicked(object sender, System.EventArgs e)

@@ -7,6 +7,7 @@ using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
+using TableCell = Garvelix.PelroZo.Drawing.TableCell;
 
 namespace Garvelix.PelroZo.Navigation
 {
@@ -70,10 +71,10 @@ namespace Garvelix.PelroZo.Navigation
 
             // The zoom buttons are children of the map, so the bounds set in OnMapResize are
             // relative to the map's client area.
-            zoomInButton = SkdColorButton.CreateOrange("+");
+            zoomInButton = UI.Primitives.SkdColorButton.CreateOrange("+");
             zoomInButton.Font = FontSizing.CreateButtonFont(SdFontSize.Huge, FontStyle.Bold);
             zoomInButton.Activate += OnZoomButtonActivate;
-            zoomOutButton = SkdColorButton.CreateOrange("-");
+            zoomOutButton = UI.Primitives.SkdColorButton.CreateOrange("-");
             zoomOutButton.Font = FontSizing.CreateButtonFont(SdFontSize.Huge, FontStyle.Bold);
             zoomOutButton.Activate += OnZoomButtonActivate;
             map.Controls.Add(zoomInButton);

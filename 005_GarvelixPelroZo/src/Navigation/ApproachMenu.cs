@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.Navigation
 	{
 		private ApplicationEnvironment environment;
 		private RunwayEnd runway;
-		private CircuitDirection circuitDirection;
+		private Garvelix.Aviation.CircuitDirection circuitDirection;
 		public ApproachMenu(ApplicationEnvironment environment, RunwayEnd runway)
 			: base()
 		{
@@ -49,21 +49,19 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			Boolean hasRightCircuit = false;
 			Boolean hasLeftCircuit = false;
-			foreach (AirfieldTrafficGuidance circuit in AirfieldTrafficGuidance.GetCircuits(this.runway.Runway.Airfield, this.runway))
+			foreach (AirfieldTrafficGuidance circuit in AirfieldTrafficGuidance.GetLateralCircuitsForRunway(this.runway.Runway.Airfield, this.runway, false))
 			{
-				PolygonDirection direction = AirfieldTrafficGuidance.GetCircuitDirection(circuit, this.runway);
-				// A clockwise circuit is counted as right-hand and an anticlockwise one as
-				// left-hand.
-				hasRightCircuit |= (direction == PolygonDirection.Clockwise);
-				hasLeftCircuit |= (direction == PolygonDirection.Anticlockwise);
+				Garvelix.Aviation.CircuitDirection direction = AirfieldTrafficGuidance.GetCircuitDirection(circuit, this.runway);
+				hasRightCircuit |= (direction == Garvelix.Aviation.CircuitDirection.RightHand);
+				hasLeftCircuit |= (direction == Garvelix.Aviation.CircuitDirection.LeftHand);
 			}
 			if(hasLeftCircuit && !hasRightCircuit)
 			{
-				this.circuitDirection = CircuitDirection.LeftHand;
+				this.circuitDirection = Garvelix.Aviation.CircuitDirection.LeftHand;
 			}
 			else if(hasRightCircuit && !hasLeftCircuit)
 			{
-				this.circuitDirection = CircuitDirection.RightHand;
+				this.circuitDirection = Garvelix.Aviation.CircuitDirection.RightHand;
 			}
 		}
 		private void AddRunwayNotamWarnings(List<View> warningViews)
@@ -78,8 +76,7 @@ namespace Garvelix.PelroZo.Navigation
 			foreach (Notam notam in notams)
 			{
                 String text = notam.ItemE;
-                PlanningWarning warning = new PlanningWarning(Guid.NewGuid(), text, PelroZoColorTable.YellowPlanningWarningColors);
-                warningViews.Add(new PlanningWarningView(warning, Width));
+                warningViews.Add(new Planning.PlanningWarningView(text, PelroZoColorTable.YellowPlanningWarningColors, WarningActionType.None, Width));
 			}
 		}
 		#region SimpleTableViewController overrides
@@ -97,9 +94,9 @@ namespace Garvelix.PelroZo.Navigation
 				categories.Add(new TableViewCategory(null, items));
 			}
 			List<TableViewItem> options = new List<TableViewItem>();
-			options.Add(new TableViewItem("Left Hand") { Accessory = (CircuitDirection == CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+			options.Add(new TableViewItem("Left Hand") { Accessory = (CircuitDirection == Garvelix.Aviation.CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
 			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.LeftHand);
-			options.Add(new TableViewItem("Right Hand") { Accessory = (CircuitDirection == CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+			options.Add(new TableViewItem("Right Hand") { Accessory = (CircuitDirection == Garvelix.Aviation.CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
 			options[options.Count - 1].Clicked += (sender, e) => this.SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.RightHand);
 			categories.Add(new TableViewCategory("Circuit Direction", options));
 			options = new List<TableViewItem>();

@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Navigation
 				return;
 			}
 
-			Course course = courseGuard.Course;
+			RhumbLineLeg course = courseGuard.Course;
 			if (course == null)
 				return;
 
@@ -283,6 +283,33 @@ namespace Garvelix.PelroZo.Navigation
 			EvaluateApproachingRunwayEnd();
 			if (SelectedApproachChanged != null)
 				SelectedApproachChanged(this, e);
+			if (SelectedRunwayEndChanged != null)
+				SelectedRunwayEndChanged(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Raised with SelectedApproachChanged, for those that follow only the runway end.
+		/// </summary>
+		public event EventHandler SelectedRunwayEndChanged;
+
+		/// <summary>
+		/// Gets the runway end of the selected approach, if any.
+		/// </summary>
+		public RunwayEnd SelectedRunwayEnd
+		{
+			get { return (SelectedApproach == null ? null : SelectedApproach.RunwayEnd); }
+		}
+
+		/// <summary>
+		/// Selects an approach to the runway end at the airfield; a null end reverts to the
+		/// implicit approach.
+		/// </summary>
+		public void SelectRunwayEnd(Aerodrome airfield, RunwayEnd runwayEnd)
+		{
+			if (runwayEnd == null)
+				ClearExplicitApproach();
+			else
+				SelectExplicitApproach(new RunwayApproach(airfield, runwayEnd));
 		}
 
 		/// <summary>

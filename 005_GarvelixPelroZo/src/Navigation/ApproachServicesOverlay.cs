@@ -427,12 +427,12 @@ namespace Garvelix.PelroZo.Navigation
             // distance along the runway bearing.
             var runwayCenterLine = GreatCircle.CalculatePosition(runwayEnd1, ithresholdAngleBlahThing, GreatCircle.CalculateDistance(runwayEnd1, runwayEnd2) / 2);
 
-            float angleSign = (circuitApproach.Direction == CircuitDirection.LeftHand) ? -90 : +90;
+            float angleSign = (circuitApproach.Direction == Garvelix.Aviation.CircuitDirection.LeftHand) ? -90 : +90;
 
             var pt1 = projection.WorldToLocalPlatform(runwayEnd1);
             var pt2 = projection.WorldToLocalPlatform(runwayEnd2);
 
-            float screenAngle = pt1.GetAngleBetween(pt2);
+            float screenAngle = (float)PolygonUtilities.GetAngleBetween(pt1, pt2);
 
             float runwayPixelLength = pt1.CalculateDistance(pt2);
 
@@ -532,11 +532,11 @@ namespace Garvelix.PelroZo.Navigation
             var pt1 = projection.WorldToLocalPlatform(runwayEnd1);
             var pt2 = projection.WorldToLocalPlatform(runwayEnd2);
 
-            float screenAngle = pt1.GetAngleBetween(pt2);
+            float screenAngle = (float)PolygonUtilities.GetAngleBetween(pt1, pt2);
 
             var runwayPixelLength = pt1.CalculateDistance(pt2);
 
-            float angleSign = circuitApproach.Direction == CircuitDirection.LeftHand ? -90 : 90;
+            float angleSign = circuitApproach.Direction == Garvelix.Aviation.CircuitDirection.LeftHand ? -90 : 90;
 
             // The generic circuit is sized by screen pixels for 1,500 m and 2,000 m along the
             // runway bearing. Its width is the runway plus 1,500 m at each end, and its depth is

@@ -257,7 +257,7 @@ namespace Garvelix.PelroZo.Navigation
                 RhumbLine vector2 = new RhumbLine(GreatCircle.CalculatePosition(navigationData.Position, navigationData.Track - 180, 1), navigationData.Position);
 
                 // Create a calculation that penetrates these entities
-                InFlightParameters parameters = new InFlightParameters(navigationData.Track, speed, navigationData.Altitude, vs, navigationData.Position, new[] { vector2, vector1 }, dataManager);
+                InFlightParameters parameters = new InFlightParameters(dataManager, navigationData.Track, speed, navigationData.Altitude, vs, navigationData.Position);
                 PenetrationCalculation calculation = new PenetrationCalculation(parameters, dataManager.TerrainElevation, thresholdOptions);
 
                 // Calculate that shit yo

@@ -302,7 +302,7 @@ namespace Garvelix.PelroZo.Navigation
 			// Chop away the positional history that is no longer currently visible for efficiency.
 			if (!clippingRegion.CrossesDateline && !logRegion.CrossesDateline)
 			{
-				candidatePositions = GeometryUtilities.ClipPolyline(clippingRegion, candidatePositions);
+				candidatePositions = GeometryUtilities.ClipPolyline(clippingRegion, candidatePositions.ToArray());
 			}
 			if (candidatePositions.Count < 2)
 			{
@@ -343,7 +343,7 @@ namespace Garvelix.PelroZo.Navigation
 			}
 
 			return new CachedBreadcrumbPoints(
-					MapDrawingUtilities.ProjectPositions(renderingEnvironment, projection, intermediatePositions, logRegion.CrossesDateline).ToArray(),
+					MapDrawingUtilities.ProjectPositions(renderingEnvironment, projection, intermediatePositions.ToArray(), logRegion.CrossesDateline).ToArray(),
 					flightLog.Snapshots.Count - 1,
 					renderSpacing,
 					projection.Clone()

@@ -132,9 +132,7 @@ namespace Garvelix.PelroZo.Navigation
                 // The route's arrival estimates are used only when the target is the finish of a
                 // leg on the selected journey.
                 int index = this.GetIndexOfLegFinishingAt(position);
-                var result = TimeInstrument.GetEstimatedTimesOfArrival(this.trip.SelectedJourney,
-                    this.navigationData,
-                    this.courseGuard);
+                var result = this.courseGuard.FutureWaypointArrivalDetails;
                 if (result != null &&
                     index != -1 &&
                     result[index] != null)

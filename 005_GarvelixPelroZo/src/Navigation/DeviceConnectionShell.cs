@@ -34,7 +34,7 @@ namespace Garvelix.PelroZo.Navigation
          Exception fileTestException = null;
          // The probe file is deleted in the finally block whether or not the write succeeded, so a
          // failed test never leaves a partial file behind.
-         string testFilename = System.IO.Path.Combine(IO.StorageServices.Instance.LogsPath, "dummy");
+         string testFilename = System.IO.Path.Combine(StorageServices.Instance.LogsPath, "dummy");
          try
          {
             // Go to the logs path and write a 100Kb file.

@@ -61,14 +61,14 @@ namespace Garvelix.PelroZo.Navigation
 
 			waypointFinder.Title = LanguageStrings.WindowDirectTo;
 			waypointFinder.WaypointSelected += this.OnWaypointSelected;
-			UserInterfaceHelpers.LaunchModally(waypointFinder, mainScreen, true);
+			waypointFinder.ShowDialog();
 		}
 
 		private void OnWaypointSelected(object sender, WaypointFinderEventArgs e)
 		{
 			// Finder selections always route directly and never try the shortcut path used by list
 			// items.
-			this.navigationServices.RouteDirect(trip, e.Position);
+			this.navigationServices.RouteDirect(trip, e.Waypoint ?? new UserWaypoint(string.Empty, string.Empty, e.Position));
 		}
 
 		// Content
@@ -188,7 +188,7 @@ namespace Garvelix.PelroZo.Navigation
 			if (NavigationServices.CanTakeShortcut(this.navigationServices.CourseGuard, position))
 				this.navigationServices.TakeShortcut(position);
 			else
-				this.navigationServices.RouteDirect(trip, position);
+				this.navigationServices.RouteDirect(trip, waypointManager.ResolveWaypoint(position) ?? new UserWaypoint(string.Empty, string.Empty, position));
 		}
 	}
 }

@@ -229,6 +229,10 @@ namespace Garvelix.PelroZo.Navigation
 		{
 		}
 
+		public void TouchSwipe(SwipeDirection direction)
+		{
+		}
+
 		public bool WouldLikeGesture(MapGestureType type, PointF location, object data)
 		{
 			// Pan is not requested here, but the pan callbacks still handle dragging when the

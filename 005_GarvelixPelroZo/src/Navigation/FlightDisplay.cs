@@ -7,6 +7,7 @@ using Garvelix.PelroZo;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation.Instruments;
+using InstrumentHostControl = Garvelix.PelroZo.Navigation.Instruments.Primitives.InstrumentHostControl;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Planning;
 
@@ -118,13 +119,13 @@ namespace Garvelix.PelroZo.Navigation
 
 		private void CreateMaps()
 		{
-			this.zoomIn = SkdColorButton.CreateOrange("+");
+			this.zoomIn = UI.Primitives.SkdColorButton.CreateOrange("+");
 			zoomIn.Font = FontSizing.CreateButtonFont(SdFontSize.ExtraHuge, 
 				FontStyle.Bold);
 			this.zoomIn.Activate += OnZoomButtonActivate;
 			this.Controls.Add(zoomIn);
 
-			this.zoomOut = SkdColorButton.CreateOrange("-");
+			this.zoomOut = UI.Primitives.SkdColorButton.CreateOrange("-");
 			zoomOut.Font = FontSizing.CreateButtonFont(SdFontSize.ExtraHuge, 
 				FontStyle.Bold);
 			this.zoomOut.Activate += this.OnZoomButtonActivate;

@@ -27,7 +27,7 @@ namespace Garvelix.PelroZo.Navigation
 			waypointFinder = new WaypointFinder(environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.Modal);
 			waypointFinder.SetNavigationData(environment.InFlightServices.NavigationData);
 			waypointFinder.WaypointSelected += OnWaypointSelected;
-			UserInterfaceHelpers.LaunchModally(waypointFinder, mainScreen, true);
+			waypointFinder.ShowDialog();
 		}
 
 		private void OnWaypointSelected(object sender, WaypointFinderEventArgs e)

@@ -44,6 +44,19 @@ namespace Garvelix.PelroZo.Navigation
       Legs = new CourseBase[] { legBehind, legAhead };
     }
 
+    private InFlightParameters()
+    {
+    }
+
+    /// <summary>
+    /// Parameters with no fix: every value unknown and no legs, standing for results that are
+    /// empty until the first calculation.
+    /// </summary>
+    public static InFlightParameters CreateInvalid()
+    {
+      return new InFlightParameters { Track = float.NaN, Speed = float.NaN, Altitude = float.NaN, VerticalSpeed = float.NaN, Position = EarthPosition.Unknown };
+    }
+
     public double StartBufferDistance
     {
       get
@@ -73,7 +86,7 @@ namespace Garvelix.PelroZo.Navigation
         }
 
         // And temporary airspace implied by NOTAMs
-        foreach(AirspaceEntity airspace in PlannedRouteParameters.GetNotamAirspaceForPenetrationCalculation(dataManager))
+        foreach(AirspaceEntity airspace in Garvelix.PelroZo.Planning.PlannedRouteParameters.GetNotamAirspaceForPenetrationCalculation(dataManager))
         {
           yield return airspace;
         }

@@ -123,8 +123,8 @@ namespace Garvelix.PelroZo.Navigation
     private bool ShouldStartDeviceAutomatically(CustomDeviceDefinition customDevice)
     {
       // A device with neither a radio nor an autopilot is not started here.
-      return customDevice.RadioType != DeviceRadioType.NoRadio ||
-             customDevice.AutopilotType != DeviceAutopilotType.NoAutopilot;
+      return customDevice.RadioType != RadioType.None ||
+             customDevice.AutopilotType != AutopilotType.None;
     }
 
     /// <summary>

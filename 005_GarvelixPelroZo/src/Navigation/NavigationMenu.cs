@@ -90,7 +90,7 @@ namespace Garvelix.PelroZo.Navigation
             items.Add(new TableViewItem(LanguageStrings.ButtonSetup) { Accessory = TableCellAccessory.RightArrow });
             items[items.Count-1].Clicked += delegate { ShowSettingsMenu(); };
 
-            items.Add(new TableViewItem(LanguageStrings.MenuStopNavigating) { Image = SkyDemonGraphicResources.ExitImage });
+            items.Add(new TableViewItem(LanguageStrings.MenuStopNavigating) { Image = PelroZoGraphicResources.ExitImage });
             items[items.Count-1].Clicked += new EventHandler(OnStopNavigating);
 
             categories.Add(new TableViewCategory(null, items));
@@ -293,7 +293,7 @@ namespace Garvelix.PelroZo.Navigation
             {
                 try
                 {
-                    uwpFile = uwpManager.AddNewFolder(IO.StorageServices.Instance.WaypointsPath, IO.CloudStorageSync.AddNoSyncPrefix(Aviation.Managers.UserWaypointManager.DroppedWaypointsFileTitle));
+                    uwpFile = uwpManager.AddNewFolder(StorageServices.Instance.WaypointsPath, IO.CloudStorageSync.AddNoSyncPrefix(Aviation.Managers.UserWaypointManager.DroppedWaypointsFileTitle));
                 }
                 catch (Exception ex)
                 {

@@ -40,6 +40,7 @@ namespace Garvelix.PelroZo.Navigation
         private NavigationData navigationData;
         private GpsServices gpsServices;
         private NavigationPenetrationCalculation penetrationCalculation;
+        private ApproachingFeaturesData approachingFeaturesData;
         private CourseGuard courseGuard;
         private JourneyLogger journeyLogger;
         private WarningService warningService;
@@ -89,6 +90,7 @@ namespace Garvelix.PelroZo.Navigation
             this.situationService = new SituationService(this.gpsServices, this.navigationData, dataManager, trip);
             this.groundSituationService = new GroundSituationService(situationService, this.navigationData);
             this.penetrationCalculation = new NavigationPenetrationCalculation(dataManager, this.NavigationData, this.GpsServices, this.SituationService, thresholdOptions);
+            this.approachingFeaturesData = new ApproachingFeaturesData(dataManager, this.navigationData, this.gpsServices, this.situationService, thresholdOptions);
             this.courseGuard = new CourseGuard(this.planningServices, this.navigationData, this.situationService);
             this.journeyLogger = new JourneyLogger(environment.PlanningServices, this.gpsServices, this.navigationData, this.situationService, this.courseGuard);
             this.warningService = new WarningService(this.gpsServices, this.situationService, this.penetrationCalculation,
@@ -1152,6 +1154,15 @@ namespace Garvelix.PelroZo.Navigation
         public NavigationPenetrationCalculation PenetrationCalculation
         {
             get { return this.penetrationCalculation; }
+        }
+
+        /// <summary>
+        /// The airspace and features ahead of the aircraft, refreshed at most every five seconds,
+        /// for the live plog and the nearby services.
+        /// </summary>
+        public ApproachingFeaturesData ApproachingFeaturesData
+        {
+            get { return this.approachingFeaturesData; }
         }
 
         public GpsServices GpsServices

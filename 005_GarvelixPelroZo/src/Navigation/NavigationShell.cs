@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Navigation
 
             instrumentStrip = new InstrumentStrip(environment.Trip, environment.DataManager, environment.AtmosphericModelManager, environment.InFlightServices, environment.Options.InstrumentOptions);
 
-            startButton = new RoundButton(SkyDemonGraphicResources.StartButtonImage, ScaledRendering.HitTestSize, (int)ScaledRendering.MM(0.5f));
+            startButton = new RoundButton(PelroZoGraphicResources.StartButtonImage, ScaledRendering.HitTestSize, (int)ScaledRendering.MM(0.5f));
 
             warningView = new WarningView(environment.InFlightServices.WarningService, environment.DataManager, environment.InFlightServices.NavigationData);
 

@@ -50,6 +50,26 @@ namespace Garvelix.PelroZo.Navigation
         }
 
         /// <summary>
+        /// The transport's heartbeat reconnects a dropped link and notices a silent one.
+        /// </summary>
+        public override void OneSecondTimer()
+        {
+            base.OneSecondTimer();
+            transport.Heartbeat();
+        }
+
+        public override NoLocationStatus GetNoLocationMessage(out string message, out string submessage)
+        {
+            if (!transport.IsConnected)
+            {
+                message = transport.LastConnectionError ?? transport.FriendlyConnectionStatus;
+                submessage = null;
+                return NoLocationStatus.NoDevice;
+            }
+            return base.GetNoLocationMessage(out message, out submessage);
+        }
+
+        /// <summary>
         /// Adds the checksum and line end to a sentence that starts with '$'.
         /// </summary>
         public static string WrapSentence(string sentenceWithoutChecksum)

@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Navigation
 			}
 			else
 			{
-				UserInterfaceHelpers.PushOnStack(new PredefinedListScreen(items) { Title = "Ignore Aircraft Until Landing" });
+				UserInterfaceHelpers.PushOnStack(new UI.PredefinedListScreen(items) { Title = "Ignore Aircraft Until Landing" });
 			}
 		}
 

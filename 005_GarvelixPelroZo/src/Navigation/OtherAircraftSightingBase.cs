@@ -203,6 +203,18 @@ namespace Garvelix.PelroZo.Navigation
         }
 
         /// <summary>
+        /// Gets the alarm level the device reported: none for a positioned sighting, whose threat
+        /// is the program's own analysis (only bearingless targets carry the device's level).
+        /// </summary>
+        public AircraftThreatType ThreatType
+        {
+            get
+            {
+                return AircraftThreatType.Unspecified;
+            }
+        }
+
+        /// <summary>
         /// Should only be caled for positioned aircraft! Uses the speed of the aircraft to determine whether it is likely on the ground.
         /// </summary>
         public bool IsLikelyOnGround(Garvelix.Aviation.Managers.TerrainElevationProvider terrainElevation)

@@ -282,7 +282,7 @@ namespace Garvelix.PelroZo.Navigation
 					break;
 			}
 
-			return new SpeechItem(headline, aircraft.ThreatAnalysis.Type == AircraftThreatType.Urgent ? SpeechPriority.Urgent : SpeechPriority.Normal);
+			return new SpeechItem(headline, aircraft.ThreatAnalysis.Type == AircraftThreatType.Urgent ? SpeechPriority.High : SpeechPriority.Normal);
 		}
 
 		public static bool IsAddressTypeEstimated(OtherAircraftIdentifierType type)
@@ -410,7 +410,7 @@ namespace Garvelix.PelroZo.Navigation
 
 			// Removal happens after the loop because a Dictionary cannot be modified while it is
 			// enumerated.
-			foreach (OtherAircraftIdentifier identifier in removals ?? new OtherAircraftIdentifier[0])
+			foreach (OtherAircraftIdentifier identifier in (IEnumerable<OtherAircraftIdentifier>)removals ?? new OtherAircraftIdentifier[0])
 				temporarySilences.Remove(identifier);
 
 			PerformTrafficAnalysis();

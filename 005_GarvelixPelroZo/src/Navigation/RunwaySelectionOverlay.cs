@@ -77,14 +77,14 @@ namespace Garvelix.PelroZo.Navigation
 
 		void OnDependentItemChanged(object sender, EventArgs e)
 		{
-			RequestRedraw();
+			Invalidate();
 		}
 
 		protected internal override void Draw(DrawingContext context, MercatorProjection projection)
 		{
 			RenderEntityEventArgs args = new RenderEntityEventArgs(new List<Garvelix.Mapping.Entity>(new Garvelix.Mapping.Entity[] { airfield }), 0, projection, context, null,
-				new LabelContext(new MapFonts(), new MapFonts()), null);
-			List<RunwayDrawingInformation> results = AirfieldDetailRendering.RenderAirfieldRunwaysAndEntities(args, ChartRenderer.Current, airfield, null);
+				new LabelContext(FontCache.DefaultFontSize), null);
+			List<RunwayDrawingInformation> results = AirfieldDetailRendering.RenderAirfieldRunwaysAndEntities(args, ChartRenderer.Current, airfield, null, AirfieldDetailRenderingOptions.Default);
 
 			// Circuits are drawn before the labels so the labels stay on top, and before label
 			// drawing refills the hit list.
@@ -302,15 +302,15 @@ namespace Garvelix.PelroZo.Navigation
 			foreach (RunwayDrawingInformation data in results)
 			{
 				// Only ends with precise positions get labels, and so only they can be tapped.
-				if (data.baseEnd.IsPrecise())
+				if (data.runway.BaseEnd.Runway.IsPrecise)
 				{
-					DrawLargeRunwayLabel(context, data.baseEnd, data.baseThresholdPoint, data.fillColor, data.borderColor, data.textColor);
+					DrawLargeRunwayLabel(context, data.runway.BaseEnd, data.baseThresholdPoint, data.fillColor, data.borderColor, data.textColor);
 					drawn = true;
 				}
-				if (data.farEnd != null)
-					if (data.farEnd.IsPrecise())
+				if (data.runway.FarEnd != null)
+					if (data.runway.FarEnd.Runway.IsPrecise)
 					{
-						DrawLargeRunwayLabel(context, data.farEnd, data.farThresholdPoint, data.fillColor, data.borderColor, data.textColor);
+						DrawLargeRunwayLabel(context, data.runway.FarEnd, data.farThresholdPoint, data.fillColor, data.borderColor, data.textColor);
 						drawn = true;
 					}
 			}

@@ -78,12 +78,11 @@ namespace Garvelix.PelroZo.Navigation
 			UserInterfaceHelpers.DismissPopovers();
 
 			// The waypoints screen receives the map centre as it is at the moment of the click.
-			this.waypointsScreen = new WaypointsScreen(this.Context,
-										this.environment.DataManager,
+			this.waypointsScreen = new WaypointsScreen(this.environment.DataManager,
 										this.environment.PostCodeSearch,
 										this.environment.InFlightServices.NavigationData,
 										this.environment.HighlightingService,
-										this.environment.CloudStorage,
+										this.environment.ConnectivityQueue,
 										this.mainScreen.MapController.MapView.Projection.CentrePoint);
 
 			UserInterfaceHelpers.LaunchModally(this.waypointsScreen, this.mainScreen, true);
@@ -99,7 +98,7 @@ namespace Garvelix.PelroZo.Navigation
 
 		private void ShowChartOrientationMenu()
 		{
-			this.chartOrientationMenu = new ChartOrientationMenu(Context, this.environment.Options.AircraftDisplayOptions);
+			this.chartOrientationMenu = new ChartOrientationMenu(this.mainScreen.MapController.MapFollower, this.environment.Options.AircraftDisplayOptions);
 			UserInterfaceHelpers.PushOnStack(this.chartOrientationMenu);
 		}
 
@@ -119,7 +118,7 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			UserInterfaceHelpers.DismissPopovers();
 
-			this.navigationOptionsScreen = new NavigationOptionsScreen(Context, this.environment.Options, this.environment.InFlightServices);
+			this.navigationOptionsScreen = new NavigationOptionsScreen(this.environment, this.environment.Options, this.environment.InFlightServices);
 
 			UserInterfaceHelpers.LaunchModally(this.navigationOptionsScreen, this.mainScreen, true);
 		}

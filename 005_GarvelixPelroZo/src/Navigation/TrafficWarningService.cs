@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo.Navigation
             // moment. If none has, warnings stay off until navigation changes.
             if (!seenOtherAircraft && otherAircraft.AircraftCount != 0)
             {
-                foreach (var aircraft in otherAircraft.Aircraft)
+                foreach (var aircraft in otherAircraft.AircraftWithPosition)
                     if (aircraft.LastSighting.ThreatType == AircraftThreatType.Unspecified)
                         enabled = true;
 
@@ -54,10 +54,10 @@ namespace Garvelix.PelroZo.Navigation
                 return null;
             double minimumSeverity = double.MaxValue;
             OtherAircraft nearestAircraft = null;
-            foreach (OtherAircraft aircraft in otherAircraft.Aircraft)
-                if (aircraft.ThreatAnalysis.Type == AircraftThreatType.Urgent && aircraft.LastSighting.IsPositionKnown)
+            foreach (OtherAircraft aircraft in otherAircraft.AircraftWithPosition)
+                if (aircraft.ThreatAnalysis.Type == AircraftThreatType.Urgent)
                 {
-                    // Of the urgent aircraft with a known position, the one with the lowest
+                    // Of the urgent aircraft (each tracked one has a position), the one with the lowest
                     // severity value is chosen; ties keep the first one found.
                     if (aircraft.ThreatAnalysis.Severity < minimumSeverity)
                     {

@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo.Navigation
         /// Cast 255 is the "no generic direction chosen" marker; while a full circuit is selected
         /// neither generic row shows a checkmark.
         /// </summary>
-        CircuitDirection selectedGenericCircuitDirection = (CircuitDirection)255;
+        Garvelix.Aviation.CircuitDirection selectedGenericCircuitDirection = (Garvelix.Aviation.CircuitDirection)255;
 
         public VisualApproachScreen(ApplicationEnvironment environment, RunwayAtAirfield runway)
         {
@@ -56,12 +56,12 @@ namespace Garvelix.PelroZo.Navigation
             if (warningViews.Count > 0)
                 HeaderView = headerView;
 
-            leftOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.LeftHand);
+            leftOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, Garvelix.Aviation.CircuitDirection.LeftHand);
             // Copied into lists because GetFullCircuits is lazy; the counts and indexes used below
             // need a fixed, re-readable set.
-            leftFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.LeftHand));
-            rightOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, CircuitDirection.RightHand);
-            rightFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, CircuitDirection.RightHand));
+            leftFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, Garvelix.Aviation.CircuitDirection.LeftHand));
+            rightOrientationCircuit = AirfieldTrafficGuidance.FindNonFullLateralCircuit(runway.Airfield, runway.RunwayEnd, Garvelix.Aviation.CircuitDirection.RightHand);
+            rightFullCircuits = new List<AirfieldCircuit>(GetFullCircuits(runway, Garvelix.Aviation.CircuitDirection.RightHand));
 
             List<AirfieldCircuit> allCircuits = new List<AirfieldCircuit>();
             allCircuits.AddRange(leftFullCircuits);
@@ -89,19 +89,19 @@ namespace Garvelix.PelroZo.Navigation
                 }
                 else if (leftOrientationCircuit != null && IsGenericCircuitSuitableForAircraftType(leftOrientationCircuit, environment.Trip.Aircraft.AirframeType))
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.LeftHand;
+                    selectedGenericCircuitDirection = Garvelix.Aviation.CircuitDirection.LeftHand;
                 }
                 else if (rightOrientationCircuit != null && IsGenericCircuitSuitableForAircraftType(rightOrientationCircuit, environment.Trip.Aircraft.AirframeType))
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.RightHand;
+                    selectedGenericCircuitDirection = Garvelix.Aviation.CircuitDirection.RightHand;
                 }
                 else if (leftOrientationCircuit == null && rightOrientationCircuit != null)
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.RightHand;
+                    selectedGenericCircuitDirection = Garvelix.Aviation.CircuitDirection.RightHand;
                 }
                 else
                 {
-                    selectedGenericCircuitDirection = CircuitDirection.LeftHand;
+                    selectedGenericCircuitDirection = Garvelix.Aviation.CircuitDirection.LeftHand;
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace Garvelix.PelroZo.Navigation
         /// Yields only full circuits for this runway end that fly in the given direction; the
         /// caller filters by side.
         /// </summary>
-        public static IEnumerable<AirfieldCircuit> GetFullCircuits(RunwayAtAirfield selectedRunway, CircuitDirection direction)
+        public static IEnumerable<AirfieldCircuit> GetFullCircuits(RunwayAtAirfield selectedRunway, Garvelix.Aviation.CircuitDirection direction)
         {
             foreach (AirfieldCircuit circuit in AirfieldTrafficGuidance.GetCircuitsForRunway(selectedRunway.Airfield, selectedRunway.RunwayEnd, false))
             {
@@ -164,7 +164,7 @@ namespace Garvelix.PelroZo.Navigation
             foreach (var notam in environment.DataManager.NotamManager.GetFilteredRunwayNotams(selectedRunway.Airfield.IcaoEntity, selectedRunway.RunwayEnd.Identifier))
             {
                 string notamText = notam.ItemE;
-                warningViews.Add(new PlanningWarningView(notamText, PelroZoColorTable.YellowWarningColors, WarningActionType.None, Width));
+                warningViews.Add(new Planning.PlanningWarningView(notamText, PelroZoColorTable.YellowWarningColors, WarningActionType.None, Width));
             }
         }
 
@@ -185,8 +185,8 @@ namespace Garvelix.PelroZo.Navigation
             List<TableViewItem> circuitItems = new List<TableViewItem>();
             bool extraAvailable = false;
 
-            AddFullCircuits(circuitItems, CircuitDirection.LeftHand, ref extraAvailable);
-            AddFullCircuits(circuitItems, CircuitDirection.RightHand, ref extraAvailable);
+            AddFullCircuits(circuitItems, Garvelix.Aviation.CircuitDirection.LeftHand, ref extraAvailable);
+            AddFullCircuits(circuitItems, Garvelix.Aviation.CircuitDirection.RightHand, ref extraAvailable);
 
             // With no full circuit on this side, the generic row is held back behind "Show More
             // Circuits" when other circuits exist and this side has no suitable orientation
@@ -210,11 +210,11 @@ namespace Garvelix.PelroZo.Navigation
                     if (leftOrientationCircuit != null && leftOrientationCircuit.TrafficLevels.Length == 1)
                         detail = AirfieldTrafficGuidanceLevel.FormatCircuitLevel(leftOrientationCircuit.TrafficLevels[0].Level) + ", " + detail;
 
-                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == Garvelix.Aviation.CircuitDirection.LeftHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
                     // Only an existing orientation circuit is tinted; a direction with no known
                     // circuit stays uncoloured even when checked.
                     circuitItems[circuitItems.Count - 1].BackColor = (leftOrientationCircuit != null) ? suitableColor : Color.Empty;
-                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.LeftHand); };
+                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.LeftHand); };
                 }
             }
 
@@ -235,9 +235,9 @@ namespace Garvelix.PelroZo.Navigation
                     if (rightOrientationCircuit != null && rightOrientationCircuit.TrafficLevels.Length == 1)
                         detail = AirfieldTrafficGuidanceLevel.FormatCircuitLevel(rightOrientationCircuit.TrafficLevels[0].Level) + ", " + detail;
 
-                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
+                    circuitItems.Add(new TableViewDetailItem(text, detail) { Accessory = (selectedGenericCircuitDirection == Garvelix.Aviation.CircuitDirection.RightHand) ? TableCellAccessory.Checkmark : TableCellAccessory.None });
                     circuitItems[circuitItems.Count - 1].BackColor = (rightOrientationCircuit != null) ? suitableColor : Color.Empty;
-                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(CircuitDirection.RightHand); };
+                    circuitItems[circuitItems.Count - 1].Clicked += (sender, e) => { SelectCircuitDirection(Garvelix.Aviation.CircuitDirection.RightHand); };
                 }
             }
 
@@ -292,9 +292,9 @@ namespace Garvelix.PelroZo.Navigation
         /// Rows not suited to the airframe are skipped and flagged through extraAvailable until
         /// extras are shown; once shown they appear without the green tint.
         /// </summary>
-        void AddFullCircuits(List<TableViewItem> items, CircuitDirection direction, ref bool extraAvailable)
+        void AddFullCircuits(List<TableViewItem> items, Garvelix.Aviation.CircuitDirection direction, ref bool extraAvailable)
         {
-            IEnumerable<AirfieldCircuit> circuits = (direction == CircuitDirection.LeftHand) ? leftFullCircuits : rightFullCircuits;
+            IEnumerable<AirfieldCircuit> circuits = (direction == Garvelix.Aviation.CircuitDirection.LeftHand) ? leftFullCircuits : rightFullCircuits;
 
             foreach (AirfieldCircuit circuit in circuits)
             {
@@ -306,7 +306,7 @@ namespace Garvelix.PelroZo.Navigation
                     continue;
                 }
 
-                string text = (direction == CircuitDirection.LeftHand) ? "Left Hand" : "Right Hand";
+                string text = (direction == Garvelix.Aviation.CircuitDirection.LeftHand) ? "Left Hand" : "Right Hand";
                 string detail;
 
                 // Base traffic gets no label in brackets; every other level names the traffic it
@@ -336,7 +336,7 @@ namespace Garvelix.PelroZo.Navigation
             AirfieldCircuit circuit = (AirfieldCircuit)((TableViewItem)sender).Tag;
 
             selectedFullCircuit = circuit;
-            selectedGenericCircuitDirection = (CircuitDirection)255;
+            selectedGenericCircuitDirection = (Garvelix.Aviation.CircuitDirection)255;
 
             Populate();
         }
@@ -345,7 +345,7 @@ namespace Garvelix.PelroZo.Navigation
         /// Clearing selectedFullCircuit makes CreateApproach fall through to a
         /// GenericCircuitApproach in this direction.
         /// </summary>
-        void SelectCircuitDirection(CircuitDirection direction)
+        void SelectCircuitDirection(Garvelix.Aviation.CircuitDirection direction)
         {
             selectedFullCircuit = null;
             selectedGenericCircuitDirection = direction;
@@ -372,7 +372,7 @@ namespace Garvelix.PelroZo.Navigation
                    GeometryUtilities.PointInPolygon(Gar.northernIrelandPolygon, position);
         }
 
-        CircuitDirection CircuitDirection
+        Garvelix.Aviation.CircuitDirection CircuitDirection
         {
             get { return selectedGenericCircuitDirection; }
             set { selectedGenericCircuitDirection = value; }

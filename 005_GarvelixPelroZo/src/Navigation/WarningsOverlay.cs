@@ -24,7 +24,7 @@ namespace Garvelix.PelroZo.Navigation
             warningService.AirspaceExited += OnAirspaceExited;
             warningService.AlertActivated += OnAlertActivated;
 
-            mappingOptions.OptionsChanged += (sender, e) => RequestRedraw();
+            mappingOptions.OptionsChanged += (sender, e) => Invalidate();
 
             Layer = 36;
             Visibility = MapOverlayVisibility.VisibleWhenNoTouch;
@@ -66,9 +66,9 @@ namespace Garvelix.PelroZo.Navigation
             // redrawn.
             if (regularAirpsace.Count != 0)
             {
-                // Exits sound milder than entries: Warning or Information rather than the urgent
-                // or non-urgent alarm.
-                var sound = danger ? SkyDemonSound.Warning : SkyDemonSound.Information;
+                // Exits sound milder than entries: the danger-area exit sound or Information rather
+                // than the urgent or non-urgent alarm.
+                var sound = danger ? SkyDemonSound.ExitAirspaceDanger : SkyDemonSound.Information;
                 string message = "Exited Airspace";
                 string description = string.Empty;
                 // Names are joined with ", ", e.g. three airspaces give "A, B, C".
@@ -83,7 +83,7 @@ namespace Garvelix.PelroZo.Navigation
                 warningService.AddAlert(new Alert(message, description, sound));
             }
             
-            RequestRedraw();
+            Invalidate();
         }
         private void OnAirspaceEntered(object sender, AirspaceEventArgs e)
         {
@@ -120,12 +120,12 @@ namespace Garvelix.PelroZo.Navigation
                 warningService.AddAlert(new Alert(message, description, sound) { Flash = true});
             }
 
-            RequestRedraw();
+            Invalidate();
         }
 
         void OnWarningChanged(object sender, EventArgs e)
         {
-            RequestRedraw();
+            Invalidate();
             // Runs on every warning change, so a change to a new warning sounds again; a null or
             // unlisted warning type plays nothing.
             PlaySound(warningService.Warning);
@@ -169,10 +169,10 @@ namespace Garvelix.PelroZo.Navigation
             if(obstructionWarning != null && Map.PrimaryMap != null)
             {
                 Obstruction obstruction = (Obstruction)(object)obstructionWarning.PassedEntity.Entity;
-                EntityRenderResult renderResult;
                 // The obstruction is circled only if the primary map has rendered it and kept its
                 // hit-test bounds.
-                if(Map.PrimaryMap.EntityRenderResults.TryGetValue(obstruction, out renderResult))
+                EntityRenderResult renderResult = Map.PrimaryMap.EntityRenderResults.Find(r => r.Entity == obstruction);
+                if(renderResult != null)
                 {
                     RectangleF bounds = renderResult.HitTestBounds;
                     float thickness = ScaledRendering.MM(1.5f);
@@ -191,7 +191,7 @@ namespace Garvelix.PelroZo.Navigation
             if (airspaceWarning != null)
             {
                 SkyDemonWarningColors warningColors = AirspaceWarning.GetWarningColorFromAirspace(airspaceWarning.PassedAirspace.Airspace);
-                SkyDemonPen pen = ChartRenderer.Current.CreateAirspaceOutlinePen(airspaceWarning.PassedAirspace.Airspace, projection);
+                SkyDemonPen pen = ChartRenderer.Current.CreateAirspaceOutlinePen(airspaceWarning.PassedAirspace.Airspace, projection.EighthMile, AirspaceRenderFlags.None);
                 // A null pen means the chart renderer gives this airspace no outline, so no
                 // warning outline is drawn either.
                 if (pen != null)

@@ -70,6 +70,14 @@ namespace Garvelix.PelroZo.Planning
             }
         }
 
+        // Empties the collection and marks it ready; the files in the folder are left as they are.
+        public void Clear()
+        {
+            aircraftFiles = new string[0];
+            aircraftModels = new Aircraft[0];
+            OnAircraftChanged(EventArgs.Empty);
+        }
+
         // Determines the index of a specific aircraft in the collection (loaded or not), or -1 if it is not in the collection.
         public int IndexOf(Aircraft aircraft)
         {

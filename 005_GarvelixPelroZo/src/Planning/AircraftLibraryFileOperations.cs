@@ -64,7 +64,7 @@ namespace Garvelix.PelroZo.Planning
 							if(reader.NodeType != XmlNodeType.Element || reader.Name != "Aircraft")
 								continue;
 							// The name is replaced during deserialization.
-							Aircraft newAircraft = new Aircraft("temp");
+							Aircraft newAircraft = Aircraft.CreateBasic("temp");
 							AircraftSerializationServices.DeserializeAircraft(newAircraft, reader);
 							library.Add(newAircraft);
 							AircraftLibraryFileOperations.filenames[newAircraft] = filename;

@@ -73,7 +73,7 @@ namespace Garvelix.PelroZo.Planning
         {
 			// Opens the public cloud folder filtered to ".aircraft" files; the callback runs with
 			// the chosen file's stream.
-			CloudStorageOpenDialog dialog = CloudStorageOpenDialog.OpenFileShell(environment.InternetConnectivity, CloudStorageRoot.Public, ".aircraft", false, null,
+			CloudStorageOpenDialog dialog = CloudStorageOpenDialog.OpenFileShell(environment.ConnectivityQueue, CloudStorageRoot.Public, ".aircraft", false, null,
 				(filename, stream, entry) =>
 				{
 					XmlReader reader = System.Xml.XmlReader.Create(stream, new System.Xml.XmlReaderSettings { IgnoreWhitespace = true });
@@ -198,7 +198,7 @@ namespace Garvelix.PelroZo.Planning
 			Close();
 		}
 
-		private AircraftPropertiesWindow aircraftEditorScreen;
+		private AircraftEditorScreen aircraftEditorScreen;
 
 		private void EditAircraft(Aircraft aircraft)
 		{
@@ -207,8 +207,8 @@ namespace Garvelix.PelroZo.Planning
 
 		public void LaunchAircraftEditor(Aircraft aircraft, bool addToLibraryOnCompletion)
 		{
-			this.aircraftEditorScreen = new AircraftPropertiesWindow(aircraftManager, aircraft, addToLibraryOnCompletion);
-			this.aircraftEditorScreen.ShowDialog();
+			this.aircraftEditorScreen = new AircraftEditorScreen(aircraftManager, aircraft, addToLibraryOnCompletion, environment.Options.AircraftDisplayOptions.EnableFastJetSymbol);
+			UserInterfaceHelpers.PushOnStack(this.aircraftEditorScreen);
 		}
 
 		private void AddToLibrary(Aircraft aircraft)
@@ -286,7 +286,7 @@ namespace Garvelix.PelroZo.Planning
             List<TableViewItem> categoryItems = new List<TableViewItem>();
             // The sync row always appears first, in an untitled category, even when the library is
             // empty.
-            categoryItems.Add(new TableViewItem(LanguageStrings.ButtonSyncWithCloud) { Image = SkyDemonGraphicResources.SyncWithCloudImage });
+            categoryItems.Add(new TableViewItem(LanguageStrings.ButtonSyncWithCloud) { Image = PelroZoGraphicResources.SyncWithCloudImage });
             categoryItems[categoryItems.Count - 1].Clicked += OnSyncWithCloudClicked;
             items.Add(new TableViewCategory(null, categoryItems));
 

@@ -74,7 +74,7 @@ namespace Garvelix.PelroZo.Planning
 			Android.Graphics.Bitmap result;
 			if (!cachedImages.TryGetValue(airframeType, out result))
 			{
-				result = ExampleMapImages.CreateExampleImage(imageSize, imageSize, delegate(DrawingContext context, System.Drawing.Rectangle bounds)
+				result = DrawingContext.ToAndroidBitmap(ExampleMapImages.CreateExampleImage(imageSize, imageSize, delegate(DrawingContext context, System.Drawing.Rectangle bounds)
 				{
 					const float MarkVerticalPlacementAmount = (float)0.9;
 
@@ -88,7 +88,7 @@ namespace Garvelix.PelroZo.Planning
 						ShadowDetails = System.Drawing.RectangleF.Empty,
 					};
 					AircraftRendering.DrawPlanAircraft(context, airframeType, aircraftOptions, new System.Drawing.PointF(imageSize / 2, imageSize / 2), 20);
-				});
+				}), 255);
 				cachedImages[airframeType] = result;
 			}
 

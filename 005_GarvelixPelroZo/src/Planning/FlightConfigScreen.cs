@@ -175,7 +175,7 @@ namespace Garvelix.PelroZo.Planning
       categories.Add(new TableViewCategory(null, items));
 
       items = new List<TableViewItem>();
-      items.Add(new RouteLevelTableItem(selectedJourney, environment.AtmosphericModelManager));
+      items.Add(new RouteLevelTableItem(SettingsScreen.TrimColon(LanguageStrings.LabelLevel), selectedJourney, "Level"));
 
       // The flight-rules row appears when IFR planning is on, or when this journey already has a
       // rule other than the default, so a set value stays visible and can be reset.

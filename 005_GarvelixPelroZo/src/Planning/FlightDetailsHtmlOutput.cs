@@ -201,7 +201,7 @@ namespace Garvelix.PelroZo.Planning
 					}
 					html.AppendLine("</div>");
 
-					html.AppendLine("<div class=\"accessorycontainer\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(SkyDemonGraphicResources.BinocularsIcon) + "\" style=\"width: 1.2em\" /></div>");
+					html.AppendLine("<div class=\"accessorycontainer\"><img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(PelroZoGraphicResources.BinocularsIcon) + "\" style=\"width: 1.2em\" /></div>");
 
 					html.AppendLine("</a>");
 				}

@@ -13,7 +13,7 @@ namespace Garvelix.PelroZo.Planning
 	/// <summary>
 	/// Provides a view presented for the FlightDetailsScreen class.
 	/// </summary>
-	class FlightDetailsScreen : SimpleWebViewController
+	class FlightDetailsScreen : UI.Primitives.SimpleWebViewController
 	{
 		ApplicationEnvironment environment;
 		

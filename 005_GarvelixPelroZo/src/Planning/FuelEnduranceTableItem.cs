@@ -62,7 +62,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			// Endurance depends on cruise profile, total planned fuel and the fuel results, yet
 			// only fuel result changes trigger a refresh here.
-			TimeSpan d = WeightBalanceFuel.CalculateEndurance(journey.CruiseProfile, journey.WeightBalanceFuel.GetTotalPlannedFuel(), journey.WeightBalanceFuel.FuelResults);
+			TimeSpan d = WeightBalanceFuel.CalculateEndurance(journey.CruiseProfile, journey.WeightBalanceFuel.GetTotalPlannedFuel(), journey.Level, journey.WeightBalanceFuel.FuelResults);
 			this.Detail = FormattingOptions.Default.FormatTimeSpan(d);
 		}
 	}

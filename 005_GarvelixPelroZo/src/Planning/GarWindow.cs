@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using Garvelix.Aviation;
 using Garvelix.PelroZo.UI;
+using ProgressViewController = Garvelix.PelroZo.UI.Primitives.ProgressViewController;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 

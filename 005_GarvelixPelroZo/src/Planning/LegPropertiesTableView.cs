@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Android.Content;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Properties;
@@ -15,6 +16,12 @@ namespace Garvelix.PelroZo.Planning
     private TableViewButton nextButton;
 
     public LegPropertiesTableView(RhumbLineLeg leg, WaypointManager waypointManager)
+      : this(UserInterfaceHelpers.CurrentActivity, leg, waypointManager)
+    {
+    }
+
+    public LegPropertiesTableView(Context context, RhumbLineLeg leg, WaypointManager waypointManager)
+      : base(context)
     {
       // The navigation and title code below reach through leg.Journey and its Trip, so both must
       // be set up front.

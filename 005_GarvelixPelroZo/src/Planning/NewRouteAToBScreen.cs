@@ -212,7 +212,7 @@ namespace Garvelix.PelroZo.Planning
 				this.Populate();
 			};
 
-			UserInterfaceHelpers.PushOnStack(this.waypointFinder);
+			this.waypointFinder.ShowDialog();
 		}
 		private TableViewItem CreateWaypointItem(EarthPosition position)
 		{

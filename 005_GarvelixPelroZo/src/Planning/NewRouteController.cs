@@ -98,21 +98,21 @@ namespace Garvelix.PelroZo.Planning
 				}
 			}
 
-			this.startWaypointFinder = new WaypointFinder(this.environment.DataManager, this.environment.PostCodeSearch, WaypointFinderDismissType.None);
+			this.startWaypointFinder = new WaypointFinder(this.environment.DataManager, this.environment.PostCodeSearch, WaypointFinderDismissType.Modal);
 			this.startWaypointFinder.AirfieldMode = true;
 			this.startWaypointFinder.WaypointSelected += (sender, e) => this.SelectStartWaypoint(e.Waypoint);
 			this.startWaypointFinder.CancelSelected += (sender, e) => UserInterfaceHelpers.CloseModal();
 			this.startWaypointFinder.Title = LanguageStrings.WindowFindTakeoffAirfield;
 			this.startWaypointFinder.DefaultItems = categories;
 
-			UserInterfaceHelpers.LaunchModally(this.startWaypointFinder, parent, true);
-
-			// Recent destinations are gathered on a background thread after the finder is shown.
+			// Recent destinations are gathered on a background thread while the finder is shown.
 			// SelectStartWaypoint sees whatever has been collected so far, so a quick pick may
 			// show a partial or empty list.
 			Thread thread = new Thread(this.FindRecentDestinations);
 			thread.IsBackground = true;
 			thread.Start();
+
+			this.startWaypointFinder.ShowDialog();
 		}
 
 		/// <summary>
@@ -293,7 +293,7 @@ namespace Garvelix.PelroZo.Planning
 
 				categories.Add(new TableViewCategory(LanguageStrings.HeadingFavourites, items));
 			}
-			this.finishWaypointFinder = new WaypointFinder(this.environment.DataManager, this.environment.PostCodeSearch, WaypointFinderDismissType.None);
+			this.finishWaypointFinder = new WaypointFinder(this.environment.DataManager, this.environment.PostCodeSearch, WaypointFinderDismissType.Modal);
 			this.finishWaypointFinder.AirfieldMode = true;
 			this.finishWaypointFinder.WaypointSelected += (sender, e) => this.SelectFinishWaypoint(e.Waypoint);
 			this.finishWaypointFinder.Title = LanguageStrings.WindowFindLandingAirfield;
@@ -302,7 +302,7 @@ namespace Garvelix.PelroZo.Planning
 			
 			// Pushed onto the stack of the modal opened in Go, so going back returns to the
 			// takeoff finder.
-			UserInterfaceHelpers.PushOnStack(this.finishWaypointFinder);
+			this.finishWaypointFinder.ShowDialog();
 		}
 		private void OnLocalDistanceSelected(Object sender, EventArgs e)
 		{

@@ -163,7 +163,7 @@ namespace Garvelix.PelroZo.Planning
                 IEnumerable<AirspaceEntity> candidate = GetPlanningCandidateAirspace(region);
                 // Candidates are passed as a lazy enumerable, so the manager and NOTAM queries run
                 // when the calculation enumerates them, on the worker thread.
-                PlannedRouteParameters parameters = new PlannedRouteParameters(trip.SelectedJourney, candidate, dataManager);
+                Garvelix.Aviation.PlannedRouteParameters parameters = new Garvelix.Aviation.PlannedRouteParameters(trip.SelectedJourney, candidate, dataManager);
                 PenetrationCalculation calculation = new PenetrationCalculation(parameters, dataManager.TerrainElevation, planningWarningThresholds);
 
                 // Calculate the penetration asynchronously if possible

@@ -113,7 +113,7 @@ namespace Garvelix.PelroZo.Planning
 				return 0f;
 
 			if (flightModel != null)
-				return flightModel.GetAltitudeFromDistance(distance);
+				return (float)flightModel.GetAltitudeFromDistance(distance);
 			else
 			{
 				// The buffer distance is added back because GetLegFromDistance works on the full

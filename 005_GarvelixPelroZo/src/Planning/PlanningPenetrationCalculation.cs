@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Garvelix.Aviation;
@@ -54,6 +55,15 @@ namespace Garvelix.PelroZo.Planning
 		#region Construction
 
 		public event EventHandler ResultsChanged;
+
+		/// <summary>
+		/// ResultsChanged, under the name the briefing screens use.
+		/// </summary>
+		public event EventHandler DataChanged
+		{
+			add { ResultsChanged += value; }
+			remove { ResultsChanged -= value; }
+		}
 
 		public PlanningPenetrationCalculation(DataManager dataManager, Trip trip, WarningThresholdOptions planningWarningThresholds, NotamBriefingOptions notamBriefingOptions)
 		{
@@ -171,7 +181,7 @@ namespace Garvelix.PelroZo.Planning
 
 			// these HitTestNotams were only used to determine that the NOTAM should be included in the route brief.
 			// now that it's done their job, the HitTestNotams can be removed from the penetration calc results so they don't appear in the map view.
-			penetrationResults.GeometryEntityResults.RemoveAll((t) => { return t.Airspace is HitTestNotam; });
+			penetrationResults.GeometryEntityResults = penetrationResults.GeometryEntityResults.Where((t) => { return !(t.Airspace is HitTestNotam); }).ToList();
 
 			// The MSA array has one entry per journey leg plus alternate, with an extra entry for
 			// each buffer leg at the ends; the rounding is skipped if the counts disagree, for

@@ -184,7 +184,7 @@ namespace Garvelix.PelroZo.Planning
 			}
 		}
 		
-		Bitmap GetImage(Bitmap b)
+		System.Drawing.Bitmap GetImage(System.Drawing.Bitmap b)
 		{
 			return b;
 		}
@@ -306,7 +306,7 @@ namespace Garvelix.PelroZo.Planning
 				// more is treated as no match, so large towns still lead to the aerial-photography
 				// offer.
 				var waypoint = environment.DataManager.WaypointManager.FindNearest(e.Position, 0.2);
-				if (waypoint is Town && ((Town) waypoint).Importance >= 6)
+				if (waypoint is Town && (int)((Town) waypoint).Importance >= 6)
 				{
 					waypoint = null;
 				}
@@ -315,7 +315,7 @@ namespace Garvelix.PelroZo.Planning
 				{
 					// The prompt is enqueued rather than shown at once, so it appears after the
 					// modal finder has been handled.
-					void aerialPhotography () => environment.Interface.MainScreen.ShowAerialPhotography(new SphereRegion(e.Position, 0.1), new UserWaypoint(string.Empty, string.Empty, e.Position));
+					void aerialPhotography () => environment.Interface.MainScreen.ShowAerialPhotography(new SphereRegion(e.Position, 0.1), new UserWaypoint(string.Empty, string.Empty, e.Position), false, null);
 					environment.EnqueueOperation(() =>
 						UserInterfaceServices.Instance.ShowYesNo("Would you like to view aerial photography at the selected position?", aerialPhotography));
 				}

@@ -5,6 +5,7 @@ using System.IO;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
@@ -98,6 +99,27 @@ namespace Garvelix.PelroZo.Planning
         {
             Waypoint waypoint = waypointManager.ResolveWaypoint(position);
             highlightingService.RequestHighlight(waypoint != null ? (object)waypoint : position, new PositionGeometry(position));
+        }
+
+        /// <summary>
+        /// Gets the weather for one airfield: registers it so its TAF and METAR are requested, asks
+        /// for the rainfall tiles around it while rainfall is downloaded, and highlights it on the
+        /// map. A null airfield, or one without an ICAO entity, has no weather to get.
+        /// </summary>
+        public static void GetWeather(Aerodrome airfield, TafMetarService tafMetarService, RainfallDownloader rainfallDownloader, MapHighlightingService highlightingService, ConnectivityQueue connectivity)
+        {
+            if (airfield == null || airfield.IcaoEntity == null)
+                return;
+            if (connectivity.Offline)
+            {
+                UserInterfaceServices.Instance.ShowWarningMessage(LanguageStrings.NoticeOfflineMode);
+                return;
+            }
+
+            tafMetarService.AddEntity(airfield.IcaoEntity);
+            if (rainfallDownloader.Active)
+                rainfallDownloader.SetTemporaryTiles(RainfallDataManager.GetTilePositionsFromPosition(airfield.Position));
+            highlightingService.RequestHighlight(new HighlightRequestedEventArgs(airfield, new PositionGeometry(airfield.Position)) { ZoomAndScrollMap = true });
         }
 
         /// <summary>

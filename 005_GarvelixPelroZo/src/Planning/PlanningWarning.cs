@@ -15,6 +15,7 @@ namespace Garvelix.PelroZo.Planning
         private string text;
         private SimpleWarningColors colors;
         private WarningActionType actionType;
+        private Guid identifier;
 
         public event EventHandler Click;
 
@@ -29,6 +30,15 @@ namespace Garvelix.PelroZo.Planning
             : this(text)
         {
             this.colors = colors;
+        }
+
+        /// <summary>
+        /// A warning made for one showing; the identifier marks it as its own.
+        /// </summary>
+        public PlanningWarning(Guid identifier, string text, SimpleWarningColors colors)
+            : this(text, colors)
+        {
+            this.identifier = identifier;
         }
 
         public virtual bool IsTheSameAs(PlanningWarning warning)
@@ -55,6 +65,16 @@ namespace Garvelix.PelroZo.Planning
         {
             get { return this.text; }
         }
+
+        /// <summary>
+        /// What the warning is about, when it is about one object; null otherwise.
+        /// </summary>
+        public object Data { get; set; }
+
+        /// <summary>
+        /// Shows the warning's text in the small reading font.
+        /// </summary>
+        public bool SmallText { get; set; }
 
         public virtual SimpleWarningColors Colors
         {

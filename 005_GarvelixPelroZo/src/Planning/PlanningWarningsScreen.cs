@@ -3,6 +3,7 @@ using Android.Views;
 using Android.Widget;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Garvelix.Mapping;
 using PointF = System.Drawing.PointF;

@@ -959,7 +959,7 @@ namespace Garvelix.PelroZo.Planning
                 return;
 
             // Half the distance to a nm at the middle of this map
-            float thickness = RouteDrawing.GetRouteThickness(projection.RoughPixelsPerNauticalMile / 2f);
+            float thickness = RouteDrawing.GetRouteThickness((float)(projection.RoughPixelsPerNauticalMile / 2f));
 
             // Cache route polygons
             foreach (Journey journey in trip.Journeys)
@@ -994,7 +994,7 @@ namespace Garvelix.PelroZo.Planning
                 {
                     OverlayRenderSession session = e.State as OverlayRenderSession;
 
-                    if (session == null || session.OverlaidDocumentType == OverlaidDocumentType.None)
+                    if (session == null || session.OverlaidDocumentType == AirfieldDocumentType.Unknown)
                         labelRedrawing.RedrawLabels(e.Context, (MercatorProjection)e.Projection, this.Map.PrimaryMap);
                 }
 
@@ -1032,7 +1032,7 @@ namespace Garvelix.PelroZo.Planning
         private void DrawJourney(DrawingContext context, PortableProjection projection, Journey journey, bool panInProgress, bool printing, LabelRedrawTools labelRedrawing)
         {
             // Half the distance to a nm at the middle of this map
-            float thickness = RouteDrawing.GetRouteThickness(projection.RoughPixelsPerNauticalMile / 2f);
+            float thickness = RouteDrawing.GetRouteThickness((float)(projection.RoughPixelsPerNauticalMile / 2f));
             PointF[] projectedJourney = null;
 
             // The selected journey gets a wide translucent underlay only when there are several
@@ -1295,7 +1295,7 @@ namespace Garvelix.PelroZo.Planning
                 Size statsSize = context.MeasureText(statsText, font);
                 statsSize.Width += UIElementSize.StandardPadding * 2;
 
-                using (GraphicsPath textBackground = DrawingExtensions.CreateRoundedRectangle(labelLocation, labelRotation, statsSize.Width, statsSize.Height, UIElementSize.StandardPadding))
+                using (Android.Graphics.Path textBackground = DrawingExtensions.CreateRoundedRectangle(labelLocation, labelRotation, statsSize.Width, statsSize.Height, UIElementSize.StandardPadding))
                 {
                     Color backColour = printing ? ColorUtility.FromArgb(160, ColorUtility.White) : ColorUtility.White;
                     context.DrawPath(textBackground, new PelroZoSolidBrush(backColour), new PelroZoPen(ColorUtility.Black));
@@ -1410,7 +1410,7 @@ namespace Garvelix.PelroZo.Planning
             if (draggingLeg != null || draggingTurningpoint != null)
             {
                 // Half the distance to a nm at the middle of this map
-                float thickness = RouteDrawing.GetRouteThickness(projection.RoughPixelsPerNauticalMile / 2f);
+                float thickness = RouteDrawing.GetRouteThickness((float)(projection.RoughPixelsPerNauticalMile / 2f));
 
                 bool lockedState = false;
 
@@ -1488,7 +1488,7 @@ namespace Garvelix.PelroZo.Planning
             if (planningServices.LocalFlightCentre != EarthPosition.Unknown)
             {
                 // Half the distance to a nm at the middle of this map
-                float thickness = RouteDrawing.GetRouteThickness(e.Projection.RoughPixelsPerNauticalMile / 2f);
+                float thickness = RouteDrawing.GetRouteThickness((float)(e.Projection.RoughPixelsPerNauticalMile / 2f));
                 RouteDrawing.DrawLocalFlightBoundary(context, e.Projection, planningServices.LocalFlightCentre, planningServices.LocalFlightRadius, thickness, false);
             }
             else
@@ -1757,7 +1757,7 @@ namespace Garvelix.PelroZo.Planning
 
         public static void DrawVirtualRadarTurningPoint(DrawingContext context, string text, Font font, RectangleF bounds)
         {
-            using (GraphicsPath path = DrawingExtensions.CreateRoundedRectangle(bounds, bounds.Height * 0.2f))
+            using (Android.Graphics.Path path = DrawingExtensions.CreateRoundedRectangle(bounds, bounds.Height * 0.2f))
             {
                 context.DrawPath(path, new PelroZoSolidBrush(PelroZoColorTable.RouteTurningpointFillColor), new PelroZoPen(PelroZoColorTable.RouteTurningpointStrokeColor));
             }

@@ -10,6 +10,7 @@ using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Planning
 {
@@ -175,7 +176,7 @@ namespace Garvelix.PelroZo.Planning
 
 		private void OnFlightDetailsClicked(object sender, EventArgs e)
 		{
-			UserInterfaceHelpers.PushOnStack(new FlightDetailsScreen(this.environment));
+			UserInterfaceHelpers.PushOnStack(new FlightConfigScreen(this.environment, this.mainScreen));
 		}
 
 		/// <summary>

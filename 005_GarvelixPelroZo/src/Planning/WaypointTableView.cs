@@ -149,7 +149,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			UserInterfaceHelpers.DismissPopovers();
 			var point = mainScreen.MapController.MapView.EffectiveProjection.WorldToLocalPlatform(waypoint.Position);
-			this.mainScreen.MapController.PointToPointOverlay.StartPendingRuler(point);
+			this.mainScreen.MapController.PointToPointOverlay.StartPendingRuler(point, false);
 		}
 
 		void OnJoinAtTurningpoint(object sender, EventArgs e)
@@ -196,7 +196,8 @@ namespace Garvelix.PelroZo.Planning
 		{
 			UserInterfaceHelpers.DismissPopovers();
 			Aerodrome aerodrome = waypoint as Aerodrome;
-			EarthClippingRegion bounds = aerodrome != null ? aerodrome.AreaClippingRegion : new EarthClippingRegion(waypoint.Position);
+			SphereRegion area = aerodrome != null ? aerodrome.AreaClippingRegion : new SphereRegion(waypoint.Position);
+			EarthClippingRegion bounds = new EarthClippingRegion(area.FurthestWest, area.FurthestNorth, area.FurthestEast, area.FurthestSouth);
 
 			// Ensure both dimensions are greater than 0.2159827213822894
 
@@ -214,7 +215,7 @@ namespace Garvelix.PelroZo.Planning
 				bounds.InflateSouth(minLength / 2);
 			}
 
-			mainScreen.ShowAerialPhotography(bounds, false);
+			mainScreen.ShowAerialPhotography(SphereRegion.FromWNES(bounds.FurthestWest, bounds.FurthestNorth, bounds.FurthestEast, bounds.FurthestSouth), false);
 		}
 
 		void OnStartNewRoute(object sender, EventArgs e)
@@ -231,7 +232,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			UserInterfaceHelpers.DismissPopovers();
 
-			RouteCreationServices.ExtendRoute(trip.SelectedJourney, this.dataManager, this.waypoint.Position, mainScreen.Environment.Options.PlanningWarningThresholdOptions, true);
+			RouteCreationServices.ExtendRoute(trip.SelectedJourney, this.dataManager, this.waypoint, mainScreen.Environment.Options.PlanningWarningThresholdOptions, true);
 		}
 
 		void OnInsertInRoute(object sender, EventArgs e)
@@ -250,7 +251,7 @@ namespace Garvelix.PelroZo.Planning
 
 		void OnRouteDirect(object sender, EventArgs e)
 		{
-			this.navigationServices.RouteDirect(this.trip, this.waypoint.Position);
+			this.navigationServices.RouteDirect(this.trip, this.waypoint);
 			UserInterfaceHelpers.DismissPopovers();
 		}
 	}

@@ -10,6 +10,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using Garvelix.PelroZo.Navigation.Instruments;
 
 namespace Garvelix.PelroZo.Planning
 {
@@ -129,7 +130,7 @@ namespace Garvelix.PelroZo.Planning
 
             // The insert option only appears if the waypoint falls on a leg and is not already a
             // turningpoint; otherwise it would insert a duplicate stop.
-            RhumbLineLeg navigatingLeg = CourseGuard.GetNavigatingLeg(environment.Trip.SelectedJourney.Legs, this.waypoint.Position);
+            RhumbLineLeg navigatingLeg = CourseGuard.GetNavigatingLeg(environment.Trip.SelectedJourney.Legs, this.waypoint.Position, float.NaN);
             if (navigatingLeg != null
                 && FindTurningpointAt(this.waypoint.Position) == null)
             {
@@ -420,7 +421,7 @@ namespace Garvelix.PelroZo.Planning
         private void OnInsertInRoute(object sender, EventArgs e)
         {
             this.Close();
-            RhumbLineLeg navigatingLeg = CourseGuard.GetNavigatingLeg(environment.Trip.SelectedJourney.Legs, this.waypoint.Position);
+            RhumbLineLeg navigatingLeg = CourseGuard.GetNavigatingLeg(environment.Trip.SelectedJourney.Legs, this.waypoint.Position, float.NaN);
 
             if (navigatingLeg != null)
             {

@@ -8,5 +8,6 @@ namespace Garvelix.PelroZo.Planning
         WhatsHereScreenMainMap,
         WhatsHereScreenVirtualRadar,
         InFlightFind,
+        PlanningEdit,
     }
 }

@@ -511,6 +511,12 @@ namespace Garvelix.PelroZo.Properties {
             }
         }
 
+        internal static string ButtonMapFeaturesRivers {
+            get {
+                return ResourceManager.GetString("ButtonMapFeaturesRivers", resourceCulture);
+            }
+        }
+
         internal static string ButtonMapFeaturesRoadNames {
             get {
                 return ResourceManager.GetString("ButtonMapFeaturesRoadNames", resourceCulture);
@@ -538,6 +544,12 @@ namespace Garvelix.PelroZo.Properties {
         internal static string ButtonMapFeaturesUrbanAreas {
             get {
                 return ResourceManager.GetString("ButtonMapFeaturesUrbanAreas", resourceCulture);
+            }
+        }
+
+        internal static string ButtonMapFeaturesWaypoints {
+            get {
+                return ResourceManager.GetString("ButtonMapFeaturesWaypoints", resourceCulture);
             }
         }
 
@@ -3001,6 +3013,12 @@ namespace Garvelix.PelroZo.Properties {
             }
         }
 
+        internal static string MenuMapLayers {
+            get {
+                return ResourceManager.GetString("MenuMapLayers", resourceCulture);
+            }
+        }
+
         internal static string MenuNOTAM {
             get {
                 return ResourceManager.GetString("MenuNOTAM", resourceCulture);
@@ -3082,6 +3100,12 @@ namespace Garvelix.PelroZo.Properties {
         internal static string MenuWarnings {
             get {
                 return ResourceManager.GetString("MenuWarnings", resourceCulture);
+            }
+        }
+
+        internal static string NoticeAerialPhotographyAge {
+            get {
+                return ResourceManager.GetString("NoticeAerialPhotographyAge", resourceCulture);
             }
         }
 

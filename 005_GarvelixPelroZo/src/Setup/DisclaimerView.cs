@@ -16,6 +16,7 @@ using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.Aviation;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Setup
 {

@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo.UI
             using (DrawingContext dc = new DrawingContext(canvas))
             {
                 // The symbol is drawn before the border so the border stays on top.
-                AircraftRendering.DrawPlanAircraft(dc, this.options, new System.Drawing.PointF(Width/2, Height/2), 10f);
+                AircraftRendering.DrawPlanAircraft(dc, this.options.SymbolType, this.options, new System.Drawing.PointF(Width/2, Height/2), 10f);
                 using (Path path = dc.CreateRoundedRectangle(new System.Drawing.RectangleF(rect.X, rect.Y, rect.Width, rect.Height), ScaledRendering.MM(1)))
                 {
                     var pen = new PelroZoPen(ColorUtility.Black);

@@ -71,7 +71,7 @@ namespace Garvelix.PelroZo.UI
                 // Compared by reference, so the checkmark appears only when SelectedFolder is the
                 // same object the manager holds.
                 item.Accessory = ( loadedFile == SelectedFolder ) ? TableCellAccessory.Checkmark : TableCellAccessory.None;
-                item.Image = SkyDemonGraphicResources.FolderImage;
+                item.Image = PelroZoGraphicResources.FolderImage;
                 item.Tag = loadedFile;
                 item.Clicked += OnFolderItemClicked;
 

@@ -19,6 +19,15 @@ namespace Garvelix.PelroZo.UI
             HeaderView = new InfoBubbleView(text);
         }
 
+        /// <summary>
+        /// For the in-flight settings menu; the screen is made, as every table screen, on the
+        /// current activity, which is the context given.
+        /// </summary>
+        public CommunicationOptionsScreen(Android.Content.Context context, ApplicationEnvironment environment)
+            : this(environment)
+        {
+        }
+
         protected override TableViewItemSource PopulateCore()
         {
             var categories = new System.Collections.Generic.List<TableViewCategory>();

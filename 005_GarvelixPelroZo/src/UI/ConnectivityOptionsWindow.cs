@@ -81,7 +81,7 @@ namespace Garvelix.PelroZo.UI
 			cmbGarminPort.SelectedIndex = Math.Min(options.GarminDevicePort + 1, cmbGarminPort.Items.Count-1);
 
 			chkSyncRoutes.Checked = options.SyncRoutes;
-			txtInFlightSearchPath.Text = options.SkyDemonMobileSearchPath;
+			txtInFlightSearchPath.Text = options.PelroZoMobileSearchPath;
 		}
 		/// <summary>
 		/// This writes into the caller's options object. Cancel closes without coming here.
@@ -100,7 +100,7 @@ namespace Garvelix.PelroZo.UI
 			// This is the inverse of the load mapping: "Auto" saves -1 and "COM5" saves 5.
 			options.GarminDevicePort = cmbGarminPort.SelectedIndex - 1;
 			options.SyncRoutes = chkSyncRoutes.Checked;
-			options.SkyDemonMobileSearchPath = txtInFlightSearchPath.Text;
+			options.PelroZoMobileSearchPath = txtInFlightSearchPath.Text;
 			// btnOK has no DialogResult of its own, so this is what closes the dialog.
 			this.DialogResult = DialogResult.OK;
 		}

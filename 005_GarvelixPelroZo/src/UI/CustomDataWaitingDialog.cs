@@ -60,7 +60,7 @@ namespace Garvelix.PelroZo.UI
 					timer1.Start();
 				}));
 
-				ShowDialog(environment.Interface);
+				ShowDialog();
 
 				// Runs only after ShowDialog returns.
 				environment.DataManager.NotifyCustomDataChanged();

@@ -8,6 +8,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
+using Path = System.IO.Path;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -116,7 +117,7 @@ namespace Garvelix.PelroZo.UI
 			// age check reads.
 			ExtraFileDownloader downloader = new("http://www.flight-planner.example/help/manual.pdf", UserGuidePath);
 			downloader.Success += OnUserGuideDownloaderSuccess;
-			UserInterfaceHelpers.LaunchModally(downloader, mainScreen, true);
+			downloader.ShowDialog();
 		}
 
 		private void OnUserGuideDownloaderSuccess(object sender, EventArgs e)

@@ -12,6 +12,7 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.Properties;
+using Environment = System.Environment;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -184,11 +185,11 @@ namespace Garvelix.PelroZo.UI
 			List<TableViewItem> items = null;
 			string currentLanguage = null;
 
-			foreach (Voice voice in SpeechQueue.Instance.GetSupportedVoices())
+			foreach (System.Speech.Synthesis.InstalledVoice voice in SpeechQueue.Instance.GetSupportedVoices())
 			{
 				string language;
 				string voiceName;
-				SpeechQueue.Instance.GetVoiceParts(voice.Name, out language, out voiceName);
+				SpeechQueue.Instance.GetVoiceParts(voice.VoiceInfo.Name, out language, out voiceName);
 
 				// A language change closes the previous group. On the first voice, items is still
 				// null and currentLanguage is null, so nothing is added yet.
@@ -203,7 +204,7 @@ namespace Garvelix.PelroZo.UI
 					items = new List<TableViewItem>();
 				}
 
-				bool isCurrent = voice.Name == this.options.SpeechSynthesisOptions.AndroidVoice;
+				bool isCurrent = voice.VoiceInfo.Name == this.options.SpeechSynthesisOptions.AndroidVoice;
 				items.Add(new TableViewItem(voiceName) { Accessory = isCurrent ? TableCellAccessory.Checkmark : TableCellAccessory.None, Tag = voice });
 				items[items.Count - 1].Clicked += OnSpeechVoiceSelected;
 			}
@@ -231,10 +232,10 @@ namespace Garvelix.PelroZo.UI
 		{
 			// The Tag was set to the Voice when the row was built in OnSelectSpeechVoice; this
 			// handler is attached only to those rows.
-			Android.Speech.Tts.Voice voice = (Android.Speech.Tts.Voice)((TableViewItem)sender).Tag;
+			System.Speech.Synthesis.InstalledVoice voice = (System.Speech.Synthesis.InstalledVoice)((TableViewItem)sender).Tag;
 			// Only the voice name is stored in options; GetVoiceName turns it back into a display
 			// name when the settings list is rebuilt.
-			this.options.SpeechSynthesisOptions.AndroidVoice = voice.Name;
+			this.options.SpeechSynthesisOptions.AndroidVoice = voice.VoiceInfo.Name;
 			// The sample is queued after the option changes so that it can be spoken with the
 			// newly chosen voice. The list screen is then popped, so choosing a voice also closes
 			// the list.

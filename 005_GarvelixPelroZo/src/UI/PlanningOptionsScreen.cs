@@ -220,7 +220,7 @@ class PlanningOptionsScreen : SimpleTableViewController
         var sections = new List<TableViewCategory>();
 
         var fuels = new List<TableViewItem>();
-        var warningView = new PlanningWarningView(LanguageStrings.HeaderMinimaVisualConditions, new SimpleWarningColors
+        var warningView = new Planning.PlanningWarningView(LanguageStrings.HeaderMinimaVisualConditions, new SimpleWarningColors
         {
             Background = WeatherDrawing.GoodWeatherColor,
             Text = ColorUtility.White,
@@ -233,7 +233,7 @@ class PlanningOptionsScreen : SimpleTableViewController
         sections.Add(new TableViewCategory(null, fuels));
 
         fuels = new List<TableViewItem>();
-        warningView = new PlanningWarningView(LanguageStrings.HeadingMinimaMarginalConditions, new SimpleWarningColors
+        warningView = new Planning.PlanningWarningView(LanguageStrings.HeadingMinimaMarginalConditions, new SimpleWarningColors
         {
             Background = WeatherDrawing.MarginalWeatherColor,
             Text = ColorUtility.White,
@@ -244,7 +244,7 @@ class PlanningOptionsScreen : SimpleTableViewController
         sections.Add(new TableViewCategory(null, fuels));
 
         fuels = new List<TableViewItem>();
-        warningView = new PlanningWarningView(LanguageStrings.HeadingInstrumentConditions, new SimpleWarningColors
+        warningView = new Planning.PlanningWarningView(LanguageStrings.HeadingInstrumentConditions, new SimpleWarningColors
         {
             Background = WeatherDrawing.BadWeatherColor,
             Text = ColorUtility.White,
@@ -324,6 +324,6 @@ class PlanningOptionsScreen : SimpleTableViewController
             // Rebuilds the list so the home airfield row shows the newly chosen name.
             Populate();
         };
-        UserInterfaceHelpers.PushOnStack(waypointFinder);
+        waypointFinder.ShowDialog();
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
+using BriefingPackOptions = Garvelix.PelroZo.Briefing.BriefingPackOptions;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -464,7 +465,7 @@ namespace Garvelix.PelroZo.UI
 					{
 						// The HTML is generated from live in-flight data, not from the previewed
 						// document.
-						HtmlParts body = PilotLogHtmlOutput.GeneratePilotLog(PilotLog.Create(environment.InFlightServices), null, float.NaN, forPrinting: false);
+						HtmlParts body = PilotLogHtmlOutput.GeneratePilotLog(PilotLog.Create(environment.InFlightServices), null, float.NaN, canSendFrequencyToRadio: false);
 						bool evaluationMode = environment.Licensing.DeviceLogin.LicenseType == SkyDemonLicenseType.Evaluation;
 						string value = HtmlOutput.CreateHtmlDocument(body, evaluationMode);
 						System.IO.File.WriteAllText(saveFileDialog.FileName, value);

@@ -1,4 +1,4 @@
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
 	partial class ProgressViewController
 	{

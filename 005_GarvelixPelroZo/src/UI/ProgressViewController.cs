@@ -3,8 +3,12 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Drawing;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
+	/// <summary>
+	/// The desktop progress window; the Android program uses Garvelix.PelroZo.UI.ProgressViewController
+	/// (ProgressViewController.Mobile.cs).
+	/// </summary>
 	internal partial class ProgressViewController : Form
 	{
 		private bool dismissed;

@@ -4,13 +4,22 @@ using Garvelix.Mapping;
 namespace Garvelix.PelroZo.UI
 {
     /// <summary>
+    /// A waypoints screen that opens the relative waypoint screen and takes its result.
+    /// </summary>
+    internal interface IRelativeWaypointParent
+    {
+        Garvelix.Aviation.DataManager DataManager { get; }
+        void LaunchCreateManually( EarthPosition position );
+    }
+
+    /// <summary>
     /// Builds a waypoint position from a base point, a bearing and a distance, then hands the
     /// result to the parent's manual editor.
     /// </summary>
     internal class RelativeWaypointScreen : SimpleTableViewController
     {
         private EarthPosition position;
-        private WaypointsScreen2 parent;
+        private IRelativeWaypointParent parent;
         private TableViewButton nextButton;
 
         private double distance;
@@ -19,7 +28,7 @@ namespace Garvelix.PelroZo.UI
         private bool magnetic;
 
 
-        public RelativeWaypointScreen( EarthPosition position, WaypointsScreen2 parent )
+        public RelativeWaypointScreen( EarthPosition position, IRelativeWaypointParent parent )
         {
             this.position = position;
             this.parent = parent;

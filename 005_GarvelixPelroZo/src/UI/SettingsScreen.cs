@@ -71,16 +71,21 @@ namespace Garvelix.PelroZo.UI
 			var hiddenImage = ExampleMapImages.CreateExampleImage(imageSize.Width, imageSize.Height,
 				(context, bounds) =>
 				{
-					context.DrawImage(PelroZoGraphicResources.FolderImage, new RectangleF(0, 0, imageSize.Width, imageSize.Height), 96);
+					context.DrawImage((System.Drawing.Bitmap)PelroZoGraphicResources.FolderImage, new RectangleF(0, 0, imageSize.Width, imageSize.Height), 96);
 				});
 
-            chartsImage = charts;
-			aircraftImage = aircraft;
-			waypointsImage = waypoints;
-			hiddenFolderImage = hiddenImage;
+            chartsImage = DrawingContext.ToAndroidBitmap(charts, 255);
+			aircraftImage = DrawingContext.ToAndroidBitmap(aircraft, 255);
+			waypointsImage = DrawingContext.ToAndroidBitmap(waypoints, 255);
+			hiddenFolderImage = DrawingContext.ToAndroidBitmap(hiddenImage, 255);
 		}
 
 		public static Android.Graphics.Bitmap HiddenFolderImage => hiddenFolderImage;
+
+		/// <summary>
+		/// The user-waypoint row image, for the in-flight settings menu.
+		/// </summary>
+		internal static Android.Graphics.Bitmap waypointImage => waypointsImage;
 
 		public SettingsScreen(ApplicationEnvironment environment, PlanningScreen mainScreen)
 		{
@@ -140,8 +145,8 @@ namespace Garvelix.PelroZo.UI
 			{
 				string exceptionMessage = environment.InternetUsageManager.LastException.Message;
 
-				HeaderView = new PlanningWarningView(exceptionMessage, PelroZoColorTable.RedWarningColors, WarningActionType.Fix, (float)this.Width);
-				((PlanningWarningView)HeaderView).Click += new EventHandler(OnInternetUsageWarningClick);
+				HeaderView = new Planning.PlanningWarningView(exceptionMessage, PelroZoColorTable.RedWarningColors, WarningActionType.Fix, (float)this.Width);
+				((Planning.PlanningWarningView)HeaderView).Click += new EventHandler(OnInternetUsageWarningClick);
 			}
 			else
 			{
@@ -234,7 +239,7 @@ namespace Garvelix.PelroZo.UI
 
 			// This is only reached after the download succeeded. The request names a single file,
 			// so index 0 is the settings file.
-			using (var mStream = new IO.MemoryStream(job.DownloadedFiles[0].Contents))
+			using (var mStream = new System.IO.MemoryStream(job.DownloadedFiles[0].Contents))
 			{
 				try
 				{
@@ -262,7 +267,7 @@ namespace Garvelix.PelroZo.UI
 				return;
 			}
 			byte[] data;
-			using (IO.MemoryStream mStream = new IO.MemoryStream())
+			using (System.IO.MemoryStream mStream = new System.IO.MemoryStream())
 			{
 				// Serialization happens before the busy flag is set, so the uploaded data reflects
 				// the options as they were at the moment of the tap.

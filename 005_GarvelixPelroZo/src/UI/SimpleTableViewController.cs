@@ -52,6 +52,15 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
+		/// The standard background of table screens as a drawable, in the same colour as
+		/// SetStandardBackgroundColor.
+		/// </summary>
+		public static Android.Graphics.Drawables.Drawable CreateStandardBackground()
+		{
+			return new Android.Graphics.Drawables.ColorDrawable(ColorUtility.FromArgb(235, 235, 242).ToAndroidColor());
+		}
+
+		/// <summary>
 		/// Uses the current activity as context, so it must only be called while an activity is
 		/// current.
 		/// </summary>

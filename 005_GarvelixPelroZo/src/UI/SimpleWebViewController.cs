@@ -5,10 +5,12 @@ using Garvelix.PelroZo.Drawing;
 using System.Globalization;
 using Microsoft.Web.WebView2.Core;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
 	/// <summary>
 	/// Represents a control that contains a WebView to be used for simple HTML pages (not for map display).
+	/// This is the desktop form; the Android program uses Garvelix.PelroZo.UI.SimpleWebViewController
+	/// (SimpleWebViewController.Mobile.cs).
 	/// </summary>
 	internal class SimpleWebViewController : AppearanceAwareControl, IDesiredPCWindowSize
 	{

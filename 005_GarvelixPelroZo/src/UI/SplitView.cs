@@ -716,7 +716,7 @@ namespace Garvelix.PelroZo.UI
 			
 			// The label is drawn rotated 180 degrees about the centre of the area above any hosted
 			// view.
-			context.DrawRotatedLabel( this.effectiveText, this.font, new PointF(bounds.X + bounds.Width/2, bounds.Y + bounds.Height/2), textSize, 180.0f, TextHAlign.Center, TextVAlign.Middle, this.slidingDelegate.TextColor, ColorUtility.Transparent, false);
+			context.DrawRotatedLabel( this.effectiveText, this.font, new PointF(bounds.X + bounds.Width/2, bounds.Y + bounds.Height/2), Size.Ceiling(textSize), 180.0f, TextHAlign.Center, TextVAlign.Middle, this.slidingDelegate.TextColor, ColorUtility.Transparent);
 			
 			context.Paint.ClearShadowLayer();
 		}
@@ -735,8 +735,8 @@ namespace Garvelix.PelroZo.UI
 			float offset = (bounds.Height * bounds.Height) / (8 * radius) + (radius/2);
 
 			PointF center = new PointF(bounds.X + offset, bounds.Y + bounds.Height/2);
-            float startAngle = center.GetAngleBetween(new PointF(bounds.X + cornerRadius, bounds.Bottom));
-            float sweepAngle = center.GetAngleBetween(new PointF(bounds.X + cornerRadius, bounds.Top));
+            float startAngle = PolygonUtilities.GetAngleBetween(center, new PointF(bounds.X + cornerRadius, bounds.Bottom));
+            float sweepAngle = PolygonUtilities.GetAngleBetween(center, new PointF(bounds.X + cornerRadius, bounds.Top));
 
 			using(RectF rectF = new RectF(center.X-offset, center.Y-offset, center.X+offset, center.Y+offset))
 				path.ArcTo(rectF, startAngle-90, (sweepAngle-startAngle), false);

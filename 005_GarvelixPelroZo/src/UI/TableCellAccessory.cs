@@ -10,5 +10,9 @@ internal enum TableCellAccessory
 	{
 		None,
 		RightArrow,
-		Checkmark
+		Checkmark,
+		/// <summary>A ticked box, for a setting that is on.</summary>
+		Checkbox,
+		/// <summary>A dot marking the item that is in use now.</summary>
+		CurrentPosition
 	}

@@ -267,6 +267,22 @@ namespace Garvelix.PelroZo.UI
 								new PointF(r.X + (int)(r.Width * 0.4), r.Bottom),
 								new PointF(r.Right, r.Y));
 							break;
+						case TableCellAccessory.Checkbox:
+							SkyDemonPen boxPen = new SkyDemonPen(ColorUtility.DarkBlue, ScaledRendering.MM(0.3f));
+							dc.DrawRectangle(r, null, boxPen);
+
+							// The same tick as Checkmark, inside the box.
+							Rectangle t = Rectangle.Inflate(r, -r.Width / 5, -r.Height / 5);
+							dc.DrawLines(new SkyDemonPen(ColorUtility.DarkBlue, ScaledRendering.MM(0.5f)),
+								new PointF(t.X, t.Y + (int)(t.Height * 0.6)),
+								new PointF(t.X + (int)(t.Width * 0.4), t.Bottom),
+								new PointF(t.Right, t.Y));
+							break;
+						case TableCellAccessory.CurrentPosition:
+							// A dot half the accessory size, centred in it.
+							using (SkyDemonSolidBrush dotBrush = new SkyDemonSolidBrush(ColorUtility.DarkBlue))
+								dc.DrawEllipse(Rectangle.Inflate(r, -r.Width / 4, -r.Height / 4), dotBrush);
+							break;
 					}
 				}
 

@@ -14,6 +14,11 @@ namespace Garvelix.PelroZo.UI
         private DateTimePicker pickerScreen;
 
         /// <summary>
+        /// When false, a DateTime.MinValue (an unset date) leaves the detail label empty.
+        /// </summary>
+        public bool showAtZero = true;
+
+        /// <summary>
         /// Binds by reflection to a public instance property named propertyName on classInstance,
         /// which must be of type DateTime or the cast will fail.
         /// </summary>
@@ -26,6 +31,18 @@ namespace Garvelix.PelroZo.UI
             this.Clicked += OnClicked;
         }
 
+        public TableViewBoundDateTimeItem(string text, object classInstance, string propertyName, bool showAtZero)
+            : this(text, classInstance, propertyName)
+        {
+            this.showAtZero = showAtZero;
+        }
+
+        /// <summary>
+        /// When true the picker is pushed onto the navigation stack; otherwise it opens in a
+        /// popover beside the cell.
+        /// </summary>
+        public bool UsePush { get; set; }
+
         public virtual void SetDate(DateTime value)
         {
             CurrentValue = value;
@@ -34,7 +51,7 @@ namespace Garvelix.PelroZo.UI
 
         protected void UpdateDetailLabel()
         {
-            Detail = FormatValue(CurrentValue);
+            Detail = (CurrentValue == DateTime.MinValue && !showAtZero) ? string.Empty : FormatValue(CurrentValue);
         }
 
         protected virtual string FormatValue(DateTime value)
@@ -85,7 +102,10 @@ namespace Garvelix.PelroZo.UI
 
             pickerScreen.ValueChanged += OnPickerScreenValueChanged;
 
-            UserInterfaceHelpers.PushOnStack(displayView);
+            if (UsePush || Cell == null)
+                UserInterfaceHelpers.PushOnStack(displayView);
+            else
+                UserInterfaceHelpers.LaunchInPopup(displayView, Cell, false);
         }
 
         private void OnPickerScreenValueChanged(object sender, EventArgs e)

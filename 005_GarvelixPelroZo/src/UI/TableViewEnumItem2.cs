@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.UI
             Clicked += OnClicked;
         }
 
-        public TableViewEnumItem2(SimpleTableViewController parent, string heading, object classInstance, string propertyName, object[] values)
+        public TableViewEnumItem2(SimpleTableViewController parent, string heading, object classInstance, string propertyName, params object[] values)
             : base(heading, String.Empty)
         {
             this.parent = parent;

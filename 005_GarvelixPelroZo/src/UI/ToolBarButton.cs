@@ -36,6 +36,14 @@ namespace Garvelix.PelroZo.UI
 			this.Click += handler;
 		}
 
+		/// <summary>Initializes a new text button for a toolbar of the given activity.</summary>
+		/// <param name="context">The activity showing the toolbar; the button is made, as every
+		/// toolbar button, on the current activity.</param>
+		/// <param name="handler">Click handler.</param>
+		public ToolBarButton(Android.Content.Context context, string text, EventHandler handler) : this(text, handler)
+		{
+		}
+
 		/// <summary>Create a new ToolBarButton preconfigured as a "go back" button.</summary>
 		/// <param name="handler">Click handler.</param>
 		/// <returns>A new "back" button.</returns>
@@ -89,6 +97,12 @@ namespace Garvelix.PelroZo.UI
 			if (!backColor.IsEmpty)
 			{
 				context.DrawRectangle(bounds, new PelroZoSolidBrush(this.BackColor), null);
+			}
+
+			// A checked (toggled on) button is lit by a faint white wash behind its content.
+			if (this.Checked)
+			{
+				context.DrawRectangle(bounds, new PelroZoSolidBrush(Color.FromArgb(64, Color.White)), null);
 			}
 
 			if (this.Image != null)
@@ -272,6 +286,22 @@ namespace Garvelix.PelroZo.UI
 		{
 			get { return this.foreColor; }
 			set { this.foreColor = value; }
+		}
+
+		private bool isChecked;
+
+		/// <summary>Gets or sets whether this button shows as toggled on.</summary>
+		public bool Checked
+		{
+			get { return this.isChecked; }
+			set
+			{
+				if (value != this.isChecked)
+				{
+					this.isChecked = value;
+					Invalidate();
+				}
+			}
 		}
 
 		private Color backColor = Color.Empty;

@@ -10,11 +10,12 @@ using Garvelix.PelroZo.Mapping;
 
 using DashStyle = System.Drawing.Drawing2D.DashStyle;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
 	/// <summary>
 	/// Turns mouse input into tap, double tap, long press, pan and swipe. Each gesture goes to the
-	/// recipient returned by DetermineGestureRecipient, which by default is this view.
+	/// recipient returned by DetermineGestureRecipient, which by default is this view. This is the
+	/// desktop form; the Android program uses Garvelix.PelroZo.UI.TouchableView (TouchableView.Mobile.cs).
 	/// </summary>
 	internal class TouchableView : Control, ITouchRecipient
 	{

@@ -143,7 +143,7 @@ namespace Garvelix.PelroZo.UI
 			if (noFlyLine == null)
 				return;
 
-			RouteSegmentDrawing routeSegmentDrawing = RouteSegmentDrawing.FromLine(noFlyLine, thickness);
+			RouteSegmentDrawing routeSegmentDrawing = RouteSegmentDrawing.FromLine(noFlyLine, thickness, false);
 			RouteDrawing.DrawRouteSegment(context, routeSegmentDrawing, RouteSegmentDrawingFlags.None, true);
 			float pointSize = thickness * 0.8f;
 
@@ -476,6 +476,14 @@ namespace Garvelix.PelroZo.UI
 			// Bitmap filtering smooths the image when it is scaled into DrawingBounds.
 			context.Paint.FilterBitmap = true;
 			context.DrawImage(image, DrawingBounds);
+			DrawForeground(context, DrawingBounds);
+		}
+
+		/// <summary>
+		/// Draws over the image within DrawingBounds; nothing by default.
+		/// </summary>
+		protected virtual void DrawForeground(DrawingContext context, RectangleF bounds)
+		{
 		}
 		#endregion
 	}

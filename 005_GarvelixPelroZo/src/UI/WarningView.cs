@@ -143,7 +143,7 @@ namespace Garvelix.PelroZo.UI
 
 		private void ShowInformationMessage(Garvelix.Mapping.Entity entity)
 		{
-			EntityInformationScreen informationScreen = new EntityInformationScreen(dataManager, entity);
+			EntityInformationScreen informationScreen = new EntityInformationScreen((ApplicationEnvironment)dataManager.Host, dataManager, entity);
 			UserInterfaceHelpers.LaunchInPopup(informationScreen, this, informationButtonBounds, false);
 		}
 

@@ -36,6 +36,18 @@ namespace Garvelix.PelroZo.UI
 				CancelSelected(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Searches from the aircraft's current position, so nearby points are found first.
+		/// </summary>
+		public void SetNavigationData(Navigation.NavigationData navigationData)
+		{
+			bool allowGeometries = aeronauticalEntityFinder.AllowGeometries;
+			aeronauticalEntityFinder.ResultsArrived -= OnAeronauticalResultsArrived;
+			aeronauticalEntityFinder = new AeronauticalEntityFinder(dataManager, postCodeSearch, navigationData.Position);
+			aeronauticalEntityFinder.AllowGeometries = allowGeometries;
+			aeronauticalEntityFinder.ResultsArrived += OnAeronauticalResultsArrived;
+		}
+
 		public DataManager DataManager
 		{
 			get { return dataManager; }

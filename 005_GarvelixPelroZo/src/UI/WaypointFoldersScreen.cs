@@ -4,6 +4,7 @@ using System.IO;
 using Android.Content;
 using Android.OS;
 using Garvelix.Aviation.Managers;
+using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 
 namespace Garvelix.PelroZo.UI

@@ -162,10 +162,10 @@ namespace Garvelix.PelroZo.UI
 		private void OnViewIn3D(object sender, EventArgs e)
 		{
 			// The cast matches the MountainPass check that adds this handler.
-			string kmlFile = Briefing.AirfieldHtmlOutput2.Generate3DViewKml(
+			string kmlFile = Briefing.AirfieldHtmlOutput.Generate3DViewKml(
 				(MountainPass)waypoint,
 				environment.DataManager);
-			Briefing.AirfieldHtmlOutput2.LaunchTemporaryKmlFile(
+			Briefing.AirfieldHtmlOutput.LaunchTemporaryKmlFile(
 				kmlFile,
 				environment.Interface,
 				PointF.Empty);

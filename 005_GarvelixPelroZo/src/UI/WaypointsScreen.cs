@@ -13,6 +13,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Navigation.Instruments;
+using SkyDemon = Garvelix.PelroZo;
 
 namespace Garvelix.PelroZo.UI
 {
@@ -22,7 +23,7 @@ namespace Garvelix.PelroZo.UI
 	/// Lists the user's non-temporary waypoints grouped by category, and offers creating, deleting,
 	/// cloud load and save, and GPX email export.
 	/// </summary>
-	internal class WaypointsScreen : SimpleTableViewController
+	internal class WaypointsScreen : SimpleTableViewController, IRelativeWaypointParent
 	{
 		DataManager dataManager;
 		IO.PostCodeSearch postCodeSearch;
@@ -56,7 +57,7 @@ namespace Garvelix.PelroZo.UI
 			this.LeftButton = toolsButton;
 		}
 
-		internal Garvelix.Aviation.DataManager DataManager
+		public Garvelix.Aviation.DataManager DataManager
 		{
 			get
 			{
@@ -65,12 +66,12 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// The finder only picks the base position. The relative screen is pushed on top of it from
-		/// the selection handler, so both stay on the stack.
+		/// The finder only picks the base position and closes; the relative screen is pushed from
+		/// the selection handler.
 		/// </summary>
 		internal void LaunchCreateRelative()
 		{
-			waypointFinder = new WaypointFinder(this.dataManager, this.postCodeSearch, WaypointFinderDismissType.None);
+			waypointFinder = new WaypointFinder(this.dataManager, this.postCodeSearch, WaypointFinderDismissType.Modal);
 			waypointFinder.Title = "Find Base Waypoint";
 			waypointFinder.WaypointSelected += (sender, e) =>
 			{
@@ -79,7 +80,7 @@ namespace Garvelix.PelroZo.UI
 				UserInterfaceHelpers.PushOnStack(relativeWaypointScreen);
 			};
 
-			UserInterfaceHelpers.PushOnStack(waypointFinder);
+			waypointFinder.ShowDialog();
 		}
 
 		void OnAddButtonClick(object sender, EventArgs e)
@@ -117,7 +118,7 @@ namespace Garvelix.PelroZo.UI
 			actionSheet.Show(this, addButton);
 		}
 
-		internal void LaunchCreateManually(EarthPosition position)
+		public void LaunchCreateManually(EarthPosition position)
 		{
 			waypointEditor = new WaypointEditor(dataManager.WaypointManager.UserWaypointManager, position, this);
 			UserInterfaceHelpers.PushOnStack(waypointEditor);
@@ -190,7 +191,7 @@ namespace Garvelix.PelroZo.UI
 			var attachments = new List<Android.OS.IParcelable>();
 			// The attachment is built from the bytes just read, not from the path of the temp
 			// file.
-			EmailUtilities.AttachTemporaryFile(attachments, Path.GetFileName(waypointOutputFile), File.ReadAllBytes(waypointOutputFile));
+			EmailUtilities.AttachTemporaryFile(attachments, Path.GetFileName(waypointOutputFile), GpxFileImportExport.MimeType, File.ReadAllBytes(waypointOutputFile));
 
 			emailIntent.PutParcelableArrayListExtra(Android.Content.Intent.ExtraStream, attachments);
 

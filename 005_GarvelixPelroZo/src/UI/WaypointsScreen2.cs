@@ -4,6 +4,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.Properties;
 using Android.Content;
 using Android.OS;
@@ -14,7 +15,7 @@ namespace Garvelix.PelroZo.UI
     /// Shows one folder's waypoints, plus name and map-visibility fields for folders that are not
     /// temporary.
     /// </summary>
-    internal class WaypointsScreen2 : SimpleTableViewController
+    internal class WaypointsScreen2 : SimpleTableViewController, IRelativeWaypointParent
     {
         private ApplicationEnvironment environment;
         private UserWaypointManager userWaypointManager;
@@ -88,7 +89,7 @@ namespace Garvelix.PelroZo.UI
 
             try
             {
-                userWaypointManager.SaveChanges( IO.StorageServices.Instance.WaypointsPath, waypointsFolder, waypoints );
+                userWaypointManager.SaveChanges( StorageServices.Instance.WaypointsPath, waypointsFolder, waypoints );
             }
             catch( Exception ex )
             {
@@ -147,7 +148,7 @@ namespace Garvelix.PelroZo.UI
                 string temporaryTitle = newFileName;
                 if( temporaryTitle.EndsWith( UserWaypointManager.Extension, System.StringComparison.InvariantCultureIgnoreCase ) )
                     temporaryTitle = temporaryTitle.Substring( 0, temporaryTitle.Length - UserWaypointManager.Extension.Length );
-                userWaypointManager.RenameFile( IO.StorageServices.Instance.WaypointsPath, waypointsFolder, temporaryTitle );
+                userWaypointManager.RenameFile( StorageServices.Instance.WaypointsPath, waypointsFolder, temporaryTitle );
             }
             catch( Exception ex )
             {
@@ -229,7 +230,7 @@ namespace Garvelix.PelroZo.UI
         }
 
 
-        internal DataManager DataManager
+        public DataManager DataManager
         {
             get { return environment.DataManager; }
         }
@@ -256,7 +257,7 @@ namespace Garvelix.PelroZo.UI
 
         private void LaunchAerialPhotography()
         {
-            WaypointFinder finder = new WaypointFinder( environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.None ) { Title = "Find Existing Location" };
+            WaypointFinder finder = new WaypointFinder( environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.Modal ) { Title = "Find Existing Location" };
             finder.WaypointSelected += delegate( object sender, WaypointFinderEventArgs e )
             {
                 UserInterfaceHelpers.CloseModal();
@@ -266,7 +267,7 @@ namespace Garvelix.PelroZo.UI
                 UserWaypoint waypoint = new UserWaypoint( e.FeatureName, string.Empty, e.Position );
                 environment.Interface.MainScreen.ShowAerialPhotography( context, waypoint, true, waypointsFolder );
             };
-            UserInterfaceHelpers.PushOnStack( finder );
+            finder.ShowDialog();
         }
 
 
@@ -278,13 +279,13 @@ namespace Garvelix.PelroZo.UI
 
         public void LaunchCreateRelative()
         {
-            WaypointFinder finder = new WaypointFinder( environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.None ) { Title = "Find Base Waypoint" };
+            WaypointFinder finder = new WaypointFinder( environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.Modal ) { Title = "Find Base Waypoint" };
             finder.WaypointSelected +=
                 delegate( object sender, WaypointFinderEventArgs e )
                 {
                     UserInterfaceHelpers.PushOnStack( new RelativeWaypointScreen( e.Position, this ) );
                 };
-            UserInterfaceHelpers.PushOnStack( finder );
+            finder.ShowDialog();
         }
 
 

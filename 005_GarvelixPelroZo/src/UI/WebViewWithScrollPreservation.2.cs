@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.UI
 		{
 			this.SetBackgroundColor(Android.Graphics.Color.White);
 
-			webViewClient = new DetectionClient() {
+			webViewClient = new DetectionClient(this) {
 				OnCommand = onCommand,
 				PageFinished = OnPageFinished
 			};
@@ -30,14 +30,27 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		DetectionClient webViewClient;
+
+		/// <summary>
+		/// Serves the page's "pelrozo:" requests (see DetectionClient.ShouldInterceptRequest).
+		/// </summary>
+		public HandleCustomSchemeRequest CustomSchemeRequest { get; set; }
+
 		public bool OpenUrlsInBrowser
 		{
 			get { return webViewClient.OpenUrlsInBrowser; }
 			set { webViewClient.OpenUrlsInBrowser = value; }
 		}
 
+		/// <summary>
+		/// Raised each time a page has finished loading.
+		/// </summary>
+		public event EventHandler NavigationCompleted;
+
 		private void OnPageFinished()
 		{
+			NavigationCompleted?.Invoke(this, EventArgs.Empty);
+
 			// There is nothing to restore at the top of the page, and ScrollY can only be set from
 			// API level 14.
 			if (this.restoreScrollPosition && (int)Android.OS.Build.VERSION.SdkInt >= 14 && this.scrollY != 0)
@@ -90,6 +103,7 @@ namespace Garvelix.PelroZo.UI
 	}
 
 
+#if false // Second copies of ChromeClient and DetectionClient (WebViewWithOnJs.cs), out of the build: the view uses those.
 	class ChromeClient : Android.Webkit.WebChromeClient
     {
 		public ChromeClient() : base() { }
@@ -180,4 +194,5 @@ namespace Garvelix.PelroZo.UI
 			return base.ShouldOverrideUrlLoading(view, url);
 		}
 	}
+#endif
 }

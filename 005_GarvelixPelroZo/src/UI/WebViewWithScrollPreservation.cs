@@ -8,12 +8,14 @@ using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
-namespace Garvelix.PelroZo.UI
+namespace Garvelix.PelroZo.UI.Primitives
 {
     /// <summary>
     /// A WebView2 that queues loads requested before the core is ready and routes "ios:"
     /// navigations to HtmlCommandHandler. It also sends outside http(s) links to the system and
-    /// serves "pelrozo:" requests through CustomSchemeRequest.
+    /// serves "pelrozo:" requests through CustomSchemeRequest. This is the desktop form; the
+    /// Android program uses Garvelix.PelroZo.UI.WebViewWithScrollPreservation
+    /// (WebViewWithScrollPreservation.2.cs).
     /// </summary>
     internal class WebViewWithScrollPreservation : WebView2
     {

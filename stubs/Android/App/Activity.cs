@@ -22,6 +22,7 @@ namespace Android.App
 		public Window Window { get { return window; } }
 		public IWindowManager WindowManager { get { return Views.WindowManager.Instance; } }
 		public bool IsFinishing { get; private set; }
+		public string Title { get; set; }
 
 		public LayoutInflater LayoutInflater
 		{
@@ -140,6 +141,12 @@ namespace Android.App
 				return;
 			IsFinishing = true;
 			ActivityHost.Finish(this);
+		}
+
+		// The launcher shows one task in one window: there is nothing to go behind, so the task stays.
+		public bool MoveTaskToBack(bool nonRoot)
+		{
+			return false;
 		}
 
 		public virtual void OnBackPressed()

@@ -35,6 +35,8 @@ namespace Android.Content
 
 		public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
+		public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+
 		/// <summary>The app's private files folder: on this host, under the user's local application data,
 		/// in a folder named after the app's package.</summary>
 		public Java.IO.File FilesDir

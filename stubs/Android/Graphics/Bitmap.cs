@@ -40,6 +40,25 @@ namespace Android.Graphics
 
 		internal System.Drawing.Bitmap Image { get { return image; } }
 
+		/// <summary>
+		/// Not in Android: the bridge of this stand-in. The app's own images (its resources and the
+		/// images it draws for HTML) are System.Drawing images here, and they pass to the Android
+		/// calls that take a Bitmap as a copy, so that disposing the Bitmap leaves the original.
+		/// </summary>
+		public static implicit operator Bitmap(System.Drawing.Image image)
+		{
+			return image == null ? null : new Bitmap(new System.Drawing.Bitmap(image));
+		}
+
+		/// <summary>
+		/// Not in Android: the other way of the bridge, for the app's System.Drawing code that takes
+		/// a Bitmap the app drew through Android calls. It is a copy, as above.
+		/// </summary>
+		public static explicit operator System.Drawing.Bitmap(Bitmap bitmap)
+		{
+			return bitmap == null ? null : new System.Drawing.Bitmap(bitmap.image);
+		}
+
 		public int Width { get { return image.Width; } }
 		public int Height { get { return image.Height; } }
 

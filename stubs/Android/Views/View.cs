@@ -127,6 +127,7 @@ namespace Android.Views
 		public IViewParent Parent { get; internal set; }
 		public ViewStates Visibility { get; set; }
 		public float Alpha { get; set; } = 1;
+		public float TranslationX { get; set; }
 		public virtual bool Enabled { get; set; }
 		public bool Focusable { get; set; }
 		public bool FocusableInTouchMode { get; set; }

@@ -103,6 +103,14 @@ namespace Garvelix.Aviation.Weather.Forecasts
 			return LoadFrom(stream, region, null);
 		}
 
+		/// <summary>
+		/// Reads the header only (size and channels), leaving Data unfilled and the region empty.
+		/// </summary>
+		public static ProjectedDataGrid LoadHeadersOnly(Stream stream)
+		{
+			return LoadFrom(stream, Garvelix.Mapping.SphereRegion.Empty, null, true);
+		}
+
 		public void ReplaceWith(Stream stream, Garvelix.Mapping.SphereRegion region)
 		{
 			LoadFrom(stream, region, this);
@@ -112,7 +120,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
 		/// When reuse is given, that instance is refilled in place. Its Data array is only
 		/// reallocated if it is too small, so it can be longer than width * height * channels.
 		/// </summary>
-		static ProjectedDataGrid LoadFrom(Stream stream, Garvelix.Mapping.SphereRegion region, ProjectedDataGrid reuse)
+		static ProjectedDataGrid LoadFrom(Stream stream, Garvelix.Mapping.SphereRegion region, ProjectedDataGrid reuse, bool headersOnly = false)
 		{
 			if (stream == null)
 				throw new ArgumentNullException("stream");
@@ -160,6 +168,8 @@ namespace Garvelix.Aviation.Weather.Forecasts
 			{
 				result = new ProjectedDataGrid(width, height, channels, region);
 			}
+			if (headersOnly)
+				return result;
 
 			// A MemoryStream over an existing array cannot grow. Decompressed output larger than
 			// Data throws instead of resizing.

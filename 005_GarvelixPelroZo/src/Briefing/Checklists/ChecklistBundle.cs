@@ -49,6 +49,15 @@ namespace Garvelix.PelroZo.Checklists
 		}
 
 		/// <summary>
+		/// Clears the ticks of every checklist.
+		/// </summary>
+		public void Reset()
+		{
+			foreach (Checklist checklist in checklists)
+				checklist.Reset();
+		}
+
+		/// <summary>
 		/// The first checklist with exactly this name, or null.
 		/// </summary>
 		public Checklist FindByName(string name)

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Garvelix.Aviation;
 using System.Globalization;
 using Garvelix.PelroZo.IO.Devices.Transport;
+using FlarmAircraftAddressType = Garvelix.PelroZo.IO.Devices.AircraftIdentificationType;
 
 namespace Garvelix.PelroZo.IO.Devices
 {

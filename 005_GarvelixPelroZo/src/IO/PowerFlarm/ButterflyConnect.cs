@@ -271,7 +271,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 		{
 			// The checksum covers everything after the leading '$'. For example, a checksum of 10
 			// is appended as "*0A\r\n".
-			int checksum = NmeaSentenceParser.GenerateChecksum(sentence.Substring(1));
+			int checksum = NmeaSentenceParser.GenerateChecksum(sentence, 1, sentence.Length - 1);
 			sentence = sentence + '*' + checksum.ToString("X2") + "\r\n";
 			SendData(sentence, false);
 		}

@@ -10,8 +10,8 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 	{
 		private ButterflyConnect connection;
 		private bool expectingDisconnect;
-		public ButterflyConnectParser(ButterflyConnect connection, OtherAircraftService aircraftService)
-			: base(aircraftService)
+		public ButterflyConnectParser(ButterflyConnect connection, OtherAircraftService aircraftService, GroundstationMonitoring groundstationMonitoring)
+			: base(aircraftService, groundstationMonitoring)
 		{
 			this.connection = connection;
 			if (connection != null)

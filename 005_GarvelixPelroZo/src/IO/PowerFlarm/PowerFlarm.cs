@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 
 		private bool expectingDisconnect;
 
-		private List<OtherAircraftSighting> aircraftSightings;
+		private List<OtherAircraftSightingBase> aircraftSightings;
 		private TrafficWarning trafficWarning;
 
 		private NativeGpsPosition lastPosition;
@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			this.connection = connection;
 			this.aircraftService = aircraftService;
 			this.warningService = warningService;
-			this.aircraftSightings = new List<OtherAircraftSighting>();
+			this.aircraftSightings = new List<OtherAircraftSightingBase>();
 			
 			this.PositionChanged += this.OnOwnPositionChanged;
 			
@@ -65,8 +65,11 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 				if (this.aircraftSightings.Count > 0)
 				{
 					this.aircraftService.BeginChanges();
-					foreach (OtherAircraftSighting sighting in this.aircraftSightings)
-						this.aircraftService.ReportOtherAircraftSighting(sighting);
+					foreach (OtherAircraftSightingBase sighting in this.aircraftSightings)
+						if (sighting is BearinglessTarget)
+							this.aircraftService.ReportBearinglessTargetSighting((BearinglessTarget)sighting);
+						else
+							this.aircraftService.ReportPositionedTargetSighting((OtherAircraftSighting)sighting);
 					this.aircraftSightings.Clear();
 					this.aircraftService.EndChanges();
 				}
@@ -79,7 +82,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 		private void OnConnectionStatusChanged(object sender, EventArgs e)
 		{
 			if (!this.expectingDisconnect)
-				this.OnConnectionLost(e);
+				this.OnConnectionLost(new ConnectionLostEventArgs(null));
 		}
 
 
@@ -190,6 +193,10 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 					extraInfo = string.Empty;
 			}
 
+			// The identifier is the address in hex, after the I (ICAO) or F (FLARM) of the label.
+			OtherAircraftIdentifier identifier = idType == AircraftIdentificationType.None ? OtherAircraftIdentifier.GenericBearingless :
+				new OtherAircraftIdentifier(idType == AircraftIdentificationType.Icao ? OtherAircraftIdentifierType.AdsBIcao : OtherAircraftIdentifierType.FlarmSpecific, OtherAircraftIdentifier.ParseHexcode(label.Substring(1)));
+
 			// Symbol icon
 			AircraftSymbolType symbol = AircraftSymbolType.Aeroplane;
 			switch (aircraftType)
@@ -218,15 +225,15 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			}
 			
 			// Create the PowerFlarm sighting
-			OtherAircraftSighting sighting;
+			OtherAircraftSightingBase sighting;
 			float relativeVerticalFt = relativeVertical*3.28084f;
 			if (relativeEast == int.MinValue)
 			{
 				float distanceNm = relativeNorth/1852f;
 				
-				sighting = OtherAircraftSighting.CreateBearingless(label,
+				sighting = new BearinglessTarget(identifier, symbol,
 					this.lastPosition.AltitudeMetres*3.28084f + relativeVerticalFt,
-					distanceNm, groundSpeed, climbRate, extraInfo, threatType);
+					climbRate, extraInfo, distanceNm, threatType);
 			}
 			else
 			{
@@ -235,10 +242,10 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 				EarthPosition aircraftPosition = GreatCircle.CalculatePosition(
 					new EarthPosition(this.lastPosition.Longitude, this.lastPosition.Latitude),
 					(double)bearing, (double)horizontalDistanceNm);
-				sighting = new OtherAircraftSighting(label, symbol,
-					aircraftPosition, this.lastPosition.AltitudeMetres*3.28084f + relativeVerticalFt,
-					trackOfTarget==int.MinValue ? 0 : trackOfTarget,
-					groundSpeed, climbRate, extraInfo, threatType);
+				sighting = new OtherAircraftSighting(identifier, symbol,
+					this.lastPosition.AltitudeMetres*3.28084f + relativeVerticalFt, climbRate, extraInfo,
+					aircraftPosition, trackOfTarget==int.MinValue ? 0 : trackOfTarget,
+					groundSpeed);
 			}
 			
 			lock (this.aircraftSightings)
@@ -261,8 +268,8 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 				// where the aircraft is ("relative bearing" is blank). Seems to be specifically when it's detecting a SSR
 				// target. Trying to plot that aircraft causes it to turn in a circle. To handle this, say that if bearing
 				// is blank but alarm zone is 0, 1 or 2 - the most severe alert zones -we should still show the aircraft.
-				OtherAircraftSighting sighting = OtherAircraftSighting.CreateBearingless("MODEC",
-					this.lastPosition.AltitudeMetres*3.28084f + relativeVertical, relativeDistance, 0, 0, string.Empty, AircraftThreatType.LowLevel);
+				BearinglessTarget sighting = new BearinglessTarget(OtherAircraftIdentifier.GenericBearingless, AircraftSymbolType.Unknown,
+					this.lastPosition.AltitudeMetres*3.28084f + relativeVertical, 0, string.Empty, relativeDistance, AircraftThreatType.LowLevel);
 				
 				lock (this.aircraftSightings)
 					this.aircraftSightings.Add(sighting);

@@ -83,8 +83,8 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			{
 				// Unhooks before the parser takes over, so later drops no longer reach this shell.
 				connection.ConnectionStatusChanged -= OnConnectionStatusChanged;
-				ButterflyConnectParser parser = new ButterflyConnectParser(connection, environment.InFlightServices.OtherAircraftService);
-				PlanningShellFunctions.LaunchGpsCore(environment.InFlightServices, environment.Licensing.Licenses, parser);
+				ButterflyConnectParser parser = new ButterflyConnectParser(connection, environment.InFlightServices.OtherAircraftService, environment.InFlightServices.GroundstationMonitoring);
+				PlanningShellFunctions.LaunchGpsCore(environment.InFlightServices, environment.Licensing.DeviceLogin, parser);
 			}
 			else
 			{

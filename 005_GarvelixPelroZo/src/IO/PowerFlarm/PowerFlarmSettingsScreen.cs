@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			List<TableViewCategory> categories = new List<TableViewCategory>();
 			List<TableViewItem> items = new List<TableViewItem>();
 
-			items.Add(new TableViewItem(LanguageStrings.ButtonGoFlying) { Image = SkyDemonGraphicResources.GoFlyingImage });
+			items.Add(new TableViewItem(LanguageStrings.ButtonGoFlying) { Image = PelroZoGraphicResources.GoFlyingImage });
 			items[items.Count - 1].Clicked += delegate { OnGoFlying(); };
 			categories.Add(new TableViewCategory(null, items));
 

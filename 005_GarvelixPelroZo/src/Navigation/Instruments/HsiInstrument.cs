@@ -176,7 +176,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		{
 			if (float.IsNaN(heading))
 			{
-				InstrumentDrawingUtilities.DrawNoDataFlag(context, bounds);
+				InstrumentDrawingUtilities.DrawNoDataFlag(context.Graphics, bounds);
 				return;
 			}
 
@@ -403,11 +403,11 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
 			if (!float.IsNaN(horizontalDeviationValue))
 			{
-				DrawLateralReading(context, origin, bounds.Width / 2, lateralScale, horizontalDeviationValue, blobRadius, horizontalDeviationAngle);
+				DrawLateralReading(context.Graphics, origin, bounds.Width / 2, lateralScale, horizontalDeviationValue, blobRadius, horizontalDeviationAngle);
 			}
 			if (!float.IsNaN(verticalDeviationValue))
 			{
-				DrawLateralReading(context, origin, bounds.Width / 2, verticalScale, verticalDeviationValue, blobRadius, 0);
+				DrawLateralReading(context.Graphics, origin, bounds.Width / 2, verticalScale, verticalDeviationValue, blobRadius, 0);
 			}
 		}
 

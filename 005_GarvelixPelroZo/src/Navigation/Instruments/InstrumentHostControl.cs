@@ -3,9 +3,14 @@ using System.Drawing;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
+using TouchableView = Garvelix.PelroZo.UI.Primitives.TouchableView;
 
-namespace Garvelix.PelroZo.Navigation.Instruments
+namespace Garvelix.PelroZo.Navigation.Instruments.Primitives
 {
+    /// <summary>
+    /// The desktop form; the Android program uses Garvelix.PelroZo.Navigation.Instruments.InstrumentHostControl
+    /// (InstrumentHostControl.Mobile.cs).
+    /// </summary>
     internal class InstrumentHostControl : TouchableView
     {
         private InstrumentBase instrument;

@@ -205,7 +205,8 @@ namespace Garvelix.PelroZo.Navigation.Instruments
       // is measured again on every call.
       if (trackHeight == 0 && environment.Options.InstrumentOptions.ShowDirectionIndicator)
       {
-        using (Graphics graphics = mapControl.CreateGraphics())
+        using (System.Drawing.Bitmap measureBitmap = new System.Drawing.Bitmap(1, 1))
+        using (Graphics graphics = Graphics.FromImage(measureBitmap))
         {
 
           if (DisplayStyle == DirectionIndicatorDisplayStyle.Wheel)

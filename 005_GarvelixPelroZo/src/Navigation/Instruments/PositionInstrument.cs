@@ -122,6 +122,15 @@ namespace Garvelix.PelroZo.Navigation.Instruments
                 PositionClick(this, e);
         }
 
+        /// <summary>
+        /// Whether the instrument shows its own find control at this screen width. It draws none
+        /// (findBounds stays empty) at any width, so the navigation menu always offers Find.
+        /// </summary>
+        public static bool ShouldDisplayFind(int screenWidth)
+        {
+            return false;
+        }
+
         protected virtual void OnFindClick(EventArgs e)
         {
             if (FindClick != null)

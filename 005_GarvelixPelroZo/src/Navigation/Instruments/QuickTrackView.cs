@@ -5,6 +5,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
+using TableCell = Garvelix.PelroZo.Drawing.TableCell;
 
 namespace Garvelix.PelroZo.Navigation.Instruments
 {
@@ -130,18 +131,18 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			return new GraphicsTable
 			(
 				new TableRow[] {
-				new TableRow(
+				new TableRow(new TableCell[] {
 					new TableCell("Dist") { ForeColor = foreColor, FontSizeMultiplier = 0.9f, HorizontalAlignment = TextHAlign.Center },
 					new TableCell("To/From ("+trackIdentifier+")") { ForeColor = foreColor, FontSizeMultiplier = 0.9f, HorizontalAlignment = TextHAlign.Center },
 					new TableCell("Time") { ForeColor = foreColor, FontSizeMultiplier = 0.9f, HorizontalAlignment = TextHAlign.Center }
-				),
+				}),
 
 
-				new TableRow(
+				new TableRow(new TableCell[] {
 					new TableCell(FormattingOptions.Default.FormatDistance(distanceNm) + " " + BearingUtilities.GetCompassPoint(reverseHeadingDegrees)) { ForeColor = foreColor, FontSizeMultiplier = 1.2f, Bold = true, HorizontalAlignment = TextHAlign.Center },
 					new TableCell(FormattingOptions.Default.FormatAngle(headingDegrees) + "/" + FormattingOptions.Default.FormatAngle(reverseHeadingDegrees)) { ForeColor = foreColor, FontSizeMultiplier = 1.2f, Bold = true, HorizontalAlignment = TextHAlign.Center },
 					new TableCell(time) { ForeColor = foreColor, FontSizeMultiplier = 1.2f, Bold = true, HorizontalAlignment = TextHAlign.Center }
-				)
+				})
 				},
 				0, 0
 			);
@@ -153,14 +154,14 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			// flag is drawn instead.
 			if (navigationData.Position == EarthPosition.Unknown)
 			{
-				InstrumentDrawingUtilities.DrawNoDataFlag(context, Bounds);
+				InstrumentDrawingUtilities.DrawNoDataFlag(context.Graphics, Bounds);
 				return;
 			}
 
 			GraphicsTable table = CreateTable();
 			using (System.Drawing.Font font = CreateFont())
 			{
-				table.Measure(context, font);
+				table.Measure(context, font, Bounds.Width);
 				table.Draw(context, font, Bounds);
 			}
 		}
@@ -176,10 +177,9 @@ namespace Garvelix.PelroZo.Navigation.Instruments
             using (System.Drawing.Font font = CreateFont())
             {
                 System.Drawing.Size size;
-                using (System.Drawing.Graphics g = CreateGraphics())
-                using (DrawingContext context = new DrawingContext(g))
+                using (DrawingContext context = new DrawingContext((Android.Graphics.Canvas)null))
                 {
-                    size = table.Measure(context, font);
+                    size = table.Measure(context, font, availableWidth);
                 }
                 return new System.Drawing.SizeF(availableWidth, size.Height);
             }

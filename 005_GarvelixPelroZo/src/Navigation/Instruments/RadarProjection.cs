@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		PointF screenOrigin;
 		RectangleF screenBounds;
 
-		EarthClippingRegion clippingRegion;
+		SphereRegion clippingRegion;
 
 		public RadarProjection(EarthPosition worldOrigin, double worldTrack, PointF screenOrigin, RectangleF screenBounds, double pixelsPerMile)
 		{
@@ -64,15 +64,15 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			}
 		}
 
-		public override EarthClippingRegion ClippingRegion
+		public override SphereRegion ClippingRegion
 		{
 			get
 			{
 				// Built lazily from the four screen corners and then cached; it is not rebuilt if
 				// PixelsPerMile changes afterwards.
-				if (clippingRegion == null)
+				if (clippingRegion.IsEmpty)
 				{
-					clippingRegion = new EarthClippingRegion(
+					clippingRegion = new SphereRegion(
 						new EarthPosition[] {
 							LocalToWorldPlatform(new PointF(screenBounds.X,screenBounds.Y)),
 							LocalToWorldPlatform(new PointF(screenBounds.Right,screenBounds.Y)),
@@ -85,7 +85,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			}
 		}
 
-		public override EarthClippingRegion ExtraClippingRegion
+		public SphereRegion? ExtraClippingRegion
 		{
 			get
 			{

@@ -70,6 +70,23 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			this.EnableSaveButton();
 		}
 
+		/// <summary>
+		/// Creates a waypoint at the position in the most recently updated folder, which must
+		/// exist.
+		/// </summary>
+		public WaypointEditor(UserWaypointManager manager, EarthPosition defaultPosition, SimpleTableViewController parent)
+			: this(manager, UserWaypointShell.GetMostRecentlyUpdatedWaypointFolder(manager), "New Waypoint", defaultPosition, parent)
+		{
+		}
+
+		/// <summary>
+		/// Edits the waypoint in the folder that holds it.
+		/// </summary>
+		public WaypointEditor(UserWaypointManager manager, UserWaypoint editingWaypoint, SimpleTableViewController parent)
+			: this(manager, manager.FindFolder(editingWaypoint), editingWaypoint, parent)
+		{
+		}
+
 		private UserWaypointManager manager;
 
 		private UserWaypointFile destinationFolder;
@@ -241,7 +258,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 				items.Add(item);
 			}
 
-			PredefinedListScreen list = new PredefinedListScreen(items);
+			UI.PredefinedListScreen list = new UI.PredefinedListScreen(items);
 			list.Title = SettingsScreen.TrimColon(LanguageStrings.LabelSymbol);
 			UserInterfaceHelpers.PushOnStack(list);
 		}

@@ -100,7 +100,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
       if (float.IsNaN(heading))
       {
         RectangleF dataBounds = new RectangleF(wheelBounds.X, wheelBounds.Y, wheelBounds.Width, bounds.Bottom - wheelBounds.Y);
-        InstrumentDrawingUtilities.DrawNoDataFlag(context, dataBounds);
+        InstrumentDrawingUtilities.DrawNoDataFlag(context.Graphics, dataBounds);
         return;
       }
 
@@ -173,7 +173,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
       using (Font headingFont = instrumentOptions.CreateDataFont())
       {
         // Draw the numeric reading below the wheel
-        bool bugAligned = !float.IsNaN(bug) && BearingUtilities.AreAnglesClose(heading, bug);
+        bool bugAligned = !float.IsNaN(bug) && BearingUtilities.AreAnglesClose(heading, bug, 1);
 
         string headingText = FormattingOptions.Default.FormatAngle(heading, false);
         Size textSize = Size.Ceiling(IndependentText.MeasureTextSingleLine(context, headingText, headingFont));
@@ -189,7 +189,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
         // When the bug is off track, its bearing is shown in magenta on the side it lies; when
         // aligned, the heading turns lime.
-        if (!float.IsNaN(bug) && !BearingUtilities.AreAnglesClose(heading, bug))
+        if (!float.IsNaN(bug) && !BearingUtilities.AreAnglesClose(heading, bug, 1))
         {
           int spacing = (int)(diameter * 0.01f);
           using (Font bugFont = FontSizing.CreateFontVariant(headingFont, false, false, 0.8f))
@@ -218,7 +218,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
     public static void DrawCompassRoseMarker(DrawingContext context, RectangleF bounds)
     {
-      InstrumentDrawingUtilities.DrawDownArrow(context, bounds);
+      InstrumentDrawingUtilities.DrawDownArrow(context.Graphics, bounds);
     }
 
     private void DrawGrippers(DrawingContext context, RectangleF bounds)

@@ -204,7 +204,7 @@ namespace Garvelix.PelroZo.Navigation.Sync
 
 			MobileConnectionResults mcr;
 
-			manager = SkyDemonMobileInteraction.FindSkyDemonMobile(environment.Options.ConnectivityOptions.SkyDemonMobileSearchPath, out skydemonDirectory, out mcr);
+			manager = SkyDemonMobileInteraction.FindSkyDemonMobile(environment.Options.ConnectivityOptions.PelroZoMobileSearchPath, out skydemonDirectory, out mcr);
 
 			if (manager == null)
 			{

@@ -10,6 +10,11 @@ namespace Java.IO
 			path = parent == null ? child : System.IO.Path.Combine(parent, child);
 		}
 
+		public string Path
+		{
+			get { return path; }
+		}
+
 		public string AbsolutePath
 		{
 			get { return System.IO.Path.GetFullPath(path); }
