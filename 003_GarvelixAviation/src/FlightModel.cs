@@ -133,7 +133,11 @@ namespace Garvelix.Aviation {
                 return true;
             }
 
-            int startIndex = milesToIndices[(int)distance];
+            // A distance a rounding error past the last whole mile of the model (a route's legs
+            // summed apart) starts the search at the last entry.
+            int startIndex;
+            if (!milesToIndices.TryGetValue((int)distance, out startIndex))
+                startIndex = linearEntries.Length - 1;
             for (int i = startIndex; i < linearEntries.Length; i++) {
                 // Repeated joining points make zero-length gaps. The first point that brackets the
                 // distance is used.

@@ -19,6 +19,7 @@ namespace Garvelix.Aviation
         public PenetrationCalculationParameters()
         {
             this.routes = new CourseBase[0];
+            this.CancellationToken = new CancellationToken();
         }
 
         /// <summary>

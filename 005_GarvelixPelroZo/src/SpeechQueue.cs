@@ -133,7 +133,13 @@ namespace Garvelix.PelroZo
         private void StartSound(SpeechItem item)
         {
             string filename = SoundService.GetSoundFile(item.Sound);
-            // Path.Combine throws when SoundPath is null or the sound has no file name.
+            // With no sound folder, or no file for the sound, there is nothing to play: the phrase
+            // follows at once, so the item never stays at the head and holds up the queue.
+            if (SoundService.SoundPath == null || filename == null)
+            {
+                FinishSound();
+                return;
+            }
             filename = Path.Combine(SoundService.SoundPath, filename);
 
             // PlaySync blocks, so the sound runs on its own thread.

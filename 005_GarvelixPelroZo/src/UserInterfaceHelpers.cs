@@ -197,9 +197,10 @@ namespace Garvelix.PelroZo
             UI.NavigationController.FireAppearing2(currentFloatingViewHost.HostedView);
 
             rootActivity.AddContentView(currentFloatingViewHost, new ViewGroup.LayoutParams(-1, -1));
-            // Window insets for the popover are handled by the root activity, which must implement
-            // IOnApplyWindowInsetsListener or this cast throws.
-            ViewCompat.SetOnApplyWindowInsetsListener(currentFloatingViewHost, (IOnApplyWindowInsetsListener)rootActivity);
+            // Window insets for the popover are handled by the root activity when it implements
+            // IOnApplyWindowInsetsListener (the main activity); over the welcome screen, which does
+            // not, the popover keeps the default handling.
+            ViewCompat.SetOnApplyWindowInsetsListener(currentFloatingViewHost, rootActivity as IOnApplyWindowInsetsListener);
 
             UI.NavigationController.FireAppeared(currentFloatingViewHost.HostedView);
             currentFloatingViewHost.AnimateAndFocus();

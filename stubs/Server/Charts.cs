@@ -1,10 +1,12 @@
-// Local replacement for the program's server: the chart list and chart packages (charts/*.skydata)
-// and the terrain tiles (terrain/*.HGT.ZIP, terrain/*.DEM.GZ) of the data folder.
+// Local replacement for the program's server: the chart list and chart packages (charts/*.skydata,
+// without the scenery the program already holds when it is the same) and the terrain tiles
+// (terrain/*.HGT.ZIP, terrain/*.DEM.GZ) of the data folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 
@@ -22,8 +24,77 @@ namespace Garvelix.PelroZo.Server
 			else if (api.StartsWith("Chart/Terrain/", StringComparison.Ordinal))
 				request.ReplyFile(Program.Data("terrain", Program.SafeName(api.Substring(14))), "application/x-skydemon-terrainfile");
 			else
-				// A full package always: without the scenery headers the program takes it whole.
-				request.ReplyFile(Program.Data("charts", Program.SafeName(api.Substring(6))), "application/x-skydemon-chartfile");
+				Package(request, Program.Data("charts", Program.SafeName(api.Substring(6))));
+		}
+
+		/// <summary>
+		/// A package. When the program sends the hash and length of the scenery it holds
+		/// (sceneryhash, scenerylength) and the package's scenery is the same, the scenery is left
+		/// out and the headers say where it goes; otherwise the whole package is sent.
+		/// </summary>
+		static void Package(Request request, string path)
+		{
+			int start, end;
+			string hash = request.Query["sceneryhash"];
+			if (hash == null || !File.Exists(path) || !FindScenery(path, out start, out end)
+				|| request.Query["scenerylength"] != (end - start).ToString(CultureInfo.InvariantCulture))
+			{
+				request.ReplyFile(path, "application/x-skydemon-chartfile");
+				return;
+			}
+			byte[] package = File.ReadAllBytes(path);
+			string own;
+			using (SHA1 sha1 = SHA1.Create())
+				own = string.Concat(sha1.ComputeHash(package, start, end - start).Select(b => b.ToString("x2")));
+			if (own != hash)
+			{
+				request.ReplyFile(path, "application/x-skydemon-chartfile");
+				return;
+			}
+			Console.WriteLine("  scenery kept by the client: " + (end - start) + " bytes at " + start);
+			request.Response.Headers["X-SkyDemon-SceneryOffset"] = start.ToString(CultureInfo.InvariantCulture);
+			request.Response.Headers["X-SkyDemon-SceneryHash"] = hash;
+			request.Reply(package.Take(start).Concat(package.Skip(end)).ToArray(), "application/x-skydemon-chartfile");
+		}
+
+		/// <summary>
+		/// The run of scenery (.SKG) entries of a package, from the first one's entry header to the
+		/// end of the last one's contents; false when there is none or other entries lie between.
+		/// </summary>
+		static bool FindScenery(string file, out int start, out int end)
+		{
+			start = end = -1;
+			using (BinaryReader reader = new BinaryReader(File.OpenRead(file), Encoding.UTF8))
+			{
+				if (reader.ReadInt32() != 858030012)
+					return false;
+				int version = reader.ReadInt32();
+				reader.BaseStream.Seek(8 + 3 * 8, SeekOrigin.Current); // country, part, three times
+				reader.ReadString(); // name
+				reader.ReadByte(); // quality
+				if (version >= 7)
+				{
+					reader.ReadString(); // category
+					reader.ReadString(); // product code
+				}
+				bool after = false;
+				while (reader.BaseStream.Position < reader.BaseStream.Length)
+				{
+					int entry = (int)reader.BaseStream.Position;
+					reader.ReadBoolean();
+					bool scenery = reader.ReadString().EndsWith(".SKG", StringComparison.OrdinalIgnoreCase);
+					int length = reader.ReadInt32();
+					reader.BaseStream.Seek(length, SeekOrigin.Current);
+					if (scenery && after)
+						return false;
+					if (scenery && start == -1)
+						start = entry;
+					if (scenery)
+						end = (int)reader.BaseStream.Position;
+					after |= !scenery && start != -1;
+				}
+				return start != -1;
+			}
 		}
 
 		/// <summary>

@@ -301,15 +301,18 @@ namespace Garvelix.PelroZo.Briefing
 
       if (image != null && !solidFill)
       {
-        InterpolationMode original = context.Graphics.InterpolationMode;
+        // A canvas (the map on Android) has no interpolation mode and draws the image as it is.
+        var g = context.Graphics;
+        InterpolationMode original = g != null ? g.InterpolationMode : InterpolationMode.Default;
         // Bicubic filtering is used only when shrinking the 48 pixel badge, and the previous mode
         // is put back afterwards so later drawing is unaffected.
-        if (bounds.Width < image.Width)
+        if (g != null && bounds.Width < image.Width)
         {
-          context.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+          g.InterpolationMode = InterpolationMode.HighQualityBicubic;
         }
         context.DrawImage(image, bounds, opacity);
-        context.Graphics.InterpolationMode = original;
+        if (g != null)
+          g.InterpolationMode = original;
       }
 
       if (solidFill)

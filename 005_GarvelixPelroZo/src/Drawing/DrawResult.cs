@@ -1,13 +1,13 @@
 namespace Garvelix.PelroZo.Drawing
 {
 	/// <summary>
-	/// Outcome of drawing a page or a layer: Complete or Success when it is all drawn, MorePages
-	/// when a printed document continues on another page, Aborted when the drawing was stopped.
+	/// Outcome of drawing a page or a layer: Complete (also called Success) when it is all drawn,
+	/// MorePages when a printed document continues on another page, Aborted when the drawing was stopped.
 	/// </summary>
 	internal enum DrawResult
 	{
 		Complete = 0,
-		Success = 1,
+		Success = Complete,
 		MorePages = 2,
 		Aborted = 3,
 	}

@@ -81,6 +81,7 @@ namespace Garvelix.PelroZo.Mapping
 			mapView.RenderAhead += OnRenderAhead;
 			mapView.TouchInProgressChanged += OnTouchInProgressChanged;
 			mapView.BeforeOverlayRender += OnBeforeOverlayRender;
+			mapView.MapCommand += OnMapCommand;
 
 			mapView.MapData = environment.DataManager.MapData;
 
@@ -874,6 +875,21 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				MapOptions.MapAnnotation = MapAnnotationType.InternetWeather;
 			}
+		}
+
+		/// <summary>
+		/// The map's own zoom buttons step through the fixed scales through the follower, as the
+		/// in-flight zoom buttons do; its layers button opens the mapping screen (map type, layers,
+		/// decluttering and chart style, whose sub-screens it pushes) in a popover over itself.
+		/// </summary>
+		void OnMapCommand(object sender, MapCommandEventArgs e)
+		{
+			if (e.Command == MapCommands.ZoomInFixed)
+				PlanningShellFunctions.ZoomInFixed(mapView, follower);
+			else if (e.Command == MapCommands.ZoomOutFixed)
+				PlanningShellFunctions.ZoomOutFixed(mapView, follower);
+			else if (e.Command == MapCommands.Layers)
+				UserInterfaceHelpers.LaunchInPopup(new MappingScreen(environment), mapView.LayersToolbar, true);
 		}
 
 		public MapFollower MapFollower

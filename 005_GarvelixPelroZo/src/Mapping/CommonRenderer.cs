@@ -218,9 +218,13 @@ namespace Garvelix.PelroZo.Mapping
                 e.AllowPreview = (e.Job.Flags & MapRenderJobFlags.RenderAhead) != MapRenderJobFlags.RenderAhead;
                 nextPreviewTime = Environment.TickCount + PREVIEWTHRESHOLD;
             }
-            else
+            else if (e.Context.Graphics != null)
             {
                 e.Context.Graphics.Clear(seaColor);
+            }
+            else
+            {
+                e.Context.Canvas.DrawColor(new Android.Graphics.Color(seaColor.ToArgb()));
             }
         }
 

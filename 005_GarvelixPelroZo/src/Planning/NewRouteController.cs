@@ -330,7 +330,7 @@ namespace Garvelix.PelroZo.Planning
 				this.environment.Trip.Aircraft,
 				String.Empty,
 				false);
-			UserInterfaceHelpers.PushOnStack(this.aToBScreen);
+			UserInterfaceHelpers.LaunchModally(this.aToBScreen, this.environment.Interface.MainScreen, true);
 		}
 
 		public void CreateLocalFlight(EarthPosition startPosition, Double radius)

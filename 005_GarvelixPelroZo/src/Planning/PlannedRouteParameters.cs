@@ -109,7 +109,7 @@ namespace Garvelix.PelroZo.Planning
 			if (distance < StartBufferDistance)
 				return 0f;
 			distance -= StartBufferDistance;
-			if (distance > TotalDistance)
+			if (distance > TotalDistance - StartBufferDistance - FinishBufferDistance)
 				return 0f;
 
 			if (flightModel != null)

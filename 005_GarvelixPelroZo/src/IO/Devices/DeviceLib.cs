@@ -421,8 +421,8 @@ namespace Garvelix.PelroZo.IO.Devices
             }
 
             // Targets are placed relative to ownship, so nothing is produced until the last fix
-            // has position and altitude.
-            if(double.IsNaN(lastPosition.Latitude) || double.IsNaN(lastPosition.Longitude) || float.IsNaN(lastPosition.AltitudeMetres))
+            // has a valid position and altitude (a fix's values are 0, not NaN, until then).
+            if(!lastPosition.LatitudeValid || !lastPosition.LongitudeValid || !lastPosition.AltitudeValid)
             {
                 return;
             }

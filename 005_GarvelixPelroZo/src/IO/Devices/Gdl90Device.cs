@@ -285,10 +285,15 @@ namespace Garvelix.PelroZo.IO.Devices
 			CorrectAltitudeEventArgs args = new CorrectAltitudeEventArgs(position.Longitude, position.Latitude, altitudeMetres);
 			OnCorrectGpsAltitude(args);
 
+			// The vertical figure of merit (metres, 0x7FFF none) stands in for the vertical dilution,
+			// at the scale GpsServices gives a dilution in metres.
+			int verticalMerit = ((packet[4] & 0x7F) << 8) | packet[5];
 			lock (this.sync)
 			{
 				this.pendingPosition.AltitudeValid = true;
 				this.pendingPosition.AltitudeMetres = args.AltitudeMetres;
+				this.pendingPosition.VerticalDilutionOfPrecisionValid = verticalMerit != 0x7FFF;
+				this.pendingPosition.VerticalDilutionOfPrecision = verticalMerit / GpsServices.DopToMetres;
 			}
 		}
 
