@@ -30,6 +30,9 @@ namespace GarvelixPelroZo.Tests.Server
 
         public readonly string Data = Path.Combine(Path.GetTempPath(), "srv-data-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>What the server wrote: each request and what it did about it.</summary>
+        public readonly List<string> Log = new List<string>();
+
         public LocalServer()
         {
             Directory.CreateDirectory(Data);
@@ -50,7 +53,7 @@ namespace GarvelixPelroZo.Tests.Server
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { lock (Log) Log.Add(e.Data); };
             process.BeginOutputReadLine();
 
             for (int i = 0; ; i++)

@@ -110,12 +110,6 @@ namespace Garvelix.PelroZo.Briefing
 					},
 					e.Projection, opacity);
 				}
-				else
-				{
-					// Not (yet) downloaded for this time: the cell is tinted as having no data.
-					SphereRegion tileRegion = SphereRegion.FromSpan(position.X, RainfallDataManager.LONSPAN, position.Y, position.Y + RainfallDataManager.LATSPAN);
-					context.DrawPolygon(GetCorners(e.Projection, tileRegion), new SkyDemonSolidBrush(TacticalRainfallOverlay.NoDataColor), null);
-				}
 			}
 
 			ReleaseBitmapsNotIn(drawn);

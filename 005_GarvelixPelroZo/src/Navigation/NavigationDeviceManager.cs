@@ -306,7 +306,7 @@ namespace Garvelix.PelroZo.Navigation
       if(heartbeatTimer != null)
       {
         heartbeatTimer.Stop();
-        heartbeatTimer.Tick += OnHeartbeatTimerTick;
+        heartbeatTimer.Tick -= OnHeartbeatTimerTick;
         heartbeatTimer = null;
       }
 

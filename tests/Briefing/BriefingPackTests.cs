@@ -1,0 +1,98 @@
+using System.Drawing;
+using System.Linq;
+using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Mapping;
+using BriefingPackOptions = Garvelix.PelroZo.Briefing.BriefingPackOptions;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Briefing
+{
+    public class BriefingPackTests
+    {
+        static void Sections(BriefingPackOptions options, bool plog, bool charts, bool radar, bool airfields, bool weather, bool notam, bool weightBalance = false)
+        {
+            options.IncludePlog = plog;
+            options.IncludeEnrouteCharts = charts;
+            options.IncludeVirtualRadar = radar;
+            options.IncludeAirfieldInformation = airfields;
+            options.IncludeWeather = weather;
+            options.IncludeNotam = notam;
+            options.IncludeWeightBalance = weightBalance;
+        }
+
+        static bool HasInk(Bitmap page)
+        {
+            for (int y = 0; y < page.Height; y += 3)
+                for (int x = 0; x < page.Width; x += 3)
+                    if (page.GetPixel(x, y).GetBrightness() < 0.5f)
+                        return true;
+            return false;
+        }
+
+        [Fact]
+        public void ThePackOfARouteHoldsTheChosenSectionsAndPrintsThemPageByPage()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                ui.Plan();
+                BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
+                Sections(options, true, false, false, true, true, true);
+                try
+                {
+                    MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
+                    // The pilot log, one page for each airfield of the route, the weather and the NOTAM brief.
+                    Assert.Equal(new[] { typeof(PilotLogPrinter), typeof(AirfieldPrinter), typeof(AirfieldPrinter), typeof(TafMetarPrinter), typeof(NotamBriefPrinter) },
+                        pack.Documents.Select(d => d.GetType()));
+
+                    var paper = new Rectangle(0, 0, 800, 1130);
+                    // Printed as the program prints to PDF: onto an Android canvas, here over a bitmap.
+                    var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
+                    var sheet = (Bitmap)bitmap;
+                    using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                    {
+                        // One page for each document here, each with its content printed on it.
+                        pack.RequestSplitPage = false;
+                        int pages = pack.CalculateNumberOfPages(context, paper.Size);
+                        Assert.Equal(5, pages);
+                        for (int page = 0; page < pages; page++)
+                        {
+                            bitmap.EraseColor(-1);
+                            pack.PrintPageWrapper(context, page, paper);
+                            Assert.True(HasInk(sheet), "page " + page + " is blank");
+                        }
+
+                        // Two to a sheet, each document laid out on half a sheet, takes fewer sheets.
+                        pack.RequestSplitPage = true;
+                        Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 3, pages - 1);
+                    }
+                }
+                finally
+                {
+                    Sections(options, true, true, true, true, true, true, true);
+                }
+            });
+        }
+
+        [Fact]
+        public void RouteSectionsNeedARouteAndTheOthersStand()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
+                Sections(options, false, true, true, true, true, false);
+                try
+                {
+                    // Without legs the chart is one point chart of the local flight, the virtual
+                    // radar is left out and there are no airfields to brief.
+                    MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
+                    Assert.Equal(new[] { typeof(PointChartPrinter), typeof(TafMetarPrinter) }, pack.Documents.Select(d => d.GetType()));
+                }
+                finally
+                {
+                    Sections(options, true, true, true, true, true, true, true);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Garvelix.Aviation;
+using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Drawing;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Briefing
+{
+    public class PilotLogTests
+    {
+        static string[] Csv(PilotLog log)
+        {
+            var stream = new MemoryStream();
+            log.ExportToCsv(stream);
+            return Encoding.UTF8.GetString(stream.ToArray()).Trim('\uFEFF').Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+        }
+
+        [Fact]
+        public void ThePilotLogOfARouteHasARowForEachWaypointWithItsLegAndTheTotalsBelow()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                ui.Plan();
+                string[] lines = Csv(PilotLog.Create(ui.Environment.InFlightServices));
+
+                // Header, the start, the turning point, the destination, then the totals.
+                Assert.StartsWith("EGKA Shoreham,", lines[1]);
+                Assert.StartsWith("\"N51°00'00\"\" W000°30'00\"\"\",", lines[2]);
+                Assert.StartsWith("EGHR Goodwood,", lines[3]);
+                // Each leg is 13 nm; the journey is 25 nm (12.7 + 12.2 rounded as a whole).
+                string[] first = lines[2].Split(',');
+                Assert.Equal("13", first[first.Length - 2]);
+                Assert.Contains("2,000 ft", lines[4]);
+                Assert.Equal("25", lines[4].Split(',')[lines[4].Split(',').Length - 2]);
+            });
+        }
+
+        [Fact]
+        public void ThePrintedPilotLogIsBuiltFromTheSameRowsAndAnEmptyTripHasNoWaypointTable()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                // With nothing planned there are no waypoint rows to export or print.
+                PilotLog empty = PilotLog.Create(ui.Environment.InFlightServices);
+                Assert.Null(empty.Waypoints);
+                Assert.DoesNotContain(Csv(empty), l => l.Contains("Shoreham"));
+
+                ui.Plan();
+                var preparation = new PlogPreparation(ui.Environment.PlanningServices, null, ui.Environment.Options.PlogGenerationOptions);
+                TableRow[] rows = preparation.CreateWaypointCells(true, true);
+                string[] texts = rows.Select(r => string.Join("|", r.Cells.Select(c => c.Text))).ToArray();
+                // The start heads the table, each leg has its row, the totals close it.
+                Assert.Equal(4, rows.Length);
+                Assert.StartsWith("N51°00'00\" W000°30'00\"|", texts[1]);
+                Assert.StartsWith("EGHR Goodwood", texts[2]);
+                // Every row spans the same columns as the header, so the printed table lines up.
+                int columns = rows[0].Cells.Sum(c => System.Math.Max(c.ColumnSpan, 1));
+                Assert.All(rows, r => Assert.Equal(columns, r.Cells.Sum(c => System.Math.Max(c.ColumnSpan, 1))));
+            });
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Garvelix.Aviation;
+using Garvelix.Aviation.Loaders;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.IO;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Server
+{
+    // The cloud service as the waypoints screen uses it: one job at a time, each reporting to its
+    // delegate; GetFile goes through the queued single-file request.
+    public class CloudStorageServiceTests : IClassFixture<LocalServer>, IDisposable
+    {
+        class Host : IDataManagerHost
+        {
+            public void EnqueueOperation(Action operation) { operation(); }
+            public bool RunOnUIThread(Action action) { action(); return true; }
+            public bool CanLoadData(ChartFileEmbeddedFile file) { return true; }
+        }
+
+        readonly string settings = Path.Combine(Path.GetTempPath(), "srv-cloud-" + Guid.NewGuid().ToString("N"));
+        readonly CloudStorage cloud;
+
+        public CloudStorageServiceTests(LocalServer server)
+        {
+            Directory.CreateDirectory(settings);
+            if (StorageServices.Instance == null)
+                StorageServices.Initialize(new Android.App.Activity());
+            var licensing = new LicensingService(Path.Combine(settings, PelroZoLicensing.PLANFILENAME));
+            var queue = new ConnectivityQueue(new Host(), new InternetConnectivity("PelroZo", "1.0", licensing)) { SuppressErrorMessages = true };
+            cloud = new CloudStorage(queue);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(settings, true);
+        }
+
+        /// <summary>
+        /// Starts a job and waits for its delegate; while it runs the service takes no other job.
+        /// </summary>
+        CloudStorageResponseType Run<T>(Action<CloudStorageDelegate<T>> start, out T finished) where T : CloudStorageJob
+        {
+            var done = new ManualResetEventSlim();
+            CloudStorageResponseType status = CloudStorageResponseType.OK;
+            T job = null;
+            start((j, s) => { job = j; status = s; done.Set(); });
+            if (!done.IsSet)
+            {
+                Assert.True(cloud.IsBusy);
+                Assert.Throws<InvalidOperationException>(() => cloud.DeleteFile("other.gpx", (j, s) => { }));
+            }
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(cloud.IsReady);
+            finished = job;
+            return status;
+        }
+
+        [Fact]
+        public void WaypointsSavedToTheCloudOpenAgainAndAMissingFileIsReportedAsNotFound()
+        {
+            byte[] gpx = Encoding.UTF8.GetBytes("<gpx><wpt lat=\"51.5\" lon=\"-1.25\"><name>MILL</name></wpt></gpx>");
+            CloudStoragePutFileJob put;
+            CloudStorageGetFileJob got;
+
+            Assert.Equal(CloudStorageResponseType.OK, Run<CloudStoragePutFileJob>(done => cloud.PutFile("default.waypoints.gpx", gpx, done), out put));
+            Assert.Equal(CloudStorageResponseType.OK, Run<CloudStorageGetFileJob>(done => cloud.GetFile(CloudStorageRoot.User, "default.waypoints.gpx", done), out got));
+            Assert.Equal(gpx, got.DownloadedBytes);
+
+            Assert.Equal(CloudStorageResponseType.NotFoundError, Run<CloudStorageGetFileJob>(done => cloud.GetFile(CloudStorageRoot.User, "none.waypoints.gpx", done), out got));
+            Assert.Null(got.DownloadedBytes);
+        }
+    }
+}
