@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Drawing;
+using Android.App;
+using Android.OS;
+using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Planning
+{
+    // Creating, editing, dragging, undoing and reversing a route in the environment that Activity1
+    // builds, through the classes its screens call.
+    public class RouteEditingTests : IDisposable
+    {
+        readonly UiThread ui = new UiThread();
+        readonly Activity1 main;
+        readonly ApplicationEnvironment environment;
+        readonly string folder = Path.Combine(Path.GetTempPath(), "plan-route-" + Guid.NewGuid().ToString("N"));
+
+        static readonly Aerodrome Alpha = new Aerodrome("Alpha", new EarthPosition(-1.0, 51.0), null, "");
+        static readonly Aerodrome Bravo = new Aerodrome("Bravo", new EarthPosition(-0.5, 51.3), null, "");
+        static readonly Aerodrome Charlie = new Aerodrome("Charlie", new EarthPosition(0.2, 51.1), null, "");
+        static readonly Aerodrome Delta = new Aerodrome("Delta", new EarthPosition(0.5, 51.6), null, "");
+
+        public RouteEditingTests()
+        {
+            main = ui.Invoke(() =>
+            {
+                new Activity().StartActivity(typeof(Activity1));
+                return Assert.IsType<Activity1>(ActivityHost.Current);
+            });
+            environment = main.Environment;
+            // Start Again, as the route menu does: an empty route and a fresh undo stack.
+            ui.Invoke(() => environment.DocumentManagement.StartAgain());
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                ui.Invoke(() =>
+                {
+                    environment.DocumentManagement.StartAgain();
+                    main.Finish();
+                });
+            }
+            finally
+            {
+                ui.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        Journey Journey { get { return environment.Trip.SelectedJourney; } }
+
+        // Tapping waypoints on the map: RouteInteractionOverlay extends the route with each one.
+        void Tap(params Waypoint[] waypoints)
+        {
+            foreach (Waypoint waypoint in waypoints)
+                RouteCreationServices.ExtendRoute(Journey, environment.DataManager, waypoint, environment.Options.PlanningWarningThresholdOptions, false);
+        }
+
+        EarthPosition[] Points()
+        {
+            return new[] { Journey.Start.Position }.Concat(Journey.Legs.Select(l => l.Finish.Position)).ToArray();
+        }
+
+        TableViewItem RouteMenuRow(string text)
+        {
+            var menu = new RouteMenu(environment, main.MainScreen);
+            menu.Populate();
+            var source = (TableViewItemSource)typeof(SimpleTableViewController).GetProperty("Source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            return source.Categories.SelectMany(c => c.Items).FirstOrDefault(i => i.Text == text);
+        }
+
+        [Fact]
+        public void EachEditOfTheRouteIsUndoneAndRedoneAndANewEditDropsTheRedo()
+        {
+            ui.Invoke(() =>
+            {
+                UndoManager undo = environment.UndoManager;
+                Tap(Alpha, Alpha, Bravo, Charlie);
+                // The second tap on the start adds no leg.
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position, Charlie.Position }, Points());
+                Assert.True(undo.Modified);
+
+                undo.Undo();
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position }, Points());
+                undo.Undo();
+                Assert.Empty(Journey.Legs);
+                // Undo past the first change does nothing.
+                Assert.False(undo.CanUndo());
+                undo.Undo();
+                Assert.Empty(Journey.Legs);
+
+                undo.Redo();
+                undo.Redo();
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position, Charlie.Position }, Points());
+                Assert.False(undo.CanRedo());
+
+                undo.Undo();
+                Tap(Delta);
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position, Delta.Position }, Points());
+                Assert.False(undo.CanRedo());
+                undo.Undo();
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position }, Points());
+            });
+        }
+
+        // The window drawn, as the launcher draws it: the route overlay notes where it drew each point.
+        static void DrawWindow()
+        {
+            using (var bitmap = new Bitmap(1280, 800))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                ActivityHost.Draw(graphics);
+        }
+
+        // A finger pressed, moved and lifted over the map: the overlay takes a press shorter than
+        // a quarter of a second for a tap.
+        static void Drag(RouteInteractionOverlay overlay, PointF from, PointF to)
+        {
+            overlay.TouchPanStarted(from);
+            Thread.Sleep(300);
+            PointF delta = new PointF(to.X - from.X, to.Y - from.Y);
+            overlay.TouchPanMoved(to, to, delta, 1);
+            overlay.TouchPanStopped(to, delta, PointF.Empty, 1);
+        }
+
+        [Fact]
+        public void DraggingATurningPointMovesItAndDraggingALegAddsAPointWhereItIsDropped()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo, Charlie);
+                DrawWindow();
+                MapView map = main.Map;
+                var region = new SphereRegion(Alpha.Position);
+                region.AddRangePoint(Charlie.Position);
+                map.ZoomTo(region, 5);
+                DrawWindow();
+                RouteInteractionOverlay overlay = main.MapController.RouteInteractionOverlay;
+
+                PointF bravo = map.Projection.WorldToLocalPlatform(Bravo.Position);
+                PointF dropped = new PointF(bravo.X, bravo.Y + 120);
+                Drag(overlay, bravo, dropped);
+                EarthPosition moved = Journey.Legs[0].Finish.Position;
+                Assert.Equal(3, Points().Length);
+                Assert.InRange(GreatCircle.CalculateDistance(moved, map.Projection.LocalToWorldPlatform(dropped)), 0, 0.5);
+
+                DrawWindow();
+                PointF from = map.Projection.WorldToLocalPlatform(moved), to = map.Projection.WorldToLocalPlatform(Charlie.Position);
+                PointF middle = new PointF((from.X + to.X) / 2, (from.Y + to.Y) / 2);
+                Drag(overlay, middle, new PointF(middle.X, middle.Y - 150));
+                Assert.Equal(4, Points().Length);
+                Assert.Equal(new[] { Alpha.Position, moved }, Points().Take(2));
+                Assert.Equal(Charlie.Position, Journey.FinishPosition);
+
+                // Each drag is one undo step.
+                environment.UndoManager.Undo();
+                environment.UndoManager.Undo();
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position, Charlie.Position }, Points());
+            });
+        }
+
+        [Fact]
+        public void TheRouteMenuReversesTheRouteAndForgetsTheFileItCameFrom()
+        {
+            ui.Invoke(() =>
+            {
+                Assert.Null(RouteMenuRow(LanguageStrings.ButtonReverse));
+                string file = Path.Combine(folder, "trip.flightplan");
+                Tap(Alpha, Bravo, Charlie);
+                environment.DocumentManagement.SaveAsShell(file);
+                Assert.Equal(file, environment.DocumentManagement.Filename);
+
+                RouteMenuRow(LanguageStrings.ButtonReverse).OnClicked(EventArgs.Empty);
+
+                Assert.Equal(new[] { Charlie.Position, Bravo.Position, Alpha.Position }, Points());
+                Assert.Equal(string.Empty, environment.DocumentManagement.Filename);
+                Assert.Null(RouteMenuRow(LanguageStrings.ButtonSave));
+
+                // One leg turns round too, and undo brings the route back as it was.
+                environment.DocumentManagement.StartAgain();
+                Tap(Alpha, Bravo);
+                RouteMenuRow(LanguageStrings.ButtonReverse).OnClicked(EventArgs.Empty);
+                Assert.Equal(new[] { Bravo.Position, Alpha.Position }, Points());
+                environment.UndoManager.Undo();
+                Assert.Equal(new[] { Alpha.Position, Bravo.Position }, Points());
+            });
+        }
+    }
+}

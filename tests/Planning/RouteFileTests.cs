@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.OS;
+using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Planning
+{
+    // Saving, opening, exporting and sharing a route in the environment that Activity1 builds, through
+    // DocumentManagement and the share attachments, as the route menu calls them.
+    public class RouteFileTests : IDisposable
+    {
+        readonly UiThread ui = new UiThread();
+        readonly Activity1 main;
+        readonly ApplicationEnvironment environment;
+        readonly string folder = Path.Combine(Path.GetTempPath(), "plan-route-" + Guid.NewGuid().ToString("N"));
+
+        static readonly Aerodrome Alpha = new Aerodrome("Alpha", new EarthPosition(-1.0, 51.0), null, "");
+        static readonly Aerodrome Bravo = new Aerodrome("Bravo", new EarthPosition(-0.5, 51.3), null, "");
+        static readonly Aerodrome Charlie = new Aerodrome("Charlie", new EarthPosition(0.2, 51.1), null, "");
+
+        public RouteFileTests()
+        {
+            main = ui.Invoke(() =>
+            {
+                new Activity().StartActivity(typeof(Activity1));
+                return Assert.IsType<Activity1>(ActivityHost.Current);
+            });
+            environment = main.Environment;
+            // Start Again, as the route menu does: an empty route and a fresh undo stack.
+            ui.Invoke(() => environment.DocumentManagement.StartAgain());
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                ui.Invoke(() =>
+                {
+                    environment.DocumentManagement.StartAgain();
+                    main.Finish();
+                });
+            }
+            finally
+            {
+                ui.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        Journey Journey { get { return environment.Trip.SelectedJourney; } }
+
+        // Tapping waypoints on the map: RouteInteractionOverlay extends the route with each one.
+        void Tap(params Waypoint[] waypoints)
+        {
+            foreach (Waypoint waypoint in waypoints)
+                RouteCreationServices.ExtendRoute(Journey, environment.DataManager, waypoint, environment.Options.PlanningWarningThresholdOptions, false);
+        }
+
+        EarthPosition[] Points()
+        {
+            return new[] { Journey.Start.Position }.Concat(Journey.Legs.Select(l => l.Finish.Position)).ToArray();
+        }
+
+        TableViewItem RouteMenuRow(string text)
+        {
+            var menu = new RouteMenu(environment, main.MainScreen);
+            menu.Populate();
+            var source = (TableViewItemSource)typeof(SimpleTableViewController).GetProperty("Source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            return source.Categories.SelectMany(c => c.Items).FirstOrDefault(i => i.Text == text);
+        }
+
+        [Fact]
+        public void ARouteSavedOrExportedOpensAgainAndAFileThatCannotBeReadLeavesAnEmptyRoute()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo, Charlie);
+                string native = Path.Combine(folder, "trip.flightplan"), gpx = Path.Combine(folder, "trip.gpx");
+                environment.DocumentManagement.SaveAsShell(native);
+                environment.DocumentManagement.SaveAsShell(gpx);
+                Assert.False(environment.UndoManager.Modified);
+
+                foreach (string file in new[] { native, gpx })
+                {
+                    environment.DocumentManagement.StartAgain();
+                    using (Stream stream = File.OpenRead(file))
+                        Assert.True(environment.DocumentManagement.OpenRoute(file, stream));
+                    Assert.Equal(file, environment.DocumentManagement.Filename);
+                    Assert.Equal(3, Points().Length);
+                    Assert.Equal(Charlie.Position.LatitudeInDegrees, Journey.FinishPosition.LatitudeInDegrees, 4);
+                }
+
+                // A broken route file and a type nothing reads both leave an empty route and no file.
+                string broken = Path.Combine(folder, "broken.flightplan");
+                File.WriteAllText(broken, "not a route");
+                foreach (string file in new[] { broken, Path.Combine(folder, "trip.xyz") })
+                {
+                    using (Stream stream = new MemoryStream(File.ReadAllBytes(broken)))
+                        Assert.False(environment.DocumentManagement.OpenRoute(file, stream));
+                    Assert.Empty(Journey.Legs);
+                    Assert.Equal(string.Empty, environment.DocumentManagement.Filename);
+                }
+            });
+        }
+
+        [Fact]
+        public void SharingAttachesTheRouteAsFilesNamedAfterIt()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo, Charlie);
+                Assert.NotNull(RouteMenuRow(LanguageStrings.ButtonShare));
+
+                // The attachments the Share row puts on its intent, first the route and its GPX.
+                var attachments = new List<IParcelable>();
+                EmailUtilities.AttachNativeRouteToEmail(environment, attachments);
+                EmailUtilities.AttachGpxRouteToEmail(environment, attachments);
+
+                string[] files = attachments.Select(a => new Uri(a.ToString()).LocalPath).ToArray();
+                string title = Path.GetFileNameWithoutExtension(environment.DocumentManagement.GetDefaultFilenameForSaving());
+                Assert.Equal(new[] { title + ".flightplan", title + ".gpx" }, files.Select(Path.GetFileName));
+                Assert.StartsWith("N51°00'00 W001°00'00 - ", title);
+
+                environment.DocumentManagement.StartAgain();
+                using (Stream stream = File.OpenRead(files[0]))
+                    Assert.True(environment.DocumentManagement.OpenRoute(files[0], stream));
+                Assert.Equal(3, Points().Length);
+            });
+        }
+    }
+}
