@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Globalization;
-using System.Windows.Forms;
+using Android.Views;
 using Garvelix.Aviation.Managers;
 
 using Garvelix.Aviation;
@@ -15,12 +15,18 @@ using Garvelix.PelroZo.Planning;
 using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using TouchableView = Garvelix.PelroZo.UI.Primitives.TouchableView;
 
-namespace Garvelix.PelroZo.Mapping.Primitives
+namespace Garvelix.PelroZo.Mapping
 {
-	internal class VirtualRadarBase : TouchableView
+	/// <summary>
+	/// The vertical profile strip, an Android view. Gestures come from a TouchAssistant, and the
+	/// strip draws on the view's canvas.
+	/// </summary>
+	internal class VirtualRadarBase : ViewGroup, ITouchAssistantHost, ITouchRecipient
 	{
+		private TouchAssistant touchAssistant;
+		private Android.Graphics.Bitmap backgroundLayerImage;
+
 		private const double INCHESINANAUTICALMILE = 72913.3858;
 		private static Size arrowSize = new Size((int)ScaledRendering.MM(3), (int)ScaledRendering.MM(3));
 
@@ -69,7 +75,11 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 		float draggingVirtualRadarHeight = float.NaN;
 
 		protected VirtualRadarBase(Garvelix.Aviation.DataManager dataManager, MappingOptions mappingOptions)
+			: base(UserInterfaceHelpers.CurrentActivity)
 		{
+			touchAssistant = new TouchAssistant(this);
+			SetWillNotDraw(false);
+
 			this.dataManager = dataManager;
 			this.mappingOptions = mappingOptions;
 
@@ -81,8 +91,6 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			layers = new List<VirtualRadarLayer>();
 
 			ChartRenderer.ChartRendererChanged += OnChartRendererChanged;
-
-			SetStyle(ControlStyles.Selectable, true);
 
 			bottomMargin = (int)ScaledRendering.MM(7);
 
@@ -277,7 +285,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			XOffset = startXOffset + ((finishXOffset - startXOffset) * pos);
 		}
 
-		public override ITouchRecipient DetermineGestureRecipient(MapGestureType type, PointF untransformedLocation, PointF location, object data)
+		public virtual ITouchRecipient DetermineGestureRecipient(MapGestureType type, PointF untransformedLocation, PointF location, object data)
 		{
 			// Overlays are asked in reverse order, so the most recently added one wins a gesture.
 			// Overlays are only asked when the touch is right of the left margin and the route has
@@ -299,7 +307,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			return this;
 		}
 
-		public override void OnTransformTouchCoordinates(ref PointF location)
+		public virtual void OnTransformTouchCoordinates(ref PointF location)
 		{
 			// Points inside the left margin are left in screen coordinates. Pan and tap logic rely
 			// on this to tell margin drags apart from plot drags.
@@ -309,7 +317,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			}
 		}
 
-		public override void TouchPinchStarted(PointF startPoint)
+		public virtual void TouchPinchStarted(PointF startPoint)
 		{
 			momentumTimer.Stop();
 
@@ -322,7 +330,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			touchInProgress = true;
 		}
 
-		public override void TouchPinchMoved(PointF currentPointUntransformed, PointF currentPointTransformed, float currentScale)
+		public virtual void TouchPinchMoved(PointF currentPointUntransformed, PointF currentPointTransformed, float currentScale)
 		{
 			// A pinch scale of 2 halves MilesPerPixel, which zooms in 2×. The cap keeps the view
 			// from zooming out past the point where the whole route fits.
@@ -349,13 +357,13 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			XOffset += diff;
 		}
 
-		public override void TouchPinchStopped(float finalScale)
+		public virtual void TouchPinchStopped(float finalScale)
 		{
 			touchInProgress = false;
 			InvalidateMap();
 		}
 
-		public override void TouchPanStarted(PointF startPoint)
+		public virtual void TouchPanStarted(PointF startPoint)
 		{
 			if (Results == null)
 				return;
@@ -386,7 +394,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
 		}
 
-		public override void TouchPanMoved(PointF currentPointUntransformed, PointF location, PointF translation, int numberOfTouches)
+		public virtual void TouchPanMoved(PointF currentPointUntransformed, PointF location, PointF translation, int numberOfTouches)
 		{
 			if (Results == null || Results.Parameters.TotalDistance == 0)
 			{
@@ -410,7 +418,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			XOffset = startXOffset - translation.X;
 		}
 
-		public override void TouchPanStopped(PointF finalPoint, PointF translation, PointF velocity, int numberOfTouches)
+		public virtual void TouchPanStopped(PointF finalPoint, PointF translation, PointF velocity, int numberOfTouches)
 		{
 			if (Results == null)
 				return;
@@ -445,7 +453,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			momentumTimer.Start();
 		}
 
-		public override void TouchTap(PointF point)
+		public virtual void TouchTap(PointF point)
 		{
 			// Tap points come in world coordinates, while the arrow bounds are stored in screen
 			// coordinates, so the point is converted back first.
@@ -527,11 +535,36 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			}
 		}
 
-		protected override void OnResize()
+		protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
 		{
-			base.OnResize();
+			if (changed)
+				ProcessResize();
+		}
 
-			ProcessResize();
+		public override bool OnTouchEvent(MotionEvent e)
+		{
+			return touchAssistant.OnTouchEvent(e);
+		}
+
+		public virtual void TouchDoubleTap(PointF point)
+		{
+		}
+
+		public virtual void TouchLongPress(PointF point)
+		{
+		}
+
+		public virtual void TouchDoubleLongPress(PointF p1, PointF p2)
+		{
+		}
+
+		public virtual void TouchSwipe(SwipeDirection direction)
+		{
+		}
+
+		public void RequestRedraw()
+		{
+			Invalidate();
 		}
 
 		void ProcessResize()
@@ -722,27 +755,12 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			InvalidateMap();
 		}
 
-		protected override void Draw(DrawingContext context)
+		protected override void OnDraw(Android.Graphics.Canvas canvas)
 		{
-			base.Draw(context);
+			base.OnDraw(canvas);
 
-			Draw(context, false, false);
-		}
-
-		protected override void OnMouseWheel(MouseEventArgs e)
-		{
-			base.OnMouseWheel(e);
-
-			if (e.Button == System.Windows.Forms.MouseButtons.None)
-			{
-				PointF location = new PointF(e.X, e.Y);
-				this.OnTransformTouchCoordinates(ref location);
-				double wheelScale = ((double)e.Delta) / ((double)SystemInformation.MouseWheelScrollDelta);
-
-				// One wheel notch (Delta equal to MouseWheelScrollDelta) gives factor 1.05.
-				// Negative deltas give factors below 1, which zoom out.
-				AdjustZoomScale(1 + (0.05 * wheelScale), location);
-			}
+			using (DrawingContext context = new DrawingContext(canvas))
+				Draw(context, false, false);
 		}
 
 		public void AdjustZoomScale(double factor, PointF around)
@@ -756,7 +774,8 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
 		public Rectangle Bounds
 		{
-			get { return this.ClientRectangle; }
+			get { return new Rectangle(0, 0, Width, Height); }
+			set { this.Layout(value); }
 		}
 
 		object hotElement;
@@ -775,43 +794,8 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 					hotElement = value;
 
 					if (hotElement != oldElement)
-						this.Refresh();
+						this.Invalidate();
 				}
-			}
-		}
-
-		protected override void OnMouseLeave(EventArgs e)
-		{
-			base.OnMouseLeave(e);
-
-			this.HotElement = null;
-		}
-
-		void GetHotElement(Point location)
-		{
-			for (int i = overlays.Count - 1; i >= 0; i--)
-			{
-				object hotElement = overlays[i].GetHotElementAt(location);
-				if (hotElement != null)
-				{
-					this.HotElement = hotElement;
-					return;
-				}
-			}
-
-			this.HotElement = null;
-		}
-
-		protected override void OnMouseMove(MouseEventArgs e)
-		{
-			base.OnMouseMove(e);
-
-			if (e.Button == System.Windows.Forms.MouseButtons.None)
-			{
-				PointF eventLocation = new PointF(e.X, e.Y);
-				OnTransformTouchCoordinates(ref eventLocation);
-				Point location = Point.Round(eventLocation);
-				this.GetHotElement(location);
 			}
 		}
 
@@ -1001,7 +985,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			string text = LanguageStrings.NoticeVirtualRadarUpdating;
 			using (Font detailFont = FontSizing.CreateReadingFont(SdFontSize.Medium))
 			{
-				IndependentText.DrawText((Graphics)context, text, detailFont, Rectangle.Round(bounds), TextHAlign.Center, TextVAlign.Middle, true, ChartRenderer.Current.VirtualRadarStyle.TextColor, ColorUtility.Transparent);
+				IndependentText.DrawText(context, text, detailFont, Rectangle.Round(bounds), TextHAlign.Center, TextVAlign.Middle, true, ChartRenderer.Current.VirtualRadarStyle.TextColor, ColorUtility.Transparent);
 			}
 		}
 
@@ -1057,25 +1041,28 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 					backgroundLayer = new System.Drawing.Bitmap(backgroundLayerSize.Width, backgroundLayerSize.Height, PixelFormat.Format32bppArgb);
 				}
 
-				using (BufferedGraphics bufferedGraphics = System.Drawing.BufferedGraphicsManager.Current.Allocate(context.Graphics, new Rectangle(0, 0, backgroundLayerSize.Width, backgroundLayerSize.Height)))
 				using (System.Drawing.Graphics internalBitmapGraphics = System.Drawing.Graphics.FromImage(backgroundLayer))
-				using (DrawingContext backgroundLayerContext = new DrawingContext(bufferedGraphics.Graphics))
+				using (DrawingContext backgroundLayerContext = new DrawingContext(internalBitmapGraphics))
 				{
 					// Draw background rectangle.
 					backgroundLayerContext.DrawVerticalGradient(new Rectangle(0, 0, backgroundLayerSize.Width, backgroundLayerSize.Height), new Color[] { ChartRenderer.Current.VirtualRadarStyle.SkyColor1, ChartRenderer.Current.VirtualRadarStyle.SkyColor2 }, new float[] { 0, 1 });
 
-					bufferedGraphics.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 					DrawContents(backgroundLayerContext, clippingRectangle, false);
-
-					// The layers are drawn into a buffered surface and then copied into the cached
-					// bitmap in one step.
-					bufferedGraphics.Render(internalBitmapGraphics);
 				}
+
+				// The canvas draws Android bitmaps, so the cached contents are converted once for
+				// each rebuild.
+				if (backgroundLayerImage != null)
+					backgroundLayerImage.Dispose();
+				backgroundLayerImage = DrawingContext.ToAndroidBitmap(backgroundLayer, 255);
 				backgroundLayerValid = true;
 			}
 
-			// Draw the cached contents.
-			context.DrawImage(backgroundLayer, new RectangleF(LeftMargin, 0, HorizontalPixels, VerticalPixels), resultsCurrent ? 255 : 128);
+			// Draw the cached contents; stale results are drawn half transparent.
+			if (resultsCurrent && context.Canvas != null)
+				context.DrawImage(backgroundLayerImage, new RectangleF(LeftMargin, 0, HorizontalPixels, VerticalPixels));
+			else
+				context.DrawImage(backgroundLayer, new RectangleF(LeftMargin, 0, HorizontalPixels, VerticalPixels), resultsCurrent ? 255 : 128);
 
 
 			if (!resultsCurrent)
@@ -1159,7 +1146,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 			if (wp != null)
 			{
 				string name = wp.Name;
-				SizeF bounds = (SizeF)IndependentText.MeasureTextSingleLine((Graphics)context, name, detailFont);
+				SizeF bounds = (SizeF)IndependentText.MeasureTextSingleLine(context, name, detailFont);
 				bounds.Width += UIElementSize.StandardPadding * 2;
 				bounds.Height += 1;
 				RectangleF turningPointRectangle = new RectangleF(local.X - (bounds.Width / 2), Bounds.Bottom - bounds.Height - 2, bounds.Width, bounds.Height);
