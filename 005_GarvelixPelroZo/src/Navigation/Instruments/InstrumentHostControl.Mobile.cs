@@ -64,11 +64,28 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			Invalidate();
 		}
 
+		/// <summary>
+		/// The instruments draw with GDI+ (context.Graphics), so over a canvas the instrument draws
+		/// on a bitmap of the view's size that is then put on the canvas.
+		/// </summary>
 		protected override void Draw(DrawingContext context)
 		{
 			base.Draw(context);
-			if (this.instrument != null)
+			if (this.instrument == null || Width <= 0 || Height <= 0)
+				return;
+			if (context.Graphics != null)
+			{
 				this.instrument.Draw(context, Bounds);
+				return;
+			}
+
+			using (Bitmap bitmap = new Bitmap(Width, Height))
+			{
+				using (Graphics graphics = Graphics.FromImage(bitmap))
+				using (DrawingContext bitmapContext = new DrawingContext(graphics))
+					this.instrument.Draw(bitmapContext, Bounds);
+				context.DrawImage(bitmap, Bounds);
+			}
 		}
 
 		/// <summary>
