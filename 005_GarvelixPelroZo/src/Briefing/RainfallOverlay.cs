@@ -189,6 +189,10 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		public static void DrawCoverageLimits(DrawingContext context, PortableProjection projection, SphereRegion coveredRegion)
 		{
+			// A view wholly inside the covered region has nothing to shade.
+			if (coveredRegion.Contains(projection.ClippingRegion))
+				return;
+
 			PointF[] corners = GetCorners(projection, coveredRegion);
 			RectangleF clientBounds = projection.GetClientBoundsInPlatformCoordinates();
 
