@@ -5,18 +5,23 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Tests.csproj -c Debug -v q -clp:NoSummary -nologo || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-rm -f bin/results.xml
-mono "$runner" bin/Debug/net48/Tests.dll -noshadow -xml bin/results.xml "$@" &
-pid=$!
-# Mono can hang unloading the test domain after the results are written: once they are, give it a
-# few seconds to exit and then end it.
-while kill -0 $pid 2>/dev/null; do
-  if python3 -c "import sys,xml.etree.ElementTree as E; E.parse('bin/results.xml')" 2>/dev/null; then
-    sleep 10; kill -9 $pid 2>/dev/null; break
-  fi
-  sleep 2
-done
-wait $pid
+run_tests() {
+  rm -f bin/results.xml
+  mono "$runner" bin/Debug/net48/Tests.dll -noshadow -xml bin/results.xml "$@" &
+  pid=$!
+  # Mono can hang unloading the test domain after the results are written: once they are, give it a
+  # few seconds to exit and then end it.
+  while kill -0 $pid 2>/dev/null; do
+    if python3 -c "import sys,xml.etree.ElementTree as E; E.parse('bin/results.xml')" 2>/dev/null; then
+      sleep 10; kill -9 $pid 2>/dev/null; break
+    fi
+    sleep 2
+  done
+  wait $pid
+}
+run_tests "$@"
+# A native crash of Mono before any results were written is run once more.
+[ -f bin/results.xml ] || { echo "The test runner ended without results; running it again."; run_tests "$@"; }
 python3 - bin/results.xml <<'PY'
 import sys, xml.etree.ElementTree as E
 a = E.parse(sys.argv[1]).getroot().find('assembly')
