@@ -567,13 +567,6 @@ namespace Garvelix.PelroZo {
 			get { return airfieldFeedbackService; }
 		}
 
-		/// <summary>
-		/// The airfield feedback service, under the name the feedback screens use for it.
-		/// </summary>
-		public AirfieldFeedbackService AirfieldFeedbackDownloader {
-			get { return airfieldFeedbackService; }
-		}
-
 		public AirfieldExtendedFeedbackDownloader AirfieldExtendedFeedbackDownloader {
 			get { return airfieldExtendedFeedbackDownloader; }
 		}
@@ -636,13 +629,6 @@ namespace Garvelix.PelroZo {
 		}
 
 		public TafMetarService TafMetarService {
-			get { return tafMetarService; }
-		}
-
-		/// <summary>
-		/// The TAF/METAR service, under the name the briefing screens use for it.
-		/// </summary>
-		public TafMetarService TafMetarDownloadManager {
 			get { return tafMetarService; }
 		}
 

@@ -413,17 +413,6 @@ namespace Garvelix.PelroZo
             }
         }
 
-        /// <summary>
-        /// The information notice image; the same cached image as InfoImage.
-        /// </summary>
-        public static Image InformationImage
-        {
-            get
-            {
-                return PelroZoGraphicResources.InfoImage;
-            }
-        }
-
         public static Bitmap MinusIcon
         {
             get

@@ -111,15 +111,15 @@ namespace Garvelix.PelroZo.Briefing
 
             // Nearby airfields within a radius of 20 are queued for weather in one batch; these
             // are the airfields the METAR and TAF fallbacks search.
-            environment.TafMetarDownloadManager.BeginBulkChanges();
+            environment.TafMetarService.BeginBulkChanges();
             foreach (Aerodrome surrounding in environment.DataManager.WaypointManager.AerodromeManager.FindWithin(airfield.Position, 20))
             {
                 if (surrounding.IcaoEntity != null)
                 {
-                    environment.TafMetarDownloadManager.AddEntity(surrounding.IcaoEntity);
+                    environment.TafMetarService.AddEntity(surrounding.IcaoEntity);
                 }
             }
-            environment.TafMetarDownloadManager.EndBulkChanges();
+            environment.TafMetarService.EndBulkChanges();
             
             // NOTAMs are requested for the flight information region that contains the airfield;
             // when no region covers it, nothing is requested.
@@ -227,7 +227,7 @@ namespace Garvelix.PelroZo.Briefing
             // Falls back to the nearest airfield within 20 that has a cached METAR, so the
             // bulletin may be for another airfield. With no ICAO entity, only neighbours are
             // searched.
-            Metar weather = airfield.IcaoEntity != null ? environment.TafMetarDownloadManager.GetCachedMetar(airfield.IcaoEntity) : null;
+            Metar weather = airfield.IcaoEntity != null ? environment.TafMetarService.GetCachedMetar(airfield.IcaoEntity) : null;
             if (weather == null)
             {
                 var surroundings = new List<Aerodrome>(environment.DataManager.WaypointManager.AerodromeManager.FindWithin(airfield.Position, 20));
@@ -239,7 +239,7 @@ namespace Garvelix.PelroZo.Briefing
                 {
                     if (other.IcaoEntity != null)
                     {
-                        weather = environment.TafMetarDownloadManager.GetCachedMetar(other.IcaoEntity);
+                        weather = environment.TafMetarService.GetCachedMetar(other.IcaoEntity);
                         if (weather != null)
                         {
                             break;
@@ -261,7 +261,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             // Same fallback as METAR: the closest neighbour within 20 with a cached TAF is used
             // when this airfield has none.
-            Taf weather = airfield.IcaoEntity != null ? environment.TafMetarDownloadManager.GetCachedTaf(airfield.IcaoEntity) : null;
+            Taf weather = airfield.IcaoEntity != null ? environment.TafMetarService.GetCachedTaf(airfield.IcaoEntity) : null;
             if (weather == null)
             {
                 var surroundings = new List<Aerodrome>(environment.DataManager.WaypointManager.AerodromeManager.FindWithin(airfield.Position, 20));
@@ -271,7 +271,7 @@ namespace Garvelix.PelroZo.Briefing
                 {
                     if (other.IcaoEntity != null)
                     {
-                        weather = environment.TafMetarDownloadManager.GetCachedTaf(other.IcaoEntity);
+                        weather = environment.TafMetarService.GetCachedTaf(other.IcaoEntity);
                         if (weather != null)
                         {
                             break;

@@ -93,7 +93,7 @@ namespace Garvelix.PelroZo.Briefing
 				Encoding.UTF8.GetBytes(HtmlOutput.CreateHtmlDocument(weather, IsEvaluation(environment))));
 
 			HtmlParts notams = NotamHtmlOutput.GenerateHtmlOutput(environment.PlanningServices, environment.DataManager.NotamManager.MappingOptions,
-				environment.Options.NotamBriefingOptions, environment.DataManager, environment.NotamDownloadManager, journey, environment.PlanningServices.PenetrationData);
+				environment.Options.NotamBriefingOptions, environment.DataManager, environment.NotamDownloadManager, journey, environment.PlanningServices.PenetrationCalculation);
 			AttachTemporaryFile(attachments, GetRouteFiletitle(environment) + " NOTAMs.html", "text/html",
 				Encoding.UTF8.GetBytes(HtmlOutput.CreateHtmlDocument(notams, IsEvaluation(environment))));
 		}

@@ -20,7 +20,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (planningServices.LocalFlightCentre != Garvelix.Mapping.EarthPosition.Unknown) {
 				briefing = NotamBriefing.CreateAreaBrief(planningServices.LocalFlightCentre, planningServices.LocalFlightRadius, dataManager, notamDownloadManager);
 			} else {
-				briefing = NotamBriefing.CreateNarrowRouteBrief(notamBriefingOptions, dataManager, notamDownloadManager, journey, planningServices.PenetrationData);
+				briefing = NotamBriefing.CreateNarrowRouteBrief(notamBriefingOptions, dataManager, notamDownloadManager, journey, planningServices.PenetrationCalculation);
 			}
 
 			StringBuilder content = new StringBuilder();

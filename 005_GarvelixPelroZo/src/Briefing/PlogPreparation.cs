@@ -82,7 +82,7 @@ namespace Garvelix.PelroZo.Briefing
 			this.journey = planningServices.Trip.SelectedJourney.Legs.Count > 0 ? planningServices.Trip.SelectedJourney : null;
 			this.planningServices = planningServices;
 			this.dataManager = planningServices.DataManager;
-			this.penetrationResults = planningServices.PenetrationData.Results;
+			this.penetrationResults = planningServices.PenetrationCalculation.Results;
 			// Live navigation counts only when the GPS device is open. Otherwise the plog is built
 			// as a planning plog with the planning column set and blank ETA/ATA cells.
 			this.navigationServices = navigationServices != null && navigationServices.GpsServices.IsDeviceOpen ? navigationServices : null;

@@ -123,7 +123,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			environment.Options.PlogGenerationOptions.OptionsChanged += OnDependentItemChanged;
 			environment.Trip.SelectedJourneyChanged += OnDependentItemChanged;
-			environment.PlanningServices.PenetrationData.DataChanged += OnDependentItemChanged;
+			environment.PlanningServices.PenetrationCalculation.ResultsChanged += OnDependentItemChanged;
 			environment.InFlightServices.CourseGuard.CourseChanged += OnDependentItemChanged;
 		}
 
@@ -139,7 +139,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			environment.Options.PlogGenerationOptions.OptionsChanged -= OnDependentItemChanged;
 			environment.Trip.SelectedJourneyChanged -= OnDependentItemChanged;
-			environment.PlanningServices.PenetrationData.DataChanged -= OnDependentItemChanged;
+			environment.PlanningServices.PenetrationCalculation.ResultsChanged -= OnDependentItemChanged;
 			environment.InFlightServices.CourseGuard.CourseChanged -= OnDependentItemChanged;
 
 			base.OnDisappeared();
@@ -170,7 +170,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			// Penetration results arrive asynchronously; until they exist the page is left
 			// unchanged and the next event or tick tries again.
-			if (environment.PlanningServices.PenetrationData.Results == null)
+			if (environment.PlanningServices.PenetrationCalculation.Results == null)
 			{
 				// Not ready yet.
 				return;

@@ -49,7 +49,7 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			if ( url == "done" )
 			{
-				environment.AirfieldFeedbackDownloader.TriggerIndividualDownload( airfield );
+				environment.AirfieldFeedbackService.TriggerIndividualDownload( airfield );
 				return true;
 			}
 

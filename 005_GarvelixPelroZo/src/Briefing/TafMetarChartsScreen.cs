@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Briefing
             UserInterfaceHelpers.DismissPopovers();
             TafMetarService.GetWeatherForChartShell(
                 icaoFields,
-                environment.TafMetarDownloadManager,
+                environment.TafMetarService,
                 environment.RainfallDownloader,
                 environment.HighlightingService,
                 environment.Options.WeatherWarningOptions);

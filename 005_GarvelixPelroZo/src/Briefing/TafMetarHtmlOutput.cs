@@ -310,7 +310,7 @@ namespace Garvelix.PelroZo.Briefing
 			// Notices
 			if (metar.Decode.Automatic)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InformationImage, "4mm", LanguageStrings.NoticeBulletinAutomatic));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InfoImage, "4mm", LanguageStrings.NoticeBulletinAutomatic));
 			}
 			if (metar.Decode.MilitaryColorCode != MilitaryColorCode.NotSpecified)
 			{
@@ -338,7 +338,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			foreach (string alert in metar.Decode.AdditionalAlerts)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InformationImage, "4mm", alert));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InfoImage, "4mm", alert));
 			}
 
 			if (metar.Decode.UndecodedTokens != null)

@@ -15,7 +15,6 @@ namespace Garvelix.PelroZo.Briefing {
 	/// <summary>
 	/// Keeps the cached reports and forecasts in step with the registered airfields, loads them
 	/// from the settings folder at start and writes them back only after the cache has changed.
-	/// This is the TAF/METAR download manager (callers also know it as TafMetarDownloadManager).
 	/// </summary>
 	internal class TafMetarService {
 

@@ -56,15 +56,6 @@ namespace Garvelix.PelroZo.Planning
 
 		public event EventHandler ResultsChanged;
 
-		/// <summary>
-		/// ResultsChanged, under the name the briefing screens use.
-		/// </summary>
-		public event EventHandler DataChanged
-		{
-			add { ResultsChanged += value; }
-			remove { ResultsChanged -= value; }
-		}
-
 		public PlanningPenetrationCalculation(DataManager dataManager, Trip trip, WarningThresholdOptions planningWarningThresholds, NotamBriefingOptions notamBriefingOptions)
 		{
 			this.dataManager = dataManager;

@@ -84,14 +84,6 @@ namespace Garvelix.PelroZo.Planning
             get { return penetrationCalculation; }
         }
 
-        /// <summary>
-        /// The same calculation as PenetrationCalculation.
-        /// </summary>
-        public PlanningPenetrationCalculation PenetrationData
-        {
-            get { return penetrationCalculation; }
-        }
-
         public PlanningWarningService PlanningWarningService
         {
             get { return planningWarningService; }
