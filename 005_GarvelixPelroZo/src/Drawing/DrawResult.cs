@@ -1,13 +1,12 @@
 namespace Garvelix.PelroZo.Drawing
 {
 	/// <summary>
-	/// Outcome of drawing a page or a layer: Complete (also called Success) when it is all drawn,
+	/// Outcome of drawing a page or a layer: Complete when it is all drawn,
 	/// MorePages when a printed document continues on another page, Aborted when the drawing was stopped.
 	/// </summary>
 	internal enum DrawResult
 	{
 		Complete = 0,
-		Success = Complete,
 		MorePages = 2,
 		Aborted = 3,
 	}

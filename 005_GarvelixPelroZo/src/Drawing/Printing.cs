@@ -40,7 +40,7 @@ namespace Garvelix.PelroZo.Drawing
 					// The final true argument makes this a measuring pass. Rect is re-read from
 					// the delegate on each loop, so a page's bounds never leak into the next page.
 					DrawResult result = document.DrawPage(context, font, ref rect, rect, true);
-					if (result == DrawResult.Success)
+					if (result == DrawResult.Complete)
 						break;
 					// Aborted means the content can never fit, so asking for more pages would not
 					// help. The count stops here, and the drawing pass marks that page with a red

@@ -83,7 +83,7 @@ namespace Garvelix.PelroZo.Planning
 
     private void OnWarningsChanged(object sender, EventArgs e)
     {
-      List<PlanningWarning> configurationWarnings = new List<PlanningWarning>(environment.PlanningServices.PlanningWarningService.ConfigurationWarnings);
+      List<PlanningWarning> configurationWarnings = new List<PlanningWarning>(environment.PlanningServices.PlanningWarningService.Warnings);
 
       // Rebuilding the header views is avoided unless the warning list actually differs from the
       // cached copy.
@@ -119,14 +119,14 @@ namespace Garvelix.PelroZo.Planning
       HeaderView = null;
       warningsView.RemoveAllViews();
 
-      foreach (PlanningWarning warning in environment.PlanningServices.PlanningWarningService.ConfigurationWarnings)
+      foreach (PlanningWarning warning in environment.PlanningServices.PlanningWarningService.Warnings)
       {
         Garvelix.PelroZo.PlanningWarningView warningView = new Garvelix.PelroZo.PlanningWarningView(Context, warning);
         warningsView.AddView(warningView);
       }
 
       // Snapshot of the warnings just shown, compared against by OnWarningsChanged.
-      cachedWarnings = new List<PlanningWarning>(environment.PlanningServices.PlanningWarningService.ConfigurationWarnings).ToArray();
+      cachedWarnings = new List<PlanningWarning>(environment.PlanningServices.PlanningWarningService.Warnings).ToArray();
 
       SetHeaderView();
     }

@@ -32,15 +32,6 @@ namespace Garvelix.PelroZo.Planning
         }
 
         /// <summary>
-        /// The warnings shown with the flight's configuration: the same list, since every warning
-        /// here comes from the flight as configured.
-        /// </summary>
-        public IEnumerable<PlanningWarning> ConfigurationWarnings
-        {
-            get { return this.warnings; }
-        }
-
-        /// <summary>
         /// The new list instance is kept, not copied, so the caller must not modify it afterwards.
         /// </summary>
         public void SetWarnings(List<PlanningWarning> newWarnings)
