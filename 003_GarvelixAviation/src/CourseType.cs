@@ -14,8 +14,5 @@ namespace Garvelix.Aviation
         /// Great circle course type.
         /// </summary>
         GreatCircle = 1,
-
-        // Members the application uses that had none here.
-        Trip = 2,
     }
 }

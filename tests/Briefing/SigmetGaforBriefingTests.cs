@@ -25,16 +25,22 @@ namespace GarvelixPelroZo.Tests.Briefing
         }
 
         [Fact]
-        public void TheWeatherBriefingListsTheSigmetsOfTheBriefedFirsThatReachDownToTheRoute()
+        public void TheWeatherBriefingListsTheSigmetsOfTheFirsTheRouteCrossesThatReachDownToIt()
         {
             BriefingRoute.Run(ui =>
             {
-                ui.Plan();
+                // The route lies inside the London FIR: the route calculation finds it, and the program registers it.
+                ui.Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { new AirspaceEntity(AirspaceType.Fir, AirspaceClassification.G,
+                    AirspaceActive.Active, AirspaceApplicability.Unspecified, "LONDON", "EGTT", "", "", "", "", new CircleGeometry(new EarthPosition(-0.5, 50.9), 60),
+                    new VerticalGeometry(VerticalPosition.Altitude(0), VerticalPosition.FlightLevel(245))) });
+                Aerodrome[] fields = ui.Plan();
+                Assert.Equal(new[] { London }, ui.Environment.BulletinDownloadManager.GetPermanentFirs());
+                // So are the route's airfields, for their TAFs and METARs.
+                Assert.Contains(fields[1].IcaoEntity, ui.Environment.BulletinDownloadManager.GetPermanentAirfields());
                 var downloaded = new Garvelix.PelroZo.Briefing.SigmetContainer();
                 downloaded.Add(Warning("1", "SEV TURB FORECAST SFC/FL050 MOV E NC"));
                 downloaded.Add(Warning("2", "SEV ICE FORECAST FL200/FL300 STNR NC"));
                 ui.Environment.SigmetService.AdviseNewSigmetDataFromInternet(downloaded);
-                ui.Environment.BulletinDownloadManager.SetPermanentFirs(new[] { London });
 
                 var page = new WeatherHtmlOutputInteraction();
                 page.Hook(ui.Environment);

@@ -86,8 +86,8 @@ namespace GarvelixPelroZo.Tests.Navigation
             sentences.ForEach(AssertChecksum);
             var rmb = sentences.Where(s => s.StartsWith("$GPRMB,")).ToArray();
             Assert.Equal(4, rmb.Length);
-            Assert.StartsWith("$GPRMB,A,", rmb[0]);
-            Assert.Contains(",5130.0000,N,00100.0000,W,18.0", rmb[0]);
+            // On the leg's line: no cross-track error, from the leg's start to its end.
+            Assert.StartsWith("$GPRMB,A,0.00,L,ORIGIN,DEST,5130.0000,N,00100.0000,W,18.0", rmb[0]);
             Assert.Equal(new[] { "$GPRTE,1,1,c,0,001,002,003", "$GPWPL,5100.0000,N,00100.0000,W,001", "$GPWPL,5130.0000,N,00100.0000,W,002", "$GPWPL,5130.0000,N,00030.0000,W,003" },
                 sentences.Where(s => !s.StartsWith("$GPRMB,")).Select(s => s.Substring(0, s.LastIndexOf('*'))));
 

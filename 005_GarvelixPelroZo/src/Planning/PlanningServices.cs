@@ -60,6 +60,10 @@ namespace Garvelix.PelroZo.Planning
             environment.Trip.JourneysChanged += OnTripChanged;
             environment.Trip.SelectedJourneyChanged += OnSelectedJourneyChanged;
             environment.Options.FavouriteAirfieldOptions.AirfieldsChanged += OnInterestedAirfieldsDependentItemChanged;
+
+            // The weather kept up to date for the briefing: the FIRs the route crosses and the airfields of interest.
+            penetrationCalculation.ResultsChanged += (sender, e) => environment.BulletinDownloadManager.SetPermanentFirs(penetrationCalculation.PenetratedFirs);
+            InterestedAirfieldsChanged += (sender, e) => environment.BulletinDownloadManager.SetPermanentAirfields(GetTafMetarInterestFromRoute(this, true));
         }
 
         #region Properties

@@ -571,7 +571,7 @@ namespace Garvelix.PelroZo.IO.Devices
 		#region Private static methods
 
 		/// <summary>
-		/// This picks the leg the autopilot should steer. Only Trip courses count. Near a leg's end
+		/// This picks the leg the autopilot should steer. Only the trip's legs count, not the leg to the alternate. Near a leg's end
 		/// it may switch early to the next route leg and remember that in state.Transition for
 		/// later heartbeats.
 		/// </summary>
@@ -582,7 +582,7 @@ namespace Garvelix.PelroZo.IO.Devices
 
 			course = courseGuard.Course;
 
-			if (course != null && course.CourseType != CourseType.Trip)
+			if (course != null && course.IsAlternate)
 				course = null;
 
 			targetPosition = courseGuard.TargetPosition;
