@@ -43,7 +43,7 @@ namespace Garvelix.PelroZo.Navigation
 			environment.Options.SearchHistoryOptions.AddRecentSearch(e.Position, e.FeatureName);
 
 			WaypointToolsScreen tools = new WaypointToolsScreen(environment, mainScreen, WaypointToolsScreenContext.InFlightFind, waypoint, null, DismissType.PopFromStack);
-			// Shown after the modal finder has closed.
+			// Pushed on the UI thread; the finder closes itself once the pick is handled.
 			environment.EnqueueOperation(() => UserInterfaceHelpers.PushOnStack(tools));
 		}
 	}

@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Application = System.Windows.Forms.Application;
+using Timer = System.Windows.Forms.Timer;
+using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Scraping;
+using Garvelix.PelroZo.UI;
+using Xunit;
+
+namespace GarvelixPelroZo.Tests.Navigation
+{
+    // In-flight find: the planning screen's FindInFlight opens the waypoint finder modally, measured
+    // from the aircraft; the pilot types a name and picks the result, and the finder closes onto the
+    // waypoint's tools.
+    public class InFlightFindTests : SimulatedFlight
+    {
+        [Fact]
+        public void FindInFlightPicksANearbyAirfieldClosesTheFinderAndShowsItsToolsAndRemembersTheSearch()
+        {
+            var here = new EarthPosition(-1.0, 51.2);
+            var field = Field("Wexcombe", GreatCircle.CalculatePosition(here, 90, 4), true);
+            On(() => Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field }));
+            LaunchSimulator();
+            MoveTo(here);
+
+            bool opened = false, picked = false, forced = false;
+            On(() =>
+            {
+                // The pilot, inside the modal finder's own message loop: types the name, then, once
+                // the airfield is listed, selects it and presses OK. Closed after 15 s whatever happens.
+                var started = DateTime.UtcNow;
+                var pilot = new Timer { Interval = 100 };
+                pilot.Tick += (s, e) =>
+                {
+                    var finder = Application.OpenForms.OfType<WaypointFinder>().FirstOrDefault();
+                    if (finder == null)
+                        return;
+                    var search = (TextBox)finder.Controls.Find("txtSearch", true).Single();
+                    var results = (ListView)finder.Controls.Find("lvwResults", true).Single();
+                    if (DateTime.UtcNow - started > TimeSpan.FromSeconds(15))
+                    {
+                        pilot.Stop();
+                        forced = true;
+                        finder.Close();
+                    }
+                    else if (!opened)
+                    {
+                        opened = true;
+                        search.Text = "Wexc";
+                    }
+                    else if (!picked && results.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Tag == field) is ListViewItem item)
+                    {
+                        picked = true;
+                        item.Selected = true;
+                        ((Button)finder.Controls.Find("btnOK", true).Single()).PerformClick();
+                    }
+                };
+                pilot.Start();
+                var context = System.Threading.SynchronizationContext.Current;
+                try
+                {
+                    Main.MainScreen.LaunchFeature(MajorFeature.FindInFlight);
+                }
+                finally
+                {
+                    // The finder put WinForms' context on the thread; the rest of the test posts as before.
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                    pilot.Dispose();
+                }
+            });
+
+            Assert.True(opened, "the finder never showed");
+            Assert.True(picked, "the airfield was never listed");
+            Assert.False(forced, "the finder did not close on the pick");
+
+            // The tools for the airfield are pushed (EnqueueOperation; here it runs at once on the UI thread).
+            WaitFor(() => Main.NavigationController.DisplayingView is WaypointToolsScreen);
+            var tools = On(() => (WaypointToolsScreen)Main.NavigationController.DisplayingView);
+            Assert.Same(field, typeof(WaypointToolsScreen).GetField("waypoint", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tools));
+            Assert.Equal(WaypointToolsScreenContext.InFlightFind, typeof(WaypointToolsScreen).GetField("context", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tools));
+
+            // The search is remembered, newest first.
+            Assert.Same(field, On(() => Environment.Options.SearchHistoryOptions.GetWaypoints(Environment.DataManager).First()));
+            On(() => Main.NavigationController.Pop(false));
+        }
+    }
+}
