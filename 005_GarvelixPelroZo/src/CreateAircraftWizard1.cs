@@ -45,35 +45,7 @@ namespace Garvelix.PelroZo
 		protected override TableViewItemSource PopulateCore()
 		{
 			List<TableViewCategory> categories = new List<TableViewCategory>();
-			List<TableViewItem> items = new List<TableViewItem>();
-
-			items.Add(new TableViewBoundTextFieldItem(SettingsScreen.TrimColon(LanguageStrings.LabelName), aircraft, "Name")
-			{
-				InputType = Android.Text.InputTypes.TextFlagCapWords
-			});
-			items.Add(new TableViewBoundTextFieldItem("Registration", aircraft, "Registration")
-			{
-				MakeUppercase = true
-			});
-
-			categories.Add(new TableViewCategory(null, items));
-
-			items = new List<TableViewItem>();
-			items.Add(new TableViewControlHostItem(this.typeSelector));
-
-			categories.Add(new TableViewCategory(SettingsScreen.TrimColon(LanguageStrings.LabelSymbol), items));
-
-			items = new List<TableViewItem>();
-
-			object[] fuelTypes = new object[] { FuelType.AvGas100LL, FuelType.AvGasUL91, FuelType.Mogas, FuelType.JetA, FuelType.MoDiesel, FuelType.Electricity };
-			string[] fuelNames = new string[fuelTypes.Length];
-			for (int i = 0; i < fuelTypes.Length; i++)
-			{
-				fuelNames[i] = WeightBalanceFuel.GetFriendlyFuelType((FuelType)fuelTypes[i]);
-			}
-			items.Add(new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelFuelType), aircraft, "FuelType", fuelTypes, fuelNames));
-			// The second page shows the tank and fuel burn in volume or mass units by this choice.
-			items.Add(new TableViewEnumItem2(this, "Fuel Measured By", aircraft, "FuelMeasurementType", FuelMeasurementType.Volume, FuelMeasurementType.Weight));
+			List<TableViewItem> items = AircraftEditorScreen.AddIdentityAndFuelItems(this, aircraft, typeSelector, categories);
 
 			categories.Add(new TableViewCategory(LanguageStrings.HeadingFuel, items));
 

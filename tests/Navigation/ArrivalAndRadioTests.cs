@@ -13,21 +13,6 @@ namespace GarvelixPelroZo.Tests.Navigation
     // devices NavigationDeviceManager starts in flight), in flight on location-services fixes.
     public class ArrivalAndRadioTests : InFlight
     {
-        GpsProvider provider;
-
-        void Fly(EarthPosition position, float track)
-        {
-            if (provider == null)
-                provider = On(() =>
-                {
-                    var opened = new GpsProvider();
-                    Services.GpsServices.Open(opened, null);
-                    return opened;
-                });
-            On(() => provider.OnLocationChanged(LocationServicesTests.Fix(position, 51.44f, track)));
-            WaitFor(() => Services.NavigationData.Position == position);
-        }
-
         [Fact]
         public void NearingTheDestinationTheApproachIsToTheRunwayEndAheadUntilThePilotPicksAnother()
         {

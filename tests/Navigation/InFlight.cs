@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Android.App;
+using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Navigation;
 using GarvelixPelroZo.Tests.Planning;
@@ -54,6 +55,23 @@ namespace GarvelixPelroZo.Tests.Navigation
         internal T On<T>(Func<T> function)
         {
             return ui.Invoke(function);
+        }
+
+        GpsProvider provider;
+
+        // Flies at 100 knots on the given track: one fix from location services at the position,
+        // waited for until navigation has it.
+        internal void Fly(EarthPosition position, float track)
+        {
+            if (provider == null)
+                provider = On(() =>
+                {
+                    var opened = new GpsProvider();
+                    Services.GpsServices.Open(opened, null);
+                    return opened;
+                });
+            On(() => provider.OnLocationChanged(LocationServicesTests.Fix(position, 51.44f, track)));
+            WaitFor(() => Services.NavigationData.Position == position);
         }
 
         internal void WaitFor(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)

@@ -14,23 +14,6 @@ namespace GarvelixPelroZo.Tests.Navigation
     {
         static readonly EarthPosition Start = new EarthPosition(-1.5, 51.5);
 
-        GpsProvider provider;
-
-        // Flies at 100 knots on the given track: one fix at the position, waited for until
-        // navigation has it.
-        void Fly(EarthPosition position, float track)
-        {
-            if (provider == null)
-                provider = On(() =>
-                {
-                    var opened = new GpsProvider();
-                    Services.GpsServices.Open(opened, null);
-                    return opened;
-                });
-            On(() => provider.OnLocationChanged(LocationServicesTests.Fix(position, 51.44f, track)));
-            WaitFor(() => Services.NavigationData.Position == position);
-        }
-
         [Fact]
         public void ControlledAirspaceAheadIsWarnedAboutAndEnteringItIsReported()
         {

@@ -18,69 +18,8 @@ namespace GarvelixPelroZo.Tests.Planning
 {
     // Saving, opening, exporting and sharing a route in the environment that Activity1 builds, through
     // DocumentManagement and the share attachments, as the route menu calls them.
-    public class RouteFileTests : IDisposable
+    public class RouteFileTests : PlannedRoute
     {
-        readonly UiThread ui = new UiThread();
-        readonly Activity1 main;
-        readonly ApplicationEnvironment environment;
-        readonly string folder = Path.Combine(Path.GetTempPath(), "plan-route-" + Guid.NewGuid().ToString("N"));
-
-        static readonly Aerodrome Alpha = new Aerodrome("Alpha", new EarthPosition(-1.0, 51.0), null, "");
-        static readonly Aerodrome Bravo = new Aerodrome("Bravo", new EarthPosition(-0.5, 51.3), null, "");
-        static readonly Aerodrome Charlie = new Aerodrome("Charlie", new EarthPosition(0.2, 51.1), null, "");
-
-        public RouteFileTests()
-        {
-            main = ui.Invoke(() =>
-            {
-                new Activity().StartActivity(typeof(Activity1));
-                return Assert.IsType<Activity1>(ActivityHost.Current);
-            });
-            environment = main.Environment;
-            // Start Again, as the route menu does: an empty route and a fresh undo stack.
-            ui.Invoke(() => environment.DocumentManagement.StartAgain());
-            Directory.CreateDirectory(folder);
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                ui.Invoke(() =>
-                {
-                    environment.DocumentManagement.StartAgain();
-                    main.Finish();
-                });
-            }
-            finally
-            {
-                ui.Dispose();
-                Directory.Delete(folder, true);
-            }
-        }
-
-        Journey Journey { get { return environment.Trip.SelectedJourney; } }
-
-        // Tapping waypoints on the map: RouteInteractionOverlay extends the route with each one.
-        void Tap(params Waypoint[] waypoints)
-        {
-            foreach (Waypoint waypoint in waypoints)
-                RouteCreationServices.ExtendRoute(Journey, environment.DataManager, waypoint, environment.Options.PlanningWarningThresholdOptions, false);
-        }
-
-        EarthPosition[] Points()
-        {
-            return new[] { Journey.Start.Position }.Concat(Journey.Legs.Select(l => l.Finish.Position)).ToArray();
-        }
-
-        TableViewItem RouteMenuRow(string text)
-        {
-            var menu = new RouteMenu(environment, main.MainScreen);
-            menu.Populate();
-            var source = (TableViewItemSource)typeof(SimpleTableViewController).GetProperty("Source", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
-            return source.Categories.SelectMany(c => c.Items).FirstOrDefault(i => i.Text == text);
-        }
-
         [Fact]
         public void ARouteSavedOrExportedOpensAgainAndAFileThatCannotBeReadLeavesAnEmptyRoute()
         {

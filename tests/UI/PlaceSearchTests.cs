@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
@@ -12,29 +10,11 @@ namespace GarvelixPelroZo.Tests.UI
 {
     public class PlaceSearchTests
     {
-        class Host : IDataManagerHost
-        {
-            public void EnqueueOperation(Action operation) { operation(); }
-            public bool RunOnUIThread(Action action) { action(); return true; }
-            public bool CanLoadData(Garvelix.Aviation.Loaders.ChartFileEmbeddedFile file) { return true; }
-        }
-
-        static DataManager WithUserWaypoints(params UserWaypoint[] waypoints)
-        {
-            string directory = Path.Combine(Path.GetTempPath(), "ui-place-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(directory);
-            var dataManager = new DataManager(new Host(), directory, directory, directory);
-            dataManager.WaypointManager.UserWaypointManager.UserWaypointVisibilityOptions = new Garvelix.PelroZo.UserWaypointVisibilityOptions();
-            var folder = dataManager.WaypointManager.UserWaypointManager.AddNewFolder(directory, "Strips");
-            dataManager.WaypointManager.UserWaypointManager.SaveChanges(directory, folder, new List<UserWaypoint>(waypoints));
-            return dataManager;
-        }
-
         [Fact]
         public void TheFinderReportsTheWaypointsMatchingTheTypedName()
         {
             var strip = new UserWaypoint("Manor Farm Strip", "MNRF", new EarthPosition(-1.5, 51.2));
-            var finder = new AeronauticalEntityFinder(WithUserWaypoints(strip, new UserWaypoint("Other", "", new EarthPosition(0, 50))), null, EarthPosition.Unknown);
+            var finder = new AeronauticalEntityFinder(WaypointSearchTests.WithUserWaypoints(strip, new UserWaypoint("Other", "", new EarthPosition(0, 50))), null, EarthPosition.Unknown);
             AeronauticalEntityResults results = null;
             var arrived = new ManualResetEvent(false);
             finder.ResultsArrived += (s, e) => { results = e.Results; arrived.Set(); };

@@ -19,7 +19,7 @@ namespace GarvelixPelroZo.Tests.UI
         }
 
         // A data manager with no charts and one folder of user waypoints.
-        static DataManager WithUserWaypoints(params UserWaypoint[] waypoints)
+        internal static DataManager WithUserWaypoints(params UserWaypoint[] waypoints)
         {
             string directory = Path.Combine(Path.GetTempPath(), "ui-search-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);

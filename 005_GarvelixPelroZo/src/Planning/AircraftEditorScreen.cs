@@ -81,9 +81,12 @@ namespace Garvelix.PelroZo.Planning
 			items[items.Count - 1].Clicked += delegate { UserInterfaceHelpers.PushOnStack(createScreen()); };
 		}
 
-		protected override TableViewItemSource PopulateCore()
+		/// <summary>
+		/// The aircraft's name and registration, its symbol, then its fuel type and how its fuel is
+		/// measured; these fuel items are returned for the caller to add to.
+		/// </summary>
+		internal static List<TableViewItem> AddIdentityAndFuelItems(SimpleTableViewController screen, Aircraft aircraft, AircraftTypeSelector typeSelector, List<TableViewCategory> categories)
 		{
-			List<TableViewCategory> categories = new List<TableViewCategory>();
 			List<TableViewItem> items = new List<TableViewItem>();
 
 			items.Add(new TableViewBoundTextFieldItem(SettingsScreen.TrimColon(LanguageStrings.LabelName), aircraft, "Name")
@@ -98,7 +101,7 @@ namespace Garvelix.PelroZo.Planning
 			categories.Add(new TableViewCategory(null, items));
 
 			items = new List<TableViewItem>();
-			items.Add(new TableViewControlHostItem(this.typeSelector));
+			items.Add(new TableViewControlHostItem(typeSelector));
 
 			categories.Add(new TableViewCategory(SettingsScreen.TrimColon(LanguageStrings.LabelSymbol), items));
 
@@ -110,8 +113,16 @@ namespace Garvelix.PelroZo.Planning
 			{
 				fuelNames[i] = WeightBalanceFuel.GetFriendlyFuelType((FuelType)fuelTypes[i]);
 			}
-			items.Add(new TableViewEnumItem2(this, SettingsScreen.TrimColon(LanguageStrings.LabelFuelType), aircraft, "FuelType", fuelTypes, fuelNames));
-			items.Add(new TableViewEnumItem2(this, "Fuel Measured By", aircraft, "FuelMeasurementType", FuelMeasurementType.Volume, FuelMeasurementType.Weight));
+			items.Add(new TableViewEnumItem2(screen, SettingsScreen.TrimColon(LanguageStrings.LabelFuelType), aircraft, "FuelType", fuelTypes, fuelNames));
+			// The tanks and fuel burn are shown in volume or mass units by this choice.
+			items.Add(new TableViewEnumItem2(screen, "Fuel Measured By", aircraft, "FuelMeasurementType", FuelMeasurementType.Volume, FuelMeasurementType.Weight));
+			return items;
+		}
+
+		protected override TableViewItemSource PopulateCore()
+		{
+			List<TableViewCategory> categories = new List<TableViewCategory>();
+			List<TableViewItem> items = AddIdentityAndFuelItems(this, aircraft, typeSelector, categories);
 
 			// Taxi and landing fuel are stored in base units and shown in the aircraft's fuel units.
 			string fuelUnits = "{0:f1} " + aircraft.GetFuelUnits();
