@@ -4,19 +4,24 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using System.Windows.Forms;
+using Android.Content;
+using Android.Views;
 using Garvelix.Mapping;
 using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
-using TouchableView = Garvelix.PelroZo.UI.Primitives.TouchableView;
 
-namespace Garvelix.PelroZo.Mapping.Primitives
+using ABitmap = Android.Graphics.Bitmap;
+
+namespace Garvelix.PelroZo.Mapping
 {
     /// <summary>
     /// Shows a map and maintains all related state.
+    /// An Android view: maps are rendered off the UI thread and drawn on the view's canvas,
+    /// gestures come from a TouchAssistant, and a zoom toolbar and a layers toolbar over the map
+    /// raise MapCommand.
     /// </summary>
-    internal class MapView : TouchableView
+    internal class MapView : ViewGroup, ITouchAssistantHost, ITouchRecipient
     {
         public event EventHandler TapOnMapBackground;
         public event EventHandler TouchInProgressChanged;
@@ -25,6 +30,9 @@ namespace Garvelix.PelroZo.Mapping.Primitives
         public event EventHandler<MapRenderAheadEventArgs> RenderAhead;
         public event EventHandler<BeforeOverlayRenderEventArgs> BeforeOverlayRender;
         public event EventHandler<MapGestureEventArgs> UserGesture;
+        public event EventHandler<MapCommandEventArgs> MapCommand;
+        public event EventHandler Resized;
+        public event EventHandler Resize;
 
         private MercatorProjection projection;
 
@@ -36,12 +44,17 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         private MapRenderResult previewMap;
 
+        /// <summary>
+        /// The rendered GDI+ images as Android bitmaps, made once when a result arrives.
+        /// </summary>
+        private Dictionary<MapRenderResult, ABitmap> androidImages = new Dictionary<MapRenderResult, ABitmap>();
+
         private List<MapOverlay> overlays;
         private MapRenderingEnvironment overlaysRenderingEnvironment;
 
         private object hotElement;
 
-        private Control topCentreView;
+        private View topCentreView;
 
         private MercatorProjection startProjection;
         private MercatorProjection finishProjection;
@@ -59,10 +72,38 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         private bool pendingRender = true;
 
+        private bool disposed;
+
+        private Color backColor = Color.White;
+
+        private TouchAssistant touchAssistant;
+
+        private float pinchStartScale;
+        private PointF pinchStartPoint;
+
+        private ToolBar zoomToolbar;
+        private ToolBarButton zoomInButton;
+        private ToolBarButton zoomOutButton;
+        private ToolBar layersToolbar;
+        private ToolBarButton layersButton;
+
+        private Rectangle usableArea;
+
+        /// <summary>
+        /// Only gives the render job something to allocate its buffer against.
+        /// </summary>
+        private static readonly Bitmap bufferTarget = new Bitmap(1, 1);
+
         /// <summary>
         /// Initializes a new instance of the <see cref="MapView"/> class.
         /// </summary>
         public MapView()
+            : this(UserInterfaceHelpers.CurrentActivity)
+        {
+        }
+
+        public MapView(Context context)
+            : base(context)
         {
             // The view starts with a 100x100 bounds so the projection has a usable size before the
             // first resize.
@@ -90,7 +131,26 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
             this.overlaysRenderingEnvironment = new MapRenderingEnvironment();
 
-            this.SetStyle(ControlStyles.Selectable, true);
+            this.touchAssistant = new TouchAssistant(this);
+
+            this.zoomToolbar = new ToolBar();
+            this.zoomToolbar.BackgroundColor = ColorUtility.FromArgb(200, PelroZoColorTable.ToolbarColor);
+            this.zoomToolbar.PadEdges = false;
+            this.zoomOutButton = new ToolBarButton(PelroZoGraphicResources.MinusIcon, new EventHandler(this.OnToolBarButtonClick));
+            this.zoomToolbar.AddButton(this.zoomOutButton);
+            this.zoomInButton = new ToolBarButton(PelroZoGraphicResources.PlusIcon, new EventHandler(this.OnToolBarButtonClick));
+            this.zoomToolbar.AddButton(this.zoomInButton);
+            this.AddView(this.zoomToolbar);
+
+            this.layersToolbar = new ToolBar();
+            this.layersToolbar.BackgroundColor = ColorUtility.FromArgb(200, PelroZoColorTable.ToolbarColor);
+            this.layersToolbar.PadEdges = false;
+            this.layersButton = new ToolBarButton(PelroZoGraphicResources.LayersIcon, new EventHandler(this.OnToolBarButtonClick));
+            this.layersToolbar.AddButton(this.layersButton);
+            this.AddView(this.layersToolbar);
+
+            // The map draws itself in OnDraw, under the toolbars.
+            this.SetWillNotDraw(false);
         }
 
         /// <summary>
@@ -117,11 +177,32 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }
 
+        protected virtual void OnMapCommand(MapCommandEventArgs e)
+        {
+            if (this.MapCommand != null)
+            {
+                this.MapCommand(this, e);
+            }
+        }
+
+        protected virtual void OnResized(EventArgs e)
+        {
+            if (this.Resized != null)
+            {
+                this.Resized(this, e);
+            }
+
+            if (this.Resize != null)
+            {
+                this.Resize(this, e);
+            }
+        }
+
         /// <summary>
         /// Gets or sets a control to draw at the centre of the top of the map.
         /// </summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public Control TopCentreView
+        public View TopCentreView
         {
             get
             {
@@ -134,14 +215,14 @@ namespace Garvelix.PelroZo.Mapping.Primitives
                 {
                     if (this.topCentreView != null)
                     {
-                        this.Controls.Remove(this.topCentreView);
+                        this.RemoveView(this.topCentreView);
                     }
 
                     this.topCentreView = value;
 
                     if (this.topCentreView != null)
                     {
-                        this.Controls.Add(this.topCentreView);
+                        this.AddView(this.topCentreView);
                     }
 
                     this.LayoutSubviews();
@@ -149,8 +230,55 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }
 
+        /// <summary>
+        /// The toolbars sit at the bottom of the usable area, zoom at the left and layers at the
+        /// right.
+        /// </summary>
         internal void LayoutSubviews()
         {
+            var area = Rectangle.Round(this.UsableArea);
+            this.zoomToolbar.Measure(MeasureSpec.MakeMeasureSpec(area.Width, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(area.Height, MeasureSpecMode.AtMost));
+            this.zoomToolbar.Layout(new Rectangle(area.X, area.Bottom - this.zoomToolbar.MeasuredHeight, this.zoomToolbar.MeasuredWidth, this.zoomToolbar.MeasuredHeight));
+            this.layersToolbar.Measure(MeasureSpec.MakeMeasureSpec(area.Width, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(area.Height, MeasureSpecMode.AtMost));
+            this.layersToolbar.Layout(new Rectangle(area.Right - this.layersToolbar.MeasuredWidth, area.Bottom - this.layersToolbar.MeasuredHeight, this.layersToolbar.MeasuredWidth, this.layersToolbar.MeasuredHeight));
+        }
+
+        /// <summary>
+        /// The toolbar with the zoom out and zoom in buttons, at the bottom left of the usable area.
+        /// </summary>
+        public ToolBar ZoomToolbar
+        {
+            get { return this.zoomToolbar; }
+        }
+
+        /// <summary>
+        /// The toolbar with the map layers button, at the bottom right of the usable area.
+        /// </summary>
+        public ToolBar LayersToolbar
+        {
+            get { return this.layersToolbar; }
+        }
+
+        /// <summary>
+        /// How the map images are made. Synchronous waits for each render before drawing, for a
+        /// view that is set once and not moved.
+        /// </summary>
+        public MapRenderingStrategy RenderingStrategy { get; set; }
+
+        private void OnToolBarButtonClick(object sender, EventArgs e)
+        {
+            if (sender == this.zoomInButton)
+            {
+                this.OnMapCommand(new MapCommandEventArgs(MapCommands.ZoomInFixed));
+            }
+            else if (sender == this.zoomOutButton)
+            {
+                this.OnMapCommand(new MapCommandEventArgs(MapCommands.ZoomOutFixed));
+            }
+            else if (sender == this.layersButton)
+            {
+                this.OnMapCommand(new MapCommandEventArgs(MapCommands.Layers));
+            }
         }
 
         private float minScale = 2000;
@@ -259,8 +387,8 @@ namespace Garvelix.PelroZo.Mapping.Primitives
         {
             get
             {
-                // While animating, this returns the destination. Keyboard steps and new renders
-                // therefore work from where the view is going, not from the current frame.
+                // While animating, this returns the destination. New renders therefore work from
+                // where the view is going, not from the current frame.
                 return this.momentumTimer.IsEnabled ? this.finishProjection : this.Projection;
             }
         }
@@ -316,16 +444,13 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             // the contents of the target map. this would require that asynchronous
             // renderers came to the end of the queued before presenting anything,
             // which is exactly how this works anyway:
-            if (this.renderer.Asynchronous)
+            if (this.renderer.Asynchronous && this.RenderingStrategy != MapRenderingStrategy.Synchronous)
             {
                 // request a render of the destinatino map
-                using (var g = this.CreateGraphics())
-                {
-                    var pixelSize = new Size(
-                        (int)Math.Ceiling(this.finishProjection.ClientBounds.Width),
-                        (int)Math.Ceiling(this.finishProjection.ClientBounds.Height));
-                    this.StartAsyncRender(g, this.finishProjection, pixelSize, MapRenderJobFlags.None);
-                }
+                var pixelSize = new Size(
+                    (int)Math.Ceiling(this.finishProjection.ClientBounds.Width),
+                    (int)Math.Ceiling(this.finishProjection.ClientBounds.Height));
+                this.StartAsyncRender(this.finishProjection, pixelSize, MapRenderJobFlags.None);
             }
 
             return true;
@@ -432,17 +557,24 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         private void DisposeMapRenderResult(MapRenderResult result)
         {
+            ABitmap image;
+            if (this.androidImages.TryGetValue(result, out image))
+            {
+                this.androidImages.Remove(result);
+                image.Dispose();
+            }
+
             result.Layer.DisposeOrReturnToCache();
         }
 
         /// <summary>
         /// This is raised by the renderer. The bitmap is captured here and handed to the control's
-        /// thread with BeginInvoke, because the previous preview and Invalidate are owned by that
+        /// thread with Post, because the previous preview and Invalidate are owned by that
         /// thread.
         /// </summary>
         private void OnPreviewRender(object sender, PreviewRenderEventArgs e)
         {
-            if (this.IsDisposed || !this.IsHandleCreated)
+            if (this.disposed)
             {
                 return;
             }
@@ -450,7 +582,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             var preview = GdiBitmapFactory.Instance.GetBitmapFromBufferedGraphics(e.Context, Size.Round(e.Projection.ClientBounds.Size));
             try
             {
-                this.BeginInvoke(new EventHandler((a, b) => this.PreviewRenderArrived(e, preview)));
+                this.Post(() => this.PreviewRenderArrived(e, preview));
             }
             catch
             {
@@ -460,6 +592,12 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         private void PreviewRenderArrived(PreviewRenderEventArgs e, GdiBitmap preview)
         {
+            if (this.disposed)
+            {
+                preview.DisposeOrReturnToCache();
+                return;
+            }
+
             // Only one preview is kept. The older one is returned to the cache before being
             // replaced.
             if (this.previewMap != null)
@@ -473,16 +611,22 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         private void OnAsyncRenderCompleted(object sender, AsyncRenderCompletedEventArgs e)
         {
-            if (this.IsDisposed || !this.IsHandleCreated)
+            if (this.disposed)
             {
                 return;
             }
 
-            this.BeginInvoke(new EventHandler((a, b) => this.MapRenderResultArrived(e.Result)));
+            this.Post(() => this.MapRenderResultArrived(e.Result));
         }
 
         private void MapRenderResultArrived(MapRenderResult result)
         {
+            if (this.disposed)
+            {
+                result.Layer.DisposeOrReturnToCache();
+                return;
+            }
+
             // sometimes a ten mile radius map may be drawn inside a twenty mile radius
             // map prior to that map being drawn (because we constantly prefer the preview version of the map).
             // we need to avoid redrawing the inner map, so let's not throw away
@@ -524,10 +668,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
                 if ((e != null) && (e.AheadProjection != null))
                 {
-                    using (Graphics g = this.CreateGraphics())
-                    {
-                        this.StartAsyncRender(g, e.AheadProjection, e.PixelSize, MapRenderJobFlags.RenderAhead);
-                    }
+                    this.StartAsyncRender(e.AheadProjection, e.PixelSize, MapRenderJobFlags.RenderAhead);
                 }
                 else
                 {
@@ -642,8 +783,10 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !this.disposed)
             {
+                this.disposed = true;
+
                 // remove and dispose of all overlay
                 foreach (var overlay in this.overlays.ToArray())
                 {
@@ -653,6 +796,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
                 // may well be an enabled timer
                 this.momentumTimer.Dispose();
+                this.zoomTimer.Dispose();
 
                 // may well be busy processing
                 this.renderer.Dispose();
@@ -660,11 +804,19 @@ namespace Garvelix.PelroZo.Mapping.Primitives
                 // may well have a bitmap
                 this.DisposeRenderAheadMap();
 
+                if (this.previewMap != null)
+                {
+                    this.DisposeMapRenderResult(this.previewMap);
+                    this.previewMap = null;
+                }
+
                 if (this.primaryMap != null)
                 {
                     this.DisposeMapRenderResult(this.primaryMap);
                     this.primaryMap = null;
                 }
+
+                this.touchAssistant.Dispose();
             }
 
             base.Dispose(disposing);
@@ -923,9 +1075,8 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
                     if (this.hotElement != old)
                     {
-                        // Refresh repaints at once, so the hover highlight follows the mouse
-                        // without waiting for a queued paint.
-                        this.Refresh();
+                        // The highlight shows at the next draw.
+                        this.Invalidate();
                     }
                 }
             }
@@ -952,6 +1103,27 @@ namespace Garvelix.PelroZo.Mapping.Primitives
                 return this.projection;
             }
         }
+
+        /// <summary>
+        /// The view's place in its parent.
+        /// </summary>
+        public Rectangle Bounds
+        {
+            get { return new Rectangle(this.Left, this.Top, this.Width, this.Height); }
+        }
+
+        /// <summary>
+        /// The view's own area, at (0, 0).
+        /// </summary>
+        public Rectangle ClientRectangle
+        {
+            get { return new Rectangle(0, 0, this.Width, this.Height); }
+        }
+
+        /// <summary>
+        /// The height at the top of the view that the parent's toolbar covers.
+        /// </summary>
+        public int TopMargin { get; set; }
 
         /// <summary>
         /// Fits the given region plus some other distance in miles.
@@ -1037,88 +1209,10 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             this.OnZoomChanged();
         }
 
-        /// <summary>
-        /// Without this, the arrow keys would go to focus navigation and never reach OnKeyDown.
-        /// </summary>
-        protected override bool IsInputKey(Keys keyData)
-        {
-            switch (keyData)
-            {
-                case Keys.Left:
-                case Keys.Right:
-                case Keys.Up:
-                case Keys.Down:
-                    return true;
-            }
-
-            return base.IsInputKey(keyData);
-        }
-
-        protected override void OnKeyDown(KeyEventArgs e)
-        {
-            base.OnKeyDown(e);
-
-            // Each arrow key moves the view by 40 mm on screen, converted to a world position.
-            // Starting from EffectiveProjection lets repeated presses during an animation add up
-            // from the destination.
-            var projection = this.EffectiveProjection;
-
-            var target = Garvelix.Mapping.EarthPosition.Unknown;
-            var moveDistanceMillimetres = 40;
-            if (e.KeyCode == Keys.Left)
-            {
-                target = projection.LocalToWorld(
-                    new PointF(
-                    projection.ClientBounds.X + (projection.ClientBounds.Width / 2) - ScaledRendering.MM(moveDistanceMillimetres),
-                    projection.ClientBounds.Y + (projection.ClientBounds.Height / 2)));
-            }
-            else if (e.KeyCode == Keys.Right)
-            {
-                target = projection.LocalToWorld(
-                    new PointF(
-                    projection.ClientBounds.X + (projection.ClientBounds.Width / 2) + ScaledRendering.MM(moveDistanceMillimetres),
-                    projection.ClientBounds.Y + (projection.ClientBounds.Height / 2)));
-            }
-            else if (e.KeyCode == Keys.Up)
-            {
-                target = projection.LocalToWorld(
-                    new PointF(
-                    projection.ClientBounds.X + (projection.ClientBounds.Width / 2),
-                    projection.ClientBounds.Y + (projection.ClientBounds.Height / 2) - ScaledRendering.MM(moveDistanceMillimetres)));
-            }
-            else if (e.KeyCode == Keys.Down)
-            {
-                target = projection.LocalToWorld(
-                    new PointF(
-                    projection.ClientBounds.X + (projection.ClientBounds.Width / 2),
-                    projection.ClientBounds.Y + (projection.ClientBounds.Height / 2) + ScaledRendering.MM(moveDistanceMillimetres)));
-            }
-
-            // Keys other than the arrows leave target as Unknown, and then nothing moves.
-            if (Garvelix.Mapping.EarthPosition.IsValid(target))
-            {
-                this.AnimateTo(target, 200);
-            }
-        }
-
-        protected override void OnKeyPress(KeyPressEventArgs e)
-        {
-            base.OnKeyPress(e);
-
-            if (e.KeyChar == '+')
-            {
-                this.ZoomInSmooth();
-            }
-            else if (e.KeyChar == '-')
-            {
-                this.ZoomOutSmooth();
-            }
-        }
-
         private void OnZoomTimerTick(object sender, EventArgs e)
         {
-            // This runs once per wheel burst. It ends the touch state and then requests the
-            // full-quality render that was held back during wheel zooming.
+            // This runs once after a pinch has ended. It ends the touch state and then requests the
+            // full-quality render that was held back during the pinch.
             this.zoomTimer.IsEnabled = false;
             this.TouchInProgress = false;
             this.InvalidateMap();
@@ -1142,7 +1236,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
         /// <returns>
         /// The touch recipient.
         /// </returns>
-        public override ITouchRecipient DetermineGestureRecipient(MapGestureType type, PointF untransformedLocation, PointF startPoint, object data)
+        public virtual ITouchRecipient DetermineGestureRecipient(MapGestureType type, PointF untransformedLocation, PointF startPoint, object data)
         {
             ITouchRecipient recipient = this;
 
@@ -1160,6 +1254,15 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
             this.OnUserGesture(new MapGestureEventArgs(type, recipient));
             return recipient;
+        }
+
+        public virtual void OnTransformTouchCoordinates(ref PointF location)
+        {
+        }
+
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            return this.touchAssistant.OnTouchEvent(e);
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -1180,98 +1283,28 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }
 
+        /// <summary>
+        /// The part of the view that no other view covers; the toolbars sit at its bottom.
+        /// </summary>
         public RectangleF UsableArea
         {
             get
             {
-                return (RectangleF)this.Bounds;
+                return this.usableArea.IsEmpty ? new RectangleF(0, 0, this.Width, this.Height) : (RectangleF)this.usableArea;
             }
-        }
 
-        protected override void OnMouseDown(MouseEventArgs e)
-        {
-            // A click during a wheel burst cancels the delayed render and ends the touch state at
-            // once.
-            if (this.zoomTimer.IsEnabled)
+            set
             {
-                this.zoomTimer.IsEnabled = false;
-                this.TouchInProgress = false;
-            }
-
-            base.OnMouseDown(e);
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            base.OnMouseMove(e);
-
-            if (e.Button == MouseButtons.None)
-            {
-                this.GetHotElement(new Point(e.X, e.Y));
+                var area = Rectangle.Round(value);
+                if (area != this.usableArea)
+                {
+                    this.usableArea = area;
+                    this.LayoutSubviews();
+                }
             }
         }
 
-        protected override void OnMouseWheel(MouseEventArgs e)
-        {
-            base.OnMouseWheel(e);
-
-            if (e.Button == MouseButtons.None)
-            {
-                // A wheel step cancels any running animation before changing the scale.
-                this.momentumTimer.Stop();
-
-                // Disabling and re-enabling restarts the 200 ms countdown. The full render only
-                // happens after the wheel has been still for 200 ms, through OnZoomTimerTick.
-                this.zoomTimer.IsEnabled = false;
-                this.zoomTimer.IsEnabled = true;
-                this.TouchInProgress = true;
-
-                this.OnUserGesture(new MapGestureEventArgs(MapGestureType.Pinch, this));
-
-                // Scale and offset changes below would request a render on every wheel detent. The
-                // saved flag is restored so rendering waits for the zoom timer.
-                var pendingRender = this.pendingRender;
-
-                var hoverPosition = Garvelix.Mapping.EarthPosition.Unknown;
-                if (this.ClientRectangle.Contains(e.Location))
-                {
-                    hoverPosition = this.Projection.LocalToWorld(e.Location);
-                }
-
-                // Get the scroll amount (normally 120 per detent)
-                double delta = e.Delta;
-
-                // Calculate how many detents that is
-                delta /= SystemInformation.MouseWheelScrollDelta;
-                if (delta > 0)
-                {
-                    this.Projection.Scale = Math.Min(Math.Max(this.Projection.Scale / (1 + (0.1 * delta)), this.MinScale), this.MaxScale);
-                }
-                else
-                {
-                    this.Projection.Scale = Math.Min(Math.Max(this.Projection.Scale * (1 - (0.1 * delta)), this.MinScale), this.MaxScale);
-                }
-
-                // The projection is shifted by however far the hovered world position moved on
-                // screen, so it ends up back under the cursor. Example: if it moved from (200,
-                // 150) to (190, 140), the offset grows by (10, 10).
-                if (hoverPosition != Garvelix.Mapping.EarthPosition.Unknown)
-                {
-                    // we zoomed in or out by wheelDelta/120 'steps'. try to keep the
-                    // thing that's under the mouse under the mouse
-                    var afterPoint = this.Projection.WorldToLocal(hoverPosition);
-                    var offsetMoveX = e.X - afterPoint.X;
-                    var offsetMoveY = e.Y - afterPoint.Y;
-                    this.Projection.PixelOffset = new PointF(this.Projection.PixelOffset.X + offsetMoveX, this.Projection.PixelOffset.Y + offsetMoveY);
-                }
-
-                this.pendingRender = pendingRender;
-
-                this.OnUserZoomed(EventArgs.Empty);
-            }
-        }
-
-        public override void TouchPanStarted(PointF startPoint)
+        public virtual void TouchPanStarted(PointF startPoint)
         {
             this.momentumTimer.Stop();
 
@@ -1280,7 +1313,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             this.TouchInProgress = true;
         }
 
-        public override void TouchPanMoved(PointF untransformedCurrentPoint, PointF currentPoint, PointF translation, int numberOfTouches)
+        public virtual void TouchPanMoved(PointF untransformedCurrentPoint, PointF currentPoint, PointF translation, int numberOfTouches)
         {
             // Moves that arrive without a started pan are ignored.
             if (this.panGesture == null)
@@ -1297,7 +1330,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             this.OnUserPanned(EventArgs.Empty);
         }
 
-        public override void TouchPanStopped(PointF finalPoint, PointF delta, PointF velocity, int numberOfTouches)
+        public virtual void TouchPanStopped(PointF finalPoint, PointF delta, PointF velocity, int numberOfTouches)
         {
             if (this.panGesture != null)
             {
@@ -1312,15 +1345,66 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }    
 
-        public override void TouchTap(PointF point)
+        /// <summary>
+        /// A pinch zooms as the desktop mouse wheel does: the scale stays within MinScale and
+        /// MaxScale, the place under the fingers stays under them, and the full render waits
+        /// until the fingers are lifted.
+        /// </summary>
+        public virtual void TouchPinchStarted(PointF startPoint)
+        {
+            this.momentumTimer.Stop();
+            this.zoomTimer.IsEnabled = false;
+            this.pinchStartScale = (float)this.Projection.Scale;
+            this.pinchStartPoint = startPoint;
+            this.TouchInProgress = true;
+        }
+
+        public virtual void TouchPinchMoved(PointF untransformedCurrentPoint, PointF transformedCurrentPoint, float currentScale)
+        {
+            if (currentScale <= 0)
+            {
+                return;
+            }
+
+            var pendingRender = this.pendingRender;
+
+            var hoverPosition = this.Projection.LocalToWorld(this.pinchStartPoint);
+            this.Projection.Scale = Math.Min(Math.Max(this.pinchStartScale / currentScale, this.MinScale), this.MaxScale);
+
+            var afterPoint = this.Projection.WorldToLocal(hoverPosition);
+            this.Projection.PixelOffset = new PointF(
+                this.Projection.PixelOffset.X + (this.pinchStartPoint.X - afterPoint.X),
+                this.Projection.PixelOffset.Y + (this.pinchStartPoint.Y - afterPoint.Y));
+
+            this.pendingRender = pendingRender;
+
+            this.OnUserZoomed(EventArgs.Empty);
+        }
+
+        public virtual void TouchPinchStopped(float finalScale)
+        {
+            this.zoomTimer.IsEnabled = true;
+        }
+
+        public virtual void TouchTap(PointF point)
         {
             this.OnTapOnMapBackground(EventArgs.Empty);
         }
 
-        protected override void OnMouseLeave(EventArgs e)
+        public virtual void TouchDoubleTap(PointF point)
         {
-            base.OnMouseLeave(e);
-            this.HotElement = null;
+        }
+
+        public virtual void TouchLongPress(PointF point)
+        {
+        }
+
+        public virtual void TouchDoubleLongPress(PointF p1, PointF p2)
+        {
+        }
+
+        public virtual void TouchSwipe(SwipeDirection direction)
+        {
         }
 
         private void GetHotElement(Point location)
@@ -1361,11 +1445,16 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }
 
-        protected override void OnResize()
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
         {
-            base.OnResize();
+            var oldBounds = this.projection.ClientBounds;
             this.UpdateClientBounds();
             this.LayoutSubviews();
+
+            if (this.projection.ClientBounds != oldBounds)
+            {
+                this.OnResized(EventArgs.Empty);
+            }
         }
 
         internal void RenderOverlays(DrawingContext context, FontCache mapFonts, object state)
@@ -1399,15 +1488,18 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
         }
 
-        protected override void Draw(DrawingContext context)
+        protected override void OnDraw(Android.Graphics.Canvas canvas)
         {
-            base.Draw(context);
+            base.OnDraw(canvas);
 
             // Bounds are refreshed before painting, so a render requested in this paint uses the
             // current size.
             this.UpdateClientBounds();
 
-            this.PaintCore(context);
+            using (DrawingContext context = new DrawingContext(canvas))
+            {
+                this.PaintCore(context);
+            }
         }
 
         private void PaintCore(DrawingContext context)
@@ -1420,7 +1512,7 @@ namespace Garvelix.PelroZo.Mapping.Primitives
             }
 
             // clear the view
-            context.Graphics.Clear(this.BackColor);
+            context.DrawRectangle(new RectangleF(0, 0, this.Width, this.Height), new PelroZoSolidBrush(this.backColor), null);
 
             // render maps asynchronously
             this.RenderMapsAsynchronous(context);
@@ -1472,7 +1564,6 @@ namespace Garvelix.PelroZo.Mapping.Primitives
                     {
                         context.Save();
                         context.ClipToRect(this.ClientRectangle);
-                        context.Graphics.CompositingQuality = CompositingQuality.HighSpeed;
                         this.RenderMapResult(context, this.renderAheadMap);
                         context.Restore();
                     }
@@ -1503,22 +1594,56 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
                 // we must set this now because StartAsyncRender might cause this method to be re-entered
                 this.pendingRender = false;
-                this.StartAsyncRender(context.Graphics, this.EffectiveProjection, size, MapRenderJobFlags.None);
+                this.StartAsyncRender(this.EffectiveProjection, size, MapRenderJobFlags.None);
             }
         }
 
         /// <summary>
         /// The job gets its own clone of the projection, so later panning or zooming does not
-        /// change a render that is already queued.
+        /// change a render that is already queued. With the synchronous strategy the render runs
+        /// here and its result is taken at once.
         /// </summary>
-        private void StartAsyncRender(Graphics graphics, MercatorProjection projection, Size pixelSize, MapRenderJobFlags flags)
+        private void StartAsyncRender(MercatorProjection projection, Size pixelSize, MapRenderJobFlags flags)
         {
+            if (pixelSize.Width < 1 || pixelSize.Height < 1)
+            {
+                return;
+            }
+
             // buffered graphics are 32bpp; giving that to the renderer can result in a faster than
             // normal render, then blitting that back to the window.
-            var buffered = BufferedGraphicsManager.Current.Allocate(graphics, new Rectangle(0, 0, (int)Math.Ceiling(projection.ClientBounds.Width), (int)Math.Ceiling(projection.ClientBounds.Height)));
+            BufferedGraphics buffered;
+            lock (bufferTarget)
+            {
+                using (var g = Graphics.FromImage(bufferTarget))
+                {
+                    buffered = BufferedGraphicsManager.Current.Allocate(g, new Rectangle(0, 0, (int)Math.Ceiling(projection.ClientBounds.Width), (int)Math.Ceiling(projection.ClientBounds.Height)));
+                }
+            }
+
             buffered.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
-            this.renderer.RenderAsync(new WindowsMapRenderJob(projection.Clone(), flags, pixelSize, buffered));
+            var job = new WindowsMapRenderJob(projection.Clone(), flags, pixelSize, buffered);
+            if (this.RenderingStrategy == MapRenderingStrategy.Synchronous)
+            {
+                MapRenderResult result;
+                using (DrawingContext renderContext = new DrawingContext(buffered.Graphics))
+                {
+                    float scale = pixelSize.Width / projection.ClientBounds.Width;
+                    renderContext.Scale(scale, scale);
+                    result = this.renderer.Render(renderContext, job);
+                }
+
+                job.Dispose();
+                if (result.Layer != null)
+                {
+                    this.MapRenderResultArrived(result);
+                }
+            }
+            else
+            {
+                this.renderer.RenderAsync(job);
+            }
         }
 
         protected virtual void OnRenderAhead(MapRenderAheadEventArgs e)
@@ -1530,9 +1655,8 @@ namespace Garvelix.PelroZo.Mapping.Primitives
         }
 
         /// <summary>
-        /// The image's own corners are mapped into the current view. The result is blitted unscaled
-        /// when it lines up exactly, stretched when it is only scaled, and drawn as a parallelogram
-        /// from three corners when it is rotated.
+        /// The image's own corners are mapped into the current view. The image is drawn into the
+        /// rectangle they make, turned about its top left corner when the map is rotated.
         /// </summary>
         private void RenderMapResult(DrawingContext context, MapRenderResult result)
         {
@@ -1557,31 +1681,27 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
             this.Projection.LeaveCoordinateGroup();
 
-            // Equal rounded top edges and left edges mean the image is axis-aligned on screen. The
-            // width check excludes images that would appear mirrored.
-            if (Math.Round(imageTopLeft.Y) == Math.Round(imageTopRight.Y) &&
-                Math.Round(imageTopLeft.X) == Math.Round(imageBottomLeft.X) &&
-                imageTopRight.X > imageTopLeft.X)
+            ABitmap image;
+            if (!this.androidImages.TryGetValue(result, out image))
             {
-                // no real rotation to deal with
-                if (Math.Round(imageTopRight.X - imageTopLeft.X) == result.Job.Projection.ClientBounds.Width &&
-                    Math.Round(imageTopRight.X - imageTopLeft.X) == result.Job.PixelSize.Width && Math.Round(imageBottomLeft.Y - imageTopLeft.Y) == result.Job.PixelSize.Height)
-                {
-                    Win32.FastBitBlt(context.Graphics, result.Layer.Handle, (int)imageTopLeft.X, (int)imageTopLeft.Y, result.Job.PixelSize.Width, result.Job.PixelSize.Height);
-                }
-                else
-                {
-                    Win32.FastStretchBlt(context.Graphics, result.Layer.Handle, (int)imageTopLeft.X, (int)imageTopLeft.Y, (int)(imageTopRight.X - imageTopLeft.X), (int)(imageBottomLeft.Y - imageTopLeft.Y), result.Job.PixelSize.Width, result.Job.PixelSize.Height);
-                }
+                image = DrawingContext.ToAndroidBitmap(result.Layer.Handle, 255);
+                this.androidImages[result] = image;
             }
-            else
-            {
-                var northEuclid = (float)PolygonUtilities.GetAngleBetween(imageTopLeft, imageTopRight) - 90;
 
-                var center = new PointF((imageTopLeft.X + imageTopRight.X + imageBottomLeft.X + imageBottomRight.X) / 4, (imageTopLeft.Y + imageTopRight.Y + imageBottomLeft.Y + imageBottomRight.Y) / 4);
-                var mapSizeOnScreen = new SizeF(PolygonUtilities.CalculateDistance(imageTopLeft, imageTopRight), PolygonUtilities.CalculateDistance(imageTopLeft, imageBottomLeft));
-                Win32.FastPlgBlt(context.Graphics, result.Layer.Handle, Point.Round(imageTopLeft), Point.Round(imageTopRight), Point.Round(imageBottomLeft), 0, 0, result.Job.PixelSize.Width, result.Job.PixelSize.Height);
+            var width = PolygonUtilities.CalculateDistance(imageTopLeft, imageTopRight);
+            var height = PolygonUtilities.CalculateDistance(imageTopLeft, imageBottomLeft);
+            var angle = (float)(Math.Atan2(imageTopRight.Y - imageTopLeft.Y, imageTopRight.X - imageTopLeft.X) * 180 / Math.PI);
+
+            context.Save();
+            context.ClipToRect(new RectangleF(0, 0, this.Width, this.Height));
+            context.Translate(imageTopLeft.X, imageTopLeft.Y);
+            if (Math.Abs(angle) > 0.01f)
+            {
+                context.Rotate(angle);
             }
+
+            context.DrawImage(image, new RectangleF(0, 0, width, height));
+            context.Restore();
         }
 
         /// <summary>
@@ -1621,7 +1741,13 @@ namespace Garvelix.PelroZo.Mapping.Primitives
 
         public void SetBackgroundColor(Color color)
         {
-            this.BackColor = color;
+            this.backColor = color;
+            this.Invalidate();
+        }
+
+        public override void SetBackgroundColor(Android.Graphics.Color color)
+        {
+            this.SetBackgroundColor(Color.FromArgb(color.A, color.R, color.G, color.B));
         }
     }
 }
