@@ -19,6 +19,16 @@ namespace GarvelixPelroZo.Tests.Navigation
     // waypoint's tools.
     public class InFlightFindTests : SimulatedFlight
     {
+        // What the finder posts while it is open (its search results), run by the pilot's timer in the
+        // dialog's loop: Mono's WinForms context hands a post to the thread that first used WinForms,
+        // which may be an earlier test's UI thread.
+        sealed class DialogLoop : System.Threading.SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => Posted.Enqueue(() => d(state));
+        }
+
         [Fact]
         public void FindInFlightPicksANearbyAirfieldClosesTheFinderAndShowsItsToolsAndRemembersTheSearch()
         {
@@ -34,12 +44,16 @@ namespace GarvelixPelroZo.Tests.Navigation
                 // The pilot, inside the modal finder's own message loop: types the name, then, once
                 // the airfield is listed, selects it and presses OK. Closed after 15 s whatever happens.
                 var started = DateTime.UtcNow;
+                var loop = new DialogLoop();
                 var pilot = new Timer { Interval = 100 };
                 pilot.Tick += (s, e) =>
                 {
                     var finder = Application.OpenForms.OfType<WaypointFinder>().FirstOrDefault();
                     if (finder == null)
                         return;
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(loop);
+                    while (loop.Posted.TryDequeue(out Action posted))
+                        posted();
                     var search = (TextBox)finder.Controls.Find("txtSearch", true).Single();
                     var results = (ListView)finder.Controls.Find("lvwResults", true).Single();
                     if (DateTime.UtcNow - started > TimeSpan.FromSeconds(15))
@@ -68,7 +82,7 @@ namespace GarvelixPelroZo.Tests.Navigation
                 }
                 finally
                 {
-                    // The finder put WinForms' context on the thread; the rest of the test posts as before.
+                    // The rest of the test posts to the UI thread as before.
                     System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                     pilot.Dispose();
                 }
