@@ -5,9 +5,12 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Tests.csproj -c Debug -v q -clp:NoSummary -nologo || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+# The program keeps its files under HOME (Settings, Charts, Routes ...): each run starts from an empty one,
+# so what an earlier run saved (a cached METAR, settings) does not reach the tests.
+home=$(mktemp -d); trap 'rm -rf "$home"' EXIT
 run_tests() {
   rm -f bin/results.xml
-  mono "$runner" bin/Debug/net48/Tests.dll -noshadow -xml bin/results.xml "$@" &
+  HOME=$home mono "$runner" bin/Debug/net48/Tests.dll -noshadow -xml bin/results.xml "$@" &
   pid=$!
   # Mono can hang unloading the test domain after the results are written: once they are, give it a
   # few seconds to exit and then end it.
