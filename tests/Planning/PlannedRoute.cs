@@ -1,19 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Drawing;
 using Android.App;
-using Android.OS;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
-using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Xunit;
 
