@@ -571,9 +571,9 @@ namespace Garvelix.PelroZo.IO.Devices
 		#region Private static methods
 
 		/// <summary>
-		/// This picks the leg the autopilot should steer. Only the trip's legs count, not the leg to the alternate. Near a leg's end
-		/// it may switch early to the next route leg and remember that in state.Transition for
-		/// later heartbeats.
+		/// This picks the leg the autopilot should steer. Only the trip's legs count, not the leg to
+		/// the alternate. Near a leg's end it may switch early to the next route leg and remember
+		/// that in state.Transition for later heartbeats.
 		/// </summary>
 		private static void GetCourseAndTargetPosition(NavigationData navigationData, CourseGuard courseGuard, AutopilotState state, out RhumbLineLeg course, out EarthPosition targetPosition)
 		{
