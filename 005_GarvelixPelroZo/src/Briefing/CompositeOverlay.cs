@@ -557,7 +557,7 @@ namespace Garvelix.PelroZo.Briefing
     /// Fades the layer in as the map zooms out: 0 at scale 250000 or below, linear up to 1 at
     /// 500000. Example: scale 375000 gives 0.5.
     /// </summary>
-    private static float GetOpacityFromScale(double scale)
+    internal static float GetOpacityFromScale(double scale)
     {
       if (scale <= 250000)
       {

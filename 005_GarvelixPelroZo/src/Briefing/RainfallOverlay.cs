@@ -56,25 +56,6 @@ namespace Garvelix.PelroZo.Briefing
 			Invalidate();
 		}
 
-		/// <summary>
-		/// Fades the layer in as the map zooms out, as the other radar overlays do: 0 at scale
-		/// 250000 or below, linear up to 1 at 500000.
-		/// </summary>
-		private static float GetOpacityFromScale(double scale)
-		{
-			if (scale <= 250000)
-			{
-				return 0;
-			}
-
-			float opacity = 1;
-			if (scale < 500000)
-			{
-				opacity = ((float)scale - 250000f) / 250000f;
-			}
-			return opacity;
-		}
-
 		protected internal override void Draw(OverlayRenderEventArgs e, DrawingContext context, FontCache mapFonts, bool printing)
 		{
 			if (!weatherOptions.ShowRainfall)
@@ -83,7 +64,8 @@ namespace Garvelix.PelroZo.Briefing
 				return;
 			}
 
-			float opacity = GetOpacityFromScale(e.Projection.Scale);
+			// Faded in as the map zooms out, as the composite weather is.
+			float opacity = CompositeOverlay.GetOpacityFromScale(e.Projection.Scale);
 			if (opacity == 0)
 			{
 				return;
