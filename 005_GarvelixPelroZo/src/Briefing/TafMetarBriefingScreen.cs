@@ -39,39 +39,19 @@ namespace Garvelix.PelroZo.Briefing
 		}
 
 		/// <summary>
-		/// Shows the wind analysis of the selected journey; like the weather tools, it needs a
-		/// route and a real aircraft.
+		/// Shows the wind analysis of the selected journey, as the weather tools do.
 		/// </summary>
 		public void ShowWindAnalysis()
 		{
-			if (environment.Trip.SelectedJourney.Legs.Count == 0)
-			{
-				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeRouteNeeded);
-				return;
-			}
-
-			if (environment.Trip.Aircraft.IsPlaceholder)
-			{
-				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeNotAvailableSimpleAircraft);
-				return;
-			}
-
-			ApplicationEnvironment.RegisterFeatureUseInPeriod (UsageFeature.FindBestAltitudeForFlight);
-			UserInterfaceHelpers.PushOnStack (new WindAnalysisScreen (environment.Trip.SelectedJourney, environment.AtmosphericModelManager, environment.DataManager.TerrainElevation));
+			WeatherToolsScreen.ShowWindAnalysis(environment);
 		}
 
 		/// <summary>
-		/// Opens the enroute wind conditions of the selected journey, which needs at least one leg.
+		/// Opens the enroute wind conditions of the selected journey, as the weather tools do.
 		/// </summary>
 		public void SetEnrouteWindConditions()
 		{
-			if (environment.Trip.SelectedJourney.Legs.Count == 0)
-			{
-				UserInterfaceServices.Instance.ShowErrorMessage (LanguageStrings.NoticeRouteNeeded);
-				return;
-			}
-
-			UserInterfaceHelpers.PushOnStack (new EnrouteWindConditionsScreen (environment.Trip.SelectedJourney, environment.DataManager.WaypointManager));
+			WeatherToolsScreen.SetEnrouteWindConditions(environment);
 		}
 
 		void OnSettingsButtonClicked (object sender, EventArgs e)

@@ -254,12 +254,12 @@ namespace Garvelix.PelroZo.Briefing
 			items = new List<TableViewItem>();
 
 			items.Add (new TableViewItem (LanguageStrings.ButtonWindAnalysis2) { Accessory = TableCellAccessory.RightArrow });
-			items [items.Count - 1].Clicked += delegate { ShowWindAnalysis(); };
+			items [items.Count - 1].Clicked += delegate { ShowWindAnalysis(environment); };
 				
 			if (!environment.InFlightServices.GpsServices.IsDeviceOpen)
 			{
 				items.Add (new TableViewItem (LanguageStrings.ButtonSetEnrouteWindConditions2) { Accessory = TableCellAccessory.RightArrow });
-				items [items.Count - 1].Clicked += delegate { SetEnrouteWindConditions(); };
+				items [items.Count - 1].Clicked += delegate { SetEnrouteWindConditions(environment); };
 			}
 			categories.Add (new TableViewCategory (null, items));
 
@@ -300,7 +300,7 @@ namespace Garvelix.PelroZo.Briefing
 			Populate();
 		}
 
-		public void ShowWindAnalysis()
+		public static void ShowWindAnalysis(ApplicationEnvironment environment)
 		{
 			// Wind analysis needs at least one leg and a real aircraft; each missing case shows
 			// its own message and stops.
@@ -329,7 +329,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// Enroute wind needs at least one leg to edit.
 		/// </summary>
-		void SetEnrouteWindConditions()
+		internal static void SetEnrouteWindConditions(ApplicationEnvironment environment)
 		{
 			if (environment.Trip.SelectedJourney.Legs.Count == 0)
 			{
