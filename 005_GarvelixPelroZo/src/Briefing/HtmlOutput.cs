@@ -144,13 +144,13 @@ namespace Garvelix.PelroZo.Briefing
 		public delegate int DynamicColumnContentCallback();
 		public delegate void DynamicColumnHeaderFooterCallback();
 
-		public static void CreateDynamicColumnFlex(StringBuilder html, int columns, int totalEntries, DynamicColumnHeaderFooterCallback startColumnCallback, DynamicColumnHeaderFooterCallback finishColumnCallback, DynamicColumnContentCallback rowCallback)
+		public static void CreateDynamicColumnFlex(StringBuilder html, int columns, int totalEntries, DynamicColumnHeaderFooterCallback startColumnCallback, DynamicColumnHeaderFooterCallback finishColumnCallback, DynamicColumnContentCallback rowCallback, string openColumn = "<div style=\"flex-grow: 1\">", string closeColumn = "</div>")
 		{
 			int entryIndex = 0;
 
 			for (int columnIndex = 0; columnIndex < columns; columnIndex++)
 			{
-				html.AppendLine("<div style=\"flex-grow: 1\">");
+				html.AppendLine(openColumn);
 
 				startColumnCallback();
 
@@ -178,7 +178,7 @@ namespace Garvelix.PelroZo.Briefing
 
 				finishColumnCallback();
 
-				html.AppendLine("</div>");
+				html.AppendLine(closeColumn);
 			}
 		}
 
@@ -188,35 +188,9 @@ namespace Garvelix.PelroZo.Briefing
 		/// </summary>
 		public static void CreateDynamicColumnTable(StringBuilder html, int columns, int totalEntries, DynamicColumnHeaderFooterCallback startColumnCallback, DynamicColumnHeaderFooterCallback finishColumnCallback, DynamicColumnContentCallback rowCallback)
 		{
-			int entryIndex = 0;
-
 			html.AppendLine("<tr>");
-			for (int columnIndex = 0; columnIndex < columns; columnIndex++)
-			{
-				html.AppendLine("<td valign=\"top\" width=\"" + (100 / columns).ToString(CultureInfo.InvariantCulture) + "%\">");
-
-				startColumnCallback();
-
-				int maxEntriesInColumn = (totalEntries - entryIndex) / (columns - columnIndex);
-				int entriesInColumn = 0;
-
-				while (entryIndex < totalEntries && entriesInColumn < maxEntriesInColumn)
-				{
-					int rowsTaken = rowCallback();
-					if (rowsTaken == -1)
-					{
-						entryIndex = totalEntries;
-						break;
-					}
-
-					entriesInColumn += rowsTaken;
-					entryIndex += rowsTaken;
-				}
-
-				finishColumnCallback();
-
-				html.AppendLine("</td>");
-			}
+			CreateDynamicColumnFlex(html, columns, totalEntries, startColumnCallback, finishColumnCallback, rowCallback,
+				"<td valign=\"top\" width=\"" + (100 / columns).ToString(CultureInfo.InvariantCulture) + "%\">", "</td>");
 			html.AppendLine("</tr>");
 		}
 
