@@ -164,17 +164,9 @@ namespace Garvelix.PelroZo.Server
 				BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
 				foreach (string name in names)
 				{
-					if (!GoodName(name))
-					{
-						error = "filename_malformed";
+					string file = ExistingFile(folder, name, out error);
+					if (file == null)
 						return null;
-					}
-					string file = Path.Combine(folder, name);
-					if (!File.Exists(file))
-					{
-						error = "notfound";
-						return null;
-					}
 					byte[] contents = File.ReadAllBytes(file);
 					writer.Write(name);
 					writer.Write(contents.Length);
@@ -191,20 +183,21 @@ namespace Garvelix.PelroZo.Server
 		/// </summary>
 		static byte[] GetOne(Request request, string folder, out string error)
 		{
+			string file = ExistingFile(folder, request.Query["filename"], out error);
+			return file == null ? null : File.ReadAllBytes(file);
+		}
+
+		/// <summary>
+		/// The path of a stored file, or null with the error: a name that is no plain file name, or no such file.
+		/// </summary>
+		static string ExistingFile(string folder, string name, out string error)
+		{
 			error = null;
-			string name = request.Query["filename"];
 			if (!GoodName(name))
-			{
 				error = "filename_malformed";
-				return null;
-			}
-			string file = Path.Combine(folder, name);
-			if (!File.Exists(file))
-			{
+			else if (!File.Exists(Path.Combine(folder, name)))
 				error = "notfound";
-				return null;
-			}
-			return File.ReadAllBytes(file);
+			return error == null ? Path.Combine(folder, name) : null;
 		}
 
 		/// <summary>
