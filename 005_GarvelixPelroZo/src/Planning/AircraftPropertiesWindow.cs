@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
+using Garvelix.PelroZo.Planning.Loading;
 using System.Globalization;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Checklists;
