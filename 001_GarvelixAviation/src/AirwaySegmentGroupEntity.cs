@@ -30,7 +30,7 @@ namespace Garvelix.Aviation
         /// Gets the name we're going to display.
         /// </summary>
         /// <remarks>The display name includes the type.</remarks>
-        public override string GetNameForDisplay()
+        protected override string GetNameForDisplay()
         {
             string displayName = this.Name;
             if (Enum.IsDefined(typeof(AirwayType), segmentGroup.Type))
@@ -153,7 +153,7 @@ namespace Garvelix.Aviation
             // other types only above it.
             switch (segmentGroup.Type)
             {
-                case AirwayType.Rnav:
+                case AirwayType.RNav:
                 case AirwayType.AtsRoute:
                 case AirwayType.MilitaryRoute:
                     if (scale >= 2000000)

@@ -45,7 +45,7 @@ internal class FlightLogWindow : EnvironmentWindow
 	{
 		if (flightLogsOverlay == null)
 		{
-			flightLogsOverlay = new FlightLogsOverlay(Environment.DataManager, Environment.Options.AircraftDisplayOptions, flightLog, showPlannedRoute: false);
+			flightLogsOverlay = new FlightLogsOverlay(Environment.DataManager, Environment.Options.AircraftDisplayOptions, flightLog, trackLogOnly: true);
 		}
 		Environment.Interface.MapController.MapView.AddOverlay(flightLogsOverlay);
 		// Unions the clipping regions of all track parts so the map zooms to show the whole track;

@@ -9,7 +9,6 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Bitmap = Android.Graphics.Bitmap;
-using SkyDemonGraphicResources = Garvelix.PelroZo.PelroZoGraphicResources;
 
 namespace Garvelix.PelroZo.Briefing
 {
@@ -105,22 +104,22 @@ namespace Garvelix.PelroZo.Briefing
 		static void AddSigmet(StringBuilder html, DataManager dataManager, WeatherWarningOptions weatherOptions, Sigmet sigmet)
 		{
             AirspaceEntity fir = dataManager.AirspaceManager.GetFlightInformationRegion(sigmet.TargetFir);
-            string header = "SIGMET " + sigmet.Header.SequenceNumber + " for " + (fir != null ? fir.ToString(Garvelix.Mapping.EntityInformationFormattingType.MultipleLine) : sigmet.TargetFir.Identifier);
-            string subHeader = FormattingOptions.Default.FormatDateTime(sigmet.Header.ValidFrom, true) + " - ";
+            string header = "SIGMET " + sigmet.SequenceNumber + " for " + (fir != null ? fir.ToString(EntityInformationFormattingType.Full) : sigmet.TargetFir.Identifier);
+            string subHeader = FormattingOptions.Default.FormatDateTime(sigmet.ValidFrom, true) + " - ";
             // If validity ends within a day of midnight on the start date, only the end time is
             // shown; otherwise the end date is included as well.
-            if (sigmet.Header.ValidTo <= sigmet.Header.ValidFrom.Date.AddDays(1))
+            if (sigmet.ValidTo <= sigmet.ValidFrom.Date.AddDays(1))
             {
-				subHeader += FormattingOptions.Default.FormatTime(sigmet.Header.ValidTo, true);
+				subHeader += FormattingOptions.Default.FormatTime(sigmet.ValidTo, true);
             }
             else
             {
-				subHeader += FormattingOptions.Default.FormatDateTime(sigmet.Header.ValidTo, true);
+				subHeader += FormattingOptions.Default.FormatDateTime(sigmet.ValidTo, true);
             }
 
 			// The click link carries the ATS unit, issuing MWO and sequence number, which the map
 			// side uses to identify the SIGMET to highlight.
-			html.Append(CreateWeatherTitle(header, subHeader, null, SkyDemonColorTable.SigmetHeadingGradientColor, "highlightSigmet(" + sigmet.Header.AtsUnit.Identifier + "," + sigmet.Header.IssuingMwo.Identifier + "," + sigmet.Header.SequenceNumber + ")"));
+			html.Append(CreateWeatherTitle(header, subHeader, null, SkyDemonColorTable.SigmetHeadingGradientColor, "highlightSigmet(" + sigmet.AtsUnit.Identifier + "," + sigmet.IssuingMwo.Identifier + "," + sigmet.SequenceNumber + ")"));
 			html.Append("<div style='padding-left: 1.5mm; padding-right: 1.5mm'>");
             html.Append(HtmlOutput.HtmlEncode(weatherOptions.Decode ? sigmet.DecodedBody : sigmet.Body));
 			html.Append("</div>");
@@ -209,18 +208,18 @@ namespace Garvelix.PelroZo.Briefing
 			html.AppendLine(CreateTafTitle(dataManager.WaypointManager.AerodromeManager, weatherOptions, taf));
 
 			// Notices
-			if (taf.Decode.ParsingErrors != null)
+			if (taf.ParsingErrors != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinParsingError, HtmlOutput.HtmlEncode(taf.Decode.ParsingErrors))));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinParsingError, HtmlOutput.HtmlEncode(taf.ParsingErrors))));
 			}
-			if (taf.Decode.UndecodedTokens != null)
+			if (taf.UndecodedTokens != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(taf.Decode.UndecodedTokens))));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(taf.UndecodedTokens))));
 			}
 
 			// Base items
-			AddTafPartItems(html, weatherOptions, taf.Decode);
-			foreach (TafPart part in taf.Decode.Parts)
+			AddTafPartItems(html, weatherOptions, taf);
+			foreach (TafPart part in taf.Parts)
 			{
                 string partHeader = part.Type == TafPartType.Becoming ? "Becoming " : "Occasional ";
                 // A part whose start falls more than a day after midnight of the TAF start date
@@ -273,7 +272,7 @@ namespace Garvelix.PelroZo.Briefing
 				// the RVR loop in CreateAirInformation from producing any output.
 				html.AppendLine(CreateAirInformation(part.Wind, part.TemperatureInformation, part.Pressure, part.PrevailingVisibility, part.Visibility, new RunwayVisualRange[0], part.VerticalVisibility, weatherOptions));
 			}
-			if (part.CloudLayers.Count > 0 || part.CloudCoverage != CloudCoverageDescription.Absent)
+			if (part.CloudLayers.Count > 0 || part.CloudCoverage != CloudCoverageDescription.None)
 			{
 				html.AppendLine(CreateCloudInformation(part.CloudLayers, part.CloudCoverage, weatherOptions));
 			}
@@ -308,42 +307,42 @@ namespace Garvelix.PelroZo.Briefing
 
 			html.Append("<div style='padding-left: 1.5mm; padding-right: 1.5mm'>");
 			// Notices
-			if (metar.Decode.Automatic)
+			if (metar.Automatic)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InfoImage, "4mm", LanguageStrings.NoticeBulletinAutomatic));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InformationImage, "4mm", LanguageStrings.NoticeBulletinAutomatic));
 			}
-			if (metar.Decode.MilitaryColorCode != MilitaryColorCode.NotSpecified)
+			if (metar.MilitaryColorCode != MilitaryColorCode.None)
 			{
-				html.AppendLine(CreateMilitaryColorBlock(metar.Decode.MilitaryColorCode));
+				html.AppendLine(CreateMilitaryColorBlock(metar.MilitaryColorCode));
 			}
-			if (metar.Decode.ClosedDueSnow)
+			if (metar.ClosedDueSnow)
 			{
-				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", LanguageStrings.NoticeSnowClosed));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", LanguageStrings.NoticeSnowClosed));
 			}
 			// Decoded air information is emitted only when at least one of its fields is present,
 			// so no empty block is produced.
-			if (metar.Decode.Wind != null || metar.Decode.TemperatureInformation != null || !float.IsNaN(metar.Decode.Qnh) || metar.Decode.PrevailingVisibility != null || metar.Decode.Visibility.Count > 0 || metar.Decode.RunwayVisualRanges.Count > 0 || metar.Decode.VerticalVisibility != null)
+			if (metar.Wind != null || metar.TemperatureInformation != null || !float.IsNaN(metar.Qnh) || metar.PrevailingVisibility != null || metar.Visibility.Count > 0 || metar.RunwayVisualRanges.Count > 0 || metar.VerticalVisibility != null)
 			{
-				html.AppendLine(CreateAirInformation(metar.Decode.Wind, metar.Decode.TemperatureInformation, metar.Decode.Qnh, metar.Decode.PrevailingVisibility, metar.Decode.Visibility, metar.Decode.RunwayVisualRanges, metar.Decode.VerticalVisibility, weatherOptions));
+				html.AppendLine(CreateAirInformation(metar.Wind, metar.TemperatureInformation, metar.Qnh, metar.PrevailingVisibility, metar.Visibility, metar.RunwayVisualRanges, metar.VerticalVisibility, weatherOptions));
 			}
-			if (metar.Decode.CloudLayers.Count > 0 || metar.Decode.CloudCoverage != CloudCoverageDescription.Absent)
+			if (metar.CloudLayers.Count > 0 || metar.CloudCoverage != CloudCoverageDescription.None)
 			{
-				html.AppendLine(CreateCloudInformation(metar.Decode.CloudLayers, metar.Decode.CloudCoverage, weatherOptions));
+				html.AppendLine(CreateCloudInformation(metar.CloudLayers, metar.CloudCoverage, weatherOptions));
 			}
 			// METARs never pass the no-significant-weather flag here, so the NSW line appears only
 			// for TAF parts.
-			if (metar.Decode.Weather.Count > 0)
+			if (metar.Weather.Count > 0)
 			{
-				html.AppendLine(CreateWeatherInformation(metar.Decode.Weather, false, weatherOptions));
+				html.AppendLine(CreateWeatherInformation(metar.Weather, false, weatherOptions));
 			}
-			foreach (string alert in metar.Decode.AdditionalAlerts)
+			foreach (string alert in metar.AdditionalAlerts)
 			{
-				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InfoImage, "4mm", alert));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.InformationImage, "4mm", alert));
 			}
 
-			if (metar.Decode.UndecodedTokens != null)
+			if (metar.UndecodedTokens != null)
 			{
-				html.AppendLine(CreateAnnotatedNotice(PelroZoGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(metar.Decode.UndecodedTokens))));
+				html.AppendLine(CreateAnnotatedNotice(SkyDemonGraphicResources.WarningImage, "4mm", string.Format(LanguageStrings.NoticeBulletinExtraItems2, HtmlOutput.HtmlEncode(metar.UndecodedTokens))));
 			}
 
 			html.Append("<div style='clear: both'></div>");
@@ -410,10 +409,10 @@ namespace Garvelix.PelroZo.Briefing
 				builder.Append("</div>");
 			}
 
-			if (cloudCoverage != CloudCoverageDescription.Absent)
+			if (cloudCoverage != CloudCoverageDescription.None)
 			{
 				builder.Append("<div style='color: " + ColorUtility.GetHtmlColor(SkyDemonColorTable.WeatherOKColor) + "'>");
-				if (cloudCoverage == CloudCoverageDescription.Cavok)
+				if (cloudCoverage == CloudCoverageDescription.ClearOfCloudUnlimitedVisibility)
 				{
 					builder.Append("CAVOK");
 				}
@@ -543,11 +542,11 @@ namespace Garvelix.PelroZo.Briefing
 					}
 					rvrText += FormattingOptions.Default.FormatVisibility((float)rvr.UpperValueInMetres);
 				}
-				if (rvr.Tendency == RunwayVisualRangeTendency.Up)
+				if (rvr.Tendency == RunwayVisualRangeTendency.Increasing)
 				{
 					rvrText += " (increasing)";
 				}
-				else if (rvr.Tendency == RunwayVisualRangeTendency.Down)
+				else if (rvr.Tendency == RunwayVisualRangeTendency.Decreasing)
 				{
 					rvrText += " (decreasing)";
 				}
@@ -644,7 +643,7 @@ namespace Garvelix.PelroZo.Briefing
 				subHeader += FormattingOptions.Default.FormatDateTime(taf.ToDate, true);
 			}
 
-			TimeSpan forecastAge = System.DateTime.UtcNow - taf.Decode.ForecastDate;
+			TimeSpan forecastAge = System.DateTime.UtcNow - taf.ForecastDate;
 			subHeader += "<br />" + "Updated " + String.Format(LanguageStrings.DataObservationDateAgo, FormattingOptions.Default.FormatTimeSpan(forecastAge));
 
 			// Draw image to indicate visibility

@@ -31,7 +31,7 @@ namespace Garvelix.PelroZo.Mapping
 			// A bare position has no entity, so its formatted coordinates are the title.
 			this.Text =
 				entity != null ?
-				this.entity.ToString(EntityInformationFormattingType.SingleLine) :
+				this.entity.ToString(EntityInformationFormattingType.Short) :
 				Aviation.FormattingOptions.Default.FormatPosition(position);
 
 			Waypoint waypoint = this.entity as Waypoint;
@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			// Information is offered only when the long text has more than one line, so the
 			// message has a body beyond the header.
-			if (this.entity != null && this.entity.ToString(EntityInformationFormattingType.MultipleLine).IndexOf("\r\n") != -1)
+			if (this.entity != null && this.entity.ToString(EntityInformationFormattingType.Long).IndexOf("\r\n") != -1)
 			{
 				if (!(this.entity is InstrumentReportingPoint))
 				{
@@ -168,7 +168,7 @@ namespace Garvelix.PelroZo.Mapping
 				string header;
 				string message;
 				InspectMenuItem.StripEntityInformation(
-					this.entity.ToString(EntityInformationFormattingType.MultipleLine, environment.DataManager),
+					this.entity.ToString(EntityInformationFormattingType.Long, environment.DataManager),
 					out header, out message);
 				((Navigation.FlightDisplay)this.environment.Interface.Map.Parent).ShowDismissableMessage(
 				header, message);

@@ -63,7 +63,7 @@ namespace Garvelix.PelroZo.Mapping
 
             switch (type)
             {
-                case GroundCoverType.Urban:
+                case GroundCoverType.Town:
                     return new PelroZoSolidBrush(ColorUtility.FromArgb(201, 221, 108));
                 case GroundCoverType.Sea:
                 case GroundCoverType.SalineLagoon:
@@ -97,7 +97,7 @@ namespace Garvelix.PelroZo.Mapping
                     return new PelroZoPen(ColorUtility.Black, eighthMile);
                 case AirspaceType.Edsz:
                 case AirspaceType.RestrictedArea:
-                case AirspaceType.DangerArea:
+                case AirspaceType.DangerZone:
                     return new PelroZoPen(ColorUtility.FromArgb((int)(255 * opacity), redColor), eighthMile);
                 case AirspaceType.ControlledEsterelWest:
                     // Controlled outlines are a third wider than the base eighth-mile width. Only
@@ -148,7 +148,7 @@ namespace Garvelix.PelroZo.Mapping
                 case AirspaceType.Edsz:
                     return new PelroZoHatchBrush(PelroZoHatchStyle.DiagonalCross, ColorUtility.FromArgb((int)(255 * opacity), redColor), Color.Transparent);
                 case AirspaceType.RestrictedArea:
-                case AirspaceType.DangerArea:
+                case AirspaceType.DangerZone:
                     return new PelroZoHatchBrush(PelroZoHatchStyle.LightUpwardDiagonal, ColorUtility.FromArgb((int)(255 * opacity), redColor), Color.Transparent);
                 case AirspaceType.ControlledEsterelWest:
                     return new PelroZoSolidBrush(GetControlledAirspaceFillColor(airspace.Classification));

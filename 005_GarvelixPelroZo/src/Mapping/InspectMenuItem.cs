@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.entity = entity;
 
 			// The short form plus " Info", e.g. a short name "ABC" gives "ABC Info".
-			string header = entity.ToString(EntityInformationFormattingType.SingleLine) + " Info";
+			string header = entity.ToString(EntityInformationFormattingType.Short) + " Info";
 
 			this.Text = header;
 		}
@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.Mapping
 			string header;
 			string message;
 			StripEntityInformation(
-				this.entity.ToString(EntityInformationFormattingType.MultipleLine),
+				this.entity.ToString(EntityInformationFormattingType.Long),
 				out header, out message);
 			((Navigation.FlightDisplay)this.environment.Interface.Map.Parent).ShowDismissableMessage(
 				header, message);

@@ -9,7 +9,6 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Planning;
-using PlannedRouteParameters = Garvelix.PelroZo.Planning.PlannedRouteParameters;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
+using Garvelix.Mapping.PropertyTypes;
 using Garvelix.PelroZo.Drawing;
 
 namespace Garvelix.PelroZo.Mapping
@@ -70,10 +71,10 @@ namespace Garvelix.PelroZo.Mapping
             {
                 // Sand uses the same pale blue as water, and this matches SeaColor and RiverColor.
                 case GroundCoverType.Sand:
-                case GroundCoverType.InlandWaterBody:
-                case GroundCoverType.Sea:
+                case GroundCoverType.WaterInland:
+                case GroundCoverType.WaterSea:
                     return new SkyDemonSolidBrush(ColorUtility.FromArgb(189, 224, 237));
-                case GroundCoverType.Urban:
+                case GroundCoverType.BuildUpAreas:
                     borderPen = new SkyDemonPen(ColorUtility.FromArgb(186, 103, 31));
                     return new SkyDemonSolidBrush(ColorUtility.FromArgb(232, 130, 5));
                 default:
@@ -107,11 +108,11 @@ namespace Garvelix.PelroZo.Mapping
             float dim = GetOpacityModifier(airspace);
             switch (airspace.Type)
             {
-                case AirspaceType.RestrictedArea:
+                case AirspaceType.Restricted:
                     // Restricted airspace gets a white line with a black outline, one eighth mile
                     // wide.
                     return new SkyDemonPen(ColorUtility.White, eighthMile) { OutlineColor = ColorUtility.Black };
-                case AirspaceType.CtrCta:
+                case AirspaceType.ControlArea:
                 case AirspaceType.ControlAreaExtension:
                 case AirspaceType.ControlZone:
                     // A floor above zero selects blue, and an airspace reaching the ground selects
@@ -121,7 +122,7 @@ namespace Garvelix.PelroZo.Mapping
                         new SkyDemonPen(ColorUtility.FromArgb((int)(255 * dim), 62, 74, 153), eighthMile * 1.5f) :
                         new SkyDemonPen(ColorUtility.FromArgb((int)(255 * dim), 226, 21, 26), eighthMile * 1.5f);
                 case AirspaceType.TerminalManoeuvringArea:
-                case AirspaceType.Atz:
+                case AirspaceType.AerodromeTrafficZone:
                     return airspace.VerticalGeometry.Bottom.Value > 0 ?
                         new SkyDemonPen(ColorUtility.FromArgb((int)(255 * dim), 62, 74, 153), eighthMile) :
 						new SkyDemonPen(ColorUtility.FromArgb((int)(255 * dim), 226, 21, 26), eighthMile);
@@ -166,7 +167,7 @@ namespace Garvelix.PelroZo.Mapping
             float dim = GetOpacityModifier(airspace);
             switch (airspace.Type)
             {
-                case AirspaceType.CtrCta:
+                case AirspaceType.ControlArea:
                 case AirspaceType.ControlAreaExtension:
                 case AirspaceType.ControlZone:
                     // Controlled airspace is drawn with a hatch instead of a fill. The colour is
@@ -182,7 +183,7 @@ namespace Garvelix.PelroZo.Mapping
                     // wash: 51 of 255 alpha at full opacity.
                     return new SkyDemonSolidBrush(ColorUtility.FromArgb((int)(51 * dim), 0, 0, 0));
                 case AirspaceType.TerminalManoeuvringArea:
-                case AirspaceType.Atz:
+                case AirspaceType.AerodromeTrafficZone:
                     fillRule = AirspaceFillRule.NeverFill;
                     return airspace.VerticalGeometry.Bottom.Value > 0 ?
                         new SkyDemonSolidBrush(ColorUtility.FromArgb((int)(128 * dim), 70, 112, 182)) :
@@ -345,7 +346,7 @@ namespace Garvelix.PelroZo.Mapping
                 // Power lines and wind turbines get a tighter scale limit (1:250,000 on screen,
                 // 1:350,000 printed) than other obstructions (1:350,000 and 1:500,000). Either
                 // way, no label is made below a height of 500.
-                if (obstruction.Type == ObstructionType.AirTrafficLine || obstruction.Type == ObstructionType.Turbine)
+                if (obstruction.Type == ObstructionType.AirTrafficLine || obstruction.Type == ObstructionType.WindTurbine)
                 {
                     show = ((printing == false && scale <= 250000) || /* on screen */
                          (printing && scale <= 350000) /* printed */
@@ -382,7 +383,7 @@ namespace Garvelix.PelroZo.Mapping
             else if (entity is SpotElevation)
             {
                 SpotElevation spotElevation = (SpotElevation)entity;
-                return new SkyDemonLabel(FormattingOptions.Default.FormatVerticalDistance(spotElevation.ElevationFeet, false), ColorUtility.FromArgb(86, 34, 0), 40, 0.85f);
+                return new SkyDemonLabel(FormattingOptions.Default.FormatVerticalDistance(spotElevation.Elevation, false), ColorUtility.FromArgb(86, 34, 0), 40, 0.85f);
             }
             return null;
         }
@@ -408,7 +409,7 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				// Only obligatory visual reporting points get the white-filled symbol here; other
 				// visual reporting points use the base chart's symbol.
-				if (vrp.Type == NewWaypointType.Mandatory)
+				if (vrp.Type == NewWaypointType.ObligatoryVisual)
 				{
                     return new SkyDemonWaypointSymbol(new SkyDemonPen(ColorUtility.Black, outlineThickness), new SkyDemonSolidBrush(ColorUtility.White));
 				}

@@ -9,7 +9,6 @@ using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping
@@ -52,7 +51,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.removeWaypointItem.Color = SkyDemonColorTable.RedButtonColor;
 		}
 
-		public override void OnAppeared()
+		protected internal override void OnAppeared()
 		{
 			base.OnAppeared();
 		}
@@ -60,7 +59,7 @@ namespace Garvelix.PelroZo.Mapping
 		void OnCreateWaypointClick(object sender, EventArgs e)
 		{
 			UserInterfaceHelpers.DismissPopovers();
-			WaypointEditor editor = new WaypointEditor(dataManager.WaypointManager.UserWaypointManager, null, string.Empty, createWaypointPosition, null);
+			WaypointEditor editor = new WaypointEditor(Context, dataManager.WaypointManager.UserWaypointManager, createWaypointPosition);
 			UserInterfaceHelpers.LaunchModally(editor, mainScreen, true);
 		}
 
@@ -80,7 +79,7 @@ namespace Garvelix.PelroZo.Mapping
 				if (!ScaledRendering.IsPhone)
 				{
 					var highlightingService = mainScreen.Environment.HighlightingService;
-					var args = new HighlightRequestedEventArgs(entity, new Geometry[] { Entity.GetGeometry(entity) });
+					var args = new HighlightRequestedEventArgs(entity, new Geometry[] { entity.Geometry });
 					args.ZoomAndScrollMap = false;
 					highlightingService.RequestHighlight(args);
 				}
@@ -192,7 +191,7 @@ namespace Garvelix.PelroZo.Mapping
 				if (waypoints.Count == 0)
 				{
 					createWaypointPosition = position;
-					waypoints.Add(new Waypoint(position.ToPlainString(), position));
+					waypoints.Add(new Waypoint(position.ToPlainString(), String.Empty, position));
 				}
 
 				foreach (Waypoint waypoint in waypoints)

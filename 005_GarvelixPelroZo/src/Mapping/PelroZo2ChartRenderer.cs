@@ -51,7 +51,7 @@ namespace Garvelix.PelroZo.Mapping {
 		/// <returns>
 		/// New brush to use for drawing line with requested color.
 		/// </returns>
-		public override PelroZoBrush CreateGroundCoverBrush(PortableProjection projection,
+		public override Garvelix.PelroZo.Drawing.PelroZoBrush CreateGroundCoverBrush(PortableProjection projection,
 				GroundCoverType type, double largestDimensionNm, out PelroZoPen borderPen) {
 							// Assigned first so every return path, including the null tree case,
 							// satisfies the out parameter.
@@ -68,7 +68,7 @@ namespace Garvelix.PelroZo.Mapping {
 				
 				// some countires DT for Airport size is too small, therefore we only show Airport Buffers for winthin 1000000 scale
 				if (projection.Scale < 250000 || projection.Scale >= 1000000)
-					return new PelroZoSolidBrush(ColorUtility.FromArgb(192, 243, 227, 184));
+					return new Garvelix.PelroZo.Drawing.PelroZoSolidBrush(ColorUtility.FromArgb(192, 243, 227, 184));
 
 				// Airport ground
 				float interpol = 0;
@@ -77,18 +77,18 @@ namespace Garvelix.PelroZo.Mapping {
 				interpol = 1.0f;
 				borderPen = new Garvelix.PelroZo.Drawing.PelroZoPen(ColorUtility.InterpolateColors(	ColorUtility.FromArgb(168, 168, 0),
 																					ColorUtility.FromArgb(201, 172, 100), interpol));
-				return new PelroZoSolidBrush(ColorUtility.InterpolateColors(	ColorUtility.FromArgb(100, 255, 255, 0),
+				return new Garvelix.PelroZo.Drawing.PelroZoSolidBrush(ColorUtility.InterpolateColors(	ColorUtility.FromArgb(100, 255, 255, 0),
 																												ColorUtility.FromArgb(120, 242, 207, 121), interpol));
 			}
 			// BroadleafCultivated is used here for restricted ground.
 			if (type == GroundCoverType.BroadleafCultivated) {
 				// Restricted area.
-				return new PelroZoSolidBrush(ColorUtility.FromArgb(120, 201, 157, 100));
+				return new Garvelix.PelroZo.Drawing.PelroZoSolidBrush(ColorUtility.FromArgb(120, 201, 157, 100));
 			}
 			// ConiferousCultivated is used here for heliports.
 			if (type == GroundCoverType.ConiferousCultivated) {
 				// Heliport
-				return new PelroZoSolidBrush(ColorUtility.FromArgb(120, 173, 122, 60));
+				return new Garvelix.PelroZo.Drawing.PelroZoSolidBrush(ColorUtility.FromArgb(120, 173, 122, 60));
 			}
 
 			// Any other type is left to the base renderer.

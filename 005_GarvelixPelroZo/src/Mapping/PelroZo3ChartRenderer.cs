@@ -44,7 +44,7 @@ namespace Garvelix.PelroZo.Mapping {
 		/// <returns>
 		/// New brush to use for drawing line with requested color.
 		/// </returns>
-		public override PelroZoBrush CreateGroundCoverBrush(PortableProjection projection,
+		public override Garvelix.PelroZo.Drawing.PelroZoBrush CreateGroundCoverBrush(PortableProjection projection,
 				GroundCoverType type, double largestDimensionNm, out PelroZoPen borderPen) {
 							// The out parameter must be assigned on every path. None of the types
 							// handled here draws a border.
@@ -62,7 +62,7 @@ namespace Garvelix.PelroZo.Mapping {
 			// Sparse low coniferous uses a lower alpha of 80, so it shows fainter than denser
 			// forest.
 			if (type == GroundCoverType.ConiferousSparseLow) {
-				return new PelroZoSolidBrush(ColorUtility.FromArgb(80, 224, 224, 51));}
+				return new Garvelix.PelroZo.Drawing.PelroZoSolidBrush(ColorUtility.FromArgb(80, 224, 224, 51));}
 
 			// Any other type falls through to the parent, which may set its own border pen.
 			return base.CreateGroundCoverBrush(projection, type, largestDimensionNm, out borderPen);

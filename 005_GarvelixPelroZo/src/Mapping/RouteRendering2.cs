@@ -59,9 +59,9 @@ namespace Garvelix.PelroZo.Mapping
                 // A holding pattern with a zero minimum level gets no label, because the method
                 // falls through to return null.
                 if (airwaySection.MinimumLevel.Value != 0)
-                    return FormattingOptions.Default.FormatVerticalDistance(airwaySection.MinimumLevel.GetAltitude(0), false) + "+";
+                    return FormattingOptions.Default.FormatVerticalDistance(airwaySection.MinimumLevel.GetAltitude((int) VerticalPosition.UnitOfHeight.Altitude), false) + "+";
             }
-            else if (airwaySection.Type == AirwayType.UserAirway || airwaySection.Type == AirwayType.AtsRoute || airwaySection.Type == AirwayType.Plog)
+            else if (airwaySection.Type == AirwayType.UserAirway || airwaySection.Type == AirwayType.ATSAirway || airwaySection.Type == AirwayType.Plog)
                 return airwaySection.Parent.Identifier;
             else if (airwaySection.Type == AirwayType.User)
                 return airwaySection.Parent.Identifier;
@@ -112,7 +112,7 @@ namespace Garvelix.PelroZo.Mapping
                     e.LabelContext.AddLabel(new MapRequestedLabel(labelText, labelStyle, MapLabelAlignmentStrategy.CreatePoint(boundingRectangle)));
                 }
             }
-            else if (airwaySection.Type == AirwayType.UserAirway || airwaySection.Type == AirwayType.AtsRoute || airwaySection.Type == AirwayType.Plog ||
+            else if (airwaySection.Type == AirwayType.UserAirway || airwaySection.Type == AirwayType.ATSAirway || airwaySection.Type == AirwayType.Plog ||
                 airwaySection.Type == AirwayType.LowLevelAirway)
             {
                 // Render the route.

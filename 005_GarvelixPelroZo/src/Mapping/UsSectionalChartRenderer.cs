@@ -5,6 +5,8 @@ using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Drawing.Primitives;
+using Garvelix.PelroZo.Drawing.Sinks;
 
 
 namespace Garvelix.PelroZo.Mapping
@@ -73,7 +75,7 @@ namespace Garvelix.PelroZo.Mapping
 						return new PelroZoPen(ColorUtility.FromArgb((int)(200 * alpha), ColorUtility.FromArgb(38, 67, 99)), eighthMile);
 					}
 
-				case AirspaceType.CtrCta: {
+				case AirspaceType.Controlled: {
 					// Classification G throws NotSupportedException from the colour lookup, so G
 					// airspace of this type must not reach here.
 					PelroZoPen pen = new PelroZoPen(GetControlledAirspaceBorderColor(airspace.Classification), eighthMile * 1.33f);
@@ -88,7 +90,7 @@ namespace Garvelix.PelroZo.Mapping
 				case AirspaceType.TemporaryReservation:
 					return new PelroZoPen(ColorUtility.FromArgb((int)(255 * alpha), ColorUtility.FromArgb(0, 0, 138)), eighthMile) {DashStyle = PelroZoDashStyle.Dot};
 
-				case AirspaceType.RestrictedArea:
+				case AirspaceType.Restricted:
 					return new PelroZoPen(ColorUtility.FromArgb((int)(255 * alpha), ColorUtility.FromArgb(0, 0, 138)), eighthMile) { DashStyle = PelroZoDashStyle.Dot };
 
 				case AirspaceType.Military: {
@@ -105,7 +107,7 @@ namespace Garvelix.PelroZo.Mapping
 					return pen;
 				}
 				
-				case AirspaceType.Parachuting:
+				case AirspaceType.ParachuteDropping:
 				case AirspaceType.Nas:
 					return new PelroZoPen(ColorUtility.Gray, eighthMile);
 
@@ -165,19 +167,19 @@ namespace Garvelix.PelroZo.Mapping
 						return new PelroZoHatchBrush(PelroZoHatchStyle.LightUpwardDiagonal, ColorUtility.FromArgb((int)(175 * alpha), ColorUtility.FromArgb(38, 67, 99)), Color.Transparent);
 					}
 
-				case AirspaceType.CtrCta:
+				case AirspaceType.Controlled:
 					// Classes D, E and F give a transparent fill, so only the dotted or solid
 					// border shows.
 					return new PelroZoSolidBrush(GetControlledAirspaceFillColor(airspace.Classification));
 
 				case AirspaceType.TemporaryReservation:
-				case AirspaceType.RestrictedArea:
+				case AirspaceType.Restricted:
 					return null;
 
 				case AirspaceType.Military:
 					return null;
 
-				case AirspaceType.Parachuting:
+				case AirspaceType.ParachuteDropping:
 				case AirspaceType.Nas:
 					return new PelroZoSolidBrush(ColorUtility.FromArgb(40, ColorUtility.Gray));
 

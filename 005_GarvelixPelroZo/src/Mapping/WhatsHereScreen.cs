@@ -5,6 +5,7 @@ namespace Garvelix.PelroZo.Mapping
 	using System.Windows.Forms;
 	using Garvelix.Aviation;
 	using Garvelix.PelroZo.Drawing;
+	using Garvelix.PelroZo.Mapping.Airspaces.Widgets;
 	using Garvelix.PelroZo.Navigation;
 	using Garvelix.PelroZo.Navigation.Instruments;
 	using Garvelix.PelroZo.UI;

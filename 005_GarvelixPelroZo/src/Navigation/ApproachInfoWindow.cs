@@ -6,8 +6,9 @@ using Garvelix.Aviation.Weather;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Text;
 using Garvelix.PelroZo.UI;
-using TableCell = Garvelix.PelroZo.Drawing.TableCell;
+using Garvelix.PelroZo.WebWrappers;
 
 namespace Garvelix.PelroZo.Navigation
 {
@@ -71,10 +72,10 @@ namespace Garvelix.PelroZo.Navigation
 
             // The zoom buttons are children of the map, so the bounds set in OnMapResize are
             // relative to the map's client area.
-            zoomInButton = UI.Primitives.SkdColorButton.CreateOrange("+");
+            zoomInButton = SkdColorButton.CreateOrange("+");
             zoomInButton.Font = FontSizing.CreateButtonFont(SdFontSize.Huge, FontStyle.Bold);
             zoomInButton.Activate += OnZoomButtonActivate;
-            zoomOutButton = UI.Primitives.SkdColorButton.CreateOrange("-");
+            zoomOutButton = SkdColorButton.CreateOrange("-");
             zoomOutButton.Font = FontSizing.CreateButtonFont(SdFontSize.Huge, FontStyle.Bold);
             zoomOutButton.Activate += OnZoomButtonActivate;
             map.Controls.Add(zoomInButton);

@@ -7,7 +7,6 @@ using Garvelix.PelroZo;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation.Instruments;
-using InstrumentHostControl = Garvelix.PelroZo.Navigation.Instruments.Primitives.InstrumentHostControl;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Planning;
 
@@ -60,7 +59,7 @@ namespace Garvelix.PelroZo.Navigation
 		AirfieldBrief airfieldBrief;
 
 		WarningView warningInterface;
-		AlertView alertInterface;
+		AlertInterface alertInterface;
 
 		#endregion
 
@@ -95,8 +94,8 @@ namespace Garvelix.PelroZo.Navigation
 			// front, so they draw over them.
 			warningInterface.BringToFront();
 
-			this.alertInterface = new AlertView(environment.InFlightServices.WarningService);
-			this.alertInterface.DisplayChanged += new EventHandler(OnMeasureNeeded);
+			this.alertInterface = new AlertInterface(this, environment.InFlightServices.WarningService);
+			this.alertInterface.MeasureNeeded += new EventHandler(OnMeasureNeeded);
 			Controls.Add(this.alertInterface);
 			alertInterface.BringToFront();
 
@@ -119,13 +118,13 @@ namespace Garvelix.PelroZo.Navigation
 
 		private void CreateMaps()
 		{
-			this.zoomIn = UI.Primitives.SkdColorButton.CreateOrange("+");
+			this.zoomIn = SkdColorButton.CreateOrange("+");
 			zoomIn.Font = FontSizing.CreateButtonFont(SdFontSize.ExtraHuge, 
 				FontStyle.Bold);
 			this.zoomIn.Activate += OnZoomButtonActivate;
 			this.Controls.Add(zoomIn);
 
-			this.zoomOut = UI.Primitives.SkdColorButton.CreateOrange("-");
+			this.zoomOut = SkdColorButton.CreateOrange("-");
 			zoomOut.Font = FontSizing.CreateButtonFont(SdFontSize.ExtraHuge, 
 				FontStyle.Bold);
 			this.zoomOut.Activate += this.OnZoomButtonActivate;

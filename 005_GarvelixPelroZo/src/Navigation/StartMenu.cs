@@ -5,7 +5,6 @@ using Garvelix.PelroZo.IO.SkyView;
 using Garvelix.PelroZo.UI;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Properties;
-using MenuItem = Garvelix.PelroZo.UI.MenuItem;
 
 namespace Garvelix.PelroZo.Navigation
 {

@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Planning.Loading;
 using System.Globalization;
 using Garvelix.PelroZo.UI;
-using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.PelroZo.Planning
 {
@@ -31,7 +29,7 @@ namespace Garvelix.PelroZo.Planning
 			this.addToLibraryOnCompletion = addToLibraryOnCompletion;
 			InitializeComponent();
 			
-			cmbSymbolType.Items.Add(AircraftSymbolType.Aeroplane);
+			cmbSymbolType.Items.Add(AircraftSymbolType.FixedWing);
 			cmbSymbolType.Items.Add(AircraftSymbolType.MultiEngine);
 			cmbSymbolType.Items.Add(AircraftSymbolType.SingleEngine);
 			cmbSymbolType.Items.Add(AircraftSymbolType.Helicopter);
@@ -46,7 +44,7 @@ namespace Garvelix.PelroZo.Planning
 			cmbSymbolType.SelectedItem = this.aircraft.AirframeType;
 			if (this.cmbSymbolType.SelectedItem == null)
 			{
-				cmbSymbolType.SelectedItem = AircraftSymbolType.Aeroplane;
+				cmbSymbolType.SelectedItem = AircraftSymbolType.FixedWing;
 			}
 			this.txtRegistration.Text = this.aircraft.Registration;
 			
@@ -56,11 +54,11 @@ namespace Garvelix.PelroZo.Planning
 			
 			// The options must be added before any fuel value is formatted. The fuel helpers below
 			// cast the selected item and need one selected.
-			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.Litres, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.USGallons, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.USGallons, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Weight, LiquidVolumeType.Litres, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Weight, LiquidVolumeType.Litres, MassType.Kilograms);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.Litre, MassType.Gram);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.Gallon, MassType.Gram);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.UsGallon, MassType.Gram);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Mass, LiquidVolumeType.Litre, MassType.Gram);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Mass, LiquidVolumeType.Litre, MassType.Kg);
 			
 			this.AlternateFuelType = this.aircraft.AlternateFuelType;
 
@@ -188,7 +186,7 @@ namespace Garvelix.PelroZo.Planning
 				{
 					this.comboFuelMeasurement.SelectedIndex = this.comboFuelMeasurement.Items.Count - 1;
 				}
-				else if (this.aircraft.FuelMeasurementType == FuelMeasurementType.Weight && this.aircraft.FuelMeasurementMassType == massType)
+				else if (this.aircraft.FuelMeasurementType == FuelMeasurementType.Mass && this.aircraft.FuelMeasurementMassType == massType)
 				{
 					this.comboFuelMeasurement.SelectedIndex = this.comboFuelMeasurement.Items.Count - 1;
 				}
@@ -262,7 +260,7 @@ namespace Garvelix.PelroZo.Planning
 			
 			// A level that is not positive or has an undefined type keeps the stored default
 			// level.
-			if (this.DefaultLevel.Value > 0 && this.DefaultLevel.Type != VerticalPositionType.Invalid)
+			if (this.DefaultLevel.Value > 0 && this.DefaultLevel.Type != VerticalPositionType.Undefined)
 			{
 				aircraft.DefaultLevel = this.DefaultLevel;
 			}
@@ -289,7 +287,7 @@ namespace Garvelix.PelroZo.Planning
 			List<CruiseProfile> oldProfiles = new List<CruiseProfile>(aircraft.GetCruiseProfiles());
 			// A placeholder profile is added before the old ones are removed and taken off last,
 			// so the aircraft holds at least one cruise profile at every step of the swap.
-			CruiseProfile temp = new CruiseProfile(string.Empty, AirspeedType.Indicated, new CruiseProfileEntry[] { new CruiseProfileEntry(VerticalPosition.Altitude(1000), 10, 10) });
+			CruiseProfile temp = new CruiseProfile(string.Empty, AirspeedType.IndicatedAirspeed, new CruiseProfileEntry[] { new CruiseProfileEntry(VerticalPosition.Altitude(1000), 10, 10) });
 			aircraft.AddPerformanceProfile(temp);
 			foreach (CruiseProfile oldProfile in oldProfiles)
 			{

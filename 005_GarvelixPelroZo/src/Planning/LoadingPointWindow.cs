@@ -21,8 +21,8 @@ namespace Garvelix.PelroZo.Planning
 
     private void LoadingPointWindow_Load(object sender, EventArgs e)
     {
-      lblLeverArmLon.Visible = txtLeverArmLon.Visible = (weightBalanceType == WeightBalanceType.Standard || weightBalanceType == WeightBalanceType.Helicopter);
-      lblLeverArmLat.Visible = txtLeverArmLat.Visible = (weightBalanceType == WeightBalanceType.Helicopter);
+      lblLeverArmLon.Visible = txtLeverArmLon.Visible = (weightBalanceType == WeightBalanceType.TwoDimensions || weightBalanceType == WeightBalanceType.ThreeDimensions);
+      lblLeverArmLat.Visible = txtLeverArmLat.Visible = (weightBalanceType == WeightBalanceType.ThreeDimensions);
 
       lblCapacityHeading.Visible = txtCapacity.Visible = lblCapacityUnits.Visible = (loadingPoint is FuelLoadingPoint);
       lblCapacityUnits.Text = parent.GetFuelUnits();

@@ -20,12 +20,12 @@ namespace Garvelix.PelroZo.UI
     /// </summary>
     internal class MapPlanningContextMenu : ContextMenuStrip
     {
-        private Activity1 mainForm;
+        private frmMain mainForm;
         private ApplicationEnvironment environment;
         private Point LastMousePoint;
         private MapView mapView;
 
-        public MapPlanningContextMenu(Activity1 mainForm, ApplicationEnvironment environment, MapView mapView)
+        public MapPlanningContextMenu(frmMain mainForm, ApplicationEnvironment environment, MapView mapView)
         {
             this.mainForm = mainForm;
             this.environment = environment;
@@ -300,7 +300,7 @@ namespace Garvelix.PelroZo.UI
             Turningpoint turningpoint = (Turningpoint) ((ToolStripMenuItem) sender).Tag;
             using (RenameTurningPointWindow form = new RenameTurningPointWindow(turningpoint))
             {
-                form.ShowDialog();
+                form.ShowDialog(this.mainForm);
             }
         }
 
@@ -309,7 +309,7 @@ namespace Garvelix.PelroZo.UI
             Turningpoint turningpoint = (Turningpoint) ((ToolStripMenuItem) sender).Tag;
             using (ReminderAtTurningpointWindow form = new ReminderAtTurningpointWindow(turningpoint))
             {
-                form.ShowDialog();
+                form.ShowDialog(this.mainForm);
             }
         }
 
@@ -323,7 +323,7 @@ namespace Garvelix.PelroZo.UI
         {
             using (LegPropertiesWindow window = new LegPropertiesWindow((RhumbLineLeg) ((ToolStripMenuItem) sender).Tag, this.environment.DataManager.WaypointManager))
             {
-                window.ShowDialog();
+                window.ShowDialog(this.environment.Interface);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Garvelix.PelroZo.UI
             using (PrintCentreWindow window = new PrintCentreWindow(this.environment, new MultiPrintDocument(new SkyDemonPrintDocument[] { printer }, false), "Print Chart", PrintCentreMode.AdHoc))
             {
                 this.mainForm.ConfigurePrintCentre(window);
-                window.ShowDialog();
+                window.ShowDialog(this.mainForm);
             }
         }
     }
