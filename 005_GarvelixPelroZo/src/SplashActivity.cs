@@ -459,11 +459,7 @@ namespace Garvelix.PelroZo
 					PolygonUtilities.GetCirclePoint(p1, routeThickness / 2F, 180),
 					PolygonUtilities.GetCirclePoint(p0, routeThickness / 2F, 180)
 				};
-				// The route is drawn as the polygon above: a line as thick as the route between the
-				// two turning points.
-				Garvelix.PelroZo.Planning.RouteSegmentDrawing route = Garvelix.PelroZo.Planning.RouteSegmentDrawing.FromLine(new PointF[] { p0, p1 }, routeThickness, false);
-				route.Polygon = points;
-				Garvelix.PelroZo.Planning.RouteDrawing.DrawRouteSegment(context, route, Garvelix.PelroZo.Planning.RouteSegmentDrawingFlags.None, false);
+				Garvelix.PelroZo.Planning.RouteInteractionOverlay.DrawRoute(context, points, false, false, false, true, false);
 				
 				// Draw turning points
 				float turningPointRadius = size * 0.2F;
@@ -477,9 +473,9 @@ namespace Garvelix.PelroZo
 				// at 55% of its width stays centred over the route point.
 				RectangleF symbolArea = new RectangleF((float)clientBounds.X + centreOffset - size * 0.05F, clientBounds.Y, size, size);
 				Garvelix.PelroZo.Drawing.AircraftDisplayOptions options = new Garvelix.PelroZo.Drawing.AircraftDisplayOptions();
-				// Converts the box height from pixels to millimetres for the aircraft renderer, with a
+				// Converts the box height from pixels to inches for the aircraft renderer, with a
 				// 5% margin so the symbol stays inside the box.
-				options.SymbolSizeMM = symbolArea.Height / Garvelix.PelroZo.Drawing.ScaledRendering.DotsPerInch * 0.95F * 25.4F;
+				options.SymbolSizeInches = symbolArea.Height / Garvelix.PelroZo.Drawing.ScaledRendering.DotsPerInch * 0.95F;
 				// A heading of 90 points the aircraft along the route towards the right-hand
 				// endpoint.
 				Garvelix.PelroZo.Drawing.AircraftRendering.DrawPlanAircraft(context, Garvelix.Aviation.AircraftSymbolType.Aeroplane, options, new PointF(symbolArea.X + symbolArea.Width * 0.55F, symbolArea.Y + symbolArea.Height / 2), 90);

@@ -136,5 +136,23 @@ namespace GarvelixPelroZo.Tests.Drawing
                 Assert.Equal(narrow.Height, heights[0]);
             }
         }
+
+        [Fact]
+        public void TheSplashProgressBarDrawsItsRouteBetweenTheTurningPoints()
+        {
+            var bar = new Garvelix.PelroZo.PlaneProgressBar(new Android.App.Activity());
+            bar.Layout(0, 0, 300, 60);
+            using (Android.Graphics.Bitmap bitmap = Android.Graphics.Bitmap.CreateBitmap(300, 60, Android.Graphics.Bitmap.Config.Argb8888))
+            {
+                using (Android.Graphics.Canvas canvas = new Android.Graphics.Canvas(bitmap))
+                    bar.Draw(canvas);
+                using (Bitmap drawn = ReadBack(bitmap))
+                {
+                    // The band between the turning points is the route's fill; above it nothing is drawn.
+                    Assert.Equal(PelroZoColorTable.RouteFillColor.ToArgb(), drawn.GetPixel(200, 30).ToArgb());
+                    Assert.Equal(0, drawn.GetPixel(200, 5).A);
+                }
+            }
+        }
     }
 }

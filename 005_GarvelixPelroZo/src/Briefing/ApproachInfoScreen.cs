@@ -136,9 +136,9 @@ namespace Garvelix.PelroZo.Briefing
             var aircraftOptions = new AircraftDisplayOptions();
             aircraftOptions.FillColor = environment.Options.AircraftDisplayOptions.FillColor;
             aircraftOptions.OutlineColor = environment.Options.AircraftDisplayOptions.OutlineColor;
-            aircraftOptions.EnableFastJetSymbol = environment.Options.AircraftDisplayOptions.EnableFastJetSymbol;
+            aircraftOptions.SymbolType = environment.Options.AircraftDisplayOptions.SymbolType;
             aircraftOptions.SolidFill = environment.Options.AircraftDisplayOptions.SolidFill;
-            aircraftOptions.SymbolSizeMM = environment.Options.AircraftDisplayOptions.SymbolSizeMM;
+            aircraftOptions.SymbolSizeInches = environment.Options.AircraftDisplayOptions.SymbolSizeInches;
             // Own aircraft is drawn with the user's symbol style but without a trajectory.
             aircraftOptions.TrajectoryDisplay = TrajectoryDisplayType.None;
             aircraftOverlay = new AircraftOverlay(environment.Trip, environment.InFlightServices.GpsServices, environment.InFlightServices.NavigationData, environment.InFlightServices.JourneyLogger, aircraftOptions, true);

@@ -948,6 +948,23 @@ namespace Garvelix.PelroZo.Mapping
 			MapView.AnimateTo(pj, 1000);
 		}
 
+		/// <summary>
+		/// A PlanningMapSeeker found the GPS position: the map moves there. Called from outside
+		/// the UI context, as is PlanningMapSeekerCancelled.
+		/// </summary>
+		public void PlanningMapSeekerSucceeded(EarthPosition position)
+		{
+			environment.EnqueueOperation(() => MapView.AnimateTo(position, 1000));
+		}
+
+		/// <summary>
+		/// A PlanningMapSeeker had no GPS position within its time.
+		/// </summary>
+		public void PlanningMapSeekerCancelled()
+		{
+			environment.EnqueueOperation(() => UserInterfaceServices.Instance.ShowMessage(Properties.LanguageStrings.NoticeGpsTimedOut));
+		}
+
 		void OnBeforeRender(object sender, BeforeRenderEventArgs e)
 		{
 			// Render-ahead projections are three times the screen size, so only real on-screen

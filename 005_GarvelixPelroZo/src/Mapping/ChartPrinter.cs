@@ -5,7 +5,6 @@ using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
-using SkyDemonLicense = Garvelix.PelroZo.PelroZoLicense;
 
 namespace Garvelix.PelroZo.Mapping
 {
@@ -20,7 +19,7 @@ namespace Garvelix.PelroZo.Mapping
 
 		private ChartPrinting chartPrinting;
 
-		public ChartPrinter(PlanningServices planningServices, DataManager dataManager, Trip trip, Options options, SelectiveGeographyLoader geographyLoader, SkyDemonLicense license)
+		public ChartPrinter(PlanningServices planningServices, DataManager dataManager, Trip trip, Options options, SelectiveGeographyLoader geographyLoader, DeviceLogin license)
 			: base(license, options.BriefingPackOptions)
 		{
 			this.planningServices = planningServices;
@@ -82,10 +81,11 @@ namespace Garvelix.PelroZo.Mapping
 			// Indices past the chart pages can only be the summary page counted in
 			// CalculateNumberOfPages, so it always prints last. This relies on that method having
 			// run first to build chartPrinting.
+			using Font baseFont = CreateBaseFont(context);
 			if (pageIndex < chartPrinting.PageConfigurations.Count)
-				ChartPrinting.DrawChartPage(context, bounds, this.pageBorderSize, chartPrinting.PageConfigurations, pageIndex, this.SaveInk, geographyLoader, planningServices, trip, dataManager, options.MappingOptions, options.NotamMappingOptions);
+				ChartPrinting.DrawChartPage(context, bounds, this.pageBorderSize, chartPrinting.PageConfigurations, pageIndex, this.SaveInk, geographyLoader, planningServices, trip, dataManager, options.MappingOptions, options.NotamMappingOptions, baseFont, null);
 			else
-				ChartPrinting.DrawSummaryPage(context, bounds, this.pageBorderSize, chartPrinting.PageConfigurations, this.SaveInk, geographyLoader, planningServices, trip, dataManager, options.MappingOptions, options.NotamMappingOptions);
+				ChartPrinting.DrawSummaryPage(context, bounds, this.pageBorderSize, chartPrinting.PageConfigurations, this.SaveInk, geographyLoader, planningServices, trip, dataManager, options.MappingOptions, options.NotamMappingOptions, baseFont, null);
 		}
 	}
 }

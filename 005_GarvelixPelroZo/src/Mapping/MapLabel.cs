@@ -22,7 +22,10 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			MapLabel mapLabel = new MapLabel
 			{
-				Font = label.FontStyle,
+				// The label's size, weight and slant pick the nearest of the six map font styles.
+				Font = label.FontSizeMultiplier > 1 ? SkyDemonFontStyle.Large :
+					label.FontSizeMultiplier <= SkyDemonLabel.Small ? (label.Italic ? SkyDemonFontStyle.SmallItalic : SkyDemonFontStyle.Small) :
+					label.Bold ? SkyDemonFontStyle.MediumBold : label.Italic ? SkyDemonFontStyle.MediumItalic : SkyDemonFontStyle.Medium,
                 Color = label.ForeColor,
                 ShadowColor = label.ShadowColor,
                 Layer = label.Layer,
@@ -37,11 +40,8 @@ namespace Garvelix.PelroZo.Mapping
 			}
 			else
 			{
-				// Text[0] is always the main text and alternatives follow in their original order,
-				// for example two alternatives give a three-element array.
-				mapLabel.Text = new string[label.AlternativeText.Length + 1];
-                mapLabel.Text[0] = label.Text;
-                Array.Copy(label.AlternativeText, 0, mapLabel.Text, 1, label.AlternativeText.Length);
+				// Text[0] is always the main text and the alternative follows it.
+				mapLabel.Text = new[] { label.Text, label.AlternativeText };
             }
 
             return mapLabel;

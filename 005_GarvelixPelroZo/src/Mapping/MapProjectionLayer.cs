@@ -107,7 +107,7 @@ namespace Garvelix.PelroZo.Mapping
 			// above.
 			if (result != null)
 			{
-				SetImageBitmap(result.Layer);
+				SetImageBitmap(result.Layer.Handle);
 			}
 
 			// The caller now owns the previous result and is responsible for releasing it.

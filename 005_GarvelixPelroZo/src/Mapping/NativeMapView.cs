@@ -147,6 +147,22 @@ namespace Garvelix.PelroZo.Mapping
                 recipient.TouchLongPress(point);
         }
 
+        /// <summary>
+        /// A long press at a position goes to the overlays as a long click on the map does.
+        /// </summary>
+        public void OnLongPress(Planning.EarthPositionEventArgs e)
+        {
+            this.OnMapLongClick(new LatLng(e.Position.LatitudeInDegrees, e.Position.LongitudeInDegrees));
+        }
+
+        /// <summary>
+        /// Draws the map's overlays onto a context laid over the map.
+        /// </summary>
+        public void RenderOverlays(DrawingContext context)
+        {
+            this.overlaysOverlay.Draw(context.Canvas);
+        }
+
         public MapHitTestResults HitTest(PointF projectionPoint, bool enlargeRectangles)
         {
             MapHitTestResults results = new MapHitTestResults();

@@ -332,7 +332,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			this.pendingPosition = base.Map.Projection.LocalToWorldPlatform(point);
 			// The first point snaps to a nearby waypoint, as does the second point in ShowRuler.
-			this.pendingPosition = RouteInteractionOverlay.SnapPosition(base.Map, null, this.pendingPosition);
+			this.pendingPosition = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, this.pendingPosition);
 			this.Invalidate();
 		}
 		
@@ -365,8 +365,8 @@ namespace Garvelix.PelroZo.Mapping
 			}
 			EarthPosition earthPosition = base.Map.Projection.LocalToWorldPlatform(p1);
 			EarthPosition earthPosition2 = base.Map.Projection.LocalToWorldPlatform(p2);
-			earthPosition = RouteInteractionOverlay.SnapPosition(base.Map, null, earthPosition);
-			earthPosition2 = RouteInteractionOverlay.SnapPosition(base.Map, null, earthPosition2);
+			earthPosition = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, earthPosition);
+			earthPosition2 = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, earthPosition2);
 			this.inspector.Inspect(earthPosition, earthPosition2);
 		}
 		

@@ -2,8 +2,8 @@ using System;
 using Garvelix.PelroZo.Drawing;
 using Android.Content;
 using Android.Graphics;
-using Font = System.Drawing.Font;
 using Android.Widget;
+using PocketCC.Android;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Mapping

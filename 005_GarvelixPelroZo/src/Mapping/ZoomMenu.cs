@@ -130,7 +130,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             UserInterfaceHelpers.DismissPopovers();
             // The region covers the journey start and every leg's finish point.
-            EarthClippingRegion region = new EarthClippingRegion(
+            SphereRegion region = new SphereRegion(
                 trip.SelectedJourney.Start.Position);
             foreach (RhumbLineLeg leg in trip.SelectedJourney.Legs)
             {

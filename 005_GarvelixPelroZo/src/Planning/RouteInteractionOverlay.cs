@@ -1764,5 +1764,21 @@ namespace Garvelix.PelroZo.Planning
 
             context.DrawText(text, font, Rectangle.Round(bounds), TextHAlign.Center, TextVAlign.Middle, false, PelroZoColorTable.RouteTurningpointStrokeColor, ColorUtility.Transparent);
         }
+
+        /// <summary>
+        /// Draws a straight stretch of route given as the four corners of its band (along one side,
+        /// then back along the other), as a leg is drawn. The flags are RouteSegmentDrawingFlags',
+        /// drawPolygon false being SkipPolygon.
+        /// </summary>
+        public static void DrawRoute(DrawingContext context, PointF[] polygon, bool danger, bool hot, bool dragInProgress, bool drawPolygon, bool currentlyNavigating)
+        {
+            PointF start = new PointF((polygon[0].X + polygon[3].X) / 2, (polygon[0].Y + polygon[3].Y) / 2);
+            PointF end = new PointF((polygon[1].X + polygon[2].X) / 2, (polygon[1].Y + polygon[2].Y) / 2);
+            RouteSegmentDrawing segment = RouteSegmentDrawing.FromLine(new PointF[] { start, end }, PolygonUtilities.CalculateDistance(polygon[0], polygon[3]), false);
+            segment.Polygon = polygon;
+            RouteSegmentDrawingFlags flags = (danger ? RouteSegmentDrawingFlags.Danger : 0) | (hot ? RouteSegmentDrawingFlags.Hot : 0) | (dragInProgress ? RouteSegmentDrawingFlags.DragInProgress : 0)
+                | (drawPolygon ? 0 : RouteSegmentDrawingFlags.SkipPolygon) | (currentlyNavigating ? RouteSegmentDrawingFlags.CurrentlyNavigating : 0);
+            RouteDrawing.DrawRouteSegment(context, segment, flags, false);
+        }
     }
 }

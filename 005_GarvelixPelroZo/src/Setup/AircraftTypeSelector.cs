@@ -73,10 +73,11 @@ namespace Garvelix.PelroZo.Setup
             context.DrawPath(path, selected ? new SkyDemonSolidBrush(ColorUtility.FromArgb(128, 21, 115, 216)) : null, borderPen);
 
             AircraftDisplayOptions aircraftOptions = new AircraftDisplayOptions();
+            aircraftOptions.SymbolType = options[i];
             float digPitch = Math.Min((float)bounds.Width, (float)bounds.Height) * 0.95f;
-            // Symbol size converts 95% of the smaller segment side from pixels to millimetres,
-            // then shrinks 5% more to leave margin.
-            aircraftOptions.SymbolSizeMM = (float)digPitch / ScaledRendering.DotsPerInch * 25.4f * 0.95f;
+            // Symbol size converts 95% of the smaller segment side from pixels to inches, then
+            // shrinks 5% more to leave margin.
+            aircraftOptions.SymbolSizeInches = (float)digPitch / ScaledRendering.DotsPerInch * 0.95f;
             if (selected)
             {
                 aircraftOptions.ShadowDetails = new RectangleF(2f, 2f, 2f, 2f);
@@ -87,7 +88,7 @@ namespace Garvelix.PelroZo.Setup
             }
             aircraftOptions.SolidFill = selected;
 
-            AircraftRendering.DrawPlanAircraft(context, options[i], aircraftOptions, new PointF((float)(bounds.X + bounds.Width / 2), (float)(bounds.Y + bounds.Height / 2)), 40f);
+            AircraftRendering.DrawPlanAircraft(context, aircraftOptions.SymbolType, aircraftOptions, new PointF((float)(bounds.X + bounds.Width / 2), (float)(bounds.Y + bounds.Height / 2)), 40f);
         }
 
         protected override void OnTap(PointF point)

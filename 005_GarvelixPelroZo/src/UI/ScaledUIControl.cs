@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace Garvelix.PelroZo.UI
@@ -33,5 +34,15 @@ namespace Garvelix.PelroZo.UI
 		{
 			get { return true; }
 		}
+
+		/// <summary>
+		/// The buttons a host shows with the control, as a dialog's buttons.
+		/// </summary>
+		public List<SkdButtonBase> Buttons { get; } = new List<SkdButtonBase>();
+
+		/// <summary>
+		/// How a host showing the control as a dialog closes it.
+		/// </summary>
+		public DialogResult DialogResult { get; set; }
 	}
 }

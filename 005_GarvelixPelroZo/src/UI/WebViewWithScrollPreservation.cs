@@ -142,9 +142,9 @@ namespace Garvelix.PelroZo.UI.Primitives
 
             if (CoreWebView2 == null)
             {
-                // Initialization starts once the handle exists, in the default WebView2
-                // environment. Loads requested earlier wait in the pending fields.
-                EnsureCoreWebView2Async(null);
+                // Initialization starts once the handle exists. Loads requested earlier wait in
+                // the pending fields.
+                EnsureCoreWebView2Async(Program.WebView2Environment);
             }
         }
 
