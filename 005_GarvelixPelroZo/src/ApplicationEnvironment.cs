@@ -529,6 +529,26 @@ namespace Garvelix.PelroZo {
 		}
 
 
+		public static string NewLine {
+			get { return Environment.NewLine; }
+		}
+
+		public static string FriendlyDeviceType {
+			get { return "PC"; }
+		}
+
+		public static string ProductName {
+			get {
+				return "PelroZo Plan";
+			}
+		}
+
+		public static Version ProductVersion {
+			// Parsed from the assembly's product version. A string that is not a valid version
+			// makes this throw.
+			get { return new Version(Application.ProductVersion); }
+		}
+
 		public PointToPointInspector PointToPointInspector {
 			get {
 				return pointToPointInspector;
