@@ -223,7 +223,8 @@ namespace Garvelix.PelroZo.Navigation
                endPoint = new IPEndPoint(IPAddress.Parse("169.254.1.1"), 2000);
          }
          // PELROZO_DEVICE_HOST, when set, points the end point at another host, such as a device stand-in (stubs/Devices).
-         if (Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") != null) endPoint = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST")), endPoint.Port);
+         if (Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST") != null)
+            endPoint = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("PELROZO_DEVICE_HOST")), endPoint.Port);
 
          // Now go with that.
          TcpTransport transport = new TcpTransport();
