@@ -31,6 +31,12 @@ namespace Launcher
 				Console.Error.WriteLine("The app assembly " + appPath + " was not found.");
 				return 1;
 			}
+			// Assemblies that the app names only at run time (the reader its form resources name) are found beside it.
+			AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+			{
+				string path = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(appPath)), new AssemblyName(e.Name).Name + ".dll");
+				return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+			};
 			Assembly app = Assembly.LoadFrom(appPath);
 			Type activity = FindActivity(app, activityName);
 			if (activity == null)

@@ -78,5 +78,41 @@ namespace GarvelixPelroZo.Tests.Planning
                 Assert.Equal(3, Points().Length);
             });
         }
+
+        [Fact]
+        public void RouteOpenListsTheSavedRoutes()
+        {
+            string saved = Path.Combine(StorageServices.Instance.RoutesPath, "Oxmere circuit.flightplan");
+            string[] listed = null;
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo);
+                environment.DocumentManagement.SaveAsShell(saved);
+
+                // Inside the modal open screen's own loop: read its list, then close it.
+                var pilot = new System.Windows.Forms.Timer { Interval = 100 };
+                pilot.Tick += (s, e) =>
+                {
+                    var open = System.Windows.Forms.Application.OpenForms.OfType<HybridOpenScreen>().FirstOrDefault();
+                    if (open == null)
+                        return;
+                    pilot.Stop();
+                    var list = (System.Windows.Forms.ListView)open.Controls.Find("listView1", true).Single();
+                    listed = list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
+                    open.Close();
+                };
+                pilot.Start();
+                try
+                {
+                    RouteMenuRow(LanguageStrings.ButtonOpen).OnClicked(EventArgs.Empty);
+                }
+                finally
+                {
+                    pilot.Dispose();
+                    File.Delete(saved);
+                }
+            });
+            Assert.Contains("Oxmere circuit", listed);
+        }
     }
 }
