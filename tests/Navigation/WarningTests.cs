@@ -19,8 +19,9 @@ namespace GarvelixPelroZo.Tests.Navigation
         {
             // A class D zone of 5 nm radius whose edge is 4 nm ahead: 2.4 minutes at 100 knots.
             var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,
-                AirspaceApplicability.Unspecified, "Brize CTR", "EGVN", string.Empty, string.Empty, string.Empty, string.Empty,
+                AirspaceApplicability.Unspecified, "Brize CTR", "EGVN", string.Empty, "Brize Radar 124.275", string.Empty, string.Empty,
                 new CircleGeometry(GreatCircle.CalculatePosition(Start, 90, 9), 5), new VerticalGeometry(VerticalPosition.Height(0), VerticalPosition.Altitude(3500)));
+            zone.CreateDefaultRadioStationFromRadioContact();
             AirspaceEntity entered = null;
             On(() =>
             {
@@ -34,6 +35,14 @@ namespace GarvelixPelroZo.Tests.Navigation
             Assert.Same(zone, warning.PassedAirspace.Airspace);
             Assert.Equal(4, warning.Distance, 0);
             Assert.False(string.IsNullOrEmpty(On(() => warning.ProduceSound(Services.NavigationData).Phrase)));
+            // The banner's detail line tells whom to call, and on which frequency.
+            string detail = On(() =>
+            {
+                warning.GetPresentationParameters(Services.NavigationData, out _, out _, out string text, out _, out _);
+                return text;
+            });
+            Assert.Contains("Brize Radar", detail);
+            Assert.Contains("124.275", detail);
 
             // Dismissed, the same airspace is not warned about again.
             On(() => Services.WarningService.DismissWarning(warning));

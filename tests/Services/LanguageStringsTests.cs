@@ -16,7 +16,7 @@ namespace GarvelixPelroZo.Tests.Services
                 // The language's own name comes from its satellite table; the other strings fall
                 // back to the neutral table.
                 Assert.Equal("Deutsch", LanguageStrings.LanguageName);
-                Assert.Equal("Button log in", LanguageStrings.ButtonLogIn);
+                Assert.Equal("Log in", LanguageStrings.ButtonLogIn);
 
                 LanguageStrings.Culture = new CultureInfo("en-GB");
                 Assert.Equal("English", LanguageStrings.LanguageName);

@@ -86,7 +86,7 @@ namespace GarvelixPelroZo.Tests.UI
                 {
                     File.WriteAllText(settingsFile, "<Options><NavigationOptions EnableRadar=\"" + !radar + "\"");
                     main.Environment.StateSerialization.LoadSettingsFromSettingsFile();
-                    var reported = HelpTests.WaitForAlert(m => m == LanguageStrings.NoticeErrorReadingSettingsFile);
+                    var reported = HelpTests.WaitForAlert(m => m.StartsWith(LanguageStrings.NoticeErrorReadingSettingsFile.Split('{')[0]) && m.Contains("XML"));
                     Assert.NotNull(reported);
                     reported.Dismiss();
                     Assert.Equal(radar, navigation.EnableRadar);

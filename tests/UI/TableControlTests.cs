@@ -40,7 +40,7 @@ namespace GarvelixPelroZo.Tests.UI
             // One category with no header: a spacer, the name, the duration, the style and the footer.
             Assert.Equal(5, Rows(screen).ChildCount);
 
-            var name = SettingsTests.Item<TableViewBoundTextFieldItem>(screen, "Label name");
+            var name = SettingsTests.Item<TableViewBoundTextFieldItem>(screen, "Name");
             Assert.Equal("New Timer", name.Control.Text);
             name.Control.RequestFocus();
             name.Control.Text = "Fuel check";
@@ -63,7 +63,7 @@ namespace GarvelixPelroZo.Tests.UI
 
             // Populating again shows the timer as it now is.
             screen.Populate();
-            Assert.Equal("Fuel check", SettingsTests.Item<TableViewBoundTextFieldItem>(screen, "Label name").Control.Text);
+            Assert.Equal("Fuel check", SettingsTests.Item<TableViewBoundTextFieldItem>(screen, "Name").Control.Text);
         }
     }
 }
