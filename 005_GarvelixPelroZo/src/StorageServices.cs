@@ -35,6 +35,14 @@ namespace Garvelix.PelroZo
         public static void Initialize(Context context)
         {
             instance = new StorageServices(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal));
+            // The app's assets (Assets beside it, as in its package) are put in PackagedResources once.
+            string assets = Path.Combine(Path.GetDirectoryName(typeof(StorageServices).Assembly.Location), "Assets");
+            foreach (string file in Directory.Exists(assets) ? Directory.GetFiles(assets) : new string[0])
+            {
+                string target = Path.Combine(instance.PackagedResourcesPath, Path.GetFileName(file));
+                if (!File.Exists(target))
+                    File.Copy(file, target);
+            }
         }
 
         /// <summary>

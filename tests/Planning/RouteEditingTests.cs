@@ -24,6 +24,18 @@ namespace GarvelixPelroZo.Tests.Planning
     public class RouteEditingTests : PlannedRoute
     {
         [Fact]
+        public void ALegsMagneticTrackComesFromTheMagneticModelTheAppShips()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo);
+                LegModelBase model = Journey.GetLegModel(Journey.Legs[0]);
+                // Southern England's declination is 0 to 2 degrees east in the years the model covers.
+                Assert.InRange(model.MagneticTrack - model.TrueTrack, -2.5, 0.0);
+            });
+        }
+
+        [Fact]
         public void EachEditOfTheRouteIsUndoneAndRedoneAndANewEditDropsTheRedo()
         {
             ui.Invoke(() =>
