@@ -1,8 +1,9 @@
 // Local replacement for the program's server: the briefing data kept whole in the data folder, in
 // the layouts the program's loaders read, each sent only when it differs from what the request says
 // the program holds: dynamic/package.bin (dynamic data), aup/aup.bin (consolidated AUP),
-// gfs/model.bin and gfs/<yyyyMMddHH>.bin (atmospheric model and its forecast data),
-// feedback/live.bin and feedback/<position>.xml / .bin (airfield feedback).
+// gfs/model.bin and gfs/<yyyyMMddHH>.bin (atmospheric model and its forecast data), gafor/gafor.bin
+// (GAFOR forecasts), feedback/live.bin and feedback/<position>.xml / .bin (airfield feedback, and
+// the airfield's feedback page).
 using System;
 using System.Globalization;
 using System.IO;
@@ -101,6 +102,33 @@ namespace Garvelix.PelroZo.Server
 		}
 
 		/// <summary>
+		/// Request: the minutes of the GAFOR forecasts' last change held (0 for none). Reply:
+		/// gafor/gafor.bin (GaforForecastManager's layout, its last change at offset 6), or nothing
+		/// when it is the one held or there is none.
+		/// </summary>
+		public static byte[] Gafor(byte[] record)
+		{
+			byte[] gafor = ReadData("gafor", "gafor.bin");
+			if (gafor == null || ReadMinutes(record, 0) == Minutes(FileTimeAt(gafor, 6)))
+				return new byte[0];
+			return gafor;
+		}
+
+		/// <summary>
+		/// gafor.aspx?action=updates&amp;valid=: gafor/gafor.bin when it changed after the file time
+		/// sent (or none was), nothing otherwise.
+		/// </summary>
+		public static void GaforUpdates(Request request)
+		{
+			byte[] gafor = ReadData("gafor", "gafor.bin");
+			long valid;
+			if (gafor != null && long.TryParse(request.Query["valid"], NumberStyles.None, CultureInfo.InvariantCulture, out valid)
+				&& FileTimeAt(gafor, 6) <= DateTime.FromFileTimeUtc(valid))
+				gafor = null;
+			request.Reply(gafor ?? new byte[0], "application/octet-stream");
+		}
+
+		/// <summary>
 		/// Gfs/ModelData: a ForecastRequest for a model; its forecast data, or the not-found header
 		/// when the data folder holds no data for that model.
 		/// </summary>
@@ -138,6 +166,49 @@ namespace Garvelix.PelroZo.Server
 				request.Reply("Bad position", "text/plain", 400);
 			else
 				request.ReplyFile(Program.Data("feedback", position.ToString(CultureInfo.InvariantCulture) + ".bin"), "application/x-skydemon-airfieldfeedback");
+		}
+
+		/// <summary>
+		/// AirfieldFeedbackUI/&lt;position&gt;: a page of the airfield's extended feedback,
+		/// feedback/&lt;position&gt;.xml (its warning and events); .../SubmitUser: a page saying that
+		/// feedback is not taken here, with what the program sent.
+		/// </summary>
+		public static void FeedbackPage(Request request)
+		{
+			string[] parts = request.Api.Split('/');
+			long position;
+			if (parts.Length < 2 || !long.TryParse(parts[1], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out position))
+			{
+				request.Reply("Bad position", "text/plain", 400);
+				return;
+			}
+			StringBuilder body = new StringBuilder();
+			if (parts.Length > 2 && parts[2] == "SubmitUser")
+			{
+				body.Append("<p>Feedback is not taken by the local replacement of the server.</p><ul>");
+				foreach (string key in request.Query.AllKeys)
+					body.Append("<li>" + Pages.HtmlEncode(key) + ": " + Pages.HtmlEncode(request.Query[key]) + "</li>");
+				Pages.Page(request, "Airfield feedback", body.Append("</ul>").ToString());
+				return;
+			}
+			string file = Program.Data("feedback", position.ToString(CultureInfo.InvariantCulture) + ".xml");
+			XElement data = File.Exists(file) ? XDocument.Load(file).Root : null;
+			if (data == null)
+				body.Append("<p>No feedback is kept for this airfield.</p>");
+			else
+			{
+				if (!string.IsNullOrEmpty((string)data.Attribute("Warning")))
+					body.Append("<p><b>" + Pages.HtmlEncode((string)data.Attribute("Warning")) + "</b></p>");
+				long updated;
+				if (long.TryParse((string)data.Attribute("LastUpdatedByOwner"), NumberStyles.None, CultureInfo.InvariantCulture, out updated) && updated != 0)
+					body.Append("<p>Updated by the airfield " + DateTime.FromFileTimeUtc(updated).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + " UTC</p>");
+				body.Append("<ul>");
+				foreach (XElement e in data.Elements("Event"))
+					body.Append("<li>" + Pages.HtmlEncode((string)e.Attribute("Name")) + " (" + DateTime.FromFileTimeUtc((long)e.Attribute("DateFrom")).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+						+ " to " + DateTime.FromFileTimeUtc((long)e.Attribute("DateTo")).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ")</li>");
+				body.Append("</ul>");
+			}
+			Pages.Page(request, "Airfield feedback", body.ToString());
 		}
 
 		/// <summary>

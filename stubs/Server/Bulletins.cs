@@ -93,6 +93,9 @@ namespace Garvelix.PelroZo.Server
 				case 11:
 					responseType = 10;
 					return Plates.Answer(record);
+				case 12:
+					responseType = 12;
+					return Briefing.Gafor(record);
 				default:
 					responseType = 0;
 					return null;

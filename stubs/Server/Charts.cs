@@ -185,7 +185,8 @@ namespace Garvelix.PelroZo.Server
 				using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
 				{
 					writer.WriteStartElement("LatestAirData");
-					writer.WriteAttributeString("LatestVersion", Program.ClientVersion(request));
+					// Major, minor and build, as StatusService compares them with its own.
+					writer.WriteAttributeString("LatestVersion", string.Join(".", Program.ClientVersion(request).Split('.').Take(3)));
 					writer.WriteAttributeString("LatestVersionDate", DateTime.UtcNow.ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
 					writer.WriteAttributeString("WorldChartSize", "0");
 					foreach (IGrouping<int, Header> country in latest.GroupBy(h => h.Country).OrderBy(g => g.Key))

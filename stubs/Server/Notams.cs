@@ -112,7 +112,7 @@ namespace Garvelix.PelroZo.Server
 			Match id = Regex.Match(items['#'], @"([A-Z])(\d{1,4})/(\d{2})");
 			writer.Write(Bulletins.IcaoBytes(part(0).Length == 4 ? part(0) : fir));
 			writer.Write(id.Groups[1].Value[0]);
-			writer.Write((short)(2000 + int.Parse(id.Groups[3].Value, CultureInfo.InvariantCulture)));
+			writer.Write(short.Parse(id.Groups[3].Value, CultureInfo.InvariantCulture)); // two digits, as NotamIdentifier keeps it
 			writer.Write((short)int.Parse(id.Groups[2].Value, CultureInfo.InvariantCulture));
 
 			writer.Write(fir);

@@ -1,7 +1,8 @@
 // Local replacement for the program's server: the login (always refused), the usage and crash
 // uploads (kept in usage/ and crash/ of the data folder), the web pages (made from the request and
-// the user's cloud folder), an empty heatmap composite and the legacy pages (plate PDFs from plates/<id>.pdf).
+// the user's cloud folder), the heatmap composite of the user's cloud flight logs and the legacy pages (plate PDFs from plates/<id>.pdf).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -42,6 +43,12 @@ namespace Garvelix.PelroZo.Server
 					break;
 				case "Heatmap":
 					Heatmap(request);
+					break;
+				case "Flightplan":
+					Flightplan(request);
+					break;
+				case "AirfieldFeedbackUI":
+					Briefing.FeedbackPage(request);
 					break;
 				case "Logbook":
 				case "Flightplans":
@@ -91,6 +98,29 @@ namespace Garvelix.PelroZo.Server
 		}
 
 		/// <summary>
+		/// Filing a flight plan takes credits, which are bought: Flightplan/Credits answers none, and
+		/// Flightplan/Addresses and Flightplan/File are refused as unpaid.
+		/// </summary>
+		static void Flightplan(Request request)
+		{
+			const string Unpaid = "No flight plan credits: this local replacement of the server sells none and files no flight plans.";
+			if (request.Api == "Flightplan/Credits")
+			{
+				request.Reply("0");
+			}
+			else if (request.Api == "Flightplan/File")
+			{
+				// The program shows this header's text as the refusal.
+				request.Response.Headers["X-PelroZo-Error"] = Unpaid;
+				request.Reply(string.Empty);
+			}
+			else
+			{
+				request.Reply(Unpaid, "text/plain", 402);
+			}
+		}
+
+		/// <summary>
 		/// Gar/GetUrl answers the address of a page that shows the report the program sent
 		/// (Gar/Report, with the report as its query).
 		/// </summary>
@@ -113,9 +143,9 @@ namespace Garvelix.PelroZo.Server
 		}
 
 		/// <summary>
-		/// Heatmap/CreateLogComposite?fromDate&amp;todate: a log composite for the period asked for,
-		/// in the layout LogCompositeFile reads; it holds no tracks, for this replacement keeps no
-		/// flight logs of its own.
+		/// Heatmap/CreateLogComposite?fromDate&amp;todate: a log composite, in the layout LogCompositeFile
+		/// reads, of the user's cloud flight logs (cloud/User/*.flightlog) that started in the period
+		/// asked for: each log's track, and the map's first centre at the mean of their points.
 		/// </summary>
 		static void Heatmap(Request request)
 		{
@@ -126,6 +156,24 @@ namespace Garvelix.PelroZo.Server
 				request.Reply("Bad period", "text/plain", 400);
 				return;
 			}
+			List<float[]> tracks = new List<float[]>();
+			string folder = Program.Data("cloud", "User");
+			foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.flightlog").OrderBy(f => f) : Enumerable.Empty<string>())
+			{
+				DateTime start;
+				float[] track = ReadFlightLogTrack(File.ReadAllBytes(file), out start);
+				// From is inclusive and to exclusive, as the program counts the logs of a period.
+				if (track != null && track.Length >= 4 && start >= from && start < to)
+					tracks.Add(track);
+			}
+			double longitude = 0, latitude = 0;
+			int points = tracks.Sum(t => t.Length / 2);
+			foreach (float[] track in tracks)
+				for (int i = 0; i < track.Length; i += 2)
+				{
+					longitude += track[i] / points;
+					latitude += track[i + 1] / points;
+				}
 			using (MemoryStream stream = new MemoryStream())
 			{
 				BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
@@ -133,12 +181,79 @@ namespace Garvelix.PelroZo.Server
 				writer.Write(from.ToUniversalTime().ToFileTimeUtc());
 				writer.Write(to.ToUniversalTime().ToFileTimeUtc());
 				writer.Write(new byte[32]);
-				writer.Write(0); // flights
-				writer.Write(0f);
-				writer.Write(0f);
+				writer.Write(tracks.Count);
+				writer.Write((float)longitude);
+				writer.Write((float)latitude);
 				writer.Write(string.Empty);
+				// Each track: its point count, then longitude and latitude of each point.
+				foreach (float[] track in tracks)
+				{
+					writer.Write(track.Length / 2);
+					foreach (float value in track)
+						writer.Write(value);
+				}
 				writer.Flush();
 				request.Reply(stream.ToArray(), "application/octet-stream");
+			}
+		}
+
+		/// <summary>
+		/// The start time and the positions (longitude, latitude) of a flight log in the layout
+		/// FlightLogSerialization writes (its 2020 form); null for a log in another layout.
+		/// </summary>
+		static float[] ReadFlightLogTrack(byte[] log, out DateTime start)
+		{
+			start = DateTime.MinValue;
+			BinaryReader reader = new BinaryReader(new MemoryStream(log), Encoding.UTF8);
+			try
+			{
+				byte version;
+				if (reader.ReadInt32() != 0x20EB68A3 || (version = reader.ReadByte()) > 3)
+					return null;
+				start = DateTime.FromFileTimeUtc(reader.ReadInt64());
+				reader.ReadBytes(8 + 10 + (version >= 3 ? 9 : 0)); // distance, registration, flags and reserved
+				reader.ReadString(); // notes
+				if (version >= 2)
+					reader.ReadString(); // pilot
+				List<float> track = new List<float>();
+				while (reader.BaseStream.Position < reader.BaseStream.Length)
+				{
+					byte marker = reader.ReadByte();
+					if (marker == 0) // planned route
+					{
+						if (reader.ReadByte() != 0)
+							reader.ReadBytes(reader.ReadInt32());
+					}
+					else if (marker == 1) // snapshots of 19 bytes: time, latitude, longitude, altitude, speed, track
+					{
+						int count = reader.ReadUInt16();
+						if (count == ushort.MaxValue)
+							count = (int)(reader.BaseStream.Length - reader.BaseStream.Position) / 19;
+						for (int i = 0; i < count; i++)
+						{
+							reader.ReadUInt32();
+							float latitude = reader.ReadSingle();
+							track.Add(reader.ReadSingle());
+							track.Add(latitude);
+							reader.ReadBytes(7);
+						}
+					}
+					else if (marker == 2) // event: time, type, extra data
+					{
+						reader.ReadBytes(5);
+						byte size = reader.ReadByte();
+						reader.ReadBytes(size < 255 ? size : reader.ReadInt32());
+					}
+					else
+					{
+						return null;
+					}
+				}
+				return track.ToArray();
+			}
+			catch (EndOfStreamException)
+			{
+				return null;
 			}
 		}
 
@@ -179,11 +294,20 @@ namespace Garvelix.PelroZo.Server
 	{
 		/// <summary>
 		/// The pages the program reaches at http://ServerAddress/...: the plate download
-		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf); the others are not kept.
+		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf), the fuel prices
+		/// (fuel.aspx) and the GAFOR forecasts (gafor.aspx); the others are not kept.
 		/// </summary>
 		public static void Handle(Request request)
 		{
-			if (request.Api.Equals("/data/plates.aspx", StringComparison.OrdinalIgnoreCase) && request.Query["action"] == "download")
+			if (request.Api.Equals("/fuel.aspx", StringComparison.OrdinalIgnoreCase))
+			{
+				Fuel.Handle(request);
+			}
+			else if (request.Api.Equals("/gafor.aspx", StringComparison.OrdinalIgnoreCase) && request.Query["action"] == "updates")
+			{
+				Briefing.GaforUpdates(request);
+			}
+			else if (request.Api.Equals("/data/plates.aspx", StringComparison.OrdinalIgnoreCase) && request.Query["action"] == "download")
 			{
 				int id;
 				if (!int.TryParse(request.Query["plateid"], NumberStyles.None, CultureInfo.InvariantCulture, out id))

@@ -1,7 +1,8 @@
 // Local replacement for the program's server: the plate index. plates/index.xml of the data folder
 // holds the plates kept (an AirfieldPlateIndex: Publishers, then Airfield elements with their
 // Plate elements); a search answers the airfields of the country or the product asked for, each
-// plate's Size being that of its plates/<ID>.pdf; Bulletin/Refresh asks for airfields' plates.
+// plate's Size being that of its plates/<ID>.pdf; Plate/Products lists the plates' products;
+// Bulletin/Refresh asks for airfields' plates.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,11 @@ namespace Garvelix.PelroZo.Server
 	{
 		public static void Handle(Request request)
 		{
+			if (request.Api == "Plate/Products")
+			{
+				Products(request);
+				return;
+			}
 			string[] parts = request.Api.Split('/');
 			if (parts.Length != 3 || (parts[1] != "SearchByAip" && parts[1] != "SearchByProduct"))
 			{
@@ -31,6 +37,30 @@ namespace Garvelix.PelroZo.Server
 			using (DeflateStream deflate = new DeflateStream(compressed, CompressionMode.Compress))
 				answer.Save(deflate);
 			request.Reply(compressed.ToArray(), "application/x-skydemon-plateindex");
+		}
+
+		/// <summary>
+		/// Plate/Products: the products of the kept plates (their ProductCode), each named by the
+		/// publisher of its first plate, with its number of plates.
+		/// </summary>
+		static void Products(Request request)
+		{
+			string index = Program.Data("plates", "index.xml");
+			XElement kept = File.Exists(index) ? XDocument.Load(index).Root : new XElement("AirfieldPlateIndex");
+			var publishers = kept.Elements("Publishers").Elements("Publisher").ToDictionary(p => (string)p.Attribute("ID"), p => (string)p.Attribute("Name"));
+			XElement answer = new XElement("AirfieldPlateProducts");
+			foreach (var product in kept.Elements("Airfield").Elements("Plate").GroupBy(p => (string)p.Attribute("ProductCode")))
+			{
+				string name;
+				publishers.TryGetValue((string)product.First().Attribute("Publisher") ?? string.Empty, out name);
+				answer.Add(new XElement("PlateProduct", new XAttribute("ProductCode", product.Key),
+					new XAttribute("Name", name ?? product.Key), new XAttribute("PlateCount", product.Count())));
+			}
+			using (MemoryStream stream = new MemoryStream())
+			{
+				answer.Save(stream);
+				request.Reply(stream.ToArray(), "application/x-skydemon-plateproducts");
+			}
 		}
 
 		/// <summary>
