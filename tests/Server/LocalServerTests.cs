@@ -162,6 +162,7 @@ namespace GarvelixPelroZo.Tests.Server
                 Assert.Equal(2, briefing.Notams.Length);
                 Notam runway = briefing.Notams[0];
                 Assert.Equal("RWY 09L/27R CLOSED", runway.ItemE);
+                Assert.Equal("EGTT/A,123,26", runway.Identifier.ToString());
                 Assert.Equal(new DateTime(2026, 12, 13, 6, 0, 0, DateTimeKind.Utc), runway.EffectiveDate);
                 Assert.True(runway.UntilEstimated);
                 Assert.Equal(51.48, runway.Position.LatitudeInDegrees, 2);
