@@ -20,6 +20,8 @@ namespace Garvelix.PelroZo.Server
 		static readonly string[] Currencies = { "GBP", "USD", "AUD", "CAD", "EUR", "ZAR", "CHF", "NZD", "ISK", "NOK", "HUF", "", "CZK", "DKK", "SEK", "PLN", "BAM", "RON", "KES", "RSD" };
 		static readonly string[] WholeUnits = { "HUF", "KES", "RSD" };
 
+		static readonly object sync = new object();
+
 		static readonly DateTime DateDatum = new DateTime(2013, 8, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		class Price
@@ -78,7 +80,7 @@ namespace Garvelix.PelroZo.Server
 			}
 			string file = Program.Data("fuel", "prices.txt");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			lock (Currencies)
+			lock (sync)
 				File.AppendAllText(file, string.Join(" ", position.ToString(CultureInfo.InvariantCulture), fuelType.ToString(CultureInfo.InvariantCulture),
 					currency.ToString(CultureInfo.InvariantCulture), value.ToString(CultureInfo.InvariantCulture), DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)) + "\n");
 			request.Reply(string.Empty);

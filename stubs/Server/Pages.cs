@@ -1,6 +1,8 @@
 // Local replacement for the program's server: the login (always refused), the usage and crash
 // uploads (kept in usage/ and crash/ of the data folder), the web pages (made from the request and
-// the user's cloud folder), the heatmap composite of the user's cloud flight logs and the legacy pages (plate PDFs from plates/<id>.pdf).
+// the user's cloud folder), the heatmap composite of the user's cloud flight logs, the flight plan
+// credits (none: filing is refused as unpaid) and the legacy pages (plate PDFs from plates/<id>.pdf,
+// fuel prices, GAFOR forecasts).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
