@@ -41,7 +41,7 @@ namespace Garvelix.PelroZo.Briefing
     }
 
     /// <summary>
-    /// Expects a file name of model time, forecast time, longitude, latitude, longitude span and
+    /// Expects a file name of forecast time, model time, longitude, latitude, longitude span and
     /// latitude span separated by underscores. Returns null for any malformed name, a span other
     /// than 5 degrees, or unreadable headers.
     /// </summary>
@@ -56,7 +56,7 @@ namespace Garvelix.PelroZo.Briefing
       }
       
       DateTime model;
-      if (!DateTime.TryParseExact(parts[0], "yyyyMMddHHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out model))
+      if (!DateTime.TryParseExact(parts[1], "yyyyMMddHHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out model))
       {
         return null;
       }
@@ -64,7 +64,7 @@ namespace Garvelix.PelroZo.Briefing
       model = DateTime.SpecifyKind(model, DateTimeKind.Utc);
 
       DateTime timestamp;
-      if (!DateTime.TryParseExact(parts[1], "yyyyMMddHHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out timestamp))
+      if (!DateTime.TryParseExact(parts[0], "yyyyMMddHHmm", CultureInfo.InvariantCulture, DateTimeStyles.None, out timestamp))
       {
         return null;
       }
