@@ -64,6 +64,9 @@ namespace Garvelix.PelroZo.Mapping
 			this.environment = environment;
 
 			mapOptions = new MapOptions();
+			// The map starts with the weather of planning (internet weather), set before
+			// OnMapOptionsChanged listens, so the overlays added below keep their order.
+			SetWeatherOverlays();
 
 			mapView = new MapView();
 			mapView.SetBackgroundColor(ChartRenderer.Current.SeaColor);
