@@ -64,6 +64,9 @@ namespace Garvelix.PelroZo.Planning
             // The weather kept up to date for the briefing: the FIRs the route crosses and the airfields of interest.
             penetrationCalculation.ResultsChanged += (sender, e) => environment.BulletinDownloadManager.SetPermanentFirs(penetrationCalculation.PenetratedFirs);
             InterestedAirfieldsChanged += (sender, e) => environment.BulletinDownloadManager.SetPermanentAirfields(GetTafMetarInterestFromRoute(this, true));
+            // The winds aloft asked for the route: the region its legs cross; new forecasts work its flight model out again.
+            environment.Trip.SelectedJourneyChanged += (sender, e) => { foreach (RhumbLineLeg leg in Trip.SelectedJourney.AllLegs) environment.AtmosphericModelManager.Requirements.SetRouteRegion(leg.CreateCourse().ClippingRegion); };
+            environment.AtmosphericModelManager.ForecastDataChanged += (sender, e) => Trip.NotifyDataSupplyChanged();
         }
 
         #region Properties
