@@ -4,6 +4,8 @@ using System.Globalization;
 using System.Linq;
 using Android.Content;
 using Garvelix.Aviation.Loaders;
+using Garvelix.Aviation.Managers;
+using Garvelix.Mapping;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 
@@ -130,6 +132,8 @@ namespace Garvelix.PelroZo.Setup
 			Busy = true;
 			dataSetup = new DataSetup(connectivity, StorageServices.Instance.ChartsPath, false);
 			dataSetup.DownloadProgress += OnDownloadProgress;
+			if (environment != null)
+				dataSetup.TerrainDownloaded += OnTerrainDownloaded;
 			try
 			{
 				await dataSetup.StartChartDownload(availableData, countries, countries.SelectMany(country => country.Charts));
@@ -157,6 +161,18 @@ namespace Garvelix.PelroZo.Setup
 				environment.DataManager.NotifyChartFilesChanged();
 			UserInterfaceHelpers.CloseModal();
 			OnDone(EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// As the terrain downloader hands on a tile: the low-resolution terrain cached for its degree
+		/// square is erased and the terrain provider told, so the map shades it without a restart.
+		/// </summary>
+		void OnTerrainDownloaded(object sender, TerrainTileEventArgs e)
+		{
+			int lon, lat;
+			if (Srtm3Dem.ParseFilename(e.Filename, out lon, out lat))
+				environment.TerrainTileDiskCache.DeleteCachedTiles(SphereRegion.FromSpan(lat, 1, lon, lon + 1));
+			environment.DataManager.TerrainElevation.NotifyTerrainDataAvailabilityChanged();
 		}
 
 		void OnDownloadProgress(object sender, DownloadProgressEventArgs e)
