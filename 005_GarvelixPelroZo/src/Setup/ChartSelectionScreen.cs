@@ -171,7 +171,7 @@ namespace Garvelix.PelroZo.Setup
 		{
 			int lon, lat;
 			if (Srtm3Dem.ParseFilename(e.Filename, out lon, out lat))
-				environment.TerrainTileDiskCache.DeleteCachedTiles(SphereRegion.FromSpan(lat, 1, lon, lon + 1));
+				environment.TerrainTileDiskCache.DeleteCachedTiles(SphereRegion.FromSpan(lon, 1, lat, lat + 1));
 			environment.DataManager.TerrainElevation.NotifyTerrainDataAvailabilityChanged();
 		}
 
