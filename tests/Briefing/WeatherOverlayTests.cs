@@ -101,5 +101,21 @@ namespace GarvelixPelroZo.Tests.Briefing
                 Assert.True(Find(Draw(ui, close, out overlay), close.WorldToLocalPlatform(new EarthPosition(-0.297, 50.836)), ink).IsEmpty);
             });
         }
+
+        [Fact]
+        public void InPlanningTheMapShowsInternetWeatherWhoseDownloadersFollowTheLayersSwitchedOn()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                WeatherWarningOptions options = ui.Environment.Options.WeatherWarningOptions;
+                Assert.Equal(MapAnnotationType.InternetWeather, ui.Main.MapController.MapOptions.MapAnnotation);
+                // Rainfall is on from the start; flyable conditions once chosen in the weather tools.
+                Assert.True(ui.Environment.RainfallDownloader.Active);
+                Assert.False(ui.Environment.CompositeDownloader.Active);
+                options.CompositeType = CompositeWeatherType.FlyableConditions;
+                Assert.True(ui.Environment.CompositeDownloader.Active);
+                options.CompositeType = CompositeWeatherType.None;
+            });
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Garvelix.Aviation;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
@@ -46,13 +47,21 @@ namespace GarvelixPelroZo.Tests.Briefing
 
         static Action<BinaryWriter> Epoch(DateTime validTime, float speedAt3000, float speedAt6000)
         {
+            return Epoch(validTime, writer =>
+            {
+                WriteWind(writer, "A", "3000", 270, speedAt3000);
+                WriteWind(writer, "A", "6000", 270, speedAt6000);
+            });
+        }
+
+        static Action<BinaryWriter> Epoch(DateTime validTime, Action<BinaryWriter> winds)
+        {
             return writer =>
             {
                 writer.Write("StartEpoch");
                 writer.Write(validTime.ToFileTimeUtc());
                 writer.Write(0);
-                WriteWind(writer, "A", "3000", 270, speedAt3000);
-                WriteWind(writer, "A", "6000", 270, speedAt6000);
+                winds(writer);
                 writer.Write("EndEpoch");
             };
         }
@@ -88,6 +97,24 @@ namespace GarvelixPelroZo.Tests.Briefing
             // Data that is not a forecast is ignored and the forecast held stays.
             model.LoadForecastData(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, ForecastDataChangedReason.DataUpdate);
             Assert.True(model.IsEpochLoaded(Noon));
+        }
+
+        [Fact]
+        public void APlannedRouteAsksForTheWindsOfItsRegionAndItsFlightModelTakesThemWhenTheyCome()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                Aerodrome[] route = ui.Plan();
+                AtmosphericModelManager model = ui.Environment.AtmosphericModelManager;
+                Journey journey = ui.Environment.Trip.SelectedJourney;
+                Assert.True(model.Requirements.GetCombinedRegion().Contains(route[0].Position));
+                Assert.True(journey.Model.WindDataMissing);
+
+                DateTime epoch = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddHours(DateTime.UtcNow.Hour / 3 * 3), DateTimeKind.Utc);
+                Action<BinaryWriter> levels = writer => { foreach (string level in new[] { "1000", "2000", "3000" }) WriteWind(writer, "A", level, 270, 20); WriteWind(writer, "H", "0", 270, 10); };
+                model.LoadForecastData(Forecast(Epoch(epoch, levels), Epoch(epoch.AddHours(3), levels)), ForecastDataChangedReason.DataUpdate);
+                Assert.False(journey.Model.WindDataMissing);
+            });
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
+using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Mapping;
@@ -144,6 +145,49 @@ namespace GarvelixPelroZo.Tests.Server
             {
                 File.Delete(installed);
                 File.Delete(downloaded);
+            }
+        }
+
+        [Fact]
+        public void TerrainDownloadedWithTheChartsIsUsedWithoutARestart()
+        {
+            server.Write("charts/countries.txt", "90 Testland\n");
+            File.WriteAllBytes(Path.Combine(server.Data, "charts", "testland-2612.skydata"), Package(90, new DateTime(2026, 12, 10, 0, 0, 0, DateTimeKind.Utc), "New Mill", new EarthPosition(-1.25, 51.5)));
+            // The tile N51W002 as the server sends it: 300 m everywhere.
+            var tile = new byte[Srtm3Dem.FILELENGTH];
+            for (int i = 0; i < tile.Length; i += 2)
+            {
+                tile[i] = 300 >> 8;
+                tile[i + 1] = 300 & 255;
+            }
+            Directory.CreateDirectory(Path.Combine(server.Data, "terrain"));
+            using (var archive = new ZipArchive(File.Create(Path.Combine(server.Data, "terrain", "N51W002.HGT.ZIP")), ZipArchiveMode.Create))
+            using (Stream entry = archive.CreateEntry("N51W002.HGT").Open())
+                entry.Write(tile, 0, tile.Length);
+            Activity1 main = GarvelixPelroZo.Tests.MapApp.MapScreenTests.StartMain();
+            TerrainElevationProvider terrain = main.Environment.DataManager.TerrainElevation;
+            string charts = StorageServices.Instance.ChartsPath;
+            try
+            {
+                // Not installed yet: the provider finds no terrain there.
+                Assert.True(float.IsNaN(terrain.GetPreciseElevationFeet(new EarthPosition(-1.5, 51.5))));
+                var screen = new ChartSelectionScreen(main.Environment, main.Environment.InternetConnectivity, new HashSet<int> { 90 });
+                var done = new ManualResetEventSlim();
+                screen.Done += (s, e) => done.Set();
+                screen.OnAppearing();
+                for (int i = 0; i < 300 && !screen.RightButton.Enabled; i++)
+                    Thread.Sleep(100);
+                screen.RightButton.GetToolBarButton(screen.Context).PerformClick();
+
+                Assert.True(done.Wait(TimeSpan.FromSeconds(60)), screen.Title);
+                Assert.InRange(terrain.GetPreciseElevationFeet(new EarthPosition(-1.5, 51.5)), 980, 990);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(server.Data, "terrain", "N51W002.HGT.ZIP"));
+                File.Delete(Path.Combine(charts, "N51W002.HGT"));
+                File.Delete(Path.Combine(charts, "testland-2612.skydata"));
+                main.Finish();
             }
         }
     }
