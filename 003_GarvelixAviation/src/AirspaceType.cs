@@ -163,7 +163,6 @@ namespace Garvelix.Aviation
         TemporaryReservation = 86,
         TemporaryRestrictedArea = 87,
         Terminal = 88,
-        TerminalControl = 89,
         TerminalControlArea = 90,
         TerminalManoeuvringArea = 91,
         TerminalRouteAreaLower = 92,

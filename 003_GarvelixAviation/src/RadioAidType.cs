@@ -55,5 +55,6 @@ namespace Garvelix.Aviation
         DVOR = 10,
         Localiser = 11,
         NdbDme = 12,
+        VordmeCollocated = 13,
     }
 }

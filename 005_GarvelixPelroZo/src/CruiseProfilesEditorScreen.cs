@@ -161,7 +161,7 @@ namespace Garvelix.PelroZo
 			items = new List<TableViewItem> ();
 			// Airspeed is stored in base units and shown and parsed in the user's speed units, to
 			// whole numbers.
-			items.Add (new DoubleBoundTextField(UI.SettingsScreen.TrimColon(LanguageStrings.LabelAirspeed), cruiseProfile, "Airspeed", "{0:f0} " + FormattingOptions.Default.GetSpeedUnits ())
+			items.Add (new DoubleBoundTextField(UI.SettingsScreen.TrimColon(LanguageStrings.LabelAirspeed), cruiseProfile.FirstEntry, "Airspeed", "{0:f0} " + FormattingOptions.Default.GetSpeedUnits ())
 			{
 				Style = TableCellLayout.Value1,
 				FormatFunction = FormattingOptions.Default.ConvertSpeed,

@@ -1,8 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using Android.App;
 using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Planning;
+using GarvelixPelroZo.Tests.UI;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Planning
@@ -92,6 +98,26 @@ namespace GarvelixPelroZo.Tests.Planning
             Assert.Equal(new[] { "Cub", "Warrior" }, library.ValidAircraft.Select(a => a.Name).OrderBy(n => n).ToArray());
             Assert.True(library.Contains(kept.Aircraft));
             Assert.Throws<InvalidOperationException>(() => new AircraftManager(folder).RefreshFromDisk());
+        }
+
+        [Fact]
+        public void AnAirspeedTypedInAPowerSettingsEditorIsThereWhenTheLibraryIsLoadedAgain()
+        {
+            AircraftManager library = LoadLibrary();
+            AircraftFile file = library.AddNewAircraft(CreateAircraft("Warrior", "G-ABCD"));
+            var fast = new CruiseProfile("Fast cruise", AirspeedType.Indicated, new[] { new CruiseProfileEntry(VerticalPosition.Altitude(1000), 100, 30d) });
+            file.Aircraft.AddPerformanceProfile(fast);
+
+            var editor = new CruiseProfileEditorScreen(new Activity(), file.Aircraft, fast, false);
+            editor.Populate();
+            var airspeed = SettingsTests.Item<TableViewBoundTextFieldItem>(editor, SettingsScreen.TrimColon(LanguageStrings.LabelAirspeed));
+            airspeed.Control.RequestFocus();
+            airspeed.Control.Text = "125";
+            airspeed.Control.ClearFocus();
+            library.SaveChanges(file);
+
+            Aircraft loaded = Assert.Single(LoadLibrary().ValidAircraft);
+            Assert.Equal(125, loaded.GetCruiseProfiles().Single(p => p.Text == "Fast cruise").FirstEntry.Airspeed);
         }
     }
 }

@@ -96,6 +96,19 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void ARouteThroughAClassDControlZoneWarnsOfIt()
+        {
+            var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,
+                AirspaceApplicability.Unspecified, "Brize CTR", "EGVN", string.Empty, string.Empty, string.Empty, string.Empty,
+                new CircleGeometry(new EarthPosition(-0.75, 51.65), 5), new VerticalGeometry(VerticalPosition.Height(0), VerticalPosition.Altitude(5000)));
+            ui.Invoke(() => environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone }));
+
+            CreateRoute(London, new Aerodrome("Oxford", new EarthPosition(-1.3, 51.8), null, ""));
+            WaitFor(() => ui.Invoke(() => environment.PlanningServices.PlanningWarningService.Warnings.OfType<AirspacePlanningWarning>()
+                .Any(w => w.PenetratedAirspaces[0].Airspace == zone)));
+        }
+
+        [Fact]
         public void TheWarningListCountsAsChangedOnlyWhenItsWarningsOrTheirOrderDiffer()
         {
             var service = new PlanningWarningService();

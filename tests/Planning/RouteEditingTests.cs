@@ -138,5 +138,21 @@ namespace GarvelixPelroZo.Tests.Planning
                 Assert.Equal(new[] { Alpha.Position, Bravo.Position }, Points());
             });
         }
+
+        [Fact]
+        public void ARouteTypedThroughAVorDmeGoesByIt()
+        {
+            ui.Invoke(() =>
+            {
+                var daxton = new RadioAid("Daxton", "DXT", new EarthPosition(-0.8, 51.2), RadioAidType.VorDme, 420, 0, 114.35m, 60);
+                environment.DataManager.WaypointManager.RadioAidManager.AddLooseItemsForegroundThread(new[] { daxton });
+
+                // As the new route screen's Done makes it from the typed route.
+                RouteCreationServices.CreateLandAwayFlight(environment.DocumentManagement, environment.Trip, environment.DataManager, environment.Options.NotamBriefingOptions,
+                    Alpha, Bravo, EarthPosition.Unknown, environment.Trip.Aircraft, new FlightPlanParseParameters(), "DXT", false);
+
+                Assert.Equal(new[] { Alpha.Position, daxton.Position, Bravo.Position }, Points());
+            });
+        }
     }
 }

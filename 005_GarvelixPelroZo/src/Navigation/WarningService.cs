@@ -479,7 +479,6 @@ namespace Garvelix.PelroZo.Navigation
 				case AirspaceType.Class:
 				case AirspaceType.Controller:
 				case AirspaceType.Control:
-				case AirspaceType.TerminalControl:
 				case AirspaceType.CtrCta:
 					switch (airspace.Classification)
 					{

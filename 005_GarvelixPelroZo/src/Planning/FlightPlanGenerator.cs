@@ -316,7 +316,7 @@ namespace Garvelix.PelroZo.Planning {
 					for (int i = results.Count - 1; i >= 0; i--) {
 
 						if (results[i] is RadioAid &&
-							((RadioAid)results[i]).Type == RadioAidType.VorDme) {
+							((RadioAid)results[i]).Type == RadioAidType.VordmeCollocated) {
 							results.RemoveAt(i);
 						} else if (results[i] is VisualReportingPoint &&
 							((VisualReportingPoint)results[i]).Type == ReportingPointType.Airfield) {

@@ -538,8 +538,7 @@ namespace Garvelix.PelroZo.Planning
                 {
                     switch (pa.Airspace.Type)
                     {
-                        case AirspaceType.Control:
-                        case AirspaceType.TerminalControl:
+                        case AirspaceType.CtrCta:
                             if (pa.Airspace.Classification == AirspaceClassification.A)
                             {
                                 return true;
