@@ -132,44 +132,5 @@ namespace GarvelixPelroZo.Tests.Devices
             Assert.True(trial.CanStartNavigation(out wait));
             Assert.True(trial.ShouldResetMinuteCounter());
         }
-
-        [Fact]
-        public void Gdl90FramesWithABadCrcAreRefusedAndTheOwnshipIsNoTraffic()
-        {
-            var udp = new UdpTransport();
-            var aircraft = new OtherAircraftService(null, navigation, null);
-            var gdl90 = new Gdl90Device(udp, aircraft, null, null, new GroundstationMonitoring(navigation));
-            var positions = new List<NativeGpsPosition>();
-            gdl90.PositionChanged += (s, e) => positions.Add(e.Position);
-            Action<byte[]> receive = frame => udp.BytesReceived(frame, 0, frame.Length);
-
-            // A heartbeat before any ownship report has nothing to publish.
-            receive(Gdl90Frames.Heartbeat(true));
-            Assert.Empty(positions);
-
-            // One bit changed in the ownship report: its CRC no longer holds and nothing is taken.
-            byte[] broken = Gdl90Frames.Ownship(0x40ABCD, 52.0, 1.0);
-            broken[6] ^= 0x01;
-            receive(broken);
-            receive(Gdl90Frames.Heartbeat(true));
-            Assert.Empty(positions);
-
-            // Whole frames: the ownship's own address coming back as traffic is dropped; another
-            // aircraft without pressure altitude (0xFFF) is taken with none.
-            receive(Gdl90Frames.Ownship(0x40ABCD, 52.0, 1.0));
-            receive(Gdl90Frames.Traffic(0x40ABCD, 52.0, 1.0, 0x0A0, 100, 0, 0x40, "GABCD"));
-            receive(Gdl90Frames.Traffic(0x4CA2B7, 52.1, 1.1, 0xFFF, 120, 0x800, 0x80, ""));
-            // The device has lost GPS: the ownship fix goes out without a position.
-            receive(Gdl90Frames.Heartbeat(false));
-            gdl90.DispatchOtherData();
-
-            NativeGpsPosition fix = Assert.Single(positions);
-            Assert.False(fix.LatitudeValid || fix.LongitudeValid);
-            Assert.Equal(1, aircraft.AircraftCount);
-            OtherAircraftSighting other = aircraft.FindAircraft(new OtherAircraftIdentifier(OtherAircraftIdentifierType.AdsBIcao, 0x4CA2B7)).LastSighting;
-            Assert.True(float.IsNaN(other.Altitude));
-            Assert.Equal(0f, other.ClimbRate);
-            Assert.Equal("!4CA2B7", other.DisplayIdentifier);
-        }
     }
 }

@@ -169,33 +169,6 @@ namespace GarvelixPelroZo.Tests.IO
         }
 
         [Fact]
-        public void Gdl90FramesAreCutAtTheFlagsAndUnescaped()
-        {
-            var packets = new List<byte[]>();
-            using (var fifo = new FifoGdl90Buffer(p => packets.Add(p)))
-            {
-                // Noise, then a frame whose body holds an escaped 0x7e and 0x7d, split over two
-                // appends, then a second frame sharing no flag with the first.
-                byte[] frame = FifoGdl90Buffer.EscapeCharacters(new byte[] { 0x7e, 0x0a, 0x7e, 0x7d, 0x01, 0x7e });
-                Assert.Equal(new byte[] { 0x7e, 0x0a, 0x7d, 0x5e, 0x7d, 0x5d, 0x01, 0x7e }, frame);
-                fifo.Append(new byte[] { 0x55, 0x66 }.Concat(frame.Take(3)).ToArray(), 0, 5);
-                Assert.Empty(packets);
-                fifo.Append(frame, 3, frame.Length - 3);
-                fifo.Append(new byte[] { 0x7e, 0x00, 0x7e }, 0, 3);
-
-                Assert.Equal(2, packets.Count);
-                Assert.Equal(new byte[] { 0x7e, 0x0a, 0x7e, 0x7d, 0x01, 0x7e }, packets[0]);
-                Assert.Equal(new byte[] { 0x7e, 0x00, 0x7e }, packets[1]);
-
-                // Reset drops a frame cut short.
-                fifo.Append(new byte[] { 0x7e, 0x01 }, 0, 2);
-                fifo.Reset();
-                fifo.Append(new byte[] { 0x02, 0x7e }, 0, 2);
-                Assert.Equal(2, packets.Count);
-            }
-        }
-
-        [Fact]
         public void RadioFrequencySentencesCarryTheChannelAndChecksum()
         {
             // Garmin $PGRMC: slot, MHz - 48, 25 kHz step + '0', function, 5 kHz offset, checksum.

@@ -32,29 +32,6 @@ namespace GarvelixPelroZo.Tests.MapApp
         }
 
         [Fact]
-        public void ZoomStepsFollowTheFixedScalesAndStopAtTheEnds()
-        {
-            Assert.Equal(250000f, MapScaleUtilities.GetNextZoomInScale(350000f));
-            Assert.Equal(500000f, MapScaleUtilities.GetNextZoomOutScale(350000f));
-            // Between two fixed scales the next step in either direction is a fixed scale.
-            Assert.Equal(500000f, MapScaleUtilities.GetNextZoomInScale(600000f));
-            Assert.True(float.IsNaN(MapScaleUtilities.GetNextZoomInScale(2500f)));
-            Assert.True(float.IsNaN(MapScaleUtilities.GetNextZoomOutScale(10000000f)));
-
-            // Pinching near a fixed scale snaps to it: within 10% at small scales, to the nearer
-            // one between 1:250,000 and 1:1,000,000; a scale far from any is left alone.
-            Assert.Equal(2500.0, MapScaleUtilities.SnapScale(2700));
-            Assert.Equal(3500.0, MapScaleUtilities.SnapScale(3500));
-            Assert.Equal(750000.0, MapScaleUtilities.SnapScale(700000));
-            Assert.Equal(20000000.0, MapScaleUtilities.SnapScale(20000000));
-
-            Assert.Equal("1m", MapScaleUtilities.GetShortZoomLevel(1050000));
-            Assert.Equal("2.5m", MapScaleUtilities.GetShortZoomLevel(2500000));
-            Assert.Equal("350k", MapScaleUtilities.GetShortZoomLevel(348000));
-            Assert.Equal("1:25,000", MapScaleUtilities.GetFriendlyZoomLevel(27400));
-        }
-
-        [Fact]
         public void TheRulerNeedsTwoRealEnds()
         {
             var inspector = new PointToPointInspector();

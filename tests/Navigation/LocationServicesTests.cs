@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Android.Locations;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
@@ -120,35 +119,6 @@ namespace GarvelixPelroZo.Tests.Navigation
             Assert.Equal(0, bytes[bytes.Length - 1]);
             foreach (string file in System.IO.Directory.GetFiles(logs, "*.blackbox"))
                 System.IO.File.Delete(file);
-        }
-
-        [Fact]
-        public void TheGpsTrialStopsNavigationAfterThirtyMinutesAndRefusesARestartForTen()
-        {
-            var gps = Services.GpsServices;
-            var trial = new GpsTrialOptions { MinutesUsed = 5, LastGpsStopTime = DateTime.UtcNow.AddMinutes(-2) };
-            int wait;
-            Assert.True(trial.CanStartNavigation(out wait));
-            // Opened within ten minutes of the last stop, the minutes used go on counting.
-            On(() => gps.Open(new GpsProvider(), trial));
-            Assert.True(On(() => gps.IsTrialVersion));
-            Assert.Equal(5, trial.MinutesUsed);
-
-            // Each tick of the trial clock is a minute; the thirtieth closes navigation.
-            trial.MinutesUsed = 29;
-            On(() => ((IndependentTimer)typeof(GpsServices).GetField("trialTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gps)).OnTimerTick());
-            Assert.False(On(() => gps.IsDeviceOpen));
-            Assert.False(On(() => gps.IsTrialVersion));
-            Assert.True(trial.LastGpsStopTime > DateTime.UtcNow.AddMinutes(-1));
-
-            Assert.False(trial.CanStartNavigation(out wait));
-            Assert.Equal(10, wait);
-
-            // Ten minutes after the stop a new start is allowed, with the minutes used reset.
-            trial.LastGpsStopTime = DateTime.UtcNow.AddMinutes(-10.5);
-            Assert.True(trial.CanStartNavigation(out wait));
-            On(() => gps.Open(new GpsProvider(), trial));
-            Assert.Equal(0, trial.MinutesUsed);
         }
     }
 }

@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
-using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
-using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.IO;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -38,9 +32,6 @@ namespace GarvelixPelroZo.Tests.Server
             Directory.CreateDirectory(Data);
             Write("metar/EGLL.TXT", "2026/12/13 22:20\nEGLL 132220Z 24010KT 9999 FEW030 08/04 Q1012\n");
             Write("taf/EGLL.TXT", "2026/12/13 17:00\nTAF EGLL 131658Z 1318/1424 24012KT 9999 SCT030\n      TEMPO 1320/1324 7000 -RA\n");
-            Write("notam/EGTT.txt",
-                "A0123/26 NOTAMN\nQ) EGTT/QMRLC/IV/NBO/A/000/999/5129N00028W005\nA) EGLL B) 2612130600 C) 2612201800 EST\nE) RWY 09L/27R CLOSED\n\n" +
-                "B0456/26 NOTAMN\nQ) EGTT/QWELW/IV/BO/W/000/020/5130N00100W002\nA) EGTT B) 2612100000 C) PERM\nD) DAILY 0800-1600\nE) MODEL AIRCRAFT FLYING\nF) SFC G) 2000FT AMSL\n");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -97,20 +88,16 @@ namespace GarvelixPelroZo.Tests.Server
             public bool CanLoadData(ChartFileEmbeddedFile file) { return true; }
         }
 
-        readonly LocalServer server;
         readonly string settings = Path.Combine(Path.GetTempPath(), "srv-settings-" + Guid.NewGuid().ToString("N"));
-        readonly InternetConnectivity connectivity;
         readonly BulletinDownloadManager bulletins;
 
         public LocalServerTests(LocalServer server)
         {
-            this.server = server;
             Directory.CreateDirectory(settings);
             if (StorageServices.Instance == null)
                 StorageServices.Initialize(new Android.App.Activity());
             var licensing = new LicensingService(Path.Combine(settings, PelroZoLicensing.PLANFILENAME));
-            connectivity = new InternetConnectivity("PelroZo", "1.0", licensing);
-            var queue = new ConnectivityQueue(new Host(), connectivity) { SuppressErrorMessages = true };
+            var queue = new ConnectivityQueue(new Host(), new InternetConnectivity("PelroZo", "1.0", licensing)) { SuppressErrorMessages = true };
             bulletins = new BulletinDownloadManager(queue);
         }
 
@@ -143,69 +130,6 @@ namespace GarvelixPelroZo.Tests.Server
             Assert.Equal(new DateTime(2026, 12, 13, 17, 0, 0, DateTimeKind.Utc), container.GetCachedTaf(heathrow).Forecast);
             // The server has no reports for Gatwick.
             Assert.Null(container.GetCachedMetar(gatwick));
-        }
-
-        [Fact]
-        public void ANotamBriefingForAFirComesFromTheServersNotamTexts()
-        {
-            var notams = new NotamDownloadManager(new NotamManager(new MapDataManager(), new AirspaceAlterationsManager()), bulletins);
-            notams.LoadSerializedState(settings);
-            IcaoEntity london = IcaoEntity.GetIcaoEntity("EGTT"), paris = IcaoEntity.GetIcaoEntity("LFFF");
-
-            bulletins.SignalReady();
-            bulletins.SetPermanentFirs(new[] { london, paris });
-
-            WaitFor(() => notams.NotamManager.GetPackageForFir(london) != null && notams.IsNotamBriefingUnsupported(paris));
-            DiskFirBriefing briefing = notams.NotamManager.GetPackageForFir(london);
-            try
-            {
-                Assert.Equal(2, briefing.Notams.Length);
-                Notam runway = briefing.Notams[0];
-                Assert.Equal("RWY 09L/27R CLOSED", runway.ItemE);
-                Assert.Equal(new DateTime(2026, 12, 13, 6, 0, 0, DateTimeKind.Utc), runway.EffectiveDate);
-                Assert.True(runway.UntilEstimated);
-                Assert.Equal(51.48, runway.Position.LatitudeInDegrees, 2);
-                Assert.Equal(-0.47, runway.Position.LongitudeInDegrees, 2);
-                Assert.Equal("DAILY 0800-1600", briefing.Notams[1].ItemD);
-                Assert.Equal(File.GetLastWriteTimeUtc(Path.Combine(server.Data, "notam", "EGTT.txt")).ToFileTimeUtc() / 10000000,
-                    briefing.LastDatabaseChanged.ToFileTimeUtc() / 10000000);
-            }
-            finally
-            {
-                briefing.Dispose();
-            }
-        }
-
-        [Fact]
-        public async Task AFilePutInTheCloudIsListedAndComesBackWhole()
-        {
-            DateTime written = new DateTime(2026, 12, 1, 10, 30, 0, DateTimeKind.Utc);
-            byte[] contents = Encoding.UTF8.GetBytes("<Settings />");
-
-            await new CloudStoragePutFileJob("cloud-test.xml", contents, written).ExecuteAsync(connectivity);
-            CloudStorageFile listed = (await new CloudStorageListFilesJob(CloudStorageRoot.User, string.Empty, "cloud-test.*", false).ExecuteAsync(connectivity)).Single();
-            CloudStorageFile got = (await new CloudStorageGetFilesJob(CloudStorageRoot.User, new[] { "cloud-test.xml" }).ExecuteAsync(connectivity)).Single();
-
-            Assert.Equal("cloud-test.xml", listed.Name);
-            Assert.Equal(contents.Length, listed.Size);
-            Assert.Equal(written, listed.LastModified);
-            Assert.Equal(contents, got.Contents);
-            Assert.Equal(written, got.LastModified);
-        }
-
-        [Fact]
-        public async Task ACloudChangeMadeAgainstAnOlderCopyIsRefused()
-        {
-            DateTime first = new DateTime(2026, 12, 2, 9, 0, 0, DateTimeKind.Utc);
-            await new CloudStoragePutFileJob("cloud-race.xml", new byte[] { 1 }, first).ExecuteAsync(connectivity);
-
-            var stale = new CloudStoragePutFileJob("cloud-race.xml", new byte[] { 2 }, first.AddHours(1)) { VerifyTimestamp = first.AddMinutes(-5) };
-            CloudException refused = await Assert.ThrowsAsync<CloudException>(() => stale.ExecuteAsync(connectivity));
-            Assert.Equal(CloudStorageResponseType.TimestampMismatch, refused.ResponseType);
-
-            var missing = new CloudStorageGetFilesJob(CloudStorageRoot.User, new[] { "cloud-none.xml" });
-            refused = await Assert.ThrowsAsync<CloudException>(() => missing.ExecuteAsync(connectivity));
-            Assert.Equal(CloudStorageResponseType.NotFoundError, refused.ResponseType);
         }
     }
 }

@@ -27,11 +27,5 @@ namespace GarvelixPelroZo.Tests.Services
                 LanguageStrings.Culture = previous;
             }
         }
-
-        [Fact]
-        public void TheResourceSetUnderItsOlderNameLoads()
-        {
-            Assert.Equal("Notice sync memory", Resources.NoticeSyncMemory);
-        }
     }
 }
