@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
-using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
-using Garvelix.Mapping.Managers;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.IO;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -38,9 +32,6 @@ namespace GarvelixPelroZo.Tests.Server
             Directory.CreateDirectory(Data);
             Write("metar/EGLL.TXT", "2026/12/13 22:20\nEGLL 132220Z 24010KT 9999 FEW030 08/04 Q1012\n");
             Write("taf/EGLL.TXT", "2026/12/13 17:00\nTAF EGLL 131658Z 1318/1424 24012KT 9999 SCT030\n      TEMPO 1320/1324 7000 -RA\n");
-            Write("notam/EGTT.txt",
-                "A0123/26 NOTAMN\nQ) EGTT/QMRLC/IV/NBO/A/000/999/5129N00028W005\nA) EGLL B) 2612130600 C) 2612201800 EST\nE) RWY 09L/27R CLOSED\n\n" +
-                "B0456/26 NOTAMN\nQ) EGTT/QWELW/IV/BO/W/000/020/5130N00100W002\nA) EGTT B) 2612100000 C) PERM\nD) DAILY 0800-1600\nE) MODEL AIRCRAFT FLYING\nF) SFC G) 2000FT AMSL\n");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -97,20 +88,16 @@ namespace GarvelixPelroZo.Tests.Server
             public bool CanLoadData(ChartFileEmbeddedFile file) { return true; }
         }
 
-        readonly LocalServer server;
         readonly string settings = Path.Combine(Path.GetTempPath(), "srv-settings-" + Guid.NewGuid().ToString("N"));
-        readonly InternetConnectivity connectivity;
         readonly BulletinDownloadManager bulletins;
 
         public LocalServerTests(LocalServer server)
         {
-            this.server = server;
             Directory.CreateDirectory(settings);
             if (StorageServices.Instance == null)
                 StorageServices.Initialize(new Android.App.Activity());
             var licensing = new LicensingService(Path.Combine(settings, PelroZoLicensing.PLANFILENAME));
-            connectivity = new InternetConnectivity("PelroZo", "1.0", licensing);
-            var queue = new ConnectivityQueue(new Host(), connectivity) { SuppressErrorMessages = true };
+            var queue = new ConnectivityQueue(new Host(), new InternetConnectivity("PelroZo", "1.0", licensing)) { SuppressErrorMessages = true };
             bulletins = new BulletinDownloadManager(queue);
         }
 
@@ -144,6 +131,7 @@ namespace GarvelixPelroZo.Tests.Server
             // The server has no reports for Gatwick.
             Assert.Null(container.GetCachedMetar(gatwick));
         }
+<<<<<<< HEAD
 
         [Fact]
         public void ANotamBriefingForAFirComesFromTheServersNotamTexts()
@@ -208,5 +196,7 @@ namespace GarvelixPelroZo.Tests.Server
             refused = await Assert.ThrowsAsync<CloudException>(() => missing.ExecuteAsync(connectivity));
             Assert.Equal(CloudStorageResponseType.NotFoundError, refused.ResponseType);
         }
+=======
+>>>>>>> i26_29
     }
 }
