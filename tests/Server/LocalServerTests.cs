@@ -88,16 +88,20 @@ namespace GarvelixPelroZo.Tests.Server
             public bool CanLoadData(ChartFileEmbeddedFile file) { return true; }
         }
 
+        readonly LocalServer server;
         readonly string settings = Path.Combine(Path.GetTempPath(), "srv-settings-" + Guid.NewGuid().ToString("N"));
+        readonly InternetConnectivity connectivity;
         readonly BulletinDownloadManager bulletins;
 
         public LocalServerTests(LocalServer server)
         {
+            this.server = server;
             Directory.CreateDirectory(settings);
             if (StorageServices.Instance == null)
                 StorageServices.Initialize(new Android.App.Activity());
             var licensing = new LicensingService(Path.Combine(settings, PelroZoLicensing.PLANFILENAME));
-            var queue = new ConnectivityQueue(new Host(), new InternetConnectivity("PelroZo", "1.0", licensing)) { SuppressErrorMessages = true };
+            connectivity = new InternetConnectivity("PelroZo", "1.0", licensing);
+            var queue = new ConnectivityQueue(new Host(), connectivity) { SuppressErrorMessages = true };
             bulletins = new BulletinDownloadManager(queue);
         }
 
