@@ -223,6 +223,47 @@ namespace GarvelixPelroZo.Tests.MapApp
             }
         }
 
+        [Fact]
+        public void TheWhatsHereListIsShownAndItsButtonMakesAUserWaypointAtThePoint()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                MapView map = ui.Main.Map;
+                map.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(300, MeasureSpecMode.Exactly));
+                map.Layout(0, 0, 400, 300);
+                map.Projection.CentrePoint = Field;
+                var waypoints = ui.Environment.DataManager.WaypointManager.UserWaypointManager;
+                Assert.True(ui.RunUntil(() => waypoints.SuccessfullyLoaded));
+                var folder = waypoints.AddNewFolder(StorageServices.Instance.WaypointsPath, "Spots");
+                try
+                {
+                    PointF point = map.Projection.WorldToLocalPlatform(Field);
+                    map.DetermineGestureRecipient(MapGestureType.LongPress, point, point, null).TouchLongPress(point);
+                    var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                    WhatsHereMenu menu = Find<WhatsHereMenu>(host);
+                    bool shown = false;
+                    menu.WebView.NavigationCompleted += (s, e) => shown = true;
+                    // The list's page is loaded as the popup appears.
+                    Assert.True(ui.RunUntil(() => shown));
+
+                    // The bare position's button opens the user waypoint editor there.
+                    Briefing.BriefingRoute.Tap(menu, "ios:buttonClick(0, 0, 0)");
+                    object modal = typeof(UserInterfaceHelpers).GetField("mui", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                    var editor = Assert.IsType<Garvelix.PelroZo.Navigation.Instruments.WaypointEditor>(((SkyDemonModalUI)modal).View);
+                    editor.Name = "Barn";
+                    editor.RightButton.GetToolBarButton(editor.Context).PerformClick();
+                    UserWaypoint made = Assert.Single(folder.Waypoints.Entities);
+                    Assert.Equal("Barn", made.Name);
+                    Assert.True(GreatCircle.CalculateDistance(Field, made.Position) < 0.1);
+                }
+                finally
+                {
+                    UserInterfaceHelpers.DismissPopoversImmediate();
+                    waypoints.DeleteFile(StorageServices.Instance.WaypointsPath, folder);
+                }
+            });
+        }
+
         static T Find<T>(View view) where T : View
         {
             if (view is T)

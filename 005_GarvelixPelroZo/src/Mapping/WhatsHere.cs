@@ -197,6 +197,12 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					WhatsHereItem item = CreateItem(waypoint, dataManager);
 					item.Clickable = !(waypoint is WhatsHereGenericPositionWaypoint);
+					if (!item.Clickable)
+					{
+						WhatsHereButton button = new WhatsHereButton { Text = LanguageStrings.ButtonCreateWaypointHere };
+						button.Click += (sender, e) => ((WhatsHereMenu)sender).ShowCreateUserWaypoint(position);
+						item.Buttons.Add(button);
+					}
 					section.Items.Add(item);
 				}
 				whatsHere.Sections.Add(section);

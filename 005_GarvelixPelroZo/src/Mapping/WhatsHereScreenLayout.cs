@@ -9,7 +9,7 @@ namespace Garvelix.PelroZo.Mapping
 	/// <summary>
 	/// Provides a specific layout for the WhatsHere vertical elements
 	/// </summary>
-	class WhatsHereScreenLayout : ViewGroup
+	class WhatsHereScreenLayout : ViewGroup, Garvelix.PelroZo.UI.INavigationView
 	{
 		private readonly WhatsHereAirspace airspaceStack;
 		private readonly WhatsHereMenu menu;
@@ -29,6 +29,30 @@ namespace Garvelix.PelroZo.Mapping
 
 			if (quickTrack != null)
 				this.AddView(quickTrack);
+		}
+
+		public void OnAppearing()
+		{
+			menu.OnAppearing();
+			if (quickTrack != null)
+				quickTrack.Start();
+		}
+
+		public void OnAppeared()
+		{
+			menu.OnAppeared();
+		}
+
+		public void OnDisappearing()
+		{
+			menu.OnDisappearing();
+			if (quickTrack != null)
+				quickTrack.Stop();
+		}
+
+		public void OnDisappeared()
+		{
+			menu.OnDisappeared();
 		}
 
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)

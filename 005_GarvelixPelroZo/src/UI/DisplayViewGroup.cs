@@ -366,6 +366,7 @@ namespace Garvelix.PelroZo.UI
 
         public virtual void OnAppearing()
         {
+            NavigationController.FireAppearing2(content);
         }
 
         /// <summary>
@@ -375,14 +376,17 @@ namespace Garvelix.PelroZo.UI
         public virtual void OnAppeared()
         {
             AddBackButtonIfNecessary();
+            NavigationController.FireAppeared(content);
         }
 
         public virtual void OnDisappearing()
         {            
+            NavigationController.FireDisappearing2(content);
         }
 
         public virtual void OnDisappeared()
         {
+            NavigationController.FireDisappeared(content);
             if (backButton != null)
             {
                 ToolBar.RemoveButton(backButton);
