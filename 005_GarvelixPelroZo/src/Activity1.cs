@@ -49,6 +49,8 @@ namespace Garvelix.PelroZo
 
 			ConnectionMonitor = new AndroidInternetConnectionMonitor(this);
 			Environment = new ApplicationEnvironment(ConnectionMonitor);
+			// The route of the last session, saved every minute, is opened once the charts have loaded.
+			Environment.AutoLoadRoute = StorageServices.Instance.AutoSaveFile;
 			Environment.Go(this);
 
 			MainScreen = new PlanningScreen(this, Environment);

@@ -500,6 +500,15 @@ namespace Garvelix.PelroZo {
 		}
 
 		private void ImportExternalWaypoints(List<UserWaypoint> importedWaypoints) {
+			UserWaypointManager manager = DataManager.WaypointManager.UserWaypointManager;
+			UserWaypointFile folder = UserWaypointShell.GetMostRecentlyUpdatedWaypointFolder(manager);
+			List<UserWaypoint> contents = new List<UserWaypoint>(folder.Waypoints.Entities);
+			contents.AddRange(importedWaypoints);
+			try {
+				manager.SaveChanges(StorageServices.Instance.WaypointsPath, folder, contents);
+			} catch (Exception ex) {
+				UserInterfaceServices.Instance.ShowErrorMessage(ex.Message);
+			}
 		}
 
 

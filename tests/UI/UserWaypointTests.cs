@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.App;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Xunit;
 
@@ -48,6 +51,50 @@ namespace GarvelixPelroZo.Tests.UI
             Assert.True(UserWaypointShell.AddOrEditWaypoint(manager, created, farms, renamed));
             Assert.Empty(strips.Waypoints.Entities);
             Assert.Equal(new[] { "Manor Farm Strip" }, farms.Waypoints.Entities.Select(w => w.Name));
+        }
+
+        [Fact]
+        public void WaypointsOfAGpxFileHandedToTheProgramGoIntoTheNewestFolderOnceTheUserAgrees()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                var manager = ui.Environment.DataManager.WaypointManager.UserWaypointManager;
+                Assert.True(ui.RunUntil(() => manager.SuccessfullyLoaded));
+                var folder = manager.AddNewFolder(StorageServices.Instance.WaypointsPath, "Imports");
+                string gpx = Path.Combine(Path.GetTempPath(), "ui-import-" + Guid.NewGuid().ToString("N") + ".gpx");
+                File.WriteAllText(gpx, "<gpx><wpt lat=\"51.5\" lon=\"-1.25\"><name>MILL</name></wpt><wpt lat=\"51.6\" lon=\"-1.3\"><name>BARN</name></wpt></gpx>");
+                try
+                {
+                    ui.Environment.LoadExternalFile(gpx);
+                    var dialogs = (List<Dialog>)typeof(ActivityHost).GetField("dialogs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                    var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
+                    AlertDialog question = null;
+                    Assert.True(ui.RunUntil(() => (question = dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && (string)message.GetValue(d) == LanguageStrings.NoticeConfirmImportWaypoints)) != null));
+                    var decor = (Android.Views.View)typeof(Dialog).GetProperty("Decor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(question);
+                    Find(decor, "Yes").PerformClick();
+                    Assert.True(ui.RunUntil(() => folder.Waypoints.Entities.Count() == 2));
+                    Assert.Equal(new[] { "MILL", "BARN" }, folder.Waypoints.Entities.Select(w => w.Name));
+                }
+                finally
+                {
+                    File.Delete(gpx);
+                    manager.DeleteFile(StorageServices.Instance.WaypointsPath, folder);
+                }
+            });
+        }
+
+        static Android.Widget.Button Find(Android.Views.View view, string text)
+        {
+            if (view is Android.Widget.Button button && button.Text == text)
+                return button;
+            var group = view as Android.Views.ViewGroup;
+            for (int i = 0; group != null && i < group.ChildCount; i++)
+            {
+                var found = Find(group.GetChildAt(i), text);
+                if (found != null)
+                    return found;
+            }
+            return null;
         }
 
         [Fact]
