@@ -179,7 +179,8 @@ namespace Garvelix.PelroZo.Server
 	{
 		/// <summary>
 		/// The pages the program reaches at http://ServerAddress/...: the plate download
-		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf); the others are not kept.
+		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf) and the postcode file
+		/// (extras/uk.postcodes.zip); the others are not kept.
 		/// </summary>
 		public static void Handle(Request request)
 		{
@@ -190,6 +191,10 @@ namespace Garvelix.PelroZo.Server
 					request.Reply("Bad plate id", "text/plain", 400);
 				else
 					request.ReplyFile(Program.Data("plates", id.ToString(CultureInfo.InvariantCulture) + ".pdf"), "application/pdf");
+			}
+			else if (request.Api.Equals("/extras/uk.postcodes.zip", StringComparison.OrdinalIgnoreCase))
+			{
+				request.ReplyFile(Program.Data("extras", "uk.postcodes.zip"), "application/zip");
 			}
 			else
 			{

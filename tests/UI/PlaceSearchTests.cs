@@ -1,8 +1,11 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.UI;
 using Xunit;
 
@@ -25,6 +28,29 @@ namespace GarvelixPelroZo.Tests.UI
             // Map entities are only searched when geometries are allowed.
             Assert.Null(results.Entities);
             Assert.Null(results.CodedLocationResult);
+        }
+
+        [Fact]
+        public void APostcodeOrItsOutwardCodeIsFoundInTheDownloadedPostcodeFile()
+        {
+            string documents = Path.Combine(Path.GetTempPath(), "ui-postcodes-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(documents);
+            var postcodes = new PostCodeSearch(documents);
+            using (var zip = new ZipArchive(File.Create(postcodes.UKPostcodeFile), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("uk.postcodes.csv").Open()))
+                writer.Write("postcode,latitude,longitude\nMX1 4AB,51.8412,-1.3050\nMX7 2QT,51.6020,-0.9120\n");
+            var finder = new AeronauticalEntityFinder(WaypointSearchTests.WithUserWaypoints(), postcodes, EarthPosition.Unknown);
+            var token = new Garvelix.Aviation.Managers.CancellationToken();
+
+            CodedLocationResult found = finder.Search("mx1 4ab", token).CodedLocationResult;
+            Assert.Equal("Postcode", found.Header);
+            Assert.Equal("MX1 4AB", found.Waypoint.Name);
+            Assert.Equal(51.8412, found.Waypoint.Position.LatitudeInDegrees, 4);
+            Assert.Equal(-1.3050, found.Waypoint.Position.LongitudeInDegrees, 4);
+            Assert.Equal(51.6020, finder.Search("MX7", token).CodedLocationResult.Waypoint.Position.LatitudeInDegrees, 4);
+            // A postcode the file lacks is not found.
+            Assert.Null(finder.Search("MX9 9ZZ", token).CodedLocationResult);
+            Directory.Delete(documents, true);
         }
 
         [Fact]

@@ -99,6 +99,9 @@ namespace Garvelix.PelroZo.UI
 			if (AllowGeometries && !token.Cancelled)
 				results.Entities = new List<Entity>(dataManager.SearchEntities(searchText));
 			results.CodedLocationResult = FindCodedLocation(searchText);
+			EarthPosition postcode = results.CodedLocationResult != null || postCodeSearch == null ? EarthPosition.Unknown : postCodeSearch.Search(searchText);
+			if (EarthPosition.IsValid(postcode))
+				results.CodedLocationResult = new CodedLocationResult("Postcode", new UserWaypoint(searchText.Trim().ToUpperInvariant(), string.Empty, postcode));
 			return results;
 		}
 
