@@ -52,6 +52,7 @@ namespace Garvelix.PelroZo
 			// The route of the last session, saved every minute, is opened once the charts have loaded.
 			Environment.AutoLoadRoute = StorageServices.Instance.AutoSaveFile;
 			Environment.Go(this);
+			IO.CloudStorageSyncManager.Initialize(Environment.InternetConnectivity);
 
 			MainScreen = new PlanningScreen(this, Environment);
 			NavigationController = new NavigationController(MainScreen);

@@ -1,11 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
+using Garvelix.Aviation.Managers;
+using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.IO;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -23,9 +27,11 @@ namespace GarvelixPelroZo.Tests.Server
 
         readonly string settings = Path.Combine(Path.GetTempPath(), "srv-cloud-" + Guid.NewGuid().ToString("N"));
         readonly CloudStorage cloud;
+        readonly LocalServer server;
 
         public CloudStorageServiceTests(LocalServer server)
         {
+            this.server = server;
             Directory.CreateDirectory(settings);
             if (StorageServices.Instance == null)
                 StorageServices.Initialize(new Android.App.Activity());
@@ -72,6 +78,28 @@ namespace GarvelixPelroZo.Tests.Server
 
             Assert.Equal(CloudStorageResponseType.NotFoundError, Run<CloudStorageGetFileJob>(done => cloud.GetFile(CloudStorageRoot.User, "none.waypoints.gpx", done), out got));
             Assert.Null(got.DownloadedBytes);
+        }
+
+        [Fact]
+        public void AWaypointSavedIntoAFolderIsUploadedWithoutAsking()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                var manager = ui.Environment.DataManager.WaypointManager.UserWaypointManager;
+                Assert.True(ui.RunUntil(() => manager.SuccessfullyLoaded));
+                var folder = manager.AddNewFolder(StorageServices.Instance.WaypointsPath, "Synced");
+                string uploaded = Path.Combine(server.Data, "cloud", "User", Path.GetFileName(folder.File));
+                try
+                {
+                    Assert.True(UserWaypointShell.AddOrEditWaypoint(manager, null, folder, new UserWaypoint("Mill", "", new EarthPosition(-1.25, 51.5))));
+                    Assert.True(ui.RunUntil(() => File.Exists(uploaded)));
+                    Assert.Equal("Mill", UserWaypointManager.ImportFromGpx(File.OpenRead(uploaded)).Single().Name);
+                }
+                finally
+                {
+                    manager.DeleteFile(StorageServices.Instance.WaypointsPath, folder);
+                }
+            });
         }
     }
 }

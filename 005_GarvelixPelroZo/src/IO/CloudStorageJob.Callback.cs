@@ -70,6 +70,9 @@ namespace Garvelix.PelroZo.IO
 				status = CloudStorageResponseType.ConnectionOrSubscriptionError;
 			}
 			Release();
+			// The user's storage changed elsewhere since the last sync when its timestamp differs.
+			if (status == CloudStorageResponseType.OK && root == CloudStorageRoot.User && CloudTimestamp != DateTime.MinValue)
+				CloudStorageSyncManager.Instance?.NotifyCloudTimestamp(CloudTimestamp);
 			finished(status);
 		}
 

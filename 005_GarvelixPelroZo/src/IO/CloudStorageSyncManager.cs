@@ -77,15 +77,22 @@ namespace Garvelix.PelroZo.IO
 			}
 		}
 
+		/// <summary>
+		/// A sync uploads every local file newer than its cloud copy, the saved file with them; a
+		/// file saved while one runs goes up with the next.
+		/// </summary>
 		public void NotifyFileSavedForImmediateUpload(string file)
 		{
+			dirty = true;
+			if (workingSync == null)
+				StartSync();
 		}
 
 		public void NotifyCloudTimestamp(DateTime cloudTimestamp)
 		{
-			// An unchanged timestamp starts no sync; a changed one starts a sync at once, which
-			// throws if one is already running.
-			if (cloudTimestamp != this.cloudTimestamp)
+			// An unchanged timestamp starts no sync, nor does one that comes while a sync runs (that
+			// sync records its own); a changed one starts a sync at once.
+			if (cloudTimestamp != this.cloudTimestamp && workingSync == null)
 			{
 				this.cloudTimestamp = cloudTimestamp;
 				dirty = true;

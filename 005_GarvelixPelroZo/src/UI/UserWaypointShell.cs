@@ -65,6 +65,7 @@ namespace Garvelix.PelroZo.UI
 				List<UserWaypoint> contents = Without(folder, existingWaypoint);
 				contents.Add(newWaypoint);
 				manager.SaveChanges(directory, folder, contents);
+				CloudStorageSyncManager.Instance?.NotifyFileSavedForImmediateUpload(folder.File);
 				return true;
 			}
 			catch (Exception ex)
