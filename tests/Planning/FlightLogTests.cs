@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Garvelix.Mapping;
+using Garvelix.PelroZo;
 using Garvelix.PelroZo.Analysis;
+using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Scraping;
 using Xunit;
 
@@ -28,6 +30,32 @@ namespace GarvelixPelroZo.Tests.Planning
                 });
             }
             return SavedFlightLog.FromLegacyData(start, snapshots, "Smooth air");
+        }
+
+        [Fact]
+        public void ExploringALogFromItsPageClosesThePageAndReplaysTheLogOnTheMainMap()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                var map = ui.Main.Map;
+                map.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec(400, Android.Views.MeasureSpecMode.Exactly), Android.Views.View.MeasureSpec.MakeMeasureSpec(300, Android.Views.MeasureSpecMode.Exactly));
+                map.Layout(0, 0, 400, 300);
+                SavedFlightLog log = Record(Start, 60, 0, 60);
+                log.Filename = "2024-06-01 0900.flightlog";
+                var page = new FlightLogScreen(ui.Environment, log, new List<TrackLogFile>());
+                UserInterfaceHelpers.LaunchModally(page, ui.Main.MainScreen, true);
+                try
+                {
+                    Briefing.BriefingRoute.Tap(page, "ios:exploreSkyDemon()");
+                    Assert.Null(typeof(UserInterfaceHelpers).GetField("mui", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null));
+                    Assert.NotNull(ui.Main.MainScreen.FlightLogsOverlay);
+                }
+                finally
+                {
+                    UserInterfaceHelpers.CloseModal();
+                    ui.Main.MainScreen.CloseFlightLog();
+                }
+            });
         }
 
         [Fact]

@@ -42,6 +42,31 @@ namespace Garvelix.PelroZo.Analysis
             string arg = command.Substring( command.IndexOf( '(' ) + 1 );
             arg = arg.Substring( 0, arg.Length - 1 );
             command = command.Substring( 0, command.IndexOf( '(' ) );
+
+            // The page's other commands have no screen in this program: edit and merge (merge is
+            // not offered here), and the two Google Earth buttons.
+            ApplicationEnvironment environment = (ApplicationEnvironment)dataManager.Host;
+            if( command == "exploreSkyDemon" )
+            {
+                UserInterfaceHelpers.CloseModal();
+                environment.Interface.MainScreen.ExploreFlightLog( flightLog );
+            }
+            else if( command == "createDebriefingPack" )
+            {
+                UserInterfaceHelpers.PushOnStack( new DebriefingPackScreen( environment, flightLog ) );
+            }
+            else if( command == "export" )
+            {
+                environment.Interface.StartActivity( Intent.CreateChooser( LogSharing.CreateSharingIntent( flightLog, dataManager, options ), "Export" ) );
+            }
+            else if( command == "delete" )
+            {
+                UserInterfaceServices.Instance.ShowYesNo( string.Format( Properties.LanguageStrings.NoticeConfirmDelete, SavedFlightLog.TrimFilename( flightLog.Filename ) ), delegate
+                {
+                    if( DA.FileSystem.TryDeleteFile( flightLog.Filename ) )
+                        UserInterfaceHelpers.CloseModal();
+                } );
+            }
 		}
 
 		/// <summary>
