@@ -45,6 +45,8 @@ namespace Garvelix.PelroZo
 			// Started on its own (a restored process, or by name), the activity also sets up the
 			// storage that SplashActivity sets up before it.
 			StorageServices.Initialize(this);
+			// The warning sounds come with the package, beside its other files.
+			SoundService.SoundPath = StorageServices.Instance.PackagedResourcesPath;
 			InitializeActivityServices();
 
 			ConnectionMonitor = new AndroidInternetConnectionMonitor(this);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
@@ -43,6 +44,42 @@ namespace GarvelixPelroZo.Tests.Navigation
             WaitFor(() => entered != null);
             Assert.Same(zone, entered);
             Assert.Null(On(() => Services.WarningService.Warning));
+        }
+
+        [Fact]
+        public void AWarningPlaysItsSoundFromThePackagedFiles()
+        {
+            // No sound device here: that the sound was played shows as its file having been read
+            // (the file system keeps access times).
+            string sound = Path.Combine(StorageServices.Instance.PackagedResourcesPath, "alarm-nonurgent.wav");
+            using (var wave = new BinaryWriter(File.Create(sound)))
+            {
+                // One second of 8 kHz, 8-bit mono PCM.
+                wave.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                wave.Write(36 + 8000);
+                wave.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                wave.Write(16);
+                wave.Write((short)1);
+                wave.Write((short)1);
+                wave.Write(8000);
+                wave.Write(8000);
+                wave.Write((short)1);
+                wave.Write((short)8);
+                wave.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                wave.Write(8000);
+                wave.Write(new byte[8000]);
+            }
+            DateTime unread = DateTime.UtcNow.AddHours(-1);
+            File.SetLastAccessTimeUtc(sound, unread);
+            var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,
+                AirspaceApplicability.Unspecified, "Benson CTR", "EGUB", string.Empty, string.Empty, string.Empty, string.Empty,
+                new CircleGeometry(GreatCircle.CalculatePosition(Start, 90, 9), 5), new VerticalGeometry(VerticalPosition.Height(0), VerticalPosition.Altitude(3500)));
+            On(() => Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone }));
+
+            Fly(Start, 90);
+            WaitFor(() => Services.WarningService.Warning is AirspaceWarning);
+            WaitFor(() => File.GetLastAccessTimeUtc(sound) > unread);
+            File.Delete(sound);
         }
 
         [Fact]
