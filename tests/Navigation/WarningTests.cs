@@ -49,26 +49,11 @@ namespace GarvelixPelroZo.Tests.Navigation
         [Fact]
         public void AWarningPlaysItsSoundFromThePackagedFiles()
         {
-            // No sound device here: that the sound was played shows as its file having been read
-            // (the file system keeps access times).
+            // That the sound was played shows as its file having been read (the file system keeps
+            // access times).
             string sound = Path.Combine(StorageServices.Instance.PackagedResourcesPath, "alarm-nonurgent.wav");
-            using (var wave = new BinaryWriter(File.Create(sound)))
-            {
-                // One second of 8 kHz, 8-bit mono PCM.
-                wave.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-                wave.Write(36 + 8000);
-                wave.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-                wave.Write(16);
-                wave.Write((short)1);
-                wave.Write((short)1);
-                wave.Write(8000);
-                wave.Write(8000);
-                wave.Write((short)1);
-                wave.Write((short)8);
-                wave.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-                wave.Write(8000);
-                wave.Write(new byte[8000]);
-            }
+            // Not a playable sound, so nothing waits on a sound device, which this machine lacks.
+            File.WriteAllText(sound, "RIFF");
             DateTime unread = DateTime.UtcNow.AddHours(-1);
             File.SetLastAccessTimeUtc(sound, unread);
             var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,

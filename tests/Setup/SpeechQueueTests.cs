@@ -40,6 +40,9 @@ namespace GarvelixPelroZo.Tests.Setup
             object previousHost = field.GetValue(SpeechQueue.Instance);
             string previousPath = SoundService.SoundPath;
             var host = new Host();
+            // The queue is the process's: sounds that other tests' main activities queued wait for
+            // an end that went to their finished activity, and are cleared.
+            Queue().Clear();
             SpeechQueue.Instance.Initialize(host);
             SoundService.SoundPath = soundPath;
             try
