@@ -45,11 +45,16 @@ namespace Garvelix.PelroZo
 			// Started on its own (a restored process, or by name), the activity also sets up the
 			// storage that SplashActivity sets up before it.
 			StorageServices.Initialize(this);
+			// The warning sounds come with the package, beside its other files.
+			SoundService.SoundPath = StorageServices.Instance.PackagedResourcesPath;
 			InitializeActivityServices();
 
 			ConnectionMonitor = new AndroidInternetConnectionMonitor(this);
 			Environment = new ApplicationEnvironment(ConnectionMonitor);
+			// The route of the last session, saved every minute, is opened once the charts have loaded.
+			Environment.AutoLoadRoute = StorageServices.Instance.AutoSaveFile;
 			Environment.Go(this);
+			IO.CloudStorageSyncManager.Initialize(Environment.InternetConnectivity);
 
 			MainScreen = new PlanningScreen(this, Environment);
 			NavigationController = new NavigationController(MainScreen);

@@ -297,7 +297,8 @@ namespace Garvelix.PelroZo.Server
 		/// <summary>
 		/// The pages the program reaches at http://ServerAddress/...: the plate download
 		/// (data/plates.aspx?action=download&amp;plateid=N gives plates/N.pdf), the fuel prices
-		/// (fuel.aspx) and the GAFOR forecasts (gafor.aspx); the others are not kept.
+		/// (fuel.aspx), the GAFOR forecasts (gafor.aspx) and the postcode file
+		/// (extras/uk.postcodes.zip); the others are not kept.
 		/// </summary>
 		public static void Handle(Request request)
 		{
@@ -316,6 +317,10 @@ namespace Garvelix.PelroZo.Server
 					request.Reply("Bad plate id", "text/plain", 400);
 				else
 					request.ReplyFile(Program.Data("plates", id.ToString(CultureInfo.InvariantCulture) + ".pdf"), "application/pdf");
+			}
+			else if (request.Api.Equals("/extras/uk.postcodes.zip", StringComparison.OrdinalIgnoreCase))
+			{
+				request.ReplyFile(Program.Data("extras", "uk.postcodes.zip"), "application/zip");
 			}
 			else
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
@@ -52,6 +53,27 @@ namespace GarvelixPelroZo.Tests.Navigation
             WaitFor(() => entered != null);
             Assert.Same(zone, entered);
             Assert.Null(On(() => Services.WarningService.Warning));
+        }
+
+        [Fact]
+        public void AWarningPlaysItsSoundFromThePackagedFiles()
+        {
+            // That the sound was played shows as its file having been read (the file system keeps
+            // access times).
+            string sound = Path.Combine(StorageServices.Instance.PackagedResourcesPath, "alarm-nonurgent.wav");
+            // Not a playable sound, so nothing waits on a sound device, which this machine lacks.
+            File.WriteAllText(sound, "RIFF");
+            DateTime unread = DateTime.UtcNow.AddHours(-1);
+            File.SetLastAccessTimeUtc(sound, unread);
+            var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,
+                AirspaceApplicability.Unspecified, "Benson CTR", "EGUB", string.Empty, string.Empty, string.Empty, string.Empty,
+                new CircleGeometry(GreatCircle.CalculatePosition(Start, 90, 9), 5), new VerticalGeometry(VerticalPosition.Height(0), VerticalPosition.Altitude(3500)));
+            On(() => Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone }));
+
+            Fly(Start, 90);
+            WaitFor(() => Services.WarningService.Warning is AirspaceWarning);
+            WaitFor(() => File.GetLastAccessTimeUtc(sound) > unread);
+            File.Delete(sound);
         }
 
         [Fact]
