@@ -105,7 +105,16 @@ namespace Garvelix.PelroZo
 		/// </summary>
 		public override void OnBackPressed()
 		{
-			if (UserInterfaceHelpers.HandleBackButton() || NavigationController.NotifyChildBackUp() || MainScreen.HandleBackButton())
+			if (UserInterfaceHelpers.HandleBackButton())
+			{
+				return;
+			}
+			if (UserInterfaceHelpers.CurrentFloatingViewHost != null)
+			{
+				UserInterfaceHelpers.DismissPopovers();
+				return;
+			}
+			if (NavigationController.NotifyChildBackUp() || MainScreen.HandleBackButton())
 			{
 				return;
 			}

@@ -106,6 +106,17 @@ namespace Garvelix.PelroZo
 			return Directory.GetFiles(StorageServices.Instance.ChartsPath, "*.skydata").Length == 0;
 		}
 		
+		public override void OnBackPressed()
+		{
+			// Back closes the language popover before it leaves the welcome screen.
+			if (UserInterfaceHelpers.CurrentFloatingViewHost != null)
+			{
+				UserInterfaceHelpers.DismissPopovers();
+				return;
+			}
+			base.OnBackPressed();
+		}
+		
 		protected override void OnPrepareDialog (int id, Dialog dialog)
 		{
 			base.OnPrepareDialog (id, dialog);

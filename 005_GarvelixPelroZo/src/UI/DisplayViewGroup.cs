@@ -255,8 +255,8 @@ namespace Garvelix.PelroZo.UI
         }
 
         /// <summary>
-        /// Back goes to the parent NavigationController or FloatingViewHost. The host's result is
-        /// ignored, and control falls through to the base handler.
+        /// Back goes to the parent NavigationController or FloatingViewHost, whose result says
+        /// whether the press was consumed.
         /// </summary>
         public override bool OnKeyUp(Keycode keyCode, KeyEvent e)
         {            
@@ -270,7 +270,7 @@ namespace Garvelix.PelroZo.UI
                 }
                 else if (host != null)
                 {
-                    host.NotifyChildBackUp();
+                    return host.NotifyChildBackUp();
                 }
                 else
                 {
@@ -294,7 +294,7 @@ namespace Garvelix.PelroZo.UI
                 }
                 else if (host != null)
                 {
-                    host.NotifyChildBackDown();
+                    return host.NotifyChildBackDown();
                 }
                 else
                 {                    
@@ -396,9 +396,16 @@ namespace Garvelix.PelroZo.UI
             set { dismissType = value; }
         }
 
+        /// <summary>
+        /// Closes the screen as its DismissType says: a screen pushed on a stack is popped, others
+        /// close the current popover or modal.
+        /// </summary>
         public void Close()
         {
-            UserInterfaceHelpers.CloseCurrent();
+            if (DismissType == DismissType.PopFromStack && Parent is NavigationController navigationController)
+                navigationController.Pop();
+            else
+                UserInterfaceHelpers.CloseCurrent();
         }
     }
 }

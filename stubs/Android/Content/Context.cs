@@ -70,6 +70,14 @@ namespace Android.Content
 
 		public virtual void StartActivity(Intent intent)
 		{
+			if (intent.Action == Intent.ActionChooser)
+			{
+				// Android's chooser lists the apps that can take the intent; this host has none.
+				App.AlertDialog chooser = new App.AlertDialog.Builder(this).SetTitle(intent.GetStringExtra(Intent.ExtraTitle)).Create();
+				chooser.SetMessage("No apps can perform this action.");
+				chooser.Show();
+				return;
+			}
 			if (intent.ComponentType == null)
 				throw new ActivityNotFoundException("No Activity found to handle " + intent);
 			App.ActivityHost.Start(intent);

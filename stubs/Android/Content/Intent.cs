@@ -1,5 +1,6 @@
 // Part of the stand-in for the Android platform (Mono.Android): Android.Content.Intent. An intent naming an
-// activity class starts it on the launcher; an action intent (view, send, dial) finds no activity here.
+// activity class starts it on the launcher; an action intent (view, send, dial) finds no activity here, and a
+// chooser shows that no app can perform it.
 using System;
 using System.Collections.Generic;
 using Android.OS;
@@ -8,12 +9,14 @@ namespace Android.Content
 {
 	public class Intent : Java.Lang.Object
 	{
+		internal const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ExtraStream = "android.intent.extra.STREAM";
 		public const string ExtraSubject = "android.intent.extra.SUBJECT";
 		public const string ExtraText = "android.intent.extra.TEXT";
+		internal const string ExtraTitle = "android.intent.extra.TITLE";
 
 		readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 		Android.Net.Uri data;
@@ -41,9 +44,9 @@ namespace Android.Content
 
 		public static Intent CreateChooser(Intent target, string title)
 		{
-			var chooser = new Intent("android.intent.action.CHOOSER");
+			var chooser = new Intent(ActionChooser);
 			chooser.extras["android.intent.extra.INTENT"] = target;
-			chooser.extras["android.intent.extra.TITLE"] = title;
+			chooser.extras[ExtraTitle] = title;
 			return chooser;
 		}
 
@@ -51,6 +54,12 @@ namespace Android.Content
 		{
 			extras[name] = value;
 			return this;
+		}
+
+		internal string GetStringExtra(string name)
+		{
+			object value;
+			return extras.TryGetValue(name, out value) ? value as string : null;
 		}
 
 		public int GetIntExtra(string name, int defaultValue)

@@ -305,7 +305,7 @@ namespace Android.Views
 
 		public virtual void SetBackgroundResource(int resid)
 		{
-			Background = resid == 0 ? null : new ColorDrawable(Color.Transparent);
+			Background = resid == 0 ? null : new ImageDrawable(Android.Widget.DrawableResources.Load(resid));
 			Invalidate();
 		}
 

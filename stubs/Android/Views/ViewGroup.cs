@@ -101,8 +101,8 @@ namespace Android.Views
 			child.Parent = null;
 			if (touchTarget == child)
 				touchTarget = null;
-			if (View.FocusedView == child)
-				child.ClearFocus();
+			if (View.FocusedView != null && View.FocusedView.IsIn(child))
+				View.FocusedView.ClearFocus();
 			RequestLayout();
 			Invalidate();
 		}

@@ -22,19 +22,21 @@ namespace Android.Widget
 
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
-			int height = MeasureSpec.GetSize(heightMeasureSpec);
 			int childHeight = 0;
 			View child = GetChildAt(0);
 			if (child != null && child.Visibility != ViewStates.Gone)
 			{
 				// The child may be as tall as it likes.
 				MeasureChild(child, widthMeasureSpec, MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
-				if (FillViewport && child.MeasuredHeight < height && MeasureSpec.GetMode(heightMeasureSpec) != MeasureSpecMode.Unspecified)
-					child.Measure(MeasureSpec.MakeMeasureSpec(child.MeasuredWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height - PaddingTop - PaddingBottom, MeasureSpecMode.Exactly));
 				childHeight = child.MeasuredHeight;
 			}
 			SetMeasuredDimension(ResolveSize(child != null ? child.MeasuredWidth + PaddingLeft + PaddingRight : 0, widthMeasureSpec),
 				ResolveSize(childHeight + PaddingTop + PaddingBottom, heightMeasureSpec));
+			// Filling the viewport stretches the child to the scroll view's own height, not to the height offered.
+			int height = MeasuredHeight - PaddingTop - PaddingBottom;
+			if (FillViewport && child != null && child.Visibility != ViewStates.Gone && childHeight < height
+				&& MeasureSpec.GetMode(heightMeasureSpec) != MeasureSpecMode.Unspecified)
+				child.Measure(MeasureSpec.MakeMeasureSpec(child.MeasuredWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly));
 		}
 
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)

@@ -31,4 +31,21 @@ namespace Android.Graphics.Drawables
 				canvas.DrawRect(Bounds, paint);
 		}
 	}
+
+	/// <summary>The image of a drawable resource (a file of the app's Resources/drawable), stretched to its bounds.</summary>
+	sealed class ImageDrawable : Drawable
+	{
+		readonly System.Drawing.Image image;
+
+		internal ImageDrawable(System.Drawing.Image image)
+		{
+			this.image = image;
+		}
+
+		public override void Draw(Canvas canvas)
+		{
+			if (image != null)
+				canvas.DrawImage(image, new RectF(Bounds.Left, Bounds.Top, Bounds.Right, Bounds.Bottom));
+		}
+	}
 }
