@@ -1,18 +1,51 @@
 // Part of the stand-in for the Android platform (Mono.Android): Android.Webkit.WebView. The stand-in
-// has no web engine: a page is neither fetched nor shown, and no script runs. Each load still tells
-// the WebViewClient that the (empty) page started and finished, as Android does once a load is done,
-// so screens that wait for a page carry on.
+// has no web engine: it shows the text of a page (given as data, or read from a file: URL) in reading
+// order, each block element and table row on lines of its own, and hands a tap on a link's text to the
+// WebViewClient as Android does. Styles, images and scripts are left out, and http pages are not
+// fetched. Each load tells the WebViewClient that the page started and finished, as Android does.
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using Android.Content;
+using Android.Graphics;
 using Android.Print;
+using Android.Views;
 
 namespace Android.Webkit
 {
 	public class WebView : Android.Views.View
 	{
+		const int TouchSlop = 8;
+		const float FontSize = 16, Margin = 8;
+
+		static readonly Regex Hidden = new Regex(@"<!--.*?-->|<![^>]*>|<(script|style|head|title|noscript)\b.*?</\1\s*>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+		static readonly Regex Token = new Regex(@"<(/?)([a-zA-Z][a-zA-Z0-9]*)([^>]*)>|[^<]+|<", RegexOptions.Singleline);
+		static readonly Regex Link = new Regex(@"\bhref\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s>'""]+))|\blocation(?:\.href)?\s*=\s*(?:'((?:[^'\\]|\\.)*)'|""((?:[^""\\]|\\.)*)"")", RegexOptions.IgnoreCase);
+		static readonly HashSet<string> VoidTags = new HashSet<string> { "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "track", "wbr" };
+		static readonly HashSet<string> BlockTags = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+		{
+			"address", "article", "blockquote", "body", "br", "caption", "center", "dd", "div", "dl", "dt", "fieldset", "footer", "form",
+			"h1", "h2", "h3", "h4", "h5", "h6", "header", "hr", "html", "legend", "li", "nav", "ol", "p", "pre", "section", "table",
+			"tbody", "tfoot", "thead", "tr", "ul",
+		};
+
+		/// <summary>A word of the page: its text, the link it belongs to, and where it was laid out.</summary>
+		sealed class Word
+		{
+			internal string Text, Link;
+			internal bool SpaceBefore, CellStart;
+			internal float X, Y, Width;
+		}
+
 		WebViewClient webViewClient;
 		WebSettings settings = new WebSettings();
 		string url;
+		List<List<Word>> blocks = new List<List<Word>>();
+		int laidOutWidth = -1;
+		float contentHeight, downY, lastY;
+		bool dragging;
 
 		public WebView(Context context) : base(context)
 		{
@@ -23,7 +56,7 @@ namespace Android.Webkit
 			get { return settings; }
 		}
 
-		/// <summary>Always null: no page is shown, so none has a title.</summary>
+		/// <summary>Always null: the stand-in reads no title.</summary>
 		public string Title
 		{
 			get { return null; }
@@ -40,23 +73,34 @@ namespace Android.Webkit
 
 		public void LoadUrl(string url)
 		{
-			Load(url);
+			string html = null;
+			if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
+			{
+				try
+				{
+					html = File.ReadAllText(new Uri(url).LocalPath);
+				}
+				catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is UriFormatException)
+				{
+				}
+			}
+			Load(url, html);
 		}
 
 		public void LoadData(string data, string mimeType, string encoding)
 		{
-			Load("data:" + mimeType + "," + data);
+			Load("data:" + mimeType + "," + data, data);
 		}
 
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
-			Load(baseUrl ?? "about:blank");
+			Load(baseUrl ?? "about:blank", data);
 		}
 
 		public void Reload()
 		{
 			if (url != null)
-				Load(url);
+				Post(() => Finish(url));
 		}
 
 		/// <summary>No script runs; the callback, if any, gets no value.</summary>
@@ -69,16 +113,180 @@ namespace Android.Webkit
 			return new PrintDocumentAdapter();
 		}
 
-		void Load(string url)
+		void Load(string url, string html)
 		{
 			this.url = url;
-			Post(() =>
+			blocks = Parse(html ?? string.Empty);
+			laidOutWidth = -1;
+			ScrollY = 0;
+			Invalidate();
+			Post(() => Finish(url));
+		}
+
+		void Finish(string url)
+		{
+			if (webViewClient == null || this.url != url)
+				return;
+			webViewClient.OnPageStarted(this, url, null);
+			webViewClient.OnPageFinished(this, url);
+		}
+
+		/// <summary>The page's words in blocks: a block element or a table row starts a new block. A word
+		/// inside an element with an href, or an onclick that sets the location, belongs to that link.</summary>
+		static List<List<Word>> Parse(string html)
+		{
+			var result = new List<List<Word>>();
+			var block = new List<Word>();
+			var open = new List<KeyValuePair<string, string>>();
+			bool cellStart = false;
+			for (Match m = Token.Match(Hidden.Replace(html, " ")); m.Success; m = m.NextMatch())
 			{
-				if (webViewClient == null || this.url != url)
-					return;
-				webViewClient.OnPageStarted(this, url, null);
-				webViewClient.OnPageFinished(this, url);
-			});
+				string tag = m.Groups[2].Value.ToLowerInvariant();
+				string link = open.Count > 0 ? open[open.Count - 1].Value : null;
+				if (tag.Length == 0)
+				{
+					// A browser also reads a character reference without its semicolon ("&#8211").
+					string text = Regex.Replace(Regex.Replace(m.Value, @"\s+", " "), @"&#(x[0-9a-fA-F]+|[0-9]+)(?![0-9a-fA-F;])", "&#$1;");
+					string[] parts = WebUtility.HtmlDecode(text).Split(' ');
+					for (int i = 0; i < parts.Length; i++)
+						if (!string.IsNullOrWhiteSpace(parts[i]))
+						{
+							block.Add(new Word { Text = parts[i], Link = link, SpaceBefore = i > 0, CellStart = cellStart });
+							cellStart = false;
+						}
+					continue;
+				}
+				if (BlockTags.Contains(tag))
+				{
+					if (block.Count > 0)
+						result.Add(block);
+					block = new List<Word>();
+					cellStart = false;
+				}
+				else if (tag == "td" || tag == "th")
+					cellStart = block.Count > 0;
+				if (m.Groups[1].Value.Length > 0)
+				{
+					int index = open.FindLastIndex(e => e.Key == tag);
+					if (index >= 0)
+						open.RemoveRange(index, open.Count - index);
+				}
+				else if (!VoidTags.Contains(tag) && !m.Groups[3].Value.EndsWith("/"))
+				{
+					Match target = Link.Match(WebUtility.HtmlDecode(m.Groups[3].Value));
+					if (target.Success)
+						link = Regex.Replace(target.Groups[1].Value + target.Groups[2].Value + target.Groups[3].Value + target.Groups[4].Value + target.Groups[5].Value, @"\\(.)", "$1");
+					open.Add(new KeyValuePair<string, string>(tag, link));
+				}
+			}
+			if (block.Count > 0)
+				result.Add(block);
+			return result;
+		}
+
+		Paint CreatePaint()
+		{
+			return new Paint(PaintFlags.AntiAlias) { Color = Color.Black, TextSize = FontSize };
+		}
+
+		float LineHeight
+		{
+			get { return (float)Math.Ceiling(FontSize * 1.3f); }
+		}
+
+		/// <summary>Places the words in lines as wide as the view.</summary>
+		void LayOutWords()
+		{
+			laidOutWidth = Width;
+			float y = Margin;
+			using (Paint paint = CreatePaint())
+			{
+				float space = paint.MeasureText(" "), cellGap = FontSize * 2;
+				foreach (List<Word> block in blocks)
+				{
+					float x = Margin;
+					foreach (Word word in block)
+					{
+						word.Width = paint.MeasureText(word.Text);
+						float gap = x == Margin ? 0 : word.CellStart ? cellGap : word.SpaceBefore ? space : 0;
+						if (x > Margin && x + gap + word.Width > Width - Margin)
+						{
+							x = Margin;
+							gap = 0;
+							y += LineHeight;
+						}
+						word.X = x + gap;
+						word.Y = y;
+						x = word.X + word.Width;
+					}
+					y += LineHeight;
+				}
+			}
+			contentHeight = y + Margin;
+		}
+
+		protected override void OnDraw(Canvas canvas)
+		{
+			if (laidOutWidth != Width)
+				LayOutWords();
+			int save = canvas.Save();
+			canvas.Translate(0, -ScrollY);
+			using (Paint paint = CreatePaint())
+			using (Paint linkPaint = CreatePaint())
+			{
+				linkPaint.Color = Color.Argb(255, 0, 0, 238);
+				foreach (List<Word> block in blocks)
+					foreach (Word word in block)
+					{
+						if (word.Y + LineHeight < ScrollY || word.Y > ScrollY + Height)
+							continue;
+						float baseline = word.Y + FontSize;
+						canvas.DrawText(word.Text, word.X, baseline, word.Link != null ? linkPaint : paint);
+						if (word.Link != null)
+							canvas.DrawLine(word.X, baseline + 2, word.X + word.Width, baseline + 2, linkPaint);
+					}
+			}
+			canvas.RestoreToCount(save);
+		}
+
+		/// <summary>A drag scrolls the page; a tap on a link's text goes to the WebViewClient, and the
+		/// link is loaded unless the client takes it, as Android does.</summary>
+		public override bool OnTouchEvent(MotionEvent e)
+		{
+			switch (e.Action)
+			{
+				case MotionEventActions.Down:
+					downY = lastY = e.GetY();
+					dragging = false;
+					break;
+				case MotionEventActions.Move:
+					if (!dragging && Math.Abs(e.GetY() - downY) > TouchSlop)
+						dragging = true;
+					if (dragging)
+					{
+						ScrollTo(0, (int)Math.Max(0, Math.Min(contentHeight - Height, ScrollY + lastY - e.GetY())));
+						lastY = e.GetY();
+					}
+					break;
+				case MotionEventActions.Up:
+					if (!dragging)
+					{
+						string link = LinkAt(e.GetX(), e.GetY() + ScrollY);
+						if (link != null && (webViewClient == null || !webViewClient.ShouldOverrideUrlLoading(this, link)))
+							LoadUrl(link);
+					}
+					break;
+			}
+			return true;
+		}
+
+		string LinkAt(float x, float y)
+		{
+			foreach (List<Word> block in blocks)
+				foreach (Word word in block)
+					if (word.Link != null && x >= word.X && x < word.X + word.Width && y >= word.Y && y < word.Y + LineHeight)
+						return word.Link;
+			return null;
 		}
 	}
 
