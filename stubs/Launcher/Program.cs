@@ -124,6 +124,8 @@ namespace Launcher
 			if (e.Button != MouseButtons.Left)
 				return;
 			mouseDown = true;
+			// A desktop window of the app (a finder) may have held the keyboard: a touch gives it back.
+			Focus();
 			ActivityHost.Touch(MotionEventActions.Down, e.X, e.Y);
 		}
 

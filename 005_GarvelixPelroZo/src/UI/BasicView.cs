@@ -81,16 +81,15 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// Background and content are drawn before base.Draw, so the standard elements paint over
-		/// them.
+		/// Background and content are drawn in OnDraw, after the view's own background (a colour
+		/// set with SetBackgroundColor), so they show over it.
 		/// </summary>
-		public override void Draw (Canvas canvas)
+		protected override void OnDraw (Canvas canvas)
 		{
 			using (DrawingContext context = new DrawingContext (canvas)) {
 				DrawBackground (context);
 				Draw (context);
 			}
-			base.Draw (canvas);
 		}
 
 		/// <summary>
