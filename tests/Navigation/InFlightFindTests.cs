@@ -30,6 +30,26 @@ namespace GarvelixPelroZo.Tests.Navigation
         }
 
         [Fact]
+        public void TrackWaypointOnTheToolsOfAFoundAirfieldTracksItAndClosesTheTools()
+        {
+            var here = new EarthPosition(-1.0, 51.2);
+            var field = Field("Wexcombe", GreatCircle.CalculatePosition(here, 90, 4), true);
+            On(() => Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field }));
+            LaunchSimulator();
+            MoveTo(here);
+            On(() =>
+            {
+                // As the in-flight finder pushes them once an airfield is picked.
+                var tools = new WaypointToolsScreen(Environment, Main.MainScreen, WaypointToolsScreenContext.InFlightFind, field, null, DismissType.PopFromStack);
+                UserInterfaceHelpers.PushOnStack(tools);
+                tools.Populate();
+                GarvelixPelroZo.Tests.UI.HelpTests.Tap(GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewItem>(tools, "Track Waypoint"));
+                Assert.Same(Main.MainScreen, Main.NavigationController.DisplayingView);
+                Assert.Same(field, Services.CourseGuard.TrackingWaypoint);
+            });
+        }
+
+        [Fact]
         public void FindInFlightPicksANearbyAirfieldClosesTheFinderAndShowsItsToolsAndRemembersTheSearch()
         {
             var here = new EarthPosition(-1.0, 51.2);

@@ -19,6 +19,19 @@ namespace GarvelixPelroZo.Tests.Navigation
         }
 
         [Fact]
+        public void TheScratchpadPageIsAWhiteSheetUnderTheInk()
+        {
+            On(() =>
+            {
+                var view = (ScratchpadPageView)new Scratchpad().Content;
+                view.Layout(0, 0, 100, 100);
+                var bitmap = Android.Graphics.Bitmap.CreateBitmap(100, 100, Android.Graphics.Bitmap.Config.Argb8888);
+                view.Draw(new Android.Graphics.Canvas(bitmap));
+                Assert.Equal(Color.White.ToArgb(), bitmap.Image.GetPixel(50, 50).ToArgb());
+            });
+        }
+
+        [Fact]
         public void AStrokeDrawnOnTheScratchpadIsSavedAndReadBackAndClearLeavesAnEmptyPage()
         {
             On(() =>

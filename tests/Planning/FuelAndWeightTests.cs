@@ -82,6 +82,33 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void FlightDetailsDrawTheAircraftRowAndTheMinimumFuelEnduranceAndCostRow()
+        {
+            ui.Invoke(() =>
+            {
+                PlanRoute();
+                var details = new FlightConfigScreen(environment, main.MainScreen);
+                details.OnAppearing();
+                var hosted = Rows(details).OfType<TableViewControlHostItem>()
+                    .Select(r => (Android.Views.View)typeof(TableViewControlHostItem).GetField("hostedView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(r)).ToArray();
+                Assert.Equal(new[] { "InfoView", "SplitKeyValues" }, hosted.Select(v => v.GetType().Name));
+                foreach (Android.Views.View row in hosted)
+                {
+                    row.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec(300, Android.Views.MeasureSpecMode.Exactly), Android.Views.View.MeasureSpec.MakeMeasureSpec(0, Android.Views.MeasureSpecMode.Unspecified));
+                    row.Layout(0, 0, 300, row.MeasuredHeight);
+                    var bitmap = Android.Graphics.Bitmap.CreateBitmap(300, row.MeasuredHeight, Android.Graphics.Bitmap.Config.Argb8888);
+                    row.Draw(new Android.Graphics.Canvas(bitmap));
+                    // Dark text over the rows' light grey.
+                    bool text = false;
+                    for (int x = 0; x < 300 && !text; x++)
+                        for (int y = 0; y < row.MeasuredHeight && !text; y++)
+                            text = bitmap.Image.GetPixel(x, y).GetBrightness() < 0.3f;
+                    Assert.True(text, row.GetType().Name + " shows nothing");
+                }
+            });
+        }
+
+        [Fact]
         public void FuelEnteredOnFlightDetailsIsPlannedAndTheLoadShowsOnWeightAndBalance()
         {
             WeightBalanceScreen weightAndBalance = null;

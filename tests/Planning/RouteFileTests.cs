@@ -55,6 +55,24 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void ShareOffersTheRouteToTheAppsThatCanSendItAndThePlanningScreenStays()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo, Charlie);
+                GarvelixPelroZo.Tests.UI.HelpTests.Tap(RouteMenuRow(LanguageStrings.ButtonShare));
+            });
+            ui.Invoke(() =>
+            {
+                var title = typeof(AlertDialog).GetField("title", BindingFlags.Instance | BindingFlags.NonPublic);
+                AlertDialog chooser = GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>().Single(d => d.IsShowing);
+                Assert.Equal(LanguageStrings.ButtonSendByEmail, title.GetValue(chooser));
+                chooser.Dismiss();
+                Assert.Same(main, ActivityHost.Current);
+            });
+        }
+
+        [Fact]
         public void SharingAttachesTheRouteAsFilesNamedAfterIt()
         {
             ui.Invoke(() =>

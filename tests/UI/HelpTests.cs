@@ -22,7 +22,7 @@ namespace GarvelixPelroZo.Tests.UI
             item.Cell.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 10, 10, 10, 10, 50));
         }
 
-        static List<Dialog> Dialogs()
+        internal static List<Dialog> Dialogs()
         {
             var dialogs = (List<Dialog>)typeof(ActivityHost).GetField("dialogs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             lock (dialogs)
@@ -51,6 +51,26 @@ namespace GarvelixPelroZo.Tests.UI
                 System.Threading.Thread.Sleep(20);
             }
             return null;
+        }
+
+        [Fact]
+        public void BackClosesTheOpenHelpPopoverAndTheProgramKeepsRunning()
+        {
+            new Activity().StartActivity(typeof(Activity1));
+            var main = Assert.IsType<Activity1>(ActivityHost.Current);
+            try
+            {
+                UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), main.MainScreen, true);
+                Assert.NotNull(UserInterfaceHelpers.CurrentFloatingViewHost);
+                ActivityHost.Back(KeyEventActions.Down);
+                ActivityHost.Back(KeyEventActions.Up);
+                Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
+                Assert.False(main.IsFinishing);
+            }
+            finally
+            {
+                main.Finish();
+            }
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Reflection;
 using Android.App;
+using Android.Views;
 using Android.Widget;
 using Garvelix.PelroZo;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.UI;
 using Xunit;
@@ -32,6 +34,57 @@ namespace GarvelixPelroZo.Tests.UI
             {
                 UserInterfaceHelpers.Initialize(previous);
             }
+        }
+
+        // The timer editor on a fresh timer, with the activity current as the settings screens have it.
+        static void WithEditor(Action<EditTimerScreen, ScheduledTimer> test)
+        {
+            var timer = new ScheduledTimer("New Timer", 5, ScheduledTimerDisplayType.Warning);
+            var activity = new Activity();
+            Activity previous = UserInterfaceHelpers.CurrentActivity;
+            UserInterfaceHelpers.Initialize(activity);
+            try
+            {
+                test(new EditTimerScreen(activity, timer), timer);
+            }
+            finally
+            {
+                UserInterfaceHelpers.Initialize(previous);
+            }
+        }
+
+        [Fact]
+        public void InAPopoverATableIsAsTallAsItsRowsAndShowsThemFromTheTop()
+        {
+            WithEditor((screen, timer) =>
+            {
+                screen.Populate();
+                // A popover offers at most the room beside its anchor.
+                screen.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(700, MeasureSpecMode.AtMost));
+                screen.Layout(0, 0, 400, screen.MeasuredHeight);
+                Assert.True(screen.MeasuredHeight < 700);
+                View name = SettingsTests.Item<TableViewBoundTextFieldItem>(screen, SettingsScreen.TrimColon(LanguageStrings.LabelName)).Cell;
+                var at = new int[2];
+                name.GetLocationOnScreen(at);
+                Assert.InRange(at[1] + name.Height, name.Height, screen.MeasuredHeight);
+            });
+        }
+
+        [Fact]
+        public void ATimerNameTypedAndLeftWithBackIsKept()
+        {
+            WithEditor((screen, timer) =>
+            {
+                var stack = new NavigationController(new DisplayViewGroup(screen.Context));
+                stack.Push(screen, false);
+                screen.Populate();
+                var name = SettingsTests.Item<TableViewBoundTextFieldItem>(screen, SettingsScreen.TrimColon(LanguageStrings.LabelName));
+                name.Control.RequestFocus();
+                name.Control.Text = "Fuel check";
+                // Back on the editor pops it off the stack, with the name field still focused.
+                Assert.True(stack.NotifyChildBackUp());
+                Assert.Equal("Fuel check", timer.Text);
+            });
         }
 
         static void Edit(EditTimerScreen screen, ScheduledTimer timer)
