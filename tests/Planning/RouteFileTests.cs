@@ -65,8 +65,7 @@ namespace GarvelixPelroZo.Tests.Planning
             ui.Invoke(() =>
             {
                 var title = typeof(AlertDialog).GetField("title", BindingFlags.Instance | BindingFlags.NonPublic);
-                AlertDialog chooser = GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>().Single(d => d.IsShowing);
-                Assert.Equal(LanguageStrings.ButtonSendByEmail, title.GetValue(chooser));
+                AlertDialog chooser = GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>().Single(d => d.IsShowing && (string)title.GetValue(d) == LanguageStrings.ButtonSendByEmail);
                 chooser.Dismiss();
                 Assert.Same(main, ActivityHost.Current);
             });

@@ -62,13 +62,13 @@ namespace GarvelixPelroZo.Tests.UI
             {
                 UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), main.MainScreen, true);
                 Assert.NotNull(UserInterfaceHelpers.CurrentFloatingViewHost);
-                ActivityHost.Back(KeyEventActions.Down);
-                ActivityHost.Back(KeyEventActions.Up);
+                main.OnBackPressed();
                 Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
                 Assert.False(main.IsFinishing);
             }
             finally
             {
+                UserInterfaceHelpers.DismissPopovers();
                 main.Finish();
             }
         }
