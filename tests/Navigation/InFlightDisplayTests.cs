@@ -76,6 +76,29 @@ namespace GarvelixPelroZo.Tests.Navigation
         }
 
         [Fact]
+        public void TheMovingMapDrawsItsDirectionIndicatorOnTheCanvas()
+        {
+            LaunchSimulator();
+            MoveTo(new EarthPosition(-1.0, 51.2));
+            var map = On(() => Main.Map);
+            On(() =>
+            {
+                map.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec(400, Android.Views.MeasureSpecMode.Exactly), Android.Views.View.MeasureSpec.MakeMeasureSpec(300, Android.Views.MeasureSpecMode.Exactly));
+                map.Layout(0, 0, 400, 300);
+            });
+            // The map glides to the aircraft first; the instruments show once it is still.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (On(() => map.IsAnimating) && watch.ElapsedMilliseconds < 10000)
+                System.Threading.Thread.Sleep(20);
+            using (Bitmap drawn = On(() => Draw(map, new Size(400, 300))))
+            {
+                // The wheel's dark dial rises from the bottom centre of the map.
+                Color dial = drawn.GetPixel(200, 297);
+                Assert.True(dial.R < 60 && dial.G < 60 && dial.B < 60, dial.ToString());
+            }
+        }
+
+        [Fact]
         public void TheRadioTabListsTheDepartureFrequencyAndThenTheDestinationsAsTheyComeNear()
         {
             var departure = new Aerodrome("Upfield", new EarthPosition(-2.0, 52.0), null, "");
