@@ -51,6 +51,25 @@ namespace GarvelixPelroZo.Tests.Drawing
         }
 
         [Fact]
+        public void MapLabelsDrawTheirRoundedBackgroundOnTheMapsImage()
+        {
+            using (Bitmap image = new Bitmap(200, 100))
+            using (Graphics graphics = Graphics.FromImage(image))
+            using (DrawingContext context = new DrawingContext(graphics))
+            {
+                // A label beside a point, as the German chart style gives airspace labels, drawn as
+                // the map renderer draws its labels on its GDI+ image.
+                LabelContext labels = new LabelContext(12);
+                MapRequestedLabel label = new MapRequestedLabel("Label", new PelroZoLabelStyle(Color.Black, 10, 1f) { BackColor = Red }, MapLabelAlignmentStrategy.CreatePoint(new Rectangle(90, 40, 20, 20)));
+                labels.AddLabel(label);
+                labels.Draw(context, new Rectangle(0, 0, 200, 100));
+                Assert.Equal(MapLabelAlignmentStrategyType.Finished, label.Alignment.Type);
+                Rectangle bounds = label.Alignment.AlignmentBounds;
+                Assert.True(IsRed(image.GetPixel(bounds.X + bounds.Width / 2, bounds.Y + 1)));
+            }
+        }
+
+        [Fact]
         public void TextIsMeasuredAlikeOnEverySurfaceAndAlignedInItsRectangle()
         {
             using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))

@@ -368,12 +368,16 @@ namespace Garvelix.PelroZo.Drawing
 		}
 
 		/// <summary>
-		/// Draws an Android path, which only a canvas can draw.
+		/// Draws an Android path; off a canvas, as the GDI+ path that the stand-in holds it as.
 		/// </summary>
 		public void DrawPath(APath path, PelroZoBrush brush, PelroZoPen pen = null)
 		{
 			if (canvas == null)
-				throw new NotSupportedException("An Android path can only be drawn on a canvas.");
+			{
+				using (GraphicsPath graphicsPath = (GraphicsPath)path)
+					DrawPath(graphicsPath, brush, pen);
+				return;
+			}
 			if (brush != null)
 			{
 				ConfigureFill(brush);

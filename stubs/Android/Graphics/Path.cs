@@ -16,6 +16,16 @@ namespace Android.Graphics
 
 		internal GraphicsPath GraphicsPath { get { return path; } }
 
+		/// <summary>
+		/// Not in Android: the bridge of this stand-in, as Bitmap has one, for the app's drawing layer,
+		/// which draws a path built through Android calls on a System.Drawing Graphics too (map
+		/// images, printing). It is a copy.
+		/// </summary>
+		public static explicit operator GraphicsPath(Path path)
+		{
+			return path == null ? null : (GraphicsPath)path.path.Clone();
+		}
+
 		public void MoveTo(float x, float y)
 		{
 			path.StartFigure();
