@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
@@ -65,6 +66,37 @@ namespace GarvelixPelroZo.Tests.Briefing
                         // Two to a sheet, each document laid out on half a sheet, takes fewer sheets.
                         pack.RequestSplitPage = true;
                         Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 3, pages - 1);
+                    }
+                }
+                finally
+                {
+                    Sections(options, true, true, true, true, true, true, true);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnAirfieldsPagePrintsItsFrequencies()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                Aerodrome[] fields = ui.Plan();
+                fields[0].RadioServices = new[] { new RadioStation("RADIO", "Shoreham Radio", 123.155M, 0, "") };
+                BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
+                Sections(options, false, false, false, true, false, false);
+                try
+                {
+                    MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
+                    var paper = new Rectangle(0, 0, 800, 1130);
+                    var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
+                    using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                    {
+                        // The departure's page, with its table of frequencies, and the destination's.
+                        pack.RequestSplitPage = false;
+                        Assert.Equal(2, pack.CalculateNumberOfPages(context, paper.Size));
+                        bitmap.EraseColor(-1);
+                        pack.PrintPageWrapper(context, 0, paper);
+                        Assert.True(HasInk((Bitmap)bitmap));
                     }
                 }
                 finally

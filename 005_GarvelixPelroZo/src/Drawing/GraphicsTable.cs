@@ -61,10 +61,14 @@ namespace Garvelix.PelroZo.Drawing
 		private readonly int horizontalPadding;
 		private readonly int verticalPadding;
 
+		/// <summary>
+		/// A table of the rows in the columns given; null columns give as many plain columns as its
+		/// widest row spans.
+		/// </summary>
 		public GraphicsTable(TableRow[] rows, TableColumn[] columns, int horizontalPadding, int verticalPadding)
 		{
 			this.rows = rows;
-			this.columns = columns;
+			this.columns = columns ?? CreateColumns(rows);
 			this.horizontalPadding = horizontalPadding;
 			this.verticalPadding = verticalPadding;
 			BorderColor = Color.Transparent;
