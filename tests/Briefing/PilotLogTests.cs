@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -58,6 +59,36 @@ namespace GarvelixPelroZo.Tests.Briefing
                 // Every row spans the same columns as the header, so the printed table lines up.
                 int columns = rows[0].Cells.Sum(c => System.Math.Max(c.ColumnSpan, 1));
                 Assert.All(rows, r => Assert.Equal(columns, r.Cells.Sum(c => System.Math.Max(c.ColumnSpan, 1))));
+            });
+        }
+
+        [Fact]
+        public void APrintedPilotLogKeepsALongTitleClearOfThePageHeadingBesideIt()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                ui.Plan();
+                var printer = new PilotLogPrinter(ui.Environment.InFlightServices, ui.Environment.Licensing.DeviceLogin, ui.Environment.Options.BriefingPackOptions);
+                int gap = (int)ScaledRendering.MM(1), bar = (int)ScaledRendering.MM(7);
+                using (Font small = IndependentText.CreateFontToFitHeight((DrawingContext)null, FontSizing.ReadingFontFamily, (int)(bar * 0.7), "AaBbCc"))
+                {
+                    // Pages too narrow for "Shoreham - Goodwood" and "PLOG" side by side: the 1 mm
+                    // gap left of the heading, in the title bar, holds none of the title's white text.
+                    for (int width = 250; width < 320; width += 7)
+                    {
+                        var bitmap = Android.Graphics.Bitmap.CreateBitmap(width, 600, Android.Graphics.Bitmap.Config.Argb8888);
+                        using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                        {
+                            printer.CalculateNumberOfPages(context, new Size(width, 600));
+                            printer.PrintPageWrapper(context, 0, new Rectangle(0, 0, width, 600));
+                        }
+                        var page = (Bitmap)bitmap;
+                        int headingLeft = width - gap - IndependentText.MeasureText("PLOG", small).Width;
+                        for (int x = headingLeft - gap; x < headingLeft; x++)
+                            for (int y = 0; y < bar; y++)
+                                Assert.True(page.GetPixel(x, y).R < 200, "title ink at " + x + "," + y + " of a page " + width + " wide");
+                    }
+                }
             });
         }
     }

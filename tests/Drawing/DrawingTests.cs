@@ -149,10 +149,29 @@ namespace GarvelixPelroZo.Tests.Drawing
 
                 // Narrower than it wants, the table fits the width and its text wraps onto more lines.
                 int[] heights, baselines;
-                Size narrow = table.Measure(measuring, font, wide.Width / 2, out heights, out baselines);
-                Assert.True(narrow.Width <= wide.Width / 2);
+                Size narrow = table.Measure(measuring, font, wide.Width * 3 / 4, out heights, out baselines);
+                Assert.True(narrow.Width <= wide.Width * 3 / 4);
                 Assert.True(narrow.Height > wide.Height);
                 Assert.Equal(narrow.Height, heights[0]);
+            }
+        }
+
+        [Fact]
+        public void TableColumnsNarrowNoFurtherThanTheirWidestWord()
+        {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                // The pilot log's plain columns, in less room than their words need: each keeps
+                // its word, and the table says it is wider than the room (the pilot log then
+                // narrows its padding, or warns).
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                TableRow row = new TableRow(new[] { new TableCell("Wind"), new TableCell("000/00") });
+                GraphicsTable table = new GraphicsTable(new[] { row }, new[] { new TableColumn(), new TableColumn() }, 2, 2);
+                int[] heights, baselines, widths = null;
+                Size size = table.Measure(measuring, font, 40, out heights, out baselines, ref widths);
+                Assert.True(widths[0] >= IndependentText.MeasureText("Wind", font).Width + 4);
+                Assert.True(widths[1] >= IndependentText.MeasureText("000/00", font).Width + 4);
+                Assert.True(size.Width > 40);
             }
         }
     }

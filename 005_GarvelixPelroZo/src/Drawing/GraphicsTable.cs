@@ -226,7 +226,8 @@ namespace Garvelix.PelroZo.Drawing
 		/// <summary>
 		/// Each column as wide as its widest single-column cell, or its fixed width; when they add
 		/// up to more than the width available, the columns that may shrink (all of them when none
-		/// says so) give up the difference in proportion to their widths.
+		/// says so) give up the difference in proportion to their widths beyond their widest words,
+		/// as far as those allow.
 		/// </summary>
 		int[] MeasureColumns(DrawingContext context, Font font, int availableWidth)
 		{
@@ -254,20 +255,31 @@ namespace Garvelix.PelroZo.Drawing
 			bool anyShrinks = false;
 			foreach (TableColumn column in columns)
 				anyShrinks |= column.AllowShrink && column.FixedWidth < 0;
+			// A column gives up width only down to its widest word, so that its text still fits.
+			int[] shrinking = new int[columns.Length];
+			foreach (TableRow row in rows)
+			{
+				int column = 0;
+				foreach (TableCell cell in row.Cells)
+				{
+					if (column < columns.Length && Shrinks(column, anyShrinks) && Math.Max(cell.ColumnSpan, 1) == 1)
+						shrinking[column] = Math.Max(shrinking[column], MeasureCell(context, font, row, cell, 1).Width);
+					column += Math.Max(cell.ColumnSpan, 1);
+				}
+			}
 			int shrinkable = 0;
 			for (int c = 0; c < columns.Length; c++)
-				if (Shrinks(c, anyShrinks))
-					shrinkable += widths[c];
+			{
+				shrinking[c] = Shrinks(c, anyShrinks) ? Math.Max(widths[c] - shrinking[c], 0) : 0;
+				shrinkable += shrinking[c];
+			}
 			int excess = total - availableWidth;
 			if (shrinkable == 0)
 				return widths;
 
-			int[] shrinking = new int[columns.Length];
-			for (int c = 0; c < columns.Length; c++)
-				shrinking[c] = Shrinks(c, anyShrinks) ? widths[c] : 0;
 			int[] cuts = ExpandProportionally(shrinking, Math.Min(excess, shrinkable));
 			for (int c = 0; c < columns.Length; c++)
-				widths[c] -= cuts[c];
+				widths[c] -= Math.Min(cuts[c], shrinking[c]);
 			return widths;
 		}
 

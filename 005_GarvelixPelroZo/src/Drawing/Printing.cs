@@ -222,7 +222,10 @@ namespace Garvelix.PelroZo.Drawing
 			titleRect.X += buttonSize + (int)ScaledRendering.MM(1);
 			titleRect.Width -= buttonSize + (int)ScaledRendering.MM(1);
 
+			context.Save();
+			context.ClipToRect(titleRect);
 			context.DrawText(title, largeFont, titleRect, TextHAlign.Left, TextVAlign.Middle, false, onColorTextColor, ColorUtility.Transparent);
+			context.Restore();
 
 			// The title rectangle kept the full bar height through all the horizontal changes, so
 			// this removes exactly the bar height from the content area.
