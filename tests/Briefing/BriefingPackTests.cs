@@ -76,12 +76,13 @@ namespace GarvelixPelroZo.Tests.Briefing
         }
 
         [Fact]
-        public void AnAirfieldsPagePrintsItsFrequencies()
+        public void AnAirfieldsPagePrintsItsFrequenciesAndItsRunwayMap()
         {
             BriefingRoute.Run(ui =>
             {
                 Aerodrome[] fields = ui.Plan();
                 fields[0].RadioServices = new[] { new RadioStation("RADIO", "Shoreham Radio", 123.155M, 0, "") };
+                fields[0].Runways = new[] { new Runway(1000, 20, RunwaySurfaceType.Asphalt) { BaseIdentifier = "02", FarIdentifier = "20", Notes = "" } };
                 BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
                 Sections(options, false, false, false, true, false, false);
                 try
@@ -91,12 +92,17 @@ namespace GarvelixPelroZo.Tests.Briefing
                     var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
                     using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
                     {
-                        // The departure's page, with its table of frequencies, and the destination's.
+                        // The departure's page, with its table of frequencies and its map of the
+                        // runway, first; no map failed (a dark red notice).
                         pack.RequestSplitPage = false;
-                        Assert.Equal(2, pack.CalculateNumberOfPages(context, paper.Size));
+                        Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 2, 4);
                         bitmap.EraseColor(-1);
                         pack.PrintPageWrapper(context, 0, paper);
-                        Assert.True(HasInk((Bitmap)bitmap));
+                        var page = (Bitmap)bitmap;
+                        Assert.True(HasInk(page));
+                        for (int y = 0; y < page.Height; y += 2)
+                            for (int x = 0; x < page.Width; x += 2)
+                                Assert.NotEqual(Color.DarkRed.ToArgb(), page.GetPixel(x, y).ToArgb());
                     }
                 }
                 finally

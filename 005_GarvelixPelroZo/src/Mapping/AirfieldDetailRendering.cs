@@ -1107,15 +1107,18 @@ namespace Garvelix.PelroZo.Mapping
 			{
 			}
 
-			// Set hinting
-			TextRenderingHint originalTextRenderingHint = context.Graphics.TextRenderingHint;
-			context.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+			// Set hinting, which only a GDI+ Graphics has (a canvas, as the printed page's, has none)
+			Graphics graphics = context.Graphics;
+			TextRenderingHint originalTextRenderingHint = graphics != null ? graphics.TextRenderingHint : TextRenderingHint.SystemDefault;
+			if ( graphics != null )
+				graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
 			// Now draw the markings and text, if appropriate
 			if ( projection.Scale <= 25000 )
 				DrawRunwayMarkings( context, runwayDrawingInformation, true );
 
-			context.Graphics.TextRenderingHint = originalTextRenderingHint;
+			if ( graphics != null )
+				graphics.TextRenderingHint = originalTextRenderingHint;
 
 			// Indicate that renderings were completed
 			return runwayDrawingInformation;
