@@ -91,5 +91,32 @@ namespace GarvelixPelroZo.Tests.Briefing
                 }
             });
         }
+
+        [Fact]
+        public void ThePrintedPilotLogFitsItsColumnsOnHalfASheet()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                ui.Plan();
+                var options = ui.Environment.Options.BriefingPackOptions;
+                var printer = new MultiPrintDocument(new SkyDemonPrintDocument[] { new PilotLogPrinter(ui.Environment.InFlightServices, ui.Environment.Licensing.DeviceLogin, options) }, options.TwoPerPage);
+                // The printable area of the default A4 landscape sheet, two to a sheet, as the PDF
+                // printer lays its pages out: in points, scaled for printing.
+                RectangleF mm = options.GetPrintableRectMM();
+                float points = 72 / 25.4f;
+                Rectangle area = Rectangle.Ceiling(Printing.ScaleRectangleForPrinting(new RectangleF(mm.X * points, mm.Y * points, mm.Width * points, mm.Height * points)));
+                var bitmap = Android.Graphics.Bitmap.CreateBitmap(area.Right, area.Bottom, Android.Graphics.Bitmap.Config.Argb8888);
+                using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                {
+                    printer.CalculateNumberOfPages(context, area.Size);
+                    printer.PrintPageWrapper(context, 0, area);
+                }
+                // No "Too many columns" notice (dark red) over the waypoint table.
+                var page = (Bitmap)bitmap;
+                for (int y = 0; y < page.Height; y += 2)
+                    for (int x = 0; x < page.Width; x += 2)
+                        Assert.NotEqual(Color.DarkRed.ToArgb(), page.GetPixel(x, y).ToArgb());
+            });
+        }
     }
 }

@@ -135,7 +135,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// This is the factor between the device DPI and the 100 DPI print layout. For example, a
 		/// 200 DPI device gives 2, which doubles every coordinate.
 		/// </summary>
-		public static float PrintScale => ScaledRendering.DotsPerInch / 100;
+		public static float PrintScale => ScaledRendering.DotsPerInch / 100f;
 
 		public static RectangleF ScaleRectangleForPrinting(RectangleF bounds)
 		{
