@@ -174,5 +174,29 @@ namespace GarvelixPelroZo.Tests.Drawing
                 Assert.True(size.Width > 40);
             }
         }
+
+        [Fact]
+        public void APaginatedTableMovesTheFlowPastAllItsRows()
+        {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                // An airfield's frequencies, as its printed page lays them out: what comes next in
+                // the flow starts below the last row.
+                var rows = new System.Collections.Generic.List<TableRow>
+                {
+                    new TableRow(new[] { new TableCell("Frequencies", true) { ColumnSpan = 2 } }),
+                    new TableRow(new[] { new TableCell("Tower"), new TableCell("118.875") }),
+                    new TableRow(new[] { new TableCell("Approach"), new TableCell("125.325") }),
+                };
+                FlowPaginatedTable table = new FlowPaginatedTable(rows, null, false);
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                int height = 0;
+                foreach (Size row in table.Measure(measuring, font, 500))
+                    height += row.Height;
+                Rectangle bounds = new Rectangle(0, 0, 500, 1000);
+                Assert.Equal(DrawResult.Complete, table.DrawPage(measuring, font, ref bounds, bounds, true));
+                Assert.Equal(height, bounds.Y);
+            }
+        }
     }
 }

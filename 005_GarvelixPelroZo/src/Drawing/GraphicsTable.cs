@@ -198,7 +198,9 @@ namespace Garvelix.PelroZo.Drawing
 			if (columnWidths == null || columnWidths.Length != columns.Length)
 				columnWidths = MeasureColumns(context, font, availableWidth);
 
-			rowHeights = new int[rows.Length];
+			// The heights are kept in an array of their own: a caller may pass one variable for both
+			// out arrays, as FlowPaginatedTable does.
+			int[] heights = new int[rows.Length];
 			baselines = new int[rows.Length];
 			for (int r = 0; r < rows.Length; r++)
 			{
@@ -211,14 +213,15 @@ namespace Garvelix.PelroZo.Drawing
 					height = Math.Max(height, MeasureCell(context, font, row, cell, width).Height);
 					column += Math.Max(cell.ColumnSpan, 1);
 				}
-				rowHeights[r] = height;
+				heights[r] = height;
 				baselines[r] = verticalPadding + (int)Math.Round(IndependentText.GetAscent(font));
 			}
+			rowHeights = heights;
 
 			int totalWidth = 0, totalHeight = 0;
 			foreach (int width in columnWidths)
 				totalWidth += width;
-			foreach (int height in rowHeights)
+			foreach (int height in heights)
 				totalHeight += height;
 			return new Size(totalWidth, totalHeight);
 		}
