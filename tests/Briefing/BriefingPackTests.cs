@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
@@ -65,6 +66,43 @@ namespace GarvelixPelroZo.Tests.Briefing
                         // Two to a sheet, each document laid out on half a sheet, takes fewer sheets.
                         pack.RequestSplitPage = true;
                         Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 3, pages - 1);
+                    }
+                }
+                finally
+                {
+                    Sections(options, true, true, true, true, true, true, true);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnAirfieldsPagePrintsItsFrequenciesAndItsRunwayMap()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                Aerodrome[] fields = ui.Plan();
+                fields[0].RadioServices = new[] { new RadioStation("RADIO", "Shoreham Radio", 123.155M, 0, "") };
+                fields[0].Runways = new[] { new Runway(1000, 20, RunwaySurfaceType.Asphalt) { BaseIdentifier = "02", FarIdentifier = "20", Notes = "" } };
+                BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
+                Sections(options, false, false, false, true, false, false);
+                try
+                {
+                    MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
+                    var paper = new Rectangle(0, 0, 800, 1130);
+                    var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
+                    using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                    {
+                        // The departure's page, with its table of frequencies and its map of the
+                        // runway, first; no map failed (a dark red notice).
+                        pack.RequestSplitPage = false;
+                        Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 2, 4);
+                        bitmap.EraseColor(-1);
+                        pack.PrintPageWrapper(context, 0, paper);
+                        var page = (Bitmap)bitmap;
+                        Assert.True(HasInk(page));
+                        for (int y = 0; y < page.Height; y += 2)
+                            for (int x = 0; x < page.Width; x += 2)
+                                Assert.NotEqual(Color.DarkRed.ToArgb(), page.GetPixel(x, y).ToArgb());
                     }
                 }
                 finally

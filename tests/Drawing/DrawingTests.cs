@@ -67,5 +67,67 @@ namespace GarvelixPelroZo.Tests.Drawing
                 }
             }
         }
+
+        [Fact]
+        public void MapLabelsDrawTheirRoundedBackgroundOnTheMapsImage()
+        {
+            using (Bitmap image = new Bitmap(200, 100))
+            using (Graphics graphics = Graphics.FromImage(image))
+            using (DrawingContext context = new DrawingContext(graphics))
+            {
+                // A label beside a point, as the German chart style gives airspace labels, drawn as
+                // the map renderer draws its labels on its GDI+ image.
+                LabelContext labels = new LabelContext(12);
+                MapRequestedLabel label = new MapRequestedLabel("Label", new PelroZoLabelStyle(Color.Black, 10, 1f) { BackColor = Red }, MapLabelAlignmentStrategy.CreatePoint(new Rectangle(90, 40, 20, 20)));
+                labels.AddLabel(label);
+                labels.Draw(context, new Rectangle(0, 0, 200, 100));
+                Assert.Equal(MapLabelAlignmentStrategyType.Finished, label.Alignment.Type);
+                Rectangle bounds = label.Alignment.AlignmentBounds;
+                Assert.True(IsRed(image.GetPixel(bounds.X + bounds.Width / 2, bounds.Y + 1)));
+            }
+        }
+
+        [Fact]
+        public void TableColumnsNarrowNoFurtherThanTheirWidestWord()
+        {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                // The pilot log's plain columns, in less room than their words need: each keeps
+                // its word, and the table says it is wider than the room (the pilot log then
+                // narrows its padding, or warns).
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                TableRow row = new TableRow(new[] { new TableCell("Wind"), new TableCell("000/00") });
+                GraphicsTable table = new GraphicsTable(new[] { row }, new[] { new TableColumn(), new TableColumn() }, 2, 2);
+                int[] heights, baselines, widths = null;
+                Size size = table.Measure(measuring, font, 40, out heights, out baselines, ref widths);
+                Assert.True(widths[0] >= IndependentText.MeasureText("Wind", font).Width + 4);
+                Assert.True(widths[1] >= IndependentText.MeasureText("000/00", font).Width + 4);
+                Assert.True(size.Width > 40);
+            }
+        }
+
+        [Fact]
+        public void APaginatedTableMovesTheFlowPastAllItsRows()
+        {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                // An airfield's frequencies, as its printed page lays them out: what comes next in
+                // the flow starts below the last row.
+                var rows = new System.Collections.Generic.List<TableRow>
+                {
+                    new TableRow(new[] { new TableCell("Frequencies", true) { ColumnSpan = 2 } }),
+                    new TableRow(new[] { new TableCell("Tower"), new TableCell("118.875") }),
+                    new TableRow(new[] { new TableCell("Approach"), new TableCell("125.325") }),
+                };
+                FlowPaginatedTable table = new FlowPaginatedTable(rows, null, false);
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                int height = 0;
+                foreach (Size row in table.Measure(measuring, font, 500))
+                    height += row.Height;
+                Rectangle bounds = new Rectangle(0, 0, 500, 1000);
+                Assert.Equal(DrawResult.Complete, table.DrawPage(measuring, font, ref bounds, bounds, true));
+                Assert.Equal(height, bounds.Y);
+            }
+        }
     }
 }

@@ -61,10 +61,14 @@ namespace Garvelix.PelroZo.Drawing
 		private readonly int horizontalPadding;
 		private readonly int verticalPadding;
 
+		/// <summary>
+		/// A table of the rows in the columns given; null columns give as many plain columns as its
+		/// widest row spans.
+		/// </summary>
 		public GraphicsTable(TableRow[] rows, TableColumn[] columns, int horizontalPadding, int verticalPadding)
 		{
 			this.rows = rows;
-			this.columns = columns;
+			this.columns = columns ?? CreateColumns(rows);
 			this.horizontalPadding = horizontalPadding;
 			this.verticalPadding = verticalPadding;
 			BorderColor = Color.Transparent;
@@ -194,7 +198,9 @@ namespace Garvelix.PelroZo.Drawing
 			if (columnWidths == null || columnWidths.Length != columns.Length)
 				columnWidths = MeasureColumns(context, font, availableWidth);
 
-			rowHeights = new int[rows.Length];
+			// The heights are kept in an array of their own: a caller may pass one variable for both
+			// out arrays, as FlowPaginatedTable does.
+			int[] heights = new int[rows.Length];
 			baselines = new int[rows.Length];
 			for (int r = 0; r < rows.Length; r++)
 			{
@@ -207,14 +213,15 @@ namespace Garvelix.PelroZo.Drawing
 					height = Math.Max(height, MeasureCell(context, font, row, cell, width).Height);
 					column += Math.Max(cell.ColumnSpan, 1);
 				}
-				rowHeights[r] = height;
+				heights[r] = height;
 				baselines[r] = verticalPadding + (int)Math.Round(IndependentText.GetAscent(font));
 			}
+			rowHeights = heights;
 
 			int totalWidth = 0, totalHeight = 0;
 			foreach (int width in columnWidths)
 				totalWidth += width;
-			foreach (int height in rowHeights)
+			foreach (int height in heights)
 				totalHeight += height;
 			return new Size(totalWidth, totalHeight);
 		}
@@ -222,7 +229,8 @@ namespace Garvelix.PelroZo.Drawing
 		/// <summary>
 		/// Each column as wide as its widest single-column cell, or its fixed width; when they add
 		/// up to more than the width available, the columns that may shrink (all of them when none
-		/// says so) give up the difference in proportion to their widths.
+		/// says so) give up the difference in proportion to their widths beyond their widest words,
+		/// as far as those allow.
 		/// </summary>
 		int[] MeasureColumns(DrawingContext context, Font font, int availableWidth)
 		{
@@ -250,20 +258,31 @@ namespace Garvelix.PelroZo.Drawing
 			bool anyShrinks = false;
 			foreach (TableColumn column in columns)
 				anyShrinks |= column.AllowShrink && column.FixedWidth < 0;
+			// A column gives up width only down to its widest word, so that its text still fits.
+			int[] shrinking = new int[columns.Length];
+			foreach (TableRow row in rows)
+			{
+				int column = 0;
+				foreach (TableCell cell in row.Cells)
+				{
+					if (column < columns.Length && Shrinks(column, anyShrinks) && Math.Max(cell.ColumnSpan, 1) == 1)
+						shrinking[column] = Math.Max(shrinking[column], MeasureCell(context, font, row, cell, 1).Width);
+					column += Math.Max(cell.ColumnSpan, 1);
+				}
+			}
 			int shrinkable = 0;
 			for (int c = 0; c < columns.Length; c++)
-				if (Shrinks(c, anyShrinks))
-					shrinkable += widths[c];
+			{
+				shrinking[c] = Shrinks(c, anyShrinks) ? Math.Max(widths[c] - shrinking[c], 0) : 0;
+				shrinkable += shrinking[c];
+			}
 			int excess = total - availableWidth;
 			if (shrinkable == 0)
 				return widths;
 
-			int[] shrinking = new int[columns.Length];
-			for (int c = 0; c < columns.Length; c++)
-				shrinking[c] = Shrinks(c, anyShrinks) ? widths[c] : 0;
 			int[] cuts = ExpandProportionally(shrinking, Math.Min(excess, shrinkable));
 			for (int c = 0; c < columns.Length; c++)
-				widths[c] -= cuts[c];
+				widths[c] -= Math.Min(cuts[c], shrinking[c]);
 			return widths;
 		}
 

@@ -135,7 +135,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// This is the factor between the device DPI and the 100 DPI print layout. For example, a
 		/// 200 DPI device gives 2, which doubles every coordinate.
 		/// </summary>
-		public static float PrintScale => ScaledRendering.DotsPerInch / 100;
+		public static float PrintScale => ScaledRendering.DotsPerInch / 100f;
 
 		public static RectangleF ScaleRectangleForPrinting(RectangleF bounds)
 		{
@@ -222,7 +222,10 @@ namespace Garvelix.PelroZo.Drawing
 			titleRect.X += buttonSize + (int)ScaledRendering.MM(1);
 			titleRect.Width -= buttonSize + (int)ScaledRendering.MM(1);
 
+			context.Save();
+			context.ClipToRect(titleRect);
 			context.DrawText(title, largeFont, titleRect, TextHAlign.Left, TextVAlign.Middle, false, onColorTextColor, ColorUtility.Transparent);
+			context.Restore();
 
 			// The title rectangle kept the full bar height through all the horizontal changes, so
 			// this removes exactly the bar height from the content area.
