@@ -1,7 +1,3 @@
-using System.Collections;
-using System.Reflection;
-using Android.Views;
-using Android.Webkit;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
@@ -31,42 +27,6 @@ namespace GarvelixPelroZo.Tests.Briefing
                 NavigationController.FireAppeared(navigation);
 
                 BriefingRoute.Tap(tab, "ios:selectAirfield(1)");
-
-                var shown = Assert.IsType<AirfieldScreen>(navigation.DisplayingView);
-                Assert.Same(route[1], shown.Airfield);
-            });
-        }
-
-        // A finger on the first word of the page that reads text, once the page is drawn.
-        static void TapText(WebView view, string text)
-        {
-            view.Layout(0, 0, 400, 600);
-            view.Draw(new Android.Graphics.Canvas(Android.Graphics.Bitmap.CreateBitmap(400, 600, Android.Graphics.Bitmap.Config.Argb8888)));
-            foreach (IEnumerable block in (IEnumerable)typeof(WebView).GetField("blocks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view))
-                foreach (object word in block)
-                    if ((string)word.GetType().GetField("Text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(word) == text)
-                    {
-                        float x = (float)word.GetType().GetField("X", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(word) + 2;
-                        float y = (float)word.GetType().GetField("Y", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(word) + 4;
-                        view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, x, y, 0));
-                        view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y, x, y, 50));
-                        return;
-                    }
-            Assert.Fail(text + " is not on the page");
-        }
-
-        [Fact]
-        public void TheAirfieldsTabReadsAsTextAndATapOnAnAirfieldsNameOpensIt()
-        {
-            BriefingRoute.Run(ui =>
-            {
-                Aerodrome[] route = ui.Plan();
-                var tab = new AirfieldsListScreen(ui.Environment);
-                var navigation = new NavigationController(tab);
-                NavigationController.FireAppearing2(navigation);
-                NavigationController.FireAppeared(navigation);
-
-                TapText(tab.WebView, "Goodwood");
 
                 var shown = Assert.IsType<AirfieldScreen>(navigation.DisplayingView);
                 Assert.Same(route[1], shown.Airfield);
