@@ -74,6 +74,30 @@ namespace GarvelixPelroZo.Tests.UI
         }
 
         [Fact]
+        public void BackOverAPopoverOnAPushedScreenClosesThePopoverAndKeepsTheScreen()
+        {
+            new Activity().StartActivity(typeof(Activity1));
+            var main = Assert.IsType<Activity1>(ActivityHost.Current);
+            try
+            {
+                var page = new HelpScreen(main.Environment, main.MainScreen);
+                main.NavigationController.Push(page);
+                UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), page, true);
+                // Escape in the launcher: Back goes down and up through the focused view.
+                var back = typeof(ActivityHost).GetMethod("Back", BindingFlags.Static | BindingFlags.NonPublic);
+                back.Invoke(null, new object[] { KeyEventActions.Down });
+                back.Invoke(null, new object[] { KeyEventActions.Up });
+                Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
+                Assert.Same(page, main.NavigationController.DisplayingView);
+            }
+            finally
+            {
+                UserInterfaceHelpers.DismissPopovers();
+                main.Finish();
+            }
+        }
+
+        [Fact]
         public void TheHelpScreenOpensTheVersionHistoryOfThisVersionAndTellsWhatIsRunning()
         {
             new Activity().StartActivity(typeof(Activity1));

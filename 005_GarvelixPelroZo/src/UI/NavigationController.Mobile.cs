@@ -157,12 +157,13 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// The back key was released in the top view: pops it unless it is the root. Returns
-		/// whether a view was popped.
+		/// The back key was released in the top view: pops it unless it is the root or a popover
+		/// of another controller is open over it, which Back closes first. Returns whether a view
+		/// was popped.
 		/// </summary>
 		public bool NotifyChildBackUp()
 		{
-			if (views.Count <= 1)
+			if (views.Count <= 1 || (UserInterfaceHelpers.CurrentFloatingViewHost != null && UserInterfaceHelpers.CurrentFloatingViewHost.HostedView != this))
 				return false;
 			Pop();
 			return true;
