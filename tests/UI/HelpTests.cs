@@ -83,10 +83,9 @@ namespace GarvelixPelroZo.Tests.UI
                 var page = new HelpScreen(main.Environment, main.MainScreen);
                 main.NavigationController.Push(page);
                 UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), page, true);
-                // Escape in the launcher: Back goes down and up through the focused view.
-                var back = typeof(ActivityHost).GetMethod("Back", BindingFlags.Static | BindingFlags.NonPublic);
-                back.Invoke(null, new object[] { KeyEventActions.Down });
-                back.Invoke(null, new object[] { KeyEventActions.Up });
+                // Back comes up on the focused screen, which leaves it to the activity, as Android does.
+                Assert.False(page.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back)));
+                main.OnBackPressed();
                 Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
                 Assert.Same(page, main.NavigationController.DisplayingView);
             }
