@@ -74,6 +74,29 @@ namespace GarvelixPelroZo.Tests.UI
         }
 
         [Fact]
+        public void BackOverAPopoverOnAPushedScreenClosesThePopoverAndKeepsTheScreen()
+        {
+            new Activity().StartActivity(typeof(Activity1));
+            var main = Assert.IsType<Activity1>(ActivityHost.Current);
+            try
+            {
+                var page = new HelpScreen(main.Environment, main.MainScreen);
+                main.NavigationController.Push(page);
+                UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), page, true);
+                // Back comes up on the focused screen, which leaves it to the activity, as Android does.
+                Assert.False(page.OnKeyUp(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back)));
+                main.OnBackPressed();
+                Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
+                Assert.Same(page, main.NavigationController.DisplayingView);
+            }
+            finally
+            {
+                UserInterfaceHelpers.DismissPopovers();
+                main.Finish();
+            }
+        }
+
+        [Fact]
         public void TheHelpScreenOpensTheVersionHistoryOfThisVersionAndTellsWhatIsRunning()
         {
             new Activity().StartActivity(typeof(Activity1));
