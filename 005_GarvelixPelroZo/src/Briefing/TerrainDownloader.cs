@@ -204,7 +204,7 @@ namespace Garvelix.PelroZo.Briefing
 				if (Srtm3Dem.ParseFilename(targetFile, out lon, out lat))
 				{
 					// Erase any caches of low-res terrain in this degree square
-					SphereRegion region = SphereRegion.FromSpan((double)lat, 1, (double)lon, (double)(lon + 1));
+					SphereRegion region = SphereRegion.FromSpan((double)lon, 1, (double)lat, (double)(lat + 1));
 					terrainDownloader.diskCache.DeleteCachedTiles(region);
 				}
 
