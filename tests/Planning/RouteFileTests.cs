@@ -78,6 +78,40 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void TheReopenedRoutesProfileClimbsToTheLevelsOfItsLegsAsBeforeTheRestart()
+        {
+            double middle = 0, planned = 0;
+            ui.Invoke(() =>
+            {
+                // The route at 3000 ft, its first leg dragged down to 1000 ft on the profile.
+                Tap(Alpha, Bravo, Charlie);
+                Journey.SetLevel(VerticalPosition.Altitude(3000));
+                Journey.Legs[0].SetNewLevel(VerticalPosition.Altitude(1000));
+                middle = Journey.Legs[0].Distance + Journey.Legs[1].Distance / 2;
+                planned = Journey.Model.GetAltitudeFromDistance(middle);
+            });
+            string autosave = StorageServices.Instance.AutoSaveFile;
+            try
+            {
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
+                {
+                    ui.Invoke(() => environment.StateSerialization.SaveState());
+                    System.Threading.Thread.Sleep(100);
+                }
+                Briefing.BriefingRoute.Run(restarted =>
+                {
+                    Assert.True(restarted.RunUntil(() => restarted.Environment.Trip.SelectedJourney.Legs.Count == 2));
+                    Assert.Equal(planned, restarted.Environment.Trip.SelectedJourney.Model.GetAltitudeFromDistance(middle), 0);
+                });
+            }
+            finally
+            {
+                File.Delete(autosave);
+            }
+        }
+
+        [Fact]
         public void ShareOffersTheRouteToTheAppsThatCanSendItAndThePlanningScreenStays()
         {
             ui.Invoke(() =>

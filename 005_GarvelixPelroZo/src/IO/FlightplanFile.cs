@@ -293,13 +293,13 @@ namespace Garvelix.PelroZo.IO
 
 							// copy leg attributes
 							Mapping.VerticalPosition levelVp = Mapping.VerticalPosition.Parse(reader.GetAttribute("Level"));
-							DI.AltitudeChangeDirection altitudeChangeDirection = DI.AltitudeChangeDirection.Climbing;
+							DI.AltitudeChangeDirection altitudeChangeDirection = DI.AltitudeChangeDirection.Backward;
 							if (reader.GetAttribute("LevelChange") != null)
 							{
-								// Only "F" means descending. Any other value, or a missing
-								// attribute, means climbing.
+								// Only "F" means forward. Any other value, or a missing
+								// attribute, means backward.
 								if (reader.GetAttribute("LevelChange") == "F")
-									altitudeChangeDirection = DI.AltitudeChangeDirection.Descending;
+									altitudeChangeDirection = DI.AltitudeChangeDirection.Forward;
 							}
 							DI.ResolvedWaypointType toType = (reader.GetAttribute("ToType") != null) ? (DI.ResolvedWaypointType)Enum.Parse(typeof(DI.ResolvedWaypointType), reader.GetAttribute("ToType")) : DI.ResolvedWaypointType.UnknownOrAmbiguous;
 							Mapping.EarthPosition endPosition = Mapping.EarthPosition.Parse(reader.GetAttribute("To"));
