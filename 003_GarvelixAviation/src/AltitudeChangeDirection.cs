@@ -20,10 +20,9 @@ namespace Garvelix.Aviation
         /// </summary>
         Backward,
 
-        // Members the application uses that had none here.
-        Beginning = 3,
-        End = 4,
-        Climbing = 5,
-        Descending = 6,
+        // The leg properties screen's names for the two: the level is reached before the leg
+        // starts, or the change begins after it starts.
+        Beginning = Backward,
+        End = Forward,
     }
 }

@@ -36,6 +36,21 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void ALegsPropertiesShowItsLevelChangeUnderTheNameTheFlightModelGivesIt()
+        {
+            ui.Invoke(() =>
+            {
+                Tap(Alpha, Bravo, Charlie);
+                RhumbLineLeg leg = Journey.Legs[1];
+                var properties = new LegPropertiesTableView(main, leg, environment.DataManager.WaypointManager);
+                properties.Populate();
+                var item = GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewEnumItem2>(properties, LanguageStrings.LabelLevelChange);
+                // A leg's level is reached by its start unless it was set otherwise.
+                Assert.Equal(LanguageStrings.ButtonBeforeLegStarts, item.Detail);
+            });
+        }
+
+        [Fact]
         public void EachEditOfTheRouteIsUndoneAndRedoneAndANewEditDropsTheRedo()
         {
             ui.Invoke(() =>
