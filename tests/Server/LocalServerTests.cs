@@ -127,7 +127,7 @@ namespace GarvelixPelroZo.Tests.Server
 
             bulletins.SignalReady();
 
-            WaitFor(() => container.GetCachedTaf(heathrow) != null);
+            WaitFor(() => container.GetCachedTaf(heathrow) != null && container.GetCachedMetar(heathrow) != null);
             Metar metar = container.GetCachedMetar(heathrow);
             Assert.Equal(new DateTime(2026, 12, 13, 22, 20, 0, DateTimeKind.Utc), metar.Observed);
             Assert.Contains("24010KT", metar.RawBulletin);
