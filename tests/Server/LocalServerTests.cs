@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -27,11 +28,24 @@ namespace GarvelixPelroZo.Tests.Server
         /// <summary>What the server wrote: each request and what it did about it.</summary>
         public readonly List<string> Log = new List<string>();
 
+        public readonly DateTime Observed = Minute(DateTime.UtcNow.AddMinutes(-40)), Issued = Minute(DateTime.UtcNow.AddHours(-2));
+
+        static DateTime Minute(DateTime time)
+        {
+            return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, DateTimeKind.Utc);
+        }
+
+        static string Stamp(DateTime time, string format)
+        {
+            return time.ToString(format, CultureInfo.InvariantCulture);
+        }
+
         public LocalServer()
         {
             Directory.CreateDirectory(Data);
-            Write("metar/EGLL.TXT", "2026/12/13 22:20\nEGLL 132220Z 24010KT 9999 FEW030 08/04 Q1012\n");
-            Write("taf/EGLL.TXT", "2026/12/13 17:00\nTAF EGLL 131658Z 1318/1424 24012KT 9999 SCT030\n      TEMPO 1320/1324 7000 -RA\n");
+            // Reports of the last hours: the program drops a METAR nine hours after it was observed.
+            Write("metar/EGLL.TXT", Stamp(Observed, "yyyy/MM/dd HH:mm") + "\nEGLL " + Stamp(Observed, "ddHHmm") + "Z 24010KT 9999 FEW030 08/04 Q1012\n");
+            Write("taf/EGLL.TXT", Stamp(Issued, "yyyy/MM/dd HH:mm") + "\nTAF EGLL " + Stamp(Issued, "ddHHmm") + "Z " + Stamp(Issued, "ddHH") + "/" + Stamp(Issued.AddHours(24), "ddHH") + " 24012KT 9999 SCT030\n");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -129,9 +143,9 @@ namespace GarvelixPelroZo.Tests.Server
 
             WaitFor(() => container.GetCachedTaf(heathrow) != null && container.GetCachedMetar(heathrow) != null);
             Metar metar = container.GetCachedMetar(heathrow);
-            Assert.Equal(new DateTime(2026, 12, 13, 22, 20, 0, DateTimeKind.Utc), metar.Observed);
+            Assert.Equal(server.Observed, metar.Observed);
             Assert.Contains("24010KT", metar.RawBulletin);
-            Assert.Equal(new DateTime(2026, 12, 13, 17, 0, 0, DateTimeKind.Utc), container.GetCachedTaf(heathrow).Forecast);
+            Assert.Equal(server.Issued, container.GetCachedTaf(heathrow).Forecast);
             // The server has no reports for Gatwick.
             Assert.Null(container.GetCachedMetar(gatwick));
         }
