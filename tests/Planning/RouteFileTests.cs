@@ -55,29 +55,6 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
-        public void TheRouteSavedEveryMinuteIsOpenedAgainWhenTheProgramStartsAgain()
-        {
-            ui.Invoke(() => Tap(Alpha, Bravo, Charlie));
-            string autosave = StorageServices.Instance.AutoSaveFile;
-            try
-            {
-                // The minute's save writes the route once the saved state has loaded.
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
-                {
-                    ui.Invoke(() => environment.StateSerialization.SaveState());
-                    System.Threading.Thread.Sleep(100);
-                }
-                Briefing.BriefingRoute.Run(restarted =>
-                    Assert.True(restarted.RunUntil(() => restarted.Environment.Trip.SelectedJourney.Legs.Count == 2)));
-            }
-            finally
-            {
-                File.Delete(autosave);
-            }
-        }
-
-        [Fact]
         public void TheReopenedRoutesProfileClimbsToTheLevelsOfItsLegsAsBeforeTheRestart()
         {
             double middle = 0, planned = 0;
@@ -93,6 +70,7 @@ namespace GarvelixPelroZo.Tests.Planning
             string autosave = StorageServices.Instance.AutoSaveFile;
             try
             {
+                // The minute's save writes the route once the saved state has loaded.
                 var watch = System.Diagnostics.Stopwatch.StartNew();
                 while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
                 {
