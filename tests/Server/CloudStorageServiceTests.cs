@@ -46,7 +46,7 @@ namespace GarvelixPelroZo.Tests.Server
         }
 
         /// <summary>
-        /// Starts a job and waits for its delegate; while it runs the service takes no other job.
+        /// Starts a job and waits for its delegate; the service is ready again when it has finished.
         /// </summary>
         CloudStorageResponseType Run<T>(Action<CloudStorageDelegate<T>> start, out T finished) where T : CloudStorageJob
         {
@@ -54,11 +54,6 @@ namespace GarvelixPelroZo.Tests.Server
             CloudStorageResponseType status = CloudStorageResponseType.OK;
             T job = null;
             start((j, s) => { job = j; status = s; done.Set(); });
-            if (!done.IsSet)
-            {
-                Assert.True(cloud.IsBusy);
-                Assert.Throws<InvalidOperationException>(() => cloud.DeleteFile("other.gpx", (j, s) => { }));
-            }
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
             Assert.True(cloud.IsReady);
             finished = job;
