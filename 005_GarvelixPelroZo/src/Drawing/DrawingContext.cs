@@ -829,6 +829,26 @@ namespace Garvelix.PelroZo.Drawing
 		}
 
 		/// <summary>
+		/// Runs drawing that measures and draws with GDI+ (the Graphics property): on a Graphics as it
+		/// is, and over a canvas on a bitmap of the given size that is then put on the canvas at the origin.
+		/// </summary>
+		public void DrawWithGraphics(Size size, Action<DrawingContext> draw)
+		{
+			if (graphics != null)
+			{
+				draw(this);
+				return;
+			}
+			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(size.Width, size.Height))
+			{
+				using (Graphics bitmapGraphics = Graphics.FromImage(bitmap))
+				using (DrawingContext bitmapContext = new DrawingContext(bitmapGraphics))
+					draw(bitmapContext);
+				DrawImage(bitmap, new RectangleF(PointF.Empty, size));
+			}
+		}
+
+		/// <summary>
 		/// Draws an Android bitmap scaled into the rectangle; only a canvas can draw one.
 		/// </summary>
 		public void DrawImage(ABitmap image, RectangleF bounds)

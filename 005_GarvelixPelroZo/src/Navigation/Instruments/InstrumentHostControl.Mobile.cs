@@ -73,19 +73,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			base.Draw(context);
 			if (this.instrument == null || Width <= 0 || Height <= 0)
 				return;
-			if (context.Graphics != null)
-			{
-				this.instrument.Draw(context, Bounds);
-				return;
-			}
-
-			using (Bitmap bitmap = new Bitmap(Width, Height))
-			{
-				using (Graphics graphics = Graphics.FromImage(bitmap))
-				using (DrawingContext bitmapContext = new DrawingContext(graphics))
-					this.instrument.Draw(bitmapContext, Bounds);
-				context.DrawImage(bitmap, Bounds);
-			}
+			context.DrawWithGraphics(Bounds.Size, instrumentContext => this.instrument.Draw(instrumentContext, Bounds));
 		}
 
 		/// <summary>

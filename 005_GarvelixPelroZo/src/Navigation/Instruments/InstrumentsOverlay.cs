@@ -149,19 +149,12 @@ namespace Garvelix.PelroZo.Navigation.Instruments
     protected internal override void Draw(OverlayRenderEventArgs e, DrawingContext context, FontCache mapFonts, bool printing)
     {
       // The instruments measure and draw with GDI+ (context.Graphics), so over a canvas they draw
-      // on a bitmap of the map's size that is then put on the canvas, as InstrumentHostControl does.
+      // on a bitmap of the map's size.
       if (context.Graphics == null)
       {
         Rectangle client = mapControl.ClientRectangle;
-        if (client.Right <= 0 || client.Bottom <= 0)
-          return;
-        using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(client.Right, client.Bottom))
-        {
-          using (Graphics graphics = Graphics.FromImage(bitmap))
-          using (DrawingContext bitmapContext = new DrawingContext(graphics))
-            Draw(e, bitmapContext, mapFonts, printing);
-          context.DrawImage(bitmap, new RectangleF(0, 0, client.Right, client.Bottom));
-        }
+        if (client.Right > 0 && client.Bottom > 0)
+          context.DrawWithGraphics(new Size(client.Right, client.Bottom), bitmapContext => Draw(e, bitmapContext, mapFonts, printing));
         return;
       }
 
