@@ -19,46 +19,58 @@ namespace GarvelixPelroZo.Tests.MapApp
         [Fact]
         public void TheRoutesVerticalProfileShowsTheAirspaceItCrosses()
         {
-            Activity1 main = MapScreenTests.StartMain();
-            Trip trip = main.Environment.Trip;
-            Journey empty = trip.SelectedJourney;
-            try
+            // On a UI thread, as the launcher gives the program one: what it posts at the start (the
+            // saved NOTAMs, which filter with the route's times) runs there, not beside the route's change.
+            using (var ui = new Planning.UiThread())
             {
-                var zone = MapScreenTests.Zone("Oxford CTR", Field, 0);
-                main.Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone });
+                Activity1 main = ui.Invoke(MapScreenTests.StartMain);
+                Trip trip = main.Environment.Trip;
+                Journey empty = trip.SelectedJourney;
                 PlanVirtualRadar profile = main.MainScreen.PlanningShell.VirtualRadar;
-                profile.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(200, MeasureSpecMode.Exactly));
-                profile.Layout(0, 0, 400, 200);
+                var zone = MapScreenTests.Zone("Oxford CTR", Field, 0);
+                try
+                {
+                    ui.Invoke(() =>
+                    {
+                        main.Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone });
+                        profile.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(200, MeasureSpecMode.Exactly));
+                        profile.Layout(0, 0, 400, 200);
 
-                // West to east through the middle of the zone, 20 nm. It is planned aside and then
-                // selected: the host of the tests has no UI thread, so the program's timers tick on
-                // pool threads and must not meet a route half made.
-                Journey journey = trip.CreateJourney(empty, false);
-                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 270, 10));
-                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 90, 10));
-                Assert.NotNull(journey.Model);
-                trip.SelectedJourney = journey;
-                var watch = Stopwatch.StartNew();
-                while ((profile.Results == null || profile.Results.GeometryEntityResults.Count == 0) && watch.ElapsedMilliseconds < 20000)
-                    System.Threading.Thread.Sleep(20);
-                Assert.Contains(profile.Results.GeometryEntityResults, passed => passed.Airspace == zone);
+                        // West to east through the middle of the zone, 20 nm.
+                        Journey journey = trip.CreateJourney(empty, false);
+                        journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 270, 10));
+                        journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 90, 10));
+                        Assert.NotNull(journey.Model);
+                        trip.SelectedJourney = journey;
+                    });
+                    var watch = Stopwatch.StartNew();
+                    while ((profile.Results == null || profile.Results.GeometryEntityResults.Count == 0) && watch.ElapsedMilliseconds < 20000)
+                        System.Threading.Thread.Sleep(20);
+                    Assert.Contains(profile.Results.GeometryEntityResults, passed => passed.Airspace == zone);
 
-                // The zone stands from 5 to 15 nm, up to 2000 ft: its top is drawn in dark blue there.
-                Bitmap drawn = DrawView(profile, 400, 200);
-                Point top = Point.Round(profile.WorldToLocalCore(10, 2000));
-                Color edge = drawn.GetPixel(top.X, top.Y);
-                Assert.True(edge.R < 80 && edge.B > edge.R + 80, edge.ToString());
-                Point beyond = Point.Round(profile.WorldToLocalCore(18.5, 2000));
-                Assert.NotEqual(edge, drawn.GetPixel(beyond.X, top.Y));
-            }
-            finally
-            {
-                // The empty route again, so no route is saved for the next start.
-                Journey planned = trip.SelectedJourney;
-                trip.SelectedJourney = empty;
-                if (planned != empty)
-                    trip.Journeys.Remove(planned);
-                main.Finish();
+                    ui.Invoke(() =>
+                    {
+                        // The zone stands from 5 to 15 nm, up to 2000 ft: its top is drawn in dark blue there.
+                        Bitmap drawn = DrawView(profile, 400, 200);
+                        Point top = Point.Round(profile.WorldToLocalCore(10, 2000));
+                        Color edge = drawn.GetPixel(top.X, top.Y);
+                        Assert.True(edge.R < 80 && edge.B > edge.R + 80, edge.ToString());
+                        Point beyond = Point.Round(profile.WorldToLocalCore(18.5, 2000));
+                        Assert.NotEqual(edge, drawn.GetPixel(beyond.X, top.Y));
+                    });
+                }
+                finally
+                {
+                    ui.Invoke(() =>
+                    {
+                        // The empty route again, so no route is saved for the next start.
+                        Journey planned = trip.SelectedJourney;
+                        trip.SelectedJourney = empty;
+                        if (planned != empty)
+                            trip.Journeys.Remove(planned);
+                        main.Finish();
+                    });
+                }
             }
         }
 
