@@ -224,6 +224,38 @@ namespace GarvelixPelroZo.Tests.MapApp
         }
 
         [Fact]
+        public void AnAirfieldTappedInWhatIsThereOpensItsPageInThePopupAndBackReturnsToTheList()
+        {
+            Activity1 main = StartMain();
+            try
+            {
+                MapView map = main.Map;
+                var field = new Aerodrome("Oxmere", Field, null, "XXAA");
+                main.Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field });
+                DrawNew(map, null);
+
+                PointF point = map.Projection.WorldToLocalPlatform(Field);
+                map.DetermineGestureRecipient(MapGestureType.LongPress, point, point, null).TouchLongPress(point);
+                var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                NavigationController popup = Find<NavigationController>(host);
+                View list = popup.DisplayingView;
+
+                // The airfield is the first waypoint listed; the menu lies within the list's layout, not in the controller itself.
+                Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
+                var page = Assert.IsType<EntityInformationScreen>(popup.DisplayingView);
+                Assert.Equal(field.ToString(EntityInformationFormattingType.NameOnly), page.Title);
+
+                main.OnBackPressed();
+                Assert.Same(list, popup.DisplayingView);
+            }
+            finally
+            {
+                UserInterfaceHelpers.DismissPopoversImmediate();
+                main.Finish();
+            }
+        }
+
+        [Fact]
         public void TheWhatsHereListIsShownAndItsButtonMakesAUserWaypointAtThePoint()
         {
             Briefing.BriefingRoute.Run(ui =>

@@ -81,14 +81,16 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// The navigation controller that shows this screen. A screen covered by another is taken
+		/// The nearest navigation controller above this screen. A screen covered by another is taken
 		/// out of the controller, so the last one seen is remembered.
 		/// </summary>
 		private NavigationController FindNavigationController()
 		{
-			NavigationController parent = this.Parent as NavigationController;
-			if (parent != null)
-				this.navigationController = parent;
+			for (var parent = this.Parent; parent != null; parent = parent.Parent)
+			{
+				if (parent is NavigationController controller)
+					return this.navigationController = controller;
+			}
 			return this.navigationController;
 		}
 
