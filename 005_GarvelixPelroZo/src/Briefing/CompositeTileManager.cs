@@ -21,6 +21,24 @@ namespace Garvelix.PelroZo.Briefing
     public float TopsFeet = float.NaN;
     public float VisibilityMetres = float.NaN;
     public bool TopsSpecified = false;
+
+    /// <summary>
+    /// The values that are set: ceiling, visibility and (when specified) tops, then the time of
+    /// the forecast and of its model run.
+    /// </summary>
+    public override string ToString()
+    {
+      FormattingOptions formatting = FormattingOptions.Default;
+      List<string> values = new List<string>();
+      if (!float.IsNaN(CeilingFeet))
+        values.Add(Properties.LanguageStrings.LabelCeiling + " " + formatting.FormatVerticalDistance(CeilingFeet, true));
+      if (!float.IsNaN(VisibilityMetres))
+        values.Add(Properties.LanguageStrings.LabelVisibility + " " + formatting.FormatVisibility(VisibilityMetres));
+      if (TopsSpecified && !float.IsNaN(TopsFeet))
+        values.Add("Tops " + formatting.FormatVerticalDistance(TopsFeet, true));
+      values.Add(formatting.FormatDateTime(Timestamp) + " (model " + formatting.FormatDateTime(Model) + ")");
+      return string.Join(", ", values);
+    }
   }
 
   class CompositeTileManager
