@@ -950,14 +950,15 @@ namespace Garvelix.PelroZo.Drawing
 
 		/// <summary>
 		/// Draws text of the measured size turned by the angle about the point, aligned against
-		/// the point as the alignments say, with a shadow colour as DrawText has.
+		/// the point as the alignments say, with a shadow colour as DrawText has. Text that is not
+		/// horizontal runs down the page (a quarter turn clockwise) before the angle turns it.
 		/// </summary>
-		public void DrawRotatedLabel(string text, Font font, PointF point, Size textSize, float angle, TextHAlign hAlign, TextVAlign vAlign, Color foreColor, Color shadowColor)
+		public void DrawRotatedLabel(string text, Font font, PointF point, SizeF textSize, float angle, TextHAlign hAlign, TextVAlign vAlign, Color foreColor, Color shadowColor, bool horizontal)
 		{
 			Save();
 			Translate(point.X, point.Y);
-			Rotate(angle);
-			IndependentText.DrawTextSingleLine(this, text, font, PointF.Empty, textSize, hAlign, vAlign, foreColor, shadowColor);
+			Rotate(horizontal ? angle : angle + 90);
+			IndependentText.DrawTextSingleLine(this, text, font, PointF.Empty, Size.Ceiling(textSize), hAlign, vAlign, foreColor, shadowColor);
 			Restore();
 		}
 

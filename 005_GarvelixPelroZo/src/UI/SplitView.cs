@@ -716,7 +716,7 @@ namespace Garvelix.PelroZo.UI
 			
 			// The label is drawn rotated 180 degrees about the centre of the area above any hosted
 			// view.
-			context.DrawRotatedLabel( this.effectiveText, this.font, new PointF(bounds.X + bounds.Width/2, bounds.Y + bounds.Height/2), Size.Ceiling(textSize), 180.0f, TextHAlign.Center, TextVAlign.Middle, this.slidingDelegate.TextColor, ColorUtility.Transparent);
+			context.DrawRotatedLabel( this.effectiveText, this.font, new PointF(bounds.X + bounds.Width/2, bounds.Y + bounds.Height/2), textSize, 180.0f, TextHAlign.Center, TextVAlign.Middle, this.slidingDelegate.TextColor, ColorUtility.Transparent, false);
 			
 			context.Paint.ClearShadowLayer();
 		}
