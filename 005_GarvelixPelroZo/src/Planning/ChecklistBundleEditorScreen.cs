@@ -62,10 +62,7 @@ namespace Garvelix.PelroZo.Planning
 			// The checklist is added to the bundle before editing; if it is left unchanged,
 			// PopulateCore removes it on the next refresh.
 			bundle.AddChecklist(editor);
-			// The editor is a desktop window: it opens modally and the list is rebuilt once it closes.
-			using (var host = new FloatingWindowHost(new ChecklistItemsEditorScreen(editor, bundle, aircraftManager), null, WindowShowMethod.Modal))
-				host.ShowDialog();
-			Populate();
+			UserInterfaceHelpers.PushOnStack(new ChecklistItemsEditorScreen(editor, bundle, aircraftManager));
 		}
 
 		/// <summary>
@@ -113,9 +110,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			TableViewItem item = (TableViewItem)sender;
 			Checklist checklist = (Checklist)item.Tag;
-			using (var host = new FloatingWindowHost(new ChecklistItemsEditorScreen(checklist, this.bundle, this.aircraftManager), null, WindowShowMethod.Modal))
-				host.ShowDialog();
-			Populate();
+			UserInterfaceHelpers.PushOnStack(new ChecklistItemsEditorScreen(checklist, this.bundle, this.aircraftManager));
         }
 
 		protected internal override void OnDeleteClicked(TableViewItem item)

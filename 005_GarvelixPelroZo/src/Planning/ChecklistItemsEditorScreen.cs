@@ -17,7 +17,7 @@ namespace Garvelix.PelroZo.Planning
     /// Hosts the checklist editor in a web view; HTML commands from the page arrive through
     /// OnWebViewCommand and each edit re-renders the whole page.
     /// </summary>
-    internal class ChecklistItemsEditorScreen : Garvelix.PelroZo.UI.Primitives.SimpleWebViewController, Garvelix.PelroZo.UI.IDesiredPCWindowSize
+    internal class ChecklistItemsEditorScreen : Garvelix.PelroZo.UI.SimpleWebViewController, Garvelix.PelroZo.UI.IDesiredPCWindowSize
     {
         Checklist checklist;
         ChecklistBundle bundle;

@@ -10,7 +10,7 @@ namespace Garvelix.PelroZo.UI
 	/// desktop Primitives.SimpleWebViewController. "ios:command(parameters)" links in the page go to
 	/// OnWebViewCommand with the point of the view that was last touched.
 	/// </summary>
-	internal class SimpleWebViewController : DisplayViewGroup
+	internal class SimpleWebViewController : DisplayViewGroup, System.Windows.Forms.IWin32Window
 	{
 		private WebViewWithTouch webView;
 		private NavigationController navigationController;
@@ -136,6 +136,22 @@ namespace Garvelix.PelroZo.UI
 		public void LoadUrl(string url)
 		{
 			this.webView.LoadUrl(url);
+		}
+
+		/// <summary>
+		/// A screen on the navigation stack is in no desktop form.
+		/// </summary>
+		public System.Windows.Forms.Form FindForm()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Desktop dialogs opened from the page belong to the window that shows the screen.
+		/// </summary>
+		IntPtr System.Windows.Forms.IWin32Window.Handle
+		{
+			get { return ((System.Windows.Forms.Control)this.webView).Handle; }
 		}
 	}
 }

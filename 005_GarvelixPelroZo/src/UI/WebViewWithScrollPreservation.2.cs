@@ -99,6 +99,14 @@ namespace Garvelix.PelroZo.UI
 			LoadHtmlString(html, true, true);
 		}
 
+		/// <summary>
+		/// The window that shows the view (the host's first window), for a desktop menu opened from its page.
+		/// </summary>
+		public static implicit operator System.Windows.Forms.Control(WebViewWithScrollPreservation view)
+		{
+			return System.Windows.Forms.Application.OpenForms[0];
+		}
+
 		
 	}
 
