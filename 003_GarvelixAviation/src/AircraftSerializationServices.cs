@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.Checklists;
 
 namespace Garvelix.Aviation;
 
@@ -152,6 +153,33 @@ public static class AircraftSerializationServices {
 					writer.WriteAttributeString("Capacity", fuelLp.Capacity.ToString("f2", CultureInfo.InvariantCulture));
 				if (fuelLp != null)
 					writer.WriteAttributeString("Unusable", fuelLp.Unusable.ToString("f2", CultureInfo.InvariantCulture));
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		writer.WriteStartElement("Checklists"); {
+			foreach (Checklist checklist in aircraft.Checklists) {
+				writer.WriteStartElement("Checklist");
+				writer.WriteAttributeString("Name", checklist.Name);
+				writer.WriteAttributeString("FlightPhase", checklist.FlightPhase.ToString());
+				foreach (ChecklistSection section in checklist.Sections) {
+					writer.WriteStartElement("Section");
+					writer.WriteAttributeString("Name", section.Name);
+					if (section.HeaderText != null)
+						writer.WriteAttributeString("HeaderText", section.HeaderText);
+					if (section.FooterText != null)
+						writer.WriteAttributeString("FooterText", section.FooterText);
+					writer.WriteAttributeString("AutoReset", section.AutoReset.ToString(CultureInfo.InvariantCulture));
+					// Check items are the only kind of item a section holds.
+					foreach (ChecklistCheckItem item in section.Items) {
+						writer.WriteStartElement("CheckItem");
+						writer.WriteAttributeString("Challenge", item.Challenge);
+						writer.WriteAttributeString("Response", item.Response);
+						writer.WriteEndElement();
+					}
+					writer.WriteEndElement();
+				}
 				writer.WriteEndElement();
 			}
 			writer.WriteEndElement();
@@ -491,6 +519,34 @@ public static class AircraftSerializationServices {
 							else
 								aircraft.LoadingPoints.Add(new WeightLoadingPoint(name, leverArmLon, leverArmLat, defaultValue));
 						}
+					}
+				}
+			}
+
+			else if (reader.NodeType == XmlNodeType.Element && reader.Name == "Checklists") {
+				// The checklists are replaced even by an empty element: the file holds none.
+				aircraft.Checklists.Clear();
+				if (reader.IsEmptyElement)
+					continue;
+				Checklist checklist = null;
+				ChecklistSection section = null;
+				while (reader.Read()) {
+					if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "Checklists") {
+						break;
+					}
+					if (reader.NodeType == XmlNodeType.Element && reader.Name == "Checklist") {
+						checklist = new Checklist(reader.GetAttribute("Name")!, (ChecklistFlightPhase)Enum.Parse(typeof(ChecklistFlightPhase), reader.GetAttribute("FlightPhase")!, true));
+						aircraft.Checklists.AddChecklist(checklist);
+					}
+					else if (reader.NodeType == XmlNodeType.Element && reader.Name == "Section") {
+						section = new ChecklistSection(reader.GetAttribute("Name")!);
+						section.HeaderText = reader.GetAttribute("HeaderText");
+						section.FooterText = reader.GetAttribute("FooterText");
+						section.AutoReset = bool.Parse(reader.GetAttribute("AutoReset")!);
+						checklist.AddSection(section);
+					}
+					else if (reader.NodeType == XmlNodeType.Element && reader.Name == "CheckItem") {
+						section.AddItem(new ChecklistCheckItem(reader.GetAttribute("Challenge")!, reader.GetAttribute("Response")!));
 					}
 				}
 			}

@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Checklists;
+using Garvelix.PelroZo.Planning;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Briefing
@@ -97,6 +101,32 @@ namespace GarvelixPelroZo.Tests.Briefing
             bundle.AddChecklist(a);
             Assert.Same(a, bundle.FindByName("Arrival"));
             Assert.Null(bundle.FindByName("arrival"));
+        }
+
+        [Fact]
+        public void AChecklistSavedWithTheAircraftIsThereWhenTheLibraryIsLoadedAgain()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "checklist-aircraft-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var library = new AircraftManager(folder);
+                library.EndInitialLoad(AircraftManager.BeginInitialLoad(folder));
+                AircraftFile file = library.AddNewAircraft(Aircraft.CreatePA28("Warrior"));
+                var checklist = Checklist.CreateGenericStart();
+                checklist.GetSection(0).HeaderText = "Parked";
+                checklist.GetSection(1).AutoReset = true;
+                file.Aircraft.Checklists.AddChecklist(checklist);
+                library.SaveChanges(file);
+
+                var reloaded = new AircraftManager(folder);
+                reloaded.EndInitialLoad(AircraftManager.BeginInitialLoad(folder));
+                Checklist loaded = Assert.Single(Assert.Single(reloaded.ValidAircraft).Checklists);
+                Assert.True(checklist.CompareTo(loaded));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
