@@ -3,6 +3,8 @@
 set -u
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# No sound card here: the warning sounds play on ALSA's null device (stubs/alsa/asound.conf).
+export ALSA_CONFIG_PATH="$PWD/../stubs/alsa/asound.conf"
 dotnet build Tests.csproj -c Debug -v q -clp:NoSummary -nologo || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 # The program keeps its files under HOME (Settings, Charts, Routes ...): each run starts from an empty one,

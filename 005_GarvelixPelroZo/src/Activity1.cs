@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo
 			// Started on its own (a restored process, or by name), the activity also sets up the
 			// storage that SplashActivity sets up before it.
 			StorageServices.Initialize(this);
-			// The warning sounds come with the package, beside its other files.
+			// The warning sounds come with the package's assets, which StorageServices puts in PackagedResources.
 			SoundService.SoundPath = StorageServices.Instance.PackagedResourcesPath;
 			InitializeActivityServices();
 

@@ -58,11 +58,9 @@ namespace GarvelixPelroZo.Tests.Navigation
         [Fact]
         public void AWarningPlaysItsSoundFromThePackagedFiles()
         {
-            // That the sound was played shows as its file having been read (the file system keeps
-            // access times).
+            // The sound comes with the app; that it was played shows as its file having been read (the
+            // file system keeps access times).
             string sound = Path.Combine(StorageServices.Instance.PackagedResourcesPath, "alarm-nonurgent.wav");
-            // Not a playable sound, so nothing waits on a sound device, which this machine lacks.
-            File.WriteAllText(sound, "RIFF");
             DateTime unread = DateTime.UtcNow.AddHours(-1);
             File.SetLastAccessTimeUtc(sound, unread);
             var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.Active,
@@ -73,7 +71,6 @@ namespace GarvelixPelroZo.Tests.Navigation
             Fly(Start, 90);
             WaitFor(() => Services.WarningService.Warning is AirspaceWarning);
             WaitFor(() => File.GetLastAccessTimeUtc(sound) > unread);
-            File.Delete(sound);
         }
 
         [Fact]
