@@ -57,7 +57,7 @@ namespace Garvelix.PelroZo.Analysis
             }
             else if( command == "export" )
             {
-                environment.Interface.StartActivity( Intent.CreateChooser( LogSharing.CreateSharingIntent( flightLog, dataManager, options ), "Export" ) );
+                environment.Interface.StartActivity( Intent.CreateChooser( LogSharing.CreateSharingIntent( flightLog, dataManager, options ), Properties.LanguageStrings.ButtonSendByEmail ) );
             }
             else if( command == "delete" )
             {

@@ -7,6 +7,8 @@ namespace Garvelix.PelroZo.Mapping
 	{
 		None,
 		MajorOnly,
+		// Controlled-access roads: the motorways and trunk roads that MajorOnly shows.
+		Controlled = MajorOnly,
 		All,
 	}
 }

@@ -990,7 +990,10 @@ namespace Garvelix.PelroZo
         /// <summary>
         /// Skyforce - the format can be imported by Skyforce Compute but SkyDemon does not install any support files into the device folder.
         /// </summary>
-        Skyforce
+        Skyforce,
+
+        // Members the application uses that had none here.
+        None = 3,
     }//enum..
 
     /// <summary>

@@ -63,7 +63,7 @@ namespace Garvelix.PelroZo.Setup
 
 			// Roads and railways share one switch; on means controlled roads and railways, off
 			// means neither.
-			options.VfrMappingOptions.RoadSelection = this.hostedScreen.ShowRoadsRailways ? RoadSelection.MajorOnly : RoadSelection.None;
+			options.VfrMappingOptions.RoadSelection = this.hostedScreen.ShowRoadsRailways ? RoadSelection.Controlled : RoadSelection.None;
 			options.VfrMappingOptions.ShowRailways = this.hostedScreen.ShowRoadsRailways;
 
 			options.AircraftDisplayOptions.MapFollowMode = this.hostedScreen.MapFollowMode;

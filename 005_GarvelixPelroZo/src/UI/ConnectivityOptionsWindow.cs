@@ -47,12 +47,13 @@ namespace Garvelix.PelroZo.UI
 			pnlSkyDemonMobile.Visible = rdoSkyDemon.Checked;
 		}
 		/// <summary>
-		/// Each device shows its own option. Any device not listed here throws.
+		/// None shows the SkyDemon Mobile option, so pressing OK then saves SkyDemonMobile. Any
+		/// device not listed here throws.
 		/// </summary>
 		private void ConnectivityOptionsWindow_Load(object sender, EventArgs e)
 		{
 			// Set radio button
-			if (options.Device == CompatibleHandheldDevice.SkyDemonMobile)
+			if (options.Device == CompatibleHandheldDevice.None)
 				rdoSkyDemon.Checked = true;
 			else if (options.Device == CompatibleHandheldDevice.Skyforce)
 				rdoSkyforce.Checked = true;
