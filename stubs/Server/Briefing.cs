@@ -3,7 +3,7 @@
 // the program holds: dynamic/package.bin (dynamic data), aup/aup.bin (consolidated AUP),
 // gfs/model.bin and gfs/<yyyyMMddHH>.bin (atmospheric model and its forecast data), gafor/gafor.bin
 // (GAFOR forecasts), feedback/live.bin and feedback/<position>.xml / .bin (airfield feedback, and
-// the airfield's feedback page).
+// the airfield's feedback page); the feedback sent is kept in feedback/submitted.txt.
 using System;
 using System.Globalization;
 using System.IO;
@@ -17,6 +17,8 @@ namespace Garvelix.PelroZo.Server
 {
 	static class Briefing
 	{
+		static readonly object sync = new object();
+
 		static int Minutes(DateTime time)
 		{
 			return time == DateTime.MinValue ? 0 : (int)Math.Round((time - Bulletins.Datum).TotalMinutes);
@@ -170,8 +172,9 @@ namespace Garvelix.PelroZo.Server
 
 		/// <summary>
 		/// AirfieldFeedbackUI/&lt;position&gt;: a page of the airfield's extended feedback,
-		/// feedback/&lt;position&gt;.xml (its warning and events); .../SubmitUser: a page saying that
-		/// feedback is not taken here, with what the program sent.
+		/// feedback/&lt;position&gt;.xml (its warning and events); .../SubmitUser: what the program
+		/// sent is added to feedback/submitted.txt ("position time query" a line), and the page lists
+		/// what is kept there for the airfield.
 		/// </summary>
 		public static void FeedbackPage(Request request)
 		{
@@ -185,9 +188,16 @@ namespace Garvelix.PelroZo.Server
 			StringBuilder body = new StringBuilder();
 			if (parts.Length > 2 && parts[2] == "SubmitUser")
 			{
-				body.Append("<p>Feedback is not taken by the local replacement of the server.</p><ul>");
-				foreach (string key in request.Query.AllKeys)
-					body.Append("<li>" + Pages.HtmlEncode(key) + ": " + Pages.HtmlEncode(request.Query[key]) + "</li>");
+				string kept = Program.Data("feedback", "submitted.txt"), id = position.ToString(CultureInfo.InvariantCulture);
+				Directory.CreateDirectory(Path.GetDirectoryName(kept));
+				string sent = string.Join("&", request.Query.AllKeys.Select(key => Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(request.Query[key])));
+				lock (sync)
+				{
+					File.AppendAllText(kept, id + " " + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mmZ", CultureInfo.InvariantCulture) + " " + sent + "\n");
+					body.Append("<p>Feedback kept for this airfield:</p><ul>");
+					foreach (string[] line in File.ReadAllLines(kept).Select(l => l.Split(new[] { ' ' }, 3)).Where(l => l.Length == 3 && l[0] == id))
+						body.Append("<li>" + line[1] + ": " + Pages.HtmlEncode(string.Join(", ", line[2].Split('&').Select(Uri.UnescapeDataString))) + "</li>");
+				}
 				Pages.Page(request, "Airfield feedback", body.Append("</ul>").ToString());
 				return;
 			}

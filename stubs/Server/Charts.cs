@@ -1,6 +1,6 @@
 // Local replacement for the program's server: the chart list and chart packages (charts/*.skydata,
-// without the scenery the program already holds when it is the same) and the terrain tiles
-// (terrain/*.HGT.ZIP, terrain/*.DEM.GZ) of the data folder.
+// without the scenery the program already holds when it is the same), the latest software version
+// (software/version.txt) and the terrain tiles (terrain/*.HGT.ZIP, terrain/*.DEM.GZ) of the data folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.Server
 		{
 			string api = request.Api;
 			if (api == "Chart/List")
-				request.Reply(List(request), "application/x-pelrozo-chartslist");
+				request.Reply(List(), "application/x-pelrozo-chartslist");
 			else if (api == "Chart/Terrain")
 				request.Reply(TerrainList(), "application/x-pelrozo-terrainlist");
 			else if (api.StartsWith("Chart/Terrain/", StringComparison.Ordinal))
@@ -131,10 +131,10 @@ namespace Garvelix.PelroZo.Server
 
 		/// <summary>
 		/// The newest package of each country and part; countries are named in charts/countries.txt
-		/// ("id name" a line) when it is there. The latest software version is the program's own, so
-		/// no update is offered.
+		/// ("id name" a line) when it is there. The latest software version is the one in
+		/// software/version.txt ("major.minor.build"); without it, 0.0, so no update is offered.
 		/// </summary>
-		static byte[] List(Request request)
+		static byte[] List()
 		{
 			Dictionary<int, string> names = new Dictionary<int, string>();
 			string countries = Program.Data("charts", "countries.txt");
@@ -170,6 +170,7 @@ namespace Garvelix.PelroZo.Server
 			List<Header> latest = headers.GroupBy(h => new { h.Country, h.Part })
 				.Select(g => g.OrderByDescending(h => h.Produced).First()).ToList();
 
+			string version = Program.Data("software", "version.txt");
 			List<string> terrain = TerrainFiles();
 			string lowRes = string.Join(",", terrain.Where(t => t.EndsWith(".DEM.GZ", StringComparison.OrdinalIgnoreCase)));
 			List<string> highRes = new List<string>();
@@ -185,8 +186,7 @@ namespace Garvelix.PelroZo.Server
 				using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
 				{
 					writer.WriteStartElement("LatestAirData");
-					// Major, minor and build, as StatusService compares them with its own.
-					writer.WriteAttributeString("LatestVersion", string.Join(".", Program.ClientVersion(request).Split('.').Take(3)));
+					writer.WriteAttributeString("LatestVersion", File.Exists(version) ? File.ReadAllText(version).Trim() : "0.0");
 					writer.WriteAttributeString("LatestVersionDate", DateTime.UtcNow.ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
 					writer.WriteAttributeString("WorldChartSize", "0");
 					foreach (IGrouping<int, Header> country in latest.GroupBy(h => h.Country).OrderBy(g => g.Key))

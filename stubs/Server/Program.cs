@@ -171,20 +171,6 @@ namespace Garvelix.PelroZo.Server
 			}
 		}
 
-		/// <summary>
-		/// The program's version, from its user agent "Product (Version v; Device id...)".
-		/// </summary>
-		public static string ClientVersion(Request request)
-		{
-			string agent = request.UserAgent ?? string.Empty;
-			int start = agent.IndexOf("(Version ", StringComparison.Ordinal);
-			if (start == -1)
-				return "0.0";
-			start += 9;
-			int end = agent.IndexOfAny(new[] { ';', ')' }, start);
-			return end == -1 ? agent.Substring(start) : agent.Substring(start, end - start);
-		}
-
 		public static string Data(params string[] parts)
 		{
 			string path = DataFolder;
