@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -111,12 +113,44 @@ namespace GarvelixPelroZo.Tests.Briefing
                     printer.CalculateNumberOfPages(context, area.Size);
                     printer.PrintPageWrapper(context, 0, area);
                 }
-                // No "Too many columns" notice (dark red) over the waypoint table.
                 var page = (Bitmap)bitmap;
-                for (int y = 0; y < page.Height; y += 2)
-                    for (int x = 0; x < page.Width; x += 2)
-                        Assert.NotEqual(Color.DarkRed.ToArgb(), page.GetPixel(x, y).ToArgb());
+                var ink = new bool[page.Width, page.Height];
+                for (int y = 0; y < page.Height; y++)
+                    for (int x = 0; x < page.Width; x++)
+                    {
+                        Color c = page.GetPixel(x, y);
+                        ink[x, y] = c.A > 128 && c.R + c.G + c.B < 300;
+                    }
+                // The page's lines of dark text: the title, the times, engine stop, the table's
+                // headings, its start and its turning point; in a line, its words are more than 5
+                // pixels apart.
+                List<int[]> lines = Runs(y => Enumerable.Range(0, page.Width).Any(x => ink[x, y]), page.Height, 1);
+                Func<int[], List<int[]>> words = line => Runs(x => Enumerable.Range(line[0], line[1] - line[0] + 1).Any(y => ink[x, y]), page.Width, 6);
+                // The turning point's position, then its seven values (MSA to time), each under its heading.
+                List<int[]> headings = words(lines[3]), values = words(lines[5]);
+                Assert.Equal(7, headings.Count);
+                Assert.Equal(8, values.Count);
+                for (int i = 0; i < 7; i++)
+                    Assert.InRange((values[i + 1][0] + values[i + 1][1]) / 2, headings[i][0], headings[i][1]);
             });
+        }
+
+        /// <summary>
+        /// The runs of indexes below the end that pass the test, as first and last index; a run
+        /// takes in a gap of up to the given length.
+        /// </summary>
+        static List<int[]> Runs(Func<int, bool> test, int end, int gap)
+        {
+            var runs = new List<int[]>();
+            for (int i = 0; i < end; i++)
+                if (test(i))
+                {
+                    if (runs.Count > 0 && i - runs[runs.Count - 1][1] <= gap)
+                        runs[runs.Count - 1][1] = i;
+                    else
+                        runs.Add(new[] { i, i });
+                }
+            return runs;
         }
     }
 }

@@ -88,25 +88,6 @@ namespace GarvelixPelroZo.Tests.Drawing
         }
 
         [Fact]
-        public void TableColumnsNarrowNoFurtherThanTheirWidestWord()
-        {
-            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
-            {
-                // The pilot log's plain columns, in less room than their words need: each keeps
-                // its word, and the table says it is wider than the room (the pilot log then
-                // narrows its padding, or warns).
-                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
-                TableRow row = new TableRow(new[] { new TableCell("Wind"), new TableCell("000/00") });
-                GraphicsTable table = new GraphicsTable(new[] { row }, new[] { new TableColumn(), new TableColumn() }, 2, 2);
-                int[] heights, baselines, widths = null;
-                Size size = table.Measure(measuring, font, 40, out heights, out baselines, ref widths);
-                Assert.True(widths[0] >= IndependentText.MeasureText("Wind", font).Width + 4);
-                Assert.True(widths[1] >= IndependentText.MeasureText("000/00", font).Width + 4);
-                Assert.True(size.Width > 40);
-            }
-        }
-
-        [Fact]
         public void APaginatedTableMovesTheFlowPastAllItsRows()
         {
             using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))

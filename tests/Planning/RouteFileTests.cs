@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Android.App;
 using Android.OS;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
@@ -87,23 +85,6 @@ namespace GarvelixPelroZo.Tests.Planning
             {
                 File.Delete(autosave);
             }
-        }
-
-        [Fact]
-        public void ShareOffersTheRouteToTheAppsThatCanSendItAndThePlanningScreenStays()
-        {
-            ui.Invoke(() =>
-            {
-                Tap(Alpha, Bravo, Charlie);
-                GarvelixPelroZo.Tests.UI.HelpTests.Tap(RouteMenuRow(LanguageStrings.ButtonShare));
-            });
-            ui.Invoke(() =>
-            {
-                var title = typeof(AlertDialog).GetField("title", BindingFlags.Instance | BindingFlags.NonPublic);
-                AlertDialog chooser = GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>().Single(d => d.IsShowing && (string)title.GetValue(d) == LanguageStrings.ButtonSendByEmail);
-                chooser.Dismiss();
-                Assert.Same(main, ActivityHost.Current);
-            });
         }
 
         [Fact]

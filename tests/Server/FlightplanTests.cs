@@ -1,5 +1,8 @@
-using System.Threading.Tasks;
+using Android.Widget;
+using Garvelix.PelroZo;
 using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -7,10 +10,25 @@ namespace GarvelixPelroZo.Tests.Server
     public partial class LocalServerTests
     {
         [Fact]
-        public async Task TheFlightPlanFormIsToldThatThereAreNoFilingCredits()
+        public void FilingAFlightPlanFromTheRouteMenuOpensThePreparationFormWhichFirstAsksForThePilotsName()
         {
-            // What FlightPlanPrepScreen asks as it opens; credits are bought, and none are.
-            Assert.Equal(0, await FlightplanSubmission.GetCreditCount(connectivity));
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                ui.Plan();
+                var menu = new RouteMenu(ui.Environment, ui.Main.MainScreen);
+                menu.Populate();
+                UI.HelpTests.Tap(UI.SettingsTests.Item<TableViewItem>(menu, LanguageStrings.ButtonFileFlightplan));
+                try
+                {
+                    // The form asks the server for the filing credits, then checks its fields in order.
+                    Assert.True(ui.RunUntil(() => UserInterfaceHelpers.CurrentNavigationController.DisplayingView is FlightPlanPrepScreen prep
+                        && prep.HeaderView is TextView label && label.Text == "Pilot name is missing."));
+                }
+                finally
+                {
+                    UserInterfaceHelpers.CloseModal();
+                }
+            });
         }
     }
 }

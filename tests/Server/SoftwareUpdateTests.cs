@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
-using Garvelix.Aviation;
+using System.Threading;
+using Android.App;
 using Garvelix.PelroZo;
+using Garvelix.PelroZo.Properties;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -11,20 +13,36 @@ namespace GarvelixPelroZo.Tests.Server
     public partial class LocalServerTests
     {
         [Fact]
-        public async Task NoNewSoftwareIsOfferedWhenTheServersLatestVersionIsTheProgramsOwn()
+        public void TheProgramOffersTheNewerVersionTheServerNamesAndNotItsOwn()
         {
-            if (UserInterfaceServices.Instance == null)
-                UserInterfaceServices.Instance = new UserInterfaceServices(new Android.App.Activity());
-            // The connection names the program's version, as ApplicationEnvironment makes it.
-            var own = new InternetConnectivity("PelroZo", ApplicationEnvironment.ProductVersion.ToString(), new LicensingService(Path.Combine(settings, PelroZoLicensing.PLANFILENAME)));
-            var options = new LastDisplayOptions();
-            var status = new StatusService(new DataManager(new Host(), settings, settings, string.Empty), own, null, options, null);
+            Version own = ApplicationEnvironment.ProductVersion, newer = new Version(own.Major + 1, 0, 0);
+            string offer = string.Format(LanguageStrings.NoticeNewSoftwareAvailablePC, newer, own.ToString(3));
+            var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<AlertDialog> prompt = () => UI.HelpTests.Dialogs().OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && (string)message.GetValue(d) == offer);
+            try
+            {
+                // The main activity's status service asks for the chart list 20 seconds after the start.
+                server.Write("software/version.txt", own.ToString(3));
+                new Activity().StartActivity(typeof(Activity1));
+                var same = Assert.IsType<Activity1>(ActivityHost.Current);
+                Thread.Sleep(25000);
+                Assert.Equal(DateTime.MinValue, same.Environment.Options.LastDisplayOptions.LastPromptedForSoftwareUpgrade);
+                same.Finish();
 
-            // StatusService's chart check, as its timer runs it.
-            ServerQueryFinishedEventArgs list = await new ServerQuery(InternetConnectivity.GetUrlForApi("Chart/List"), "application/x-skydemon-chartslist").ExecuteAsync(own, true);
-            typeof(StatusService).GetMethod("ProcessChartUpdateCheckResults", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(status, new object[] { list });
-
-            Assert.Equal(DateTime.MinValue, options.LastPromptedForSoftwareUpgrade);
+                server.Write("software/version.txt", newer.ToString());
+                new Activity().StartActivity(typeof(Activity1));
+                var main = Assert.IsType<Activity1>(ActivityHost.Current);
+                for (int i = 0; i < 400 && prompt() == null; i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(prompt());
+                Assert.NotEqual(DateTime.MinValue, main.Environment.Options.LastDisplayOptions.LastPromptedForSoftwareUpgrade);
+                prompt().Dismiss();
+                main.Finish();
+            }
+            finally
+            {
+                File.Delete(Path.Combine(server.Data, "software", "version.txt"));
+            }
         }
     }
 }

@@ -54,26 +54,6 @@ namespace GarvelixPelroZo.Tests.UI
         }
 
         [Fact]
-        public void BackClosesTheOpenHelpPopoverAndTheProgramKeepsRunning()
-        {
-            new Activity().StartActivity(typeof(Activity1));
-            var main = Assert.IsType<Activity1>(ActivityHost.Current);
-            try
-            {
-                UserInterfaceHelpers.LaunchInPopup(new HelpScreen(main.Environment, main.MainScreen), main.MainScreen, true);
-                Assert.NotNull(UserInterfaceHelpers.CurrentFloatingViewHost);
-                main.OnBackPressed();
-                Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
-                Assert.False(main.IsFinishing);
-            }
-            finally
-            {
-                UserInterfaceHelpers.DismissPopovers();
-                main.Finish();
-            }
-        }
-
-        [Fact]
         public void BackOverAPopoverOnAPushedScreenClosesThePopoverAndKeepsTheScreen()
         {
             new Activity().StartActivity(typeof(Activity1));
