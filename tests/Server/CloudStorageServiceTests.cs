@@ -96,5 +96,42 @@ namespace GarvelixPelroZo.Tests.Server
                 }
             });
         }
+
+        [Fact]
+        public void AFolderDeletedOrRenamedHereIsDeletedInTheCloudAndDoesNotComeBack()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                var manager = ui.Environment.DataManager.WaypointManager.UserWaypointManager;
+                Assert.True(ui.RunUntil(() => manager.SuccessfullyLoaded));
+                string local = StorageServices.Instance.WaypointsPath, stored = Path.Combine(server.Data, "cloud", "User");
+                // A sync as the waypoint folders screen starts one.
+                Action sync = () =>
+                {
+                    bool done = false;
+                    var job = new CloudStorageSync(ui.Environment.InternetConnectivity, new ExtensionLocalDirectoryMapping(UserWaypointManager.Extension, local));
+                    job.Succeeded += (s, e) => done = true;
+                    job.Go();
+                    Assert.True(ui.RunUntil(() => done));
+                };
+                var gone = manager.AddNewFolder(local, "Gone");
+                var moved = manager.AddNewFolder(local, "Moved");
+                try
+                {
+                    sync();
+                    manager.DeleteFile(local, gone);
+                    manager.RenameFile(local, moved, "Renamed");
+                    sync();
+                    sync();
+                    foreach (string folder in new[] { local, stored })
+                        Assert.Equal(new[] { false, false, true }, new[] { "Gone", "Moved", "Renamed" }.Select(n => File.Exists(Path.Combine(folder, n + UserWaypointManager.Extension))));
+                }
+                finally
+                {
+                    manager.DeleteFile(local, moved);
+                    sync();
+                }
+            });
+        }
     }
 }

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Garvelix.Aviation;
 
 namespace Garvelix.PelroZo.IO
 {
 	/// <summary>
 	/// Two-way sync of the user's files of some extensions between cloud storage and their local
 	/// directories. The newer copy of a file wins; a file deleted in the cloud after its local copy
-	/// last changed is deleted locally. Local files whose name starts with NoSync_ stay local.
+	/// last changed is deleted locally, and a file deleted or renamed locally is deleted in the cloud.
+	/// Local files whose name starts with NoSync_ stay local.
 	/// Go starts it; it ends with Succeeded or Failed, unless cancelled.
 	/// </summary>
 	internal class CloudStorageSync
@@ -95,6 +97,14 @@ namespace Garvelix.PelroZo.IO
 
 		private async Task SyncMapping(ExtensionLocalDirectoryMapping mapping)
 		{
+			// Local deletions (a rename records the old name as deleted) go to the cloud first, so the
+			// listing no longer offers those names for download; a record goes once the cloud has it.
+			foreach (DeletedFileEntry deleted in DeletedFileManager.GetDeletedFiles(mapping.LocalDirectory, mapping.Extension.TrimStart('.')))
+			{
+				await new CloudStorageDeleteFileJob(deleted.Filename, deleted.Deleted).ExecuteAsync(connectivity);
+				DeletedFileManager.RemoveDeletedInformation(Path.Combine(mapping.LocalDirectory, deleted.Filename));
+			}
+
 			UpdateStatus("Checking cloud storage...");
 			var list = new CloudStorageListFilesJob(CloudStorageRoot.User, string.Empty, "*" + mapping.Extension, false) { IncludeDeleted = true };
 			CloudStorageFile[] cloudFiles = await list.ExecuteAsync(connectivity);
