@@ -70,9 +70,10 @@ namespace Garvelix.PelroZo.IO
 				status = CloudStorageResponseType.ConnectionOrSubscriptionError;
 			}
 			Release();
-			// The user's storage changed elsewhere since the last sync when its timestamp differs.
-			if (status == CloudStorageResponseType.OK && root == CloudStorageRoot.User && CloudTimestamp != DateTime.MinValue)
-				CloudStorageSyncManager.Instance?.NotifyCloudTimestamp(CloudTimestamp);
+			// The user's storage changed elsewhere since the last sync when its timestamp differs; none is
+			// reported while a sync runs (that sync records its own).
+			if (status == CloudStorageResponseType.OK && root == CloudStorageRoot.User && CloudTimestamp != DateTime.MinValue && CloudStorageSyncManager.Instance?.IsSyncing == false)
+				CloudStorageSyncManager.Instance.NotifyCloudTimestamp(CloudTimestamp);
 			finished(status);
 		}
 

@@ -88,11 +88,13 @@ namespace Garvelix.PelroZo.IO
 				StartSync();
 		}
 
+		public bool IsSyncing { get { return workingSync != null; } }
+
 		public void NotifyCloudTimestamp(DateTime cloudTimestamp)
 		{
-			// An unchanged timestamp starts no sync, nor does one that comes while a sync runs (that
-			// sync records its own); a changed one starts a sync at once.
-			if (cloudTimestamp != this.cloudTimestamp && workingSync == null)
+			// An unchanged timestamp starts no sync; a changed one starts a sync at once, which
+			// throws if one is already running.
+			if (cloudTimestamp != this.cloudTimestamp)
 			{
 				this.cloudTimestamp = cloudTimestamp;
 				dirty = true;
