@@ -25,7 +25,8 @@ namespace Garvelix.PelroZo.UI
             
             ImageList imageList = new ImageList();
             // One image serves every row, so each item uses ImageIndex 0.
-            imageList.Images.Add(fileImage);
+            if (fileImage != null)
+                imageList.Images.Add(fileImage);
 
             this.listView1.LargeImageList = imageList;
             this.listView1.SmallImageList = imageList;
