@@ -166,5 +166,37 @@ namespace GarvelixPelroZo.Tests.Planning
             });
             Assert.Contains("Oxmere circuit", listed);
         }
+
+        [Fact]
+        public void SaveAsWritesTheNameTypedWhenSaveIsTapped()
+        {
+            string typed = Path.Combine(StorageServices.Instance.RoutesPath, "Kelby Typed.flightplan");
+            ui.Invoke(() =>
+            {
+                // The route menu in its popover, as the Route button opens it; Save as pushes the save screen there.
+                Tap(Alpha, Bravo);
+                var menu = new RouteMenu(environment, main.MainScreen);
+                UserInterfaceHelpers.LaunchInPopup(menu, main.MainScreen, true);
+                GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewItem>(menu, SettingsScreen.TrimColon(LanguageStrings.MenuSaveAsEllipsis)).OnClicked(EventArgs.Empty);
+                var save = Assert.IsType<HybridSaveScreen>(UserInterfaceHelpers.CurrentNavigationController.DisplayingView);
+                var name = GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewBoundTextFieldItem>(save, LanguageStrings.LabelName);
+                name.Control.RequestFocus();
+                name.Control.Text = "Kelby Typed";
+                try
+                {
+                    save.RightButton.GetToolBarButton(save.Context).PerformClick();
+                    Assert.True(File.Exists(typed));
+                    Assert.Null(UserInterfaceHelpers.CurrentFloatingViewHost);
+                }
+                finally
+                {
+                    UserInterfaceHelpers.DismissPopovers();
+                    File.Delete(typed);
+                }
+            });
+            // Leaving the name field as the screen closes asks nothing further.
+            var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
+            ui.Invoke(() => Assert.DoesNotContain(GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>(), d => d.IsShowing && message.GetValue(d) is string m && m.StartsWith("Replace")));
+        }
     }
 }

@@ -103,8 +103,8 @@ namespace Garvelix.PelroZo.Planning
 			List<TableViewCategory> categories = new List<TableViewCategory>();
 
 			List<TableViewItem> items = new List<TableViewItem>();
-			items.Add(new TableViewBoundTextFieldItem(LanguageStrings.LabelName, this, nameof(Filename)));
-			((TableViewBoundTextFieldItem)items[items.Count - 1]).EditingCommitted += OnSaveButtonClicked;
+			items.Add(new TableViewBoundTextFieldItem(LanguageStrings.LabelName, this, nameof(Filename)) { LiveEdit = true });
+			((TableViewBoundTextFieldItem)items[items.Count - 1]).ReturnKeyPressed += OnSaveButtonClicked;
 			// Native files saved into the routes folder go to the cloud as well, when that is on.
 			string path = GetSavePath();
 			bool toCloud = cloudConnected && path != null && DocumentManagement.WillFileBeAutomaticallySavedToCloud(path) && !connectivityQueue.Offline;
