@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Analysis;
+using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.UI;
 using Garvelix.PelroZo.Scraping;
 using Xunit;
@@ -54,6 +56,67 @@ namespace GarvelixPelroZo.Tests.Planning
                 {
                     UserInterfaceHelpers.CloseModal();
                     ui.Main.MainScreen.CloseFlightLog();
+                }
+            });
+        }
+
+        // Pixels of the track's colour on each page of the log's debriefing pack, printed as the program
+        // prints to PDF (onto an Android canvas, here over a bitmap).
+        static int[] TrackPixelsOnEachPage(ApplicationEnvironment environment, SavedFlightLog log)
+        {
+            MultiPrintDocument pack = DebriefingPackProduction.CreateDebriefingPackDocument(environment, log);
+            pack.RequestSplitPage = false;
+            var paper = new Rectangle(0, 0, 800, 1130);
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
+            int track = Color.FromArgb(100, 149, 237).ToArgb();
+            pack.BeforePrintStarted();
+            try
+            {
+                using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
+                    return Enumerable.Range(0, pack.CalculateNumberOfPages(context, paper.Size)).Select(page =>
+                    {
+                        bitmap.EraseColor(-1);
+                        pack.PrintPageWrapper(context, page, paper);
+                        int count = 0;
+                        using (var sheet = (Bitmap)bitmap)
+                        {
+                            for (int y = 0; y < sheet.Height; y++)
+                                for (int x = 0; x < sheet.Width; x++)
+                                    if (sheet.GetPixel(x, y).ToArgb() == track)
+                                        count++;
+                        }
+                        return count;
+                    }).ToArray();
+            }
+            finally
+            {
+                pack.AfterPrintFinished();
+            }
+        }
+
+        [Fact]
+        public void TheDebriefingPackHasTheTrackOverTheChartAndTheFlownProfileOnlyWithTheirSwitchesOn()
+        {
+            Briefing.BriefingRoute.Run(ui =>
+            {
+                SavedFlightLog log = Record(Start, 60, 0, 60);
+                log.Filename = "2024-06-01 0900.flightlog";
+                DebriefingPackOptions options = ui.Environment.Options.DebriefingPackOptions;
+                try
+                {
+                    // The summary, then the track over the chart, then the profile drawn along it.
+                    options.IncludeChart = options.IncludeVirtualRadar = true;
+                    int[] pages = TrackPixelsOnEachPage(ui.Environment, log);
+                    Assert.Equal(3, pages.Length);
+                    Assert.Equal(0, pages[0]);
+                    Assert.All(pages.Skip(1), pixels => Assert.True(pixels > 100, pixels + " track pixels"));
+
+                    options.IncludeChart = options.IncludeVirtualRadar = false;
+                    Assert.Equal(new[] { 0 }, TrackPixelsOnEachPage(ui.Environment, log));
+                }
+                finally
+                {
+                    options.IncludeChart = options.IncludeVirtualRadar = true;
                 }
             });
         }

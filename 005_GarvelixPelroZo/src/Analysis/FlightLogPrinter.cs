@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
@@ -11,7 +12,8 @@ namespace Garvelix.PelroZo.Analysis
 {
 	/// <summary>
 	/// Prints a flight log for the debriefing pack: the log's aircraft, pilot and times, then each
-	/// flight's times, distance and speeds, then the notes.
+	/// flight's times, distance and speeds, then the notes; then, as the pack's options ask, the
+	/// track over the chart on a page of its own and the flown profile.
 	/// </summary>
 	internal class FlightLogPrinter : SkyDemonPrintDocument
 	{
@@ -21,6 +23,9 @@ namespace Garvelix.PelroZo.Analysis
 		SelectiveGeographyLoader geographyLoader;
 		TerrainTileDiskCache terrainTileDiskCache;
 		FlowParentElement document;
+		FlightLogsOverlay flightLogsOverlay;
+		TrackLogVirtualRadar virtualRadar;
+		int summaryPages;
 
 		public FlightLogPrinter(SavedFlightLog flightLog, DataManager dataManager, Options options, SelectiveGeographyLoader geographyLoader, DeviceLogin license, TerrainTileDiskCache terrainTileDiskCache)
 			: base(license, options.DebriefingPackOptions)
@@ -50,7 +55,38 @@ namespace Garvelix.PelroZo.Analysis
 			bounds.Inflate(0, -(int)ScaledRendering.MM(2));
 
 			document = CreateFlowDocument();
-			return CalculateNumberOfPagesFromFlowDocument(context, document, bounds);
+			summaryPages = CalculateNumberOfPagesFromFlowDocument(context, document, bounds);
+			int pages = summaryPages + (options.DebriefingPackOptions.IncludeChart ? 1 : 0);
+			if (options.DebriefingPackOptions.IncludeVirtualRadar)
+				pages += CalculateNumberOfPagesFromFlowDocument(context, CreateProfileDocument(), bounds);
+			return pages;
+		}
+
+		/// <summary>
+		/// The profile is drawn by the flight log's own virtual radar, given its calculation at once
+		/// rather than in the background, as VirtualRadarPrinter gives the plan's.
+		/// </summary>
+		public override void BeforePrintStarted()
+		{
+			geographyLoader.BeginPrintJob();
+			flightLogsOverlay = new FlightLogsOverlay(dataManager, options.AircraftDisplayOptions, flightLog, true);
+			if (options.DebriefingPackOptions.IncludeVirtualRadar)
+			{
+				ApplicationEnvironment environment = (ApplicationEnvironment)dataManager.Host;
+				virtualRadar = new TrackLogVirtualRadar(environment, environment.Interface.MainScreen, flightLog, false, flightLogsOverlay);
+				virtualRadar.ignoreZoomLimits = true;
+				virtualRadar.Results = TrackLogVirtualRadar.Calculate(flightLog, dataManager);
+			}
+		}
+
+		public override void AfterPrintFinished()
+		{
+			geographyLoader.EndPrintJob();
+			if (virtualRadar != null)
+			{
+				virtualRadar.Dispose();
+				virtualRadar = null;
+			}
 		}
 
 		protected override void DrawPage(DrawingContext context, int pageNumber, Rectangle bounds)
@@ -59,12 +95,43 @@ namespace Garvelix.PelroZo.Analysis
 			{
 				document = CreateFlowDocument();
 			}
+			else if (pageNumber == summaryPages + (options.DebriefingPackOptions.IncludeChart ? 1 : 0))
+			{
+				document = CreateProfileDocument();
+			}
 
 			Printing.DrawTitle(context, dataManager, ref bounds, SavedFlightLog.TrimFilename(System.IO.Path.GetFileName(flightLog.Filename)),
 				flightLog.LogStartTime.ToString("dddd d MMMM yyyy"), this.SaveInk, EarthPosition.Unknown);
 			bounds.Inflate(0, -(int)ScaledRendering.MM(2));
 
-			DrawPageFromFlowDocument(context, document, ref bounds);
+			if (pageNumber == summaryPages && options.DebriefingPackOptions.IncludeChart)
+			{
+				DrawChart(context, bounds);
+			}
+			else
+			{
+				DrawPageFromFlowDocument(context, document, ref bounds);
+			}
+		}
+
+		/// <summary>
+		/// The whole track on one page, over the chart loaded for it, as the chart index page of the
+		/// briefing pack is printed.
+		/// </summary>
+		private void DrawChart(DrawingContext context, Rectangle bounds)
+		{
+			MercatorProjection projection = MercatorProjection.CreateProjectionFor(new SphereRegion(flightLog.Positions.Where(EarthPosition.IsValid)), 5, bounds.Size, ScaledRendering.DotsPerInch);
+			geographyLoader.LoadSync(projection.ClippingRegion, (float)projection.Scale);
+			using (Font baseFont = CreateBaseFont(context))
+			{
+				ChartPrinting.PrintMapInContext(context, bounds, projection, baseFont, null, null, flightLogsOverlay, dataManager, options.MappingOptions,
+					options.NotamMappingOptions, true, false, true, SaveInk, false, null, terrainTileDiskCache);
+			}
+		}
+
+		private FlowParentElement CreateProfileDocument()
+		{
+			return new VirtualRadarStripFlow(virtualRadar.Results, options.EnrouteChartPrintingOptions, virtualRadar, SaveInk);
 		}
 
 		private FlowParentElement CreateFlowDocument()

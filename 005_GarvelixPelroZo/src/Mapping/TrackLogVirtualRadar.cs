@@ -35,6 +35,14 @@ namespace Garvelix.PelroZo.Mapping
 			// beneath the recorded track is considered.
 			analysisThresholdOptions.HorizontalTerrainClearance = 0;
 		}
+
+		/// <summary>
+		/// The calculation RunCalculation makes in the background, made at once, for printing.
+		/// </summary>
+		internal static PenetrationCalculationResults Calculate(SavedFlightLog flightLog, DataManager dataManager)
+		{
+			return new PenetrationCalculation(new LogAnalysisParameters(flightLog, dataManager), dataManager.TerrainElevation, analysisThresholdOptions).CalculateSync(System.Threading.CancellationToken.None);
+		}
 		
 		public TrackLogVirtualRadar(ApplicationEnvironment environment, PlanningScreen mainScreen, SavedFlightLog flightLog, bool interactive, FlightLogsOverlay mapOverlay)
 			: base(environment.DataManager, environment.Options.MappingOptions)
