@@ -1,12 +1,15 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Views;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.IO;
+using Garvelix.PelroZo.Mapping;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -14,33 +17,69 @@ namespace GarvelixPelroZo.Tests.Server
     public partial class LocalServerTests
     {
         [Fact]
-        public async Task AHeatmapIsMadeOfTheTracksOfTheCloudFlightLogsThatStartedInThePeriod()
+        public async Task TheHeatmapOfTwoUploadedLogsIsDownloadedAndDrawnInColourAlongTheirTracks()
         {
-            // Three logs saved to the cloud as the backup screen saves them; the third starts after the period.
+            // Two logs saved to the cloud as the backup screen saves them, flown eastwards a few miles apart.
             DateTime start = new DateTime(2025, 3, 10, 9, 0, 0, DateTimeKind.Utc);
-            for (int n = 0; n < 3; n++)
+            EarthPosition[][] tracks = new[] { 51.5, 51.56 }.Select(latitude => Enumerable.Range(0, 21).Select(i => new EarthPosition(-1.1 + i * 0.01, latitude)).ToArray()).ToArray();
+            for (int n = 0; n < tracks.Length; n++)
             {
-                DateTime begun = start.AddDays(n * 12);
-                var snapshots = Enumerable.Range(0, 3).Select(i => new NewFlightLogSnapshot { ElapsedTime = (uint)(i * 10000), Position = new EarthPosition(-1 + i * 0.01, 51 + n) });
+                DateTime begun = start.AddDays(n);
+                var snapshots = tracks[n].Select((position, i) => new NewFlightLogSnapshot { ElapsedTime = (uint)(i * 10000), Position = position });
                 string file = Path.Combine(settings, "Heat " + begun.ToString("yyyyMMddHHmm") + ".flightlog");
                 FlightLogSerialization.SerializeFlightLog(file, SavedFlightLog.FromLegacyData(begun, snapshots, string.Empty));
                 await new CloudStoragePutFileJob(Path.GetFileName(file), File.ReadAllBytes(file), begun).ExecuteAsync(connectivity);
             }
 
-            // As DownloadHeatmapScreen asks for March 2025 and reads the answer.
-            DateTime from = new DateTime(2025, 3, 1), to = new DateTime(2025, 4, 1);
-            var query = new ServerDownloadFileQuery(InternetConnectivity.GetUrlForApi("Heatmap/CreateLogComposite?fromDate=" + from.ToString("O") + "&todate=" + to.ToString("O")), "application/octet-stream");
-            await query.ExecuteAsync(connectivity, true);
-            string heatmap = Path.Combine(settings, "heatmap.bin");
-            query.CommitFile(heatmap);
-            LogCompositeFile composite = LogCompositeFile.FromFile(heatmap);
+            using (var ui = new Planning.UiThread())
+            {
+                Activity1 main = ui.Invoke(() =>
+                {
+                    new Activity().StartActivity(typeof(Activity1));
+                    return (Activity1)ActivityHost.Current;
+                });
+                try
+                {
+                    // Behind the logs screen's licence check, in the logs' popover: the download of March's
+                    // heatmap, which opens the heatmap's map on the main screen.
+                    ui.Invoke(() => UserInterfaceHelpers.LaunchInPopup(new DownloadHeatmapScreen(main.Environment, new DateTime(2025, 3, 1), new DateTime(2025, 4, 1)), main.MainScreen, true));
+                    MapView map = null;
+                    WaitFor(() => ui.Invoke(() => (map = (main.NavigationController.DisplayingView as HeatmapScreen)?.Content as MapView) != null));
+                    HeatmapOverlay overlay = ui.Invoke(() =>
+                    {
+                        map.RenderingStrategy = MapRenderingStrategy.Synchronous;
+                        map.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(300, MeasureSpecMode.Exactly));
+                        map.Layout(0, 0, 400, 300);
+                        using (var bitmap = Android.Graphics.Bitmap.CreateBitmap(400, 300, Android.Graphics.Bitmap.Config.Argb8888))
+                        using (var canvas = new Android.Graphics.Canvas(bitmap))
+                            map.Draw(canvas);
+                        return map.Overlays.OfType<HeatmapOverlay>().Single();
+                    });
+                    WaitFor(() => ui.Invoke(() => overlay.ShowingHeatmap != null));
 
-            Assert.Equal(2, composite.FlightCount);
-            Assert.Equal(from, composite.FromDate);
-            Assert.Equal(51.5, composite.InitialPosition.LatitudeInDegrees, 3);
-            PolylineGeometry[] tracks = composite.EnumerateCompositePaths(new Progress<int>(), CancellationToken.None).ToArray();
-            Assert.Equal(new[] { 51f, 52f }, tracks.Select(t => t.Points[0].LatitudeInDegrees).OrderBy(l => l));
-            Assert.All(tracks, t => Assert.Equal(new[] { -1f, -0.99f, -0.98f }, t.Points.Select(p => p.LongitudeInDegrees)));
+                    ui.Invoke(() =>
+                    {
+                        HeatmapResult heatmap = overlay.ShowingHeatmap;
+                        Assert.Equal(2, heatmap.FlightCount);
+                        Func<EarthPosition, Color> pixel = position =>
+                        {
+                            Point point = Point.Round(heatmap.Projection.WorldToLocalPlatform(position));
+                            return heatmap.Bitmap.GetPixel(point.X, point.Y);
+                        };
+                        // Coloured along each track; no colour between them, where no one flew.
+                        Assert.All(tracks.SelectMany(track => track), position => Assert.NotEqual(0, pixel(position).A));
+                        Assert.Equal(0, pixel(new EarthPosition(-1, 51.53)).A);
+                    });
+                }
+                finally
+                {
+                    ui.Invoke(() =>
+                    {
+                        UserInterfaceHelpers.DismissPopovers();
+                        main.Finish();
+                    });
+                }
+            }
         }
     }
 }
