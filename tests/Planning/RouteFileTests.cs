@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Android.App;
 using Android.OS;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
