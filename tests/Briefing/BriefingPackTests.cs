@@ -49,7 +49,6 @@ namespace GarvelixPelroZo.Tests.Briefing
                     var paper = new Rectangle(0, 0, 800, 1130);
                     // Printed as the program prints to PDF: onto an Android canvas, here over a bitmap.
                     var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
-                    var sheet = (Bitmap)bitmap;
                     using (var context = new DrawingContext(new Android.Graphics.Canvas(bitmap)))
                     {
                         // One page for each document here, each with its content printed on it.
@@ -60,7 +59,7 @@ namespace GarvelixPelroZo.Tests.Briefing
                         {
                             bitmap.EraseColor(-1);
                             pack.PrintPageWrapper(context, page, paper);
-                            Assert.True(HasInk(sheet), "page " + page + " is blank");
+                            Assert.True(HasInk((Bitmap)bitmap), "page " + page + " is blank");
                         }
 
                         // Two to a sheet, each document laid out on half a sheet, takes fewer sheets.
