@@ -11,26 +11,36 @@ runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2
 # so what an earlier run saved (a cached METAR, settings) does not reach the tests.
 home=$(mktemp -d); trap 'rm -rf "$home"' EXIT
 run_tests() {
-  rm -f bin/results.xml
-  HOME=$home mono "$runner" bin/Debug/net48/Tests.dll -noshadow -xml bin/results.xml "$@" &
+  rm -f bin/results.xml bin/output.txt
+  HOME=$home mono "$runner" bin/Debug/net48/Tests.dll -noshadow -verbose -xml bin/results.xml "$@" > >(tee bin/output.txt) 2>&1 &
   pid=$!
   # Mono can hang unloading the test domain after the results are written: once they are, give it a
-  # few seconds to exit and then end it.
+  # few seconds to exit and then end it. It can also hang (or crash) unloading it before it writes them,
+  # once every test has run and the runner has said so ("Finished:"): a minute later it is ended, and
+  # the results are read from what it printed.
+  finished=0
   while kill -0 $pid 2>/dev/null; do
     if python3 -c "import sys,xml.etree.ElementTree as E; E.parse('bin/results.xml')" 2>/dev/null; then
       sleep 10; kill -9 $pid 2>/dev/null; break
     fi
+    grep -q '^  Finished: ' bin/output.txt 2>/dev/null && finished=$((finished + 2))
+    [ $finished -ge 60 ] && { kill -9 $pid 2>/dev/null; break; }
     sleep 2
   done
   wait $pid
 }
 run_tests "$@"
-# A native crash of Mono before any results were written is run once more.
-[ -f bin/results.xml ] || { echo "The test runner ended without results; running it again."; run_tests "$@"; }
-python3 - bin/results.xml <<'PY'
-import sys, xml.etree.ElementTree as E
-a = E.parse(sys.argv[1]).getroot().find('assembly')
-failed = int(a.get('failed', '0')) + int(a.get('errors', '0'))
-print('%s passed, %d failed' % (a.get('passed', '0'), failed))
-sys.exit(1 if failed or a.get('passed', '0') == '0' else 0)
+# A native crash of Mono before any test had run to the end is run once more.
+[ -f bin/results.xml ] || grep -q '^  Finished: ' bin/output.txt || { echo "The test runner ended without results; running it again."; run_tests "$@"; }
+python3 - bin/results.xml bin/output.txt <<'PY'
+import os, re, sys, xml.etree.ElementTree as E
+if os.path.exists(sys.argv[1]):
+    a = E.parse(sys.argv[1]).getroot().find('assembly')
+    passed, failed = int(a.get('passed', '0')), int(a.get('failed', '0')) + int(a.get('errors', '0'))
+else:
+    out = open(sys.argv[2], errors='replace').read()
+    failed = len(re.findall(r'\[FAIL\]$', out, re.M))
+    passed = len(re.findall(r'\[FINISHED\] Time:', out)) - failed
+print('%d passed, %d failed' % (passed, failed))
+sys.exit(1 if failed or passed == 0 else 0)
 PY
