@@ -70,7 +70,8 @@ namespace GarvelixPelroZo.Tests.Planning
             string autosave = StorageServices.Instance.AutoSaveFile;
             try
             {
-                // The minute's save writes the route once the saved state has loaded.
+                // The minute's save writes the route once the saved state has loaded (not another test's program's).
+                File.Delete(autosave);
                 var watch = System.Diagnostics.Stopwatch.StartNew();
                 while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
                 {
