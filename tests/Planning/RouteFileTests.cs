@@ -70,19 +70,28 @@ namespace GarvelixPelroZo.Tests.Planning
             string autosave = StorageServices.Instance.AutoSaveFile;
             try
             {
-                // The minute's save writes the route once the saved state has loaded (not another test's program's).
-                File.Delete(autosave);
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
+                // The programs of earlier tests keep their minute's save after they finish (with no route it
+                // deletes the autosave), so one of them may take the autosave between this save and the
+                // restart: then the save and the restart are made again.
+                bool reopened = false;
+                for (int attempt = 0; attempt < 3 && !reopened; attempt++)
                 {
-                    ui.Invoke(() => environment.StateSerialization.SaveState());
-                    System.Threading.Thread.Sleep(100);
+                    // The minute's save writes the route once the saved state has loaded.
+                    File.Delete(autosave);
+                    var watch = System.Diagnostics.Stopwatch.StartNew();
+                    while (!File.Exists(autosave) && watch.ElapsedMilliseconds < 20000)
+                    {
+                        ui.Invoke(() => environment.StateSerialization.SaveState());
+                        System.Threading.Thread.Sleep(100);
+                    }
+                    Briefing.BriefingRoute.Run(restarted =>
+                    {
+                        reopened = restarted.RunUntil(() => restarted.Environment.Trip.SelectedJourney.Legs.Count == 2);
+                        if (reopened)
+                            Assert.Equal(planned, restarted.Environment.Trip.SelectedJourney.Model.GetAltitudeFromDistance(middle), 0);
+                    });
                 }
-                Briefing.BriefingRoute.Run(restarted =>
-                {
-                    Assert.True(restarted.RunUntil(() => restarted.Environment.Trip.SelectedJourney.Legs.Count == 2));
-                    Assert.Equal(planned, restarted.Environment.Trip.SelectedJourney.Model.GetAltitudeFromDistance(middle), 0);
-                });
+                Assert.True(reopened);
             }
             finally
             {
