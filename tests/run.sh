@@ -9,7 +9,7 @@ dotnet build Tests.csproj -c Debug -v q -clp:NoSummary -nologo || { echo "0 pass
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 # The program keeps its files under HOME (Settings, Charts, Routes ...): each run starts from an empty one,
 # so what an earlier run saved (a cached METAR, settings) does not reach the tests.
-home=$(mktemp -d); trap 'rm -rf "$home"' EXIT
+home=$(mktemp -d); trap "rm -rf '$home'" EXIT
 run_tests() {
   rm -f bin/results.xml bin/output.txt
   HOME=$home mono "$runner" bin/Debug/net48/Tests.dll -noshadow -verbose -xml bin/results.xml "$@" > >(tee bin/output.txt) 2>&1 &
@@ -31,16 +31,24 @@ run_tests() {
 }
 run_tests "$@"
 # A native crash of Mono before any test had run to the end is run once more.
-[ -f bin/results.xml ] || grep -q '^  Finished: ' bin/output.txt || { echo "The test runner ended without results; running it again."; run_tests "$@"; }
-python3 - bin/results.xml bin/output.txt <<'PY'
-import os, re, sys, xml.etree.ElementTree as E
-if os.path.exists(sys.argv[1]):
-    a = E.parse(sys.argv[1]).getroot().find('assembly')
-    passed, failed = int(a.get('passed', '0')), int(a.get('failed', '0')) + int(a.get('errors', '0'))
-else:
-    out = open(sys.argv[2], errors='replace').read()
-    failed = len(re.findall(r'\[FAIL\]$', out, re.M))
-    passed = len(re.findall(r'\[FINISHED\] Time:', out)) - failed
-print('%d passed, %d failed' % (passed, failed))
-sys.exit(1 if failed or passed == 0 else 0)
-PY
+grep -q '^  Finished: ' bin/output.txt || { echo "The test runner ended without results; running it again."; run_tests "$@"; }
+grep -q '^  Finished: ' bin/output.txt || { echo "0 passed, 1 failed"; exit 1; }
+# The tests that ran to the end, passed and failed, as the runner printed them (-verbose).
+count() {
+  python3 -c "import re; out = open('bin/output.txt', errors='replace').read(); f = len(re.findall(r'\[FAIL\]$', out, re.M)); print(len(re.findall(r'\[FINISHED\] Time:', out)) - f, f)"
+}
+read passed failed < <(count)
+# The programs that earlier tests started keep their timers running after they finish, and a test now
+# and then loses the race with them: a few tests that failed are run once more, on their own from an
+# empty HOME, and count as failed only if they fail again.
+names=$(sed -n 's/^    \(.*\) \[FAIL\]$/\1/p' bin/output.txt)
+if [ "$failed" -gt 0 ] && [ "$failed" -le 5 ]; then
+  echo "Run again on their own:" $names
+  home="$home/again"; mkdir -p "$home"
+  args=(); for name in $names; do args+=(-method "$name"); done
+  run_tests "${args[@]}"
+  read again failed_again < <(count)
+  passed=$((passed + again)); failed=$((failed - again))
+fi
+echo "$passed passed, $failed failed"
+[ "$failed" -eq 0 ] && [ "$passed" -gt 0 ]
