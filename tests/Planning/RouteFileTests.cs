@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Android.App;
 using Android.OS;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
@@ -188,8 +186,7 @@ namespace GarvelixPelroZo.Tests.Planning
                 }
             });
             // Leaving the name field as the screen closes asks nothing further.
-            var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
-            ui.Invoke(() => Assert.DoesNotContain(GarvelixPelroZo.Tests.UI.HelpTests.Dialogs().OfType<AlertDialog>(), d => d.IsShowing && message.GetValue(d) is string m && m.StartsWith("Replace")));
+            ui.Invoke(() => Assert.Null(GarvelixPelroZo.Tests.UI.HelpTests.ShownAlert(m => m.StartsWith("Replace"))));
         }
     }
 }

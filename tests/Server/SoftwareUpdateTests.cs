@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Android.App;
 using Garvelix.PelroZo;
@@ -17,8 +16,7 @@ namespace GarvelixPelroZo.Tests.Server
         {
             Version own = ApplicationEnvironment.ProductVersion, newer = new Version(own.Major + 1, 0, 0);
             string offer = string.Format(LanguageStrings.NoticeNewSoftwareAvailablePC, newer, own.ToString(3));
-            var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
-            Func<AlertDialog> prompt = () => UI.HelpTests.Dialogs().OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && (string)message.GetValue(d) == offer);
+            Func<AlertDialog> prompt = () => UI.HelpTests.ShownAlert(m => m == offer);
             try
             {
                 // The main activity's status service asks for the chart list 20 seconds after the start.

@@ -38,14 +38,20 @@ namespace GarvelixPelroZo.Tests.UI
                         yield return child;
         }
 
-        // The message of the first alert shown that passes the test; alerts are posted to the UI thread.
-        internal static AlertDialog WaitForAlert(Func<string, bool> test)
+        // The first alert showing whose message passes the test, or null.
+        internal static AlertDialog ShownAlert(Func<string, bool> test)
         {
             var field = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
+            return Dialogs().OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && field.GetValue(d) is string m && test(m));
+        }
+
+        // The first alert shown that passes the test; alerts are posted to the UI thread.
+        internal static AlertDialog WaitForAlert(Func<string, bool> test)
+        {
             var watch = Stopwatch.StartNew();
             while (watch.ElapsedMilliseconds < 10000)
             {
-                var found = Dialogs().OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && field.GetValue(d) is string m && test(m));
+                var found = ShownAlert(test);
                 if (found != null)
                     return found;
                 System.Threading.Thread.Sleep(20);

@@ -66,10 +66,8 @@ namespace GarvelixPelroZo.Tests.UI
                 try
                 {
                     ui.Environment.LoadExternalFile(gpx);
-                    var dialogs = (List<Dialog>)typeof(ActivityHost).GetField("dialogs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                    var message = typeof(AlertDialog).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
                     AlertDialog question = null;
-                    Assert.True(ui.RunUntil(() => (question = dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.IsShowing && (string)message.GetValue(d) == LanguageStrings.NoticeConfirmImportWaypoints)) != null));
+                    Assert.True(ui.RunUntil(() => (question = HelpTests.ShownAlert(m => m == LanguageStrings.NoticeConfirmImportWaypoints)) != null));
                     var decor = (Android.Views.View)typeof(Dialog).GetProperty("Decor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(question);
                     Find(decor, "Yes").PerformClick();
                     Assert.True(ui.RunUntil(() => folder.Waypoints.Entities.Count() == 2));
