@@ -61,14 +61,15 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         // Pixels of the track's colour on each page of the log's debriefing pack, printed as the program
-        // prints to PDF (onto an Android canvas, here over a bitmap).
-        static int[] TrackPixelsOnEachPage(ApplicationEnvironment environment, SavedFlightLog log)
+        // prints to PDF (onto an Android canvas, here over a bitmap), one page a sheet; no page shows
+        // the map's rendering failure (its notice on dark red).
+        static int[] TrackPixelsOnEachPage(ApplicationEnvironment environment, SavedFlightLog log, int width = 800, int height = 1130)
         {
             MultiPrintDocument pack = DebriefingPackProduction.CreateDebriefingPackDocument(environment, log);
             pack.RequestSplitPage = false;
-            var paper = new Rectangle(0, 0, 800, 1130);
+            var paper = new Rectangle(0, 0, width, height);
             var bitmap = Android.Graphics.Bitmap.CreateBitmap(paper.Width, paper.Height, Android.Graphics.Bitmap.Config.Argb8888);
-            int track = Color.FromArgb(100, 149, 237).ToArgb();
+            int track = Color.FromArgb(100, 149, 237).ToArgb(), failure = Color.DarkRed.ToArgb();
             pack.BeforePrintStarted();
             try
             {
@@ -77,14 +78,18 @@ namespace GarvelixPelroZo.Tests.Planning
                     {
                         bitmap.EraseColor(-1);
                         pack.PrintPageWrapper(context, page, paper);
-                        int count = 0;
+                        int count = 0, failed = 0;
                         using (var sheet = (Bitmap)bitmap)
                         {
                             for (int y = 0; y < sheet.Height; y++)
                                 for (int x = 0; x < sheet.Width; x++)
-                                    if (sheet.GetPixel(x, y).ToArgb() == track)
-                                        count++;
+                                {
+                                    int pixel = sheet.GetPixel(x, y).ToArgb();
+                                    count += pixel == track ? 1 : 0;
+                                    failed += pixel == failure ? 1 : 0;
+                                }
                         }
+                        Assert.True(failed == 0, "page " + page + " shows a rendering failure");
                         return count;
                     }).ToArray();
             }
@@ -113,6 +118,14 @@ namespace GarvelixPelroZo.Tests.Planning
 
                     options.IncludeChart = options.IncludeVirtualRadar = false;
                     Assert.Equal(new[] { 0 }, TrackPixelsOnEachPage(ui.Environment, log));
+
+                    // "Two per page" off, the chart fills a whole A4 landscape sheet as the PDF's page
+                    // draws it (three pixels a point), over a zone on the track, whose edge band is
+                    // clipped to its outline.
+                    options.IncludeChart = true;
+                    ui.Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { MapApp.MapScreenTests.Zone("Track CTR", new EarthPosition(-0.87, 51.5), 0) });
+                    pages = TrackPixelsOnEachPage(ui.Environment, log, 842 * 3, 595 * 3);
+                    Assert.True(pages[1] > 100, pages[1] + " track pixels");
                 }
                 finally
                 {

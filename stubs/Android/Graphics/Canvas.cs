@@ -93,10 +93,72 @@ namespace Android.Graphics
 			return ClipRect(rect.Left, rect.Top, rect.Right, rect.Bottom);
 		}
 
+		/// <summary>
+		/// Mono's GDI+ intersects a path with a clip other than the infinite one through a one-bit mask,
+		/// which it refuses past 2 million pixels (a printed page): when the clip is one rectangle, the
+		/// path cut to it becomes the clip instead.
+		/// </summary>
 		public bool ClipPath(Path path)
 		{
-			graphics.SetClip(path.GraphicsPath, CombineMode.Intersect);
+			using (System.Drawing.Region clip = graphics.Clip)
+			using (var identity = new Matrix())
+			{
+				if (clip.GetRegionScans(identity).Length == 1)
+				{
+					using (GraphicsPath cut = CutToRectangle(path.GraphicsPath, clip.GetBounds(graphics)))
+					{
+						// A single path's clip takes the fill rule of the last fill: an empty fill sets its own.
+						using (var empty = new GraphicsPath(cut.FillMode))
+							graphics.FillPath(System.Drawing.Brushes.Transparent, empty);
+						graphics.SetClip(cut, CombineMode.Replace);
+					}
+				}
+				else
+					graphics.SetClip(path.GraphicsPath, CombineMode.Intersect);
+			}
 			return !graphics.IsClipEmpty;
+		}
+
+		/// <summary>Each figure of the flattened path cut to the rectangle; a convex cut keeps the fill rule.</summary>
+		static GraphicsPath CutToRectangle(GraphicsPath path, System.Drawing.RectangleF rect)
+		{
+			var cut = new GraphicsPath(path.FillMode);
+			using (var flat = (GraphicsPath)path.Clone())
+			{
+				flat.Flatten();
+				using (var figures = new GraphicsPathIterator(flat))
+				using (var figure = new GraphicsPath())
+				{
+					bool closed;
+					while (figures.NextSubpath(figure, out closed) > 0)
+					{
+						var points = new List<System.Drawing.PointF>(figure.PathPoints);
+						points = CutAtSide(points, p => p.X - rect.Left);
+						points = CutAtSide(points, p => rect.Right - p.X);
+						points = CutAtSide(points, p => p.Y - rect.Top);
+						points = CutAtSide(points, p => rect.Bottom - p.Y);
+						if (points.Count > 2)
+							cut.AddPolygon(points.ToArray());
+					}
+				}
+			}
+			return cut;
+		}
+
+		/// <summary>The part of the polygon where inside (a linear function) is not negative (Sutherland-Hodgman).</summary>
+		static List<System.Drawing.PointF> CutAtSide(List<System.Drawing.PointF> polygon, Func<System.Drawing.PointF, float> inside)
+		{
+			var result = new List<System.Drawing.PointF>();
+			for (int i = 0; i < polygon.Count; i++)
+			{
+				System.Drawing.PointF a = polygon[i], b = polygon[(i + 1) % polygon.Count];
+				float da = inside(a), db = inside(b);
+				if (da >= 0)
+					result.Add(a);
+				if ((da >= 0) != (db >= 0))
+					result.Add(new System.Drawing.PointF(a.X + (b.X - a.X) * da / (da - db), a.Y + (b.Y - a.Y) * da / (da - db)));
+			}
+			return result;
 		}
 
 		internal void Concat(System.Drawing.Drawing2D.Matrix matrix)
