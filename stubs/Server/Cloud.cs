@@ -1,6 +1,7 @@
 // Local replacement for the program's server: cloud storage (Cloud/User and Cloud/Public) over the
 // folders cloud/User and cloud/Public of the data folder; a deleted file leaves an empty marker in
-// cloud/<root>.deleted whose time is the deletion's.
+// cloud/<root>.deleted whose time is the deletion's, and the time the program sent with a file is kept
+// in cloud/<root>.times (its 100 ns ticks, which the file's own time keeps only to the microsecond).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,6 +37,7 @@ namespace Garvelix.PelroZo.Server
 			{
 				Directory.CreateDirectory(folder);
 				Directory.CreateDirectory(deleted);
+				Directory.CreateDirectory(folder + ".times");
 
 				DateTime? verify = null;
 				if (request.Query["verifyclientlastmodified"] != null)
@@ -95,6 +97,85 @@ namespace Garvelix.PelroZo.Server
 			return latest;
 		}
 
+		/// <summary>
+		/// Where the time sent with a stored file is kept.
+		/// </summary>
+		static string TimeFile(string file)
+		{
+			return Path.Combine(Path.GetDirectoryName(file) + ".times", Path.GetFileName(file));
+		}
+
+		/// <summary>
+		/// A stored file's time: the one the program sent with it, or else the file's own.
+		/// </summary>
+		static DateTime Time(string file)
+		{
+			return File.Exists(TimeFile(file))
+				? DateTime.FromFileTimeUtc(long.Parse(File.ReadAllText(TimeFile(file)), CultureInfo.InvariantCulture))
+				: File.GetLastWriteTimeUtc(file);
+		}
+
+		/// <summary>
+		/// The names of Garvelix.Aviation.AircraftSymbolType in the order of their numbers.
+		/// </summary>
+		static readonly string[] AirframeTypes =
+		{
+			"Aeroplane", "Helicopter", "Glider", "Microlight", "Airliner", "FastJet", "Balloon", "AutoGyro", "Quadcopter", "Obstacle",
+			"A320", "Airship", "BallisticRotor", "ClampedObstacle", "Concorde", "Default", "FastRotor", "FlexWing", "Generic",
+			"GenericFixedWingProp", "GenericHighPerformance", "GenericJet", "Jet", "LightningStrike", "MotorGlider", "Multi",
+			"MultiEngine", "MultiTurbo", "None", "RPAS", "Single", "SingleEngine", "SingleEngineFixedWingPlane", "SingleMotorProp",
+			"SingleTurbo", "TwinTurbopropFixedDefault", "Uav", "Unknown",
+		};
+
+		/// <summary>
+		/// What the program's file lists show of a file beside its name and time: a flight log's start,
+		/// aircraft and distance from its header, an aircraft's airframe type as the number of its name.
+		/// </summary>
+		static void WriteDetails(XmlWriter writer, string file)
+		{
+			if (Path.GetExtension(file).Equals(".flightlog", StringComparison.OrdinalIgnoreCase))
+			{
+				DateTime start;
+				double distance;
+				string registration;
+				using (BinaryReader reader = new BinaryReader(File.OpenRead(file), Encoding.UTF8))
+				{
+					try
+					{
+						if (Pages.ReadFlightLogHeader(reader, out start, out distance, out registration) < 0)
+							return;
+					}
+					catch (EndOfStreamException)
+					{
+						return;
+					}
+				}
+				writer.WriteAttributeString("LogStartTime", start.ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
+				writer.WriteAttributeString("LogAircraftRegistration", registration);
+				writer.WriteAttributeString("LogTotalDistance", distance.ToString("R", CultureInfo.InvariantCulture));
+			}
+			else if (Path.GetExtension(file).Equals(".aircraft", StringComparison.OrdinalIgnoreCase))
+			{
+				string name;
+				try
+				{
+					using (Stream stream = File.OpenRead(file))
+					using (XmlReader reader = XmlReader.Create(stream))
+					{
+						reader.MoveToContent();
+						name = reader.Name == "Aircraft" ? reader.GetAttribute("AirframeType") : null;
+					}
+				}
+				catch (XmlException)
+				{
+					return;
+				}
+				int type = Array.FindIndex(AirframeTypes, t => t.Equals(name, StringComparison.OrdinalIgnoreCase));
+				if (type != -1)
+					writer.WriteAttributeString("AirframeType", type.ToString(CultureInfo.InvariantCulture));
+			}
+		}
+
 		static bool GoodName(string name)
 		{
 			return !string.IsNullOrEmpty(name) && name == Path.GetFileName(name) && name.Trim('.').Length != 0
@@ -133,7 +214,8 @@ namespace Garvelix.PelroZo.Server
 						writer.WriteStartElement("CloudStorageFile");
 						writer.WriteAttributeString("Name", Path.GetFileName(file));
 						writer.WriteAttributeString("Size", new FileInfo(file).Length.ToString(CultureInfo.InvariantCulture));
-						writer.WriteAttributeString("LastModified", File.GetLastWriteTimeUtc(file).ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
+						writer.WriteAttributeString("LastModified", Time(file).ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
+						WriteDetails(writer, file);
 						writer.WriteEndElement();
 					}
 					if (includeDeleted)
@@ -170,7 +252,7 @@ namespace Garvelix.PelroZo.Server
 					byte[] contents = File.ReadAllBytes(file);
 					writer.Write(name);
 					writer.Write(contents.Length);
-					writer.Write(File.GetLastWriteTimeUtc(file).ToFileTimeUtc());
+					writer.Write(Time(file).ToFileTimeUtc());
 					writer.Write(contents);
 				}
 				writer.Flush();
@@ -240,6 +322,7 @@ namespace Garvelix.PelroZo.Server
 				string path = Path.Combine(folder, file.Item1);
 				File.WriteAllBytes(path, file.Item3);
 				File.SetLastWriteTimeUtc(path, file.Item2);
+				File.WriteAllText(TimeFile(path), file.Item2.ToFileTimeUtc().ToString(CultureInfo.InvariantCulture));
 				File.Delete(Path.Combine(deleted, file.Item1));
 			}
 			return new byte[0];
@@ -273,6 +356,7 @@ namespace Garvelix.PelroZo.Server
 				if (!File.Exists(path))
 					continue;
 				File.Delete(path);
+				File.Delete(TimeFile(path));
 				DateTime when = DateTime.UtcNow;
 				object stamp;
 				DateTime given;
@@ -313,7 +397,10 @@ namespace Garvelix.PelroZo.Server
 			}
 			if (File.Exists(target))
 				File.Delete(target);
+			File.Delete(TimeFile(target));
 			File.Move(source, target);
+			if (File.Exists(TimeFile(source)))
+				File.Move(TimeFile(source), TimeFile(target));
 			return new byte[0];
 		}
 	}

@@ -209,11 +209,12 @@ namespace Garvelix.PelroZo.Server
 			BinaryReader reader = new BinaryReader(new MemoryStream(log), Encoding.UTF8);
 			try
 			{
-				byte version;
-				if (reader.ReadInt32() != 0x20EB68A3 || (version = reader.ReadByte()) > 3)
+				double distance;
+				string registration;
+				int version = ReadFlightLogHeader(reader, out start, out distance, out registration);
+				if (version < 0)
 					return null;
-				start = DateTime.FromFileTimeUtc(reader.ReadInt64());
-				reader.ReadBytes(8 + 10 + (version >= 3 ? 9 : 0)); // distance, registration, flags and reserved
+				reader.ReadBytes(version >= 3 ? 9 : 0); // flags and reserved
 				reader.ReadString(); // notes
 				if (version >= 2)
 					reader.ReadString(); // pilot
@@ -257,6 +258,28 @@ namespace Garvelix.PelroZo.Server
 			{
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// The start, total distance and aircraft registration of a flight log in the layout
+		/// FlightLogSerialization writes (its 2020 form), the reader left after them; the layout's
+		/// version, or -1 for a log in another layout.
+		/// </summary>
+		public static int ReadFlightLogHeader(BinaryReader reader, out DateTime start, out double distance, out string registration)
+		{
+			start = DateTime.MinValue;
+			distance = 0;
+			registration = null;
+			byte version;
+			if (reader.ReadInt32() != 0x20EB68A3 || (version = reader.ReadByte()) > 3)
+				return -1;
+			start = DateTime.FromFileTimeUtc(reader.ReadInt64());
+			distance = reader.ReadDouble();
+			// Ten bytes, the text ending at the first zero byte.
+			byte[] bytes = reader.ReadBytes(10);
+			int end = Array.IndexOf(bytes, (byte)0);
+			registration = Encoding.UTF8.GetString(bytes, 0, end == -1 ? bytes.Length : end);
+			return version;
 		}
 
 		/// <summary>

@@ -28,18 +28,32 @@ namespace GarvelixPelroZo.Tests.Planning
         {
             SetSynchronizationContext(this);
             foreach (Action action in queue.GetConsumingEnumerable())
+                Run(action);
+        }
+
+        void Run(Action action)
+        {
+            try
             {
-                try
-                {
-                    action();
-                }
-                catch (Exception ex)
-                {
-                    // What the program posted failed: the next Invoke reports it.
-                    if (failure == null)
-                        failure = ex;
-                }
+                action();
             }
+            catch (Exception ex)
+            {
+                // What the program posted failed: the next Invoke reports it.
+                if (failure == null)
+                    failure = ex;
+            }
+        }
+
+        /// <summary>
+        /// Runs what was posted meanwhile, from a loop of the program's own on this thread (a modal
+        /// screen's), which WinForms would otherwise leave to its first UI thread.
+        /// </summary>
+        public void RunPosted()
+        {
+            Action action;
+            while (queue.TryTake(out action))
+                Run(action);
         }
 
         public override void Post(SendOrPostCallback callback, object state)

@@ -5,11 +5,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Views;
+using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Server
@@ -19,16 +22,21 @@ namespace GarvelixPelroZo.Tests.Server
         [Fact]
         public async Task TheHeatmapOfTwoUploadedLogsIsDownloadedAndDrawnInColourAlongTheirTracks()
         {
-            // Two logs saved to the cloud as the backup screen saves them, flown eastwards a few miles apart.
+            // Two logs saved to the cloud as the backup screen saves them, flown eastwards a few miles apart:
+            // the first also kept here, the second only in the cloud.
             DateTime start = new DateTime(2025, 3, 10, 9, 0, 0, DateTimeKind.Utc);
             EarthPosition[][] tracks = new[] { 51.5, 51.56 }.Select(latitude => Enumerable.Range(0, 21).Select(i => new EarthPosition(-1.1 + i * 0.01, latitude)).ToArray()).ToArray();
+            SavedFlightLog[] logs = new SavedFlightLog[tracks.Length];
+            string kept = Path.Combine(StorageServices.Instance.LogsPath, "Heat " + start.ToString("yyyyMMddHHmm") + ".flightlog");
             for (int n = 0; n < tracks.Length; n++)
             {
                 DateTime begun = start.AddDays(n);
                 var snapshots = tracks[n].Select((position, i) => new NewFlightLogSnapshot { ElapsedTime = (uint)(i * 10000), Position = position });
-                string file = Path.Combine(settings, "Heat " + begun.ToString("yyyyMMddHHmm") + ".flightlog");
-                FlightLogSerialization.SerializeFlightLog(file, SavedFlightLog.FromLegacyData(begun, snapshots, string.Empty));
-                await new CloudStoragePutFileJob(Path.GetFileName(file), File.ReadAllBytes(file), begun).ExecuteAsync(connectivity);
+                string file = n == 0 ? kept : Path.Combine(settings, "Heat " + begun.ToString("yyyyMMddHHmm") + ".flightlog");
+                logs[n] = SavedFlightLog.FromLegacyData(begun, snapshots, string.Empty);
+                logs[n].UpdateAircraftRegistration("G-HEA" + n);
+                FlightLogSerialization.SerializeFlightLog(file, logs[n]);
+                await new CloudStoragePutFileJob(new[] { CloudStoragePutFileModel.FromFile(file) }).ExecuteAsync(connectivity);
             }
 
             using (var ui = new Planning.UiThread())
@@ -70,6 +78,43 @@ namespace GarvelixPelroZo.Tests.Server
                         Assert.All(tracks.SelectMany(track => track), position => Assert.NotEqual(0, pixel(position).A));
                         Assert.Equal(0, pixel(new EarthPosition(-1, 51.53)).A);
                     });
+
+                    // All my logs, read once the cloud has answered: the log kept here and in the cloud is one
+                    // row, and the later one, only in the cloud, comes first with its start, aircraft and distance.
+                    string[][] rows = null;
+                    ui.Invoke(() =>
+                    {
+                        // The awaits of the screen's cloud list post to this thread, and the pilot runs them.
+                        System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+                        int ticks = 0;
+                        var pilot = new System.Windows.Forms.Timer { Interval = 100 };
+                        pilot.Tick += (s, e) =>
+                        {
+                            ui.RunPosted();
+                            var open = System.Windows.Forms.Application.OpenForms.OfType<HybridOpenScreen>().FirstOrDefault();
+                            if (open == null || open.CloudFiles == null && ++ticks < 300)
+                                return;
+                            pilot.Stop();
+                            var list = (System.Windows.Forms.ListView)open.Controls.Find("listView1", true).Single();
+                            rows = list.Items.Cast<System.Windows.Forms.ListViewItem>().Where(i => i.Text == "Heat")
+                                .Select(i => i.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()).ToArray();
+                            open.Close();
+                        };
+                        pilot.Start();
+                        try
+                        {
+                            var logsScreen = new LogsScreen(main.MainScreen);
+                            logsScreen.Populate();
+                            UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonAllMyLogs).OnClicked(EventArgs.Empty);
+                        }
+                        finally
+                        {
+                            pilot.Dispose();
+                            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
+                        }
+                    });
+                    Assert.Equal(new[] { "Cloud", "Local, Cloud" }, rows.Select(r => r[4]));
+                    Assert.Equal(new[] { FormattingOptions.Default.FormatDistance(logs[1].TotalDistance), "GHEA1", FormattingOptions.Default.FormatDateTime(start.AddDays(1)) }, rows[0].Skip(1).Take(3));
                 }
                 finally
                 {
@@ -78,6 +123,7 @@ namespace GarvelixPelroZo.Tests.Server
                         UserInterfaceHelpers.DismissPopovers();
                         main.Finish();
                     });
+                    File.Delete(kept);
                 }
             }
         }
