@@ -122,6 +122,42 @@ namespace GarvelixPelroZo.Tests.Planning
             });
         }
 
+        /// <summary>
+        /// Inside the loop of the modal open screen that open shows: each row's cells, read once the cloud's
+        /// list has come when cloud is set (30 s at most); then the screen is closed. The awaits of the
+        /// screen's cloud list post to the test's UI thread, and the pilot runs them.
+        /// </summary>
+        internal static string[][] OpenScreenRows(UiThread ui, bool cloud, Action open)
+        {
+            string[][] rows = null;
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            int ticks = 0;
+            var pilot = new System.Windows.Forms.Timer { Interval = 100 };
+            pilot.Tick += (s, e) =>
+            {
+                ui.RunPosted();
+                var screen = System.Windows.Forms.Application.OpenForms.OfType<HybridOpenScreen>().FirstOrDefault();
+                if (screen == null || cloud && screen.CloudFiles == null && ++ticks < 300)
+                    return;
+                pilot.Stop();
+                var list = (System.Windows.Forms.ListView)screen.Controls.Find("listView1", true).Single();
+                rows = list.Items.Cast<System.Windows.Forms.ListViewItem>()
+                    .Select(i => i.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()).ToArray();
+                screen.Close();
+            };
+            pilot.Start();
+            try
+            {
+                open();
+            }
+            finally
+            {
+                pilot.Dispose();
+                System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+            return rows;
+        }
+
         [Fact]
         public void RouteOpenListsTheSavedRoutes()
         {
@@ -132,26 +168,12 @@ namespace GarvelixPelroZo.Tests.Planning
                 Tap(Alpha, Bravo);
                 environment.DocumentManagement.SaveAsShell(saved);
 
-                // Inside the modal open screen's own loop: read its list, then close it.
-                var pilot = new System.Windows.Forms.Timer { Interval = 100 };
-                pilot.Tick += (s, e) =>
-                {
-                    var open = System.Windows.Forms.Application.OpenForms.OfType<HybridOpenScreen>().FirstOrDefault();
-                    if (open == null)
-                        return;
-                    pilot.Stop();
-                    var list = (System.Windows.Forms.ListView)open.Controls.Find("listView1", true).Single();
-                    listed = list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
-                    open.Close();
-                };
-                pilot.Start();
                 try
                 {
-                    RouteMenuRow(LanguageStrings.ButtonOpen).OnClicked(EventArgs.Empty);
+                    listed = OpenScreenRows(ui, false, () => RouteMenuRow(LanguageStrings.ButtonOpen).OnClicked(EventArgs.Empty)).Select(row => row[0]).ToArray();
                 }
                 finally
                 {
-                    pilot.Dispose();
                     File.Delete(saved);
                 }
             });

@@ -84,34 +84,10 @@ namespace GarvelixPelroZo.Tests.Server
                     string[][] rows = null;
                     ui.Invoke(() =>
                     {
-                        // The awaits of the screen's cloud list post to this thread, and the pilot runs them.
-                        System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
-                        int ticks = 0;
-                        var pilot = new System.Windows.Forms.Timer { Interval = 100 };
-                        pilot.Tick += (s, e) =>
-                        {
-                            ui.RunPosted();
-                            var open = System.Windows.Forms.Application.OpenForms.OfType<HybridOpenScreen>().FirstOrDefault();
-                            if (open == null || open.CloudFiles == null && ++ticks < 300)
-                                return;
-                            pilot.Stop();
-                            var list = (System.Windows.Forms.ListView)open.Controls.Find("listView1", true).Single();
-                            rows = list.Items.Cast<System.Windows.Forms.ListViewItem>().Where(i => i.Text == "Heat")
-                                .Select(i => i.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()).ToArray();
-                            open.Close();
-                        };
-                        pilot.Start();
-                        try
-                        {
-                            var logsScreen = new LogsScreen(main.MainScreen);
-                            logsScreen.Populate();
-                            UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonAllMyLogs).OnClicked(EventArgs.Empty);
-                        }
-                        finally
-                        {
-                            pilot.Dispose();
-                            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
-                        }
+                        var logsScreen = new LogsScreen(main.MainScreen);
+                        logsScreen.Populate();
+                        rows = Planning.RouteFileTests.OpenScreenRows(ui, true, () => UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonAllMyLogs).OnClicked(EventArgs.Empty))
+                            .Where(row => row[0] == "Heat").ToArray();
                     });
                     Assert.Equal(new[] { "Cloud", "Local, Cloud" }, rows.Select(r => r[4]));
                     Assert.Equal(new[] { FormattingOptions.Default.FormatDistance(logs[1].TotalDistance), "GHEA1", FormattingOptions.Default.FormatDateTime(start.AddDays(1)) }, rows[0].Skip(1).Take(3));
