@@ -22,8 +22,8 @@ namespace GarvelixPelroZo.Tests.Server
         [Fact]
         public async Task TheHeatmapOfTwoUploadedLogsIsDownloadedAndDrawnInColourAlongTheirTracks()
         {
-            // Two logs saved to the cloud as the backup screen saves them, flown eastwards a few miles apart:
-            // the first also kept here, the second only in the cloud.
+            // Two logs flown eastwards a few miles apart: the first kept here, the second saved only to the cloud
+            // as the backup screen saves them.
             DateTime start = new DateTime(2025, 3, 10, 9, 0, 0, DateTimeKind.Utc);
             EarthPosition[][] tracks = new[] { 51.5, 51.56 }.Select(latitude => Enumerable.Range(0, 21).Select(i => new EarthPosition(-1.1 + i * 0.01, latitude)).ToArray()).ToArray();
             SavedFlightLog[] logs = new SavedFlightLog[tracks.Length];
@@ -36,7 +36,8 @@ namespace GarvelixPelroZo.Tests.Server
                 logs[n] = SavedFlightLog.FromLegacyData(begun, snapshots, string.Empty);
                 logs[n].UpdateAircraftRegistration("G-HEA" + n);
                 FlightLogSerialization.SerializeFlightLog(file, logs[n]);
-                await new CloudStoragePutFileJob(new[] { CloudStoragePutFileModel.FromFile(file) }).ExecuteAsync(connectivity);
+                if (n == 1)
+                    await new CloudStoragePutFileJob(new[] { CloudStoragePutFileModel.FromFile(file) }).ExecuteAsync(connectivity);
             }
 
             using (var ui = new Planning.UiThread())
@@ -48,6 +49,25 @@ namespace GarvelixPelroZo.Tests.Server
                 });
                 try
                 {
+                    // The logs' popover, as the Logs button opens it: Back up all to the cloud uploads the log kept
+                    // here, and its Close, once it has finished, takes the backup screen away.
+                    LogsScreen logsScreen = null;
+                    BackupToCloudScreen backup = ui.Invoke(() =>
+                    {
+                        logsScreen = new LogsScreen(main.MainScreen);
+                        UserInterfaceHelpers.LaunchInPopup(logsScreen, main.MainScreen, true);
+                        logsScreen.Populate();
+                        UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonBackupAllToCloud).OnClicked(EventArgs.Empty);
+                        return (BackupToCloudScreen)UserInterfaceHelpers.CurrentNavigationController.DisplayingView;
+                    });
+                    WaitFor(() => ui.Invoke(() => backup.RightButton.Text == LanguageStrings.ButtonClose));
+                    ui.Invoke(() =>
+                    {
+                        Assert.True(backup.Successful, backup.Status);
+                        backup.RightButton.GetToolBarButton(backup.Context).PerformClick();
+                        Assert.Same(logsScreen, UserInterfaceHelpers.CurrentNavigationController.DisplayingView);
+                    });
+
                     // Behind the logs screen's licence check, in the logs' popover: the download of March's
                     // heatmap, which opens the heatmap's map on the main screen.
                     ui.Invoke(() => UserInterfaceHelpers.LaunchInPopup(new DownloadHeatmapScreen(main.Environment, new DateTime(2025, 3, 1), new DateTime(2025, 4, 1)), main.MainScreen, true));
@@ -84,7 +104,7 @@ namespace GarvelixPelroZo.Tests.Server
                     string[][] rows = null;
                     ui.Invoke(() =>
                     {
-                        var logsScreen = new LogsScreen(main.MainScreen);
+                        logsScreen = new LogsScreen(main.MainScreen);
                         logsScreen.Populate();
                         rows = Planning.RouteFileTests.OpenScreenRows(ui, true, () => UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonAllMyLogs).OnClicked(EventArgs.Empty))
                             .Where(row => row[0] == "Heat").ToArray();

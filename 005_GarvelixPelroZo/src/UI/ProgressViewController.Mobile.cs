@@ -50,6 +50,7 @@ namespace Garvelix.PelroZo.UI
 			layout.AddView(statusLabel);
 			layout.AddView(progressBar);
 			Content = layout;
+			SimpleTableViewController.SetStandardBackgroundColor(this);
 
 			cancelButton = new TableViewButton(Properties.LanguageStrings.ButtonCancel, OnCancelButtonClick);
 			RightButton = cancelButton;
@@ -157,6 +158,8 @@ namespace Garvelix.PelroZo.UI
 			}
 			else if (DismissType == DismissType.DismissPopovers)
 				UserInterfaceHelpers.DismissPopovers();
+			else if (Parent is NavigationController navigationController && navigationController.FirstView != this)
+				navigationController.Pop();
 			else
 				UserInterfaceHelpers.CloseModal();
 		}
