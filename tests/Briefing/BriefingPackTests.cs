@@ -1,5 +1,7 @@
+using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
@@ -65,11 +67,49 @@ namespace GarvelixPelroZo.Tests.Briefing
                         // Two to a sheet, each document laid out on half a sheet, takes fewer sheets.
                         pack.RequestSplitPage = true;
                         Assert.InRange(pack.CalculateNumberOfPages(context, paper.Size), 3, pages - 1);
+
+                        // The route flown the other way on en-route charts at 1:250,000: its legs come into pages across
+                        // their left and top edges. Each leg is drawn in the route's magenta (under its label, a white of
+                        // part opacity) across every page it crosses, one page to a sheet and two.
+                        ui.Environment.Trip.Reverse();
+                        Sections(options, false, true, false, false, false, false);
+                        ui.Environment.Options.EnrouteChartPrintingOptions.Scale = 250000;
+                        MultiPrintDocument charts = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
+                        int border = (int)(Printing.Dpi / 25.4);
+                        float margin = ScaledRendering.MM(4);
+                        bool Near(PointF p, PointF q) => Math.Abs(p.X - q.X) < margin && Math.Abs(p.Y - q.Y) < margin;
+                        bool Magenta(Color c) => c.R == 255 && c.B == 255 && c.G < 200;
+                        foreach (bool split in new[] { false, true })
+                        {
+                            charts.RequestSplitPage = split;
+                            charts.CalculateNumberOfPages(context, paper.Size);
+                            var layout = (ChartPrinting)typeof(JourneyChartPrinter).GetField("chartPrinting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(charts.Documents.Single());
+                            Assert.InRange(layout.PageConfigurations.Count, 2, 3);
+                            for (int page = 0; page < layout.PageConfigurations.Count; page++)
+                            {
+                                bitmap.EraseColor(-1);
+                                charts.PrintPageWrapper(context, split ? page / 2 : page, paper);
+                                var sheet = (Bitmap)bitmap;
+                                // The map lies below the page's title, inside its border; two to a sheet, one above the other.
+                                Rectangle map = split ? new Rectangle(0, page % 2 * paper.Height / 2, paper.Width, paper.Height / 2) : paper;
+                                Printing.AdjustRectangleForTitle(context, ui.Environment.DataManager, ref map);
+                                map.Inflate(-border, -border);
+                                MercatorProjection projection = layout.PageConfigurations[page].Projection;
+                                for (int leg = 0; leg < ui.Environment.Trip.SelectedJourney.Legs.Count; leg++)
+                                {
+                                    PointF[] line = ui.Environment.Trip.SelectedJourney.Legs[leg].CreateCourse().GetPositions(0.1).Select(projection.WorldToLocal).ToArray();
+                                    // Its points on the page, clear of the page's edges and of the turning points at its ends.
+                                    PointF[] shown = line.Where(p => p.X > margin && p.Y > margin && p.X < map.Width - margin && p.Y < map.Height - margin && !Near(p, line[0]) && !Near(p, line[line.Length - 1])).ToArray();
+                                    Assert.True(shown.Length == 0 || shown.Any(p => Magenta(sheet.GetPixel(map.X + (int)p.X, map.Y + (int)p.Y))), "page " + (page + 1) + " lacks leg " + (leg + 1));
+                                }
+                            }
+                        }
                     }
                 }
                 finally
                 {
                     Sections(options, true, true, true, true, true, true, true);
+                    ui.Environment.Options.EnrouteChartPrintingOptions.Scale = 500000;
                 }
             });
         }
