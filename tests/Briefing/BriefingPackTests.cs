@@ -41,6 +41,7 @@ namespace GarvelixPelroZo.Tests.Briefing
                 ui.Plan();
                 BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
                 Sections(options, true, false, false, true, true, true);
+                var scale = ui.Environment.Options.EnrouteChartPrintingOptions.Scale;
                 try
                 {
                     MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
@@ -109,7 +110,7 @@ namespace GarvelixPelroZo.Tests.Briefing
                 finally
                 {
                     Sections(options, true, true, true, true, true, true, true);
-                    ui.Environment.Options.EnrouteChartPrintingOptions.Scale = 500000;
+                    ui.Environment.Options.EnrouteChartPrintingOptions.Scale = scale;
                 }
             });
         }
