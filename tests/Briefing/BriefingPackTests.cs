@@ -42,6 +42,7 @@ namespace GarvelixPelroZo.Tests.Briefing
                 BriefingPackOptions options = ui.Environment.Options.BriefingPackOptions;
                 Sections(options, true, false, false, true, true, true);
                 var scale = ui.Environment.Options.EnrouteChartPrintingOptions.Scale;
+                var trigger = ui.Environment.Options.EnrouteChartPrintingOptions.MinimumIndexTrigger;
                 try
                 {
                     MultiPrintDocument pack = BriefingPackProduction.CreateBriefingPackDocument(ui.Environment);
@@ -105,12 +106,29 @@ namespace GarvelixPelroZo.Tests.Briefing
                                 }
                             }
                         }
+
+                        // With the index page due from two pages, the last sheet is the chart index, drawn on the
+                        // canvas as the chart pages are: each page's outline in that page's colour.
+                        ui.Environment.Options.EnrouteChartPrintingOptions.MinimumIndexTrigger = 2;
+                        charts.RequestSplitPage = false;
+                        int sheets = charts.CalculateNumberOfPages(context, paper.Size);
+                        var pagesLaidOut = ((ChartPrinting)typeof(JourneyChartPrinter).GetField("chartPrinting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(charts.Documents.Single())).PageConfigurations;
+                        Assert.Equal(pagesLaidOut.Count + 1, sheets);
+                        bitmap.EraseColor(-1);
+                        charts.PrintPageWrapper(context, sheets - 1, paper);
+                        var index = (Bitmap)bitmap;
+                        var colors = new System.Collections.Generic.HashSet<int>();
+                        for (int y = 0; y < index.Height; y++)
+                            for (int x = 0; x < index.Width; x++)
+                                colors.Add(index.GetPixel(x, y).ToArgb());
+                        Assert.All(pagesLaidOut, p => Assert.Contains(p.Color.ToArgb(), colors));
                     }
                 }
                 finally
                 {
                     Sections(options, true, true, true, true, true, true, true);
                     ui.Environment.Options.EnrouteChartPrintingOptions.Scale = scale;
+                    ui.Environment.Options.EnrouteChartPrintingOptions.MinimumIndexTrigger = trigger;
                 }
             });
         }

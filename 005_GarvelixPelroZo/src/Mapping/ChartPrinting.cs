@@ -560,10 +560,7 @@ namespace Garvelix.PelroZo.Mapping
                     path.AddPolygon(ClipperBridge.IntPointsToPoints(polygonPath));
                 }
 
-                using (var brush = brushMask.CreateSdb())
-                {
-                    context.Graphics.FillPath(brush, path);
-                }
+                context.DrawPath(path, brushMask);
             }
 
             context.Restore();
