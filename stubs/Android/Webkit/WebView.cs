@@ -1,13 +1,14 @@
 // Part of the stand-in for the Android platform (Mono.Android): Android.Webkit.WebView. The stand-in
-// has no web engine: it shows the text of a page (given as data, or read from a file: URL) in reading
-// order, each block element and table row on lines of its own, and hands a tap on a link's text to the
-// WebViewClient as Android does. Styles, images and scripts are left out, and http pages are not
-// fetched. Each load tells the WebViewClient that the page started and finished, as Android does.
+// has no web engine: it shows the text of a page (given as data, read from a file: URL or fetched off the
+// UI thread from an http(s) URL) in reading order, each block element and table row on lines of its own,
+// and hands a tap on a link's text to the WebViewClient as Android does. Styles, images and scripts are
+// left out. Each load tells the WebViewClient that the page started and finished, as Android does.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Android.Content;
 using Android.Graphics;
 using Android.Print;
@@ -56,11 +57,8 @@ namespace Android.Webkit
 			get { return settings; }
 		}
 
-		/// <summary>Always null: the stand-in reads no title.</summary>
-		public string Title
-		{
-			get { return null; }
-		}
+		/// <summary>The text of the shown page's &lt;title&gt;, empty when it has none.</summary>
+		public string Title { get; private set; }
 
 		public void SetWebViewClient(WebViewClient client)
 		{
@@ -83,6 +81,24 @@ namespace Android.Webkit
 				catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is UriFormatException)
 				{
 				}
+			}
+			else if (url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+			{
+				this.url = url;
+				ThreadPool.QueueUserWorkItem(_ =>
+				{
+					string page = null;
+					try
+					{
+						using (WebClient client = new WebClient())
+							page = client.DownloadString(url);
+					}
+					catch (WebException)
+					{
+					}
+					Post(() => { if (this.url == url) Load(url, page); });
+				});
+				return;
 			}
 			Load(url, html);
 		}
@@ -116,6 +132,7 @@ namespace Android.Webkit
 		void Load(string url, string html)
 		{
 			this.url = url;
+			Title = WebUtility.HtmlDecode(Regex.Match(html ?? string.Empty, @"<title\b[^>]*>(.*?)</title\s*>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value.Trim());
 			blocks = Parse(html ?? string.Empty);
 			laidOutWidth = -1;
 			ScrollY = 0;
