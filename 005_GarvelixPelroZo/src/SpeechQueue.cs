@@ -216,7 +216,9 @@ namespace Garvelix.PelroZo
         /// </summary>
         public IEnumerable<InstalledVoice> GetSupportedVoices()
         {
-            // Throws when speech is unavailable, because synth is then null.
+            // Gives no voices when speech is unavailable, because synth is then null.
+            if (this.synth == null)
+                yield break;
             foreach (InstalledVoice voice in this.synth.GetInstalledVoices())
             {
                 // Only enabled voices whose culture language is English are returned.

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Analysis;
@@ -48,6 +50,17 @@ namespace GarvelixPelroZo.Tests.Planning
                 UserInterfaceHelpers.LaunchModally(page, ui.Main.MainScreen, true);
                 try
                 {
+                    // Google Earth is handed the log's track as KML; nothing opens it here, and the error is shown.
+                    string kml = Path.Combine(Path.GetTempPath(), "temp.kml");
+                    File.Delete(kml);
+                    Briefing.BriefingRoute.Tap(page, "ios:exploreGoogleEarth()");
+                    XNamespace gx = "http://www.google.com/kml/ext/2.2";
+                    Assert.Equal(log.Snapshots.Select(s => FormattableString.Invariant($"{s.Position.LongitudeInDegrees} {s.Position.LatitudeInDegrees}")),
+                        XDocument.Load(kml).Descendants(gx + "coord").Select(c => string.Join(" ", c.Value.Split(' ').Take(2))));
+                    Android.App.AlertDialog error = null;
+                    Assert.True(ui.RunUntil(() => (error = UI.HelpTests.ShownAlert(m => true)) != null));
+                    error.Dismiss();
+
                     Briefing.BriefingRoute.Tap(page, "ios:exploreSkyDemon()");
                     Assert.Null(typeof(UserInterfaceHelpers).GetField("mui", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null));
                     Assert.NotNull(ui.Main.MainScreen.FlightLogsOverlay);

@@ -55,6 +55,30 @@ namespace GarvelixPelroZo.Tests.UI
             }
         }
 
+        [Fact]
+        public void VoiceOnTheNavigationOptionsScreenSaysNoVoicesWereFoundWhereSpeechIsUnavailable()
+        {
+            new Activity().StartActivity(typeof(Activity1));
+            var main = Assert.IsType<Activity1>(ActivityHost.Current);
+            try
+            {
+                // No speech engine here: the Voice row offers no list, only the message.
+                Assert.False(SpeechQueue.Instance.IsSpeechReady);
+                var screen = new NavigationOptionsScreen(main.Environment, main.Environment.Options, main.Environment.InFlightServices);
+                main.NavigationController.Push(screen);
+                screen.Populate();
+                HelpTests.Tap(Item<TableViewDetailItem>(screen, "Voice"));
+                var none = HelpTests.WaitForAlert(m => m == "No compatible voices were found on this device.");
+                Assert.NotNull(none);
+                none.Dismiss();
+                Assert.Same(screen, main.NavigationController.DisplayingView);
+            }
+            finally
+            {
+                main.Finish();
+            }
+        }
+
         static void Load(Options options, string xml, bool fromCloud)
         {
             XmlOptionsSerializer.DeserializeOptions(options, new MemoryStream(Encoding.UTF8.GetBytes(xml)), null, fromCloud);

@@ -44,12 +44,22 @@ namespace Garvelix.PelroZo.Analysis
             command = command.Substring( 0, command.IndexOf( '(' ) );
 
             // The page's other commands have no screen in this program: edit and merge (merge is
-            // not offered here), and the two Google Earth buttons.
+            // not offered here), and Fly-Through in Google Earth.
             ApplicationEnvironment environment = (ApplicationEnvironment)dataManager.Host;
             if( command == "exploreSkyDemon" )
             {
                 UserInterfaceHelpers.CloseModal();
                 environment.Interface.MainScreen.ExploreFlightLog( flightLog );
+            }
+            else if( command == "exploreGoogleEarth" )
+            {
+                using( var stream = new System.IO.MemoryStream() )
+                {
+                    IO.KmlFileImportExport.ExportFlightLog( flightLog, stream, ApplicationEnvironment.ProductName );
+                    // Read back as text without the byte order mark, which the KML file is written with again.
+                    stream.Position = 0;
+                    AirfieldHtmlOutput.LaunchTemporaryKmlFile( new System.IO.StreamReader( stream ).ReadToEnd(), environment.Interface, System.Drawing.PointF.Empty );
+                }
             }
             else if( command == "createDebriefingPack" )
             {
