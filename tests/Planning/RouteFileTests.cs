@@ -124,10 +124,11 @@ namespace GarvelixPelroZo.Tests.Planning
 
         /// <summary>
         /// Inside the loop of the modal open screen that open shows: each row's cells, read once the cloud's
-        /// list has come when cloud is set (30 s at most); then the screen is closed. The awaits of the
-        /// screen's cloud list post to the test's UI thread, and the pilot runs them.
+        /// list has come when cloud is set (30 s at most); then the screen is closed, or the row named choose
+        /// is opened with OK. The awaits of the screen's cloud list post to the test's UI thread, and the pilot
+        /// runs them.
         /// </summary>
-        internal static string[][] OpenScreenRows(UiThread ui, bool cloud, Action open)
+        internal static string[][] OpenScreenRows(UiThread ui, bool cloud, Action open, string choose = null)
         {
             string[][] rows = null;
             System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
@@ -143,7 +144,13 @@ namespace GarvelixPelroZo.Tests.Planning
                 var list = (System.Windows.Forms.ListView)screen.Controls.Find("listView1", true).Single();
                 rows = list.Items.Cast<System.Windows.Forms.ListViewItem>()
                     .Select(i => i.SubItems.Cast<System.Windows.Forms.ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()).ToArray();
-                screen.Close();
+                if (choose == null)
+                    screen.Close();
+                else
+                {
+                    list.Items.Cast<System.Windows.Forms.ListViewItem>().Single(i => i.Text == choose).Selected = true;
+                    ((System.Windows.Forms.Button)screen.Controls.Find("btnOK", true).Single()).PerformClick();
+                }
             };
             pilot.Start();
             try
@@ -167,13 +174,21 @@ namespace GarvelixPelroZo.Tests.Planning
             {
                 Tap(Alpha, Bravo);
                 environment.DocumentManagement.SaveAsShell(saved);
+                environment.DocumentManagement.StartAgain();
 
+                // The route menu in its popover, as the Route button opens it, built for the empty route.
+                var menu = new RouteMenu(environment, main.MainScreen);
+                UserInterfaceHelpers.LaunchInPopup(menu, main.MainScreen, true);
                 try
                 {
-                    listed = OpenScreenRows(ui, false, () => RouteMenuRow(LanguageStrings.ButtonOpen).OnClicked(EventArgs.Empty)).Select(row => row[0]).ToArray();
+                    listed = OpenScreenRows(ui, false, () => GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewItem>(menu, LanguageStrings.ButtonOpen).OnClicked(EventArgs.Empty), "Oxmere circuit").Select(row => row[0]).ToArray();
+                    // The route opened, the menu left on screen offers its rows, Share among them.
+                    Assert.Equal(2, Points().Length);
+                    GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewItem>(menu, LanguageStrings.ButtonShare);
                 }
                 finally
                 {
+                    UserInterfaceHelpers.DismissPopovers();
                     File.Delete(saved);
                 }
             });

@@ -68,6 +68,24 @@ namespace GarvelixPelroZo.Tests.Server
                         Assert.Same(logsScreen, UserInterfaceHelpers.CurrentNavigationController.DisplayingView);
                     });
 
+                    // Every log now in the cloud, a backup cancelled before the cloud's list has come does
+                    // nothing more once it comes: the logs stay marked as not backed up.
+                    SavedFlightLog.MarkFlightlogsDirty();
+                    BackupToCloudScreen cancelled = ui.Invoke(() =>
+                    {
+                        UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonBackupAllToCloud).OnClicked(EventArgs.Empty);
+                        var screen = (BackupToCloudScreen)UserInterfaceHelpers.CurrentNavigationController.DisplayingView;
+                        screen.RightButton.GetToolBarButton(screen.Context).PerformClick();
+                        return screen;
+                    });
+                    System.Threading.Thread.Sleep(3000);
+                    ui.Invoke(() =>
+                    {
+                        Assert.False(cancelled.Successful);
+                        Assert.True(SavedFlightLog.AreFlightlogsDirty);
+                        Assert.Same(logsScreen, UserInterfaceHelpers.CurrentNavigationController.DisplayingView);
+                    });
+
                     // Behind the logs screen's licence check, in the logs' popover: the download of March's
                     // heatmap, which opens the heatmap's map on the main screen.
                     ui.Invoke(() => UserInterfaceHelpers.LaunchInPopup(new DownloadHeatmapScreen(main.Environment, new DateTime(2025, 3, 1), new DateTime(2025, 4, 1)), main.MainScreen, true));
@@ -120,6 +138,7 @@ namespace GarvelixPelroZo.Tests.Server
                         main.Finish();
                     });
                     File.Delete(kept);
+                    SavedFlightLog.MarkFlightlogsClean();
                 }
             }
         }

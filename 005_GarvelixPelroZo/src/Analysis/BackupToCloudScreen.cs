@@ -85,6 +85,11 @@ namespace Garvelix.PelroZo.Analysis
 				return;
 			}
 
+			if (Dismissed)
+			{
+				return;
+			}
+
 			Progress = 1;
 			SavedFlightLog.MarkFlightlogsClean();
 			ShowFinishedWithSuccess(string.Empty);

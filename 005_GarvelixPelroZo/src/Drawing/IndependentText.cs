@@ -248,11 +248,11 @@ namespace Garvelix.PelroZo.Drawing
 		}
 
 		/// <summary>
-		/// Draws text in black.
+		/// Draws text in white.
 		/// </summary>
 		public static void DrawText(DrawingContext context, string text, Font font, RectangleF bounds, TextHAlign hAlign, TextVAlign vAlign)
 		{
-			DrawText(context, text, font, bounds, hAlign, vAlign, false, Color.Black, Color.Transparent);
+			DrawText(context, text, font, bounds, hAlign, vAlign, false, Color.White, Color.Transparent);
 		}
 
 		public static void DrawText(DrawingContext context, string text, Font font, RectangleF bounds, TextHAlign hAlign, TextVAlign vAlign, Color foreColor)

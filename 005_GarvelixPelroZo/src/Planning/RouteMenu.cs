@@ -328,6 +328,7 @@ namespace Garvelix.PelroZo.Planning
 				{
 					SortByLastModified = this.environment.Options.LastDisplayOptions.PreferLastModifiedSorting
 				}).ShowDialog();
+			this.Populate();
 		}
 
 		private void OpenFile(object sender, Stream stream, string filename)
