@@ -81,11 +81,13 @@ namespace GarvelixPelroZo.Tests.Briefing
                         float margin = ScaledRendering.MM(4);
                         bool Near(PointF p, PointF q) => Math.Abs(p.X - q.X) < margin && Math.Abs(p.Y - q.Y) < margin;
                         bool Magenta(Color c) => c.R == 255 && c.B == 255 && c.G < 200;
+                        // The charts' layout of pages, made anew as the pages are counted.
+                        ChartPrinting Layout() => (ChartPrinting)typeof(JourneyChartPrinter).GetField("chartPrinting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(charts.Documents.Single());
                         foreach (bool split in new[] { false, true })
                         {
                             charts.RequestSplitPage = split;
                             charts.CalculateNumberOfPages(context, paper.Size);
-                            var layout = (ChartPrinting)typeof(JourneyChartPrinter).GetField("chartPrinting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(charts.Documents.Single());
+                            var layout = Layout();
                             Assert.InRange(layout.PageConfigurations.Count, 2, 3);
                             for (int page = 0; page < layout.PageConfigurations.Count; page++)
                             {
@@ -112,7 +114,7 @@ namespace GarvelixPelroZo.Tests.Briefing
                         ui.Environment.Options.EnrouteChartPrintingOptions.MinimumIndexTrigger = 2;
                         charts.RequestSplitPage = false;
                         int sheets = charts.CalculateNumberOfPages(context, paper.Size);
-                        var pagesLaidOut = ((ChartPrinting)typeof(JourneyChartPrinter).GetField("chartPrinting", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(charts.Documents.Single())).PageConfigurations;
+                        var pagesLaidOut = Layout().PageConfigurations;
                         Assert.Equal(pagesLaidOut.Count + 1, sheets);
                         bitmap.EraseColor(-1);
                         charts.PrintPageWrapper(context, sheets - 1, paper);
