@@ -71,6 +71,9 @@ namespace GarvelixPelroZo.Tests.Server
                     // Every log now in the cloud, a backup cancelled before the cloud's list has come does
                     // nothing more once it comes: the logs stay marked as not backed up.
                     SavedFlightLog.MarkFlightlogsDirty();
+                    int asked;
+                    lock (server.Log)
+                        asked = server.Log.Count;
                     BackupToCloudScreen cancelled = ui.Invoke(() =>
                     {
                         UI.SettingsTests.Item<TableViewItem>(logsScreen, LanguageStrings.ButtonBackupAllToCloud).OnClicked(EventArgs.Empty);
@@ -78,7 +81,10 @@ namespace GarvelixPelroZo.Tests.Server
                         screen.RightButton.GetToolBarButton(screen.Context).PerformClick();
                         return screen;
                     });
-                    System.Threading.Thread.Sleep(3000);
+                    // Once the server has had the backup's list request, the same list asked for again from the UI
+                    // thread comes back behind the backup's answer.
+                    WaitFor(() => { lock (server.Log) return server.Log.Skip(asked).Any(line => line != null && line.Contains("/Cloud/User/ListFiles")); });
+                    ui.Invoke(() => new CloudStorageListFilesJob(CloudStorageRoot.User, string.Empty, "*.flightlog", false).ExecuteAsync(connectivity)).Wait();
                     ui.Invoke(() =>
                     {
                         Assert.False(cancelled.Successful);
