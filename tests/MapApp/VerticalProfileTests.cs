@@ -1,10 +1,13 @@
+using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Android.Views;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo;
+using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Xunit;
 
@@ -28,6 +31,7 @@ namespace GarvelixPelroZo.Tests.MapApp
                 Journey empty = trip.SelectedJourney;
                 PlanVirtualRadar profile = main.MainScreen.PlanningShell.VirtualRadar;
                 var zone = MapScreenTests.Zone("Oxford CTR", Field, 0);
+                var ndb = new RadioAid("Oxmere", "OXM", Field, RadioAidType.Ndb, 0, 0, 368.5m, 25);
                 try
                 {
                     ui.Invoke(() =>
@@ -36,9 +40,11 @@ namespace GarvelixPelroZo.Tests.MapApp
                         profile.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(200, MeasureSpecMode.Exactly));
                         profile.Layout(0, 0, 400, 200);
 
-                        // West to east through the middle of the zone, 20 nm.
+                        // West to east through the middle of the zone, 20 nm, turning at an NDB in its centre.
+                        main.Environment.DataManager.WaypointManager.RadioAidManager.AddLooseItemsForegroundThread(new[] { ndb });
                         Journey journey = trip.CreateJourney(empty, false);
                         journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 270, 10));
+                        journey.AddTurningpoint(Field);
                         journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 90, 10));
                         Assert.NotNull(journey.Model);
                         trip.SelectedJourney = journey;
@@ -57,6 +63,21 @@ namespace GarvelixPelroZo.Tests.MapApp
                         Assert.True(edge.R < 80 && edge.B > edge.R + 80, edge.ToString());
                         Point beyond = Point.Round(profile.WorldToLocalCore(18.5, 2000));
                         Assert.NotEqual(edge, drawn.GetPixel(beyond.X, top.Y));
+
+                        // The NDB's label, drawn purple below the plot, is as wide as its identifier
+                        // (an NDB has no name) and its padding, its outline on fractional edges
+                        // taking up to a pixel more.
+                        int centre = profile.LeftMargin - (int)profile.XOffset + (int)profile.WorldToLocalCore(10, 0).X;
+                        Func<int, bool> labelled = x => Enumerable.Range(200 - profile.BottomMargin, profile.BottomMargin)
+                            .Select(y => drawn.GetPixel(x, y)).Any(c => c.R > c.G + 40 && c.B > c.G + 40);
+                        int left = centre, right = centre;
+                        while (labelled(left - 1)) left--;
+                        while (labelled(right + 1)) right++;
+                        using (Font font = FontSizing.CreateReadingFont(SdFontSize.Small))
+                        {
+                            int width = IndependentText.MeasureTextSingleLine((DrawingContext)null, "OXM", font).Width + UIElementSize.StandardPadding * 2;
+                            Assert.InRange(right - left + 1, width, width + 1);
+                        }
                     });
                 }
                 finally

@@ -1145,7 +1145,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			if (wp != null)
 			{
-				string name = wp.Name;
+				string name = dataManager.WaypointManager.GetPositionName(position);
 				SizeF bounds = (SizeF)IndependentText.MeasureTextSingleLine(context, name, detailFont);
 				bounds.Width += UIElementSize.StandardPadding * 2;
 				bounds.Height += 1;
