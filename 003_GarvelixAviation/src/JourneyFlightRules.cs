@@ -27,6 +27,7 @@ namespace Garvelix.Aviation
 
         // Members the application uses that had none here.
         Default = 3,
+        [Description("Default")]
         ReventToDefault = 4,
         SVFR = 5,
     }

@@ -30,7 +30,7 @@ namespace Android.Widget
 		{
 			string[] texts = FieldTexts;
 			float fieldWidth = (float)Width / texts.Length;
-			using (var paint = new Paint(PaintFlags.AntiAlias) { Color = Color.White, TextSize = TextSize, TextAlign = Paint.Align.Center })
+			using (var paint = new Paint(PaintFlags.AntiAlias) { Color = Color.Black, TextSize = TextSize, TextAlign = Paint.Align.Center })
 			{
 				for (int i = 0; i < texts.Length; i++)
 				{
