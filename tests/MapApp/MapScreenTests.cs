@@ -242,7 +242,7 @@ namespace GarvelixPelroZo.Tests.MapApp
 
                 // The airfield is the first waypoint listed; the menu lies within the list's layout, not in the controller itself.
                 Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
-                var page = Assert.IsType<EntityInformationScreen>(popup.DisplayingView);
+                var page = Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView);
                 Assert.Equal(field.ToString(EntityInformationFormattingType.NameOnly), page.Title);
 
                 main.OnBackPressed();
@@ -251,6 +251,41 @@ namespace GarvelixPelroZo.Tests.MapApp
             finally
             {
                 UserInterfaceHelpers.DismissPopoversImmediate();
+                main.Finish();
+            }
+        }
+
+        [Fact]
+        public void AppendToRouteOnAnAirfieldsPageFromWhatIsThereAddsTheAirfieldAtTheRoutesEnd()
+        {
+            Activity1 main = StartMain();
+            main.Environment.DocumentManagement.StartAgain();
+            try
+            {
+                MapView map = main.Map;
+                var field = new Aerodrome("Oxmere", Field, null, "XXAA");
+                main.Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field });
+                Journey journey = main.Environment.Trip.SelectedJourney;
+                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 0, 30));
+                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 90, 30));
+                DrawNew(map, null);
+
+                PointF point = map.Projection.WorldToLocalPlatform(Field);
+                map.DetermineGestureRecipient(MapGestureType.LongPress, point, point, null).TouchLongPress(point);
+                var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                NavigationController popup = Find<NavigationController>(host);
+                Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
+                var page = Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView);
+
+                // The page's Routing section: Append to route.
+                Briefing.BriefingRoute.Tap(page, "ios:appendToRoute()");
+                Assert.Equal(2, journey.Legs.Count);
+                Assert.Equal(Field, journey.Legs[1].Finish.Position);
+            }
+            finally
+            {
+                UserInterfaceHelpers.DismissPopoversImmediate();
+                main.Environment.DocumentManagement.StartAgain();
                 main.Finish();
             }
         }

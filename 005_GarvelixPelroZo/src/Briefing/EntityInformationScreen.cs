@@ -76,7 +76,7 @@ div.notes
 
         public Entity Entity { get; private set; }
 
-        public Control LaunchScreen { get; set; }
+        public PlanningScreen LaunchScreen { get; set; }
 
         #endregion
 

@@ -232,16 +232,11 @@ namespace Garvelix.PelroZo.Mapping
 				// screen is created.
 				var entityContext = WhatsHereContextToEntityInformationContext(WhatsHere.Context);
 
-#if __ANDROID__
-				// The Android entity screen is a table screen.
-				PushScreen(new EntityInformationScreen(environment, environment.DataManager, entity));
-#else
-				var entityInformationScreen = new EntityInformationScreen(entity, environment, entityContext) { LaunchScreen = LaunchScreen };
+				var entityInformationScreen = new Briefing.EntityInformationScreen(entity, environment, entityContext) { LaunchScreen = LaunchScreen };
 
 				SetWidthOfChildScreen(entityInformationScreen);
 
 				PushScreen(entityInformationScreen);
-#endif
 			}
 
 			var leg = item.Item as RhumbLineLeg;
