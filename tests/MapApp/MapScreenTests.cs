@@ -227,38 +227,6 @@ namespace GarvelixPelroZo.Tests.MapApp
         public void AnAirfieldTappedInWhatIsThereOpensItsPageInThePopupAndBackReturnsToTheList()
         {
             Activity1 main = StartMain();
-            try
-            {
-                MapView map = main.Map;
-                var field = new Aerodrome("Oxmere", Field, null, "XXAA");
-                main.Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field });
-                DrawNew(map, null);
-
-                PointF point = map.Projection.WorldToLocalPlatform(Field);
-                map.DetermineGestureRecipient(MapGestureType.LongPress, point, point, null).TouchLongPress(point);
-                var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                NavigationController popup = Find<NavigationController>(host);
-                View list = popup.DisplayingView;
-
-                // The airfield is the first waypoint listed; the menu lies within the list's layout, not in the controller itself.
-                Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
-                var page = Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView);
-                Assert.Equal(field.ToString(EntityInformationFormattingType.NameOnly), page.Title);
-
-                main.OnBackPressed();
-                Assert.Same(list, popup.DisplayingView);
-            }
-            finally
-            {
-                UserInterfaceHelpers.DismissPopoversImmediate();
-                main.Finish();
-            }
-        }
-
-        [Fact]
-        public void AppendToRouteOnAnAirfieldsPageFromWhatIsThereAddsTheAirfieldAtTheRoutesEnd()
-        {
-            Activity1 main = StartMain();
             main.Environment.DocumentManagement.StartAgain();
             try
             {
@@ -274,11 +242,19 @@ namespace GarvelixPelroZo.Tests.MapApp
                 map.DetermineGestureRecipient(MapGestureType.LongPress, point, point, null).TouchLongPress(point);
                 var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 NavigationController popup = Find<NavigationController>(host);
+                View list = popup.DisplayingView;
+
+                // The airfield is the first waypoint listed; the menu lies within the list's layout, not in the controller itself.
                 Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
                 var page = Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView);
+                Assert.Equal(field.ToString(EntityInformationFormattingType.NameOnly), page.Title);
 
-                // The page's Routing section: Append to route.
-                Briefing.BriefingRoute.Tap(page, "ios:appendToRoute()");
+                main.OnBackPressed();
+                Assert.Same(list, popup.DisplayingView);
+
+                // Append to route, in the page's Routing section, adds the airfield at the route's end.
+                Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
+                Briefing.BriefingRoute.Tap(Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView), "ios:appendToRoute()");
                 Assert.Equal(2, journey.Legs.Count);
                 Assert.Equal(Field, journey.Legs[1].Finish.Position);
             }
