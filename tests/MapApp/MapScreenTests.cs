@@ -227,11 +227,15 @@ namespace GarvelixPelroZo.Tests.MapApp
         public void AnAirfieldTappedInWhatIsThereOpensItsPageInThePopupAndBackReturnsToTheList()
         {
             Activity1 main = StartMain();
+            main.Environment.DocumentManagement.StartAgain();
             try
             {
                 MapView map = main.Map;
                 var field = new Aerodrome("Oxmere", Field, null, "XXAA");
                 main.Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field });
+                Journey journey = main.Environment.Trip.SelectedJourney;
+                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 0, 30));
+                journey.AddTurningpoint(GreatCircle.CalculatePosition(Field, 90, 30));
                 DrawNew(map, null);
 
                 PointF point = map.Projection.WorldToLocalPlatform(Field);
@@ -242,15 +246,22 @@ namespace GarvelixPelroZo.Tests.MapApp
 
                 // The airfield is the first waypoint listed; the menu lies within the list's layout, not in the controller itself.
                 Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
-                var page = Assert.IsType<EntityInformationScreen>(popup.DisplayingView);
+                var page = Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView);
                 Assert.Equal(field.ToString(EntityInformationFormattingType.NameOnly), page.Title);
 
                 main.OnBackPressed();
                 Assert.Same(list, popup.DisplayingView);
+
+                // Append to route, in the page's Routing section, adds the airfield at the route's end.
+                Briefing.BriefingRoute.Tap(Find<WhatsHereMenu>(host), "ios:itemClick(0, 0)");
+                Briefing.BriefingRoute.Tap(Assert.IsType<Garvelix.PelroZo.Briefing.EntityInformationScreen>(popup.DisplayingView), "ios:appendToRoute()");
+                Assert.Equal(2, journey.Legs.Count);
+                Assert.Equal(Field, journey.Legs[1].Finish.Position);
             }
             finally
             {
                 UserInterfaceHelpers.DismissPopoversImmediate();
+                main.Environment.DocumentManagement.StartAgain();
                 main.Finish();
             }
         }
