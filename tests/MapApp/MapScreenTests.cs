@@ -224,6 +224,39 @@ namespace GarvelixPelroZo.Tests.MapApp
         }
 
         [Fact]
+        public void APanReleasedSlowlyRendersWhereTheMapStoppedSoAPointItBroughtIntoViewIsHit()
+        {
+            Activity1 main = StartMain();
+            try
+            {
+                MapView map = main.Map;
+                var field = new Aerodrome("Oxmere", GreatCircle.CalculatePosition(Field, 90, 30), null, "XXAA");
+                main.Environment.DataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { field });
+                // An airfield with no runway is drawn from scale 500000 in.
+                map.Projection.Scale = 250000;
+                DrawNew(map, null);
+                PointF before = map.Projection.WorldToLocalPlatform(field.Position);
+                Assert.True(before.X > 400);
+
+                // A finger drags the airfield to the map's middle and is lifted without speed.
+                var from = new PointF(350, 150);
+                var to = new PointF(from.X - (before.X - 200), from.Y - (before.Y - 150));
+                ITouchRecipient recipient = map.DetermineGestureRecipient(MapGestureType.Pan, from, from, null);
+                Assert.Same(map, recipient);
+                recipient.TouchPanStarted(from);
+                recipient.TouchPanMoved(to, to, new PointF(to.X - from.X, to.Y - from.Y), 1);
+                recipient.TouchPanStopped(to, PointF.Empty, PointF.Empty, 1);
+                Draw(map).Dispose();
+
+                Assert.Contains(map.HitTest(new PointF(200, 150), false).EntityResults, result => result.Entity == field);
+            }
+            finally
+            {
+                main.Finish();
+            }
+        }
+
+        [Fact]
         public void AnAirfieldTappedInWhatIsThereOpensItsPageInThePopupAndBackReturnsToTheList()
         {
             Activity1 main = StartMain();

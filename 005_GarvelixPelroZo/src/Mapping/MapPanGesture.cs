@@ -41,13 +41,17 @@ namespace Garvelix.PelroZo.Mapping
 
 		/// <summary>
 		/// The pan is finished unless a fling was started; the map then clears its touch state when
-		/// the fling's animation ends.
+		/// the fling's animation ends, which renders the destination.
 		/// </summary>
 		public void TouchPanStopped(PointF finalPoint, PointF delta, PointF velocity, int numberOfTouches, out bool panFinished)
 		{
 			panFinished = true;
 			if (Math.Sqrt(velocity.X * velocity.X + velocity.Y * velocity.Y) < FlingSpeed)
+			{
+				// The render held back while the finger moved is asked for where the map stopped.
+				map.InvalidateMap();
 				return;
+			}
 
 			MercatorProjection target = map.Projection.Clone();
 			float seconds = FlingDuration / 1000f;

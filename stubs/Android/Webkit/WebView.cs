@@ -155,7 +155,7 @@ namespace Android.Webkit
 			var result = new List<List<Word>>();
 			var block = new List<Word>();
 			var open = new List<KeyValuePair<string, string>>();
-			bool cellStart = false;
+			bool cellStart = false, space = false;
 			for (Match m = Token.Match(Hidden.Replace(html, " ")); m.Success; m = m.NextMatch())
 			{
 				string tag = m.Groups[2].Value.ToLowerInvariant();
@@ -168,9 +168,12 @@ namespace Android.Webkit
 					for (int i = 0; i < parts.Length; i++)
 						if (!string.IsNullOrWhiteSpace(parts[i]))
 						{
-							block.Add(new Word { Text = parts[i], Link = link, SpaceBefore = i > 0, CellStart = cellStart });
+							block.Add(new Word { Text = parts[i], Link = link, SpaceBefore = i > 0 || space, CellStart = cellStart });
 							cellStart = false;
+							space = false;
 						}
+					// White space before a tag still parts the next text's first word from the last word.
+					space |= text.EndsWith(" ");
 					continue;
 				}
 				if (BlockTags.Contains(tag))
