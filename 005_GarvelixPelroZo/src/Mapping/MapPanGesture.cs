@@ -41,7 +41,7 @@ namespace Garvelix.PelroZo.Mapping
 
 		/// <summary>
 		/// The pan is finished unless a fling was started; the map then clears its touch state when
-		/// the fling's animation ends, which renders the destination.
+		/// the fling's animation ends, and the animation asks for the render of its destination.
 		/// </summary>
 		public void TouchPanStopped(PointF finalPoint, PointF delta, PointF velocity, int numberOfTouches, out bool panFinished)
 		{
