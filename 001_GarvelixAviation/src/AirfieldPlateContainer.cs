@@ -295,6 +295,7 @@ namespace Garvelix.Aviation
                         {
                             // Remember this category for removal.
                             toRemove.Add(icao);
+                            removedPlates.AddRange(resultsByIcao[icao].Results);
                             // One matching plate marks the whole entry, and the break stops the
                             // same key from being queued twice.
                             break;
@@ -310,8 +311,7 @@ namespace Garvelix.Aviation
                 resultsByIcao.Remove(icao);
             }
 
-            // Plates removed in the second pass are deleted with their entries but are not added
-            // to this list.
+            // Plates removed in the second pass are also added to this list.
             return removedPlates;
         }
 
@@ -1103,7 +1103,7 @@ namespace Garvelix.Aviation
                         throw new NotSupportedException();
 
                     // Writes the validity timestamp in the XML element.
-                    writer.WriteAttributeString("ValidityTime", resultSet.ValidityTime.ToString("yyyyMMddHHmmss"));
+                    writer.WriteAttributeString("ValidityTime", resultSet.ValidityTime.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
 
                     // Loop the results.
                     foreach (AirfieldPlate plate in resultSet.Results)
@@ -1117,11 +1117,11 @@ namespace Garvelix.Aviation
                         writer.WriteAttributeString("Category", plate.Category);
                         writer.WriteAttributeString("Size", plate.Size.ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("ProductCode", plate.ProductCode.ToString());
-                        writer.WriteAttributeString("EffectiveDate", plate.EffectiveDate.ToString("yyyyMMddHHmmss"));
+                        writer.WriteAttributeString("EffectiveDate", plate.EffectiveDate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
                         // Omitting the attribute is how "never expires" is encoded. See the
                         // reader's DateTime.MaxValue default.
                         if (plate.ExpiresDate != DateTime.MaxValue)
-                            writer.WriteAttributeString("ExpiresDate", plate.ExpiresDate.ToString("yyyyMMddHHmmss"));
+                            writer.WriteAttributeString("ExpiresDate", plate.ExpiresDate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
                         // The byte cast must match the reader's byte parsing. Enum values above
                         // 255 would not round-trip.
                         writer.WriteAttributeString("Type", ((byte)plate.Type).ToString(CultureInfo.InvariantCulture));
