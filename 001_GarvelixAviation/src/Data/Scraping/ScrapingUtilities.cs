@@ -321,10 +321,10 @@ namespace Garvelix.Aviation.Data.Scraping {
 		/// <param name="originalCoordinate"></param>
 		/// <returns></returns>
 		public static string CleanCoordinate(string originalCoordinate) {
-			// Commas become decimal points, but a comma straight after N is held back with a
+			// Commas become decimal points, but a comma straight after N or S is held back with a
 			// placeholder first so a separator such as "4401N,02130E" is not read as a decimal
 			// mark.
-			string coord = originalCoordinate.Replace("N,","N^").Replace(",",".").Replace("N^","N,");
+			string coord = originalCoordinate.Replace("N,","N^").Replace("S,","S^").Replace(",",".").Replace("N^","N,").Replace("S^","S,");
 			// Taken before any stripping: true when the third character is a space, as in "44 01
 			// 30N ...". Input shorter than three characters throws here.
 			bool startsFullDeg = coord[2] == ' ';
