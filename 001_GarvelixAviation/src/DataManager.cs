@@ -1003,6 +1003,13 @@ namespace Garvelix.Aviation
 			// Search for charts to load.
 			bool loadSucceeded = this.ChartLoader.PerformChartLoad();
 
+			// Load custom data.
+			if (initial && this.customDataPath.Length != 0 && FileSystem.DirectoryExists(this.customDataPath))
+			{
+				if (this.LoadCustomData(this.customDataPath))
+					loadSucceeded = true;
+			}
+
 			// If we've loaded something, refresh the app.
 			if (loadSucceeded)
 				this.host.EnqueueOperation(new SkyDemonAction(delegate
@@ -1014,10 +1021,6 @@ namespace Garvelix.Aviation
 
 					this.OnChartsChanged(EventArgs.Empty);
 				}));
-
-			// Load custom data.
-			if (initial && this.customDataPath.Length != 0 && FileSystem.DirectoryExists(this.customDataPath))
-				this.LoadCustomData(this.customDataPath);
 
 			// Loading has finished.
 			this.BackgroundLoadStatusFinish();
