@@ -281,6 +281,8 @@ namespace Garvelix.PelroZo.Scraping
 						between.IndexOf("TERRITORY DIVIDING", System.StringComparison.OrdinalIgnoreCase) != -1)
 				{
 					var start = steps[steps.Count - 1].Point;
+					var prevArc = steps[steps.Count - 1] as ComplexGeometryArcStep;
+					if (prevArc != null) start = prevArc.ToPoint;
 					var lastPoint = start;
 					var end = match.Position;
 					// A null result means no nearby FIR boundary could be followed; the end point
