@@ -222,9 +222,9 @@ namespace Garvelix.PelroZo.Scraping
 
 		public static string CleanCoordinate(string originalCoordinate)
 		{
-			// Commas become decimal points, except one straight after N, which separates latitude
+			// Commas become decimal points, except one straight after N or S, which separates latitude
 			// from longitude and is protected through the swap.
-			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace(",", ".").Replace("N^", "N,");
+			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace("S,", "S^").Replace(",", ".").Replace("N^", "N,").Replace("S^", "S,");
 			// Read before stripping; a space as the third character marks a coordinate that starts
 			// with digits rather than a hemisphere letter. Input shorter than three characters
 			// throws.
@@ -253,6 +253,7 @@ namespace Garvelix.PelroZo.Scraping
 			// A dot just before the split point is left over from a separator and is dropped.
 			if (spaceIndex > 0 && finalCoordinate[spaceIndex - 1] == '.')
 				finalCoordinate = finalCoordinate.Substring(0, spaceIndex - 1) + finalCoordinate.Substring(spaceIndex);
+			spaceIndex = finalCoordinate.IndexOf(' ');
 			//Every component of a Lat or Lon must have at two digits, eg 071190.31018E needs to be 0711 90.31018E
 			if (spaceIndex > 0)
 			{
