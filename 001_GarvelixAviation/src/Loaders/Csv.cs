@@ -235,6 +235,7 @@ namespace Garvelix.Aviation.Loaders
                     // The list is cleared only after the callback returns. Because of this, an
                     // empty line calls the callback with no columns.
                     columns.Clear();
+                    gotLastDelimiter = false;
                 }
                 else
                 {
@@ -340,9 +341,8 @@ namespace Garvelix.Aviation.Loaders
                         int close_index = FindClosingQuotePosition(line, quoteCharacter, index + 1);
                         if (close_index != -1)
                         {
-                            // Only doubled double-quotes are unescaped, even when a different
-                            // quote character is in use.
-                            string value = line.Substring(index + 1, close_index - index - 1).Replace("\"\"", "\"");
+                            // Doubled quote characters are unescaped.
+                            string value = line.Substring(index + 1, close_index - index - 1).Replace(new string(quoteCharacter, 2), quoteCharacter.ToString());
                             columns.Add(value);
 
                             // Text after the closing quote and before the next delimiter is
@@ -381,9 +381,14 @@ namespace Garvelix.Aviation.Loaders
                                     valueParts.AppendLine(line);
                                 }
                             }
+                            if (close_index == -1)
+                            {
+                                index = line.Length;
+                                gotLastDelimiter = false;
+                            }
                             // If the stream ends before a closing quote, the text collected so far
                             // is still added as the value.
-                            columns.Add(valueParts.ToString());
+                            columns.Add(valueParts.ToString().Replace(new string(quoteCharacter, 2), quoteCharacter.ToString()));
                         }
                     }
                     else
