@@ -311,7 +311,7 @@ namespace Garvelix.Aviation.Loaders
             {
                 writer.Write(vrp.Name);
                 // Written after the name in the same order the version 1 reader expects.
-                writer.Write(vrp.AssociatedEntityRaw);
+                writer.Write(vrp.AssociatedEntityRaw != null ? vrp.AssociatedEntityRaw : string.Empty);
             }
 
             data = new byte[detailsExt.Length * 4];
