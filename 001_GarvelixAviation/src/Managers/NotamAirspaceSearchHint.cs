@@ -76,7 +76,7 @@ namespace Garvelix.Aviation.Managers
     public NotamAirspaceSearchHint(NotamAirspaceTypeSearchHint acceptableType, string[] acceptableIdentifiers, string[] acceptableNames)
     {
       // The type hint is required, but identifiers and names may be null. Null identifiers are
-      // still read without a check by ToString, IsMatch and Serialize.
+      // still read without a check by ToString.
       if (acceptableType == null)
         throw new ArgumentNullException("acceptableType");
 
@@ -110,6 +110,8 @@ namespace Garvelix.Aviation.Managers
 
     private static bool AreAirspaceIdentifersAllIcaoIdentifiers(string[] identifiers)
     {
+      if (identifiers == null)
+        return true;
       foreach (string identifier in identifiers)
       {
         if (!IsAirspaceIdentifierValidIcaoIdentifier(identifier))
@@ -134,7 +136,7 @@ namespace Garvelix.Aviation.Managers
         {
           // The type is checked unless there is exactly one identifier and IcaoEntity does not
           // accept it as valid.
-          bool checkType = AcceptableIdentifiers.Length != 1 || IcaoEntity.IsValidIdentifier(AcceptableIdentifiers[0]);
+          bool checkType = AcceptableIdentifiers == null || AcceptableIdentifiers.Length != 1 || IcaoEntity.IsValidIdentifier(AcceptableIdentifiers[0]);
 
           if (checkType)
           {
@@ -158,7 +160,7 @@ namespace Garvelix.Aviation.Managers
       }
 
       // A hint with no identifiers never matches. Passing the type test alone is not enough.
-      if (AcceptableIdentifiers.Length > 0)
+      if (AcceptableIdentifiers != null && AcceptableIdentifiers.Length > 0)
       {
         // If the airspace identifier is not one we're looking for, it can't be a match
         bool found = false;
@@ -180,16 +182,21 @@ namespace Garvelix.Aviation.Managers
 
     /// <summary>
     /// The field order must match Deserialize exactly. Counts are written as bytes, so more than
-    /// 255 identifiers or names would wrap. A null SubType cannot be written by BinaryWriter.
+    /// 255 identifiers or names would wrap. A null SubType is written as an empty string.
     /// </summary>
     public void Serialize(BinaryWriter writer)
     {
       writer.Write((byte)AcceptableType.MajorType);
-      writer.Write(AcceptableType.SubType);
+      writer.Write(AcceptableType.SubType ?? string.Empty);
 
-      writer.Write((byte)AcceptableIdentifiers.Length);
-      foreach (string identifier in AcceptableIdentifiers)
-        writer.Write(identifier);
+      if (AcceptableIdentifiers != null)
+      {
+        writer.Write((byte)AcceptableIdentifiers.Length);
+        foreach (string identifier in AcceptableIdentifiers)
+          writer.Write(identifier);
+      }
+      else
+        writer.Write((byte)0);
 
       if (AcceptableNames != null)
       {
