@@ -106,7 +106,7 @@ namespace Garvelix.Aviation.Managers
 			int tileXStart = (int)((region.LongitudeStart + 180) / 40) * 40 - 180;
 			int tileXFinish = (int)((region.LongitudeStart + region.LongitudeSpan + 180) / 40) * 40 - 180;
 
-			if (tileXFinish == 180)
+			if (tileXFinish == 180 && region.LongitudeStart + region.LongitudeSpan <= 180)
 			{
 				// The region ends on the antimeridian, so stop at the eastern-most column of tiles.
 

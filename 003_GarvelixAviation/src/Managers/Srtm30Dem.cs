@@ -104,7 +104,7 @@ public class Srtm30Dem : TerrainElevationDemBase
 		int tileXFinish = ((int)((region.LongitudeStart + region.LongitudeSpan + 180D) / 40D)) * 40 - 180;
 		// A region ending exactly at 180 degrees would name a tenth column; it is kept in the last
 		// one, starting at 140.
-		if (tileXFinish == 180) tileXFinish = 140;
+		if (tileXFinish == 180 && region.LongitudeStart + region.LongitudeSpan <= 180) tileXFinish = 140;
 		// Row tops are 90, 40 and -10; anything further south is clamped to the -10 row.
 		int tileYStart = Math.Max(90 - ((int)(90 - region.FurthestNorth) / 50) * 50, -10);
 		int tileYFinish = Math.Max(90 - ((int)(90 - region.FurthestSouth) / 50) * 50, -10);
