@@ -261,6 +261,11 @@ namespace Garvelix.Aviation.Managers
 				x1--;
 			}
 
+			if (y1 == ROWS)
+			{
+				y1--;
+			}
+
 			int val = GetElevationMetresCore(x1, y1);
 
 			if (val != -32768)
