@@ -349,7 +349,7 @@ namespace Garvelix.Aviation.Managers
 
 				short val = row[x1 - StartXPos];
 
-				if (val != -32768)
+				if (val != -32768 && val != -9999)
 				{
 					return val;
 				}
@@ -464,6 +464,11 @@ namespace Garvelix.Aviation.Managers
 
 				elev1 = row[x - StartXPos];
 
+				if (elev1 == -9999)
+				{
+					elev1 = 0;
+				}
+
 				if (x == StartXPos + XLength - 1)
 				{
 					elev2 = elev1;
@@ -471,6 +476,11 @@ namespace Garvelix.Aviation.Managers
 				}
 
 				elev2 = row[x + 1 - StartXPos];
+
+				if (elev2 == -9999)
+				{
+					elev2 = 0;
+				}
 			}
 		}
 	}
