@@ -321,6 +321,8 @@ namespace Garvelix.Aviation
 				untilEstimated=true;
 				untilDate=untilDate.AddMilliseconds(-1);
 			}
+			if (untilDate == DateTime.FromFileTimeUtc(0))
+				untilDate = DateTime.MinValue;
 			
 			string itemD = reader.ReadString();
 			string itemE = reader.ReadString();
@@ -449,6 +451,8 @@ namespace Garvelix.Aviation
 			writer.Write(this.EffectiveDate.ToFileTimeUtc());
 			
 			DateTime until = this.UntilDate;
+			if (until == DateTime.MinValue)
+				until = DateTime.FromFileTimeUtc(0);
 			if (this.UntilEstimated)
 			{
 				// Misuse of the msec bit
@@ -885,9 +889,9 @@ namespace Garvelix.Aviation
 
 		static bool TryParseDateTime(string data,string format,out DateTime date)
 		{
-			// The parse uses the current culture, so the "/" and ":" separators follow the device
-			// settings. The result is then stamped as UTC without any conversion.
-			bool ret = DateTime.TryParseExact(data,format,CultureInfo.CurrentCulture,DateTimeStyles.None,out date);
+			// The parse uses the invariant culture, so the "/" and ":" separators are taken
+			// literally. The result is then stamped as UTC without any conversion.
+			bool ret = DateTime.TryParseExact(data,format,CultureInfo.InvariantCulture,DateTimeStyles.None,out date);
 			if (ret)
 				date=DateTime.SpecifyKind(date,DateTimeKind.Utc);
 			return ret;
