@@ -51,7 +51,7 @@ namespace Garvelix.Aviation.Weather
 		/// <summary>
 		/// No cloud and no weather to be reported at aerodrome or in its vicinity.
 		/// </summary>
-		SkyClear = 3,
+		SkyClear = 8,
 
 		// Members the application uses that had none here.
 		NotAvailable = 4,
