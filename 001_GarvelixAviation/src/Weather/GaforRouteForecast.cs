@@ -180,8 +180,8 @@ namespace Garvelix.Aviation.Weather
         }
 
         /// <summary>
-        /// Slices with the same From and To are replaced; Safe slices in the update are skipped, so
-        /// an existing non-Safe slice for that period is kept.
+        /// Slices with the same From and To are replaced; Safe slices in the update are not stored,
+        /// so an existing slice for that period is removed and the period reads as Safe.
         /// </summary>
         internal void MergeNewForecast(GaforRouteForecast forecast)
         {
@@ -189,10 +189,9 @@ namespace Garvelix.Aviation.Weather
 
             foreach (GaforRouteForecastEntry newEntry in forecast.TimeSlices)
             {
-                if (newEntry.State == GaforRouteState.Safe)
+                if (newEntry.To > this.validUntil)
                 {
-                    // We don't need to store Safe.
-                    continue;
+                    this.validUntil = newEntry.To;
                 }
 
                 GaforRouteForecastEntry existingTimeSlice = FindTimeSlice(ourSlices, newEntry.From, newEntry.To);
@@ -201,11 +200,16 @@ namespace Garvelix.Aviation.Weather
                     ourSlices.Remove(existingTimeSlice);
                 }
 
+                if (newEntry.State == GaforRouteState.Safe)
+                {
+                    // We don't need to store Safe.
+                    continue;
+                }
+
                 ourSlices.Add(newEntry);
             }
 
-            // ValidUntil is not recalculated here, so it still reflects only the slices given to
-            // the constructor.
+            // ValidUntil is extended above to the latest end among the existing and merged slices.
             this.timeSlices = ourSlices.ToArray();
             this.updated = forecast.Updated;
         }
