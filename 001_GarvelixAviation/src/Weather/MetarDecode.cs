@@ -410,9 +410,9 @@ namespace Garvelix.Aviation.Weather
                         decode.runwayVisualRanges.Add(rwyvisrange);
                     }
                 }
-                else if (Regex.IsMatch(ss, "^" + Weather.RunwaySurfaceConditions.REGEX + "$"))
+                else if (Regex.IsMatch(ss, "^" + global::Garvelix.Aviation.Weather.RunwaySurfaceConditions.REGEX + "$"))
                 {
-                    RunwaySurfaceConditions rwysurfcond = Weather.RunwaySurfaceConditions.Parse(ss);
+                    RunwaySurfaceConditions rwysurfcond = global::Garvelix.Aviation.Weather.RunwaySurfaceConditions.Parse(ss);
                     if (rwysurfcond != null)
                     {
                         decode.runwaySurfaceConditions.Add(rwysurfcond);
@@ -444,11 +444,11 @@ namespace Garvelix.Aviation.Weather
                 }
                 else if (Regex.IsMatch(ss, "^VV((///)|([0-9]{3}))(CB|TCU)?$", RegexOptions.IgnoreCase))
                 {
-                    decode.verticalVisibility = Weather.VerticalVisibility.Parse(ss);
+                    decode.verticalVisibility = global::Garvelix.Aviation.Weather.VerticalVisibility.Parse(ss);
                 }
-                else if (Regex.IsMatch(ss, "^" + Weather.TemperatureInformation.Regex + "$"))
+                else if (Regex.IsMatch(ss, "^" + global::Garvelix.Aviation.Weather.TemperatureInformation.Regex + "$"))
                 {
-                    decode.temperatureInformation = Weather.TemperatureInformation.Parse(ss);
+                    decode.temperatureInformation = global::Garvelix.Aviation.Weather.TemperatureInformation.Parse(ss);
                 }
                 else if (Regex.IsMatch(ss, @"^(VC|RE)?(-|\+)?(MI|PR|BC|DR|BL|SH|TS|FZ)?((DZ|RA|SN|SG|IC|PL|GR|GS|UP)+)?(BR|FG|FU|VA|DU|SA|HZ|PY)?(PO|SQ|FC|SS)?$"))
                 {
@@ -517,15 +517,15 @@ namespace Garvelix.Aviation.Weather
 
             switch (code)
             {
-                case "BLACK": return Weather.MilitaryColorCode.Black;
-                case "BLU": return Weather.MilitaryColorCode.Blue;
-                case "WHT": return Weather.MilitaryColorCode.White;
-                case "GRN": return Weather.MilitaryColorCode.Green;
+                case "BLACK": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Black;
+                case "BLU": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Blue;
+                case "WHT": return global::Garvelix.Aviation.Weather.MilitaryColorCode.White;
+                case "GRN": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Green;
                 case "YLO":
                 case "YLO1":
-                case "YLO2": return Weather.MilitaryColorCode.Yellow;
-                case "AMB": return Weather.MilitaryColorCode.Amber;
-                case "RED": return Weather.MilitaryColorCode.Red;
+                case "YLO2": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Yellow;
+                case "AMB": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Amber;
+                case "RED": return global::Garvelix.Aviation.Weather.MilitaryColorCode.Red;
             }
 
             Console.WriteLine(code);
