@@ -76,7 +76,7 @@ namespace Garvelix.Aviation.Weather
 
 			// An unrecognised issuing office is recorded as XXXX
 			IcaoEntity issuingMwo;
-			token = GetNextToken( header, ref position );
+			token = GetNextToken( header, ref position ).TrimEnd( '-' );
 			if( !IcaoEntity.IsValidIdentifier( token ) )
 				token = "XXXX";
 			issuingMwo = IcaoEntity.GetIcaoEntity( token );

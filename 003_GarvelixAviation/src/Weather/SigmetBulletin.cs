@@ -64,7 +64,7 @@ namespace Garvelix.Aviation.Weather
 
             // The issuing office is optional; "XXXX" is used when the trailing token is missing or
             // is not a valid identifier.
-            token = SigmetHeader.GetNextToken(header, ref position);
+            token = SigmetHeader.GetNextToken(header, ref position).TrimEnd('-');
             if (!IcaoEntity.IsValidIdentifier(token))
                 token = "XXXX";
             IcaoEntity issuingMwo = IcaoEntity.GetIcaoEntity(token);
