@@ -546,7 +546,7 @@ namespace Garvelix.Mapping
             // GreatCircle.CalculateDistance.
             if (threshold < 6)
             {// approximately, which is much faster
-                double longitude = Math.Abs( position2.LongitudeInDegrees - position1.LongitudeInDegrees) + Math.Abs(position2.LongitudeInDegrees - position1.LongitudeInDegrees);
+                double longitude = Math.Abs( position2.LatitudeInDegrees - position1.LatitudeInDegrees) + Math.Abs(position2.LongitudeInDegrees - position1.LongitudeInDegrees);
 
                 if (longitude > 0.1)
                     return false;
@@ -1149,9 +1149,9 @@ namespace Garvelix.Mapping
                 {
                     double heading = GreatCircle.CalculateHeading(prev, input[i]);
 
-                    // Points go at smallestDistance, then one unit further each step, up to the
+                    // Points go at smallestDistance, then smallestDistance further each step, up to the
                     // next vertex. The original vertices are kept.
-                    for (double t = smallestDistance; t < dist; t++)
+                    for (double t = smallestDistance; t < dist; t += smallestDistance)
                     {
                         points.Add(GreatCircle.CalculatePosition(prev, heading, t));
                     }
