@@ -241,14 +241,21 @@ namespace Garvelix.Mapping.Managers
             lock (sync)
             {
                 // If the array matches a contiguous run in the list, a single RemoveRange is used
-                // instead of one linear search per item. Only the first and last items are
-                // checked. For example, if looseItems is [a,b,c,d] and the array is [b,c], then
+                // instead of one linear search per item. Every item of the run is compared. For
+                // example, if looseItems is [a,b,c,d] and the array is [b,c], then
                 // firstIndex is 1, lastIndex is 2 and 2 == 1+1, so the range is removed.
                 int firstIndex = looseItems.IndexOf(entities[0]);
                 int lastIndex = looseItems.IndexOf(entities[entities.Length - 1]);
 
+                bool isRange = firstIndex != -1 && lastIndex != -1 && lastIndex == firstIndex + (entities.Length - 1);
+
+                for (int i = 1; isRange && i < entities.Length - 1; i++)
+                {
+                    isRange = EqualityComparer<T>.Default.Equals(looseItems[firstIndex + i], entities[i]);
+                }
+
                 // Check if the entities can be removed as a range
-                if (firstIndex != -1 && lastIndex != -1 && lastIndex == firstIndex + (entities.Length - 1))
+                if (isRange)
                 {
                     looseItems.RemoveRange(firstIndex, entities.Length);
                 }
