@@ -90,7 +90,7 @@ namespace Garvelix.Mapping.Managers
 					int index = this.items.IndexOf(list[0]);
 					int last = this.items.IndexOf(list[list.Count - 1]);
 
-					if (index != -1 && last != -1 && last == index + list.Count - 1)
+					if (index != -1 && last != -1 && last == index + list.Count - 1 && MatchesRun(index, list))
 					{
 						this.items.RemoveRange(index, list.Count);
 
@@ -103,7 +103,7 @@ namespace Garvelix.Mapping.Managers
 					int index = this.items.IndexOf(array[0]);
 					int last = this.items.IndexOf(array[array.Length - 1]);
 
-					if (index != -1 && last != -1 && last == index + array.Length - 1)
+					if (index != -1 && last != -1 && last == index + array.Length - 1 && MatchesRun(index, array))
 					{
 						this.items.RemoveRange(index, array.Length);
 
@@ -131,6 +131,14 @@ namespace Garvelix.Mapping.Managers
 			this.EntitiesRemoved(entities);
 		}
 		
+		private bool MatchesRun(int index, IList<T> batch)
+		{
+			for (int i = 0; i < batch.Count; i++)
+				if (!EqualityComparer<T>.Default.Equals(this.items[index + i], batch[i]))
+					return false;
+			return true;
+		}
+
 		protected virtual void EntitiesRemoved(IEnumerable<T> entities)
 		{
 		}
