@@ -107,7 +107,7 @@ namespace Garvelix.Mapping.Managers
 				int index = this.items.IndexOf(list[0]);
 				int last = this.items.IndexOf(list[list.Count - 1]);
 				
-				if (index != -1 && last != -1 && last == index + list.Count - 1)
+				if (index != -1 && last != -1 && last == index + list.Count - 1 && this.MatchesRun(index, list))
 				{
 					lock (this.SyncLock)
 					{
@@ -123,7 +123,7 @@ namespace Garvelix.Mapping.Managers
 				int index = this.items.IndexOf(array[0]);
 				int last = this.items.IndexOf(array[array.Length - 1]);
 				
-				if (index != -1 && last != -1 && last == index + array.Length - 1)
+				if (index != -1 && last != -1 && last == index + array.Length - 1 && this.MatchesRun(index, array))
 				{
 					lock (this.SyncLock)
 					{
@@ -159,6 +159,16 @@ namespace Garvelix.Mapping.Managers
 		
 		protected virtual void EntitiesRemoved(IEnumerable<T> entities)
 		{
+		}
+
+		private bool MatchesRun(int index, IList<T> batch)
+		{
+			for (int i = 0; i < batch.Count; i++)
+			{
+				if (!EqualityComparer<T>.Default.Equals(this.items[index + i], batch[i]))
+					return false;
+			}
+			return true;
 		}
 
 		protected virtual void UnmapEntities(IEnumerable<T> entities)
@@ -241,9 +251,11 @@ namespace Garvelix.Mapping.Managers
 					continue;
 			
 				double dist = GreatCircle.CalculateDistance(position, entity.Position);
+				if (region != null && dist > maximumRadius)
+					continue;
 				
-				// Strict less-than keeps the earliest item on a tie; with no items, or none in the
-				// box, the result is null.
+				// Strict less-than keeps the earliest item on a tie; with no items, or none within
+				// the radius, the result is null.
 				if (dist < nearestDist)
 				{
 					nearestDist = dist;
