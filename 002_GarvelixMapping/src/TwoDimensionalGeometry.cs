@@ -175,8 +175,8 @@ namespace Garvelix.Mapping
             {
                 // Widening the region to both -180 and 180 makes it span the whole longitude range
                 // at that latitude, so a crossing shape is never clipped out on either side.
-                ClippingRegion.AddRangePoint(new EarthPosition(-180, ClippingRegion.FurthestNorth));
-                ClippingRegion.AddRangePoint(new EarthPosition(180, ClippingRegion.FurthestNorth));
+                AddRangePoint(new EarthPosition(-180, ClippingRegion.FurthestNorth));
+                AddRangePoint(new EarthPosition(180, ClippingRegion.FurthestNorth));
             }
 
             return points;
