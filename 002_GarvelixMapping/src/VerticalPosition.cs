@@ -309,6 +309,10 @@ namespace Garvelix.Mapping
 				{
 					data = data.Substring(0, data.Length - 4).Trim();
 				}
+				else if (data.EndsWith("MSL", StringComparison.InvariantCultureIgnoreCase))
+				{
+					data = data.Substring(0, data.Length - 3).Trim();
+				}
 
 				int index = data.IndexOf(' ');
 
