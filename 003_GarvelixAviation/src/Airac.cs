@@ -31,10 +31,9 @@ namespace Garvelix.Aviation
 		public static DateTime GetAiracPeriodEndDate(DateTime epoch)
 		{
 			DateTime start = GetAiracPeriodStartDate(epoch);
-			// An epoch that is exactly a period start gets that same instant as its end, not the
-			// date 28 days later.
+			// An epoch that is exactly a period start also gets the date 28 days later as its end.
 			if (start == epoch)
-				return start;
+				return start.AddDays(28);
 			return start.AddDays(28);
 		}
 
