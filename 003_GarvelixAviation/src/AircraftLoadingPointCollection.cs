@@ -61,4 +61,15 @@ public class AircraftLoadingPointCollection : Collection<LoadingPointBase> {
 		lp.Aircraft = null;
 		OnCollectionChanged();
 	}
+
+	/// <summary>
+	/// The replaced point is detached and the new point attached to the owner.
+	/// </summary>
+	protected override void SetItem(int index, LoadingPointBase item) {
+		LoadingPointBase old = this[index];
+		base.SetItem(index, item);
+		old.Aircraft = null;
+		item.Aircraft = owner;
+		OnCollectionChanged();
+	}
 }
