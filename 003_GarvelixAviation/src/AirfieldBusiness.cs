@@ -41,12 +41,12 @@ namespace Garvelix.Aviation
         {
             base.GetInformation(information, serviceProvider);
 
-            // Fields missing from the parsed text stay null, and Length would then throw here.
-            if (Website.Length > 0)
+            // Fields missing from the parsed text stay null, so null and empty values are skipped here.
+            if (!string.IsNullOrEmpty(Website))
                 information.Add(new KeyValuePair<string, string>("Website", Website));
-            if (Email.Length > 0)
+            if (!string.IsNullOrEmpty(Email))
                 information.Add(new KeyValuePair<string, string>("Email", Email));
-            if (Telephone.Length > 0)
+            if (!string.IsNullOrEmpty(Telephone))
                 information.Add(new KeyValuePair<string, string>("Telephone", Telephone));
         }
 
