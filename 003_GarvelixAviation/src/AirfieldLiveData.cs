@@ -41,9 +41,8 @@ namespace Garvelix.Aviation
 
 		public AirfieldLiveData(EarthPosition airfieldPosition, CurrencyType currency, byte rating, byte popularityAndReserved, ushort landingFeeLower, ushort landingFeeUpper, UInt32 flags)
 		{
-			// 100 is the highest rating allowed, so a serialized 255 meaning "no ratings" would
-			// throw here.
-			if(rating > 100)
+			// 100 is the highest rating allowed, apart from a serialized 255 meaning "no ratings".
+			if(rating > 100 && rating != 255)
 				throw new ArgumentException();
 
 			this.airfieldPosition = airfieldPosition;
