@@ -240,6 +240,7 @@ namespace Garvelix.Aviation
 		/// <summary>Serialize this data structure into an array of bytes.</summary>
 		public byte[] Serialize()
 		{
+			lock(sync)
 			using(var resultStream = new MemoryStream())
 			using(var writer = new BinaryWriter(resultStream, Encoding.UTF8))
 			{
