@@ -168,7 +168,7 @@ namespace Garvelix.Aviation
                     // A second sweep drops whole ICAO entries that hold a plate from publisher 1,
                     // 12 or 13 whose original filename starts with the country code and an
                     // underscore. The match ignores case. One such plate removes the entire entry,
-                    // so the break stops the scan once it is recorded. These plates are not added
+                    // so the break stops the scan once it is recorded. These plates are also added
                     // to replacedPlates.
                     if ((plate.Publisher.ID == 1 ||
                         plate.Publisher.ID == 12 ||
@@ -176,6 +176,7 @@ namespace Garvelix.Aviation
                          plate.OriginalFilename.StartsWith(country.Code + "_", StringComparison.InvariantCultureIgnoreCase))
                     {
                         temporaryReplacements.Add(icao);
+                        replacedPlates.AddRange(resultsByIcao[icao].Results);
                         break;
                     }
                 }
@@ -687,7 +688,7 @@ namespace Garvelix.Aviation
                         writer.WriteAttributeString("CountryCode", result.CountryCode);
                     else
                         throw new NotSupportedException();
-                    writer.WriteAttributeString("ValidityTime", result.ValidityTime.ToString("yyyyMMddHHmmss"));
+                    writer.WriteAttributeString("ValidityTime", result.ValidityTime.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
 
                     foreach (AirfieldPlate plate in result.Results)
                     {
@@ -699,9 +700,9 @@ namespace Garvelix.Aviation
                         writer.WriteAttributeString("Category", plate.Category);
                         writer.WriteAttributeString("Size", plate.Size.ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("ProductCode", plate.ProductCode.ToString());
-                        writer.WriteAttributeString("EffectiveDate", plate.EffectiveDate.ToString("yyyyMMddHHmmss"));
+                        writer.WriteAttributeString("EffectiveDate", plate.EffectiveDate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
                         if (plate.ExpiresDate != DateTime.MaxValue)
-                            writer.WriteAttributeString("ExpiresDate", plate.ExpiresDate.ToString("yyyyMMddHHmmss"));
+                            writer.WriteAttributeString("ExpiresDate", plate.ExpiresDate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("Type", ((byte)plate.Type).ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("Withdrawn", plate.Withdrawn.ToString(CultureInfo.InvariantCulture));
                         if (plate.HasGeoReferencedPages)
