@@ -104,7 +104,11 @@ namespace Garvelix.Aviation
 			if(currentAup != null)
 			{
 				foreach(var change in currentAup.Changes)
+				{
+					if(change.ResolvedAirspace != null)
+						airspaceAlterationsManager.NotifyAupChangeRemoved(change.ResolvedAirspace, change);
 					change.ResolvedAirspace = null;
+				}
 			}
 
 			AttemptAirspaceResolution();
