@@ -66,7 +66,7 @@ namespace Garvelix.Aviation
             // then each change with its times stored relative to startDate.
             using (var memory = new MemoryStream())
             {
-                var w = new BinaryWriter(stream, Encoding.UTF8);
+                var w = new BinaryWriter(memory, Encoding.UTF8);
                 w.Write(ChangeSignature);
                 // Placeholder for the total length, filled in once everything else is written so
                 // Deserialize can check it against the stream length.
@@ -80,9 +80,10 @@ namespace Garvelix.Aviation
                 w.Flush();
 
                 // Offset 4 is the length slot, just after the 4-byte signature.
-                stream.Seek(4, SeekOrigin.Begin);
-                w.Write((uint)stream.Length);
+                memory.Seek(4, SeekOrigin.Begin);
+                w.Write((uint)memory.Length);
                 w.Flush();
+                memory.Seek(0, SeekOrigin.Begin);
                 memory.CopyTo(stream);
             }
         }
