@@ -1393,6 +1393,14 @@ Reschen,1504,465053N 0103018E,0,";
 			}
 
 			bool anyChanges = ChartLoader.PerformChartLoad(environment);
+
+			// Custom data is loaded here only on the initial run. Later changes go through
+			// NotifyCustomDataChanged, which first unloads the previous custom package.
+			if (initial && customDataPath.Length != 0 && FileSystem.DirectoryExists(customDataPath))
+			{
+				if (LoadCustomData(customDataPath))
+					anyChanges = true;
+			}
 			
 			if (anyChanges)
 			{
@@ -1406,13 +1414,6 @@ Reschen,1504,465053N 0103018E,0,";
 					AirspaceManager.PopulateRadioServices(WaypointManager.AerodromeManager);
 					OnChartsChanged(EventArgs.Empty);
 				});
-			}
-
-			// Custom data is loaded here only on the initial run. Later changes go through
-			// NotifyCustomDataChanged, which first unloads the previous custom package.
-			if (initial && customDataPath.Length != 0 && FileSystem.DirectoryExists(customDataPath))
-			{
-				LoadCustomData(customDataPath);
 			}
 
 			BackgroundLoadStatusFinish();
