@@ -178,21 +178,24 @@ namespace Garvelix.Aviation
 			string directory = Path.GetDirectoryName(file);
 			string filename = Path.GetFileName(file);
 
-			var files = new List<DeletedFileEntry>(GetDeletedFiles(directory));
-			bool found = false;
-			// Names are compared case-insensitively, and every matching entry is overwritten with
-			// the new name and time, so duplicates are updated rather than merged.
-			for (int i = files.Count - 1; i >= 0; i--)
+			lock (sync)
 			{
-				if (StringComparer.InvariantCultureIgnoreCase.Compare(files[i].Filename, filename) == 0)
+				var files = new List<DeletedFileEntry>(GetDeletedFiles(directory));
+				bool found = false;
+				// Names are compared case-insensitively, and every matching entry is overwritten with
+				// the new name and time, so duplicates are updated rather than merged.
+				for (int i = files.Count - 1; i >= 0; i--)
 				{
-					files[i] = new DeletedFileEntry(filename, deletedTimestamp);
-					found = true;
+					if (StringComparer.InvariantCultureIgnoreCase.Compare(files[i].Filename, filename) == 0)
+					{
+						files[i] = new DeletedFileEntry(filename, deletedTimestamp);
+						found = true;
+					}
 				}
+				if (!found)
+					files.Add(new DeletedFileEntry(filename, deletedTimestamp));
+				SetDeletedFiles(directory, files);
 			}
-			if (!found)
-				files.Add(new DeletedFileEntry(filename, deletedTimestamp));
-			SetDeletedFiles(directory, files);
 		}
 
 		/// <summary>
@@ -206,20 +209,23 @@ namespace Garvelix.Aviation
 			string directory = Path.GetDirectoryName(file);
 			string filename = Path.GetFileName(file);
 
-			var files = new List<DeletedFileEntry>(GetDeletedFiles(directory));
-			bool found = false;
-			for (int i = files.Count - 1; i >= 0; i--)
+			lock (sync)
 			{
-				if (StringComparer.InvariantCultureIgnoreCase.Compare(files[i].Filename, filename) == 0)
+				var files = new List<DeletedFileEntry>(GetDeletedFiles(directory));
+				bool found = false;
+				for (int i = files.Count - 1; i >= 0; i--)
 				{
-					files.RemoveAt(i);
-					found = true;
+					if (StringComparer.InvariantCultureIgnoreCase.Compare(files[i].Filename, filename) == 0)
+					{
+						files.RemoveAt(i);
+						found = true;
+					}
 				}
+				// The list is only rewritten when something was removed, which avoids creating a file
+				// in folders that have none.
+				if (found)
+					SetDeletedFiles(directory, files);
 			}
-			// The list is only rewritten when something was removed, which avoids creating a file
-			// in folders that have none.
-			if (found)
-				SetDeletedFiles(directory, files);
 		}
 	}
 }
