@@ -79,8 +79,10 @@ namespace Garvelix.Aviation
                     // Not disposed, because disposing a BinaryWriter closes the shared stream.
                     BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
                     // Byte 8 follows the version marker and count that Serialize writes for any
-                    // version other than 1.
-                    stream.Seek(sizeof(int)*2, SeekOrigin.Begin);
+                    // version other than 1; a version 1 file has only the count, so byte 4.
+                    stream.Seek(0, SeekOrigin.Begin);
+                    int firstInt = new BinaryReader(stream, Encoding.UTF8).ReadInt32();
+                    stream.Seek(firstInt < 0 ? sizeof(int)*2 : sizeof(int), SeekOrigin.Begin);
                     writer.Write(validAt.ToFileTimeUtc());
                     writer.Flush();
                 }
