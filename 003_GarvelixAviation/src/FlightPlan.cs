@@ -278,10 +278,10 @@ namespace Garvelix.Aviation
         {
           get { return estimatedEnrouteTime; }
           set {
-              // Zero is rejected, so a plan with no enroute time set is never read back by
-              // Deserialize. The upper limit of 5999 minutes is 99 hours 59 minutes, the most that
-              // fits in HHMM.
-              if (value.TotalMinutes < 1 || value.TotalMinutes > 5999) throw new ArgumentException("Estimated enroute time of " + value.ToString() + " is invalid.");
+              // Zero is rejected except while deserializing, so a saved plan with no enroute time
+              // set can still be read back. The upper limit of 5999 minutes is 99 hours 59 minutes,
+              // the most that fits in HHMM.
+              if (value.TotalMinutes < (deserializing ? 0 : 1) || value.TotalMinutes > 5999) throw new ArgumentException("Estimated enroute time of " + value.ToString() + " is invalid.");
               estimatedEnrouteTime = value;
               OnChanged(EventArgs.Empty);
           }
@@ -452,8 +452,9 @@ namespace Garvelix.Aviation
 
         /// <summary>
         /// Every field is run through its setter, so each value is checked again. The deserializing
-        /// flag relaxes only the first alternate's length, Other's AFTN check and the character
-        /// checks on colour and markings, so older saved data still loads. A missing attribute
+        /// flag relaxes only the first alternate's length, the enroute time's lower limit, Other's
+        /// AFTN check and the character checks on colour and markings, so older saved data still
+        /// loads. A missing attribute
         /// gives null, which most setters reject with an exception.
         /// </summary>
         public static FlightPlan Deserialize(string xml)
@@ -1095,7 +1096,7 @@ namespace Garvelix.Aviation
             // The HHmm format is applied with the current culture. The time is written right after
             // the four-letter aerodrome, as in "EGKB1130".
             sb.Append("(DLA-" + AircraftIdentification + "-" + DepartureAerodromeIdentifier + newDepartureTime.ToString("HHmm") + "-" + DestinationAerodromeIdentifier + "-");
-            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             sb.Append(")");
             return sb.ToString();
         }
@@ -1113,7 +1114,7 @@ namespace Garvelix.Aviation
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("(CNL-" + AircraftIdentification + "-" + DepartureAerodromeIdentifier + departureTime.ToString("HHmm") + "-" + DestinationAerodromeIdentifier + "-");
-            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             sb.Append(")");
             return sb.ToString();
         }
@@ -1125,7 +1126,7 @@ namespace Garvelix.Aviation
             StringBuilder sb = new StringBuilder();
             sb.Append("(DEP-" + AircraftIdentification + "-" + DepartureAerodromeIdentifier + actualDepartureTime.ToString("HHmm") + "-");
             sb.Append(DestinationAerodromeIdentifier + "-");
-            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             // For a ZZZZ aerodrome the real name must come from Other. If it is missing, the
             // method throws rather than sending an incomplete message.
             if (DepartureAerodromeIdentifier == "ZZZZ")
@@ -1182,7 +1183,7 @@ namespace Garvelix.Aviation
             // the destination and arrival time.
             sb.Append("(ARR-" + AircraftIdentification + "-" + DepartureAerodromeIdentifier + DepartureTime.ToString("HHmm") + "-");
             sb.Append(DestinationAerodromeIdentifier + arrivalTime.ToString("HHmm") + "-");
-            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+            sb.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             sb.Append(")");
             return sb.ToString();
         }
@@ -1216,7 +1217,7 @@ namespace Garvelix.Aviation
             // DOF is added only when Other does not already carry one, in any letter case, so the
             // field is never sent twice.
             if (Other.IndexOf("DOF/", StringComparison.InvariantCultureIgnoreCase) == -1)
-                sb.Append(" DOF/" + DepartureTime.ToString("yyMMdd"));
+                sb.Append(" DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             sb.Append("\r\n");
             sb.Append(ToSupplementaryInformationString() + ")");
             return EnsureLineLength(sb.ToString());
@@ -1251,7 +1252,7 @@ namespace Garvelix.Aviation
             sb.Append("\r\n");
             sb.Append("-" + Other);
             if (Other.IndexOf("DOF/", StringComparison.InvariantCultureIgnoreCase) == -1)
-                sb.Append(" DOF/" + DepartureTime.ToString("yyMMdd"));
+                sb.Append(" DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
             if (includeSupplementary)
             {
                 sb.Append("\r\n");
