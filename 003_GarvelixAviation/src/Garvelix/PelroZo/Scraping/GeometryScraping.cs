@@ -217,7 +217,7 @@ namespace Garvelix.PelroZo.Scraping
 				if(TextMentionsBorder(intermediateText))
 				{
 					// find closest FIR polygon
-					EarthPosition currentStart = positions[positions.Count - 1].Point;
+					EarthPosition currentStart = positions[positions.Count - 1].FinishPosition;
 					EarthPosition lastPosition = currentStart;
 					EarthPosition currentFinish = nextMatch.Position;
 					EarthPosition[] intermediatePositions = FollowStateBoundary(airspaces, currentStart, currentFinish, p);
