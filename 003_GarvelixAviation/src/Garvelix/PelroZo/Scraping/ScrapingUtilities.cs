@@ -219,7 +219,7 @@ namespace Garvelix.PelroZo.Scraping
 		public static string CleanCoordinate(string originalCoordinate)
 		{
 			// Remove any comma from the latitude minutes in cleaning
-			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace(",", ".").Replace("N^", "N,");
+			originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace("S,", "S^").Replace(",", ".").Replace("N^", "N,").Replace("S^", "S,");
 			
 			// Store whether the input is small (i.e. an L sheet)
 			bool originalIsSmall = originalCoordinate[2] == ' ';
@@ -258,6 +258,7 @@ namespace Garvelix.PelroZo.Scraping
 			{
 				cleanString = cleanString.Substring(0, indexOf - 1) + cleanString.Substring(indexOf);
 			}
+			indexOf = cleanString.IndexOf(' ');
 			
 			if (indexOf > 0)
 			{
@@ -340,7 +341,7 @@ namespace Garvelix.PelroZo.Scraping
 				return new CoordinateGroup[] {};
 			}
 			int groupBegin = 0;
-			for (int i = 1; i != matches.Length; ++i)
+			for (int i = 1; i < matches.Length; ++i)
 			{
 				if (matches[i].Position == matches[groupBegin].Position)
 				{
