@@ -1108,7 +1108,7 @@ public class Journey
 
     /// <summary>
     /// Raises the level to at least the given altitude, rounded up. A flight level compares in
-    /// hundreds using integer division, so 4550 gives 46 before dividing, that is FL45.
+    /// hundreds rounded up, so 4550 gives FL46.
     /// </summary>
     public void ApplyMinimumAltitude(double altitude)
     {
@@ -1116,8 +1116,8 @@ public class Journey
 
         if (Level.Type == VerticalPositionType.Altitude && Level.Value < minAlt)
             Level = VerticalPosition.Altitude(minAlt);
-        else if (Level.Type == VerticalPositionType.FlightLevel && Level.Value < minAlt / 100)
-            Level = VerticalPosition.FlightLevel(minAlt / 100);
+        else if (Level.Type == VerticalPositionType.FlightLevel && Level.Value < (int)Math.Ceiling(minAlt / 100.0))
+            Level = VerticalPosition.FlightLevel((int)Math.Ceiling(minAlt / 100.0));
     }
 
     /// <summary>
