@@ -82,6 +82,23 @@ namespace Garvelix.Aviation
         }
 
         /// <summary>
+        /// Demands that the journey is re-chained after replacing an item, detaching the old one.
+        /// </summary>
+        protected override void SetItem(int index, RhumbLineLeg item)
+        {
+            RhumbLineLeg old = this[index];
+            base.SetItem(index, item);
+            if (!ReferenceEquals(old, item))
+            {
+                old.SetJourney(null);
+                old.SetStart(null);
+                old.Finish = null;
+            }
+            item.SetJourney(journey);
+            OnCollectionChanged();
+        }
+
+        /// <summary>
         /// Clear all legs from the journey.
         /// </summary>
         protected override void ClearItems()
