@@ -940,7 +940,19 @@ namespace Garvelix.Aviation.Loaders
 
 		static AirfieldTrafficGuidanceLevel[] ParseTrafficLevels(string s)
 		{
-			string[] parts = s.Split(',');
+			// A fragment that does not start with "number/" continues the previous level's
+			// qualifier, which may itself contain commas.
+			List<string> merged = new List<string>();
+			foreach (string part in s.Split(','))
+			{
+				int slash = part.IndexOf('/');
+				if (merged.Count > 0 && (slash <= 0 ||
+					!int.TryParse(part.Substring(0, slash), NumberStyles.None, CultureInfo.InvariantCulture, out _)))
+					merged[merged.Count - 1] += "," + part;
+				else
+					merged.Add(part);
+			}
+			string[] parts = merged.ToArray();
 			// Split on an empty string yields one empty part, which means no levels, not one
 			// malformed level.
 			if (parts.Length == 1 && parts[0].Length == 0)

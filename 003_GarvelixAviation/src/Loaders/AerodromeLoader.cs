@@ -1056,7 +1056,19 @@ namespace Garvelix.Aviation.Loaders
         /// </summary>
         private static AirfieldTrafficGuidanceLevel[] ParseTrafficLevels(string s)
         {
-            string[] strs = s.Split(new[] { ',' });
+            // A fragment that does not start with "number/" continues the previous level's
+            // qualifier, which may itself contain commas.
+            List<string> parts = new List<string>();
+            foreach (string part in s.Split(new[] { ',' }))
+            {
+                int slash = part.IndexOf('/');
+                if (parts.Count > 0 && (slash <= 0 ||
+                    !int.TryParse(part.Substring(0, slash), NumberStyles.None, CultureInfo.InvariantCulture, out _)))
+                    parts[parts.Count - 1] += "," + part;
+                else
+                    parts.Add(part);
+            }
+            string[] strs = parts.ToArray();
             if (strs.Length == 1 && strs[0].Length == 0)
                 return new AirfieldTrafficGuidanceLevel[0];
             
