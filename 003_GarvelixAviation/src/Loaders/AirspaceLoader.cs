@@ -407,8 +407,8 @@ namespace Garvelix.Aviation.Loaders
 							AirspaceClassification impliedClassification;
 							AirspaceType newType = ParseType(value, out impliedClassification);
 							// With an unknown type, the previous type is kept and the flag drops
-							// the next committed airspace. CommitPendingAirspace clears the flag
-							// once it has done so.
+							// every airspace committed in that section. The next TYPE line sets
+							// the flag again.
 							ignore = (newType == AirspaceType.Unknown);
 							if (!ignore)
 							{
@@ -654,7 +654,7 @@ namespace Garvelix.Aviation.Loaders
 		
 		static AirspaceClassification ParseClassification(string value)
 		{
-			// Matching is case-sensitive and covers A to F only. Any other value becomes Unknown.
+			// Matching is case-sensitive and covers A to G only. Any other value becomes Unknown.
 			switch (value)
 			{
 					case "A":
@@ -669,6 +669,8 @@ namespace Garvelix.Aviation.Loaders
 						return AirspaceClassification.E;
 					case "F":
 						return AirspaceClassification.F;
+					case "G":
+						return AirspaceClassification.G;
 					default:
 						return AirspaceClassification.Unknown;
 			}
@@ -811,7 +813,6 @@ namespace Garvelix.Aviation.Loaders
 			// Per-airspace fields reset here. Type, classification, activity, applicability and
 			// subtype are left as they are, because they are section-level state.
 			steps.Clear();
-			ignore = false;
 			geometryType = GeometryType.Polygon;
 			title = string.Empty;
 			identifier = string.Empty;
