@@ -218,6 +218,7 @@ namespace Garvelix.Aviation.Loaders
                     // The same list is cleared and reused for every row, so a callback that keeps
                     // rows must copy the list, as AddToLines does.
                     line.Clear();
+                    pendingValue = false;
                 }
                 else if (csv[pointer] == '\0')
                 {
@@ -311,7 +312,7 @@ namespace Garvelix.Aviation.Loaders
                         int closingQuotePosition = FindClosingQuotePosition(line, quoteCharacter, pointer + 1);
                         if (closingQuotePosition != -1)
                         {
-                            var value = line.Substring(pointer + 1, closingQuotePosition - pointer - 1).Replace("\"\"", "\"");
+                            var value = line.Substring(pointer + 1, closingQuotePosition - pointer - 1).Replace(new string(quoteCharacter, 2), quoteCharacter.ToString());
                             columns.Add(value);
                             // Text between the closing quote and the next delimiter is dropped.
                             int commaPosition = line.IndexOf(delimiter, closingQuotePosition + 1);
@@ -343,9 +344,11 @@ namespace Garvelix.Aviation.Loaders
                                 }
                                 value.AppendLine(line);
                             }
+                            if (closingQuotePosition == -1)
+                                pointer = line.Length;
                             // If the stream ends before a closing quote, the text gathered so far
                             // is still returned as the field.
-                            columns.Add(value.ToString());
+                            columns.Add(value.ToString().Replace(new string(quoteCharacter, 2), quoteCharacter.ToString()));
                         }
                     }
                     else if (line[pointer] == '\0')
