@@ -122,8 +122,7 @@ namespace Garvelix.Aviation.Loaders
         public static Geometry ReadGeometry7(BinaryReader reader, SphereRegion clippingRegion, float[] floatArray, ref int dai, float enforceLineComplexity)
         {
             // The type codes here must match the ones WriteGeometryFloats writes: 0 polygon, 1
-            // polyline, 3 holed polygon, 4 complex, 5 circle. Type 2 (position) is written but
-            // cannot be read back here.
+            // polyline, 2 position, 3 holed polygon, 4 complex, 5 circle.
             int type = reader.ReadInt32();
             switch (type)
             {
@@ -196,6 +195,12 @@ namespace Garvelix.Aviation.Loaders
                         float latitude = floatArray[dai++];
                         float radius = floatArray[dai++];
                         return new CircleGeometry(new EarthPosition(latitude, longitude), radius, clippingRegion);
+                    }
+                case 2:
+                    {
+                        float longitude = floatArray[dai++];
+                        float latitude = floatArray[dai++];
+                        return new PositionGeometry(new EarthPosition(latitude, longitude));
                     }
                 default: throw new NotSupportedException();
             }
@@ -314,7 +319,6 @@ namespace Garvelix.Aviation.Loaders
             PositionGeometry position = geometry as PositionGeometry;
             if (position != null)
             {
-                // Type 2 has no case in ReadGeometry7, so it cannot be read back there.
                 mainWriter.Write(2);
 
                 pointsWriter.Write((float)position.Position.LatitudeInDegrees);

@@ -206,6 +206,11 @@ internal static class FloatGeometryLoader
                 float crad = floatArray[dai++];
                 return new CircleGeometry(new EarthPosition(clon, clat), crad, clippingRegion);
 
+            case 2:
+                float plat = floatArray[dai++];
+                float plon = floatArray[dai++];
+                return new PositionGeometry(new EarthPosition(plon, plat));
+
             default:
                 throw new NotSupportedException();
         }
