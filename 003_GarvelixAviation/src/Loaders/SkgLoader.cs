@@ -521,6 +521,8 @@ namespace Garvelix.Aviation.Loaders
 		{
 			int format = 1;
 			int count = reader.ReadInt32();
+			if (count == 0)
+				return new EntityPackage<GeographyEntity>(new GeographyEntity[0]);
 			if (count < 0)
 			{
 				format = -count;
