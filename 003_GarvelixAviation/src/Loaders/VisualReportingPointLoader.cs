@@ -125,6 +125,21 @@ namespace Garvelix.Aviation.Loaders
             };
         }
 
+        private static void ReadBlock(Stream stream, byte[] buffer, int count)
+        {
+            int offset = 0;
+            while (offset < count)
+            {
+                int read = stream.Read(buffer, offset, count - offset);
+                if (read <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                offset += read;
+            }
+        }
+
         /// <summary>
         /// Loads vrps from the given binary stream.
         /// </summary>
@@ -175,17 +190,17 @@ namespace Garvelix.Aviation.Loaders
                 // bytes, then one joined string.
                 var positionData = loadingEnvironment.ByteArrayCache.Rent(reportingPointCount * 2 * 4);
 
-                reader.BaseStream.Read(positionData, 0, reportingPointCount * 2 * 4);
+                ReadBlock(reader.BaseStream, positionData, reportingPointCount * 2 * 4);
                 var positionDataFloats = MemoryMarshal.Cast<byte, Single>(positionData);
 
                 var detailsData = loadingEnvironment.ByteArrayCache.Rent(reportingPointCount * 4);
 
-                reader.BaseStream.Read(detailsData,0, reportingPointCount * 4);
+                ReadBlock(reader.BaseStream, detailsData, reportingPointCount * 4);
                 var detailsDataInts = MemoryMarshal.Cast<byte, Int32>(detailsData);
 
                 var lengthsData = loadingEnvironment.ByteArrayCache.Rent(reportingPointCount * 3);
 
-                reader.BaseStream.Read(lengthsData,0, reportingPointCount * 3);
+                ReadBlock(reader.BaseStream, lengthsData, reportingPointCount * 3);
 
                 string stringData = reader.ReadString();
                 int stringCursor = 0;
