@@ -199,13 +199,16 @@ namespace Garvelix.Aviation.Managers
 		}
 
 		/// <summary>
-		/// This reads flightInformationRegions without taking sync, unlike the writers.
+		/// This reads flightInformationRegions under sync, like the writers.
 		/// </summary>
 		public AirspaceEntity GetFlightInformationRegion(IcaoEntity identifier)
 		{
 			AirspaceEntity result;
-			if (flightInformationRegions.TryGetValue(identifier, out result))
-				return result;
+			lock (sync)
+			{
+				if (flightInformationRegions.TryGetValue(identifier, out result))
+					return result;
+			}
 			return null;
 		}
 	}
