@@ -405,6 +405,8 @@ namespace Garvelix.Aviation.Managers
 				}
 			}
 
+			itemE = CleanItemE(itemE);
+
 			// Test: 1/8/07 10:13:49 "" -- appears to define a circle about 3 sectors
 			if (positions[0].Index > 10 && StringComparer.InvariantCultureIgnoreCase.Compare(itemE.Substring(positions[0].Index - 7, 6), "WITHIN") == 0)
 				return false;
