@@ -708,7 +708,7 @@ namespace Garvelix.Aviation.Managers
 
                 // These notams are associated with implicit representations that need to be reevaluated.
                 foreach (Notam notam in clippers)
-                    implicitRepresentations[notam] = null;
+                    implicitRepresentations.Remove(notam);
 
                 // We'll need to redo this too.
                 clippedGeometries.Clear();
