@@ -342,7 +342,8 @@ internal class Srtm30Tile
 		try
 		{
 			this.stream.Seek(offset, SeekOrigin.Begin);
-			this.stream.Read(this.readCache, 0, 2);
+			if (this.stream.Read(this.readCache, 0, 2) < 2)
+				return -32768;
 		}
 		catch
 		{
