@@ -45,7 +45,7 @@ internal class Srtm3Tile : IDisposable
 				intypos--;
 
 			short val = RowData[GetIndexInRowData(intxpos, intypos)];
-			return val == -32768 ? double.NaN : (double)val;
+			return val == -32768 || val == -9999 ? double.NaN : (double)val;
 		}
 
 		private int GetIndexInRowData(int xPos, int yPos)
@@ -120,11 +120,15 @@ internal class Srtm3Tile : IDisposable
 		{
 			int index = GetIndexInRowData(x, y);
 			elev1 = RowData[index];
+			if (elev1 == -9999)
+				elev1 = 0;
 
 			if (x == StartXPos + XLength - 1)
 				elev2 = elev1;
 			else
 				elev2 = RowData[index + 1];
+			if (elev2 == -9999)
+				elev2 = 0;
 		}
 	}
 
@@ -235,14 +239,14 @@ internal class Srtm3Tile : IDisposable
 		{
 			stream.Seek(offset, SeekOrigin.Begin);
 			stream.Read(readCache, 0, 4);
-		}
-		elev1 = SwapByteOrder(BitConverter.ToInt16(readCache, 0));
+			elev1 = SwapByteOrder(BitConverter.ToInt16(readCache, 0));
 
-		// Column 1200 is the last one, so the next two bytes would belong to another row.
-		if (x == 1200)
-			elev2 = elev1;
-		else
-			elev2 = SwapByteOrder(BitConverter.ToInt16(readCache, 2));
+			// Column 1200 is the last one, so the next two bytes would belong to another row.
+			if (x == 1200)
+				elev2 = elev1;
+			else
+				elev2 = SwapByteOrder(BitConverter.ToInt16(readCache, 2));
+		}
 
 		// -9999 samples are treated as sea level for interpolation, whereas GetElevationMetresCore
 		// reports them as voids.
@@ -324,12 +328,14 @@ internal class Srtm3Tile : IDisposable
 	private short GetElevationMetresCore(int x, int y)
 	{
 		int offset = ((ROWS - 1 - y) * COLS * 2) + (x * 2);
+		short val;
 		try
 		{
 			lock (streamLock)
 			{
 				stream.Seek(offset, SeekOrigin.Begin);
 				stream.Read(readCache, 0, 2);
+				val = SwapByteOrder(BitConverter.ToInt16(readCache, 0));
 			}
 		}
 		catch
@@ -338,7 +344,6 @@ internal class Srtm3Tile : IDisposable
 			return -32768;
 		}
 
-		short val = SwapByteOrder(BitConverter.ToInt16(readCache, 0));
 		// -9999 is mapped onto the common void value -32768, which the caller turns into NaN.
 		if (val == -9999)
 			val = -32768;
