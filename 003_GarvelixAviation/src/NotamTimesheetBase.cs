@@ -299,7 +299,7 @@ namespace Garvelix.Aviation
 						break;
 					}
 				}
-				if(!found) throw new InvalidOperationException();
+				if(!found) return false;
 			}
 			return true;
 		}
@@ -587,9 +587,9 @@ namespace Garvelix.Aviation
 		public static TimesOfDayTimesheet AttemptParseTimegroup(SimpleDateTimePeriod period, BitArray days, string timeGroup)
 		{
 			if(!IsTimeGroup(timeGroup)) return null;
-			// Returns the shared instance, so the period and days passed in are ignored for a
-			// plain SR-SS.
-			if(timeGroup == "SR-SS") return SunriseToSunset;
+			// A plain SR-SS uses the same sunrise and sunset tags as the shared instance, with the
+			// period and days passed in.
+			if(timeGroup == "SR-SS") return new TimesOfDayTimesheet(period, days, SunriseToSunset.Start, SunriseToSunset.Finish);
 			int separatorIndex = timeGroup.IndexOf('-');
 			if(separatorIndex == -1) return null;
 			TimeSpan start = ParseRelativeTime(timeGroup.Substring(0, separatorIndex));
