@@ -16,12 +16,14 @@ namespace Garvelix.Aviation
 		public const int SCALETHRESHOLD = 750000;
 		private uint data1;
 		private int altitude;
+		private string name;
 		Obstruction connectedTo;
 		Obstruction connectedFrom;
 
 		public Obstruction(string name, EarthPosition position, ObstructionType type, int count, ObstructionLit lit, int altitudeFeet, ushort heightFeet)
 			: base(position)
 		{
+			this.name = name;
 			Type = type;
 			Count = count;
 			Lit = lit;
@@ -64,6 +66,11 @@ namespace Garvelix.Aviation
 			// Bits 6 and 7 hold the lit state, allowing four values.
 			get { return (ObstructionLit)((byte)(data1 >> 6) & 0x03); }
 			private set { data1 = (data1 & 0xffffff3f) | ((uint)(byte)value << 6); }
+		}
+
+		public override string Name
+		{
+			get { return name; }
 		}
 
 		public override int MapLayer
