@@ -29,7 +29,7 @@ namespace Garvelix.Aviation {
             totalTime = TimeSpan.Zero;
             // The extra time at the start burns fuel at the cruise rate for the leg's first
             // altitude.
-            totalFuel = leg.EffectiveCruiseProfile.GetFuelBurn(entries[0].Altitude) * leg.ExtraTimeAtStart.TotalHours;
+            totalFuel = entries.Count != 0 ? leg.EffectiveCruiseProfile.GetFuelBurn(entries[0].Altitude) * leg.ExtraTimeAtStart.TotalHours : 0;
             foreach (var entry in entries) {
                 totalTime += entry.Time;
                 totalFuel += entry.Fuel;
