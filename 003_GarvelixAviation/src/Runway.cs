@@ -152,7 +152,7 @@ namespace Garvelix.Aviation
 
         public override int GetHashCode()
         {
-            return base.GetHashCode ();
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(runway) ^ (far ? 1 : 0);
         }
 
         public override bool Equals(object obj)
