@@ -113,6 +113,8 @@ namespace Garvelix.Aviation {
 				// For UTCW, the time one hour earlier is added in brackets. For example, 08:30
 				// becomes "08:30 (07:30)".
 				TimeSpan utc = value.Add(TimeSpan.FromHours(-1));
+				if (utc < TimeSpan.Zero)
+					utc = utc.Add(TimeSpan.FromDays(1));
 				result = result + " (" + utc.Hours.ToString("00") + ":" + utc.Minutes.ToString("00") + ")";
 			}
 
@@ -153,7 +155,7 @@ namespace Garvelix.Aviation {
 			if ((object)left == null || (object)right == null) {
 				// They could both be null refs
 				// And in fact can not be null objects
-				return false;
+				return (object)left == (object)right;
 			}
 
 			// A Relative and an Explicit time with the same span are not equal.
@@ -205,7 +207,7 @@ namespace Garvelix.Aviation {
 			if ((object)left == null || (object)right == null) {
 				// They could both be null refs
 				// And in fact can not be null objects
-				return false;
+				return (object)left == (object)right;
 			}
 
 			return (left.type == right.type) && (left.value == right.value);
