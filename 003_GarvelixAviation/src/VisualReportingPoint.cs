@@ -40,7 +40,7 @@ namespace Garvelix.Aviation
 			{
 				// For "EG" associated entities the identifier is hidden when both name and
 				// identifier exist.
-				bool printIdentifier = Name.Length != 0 && Identifier.Length != 0 && AssociatedEntityRaw.StartsWith("EG");
+				bool printIdentifier = Name.Length != 0 && Identifier.Length != 0 && AssociatedEntityRaw != null && AssociatedEntityRaw.StartsWith("EG");
 
 				if (printIdentifier)
 					return Name;
