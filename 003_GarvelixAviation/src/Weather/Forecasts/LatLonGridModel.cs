@@ -143,8 +143,8 @@ namespace Garvelix.Aviation.Weather.Forecasts
 
 			// Truncation toward zero. Because negative offsets were rejected above, this behaves
 			// as a floor.
-			int longitudeIndex = (int)(longitude / longitudeIncrement);
-			int latitudeIndex = (int)(latitude / latitudeIncrement);
+			int longitudeIndex = (int)Math.Round(longitude / longitudeIncrement, 6);
+			int latitudeIndex = (int)Math.Round(latitude / latitudeIncrement, 6);
 
 			int gridIndex = latitudeIndex * longitudePointCount + longitudeIndex;
 			return gridIndex;
