@@ -128,9 +128,7 @@ namespace Garvelix.Aviation.Weather
             bw.Write((int)0x1c2099e2);
             bw.Write((ushort) 1);
 
-            // ToFileTimeUtc throws for times before 1601, so a LastDataChange still at
-            // DateTime.MinValue cannot be written.
-            bw.Write(this.lastDataChange.ToFileTimeUtc());
+            bw.Write(this.lastDataChange == DateTime.MinValue ? 0L : this.lastDataChange.ToFileTimeUtc());
             // The count is truncated to 16 bits; more than 65535 routes or slices would write a
             // count that no longer matches the entries.
             bw.Write((ushort) this.forecasts.Count);
@@ -169,7 +167,8 @@ namespace Garvelix.Aviation.Weather
 
             int version = br.ReadUInt16();
 
-            this.lastDataChange = DateTime.FromFileTimeUtc(br.ReadInt64());
+            long lastChange = br.ReadInt64();
+            this.lastDataChange = lastChange == 0 ? DateTime.MinValue : DateTime.FromFileTimeUtc(lastChange);
 
             // Cleared before the version check, so a newer version leaves the cache empty but
             // keeps the loaded LastDataChange.

@@ -77,7 +77,7 @@ namespace Garvelix.Aviation.Weather
             // rejects a stream with a different marker, so both values must change together.
             writer.Write(471898594);
             writer.Write((ushort)1);
-            writer.Write(lastDataChange.ToFileTimeUtc());
+            writer.Write(lastDataChange == DateTime.MinValue ? 0L : lastDataChange.ToFileTimeUtc());
             // Counts are written as ushort, so more than 65535 forecasts, or more than 65535
             // slices in one forecast, would wrap and leave the stream unreadable.
             writer.Write((ushort)forecasts.Count);
@@ -104,7 +104,8 @@ namespace Garvelix.Aviation.Weather
             if (reader.ReadInt32() != 471898594)
                 throw new InvalidOperationException();
             ushort version = reader.ReadUInt16();
-            lastDataChange = DateTime.FromFileTimeUtc(reader.ReadInt64());
+            long lastChange = reader.ReadInt64();
+            lastDataChange = lastChange == 0 ? DateTime.MinValue : DateTime.FromFileTimeUtc(lastChange);
             // Existing forecasts are cleared before the version check. A stream from a newer
             // version therefore leaves the manager empty, but it keeps that stream's
             // LastDataChange and raises no event.
