@@ -5,7 +5,7 @@ namespace Garvelix.Aviation.Weather
 {
     /// <summary>
     /// One route's forecast, made up of time slices. ValidUntil is the latest slice end, and it is
-    /// worked out only in the constructor.
+    /// worked out in the constructor and extended when forecasts are merged.
     /// </summary>
     public class GaforRouteForecast
     {
@@ -151,7 +151,7 @@ namespace Garvelix.Aviation.Weather
         /// <summary>
         /// Slices with an Unknown state never overwrite known data. A new slice replaces an
         /// existing one only if From and To both match exactly, and is otherwise added. ValidUntil
-        /// is not recomputed here.
+        /// is extended to the latest slice end.
         /// </summary>
         internal void MergeNewForecast(GaforRouteForecast forecast)
         {
@@ -164,6 +164,8 @@ namespace Garvelix.Aviation.Weather
                 if (existingEntry != null)
                     currentTimeSlices.Remove(existingEntry);
                 currentTimeSlices.Add(newEntry);
+                if (newEntry.To > validUntil)
+                    validUntil = newEntry.To;
             }
             timeSlices = currentTimeSlices.ToArray();
             updated = forecast.Updated;
