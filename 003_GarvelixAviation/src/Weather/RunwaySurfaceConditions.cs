@@ -41,8 +41,7 @@ namespace Garvelix.Aviation.Weather
 
 			b.Append(", ");
 
-			// Raw depths 91 to 98 have no case here and add nothing but the separator, even though
-			// DepositDepthExactMM can map 92 to 98 to a depth.
+			// Raw depth 91 has no case here and adds nothing but the separator.
 			switch (DepositDepthType)
 			{
 				case RunwaySurfaceDepositDepthType.LessThan1MM:
@@ -151,9 +150,10 @@ namespace Garvelix.Aviation.Weather
 
 			index += 2;
 
-			// Unlike the other fields, a "//" braking value is not accepted and makes the whole
-			// parse return null.
-			if (int.TryParse(text.Substring(index, 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+			// "//" is stored as 100, a value that the two-digit field can never hold.
+			if (text.Substring(index, 2) == "//")
+				c.brakingConditionsRaw = 100;
+			else if (int.TryParse(text.Substring(index, 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
 				c.brakingConditionsRaw = (byte)value;
 			else
 				return null;
@@ -274,7 +274,7 @@ namespace Garvelix.Aviation.Weather
 				if (this.DepositDepthRaw == 100)
 					return RunwaySurfaceDepositDepthType.NotSignificantOrMeasurable;
 
-				if (this.DepositDepthRaw >= 1 && this.DepositDepthRaw <= 90)
+				if ((this.DepositDepthRaw >= 1 && this.DepositDepthRaw <= 90) || (this.DepositDepthRaw >= 92 && this.DepositDepthRaw <= 98))
 					return RunwaySurfaceDepositDepthType.ExactDepth;
 
 				return (RunwaySurfaceDepositDepthType)(-1);
