@@ -239,9 +239,9 @@ namespace Garvelix.Aviation.Weather
 							return;
 						}
 
-						// The old hhhh form is anchored on the main part's start day; ToDate then
-						// rolls forward to the next matching hour.
-						part.FromDate = DateTime.SpecifyKind(new DateTime(bulletin.FromDate.Year, bulletin.FromDate.Month, bulletin.FromDate.Day, f, 0, 0), DateTimeKind.Utc);
+						// The old hhhh form rolls forward from the main part's start to the next
+						// matching hour; ToDate then rolls forward from there.
+						part.FromDate = GetForwardDateTime(bulletin.FromDate, f);
 						part.ToDate = GetForwardDateTime(part.FromDate, t);
 					}
 
@@ -450,7 +450,7 @@ namespace Garvelix.Aviation.Weather
 						// midnight.
 						if (th == 24) th = 0;
 						if (th > 24) bulletin.AddParsingError(token);
-						else bulletin.ToDate = GetForwardDateTime(bulletin.FromDate, th);
+						else bulletin.ToDate = GetForwardDateTime(bulletin.FromDate.AddHours(1), th);
 					}
 					catch
 					{
