@@ -118,7 +118,11 @@ namespace Garvelix.Aviation.Weather
 							i++;
 						}
 						else
-							Debugger.Break();
+						{
+							if (Debugger.IsAttached)
+								Debugger.Break();
+							i++;
+						}
 					}
 				}
 			}
