@@ -114,7 +114,7 @@ namespace Garvelix.Aviation
 		private void UpdateFuelCalculations()
 		{
 			double previousCruiseFuel = fuelResults != null ? fuelResults.CruiseFuel : 0;
-			fuelResults = CalculateFuel(journey.Trip.SelectedJourney);
+			fuelResults = CalculateFuel(journey);
 			if (fuelResults.CruiseFuel != previousCruiseFuel)
 				UpdateWeightBalanceCalculations();
 
