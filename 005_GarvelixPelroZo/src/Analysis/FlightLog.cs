@@ -739,7 +739,7 @@ namespace Garvelix.PelroZo.Analysis
                     return log;
                 }
                 
-                FlightLog fromText = DeserializeFromText(stream, fast, Path.GetFileName(file));
+                FlightLog fromText = DeserializeFromText(stream, fast, file);
                 if (fromText == null || fromText.Snapshots.Count < 2) { return null; }
                 
                 if (fast == false)
@@ -853,7 +853,7 @@ namespace Garvelix.PelroZo.Analysis
                     snapshots.Add(snapshot);
                 }
             }
-            return new FlightLog(snapshots, startTime) { Identifier = filename };
+            return new FlightLog(snapshots, startTime) { Identifier = Path.GetFileName(filename) };
         }
 
         /// <summary>
