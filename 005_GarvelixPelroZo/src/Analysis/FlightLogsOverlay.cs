@@ -175,9 +175,8 @@ namespace Garvelix.PelroZo.Analysis
 			if (float.IsNaN(heading))
 			{
 				// With no recorded track, heading comes from the bearing between the snapshots
-				// either side of the inspected distance in the overlay's own log, not the
-				// inspection log.
-				heading = (float)GreatCircle.CalculateHeading(this.flightLog.Snapshots[previousIndex].Position, this.flightLog.Snapshots[nextIndex].Position);
+				// either side of the inspected distance in the inspection log.
+				heading = (float)GreatCircle.CalculateHeading(this.inspectionLog.Snapshots[previousIndex].Position, this.inspectionLog.Snapshots[nextIndex].Position);
 			}
 			AircraftRendering.DrawPlanAircraft(context, this.aircraftSymbolType, options, screenPos, heading - projection.Rotation);
 		}
