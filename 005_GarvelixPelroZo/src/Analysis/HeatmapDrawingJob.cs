@@ -101,7 +101,14 @@ namespace Garvelix.PelroZo.Analysis
 			{
 				if (path.ClippingRegion.IntersectsWith(region))
 				{
-					flightPaths.Add(path);
+					try
+					{
+						flightPaths.Add(path, cancellationToken);
+					}
+					catch (OperationCanceledException)
+					{
+						break;
+					}
 				}
 			}
 			flightPaths.CompleteAdding();
@@ -367,7 +374,10 @@ namespace Garvelix.PelroZo.Analysis
 			hadPoints[offset] = true;
 			lock (sync)
 			{
-				++data[x, y];
+				if (data[x, y] < short.MaxValue - 1)
+				{
+					++data[x, y];
+				}
 			}
 		}
 	}
