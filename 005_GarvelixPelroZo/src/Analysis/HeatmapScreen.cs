@@ -263,11 +263,13 @@ namespace Garvelix.PelroZo.Analysis
             if (this.mapView != null)
             {
                 // Content is detached before disposal so the view group never holds a disposed
-                // map. Setting mapView to null is left out, so OnAppearing will not build a new
+                // map. Setting mapView to null lets OnAppearing build a new
                 // one.
                 this.Content = null;
                 this.mapView.Dispose();
                 this.mapRenderer.Dispose();
+                this.mapView = null;
+                this.mapRenderer = null;
             }
             base.OnDisappeared();
         }
