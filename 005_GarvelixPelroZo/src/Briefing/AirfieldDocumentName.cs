@@ -154,7 +154,7 @@ namespace Garvelix.PelroZo.Briefing
 				title = ReassembleUnmatchedParts(title.Substring(0, idx), title.Substring(idx + 6));
 			}
 
-			MatchCollection collection1 = Regex.Matches(title, @"\b(ICAO" + DelimitersRegex + ")?((Standard" + DelimitersRegex + ")?arrival routes instrument(" + DelimitersRegex + "ICAO)?)|(STAR(" + DelimitersRegex + "ICAO)?)|(STARS)\\b", RegexOptions.IgnoreCase);
+			MatchCollection collection1 = Regex.Matches(title, @"\b(ICAO" + DelimitersRegex + ")?((Standard" + DelimitersRegex + ")?arrival routes instrument(" + DelimitersRegex + "ICAO)?)|\\b(STARS)\\b|\\b(STAR(" + DelimitersRegex + "ICAO)?)\\b", RegexOptions.IgnoreCase);
 			// Only the first match is removed. If nothing is left, a generic chart title is
 			// returned instead of an empty string.
 			if (collection1.Count >= 1)
@@ -167,7 +167,7 @@ namespace Garvelix.PelroZo.Briefing
 			}
 
 			// This second pattern runs only when the first finds nothing.
-			MatchCollection collection2 = Regex.Matches(title, @"\b(ICAO" + DelimitersRegex + ")?((Standard" + DelimitersRegex + ")?arrival Chart" + DelimitersRegex + "instrument(" + DelimitersRegex + "ICAO)?)|(STAR(" + DelimitersRegex + "ICAO)?)\\b", RegexOptions.IgnoreCase);
+			MatchCollection collection2 = Regex.Matches(title, @"\b(ICAO" + DelimitersRegex + ")?((Standard" + DelimitersRegex + ")?arrival Chart" + DelimitersRegex + "instrument(" + DelimitersRegex + "ICAO)?)|\\b(STAR(" + DelimitersRegex + "ICAO)?)\\b", RegexOptions.IgnoreCase);
 			if (collection2.Count >= 1)
 			{
 				string newTitle = ReassembleUnmatchedParts(title, collection2[0]);
