@@ -73,8 +73,8 @@ namespace Garvelix.PelroZo.Briefing
 
             string url = InternetConnectivity.GetUrlForApi("AirfieldFeedback/" + EarthPosition.ConvertToLong(airfield.Position).ToString(System.Globalization.CultureInfo.InvariantCulture));
             QueuedServerQuery job = new QueuedServerQuery(Guid.NewGuid(), url, "Downloading Airfield Feedback", "application/x-skydemon-airfieldfeedback");
-            // The handler runs on the UI thread, where the live data is merged and the cache is
-            // written.
+            // The handler runs on the UI thread, which hands the merge and the cache write to the
+            // bulletin host thread.
             job.FinishedUiThread += OnSingleDownloadFinished;
 
             connectivity.EnqueueJob(job);
@@ -97,17 +97,20 @@ namespace Garvelix.PelroZo.Briefing
 
             // Entries are merged one by one, so a single-airfield download never wipes the other
             // cached airfields.
-            foreach (AirfieldLiveData data in package.Data)
-                liveDataManager.AddReplacementEntry(data);
+            bulletinDownloadManager.Host.EnqueueOperation(new Action(delegate()
+            {
+                foreach (AirfieldLiveData data in package.Data)
+                    liveDataManager.AddReplacementEntry(data);
 
-            try
-            {
-                // The whole merged model is written, not just the single response.
-                File.WriteAllBytes(this.CacheFile, liveDataManager.Serialize());
-            }
-            catch
-            {
-            }
+                try
+                {
+                    // The whole merged model is written, not just the single response.
+                    File.WriteAllBytes(this.CacheFile, liveDataManager.Serialize());
+                }
+                catch
+                {
+                }
+            }));
         }
 
         public void AdviseNewDataFromInternet(AirfieldLiveDataManager loadedData, byte[] response)
