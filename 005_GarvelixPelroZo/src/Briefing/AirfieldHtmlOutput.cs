@@ -352,8 +352,8 @@ namespace Garvelix.PelroZo.Briefing
 			string email = contacts.Count == 1 && contacts[0].Description.Length == 0 ? contacts[0].Contact : null;
 
 			List<AirfieldContact> phones = new List<AirfieldContact>(AirfieldContact.ParseContactList(airfield.Telephone));
-            // phone is never assigned, so the Call button is never produced.
-            string phone = null;
+            // The same single-contact rule applies to the Call button.
+            string phone = phones.Count == 1 && phones[0].Description.Length == 0 ? phones[0].Contact : null;
 
 			List<AirfieldContact> urls = new List<AirfieldContact>(AirfieldContact.ParseContactList(airfield.Url));
 			string url = urls.Count == 1 && urls[0].Description.Length == 0 ? urls[0].Contact : null;
