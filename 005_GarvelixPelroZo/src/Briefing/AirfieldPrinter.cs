@@ -772,7 +772,7 @@ namespace Garvelix.PelroZo.Briefing
 				if(!radios[index].IsVor || !radios[index].IsDme)
 					radios.RemoveAt(index);
 			}
-			radios.Sort(delegate(RadioAid s1, RadioAid s2) { return GreatCircle.CalculateDistance(s1.Position, airfield.Position).CompareTo(GreatCircle.CalculateDistance(s2.Position, airfield.Position)); });
+			radios.Sort(delegate(RadioAid s1, RadioAid s2) { return GreatCircle.CalculateDistance(s1.Position, position).CompareTo(GreatCircle.CalculateDistance(s2.Position, position)); });
 
 			return radios;
 		}
