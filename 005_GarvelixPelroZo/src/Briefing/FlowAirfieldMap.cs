@@ -123,9 +123,9 @@ namespace Garvelix.PelroZo.Briefing
 				unscaledHeight = unscaledWidth / unscaledAspectRatio;
 			}
 			
-			// Despite its name, this holds the smaller of the two dimensions. It never goes below
+			// This holds the larger of the two dimensions. It never goes below
 			// 30 mm.
-			int maxLargestDimension = (int)Math.Min(Math.Ceiling(unscaledWidth), Math.Ceiling(unscaledHeight));
+			int maxLargestDimension = (int)Math.Max(Math.Ceiling(unscaledWidth), Math.Ceiling(unscaledHeight));
 			maxLargestDimension = Math.Max(maxLargestDimension, (int)ScaledRendering.MM(30));
 
 			List<PrintedMapConfiguration> mapConfigs = new List<PrintedMapConfiguration>();
