@@ -112,7 +112,7 @@ namespace Garvelix.PelroZo.Briefing
 				if (exception != null)
 				{
 					// A failure ends the loop and the timer retries later. Success fishes again
-					// straight away.
+					// straight away while still ready.
 					lastDownloadError = DateTime.UtcNow;
 					retryTimer.Start();
 					break;
@@ -120,6 +120,10 @@ namespace Garvelix.PelroZo.Briefing
 				else
 				{
 					exception = null;
+					if (!ReadyToDownload())
+					{
+						break;
+					}
 				}
 			}
 		}
