@@ -30,8 +30,8 @@ namespace Garvelix.PelroZo.Briefing
             if (notamBriefingOptions.BriefingType == BriefingType.AreaBrief)
             {
                 CircleGeometry areaBriefZone = new CircleGeometry(notamBriefingOptions.CentrePosition, notamBriefingOptions.Radius);
-                // Projects with the map's current projection, not the projection passed in.
-                System.Drawing.PointF[] screenPoints = MapDrawingUtilities.ProjectPositions(Map.Projection, areaBriefZone.GetPoints());
+                // Projects with the projection passed in, which may differ from the map's current one.
+                System.Drawing.PointF[] screenPoints = MapDrawingUtilities.ProjectPositions(projection, areaBriefZone.GetPoints());
                 using (Path path = new Path())
                 {
                     path.MoveTo(screenPoints[0]);
@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo.Briefing
                     // so it shades inward from the edge.
                     context.Save();
                     context.Canvas.ClipPath(path);
-                    PelroZoPen pen = new PelroZoPen(PelroZoColorTable.AreaBriefPreviewInsetColor, Map.Projection.WholeMile);
+                    PelroZoPen pen = new PelroZoPen(PelroZoColorTable.AreaBriefPreviewInsetColor, projection.WholeMile);
                     MapDrawingUtilities.StrokePath(context, path, pen);
                     // Restore must come before the outline so the thin line is not clipped.
                     context.Restore();
