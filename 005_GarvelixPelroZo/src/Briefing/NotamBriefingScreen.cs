@@ -49,9 +49,9 @@ namespace Garvelix.PelroZo.Briefing
         {
             if (command == "showDetails")
             {
-                // The click can arrive after OnDisappeared has cleared html, which this branch
-                // doesn't guard against the way the else branch does.
-                Notam found = html.FindNotamFromParameters(parameters);
+                // The click can arrive after OnDisappeared has cleared html, so this branch
+                // guards against that the way the else branch does.
+                Notam found = html != null ? html.FindNotamFromParameters(parameters) : null;
                 if (found != null)
                 {
                     // A 1x1 rectangle at the click point anchors the pop-up where the user
