@@ -169,7 +169,7 @@ namespace Garvelix.PelroZo.Briefing
 					if (this.swipeMode == NotamSwipeMode.ResistSwipeRight && x > 0) {
 						// Logarithmic resistance: the card only moves after 20 units of travel,
 						// and 20·e units of finger travel moves it by just 20.
-						x = (float)(Math.Log(x / 20) * 20);
+						x = (float)Math.Max(Math.Log(x / 20) * 20, 0);
 					} else if (this.swipeMode == NotamSwipeMode.AllowSwipeRight) {
 						// The card moves faster than the finger, so the threshold is reached after
 						// about 45% of the width.
