@@ -68,9 +68,9 @@ namespace Garvelix.PelroZo.Briefing {
 		public void Draw(DrawingContext context, PortableProjection projection) {
 			if(Result != null && Result.Bitmap != null) {
 				MapDrawingUtilities.OverlayImage(context, Result.Bitmap.Bitmap, new EarthPosition[] {
-					new EarthPosition(Location.X, Location.Y + 5),
-					new EarthPosition(Location.X + 5, Location.Y + 5),
-					new EarthPosition(Location.X + 5, Location.Y),
+					new EarthPosition(Location.X, Location.Y + size.Height),
+					new EarthPosition(Location.X + size.Width, Location.Y + size.Height),
+					new EarthPosition(Location.X + size.Width, Location.Y),
 					new EarthPosition(Location.X, Location.Y),
 				},
 				projection, Opacity);
