@@ -70,15 +70,15 @@ namespace Garvelix.PelroZo.Briefing
         private static VerticalPosition GetLowestPassedAirspaceAbove(PenetrationCalculationResults penetrationResults, RhumbLineLeg leg, TerrainElevationProvider terrainElevation, WarningThresholdOptions thresholdOptions, out bool penetrated)
         {
             penetrated = false;
-            // Index 0 returns Invalid; the start distance of leg N is the sum of parameter legs 0
-            // to N-1 along the route.
+            // A negative index returns Invalid; the start distance of leg N is the sum of parameter
+            // legs 0 to N-1 along the route.
             int legIndex = PlannedRouteParameters.GetLegIndexInParameters((PlannedRouteParameters)penetrationResults.Parameters, leg);
-            if (legIndex == 0)
+            if (legIndex < 0)
             {
                 return VerticalPosition.Invalid;
             }
-            double startDistance = penetrationResults.Parameters.Legs[0].Distance;
-            for (int i = 1; i < legIndex; i++)
+            double startDistance = 0.0;
+            for (int i = 0; i < legIndex; i++)
             {
                 startDistance += penetrationResults.Parameters.Legs[i].Distance;
             }
