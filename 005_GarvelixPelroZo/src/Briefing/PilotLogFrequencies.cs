@@ -742,8 +742,8 @@ namespace Garvelix.PelroZo.Briefing
             {
                 case RadioAidType.Vor:
                 case RadioAidType.DVOR:
-                    // VOR and DVOR are shown to one decimal place, and other aids to three.
-                    this.FormattedFrequency = radioAid.Frequency.ToString("000.0");
+                    // VOR and DVOR are shown to one decimal place (two on 50 kHz channels), and other aids to three.
+                    this.FormattedFrequency = radioAid.Frequency.ToString("000.0#");
                     break;
                 default:
                     this.FormattedFrequency = radioAid.Frequency.ToString("000.000");
