@@ -475,9 +475,9 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			html.Append("style=\"");
 			html.Append("border: 1px solid rgb(160, 0, 160);");
-			// percentage is a fraction. 0.4 formats as about "40.00 %", which is where the two
+			// percentage is a fraction. 0.4 formats as "40%", which is where the two
 			// colours split.
-			html.Append(@"background: linear-gradient(90deg, rgba(255, 192, 255, 255) " + percentage.ToString("p") + ", rgb(255, 230, 255, 255) " + percentage.ToString("p") + ")");
+			html.Append(@"background: linear-gradient(90deg, rgba(255, 192, 255, 255) " + (percentage * 100).ToString("0.##", CultureInfo.InvariantCulture) + "%, rgb(255, 230, 255, 255) " + (percentage * 100).ToString("0.##", CultureInfo.InvariantCulture) + "%)");
 			html.Append("\"");
 		}
 	}
