@@ -432,7 +432,7 @@ namespace Garvelix.PelroZo.Briefing
 					if (cell.HorizontalAlignment != TextHAlign.Left)
 						html.Append("text-align: " + cell.HorizontalAlignment.ToString() + ";");
 					if (cell.FontSizeMultiplier != 1.0f)
-						html.Append("font-size: " + cell.FontSizeMultiplier.ToString("p") + ";");
+						html.Append("font-size: " + (cell.FontSizeMultiplier * 100).ToString("0.##", CultureInfo.InvariantCulture) + "%;");
 					html.Append(		"\">");
 					if (waypointTableRow != null && columnIndex == 0)
 						AppendWaypointCellContent(html, waypointTableRow);

@@ -93,6 +93,7 @@ namespace Garvelix.PelroZo.Briefing
 			base.OnAppearing();
 
 			// Renders using the main screen width. Later layout changes use this view's own width.
+			screenWidthMM = float.NaN;
 			RecalculateScreenWidth(environment.Interface.MainScreen.Width);
 
 			// Every subscription here is removed in OnDisappearing. Keep the two lists matched, or
@@ -155,14 +156,14 @@ namespace Garvelix.PelroZo.Briefing
 			Garvelix.PelroZo.Navigation.NavigatingCourse navigationStatus = environment.InFlightServices.CourseGuard.CourseDetails;
 			if (!navigationStatus.IsEmpty)
 			{
-				// Fraction of the course flown. For example, 12 of 40 gives 0.3, sent as "30.00%"
-				// under en-US formatting. 0/0 gives NaN and is skipped.
+				// Fraction of the course flown. For example, 12 of 40 gives 0.3, sent as "30%".
+				// 0/0 gives NaN and is skipped.
 				double completeness = navigationStatus.DistanceAlongTrack / navigationStatus.Course.Distance;
 				if (!double.IsNaN(completeness))
 				{
 					// The value goes inside single quotes in the script call. The script result is
 					// not needed.
-					WebView.EvaluateJavascript("updateNavigatingPercentage('" + completeness.ToString("p") + "')", null!);
+					WebView.EvaluateJavascript("updateNavigatingPercentage('" + (completeness * 100).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + "%')", null!);
 				}
 			}
 		}
