@@ -538,10 +538,10 @@ namespace Garvelix.PelroZo.Briefing
             RadioAid radioAid = waypoint as RadioAid;
             if (radioAid != null)
             {
-                // VOR and NDB frequencies are printed with one decimal place. Other aid types use
-                // the radio service formatting.
+                // VOR and NDB frequencies are printed with one decimal place, or two when needed.
+                // Other aid types use the radio service formatting.
                 string frequency = radioAid.Type == RadioAidType.Vor || radioAid.Type == RadioAidType.Ndb
-                    ? radioAid.Frequency.ToString("000.0")
+                    ? radioAid.Frequency.ToString("000.0#")
                     : RadioService.FormatFrequency(radioAid.Frequency, false);
 
                 extraInformation.Add(new TurningpointInformation(frequency));
