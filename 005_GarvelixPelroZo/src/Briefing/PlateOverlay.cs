@@ -471,10 +471,10 @@ namespace Garvelix.PelroZo.Briefing
 
 		private void ZoomForPlate()
 		{
-			// This must follow a ShowVectorPlate that accepted the georef. A rejected georef
-			// leaves georef null.
+			// This follows ShowVectorPlate. A rejected georef leaves georef null, and then
+			// nothing is shown or zoomed.
 			if (georef == null)
-				throw new InvalidOperationException();
+				return;
 
 			if (highlightingService != null)
 			{
