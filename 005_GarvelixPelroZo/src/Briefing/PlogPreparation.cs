@@ -700,7 +700,7 @@ namespace Garvelix.PelroZo.Briefing
 
 				// The start waypoint is shown small above the bold end waypoint. The image is
 				// empty when the end is not on a known waypoint.
-				html = html + "<div style='font-size: 80%'>" + startLabel.Text + "</div><div style='padding-left: 1mm; font-weight: bold'>" + this.GenerateWaypointImage(endWaypoint, "5mm") + this.CreateWrappedHtmlLabel(endLabel) + "</div>";
+				html = html + "<div style='font-size: 80%'>" + HtmlOutput.HtmlEncode(startLabel.Text) + "</div><div style='padding-left: 1mm; font-weight: bold'>" + this.GenerateWaypointImage(endWaypoint, "5mm") + this.CreateWrappedHtmlLabel(endLabel) + "</div>";
 				html = html + "</div>";
 			}	
 			else
@@ -757,7 +757,7 @@ namespace Garvelix.PelroZo.Briefing
 				html = html + "color: " + ColorUtility.GetHtmlColor(color) + "; ";
 			}
 
-			html = html + "'>" + label.Text + "</span>";
+			html = html + "'>" + HtmlOutput.HtmlEncode(label.Text) + "</span>";
 
 			return html;
 		}
