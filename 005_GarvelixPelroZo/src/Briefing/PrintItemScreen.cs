@@ -108,7 +108,9 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			catch (Exception ex)
 			{
-				// After a failure Busy stays set and the printer field is not cleared.
+				// After a failure Busy is cleared and the printer field is released.
+				this.Busy = false;
+				this.bpp = null;
 				UserInterfaceServices.Instance.ShowErrorMessage(ex.Message);
 				return;
 			}
