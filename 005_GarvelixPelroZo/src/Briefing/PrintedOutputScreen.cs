@@ -155,7 +155,9 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			catch (Exception ex)
 			{
-				// After a failure Busy stays set and the printer field is not cleared.
+				// After a failure Busy is reset and the printer field is cleared.
+				this.Busy = false;
+				this.bpp = null;
 				UserInterfaceServices.Instance.ShowErrorMessage(ex.Message);
 				return;
 			}
