@@ -173,7 +173,7 @@ namespace Garvelix.PelroZo.Briefing
 			items.Add(new ReportFuelPriceTextField(this, "Price per " + GetFuelUnitType(), formatString)
 				{ Style = TableCellLayout.Value1 });
 
-			items.Add(new TableViewDetailItem("Currency", CurrencyInformation.GetCurrency(currency).Description) { Style = TableCellLayout.Value1 });
+			items.Add(new TableViewDetailItem("Currency", information != null ? information.Description : currency.ToString()) { Style = TableCellLayout.Value1 });
 
 			return new TableViewItemSource(items);
 		}
