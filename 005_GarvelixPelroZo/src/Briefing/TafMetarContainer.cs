@@ -252,10 +252,14 @@ namespace Garvelix.PelroZo.Briefing {
 		/// Gets a collection of all Metar contained in this cache
 		/// </summary>
 		public IEnumerable<Metar> AllCachedMetars {
-			// Enumerates without taking the lock; a Merge or RemoveStale running during
-			// enumeration can make the dictionary enumerator throw.
+			// Enumerates a copy taken under the lock, so a Merge or RemoveStale running during
+			// enumeration does not affect it.
 			get {
-				foreach(KeyValuePair<IcaoEntity, Metar> metarPair in this.metarCache) {
+				List<KeyValuePair<IcaoEntity, Metar>> metarPairs;
+				lock(this.sync) {
+					metarPairs = new List<KeyValuePair<IcaoEntity, Metar>>(this.metarCache);
+				}
+				foreach(KeyValuePair<IcaoEntity, Metar> metarPair in metarPairs) {
 					if(metarPair.Value != null) {
 						yield return metarPair.Value;
 					}
@@ -268,7 +272,11 @@ namespace Garvelix.PelroZo.Briefing {
 		/// </summary>
 		public IEnumerable<Taf> AllCachedTafs {
 			get {
-				foreach(KeyValuePair<IcaoEntity, Taf> tafPair in this.tafCache) {
+				List<KeyValuePair<IcaoEntity, Taf>> tafPairs;
+				lock(this.sync) {
+					tafPairs = new List<KeyValuePair<IcaoEntity, Taf>>(this.tafCache);
+				}
+				foreach(KeyValuePair<IcaoEntity, Taf> tafPair in tafPairs) {
 					if(tafPair.Value != null) {
 						yield return tafPair.Value;
 					}
