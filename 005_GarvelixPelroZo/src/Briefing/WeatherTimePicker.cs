@@ -50,10 +50,7 @@ namespace Garvelix.PelroZo.Briefing
             this.timeService.TimeUpdated += OnTimeUpdated;
             // Redraws after an animation ends so the play button switches back from the pause
             // image.
-            this.timeService.AfterAnimation += (sender, e) =>
-            {
-                RequestRedraw();
-            };
+            this.timeService.AfterAnimation += OnAfterAnimation;
 
             SetBackgroundColor(Android.Graphics.Color.White);
         }
@@ -102,6 +99,7 @@ namespace Garvelix.PelroZo.Briefing
             {
                 this.updateTimer.Dispose();
                 this.timeService.TimeUpdated -= OnTimeUpdated;
+                this.timeService.AfterAnimation -= OnAfterAnimation;
             }
 
             base.Dispose(disposing);
@@ -254,6 +252,11 @@ namespace Garvelix.PelroZo.Briefing
         }
 
         void OnTimeUpdated(object sender, EventArgs e)
+        {
+            RequestRedraw();
+        }
+
+        void OnAfterAnimation(object sender, EventArgs e)
         {
             RequestRedraw();
         }
@@ -505,7 +508,7 @@ namespace Garvelix.PelroZo.Briefing
                     {
 
                         var dayColor = ColorUtility.FromArgb(100, ColorUtility.DarkBlue);
-                        var otherText = time.ToString("dddd d");
+                        var otherText = FormattingOptions.Default.ConvertDateTime(DateTime.SpecifyKind(time, DateTimeKind.Utc)).ToString("dddd d");
                         dc.DrawText(otherText, bigFont, bounds, TextHAlign.Center, TextVAlign.Middle, false, dayColor, ColorUtility.Transparent);
                     }
                 }
