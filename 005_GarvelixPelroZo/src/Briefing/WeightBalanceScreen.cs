@@ -225,9 +225,11 @@ namespace Garvelix.PelroZo.Briefing
         private Journey journey;
         private List<KeyValuePair<double, double>> templateEnvelope;
         private CGEnvelopeType envelopeType;
+        private readonly System.Threading.SynchronizationContext uiContext;
 
         public EnvelopeView()
         {
+            uiContext = System.Threading.SynchronizationContext.Current;
             SetBackgroundColor(Color.White);
         }
 
@@ -298,12 +300,12 @@ namespace Garvelix.PelroZo.Briefing
                 {
                     if (journey != null)
                     {
-                        journey.WeightBalanceFuel.ResultsChanged -= OnDependentItemChanged;
+                        journey.WeightBalanceFuel.ResultsChanged -= OnResultsChanged;
                     }
                     journey = value;
                     if (journey != null)
                     {
-                        journey.WeightBalanceFuel.ResultsChanged += OnDependentItemChanged;
+                        journey.WeightBalanceFuel.ResultsChanged += OnResultsChanged;
                     }
                     OnDependentItemChanged(null, null);
                 }
@@ -313,6 +315,15 @@ namespace Garvelix.PelroZo.Briefing
         private void OnDependentItemChanged(object sender, EventArgs e)
         {
             Invalidate();
+        }
+
+        private void OnResultsChanged(object sender, EventArgs e)
+        {
+            // Results may change on another thread, so the redraw is posted to the UI thread.
+            if (uiContext != null)
+                uiContext.Post(_ => Invalidate(), null);
+            else
+                Invalidate();
         }
 
         protected override void Draw(DrawingContext context)
