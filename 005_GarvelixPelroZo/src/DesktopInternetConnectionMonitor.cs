@@ -20,6 +20,7 @@ namespace Garvelix.PelroZo
 
         private void OnApplicationIdle(object sender, EventArgs e)
         {
+            Application.Idle -= this.OnApplicationIdle;
             // Captured on Idle, once the message loop runs and the UI context is current.
             this.sync = SynchronizationContext.Current;
             try
