@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo
 					// Parse failures are swallowed and only set HasError, so typing a partial
 					// number like "-" leaves the bound value unchanged.
 					var newValue = double.Parse(ParseFormattedEditorValue(((Android.Widget.TextView)Control).Text));
-					CurrentValue = newValue;
+					CurrentConvertedValue = newValue;
 				}
 				catch
 				{

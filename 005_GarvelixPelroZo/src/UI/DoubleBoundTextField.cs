@@ -37,7 +37,7 @@ namespace Garvelix.PelroZo.UI
                 try
                 {
                     double value = double.Parse( ParseFormattedEditorValue( Control.Text ) );
-                    CurrentValue = value;
+                    CurrentConvertedValue = value;
                 } 
                 catch
                 {
