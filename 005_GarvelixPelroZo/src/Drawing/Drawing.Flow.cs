@@ -229,6 +229,8 @@ namespace Garvelix.PelroZo.Drawing
                         // drawn, nothing is removed, and MorePages is returned, so the same row is
                         // tried again on the next page.
                         if (currentSize.Height > bounds.Height) {
+                            if (i == 1 && currentSize.Height > originalBounds.Height)
+                                return DrawResult.Aborted;
                             drawingTable = BuildTableWithFirstRows(i - 1, hPadding);
                             currentSize = drawingTable.Measure(context, font, bounds.Width, out ignored, out ignored, ref ignored2);
                             if (!skipDrawing) {
