@@ -39,11 +39,12 @@ namespace Garvelix.PelroZo.Drawing
         public static MemoryBitmap FromFile(string file)
         {
             MemoryBitmap instance = new MemoryBitmap();
-            // The image is decoded while the stream is open; its pixel format is whatever the file
-            // holds.
+            // The image is decoded while the stream is open and copied into a 32-bit ARGB bitmap
+            // that no longer needs the stream.
             using (Stream stream = FileSystem.OpenReadStream(file))
+            using (Image image = Bitmap.FromStream(stream))
             {
-                instance.bitmap = (Bitmap)Bitmap.FromStream(stream);
+                instance.bitmap = new Bitmap(image);
                 instance.width = instance.bitmap.Width;
                 instance.height = instance.bitmap.Height;
             }
