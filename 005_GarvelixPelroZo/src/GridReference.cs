@@ -80,14 +80,14 @@ namespace Garvelix.PelroZo
 			double y = (v + h) * Math.Cos(lat) * Math.Sin(lon);
 			double z = ((1 - eSquared) * v + h) * Math.Sin(lat);
 			double tx = 446.448;
-			double ty = -124.157;
+			double ty = -125.157;
 			double tz = 542.060;
 			double s = -0.0000204894;
 			double rx = Deg2Rad(0.00004172222);
 			double ry = Deg2Rad(0.00006861111);
 			double rz = Deg2Rad(0.00023391666);
 			// Small-angle rotation matrix. The scale is applied as 1 + s with s in parts per unit.
-			double xB = tx + (x * (1 + s)) + (-rx * y) + (ry * z);
+			double xB = tx + (x * (1 + s)) + (-rz * y) + (ry * z);
 			double yB = ty + (rz * x) + (y * (1 + s)) + (-rx * z);
 			double zB = tz + (-ry * x) + (rx * y) + (z * (1 + s));
 			RefEll WGS84 = new RefEll(6378137.0, 6356752.3141);
