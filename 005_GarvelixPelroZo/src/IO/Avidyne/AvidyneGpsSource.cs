@@ -302,10 +302,11 @@ namespace Garvelix.PelroZo.IO.Avidyne
 
             if (data != null)
             {
-                if (deviceAddress == null)
-                    deviceAddress = ipReceivedFrom.Address;
+                IPAddress address = deviceAddress;
+                if (address == null)
+                    deviceAddress = address = ipReceivedFrom.Address;
 
-                if (AreIPAddressesEquivalent(deviceAddress, ipReceivedFrom.Address))
+                if (AreIPAddressesEquivalent(address, ipReceivedFrom.Address))
                 {
                     ProcessDataPacket(data, ipReceivedFrom);
                 }
@@ -396,9 +397,11 @@ namespace Garvelix.PelroZo.IO.Avidyne
             float horizontalDilution = BitConverter.ToSingle(ReverseByteOrder(data, 52, 4), 0);
             float verticalDilution = BitConverter.ToSingle(ReverseByteOrder(data, 56, 4), 0);
 
-            // Atan2(north, east) measures the angle from east, counter-clockwise. Speed in m/s
+            // Atan2(east, north) measures the angle from north, clockwise. Speed in m/s
             // times 1.94384 gives knots, so 10 m/s is about 19.4 kt.
-            double track = Math.Atan2(velocityNorthward, velocityEastward) * 57.295780181884766;
+            double track = Math.Atan2(velocityEastward, velocityNorthward) * 57.295780181884766;
+            if (track < 0)
+                track += 360d;
             double groundSpeed = Math.Sqrt(Math.Pow(velocityNorthward, 2) + Math.Pow(velocityEastward, 2)) * 1.94384449;
 
             NativeGpsPosition newPosition = new NativeGpsPosition()
