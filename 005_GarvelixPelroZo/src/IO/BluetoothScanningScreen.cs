@@ -101,6 +101,7 @@ namespace Garvelix.PelroZo.IO
 			{
 				string lastConnectionError = AttemptingConnection.LastConnectionError;
 				AttemptingConnection = null;
+				attemptingConnectionPeripheral = null;
 				if (!string.IsNullOrEmpty(lastConnectionError))
 				{
 					UserInterfaceServices.Instance.ShowErrorMessage(lastConnectionError);
@@ -181,11 +182,10 @@ namespace Garvelix.PelroZo.IO
 
 		private void OnAttemptingConnectionBytesReceived(byte[] bytes, int start, int length)
 		{
-			// Only whole-buffer callbacks are recorded; any partial slice is dropped.
-			if (start == 0 &&
-				length == bytes.Length)
+			// Only the slice from start for length bytes is recorded.
+			for (int i = start; i < start + length; i++)
 			{
-				this.receivedBytes.AddRange(bytes);
+				this.receivedBytes.Add(bytes[i]);
 			}
 		}
 
@@ -206,7 +206,13 @@ namespace Garvelix.PelroZo.IO
 				scanner.DiscoveredPeripheral += OnDiscoveredPeripheral;
 			}
 
-			if (scanner.CanStartScanning)
+			// A trial connection closed when the screen went away starts again.
+			if (attemptingConnectionPeripheral != null)
+			{
+				AttemptingConnection = new BluetoothSerialDevice();
+				AttemptingConnection.Connect(attemptingConnectionPeripheral.Address);
+			}
+			else if (scanner.CanStartScanning)
 			{
 				scanner.StartScanning();
 			}
@@ -220,6 +226,7 @@ namespace Garvelix.PelroZo.IO
 				scanner.DiscoveredPeripheral -= OnDiscoveredPeripheral;
 				scanner = null;	// Because these things are created in OnAppeared and are heavyweight-ish.
 			}
+			AttemptingConnection = null;
 			base.OnDisappearing();
 		}
 
