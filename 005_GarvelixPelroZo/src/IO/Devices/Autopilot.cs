@@ -533,7 +533,7 @@ namespace Garvelix.PelroZo.IO.Devices
 			FormatGpsPosition(navigationData.Position, out sentenceLat, out sentenceLon, out sentenceLatHemisphere, out sentenceLonHemisphere);
 
 			string sentenceSpeed = float.IsNaN(navigationData.Speed) ? string.Empty : navigationData.Speed.ToString("f1", CultureInfo.InvariantCulture);
-			string sentenceCourse = float.IsNaN(navigationData.Speed) ? string.Empty : navigationData.Track.ToString("f1", CultureInfo.InvariantCulture);
+			string sentenceCourse = float.IsNaN(navigationData.Track) ? string.Empty : navigationData.Track.ToString("f1", CultureInfo.InvariantCulture);
 			string sentenceDate = DateTime.UtcNow.ToString("ddMMyy", CultureInfo.InvariantCulture);
 			string sentenceMagnVar = "0.0";
 			string sentenceMagnDir = "E";
