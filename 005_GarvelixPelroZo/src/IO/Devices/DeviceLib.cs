@@ -231,10 +231,10 @@ namespace Garvelix.PelroZo.IO.Devices
             float metresAltitude = correctionArgs.AltitudeMetres;
             float feetAltitude = metresAltitude * 3.28084f;
             // Multiplying by 0.0194384 converts cm/s to knots, which implies speed is in cm/s. For
-            // example, 5144 gives 100 kt. Likewise 0.0328084 turns cm/s climb into feet per
+            // example, 5144 gives 100 kt. Likewise 0.0328084 * 60 turns cm/s climb into feet per
             // minute.
             float knotsSpeed = (float)(information.Speed) * 0.0194384f;
-            float feetPerMinute = information.ClimbRate * 0.0328084f;
+            float feetPerMinute = information.ClimbRate * 0.0328084f * 60f;
 
             // ICAO targets are shown with a "!" before their hex code. All others show "Flarm".
             string displayName = uniqueIdentifier.Type == OtherAircraftIdentifierType.AdsBIcao ? "!" + OtherAircraftIdentifier.FormatHexcode(uniqueIdentifier.Value) : "Flarm";

@@ -136,9 +136,9 @@ namespace Garvelix.PelroZo.IO.Devices
 
       float altitudeFeet = args.AltitudeMetres * 3.28084f; // metres to feet
       // 0.0194384 converts cm/s to knots, so 1000 gives about 19.4 kt. The climb factor likewise
-      // treats the rate as cm/s, so 508 gives about 16.7 ft/min.
+      // treats the rate as cm/s, so 508 gives about 1000 ft/min.
       float groundspeedKnots = (float)report.Speed * 0.0194384f;
-      float climbRateFeetMinute = report.ClimbRate * 0.0328084f;
+      float climbRateFeetMinute = report.ClimbRate * 0.0328084f * 60f;
       string description;
       if (identifierType == OtherAircraftIdentifierType.AdsBIcao)
       {
