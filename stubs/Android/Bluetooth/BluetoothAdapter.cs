@@ -103,6 +103,10 @@ namespace Android.Bluetooth
 		{
 		}
 
+		public void Close()
+		{
+		}
+
 		public bool DiscoverServices()
 		{
 			return false;

@@ -207,6 +207,7 @@ namespace Garvelix.PelroZo.IO.Devices.Transport
 				try
 				{
 					gatt.Disconnect();
+					gatt.Close();
 				}
 				catch
 				{
