@@ -209,7 +209,8 @@ namespace Garvelix.PelroZo.IO.Devices.Transport
 				#pragma warning disable 612
 				serialPortCharacteristic.SetValue(bytes);
 				#pragma warning restore 612
-				Gatt.WriteCharacteristic(serialPortCharacteristic);
+				if(!Gatt.WriteCharacteristic(serialPortCharacteristic))
+					NotifyConnectionError("Error During Send");
 			}
 			catch
 			{
