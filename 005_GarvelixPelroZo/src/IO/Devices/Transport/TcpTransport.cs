@@ -123,6 +123,14 @@ namespace Garvelix.PelroZo.IO.Devices.Transport
         }
       }
 
+      try
+      {
+        tcpClient.Close();
+      }
+      catch
+      {
+      }
+
       // tcpClient is not cleared here, so Open would still throw after the remote end closes.
       this.ConnectionStatus = TcpConnectionStatus.Disconnected;
     }
