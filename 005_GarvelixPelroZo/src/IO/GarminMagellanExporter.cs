@@ -394,6 +394,13 @@ namespace Garvelix.PelroZo.IO
 			}
 			catch (Exception ex)
 			{
+				try
+				{
+					device.ClosePort();
+				}
+				catch
+				{
+				}
 				environment.Interface.ShowWarningMessage(ex.Message);
 				return;
 			}
@@ -455,6 +462,13 @@ namespace Garvelix.PelroZo.IO
 			}
 			catch (Exception error)
 			{
+				try
+				{
+					device.ClosePort();
+				}
+				catch
+				{
+				}
 				environment.Interface.ShowWarningMessage(error.Message);
 			}
 		}
