@@ -191,6 +191,11 @@ namespace Garvelix.PelroZo.IO
 			// the route.
 			while (reader.Read())
 			{
+				if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "rte")
+				{
+					break;
+				}
+
 				if (reader.NodeType == XmlNodeType.Element && reader.Name == "rtept")
 				{
 					// Load the point lat/lon
