@@ -42,7 +42,7 @@ namespace Garvelix.PelroZo.IO
 					writer.Write("00000");	// Pressure altitude not recorded
 					// Feet are converted to whole metres for the five-digit GNSS altitude field,
 					// e.g. 3000 ft gives 00914.
-					writer.Write(float.IsNaN(snapshot.Altitude) ? "00000" : (snapshot.Altitude * 0.3048).ToString("00000", CultureInfo.InvariantCulture));
+					writer.Write(float.IsNaN(snapshot.Altitude) ? "00000" : (snapshot.Altitude * 0.3048).ToString("00000;-0000", CultureInfo.InvariantCulture));
 
 					writer.Write("035");
 					writer.WriteLine();
