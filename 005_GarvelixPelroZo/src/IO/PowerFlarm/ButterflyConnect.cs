@@ -89,7 +89,11 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			pendingEventArgs = new SocketAsyncEventArgs();
 			pendingEventArgs.RemoteEndPoint = target;
 			pendingEventArgs.Completed += OnSocketConnectCompleted;
-			socket.ConnectAsync(pendingEventArgs);
+			SocketAsyncEventArgs connectArgs = pendingEventArgs;
+			if (!socket.ConnectAsync(connectArgs))
+			{
+				System.Threading.ThreadPool.QueueUserWorkItem(state => OnSocketConnectCompleted(this, connectArgs));
+			}
 		}
 
 		void OnSocketConnectCompleted(object sender, SocketAsyncEventArgs e)
@@ -110,7 +114,11 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 				pendingEventArgs = new SocketAsyncEventArgs();
 				pendingEventArgs.BufferList = new ArraySegment<byte>[] { new ArraySegment<byte>(incomingBuffer) };
 				pendingEventArgs.Completed += OnSocketReceiveCompleted;
-				socket.ReceiveAsync(pendingEventArgs);
+				SocketAsyncEventArgs receiveArgs = pendingEventArgs;
+				if (!socket.ReceiveAsync(receiveArgs))
+				{
+					System.Threading.ThreadPool.QueueUserWorkItem(state => OnSocketReceiveCompleted(this, receiveArgs));
+				}
 				return;
 			}
 			lastConnectionError = e.SocketError;
@@ -131,12 +139,12 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 
 		void OnSocketReceiveCompleted(object sender, SocketAsyncEventArgs e)
 		{
-			pendingEventArgs.Completed -= OnSocketReceiveCompleted;
-			System.Diagnostics.Debug.Assert(e == pendingEventArgs);
-			if (socket == null)
+			e.Completed -= OnSocketReceiveCompleted;
+			if (socket == null || e != pendingEventArgs)
 			{
 				return;
 			}
+			System.Diagnostics.Debug.Assert(e == pendingEventArgs);
 			if (e.SocketError != SocketError.Success)
 			{
 				lastConnectionError = e.SocketError;
@@ -165,7 +173,11 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 			pendingEventArgs = new SocketAsyncEventArgs();
 			pendingEventArgs.BufferList = new ArraySegment<byte>[] { new ArraySegment<byte>(incomingBuffer) };
 			pendingEventArgs.Completed += OnSocketReceiveCompleted;
-			socket.ReceiveAsync(pendingEventArgs);
+			SocketAsyncEventArgs nextArgs = pendingEventArgs;
+			if (!socket.ReceiveAsync(nextArgs))
+			{
+				System.Threading.ThreadPool.QueueUserWorkItem(state => OnSocketReceiveCompleted(this, nextArgs));
+			}
 		}
 
 		void ProcessData(byte[] data, int count)
