@@ -76,6 +76,10 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 
 		private void ConnectionCompleted(bool success)
 		{
+			if (connection == null)
+			{
+				return;
+			}
 			var errorCode = connection.LastConnectionError;
 
 			alert.Dismiss();
