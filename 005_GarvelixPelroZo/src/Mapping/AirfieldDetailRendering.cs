@@ -1337,6 +1337,7 @@ namespace Garvelix.PelroZo.Mapping
 			}
 
 			// Otherwise, try to create a smaller font to fit the height
+			font.Dispose();
 			return IndependentText.CreateFontToFitHeight ( context, FontSizing.ReadingFontFamily, FontStyle.Regular, desiredHeight, "AaBbCc" );
 		}
 
