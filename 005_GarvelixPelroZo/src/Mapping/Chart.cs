@@ -456,12 +456,12 @@ namespace Garvelix.PelroZo.Mapping
 
 		private void DrawTileReliefShaded(MercatorProjection projection, int tileX, int tileY, int pixelWidth, int pixelHeight, ref bool completeData, ref bool someData, IntPtr memory, float[,] sharedElevationsArray)
 		{
-			EarthPosition p1 = projection.LocalToWorldCore(new PointF(tileX - boxSize, tileY));
+			EarthPosition p1 = projection.LocalToWorldCore(new PointF(tileX, tileY));
 			// The far corner uses pixelWidth on both axes, so the sampled region is square. The
 			// latitude and longitude interpolation below divides by the same span, pixelWidth *
 			// boxSize + boxSize.
 			EarthPosition p2 = projection.LocalToWorldCore(new PointF(tileX + pixelWidth * boxSize + boxSize, tileY + pixelWidth * boxSize + boxSize));
-			EarthPosition p1_x = projection.LocalToWorldCore(new PointF(tileX                            , tileY));
+			EarthPosition p1_x = projection.LocalToWorldCore(new PointF(tileX + boxSize                  , tileY));
 			EarthPosition p1_y = projection.LocalToWorldCore(new PointF(tileX                            , tileY + boxSize));
 
 			// GreatCircle distances are multiplied by 6076.12 to give feet per grid cell, which
@@ -849,7 +849,7 @@ namespace Garvelix.PelroZo.Mapping
 					scale = renderState.Scale;
 				}
 
-				TerrainTileRenderJob job = new TerrainTileRenderJob(chartRenderer, dataManager.TerrainElevation, new List<TerrainTileAddress>(new TerrainTileAddress[] { tileAddress }), scale, System.Threading.CancellationToken.None, TerrainDrawingMetrics.boxSize, TileReadyCallback, floatArrayCache);
+				TerrainTileRenderJob job = new TerrainTileRenderJob(chartRenderer, dataManager.TerrainElevation, new List<TerrainTileAddress>(new TerrainTileAddress[] { tileAddress }), scale, System.Threading.CancellationToken.None, TerrainDrawingMetrics.boxSize, TileReadyCallback, floatArrayCache) { DynamicTerrain = DynamicTerrain };
 
 				// The synchronous path renders inline with no cancellation. The result reaches the
 				// cache only through TileReadyCallback, which is why it is read back from tiles
