@@ -196,7 +196,7 @@ namespace Garvelix.PelroZo.Mapping
 
             // Only below a scale of 2,000,000 and when every SRTM tile in view is landlocked can
             // one rectangle fill replace the per-polygon terrain drawing.
-            if (e.Projection.Scale < 2000000 && ViewportIsEntirelyInsideTerrain(e.Projection.ClippingRegion))
+            if (terrainRendering != null && e.Projection.Scale < 2000000 && ViewportIsEntirelyInsideTerrain(e.Projection.ClippingRegion))
                 terrainOptimization = TerrainSessionOptimization.IgnoreAllTerrain;
 
             var seaColor = UseWhiteInsteadOfSeaColor ? ColorUtility.White : sdSession.ChartRenderer.SeaColor;
@@ -525,6 +525,11 @@ namespace Garvelix.PelroZo.Mapping
             else
             {
                 geometry = (AreaGeometry)((GeometryEntity)terrain).Geometry;
+            }
+
+            if (terrainRendering == null)
+            {
+                return;
             }
 
             var path = MapDrawingUtilities.ConfigurePath(e.RenderingEnvironment, e.Projection, geometry);
