@@ -51,7 +51,7 @@ namespace Garvelix.PelroZo.Mapping
 			this.closeButton.Click += (sender, e) => { OnCloseRequested(EventArgs.Empty); };
 			this.AddView(this.closeButton);
 
-			this.AddOverlay(new InspectionVROverlay(mainScreen, environment.Trip, environment.DataManager, environment.InFlightServices, environment.HighlightingService));
+			this.AddOverlay(new InspectionVROverlay(environment));
 			this.AddOverlay(new FlightLogVirtualRadarOverlay(flightLog));
 
 			RunCalculation(environment.FlightLogsOverlay);

@@ -56,7 +56,7 @@ namespace Garvelix.PelroZo.Mapping
 			else
 				this.altitude = environment.Trip.SelectedJourney.Level.GetAltitude(0);
 
-			this.AddOverlay(new InspectionVROverlay(mainScreen, environment.Trip, environment.DataManager, environment.InFlightServices, environment.HighlightingService));
+			this.AddOverlay(new InspectionVROverlay(environment));
 			this.AddOverlay(new InspectionVirtualRadarOverlay(environment.Trip, environment.InFlightServices.NavigationData));
 
 			// The white overlay starts fully opaque and fades out over 750 ms. FillAfter keeps it
