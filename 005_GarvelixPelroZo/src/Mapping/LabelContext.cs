@@ -1011,10 +1011,10 @@ namespace Garvelix.PelroZo.Mapping {
 			foreach (Rectangle avoid in this.avoidRectangles) {
 				if (bounds.IntersectsWith(avoid)) {
 					Point[] avoidPolygon = new Point[] {
-						bounds.Location,
-						new Point(bounds.Right, bounds.Y),
-						new Point(bounds.Right, bounds.Bottom),
-						new Point(bounds.X, bounds.Bottom)
+						avoid.Location,
+						new Point(avoid.Right, avoid.Y),
+						new Point(avoid.Right, avoid.Bottom),
+						new Point(avoid.X, avoid.Bottom)
 					};
 					if (PolygonUtilities.CheckRectRectIntersection(polygon, avoidPolygon)) {
 						return true;
@@ -1144,14 +1144,14 @@ namespace Garvelix.PelroZo.Mapping {
 				}
 				if (Math.Abs(segmentAngles[0] - segmentAngles[1]) > ANGLETOLERANCE ||
 				    Math.Abs(segmentAngles[0] - segmentAngles[2]) > ANGLETOLERANCE ||
-				    segmentAngles[0] < 1f) {
+				    Math.Abs(segmentAngles[0]) < 1f) {
 					return float.NaN;
 				}
 				// Treats the last three segments as chords of a circle: segments of equal length L
 				// each turning by angle a give a circumference of 360/a * L, so radius = (360/a *
 				// L) / (2 * pi). For example, L = 10 and a = 10 degrees gives 36 * 10 / 6.283,
 				// about 57.3.
-				return ((360f / segmentAngles[0]) * segmentLengths[0]) / (float)Math.PI / 2f;
+				return ((360f / Math.Abs(segmentAngles[0])) * segmentLengths[0]) / (float)Math.PI / 2f;
 			}
 
 			/// <summary>
