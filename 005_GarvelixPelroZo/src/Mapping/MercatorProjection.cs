@@ -796,8 +796,8 @@ namespace Garvelix.PelroZo.Mapping
 			// pixel-aligned. As a result, CentrePoint read back may differ slightly from the value
 			// set.
 			pixelOffset = new PointF(
-				(float)(this.ClientBounds.Width / 2 - this.ClientBounds.X - (int)Math.Round(coreNewCentre.X)),
-				(float)(this.ClientBounds.Height / 2 - this.ClientBounds.Y - (int)Math.Round(coreNewCentre.Y)));
+				(float)(this.ClientBounds.Width / 2 + this.ClientBounds.X - (int)Math.Round(coreNewCentre.X)),
+				(float)(this.ClientBounds.Height / 2 + this.ClientBounds.Y - (int)Math.Round(coreNewCentre.Y)));
 			// The offset is clamped in Y, so a requested centre beyond the allowed latitude band
 			// ends up at the band's edge.
 			pixelOffset = GetValidPixelOffset(pixelOffset);
