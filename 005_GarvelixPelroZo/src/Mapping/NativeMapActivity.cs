@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Drawing;
 using Android.App;
 using Android.Content;
@@ -213,6 +214,11 @@ namespace Garvelix.PelroZo.Mapping
         
         private void OnFindWaypointClicked(object sender, EventArgs e)
         {
+            if (this.googleMap == null)
+            {
+                return;
+            }
+
             WaypointFinder finder = new WaypointFinder(environment.DataManager, environment.PostCodeSearch, WaypointFinderDismissType.Modal);
             finder.WaypointSelected += this.OnFindWaypointSelected;
             finder.ShowDialog();
@@ -292,9 +298,9 @@ namespace Garvelix.PelroZo.Mapping
 
             LatLng target = this.googleMap.CameraPosition.Target;
             // "f4" gives four decimals, about 11 m of latitude, which is enough for a geo: URI. It
-            // uses the current culture, so a locale with a comma as the decimal mark would give a
-            // malformed URI.
-            string uriString = "geo:" + target.Latitude.ToString("f4") + "," + target.Longitude.ToString("f4");
+            // uses the invariant culture, so the decimal mark is always a point whatever the
+            // device locale.
+            string uriString = "geo:" + target.Latitude.ToString("f4", CultureInfo.InvariantCulture) + "," + target.Longitude.ToString("f4", CultureInfo.InvariantCulture);
             Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(uriString));
 
             try
