@@ -449,6 +449,10 @@ namespace Garvelix.PelroZo.Mapping
 				planningModeButtonBounds = new(viewportBounds.X + (viewportBounds.Width / 2) - (totalWidth / 2), stackTop + titleHeight + numberHeight + UIElementSize.StandardPadding, totalWidth, loggingButtonHeight);
 				DrawButton(context, planningModeButtonBounds, ColorUtility.DarkGreen, Color.White, "Back to Planning Mode", standardReadingFont);
 			}
+			else
+			{
+				planningModeButtonBounds = Rectangle.Empty;
+			}
 		}
 
 		/// <summary>
