@@ -131,7 +131,13 @@ namespace Garvelix.PelroZo.Mapping
 			else
 			{
 				// Failsafe: If there's just no visible bounding area, don't display it!
-				if ((int)VirtualRadar.XOffset - polygonBounds.X > 0)
+				int behind = (int)VirtualRadar.XOffset - polygonBounds.X;
+				if (behind > 0)
+				{
+					polygonBounds.X += behind;
+					polygonBounds.Width -= behind;
+				}
+				if (polygonBounds.Width <= 0)
 				{
 					return;
 				}
