@@ -151,6 +151,10 @@ namespace Garvelix.PelroZo.Mapping
             // The pen is made at width 1 only as a colour and style source; the shared pens below
             // set the real thickness.
             var relatedPen = ChartRenderer.CreateNotamPen(notam, 1);
+            if (relatedPen == null)
+            {
+                return;
+            }
             if (routeRepresentation.WidthRaw != 0)
             {
                 float areaWidthInPixels = (float)e.Projection.RoughPixelsPerNauticalMile * routeRepresentation.WidthNm;
