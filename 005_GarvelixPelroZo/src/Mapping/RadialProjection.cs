@@ -70,9 +70,8 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			get
 			{
-                // Built lazily on first use from the four screen corners. It is not rebuilt when
-                // PixelsPerMile changes, so a scale change after the first read leaves the cached
-                // region stale.
+                // Built lazily on first use from the four screen corners, and rebuilt on the next
+                // read after PixelsPerMile changes.
                 if (clippingRegion.IsEmpty)
 				{
 					clippingRegion = new SphereRegion(new EarthPosition[]
@@ -136,6 +135,7 @@ namespace Garvelix.PelroZo.Mapping
 			set
 			{
 				this.pixelsPerMile = value;
+				this.clippingRegion = default(SphereRegion);
 			}
 		}
 
