@@ -80,6 +80,7 @@ namespace Garvelix.PelroZo.Mapping
         {
             base.OnLayout(changed, left, top, right, bottom);
             // The width can change on layout, so the view is redrawn afterwards.
+            CalculateFields();
             Invalidate();
         }
 
