@@ -75,7 +75,7 @@ namespace Garvelix.PelroZo.Mapping {
 				EarthPosition[] newPositions = ClipEarthPolygon(clipping, rawPositions, rawPositions.Length, renderingEnvironment.PositionArrayCache);
 				// Fewer than 3 points cannot form a polygon, so result stays null and that null is
 				// cached.
-				if (newPositions.Length >= 3) result = new PolygonGeometry(newPositions, clippingRegion);
+				if (newPositions.Length >= 3) result = new PolygonGeometry(newPositions, clipping);
 
 				clippedPositions[rawGeometry] = result;
 			}
