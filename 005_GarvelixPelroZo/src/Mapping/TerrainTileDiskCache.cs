@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			// The folder name has two decimals, so 12.5 and 12.504 pixels per mile share one
 			// folder.
-			string ppz = tileAddress.PixelsPerMile.ToString( "f2" );
+			string ppz = tileAddress.PixelsPerMile.ToString( "f2", CultureInfo.InvariantCulture );
 			string filename = GetCacheFilenameWithoutExtension( tileAddress, chartRenderer );
 
 			string dir = Path.Combine( this.cacheDirectory, ppz );
@@ -51,7 +51,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			lock ( this.ioSync )
 			{
-				string ppz = address.PixelsPerMile.ToString( "f2" );
+				string ppz = address.PixelsPerMile.ToString( "f2", CultureInfo.InvariantCulture );
 
 				string dir = Path.Combine( this.cacheDirectory, ppz );
 				try
@@ -270,7 +270,10 @@ namespace Garvelix.PelroZo.Mapping
 					{
 						using ( FileStream fileStream = File.OpenRead( path ) )
 						{
-							return (Bitmap) Bitmap.FromStream( fileStream );
+							using ( Image loaded = Bitmap.FromStream( fileStream ) )
+							{
+								return new Bitmap( loaded );
+							}
 						}
 					}
 					catch
