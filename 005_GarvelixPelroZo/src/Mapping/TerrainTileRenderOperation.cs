@@ -201,10 +201,10 @@ namespace Garvelix.PelroZo.Mapping
 
         unsafe void DrawTileReliefShaded(MercatorProjection projection, int tileX, int tileY, int pixelWidth, int pixelHeight, ref bool completeData, ref bool someData, IntPtr memory, float[,] sharedElevationsArray)
         {
-            var positionNW = projection.LocalToWorldCore(new PointF(tileX - boxSize, tileY));
+            var positionNW = projection.LocalToWorldCore(new PointF(tileX, tileY));
             var positionSE = projection.LocalToWorldCore(new PointF(tileX + pixelWidth * boxSize + boxSize, tileY + pixelWidth * boxSize + boxSize));
 
-            var positionL = projection.LocalToWorldCore(new PointF(tileX, tileY));
+            var positionL = projection.LocalToWorldCore(new PointF(tileX + boxSize, tileY));
             var positionR = projection.LocalToWorldCore(new PointF(tileX, tileY + boxSize));
 
             // Distance in feet (nm × 6076.12) across one box, used as the run for the slope
