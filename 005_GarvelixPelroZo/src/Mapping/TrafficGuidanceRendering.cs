@@ -663,7 +663,7 @@ namespace Garvelix.PelroZo.Mapping
 
 				// label only from the base end, unless this is the selected approach's circuit
 				Runway runway2 = AirfieldTrafficGuidance.FindRunway(runways, detail.RunwayIdentifier);
-				if (detail.RunwayIdentifier != runway2.BaseIdentifier && !selectedApproachGuidance)
+				if ((runway2 == null || detail.RunwayIdentifier != runway2.BaseIdentifier) && !selectedApproachGuidance)
 				{
 					return;
 				}
