@@ -127,23 +127,37 @@ namespace Garvelix.PelroZo.Mapping
         }
 
         /// <summary>
-        /// Highest terrain elevation among entries whose Distance lies in [beginsDistance,
-        /// endsDistance], or NaN if there are none. Each leg's entries are compared as they stand,
-        /// without adding the leg's start distance, and each leg is assumed sorted by distance so
+        /// Highest terrain elevation among entries whose route distance lies in [beginsDistance,
+        /// endsDistance], or NaN if there are none. Both bounds are converted to leg-relative
+        /// distances on the legs they fall on, and each leg is assumed sorted by distance so
         /// the scan stops at the first entry past the end.
         /// </summary>
         private float FindHighestTerrainElevationBetween(double beginsDistance, double endsDistance)
         {
             float result = float.NaN;
-            foreach (var entries in VirtualRadar.Results.EnrouteElevations)
+            var legs = VirtualRadar.Results.Parameters.Legs;
+            double beginsOnLeg, endsOnLeg;
+            var beginsLeg = VirtualRadar.Results.Parameters.GetLegFromDistance(beginsDistance, out beginsOnLeg);
+            var endsLeg = VirtualRadar.Results.Parameters.GetLegFromDistance(endsDistance, out endsOnLeg);
+            int firstLeg = beginsLeg != null ? Array.IndexOf(legs, beginsLeg) : 0;
+            int lastLeg = endsLeg != null ? Array.IndexOf(legs, endsLeg) : legs.Length - 1;
+            if (beginsLeg == null)
             {
-                foreach (var entry in entries)
+                beginsOnLeg = double.NegativeInfinity;
+            }
+            if (endsLeg == null)
+            {
+                endsOnLeg = double.PositiveInfinity;
+            }
+            for (int legIndex = Math.Max(firstLeg, 0); legIndex <= lastLeg; ++legIndex)
+            {
+                foreach (var entry in VirtualRadar.Results.EnrouteElevations[legIndex])
                 {
-                    if (entry.Distance > endsDistance)
+                    if (legIndex == lastLeg && entry.Distance > endsOnLeg)
                     {
                         break;
                     }
-                    else if (entry.Distance >= beginsDistance)
+                    else if (legIndex != firstLeg || entry.Distance >= beginsOnLeg)
                     {
                         result = float.IsNaN(result) == true ?
                             entry.Elevation :
