@@ -425,7 +425,11 @@ namespace Garvelix.PelroZo.Mapping
 
 			// Ending a resize drag starts no momentum animation.
 			if (!float.IsNaN(draggingVirtualRadarHeight))
+			{
+				touchInProgress = false;
+				Invalidate();
 				return;
+			}
 
 			if (float.IsNaN(velocity.X))
 				throw new ArgumentException("velocity.X");
@@ -1002,6 +1006,7 @@ namespace Garvelix.PelroZo.Mapping
 
 					foreach (VirtualRadarLayer ul in this.layers)
 						ul.Draw(rc, fontCache, clippingRectangle, printing);
+					fontCache.Dispose();
 
 					// Draw the requested labels, same as the map does.
 					rc.LabelContext.Draw(context, Rectangle.Empty);
