@@ -32,8 +32,8 @@ namespace Garvelix.PelroZo.Mapping
         /// </summary>
         private VerticalPosition highlightPosition = VerticalPosition.SeaLevel;
         /// <summary>
-        /// Set to true at pan start and never set to false until the pan stops, so dragging always
-        /// snaps to the fine step.
+        /// Set to true when a second finger joins the pan and kept until the pan stops, so dragging
+        /// then snaps to the fine step.
         /// </summary>
         private bool fineIncrement;
 
@@ -114,7 +114,7 @@ namespace Garvelix.PelroZo.Mapping
             // May be null if the pan did not start on a leg; the moved and stopped handlers then
             // do nothing.
             DraggingLeg = GetRhumbLineLegAt(startPoint);
-            fineIncrement = true;
+            fineIncrement = false;
             if (DraggingLeg != null)
             {
                 draggingStartPoint = startPoint;
