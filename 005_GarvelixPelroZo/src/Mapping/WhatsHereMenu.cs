@@ -678,6 +678,12 @@ namespace Garvelix.PelroZo.Mapping
 
 			foreach (var frequency in frequencies)
 			{
+				if (frequency == null)
+				{
+					frequencyIndex++;
+					continue;
+				}
+
 				string jsFunction = "frequencyClicked(" + sectionIndex.ToString(CultureInfo.InvariantCulture) + "," +
 					itemIndex.ToString(CultureInfo.InvariantCulture) + "," +
 					frequencyIndex.ToString(CultureInfo.InvariantCulture) + ")";
