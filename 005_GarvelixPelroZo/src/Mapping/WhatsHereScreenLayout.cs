@@ -92,8 +92,8 @@ namespace Garvelix.PelroZo.Mapping
 			Size finalSize = new Size(width, height);
 			// Clamped to at least 80 mm by 50 mm but never beyond the space offered, so on a small
 			// parent the cap wins over the minimum.
-			finalSize.Width = Math.Min(Math.Max(finalSize.Width, (int)ScaledRendering.MM(80.0f)), maxWidth);
-			finalSize.Height = Math.Min(Math.Max(finalSize.Height, (int)ScaledRendering.MM(50.0f)), maxHeight);
+			finalSize.Width = Math.Min(Math.Max(finalSize.Width, (int)ScaledRendering.MM(80.0f)), View.MeasureSpec.GetSize(widthMeasureSpec));
+			finalSize.Height = Math.Min(Math.Max(finalSize.Height, (int)ScaledRendering.MM(50.0f)), View.MeasureSpec.GetSize(heightMeasureSpec));
 			SetMeasuredDimension(finalSize.Width, finalSize.Height);
 		}
 
