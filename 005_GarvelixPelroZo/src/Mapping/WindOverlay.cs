@@ -226,9 +226,10 @@ namespace Garvelix.PelroZo.Mapping
         /// </summary>
         protected internal override void Draw(OverlayRenderEventArgs e, DrawingContext context, FontCache mapFonts, bool printing)
         {
-            // Above scale 3e6 nothing is drawn; artefacts keep their last state.
+            // Above scale 3e6 nothing is drawn and no artefacts remain.
             if (e.Projection.Scale > 3e6)
             {
+                artefacts.Clear();
                 return;
             }
 
