@@ -373,9 +373,9 @@ namespace Garvelix.PelroZo.Navigation
 					// If the height is MSL then convert it to height AAL for the user
 					if (circuitApproach.Circuit.TrafficLevel.Level.Type == VerticalPositionType.Altitude && airfield.HasElevation)
 					{
-						// The bracketed figure is the airfield elevation plus the circuit level
-						// value, formatted as an altitude.
-						VerticalPosition absoluteCircuitHeight = VerticalPosition.Altitude((int)airfield.Elevation + circuitApproach.Circuit.TrafficLevel.Level.Value);
+						// The bracketed figure is the circuit level value minus the airfield
+						// elevation, formatted as a height.
+						VerticalPosition absoluteCircuitHeight = VerticalPosition.Height(circuitApproach.Circuit.TrafficLevel.Level.Value - (int)airfield.Elevation);
 						circuitHeightText += " (" + AirfieldTrafficGuidanceLevel.FormatCircuitLevel(absoluteCircuitHeight) + ")";
 					}
 
