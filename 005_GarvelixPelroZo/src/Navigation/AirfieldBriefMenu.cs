@@ -220,6 +220,7 @@ namespace Garvelix.PelroZo.Navigation
 			// Copied into a list because the same list object becomes the item's Tag and is sorted
 			// later when the item is clicked.
 			List<VisualReportingPoint> validVrps = new List<VisualReportingPoint>(airfield.GetVisualReportingPoints(environment.DataManager.WaypointManager.VisualReportingPointManager));
+			validVrps.RemoveAll(vrp => !IsSuitableVrpType(vrp.Type));
 			if (validVrps.Count == 0)
 			{
 				return;
