@@ -311,8 +311,8 @@ namespace Garvelix.PelroZo.Navigation
                 NotamDefaultAirspace notamAirpsace = airspace as NotamDefaultAirspace;
                 Notam notam = notamAirpsace?.Notam;
                 // A NOTAM whose effective date has passed reports an active or finished state.
-                // Otherwise the else branch reports when it starts, and that branch also runs when
-                // the NOTAM is null.
+                // Otherwise the else branch reports when it starts, or gives no detail when the
+                // NOTAM is null.
                 if (notam != null && notam.EffectiveDate < DateTime.UtcNow)
                 {
                     if (notam.HasExpired)
@@ -355,6 +355,10 @@ namespace Garvelix.PelroZo.Navigation
                 }
                 else
                 {
+                    if (notam == null)
+                    {
+                        return string.Empty;
+                    }
                     TimeSpan span = notam.EffectiveDate - DateTime.UtcNow;
                     if (span.TotalDays >= 1)
                     {
