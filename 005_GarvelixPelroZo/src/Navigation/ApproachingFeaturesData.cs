@@ -79,6 +79,7 @@ namespace Garvelix.PelroZo.Navigation
             {
                 pendingRefreshTimer.Stop();
                 PopulateWithNullData();
+                this.OnDataChanged(EventArgs.Empty);
 
                 if (simulator != null)
                 {
