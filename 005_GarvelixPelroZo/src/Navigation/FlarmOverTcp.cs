@@ -190,7 +190,10 @@ namespace Garvelix.PelroZo.Navigation
 				{
 					// Start the first read; the device either prompts for a key or streams data
 					// straight away.
-					this.socket.ReceiveAsync(this.pendingEventArgs);
+					if (!this.socket.ReceiveAsync(this.pendingEventArgs))
+					{
+						OnSocketReceiveCompleted(this.socket, this.pendingEventArgs);
+					}
 				}
 				catch (ObjectDisposedException)
 				{
@@ -250,7 +253,10 @@ namespace Garvelix.PelroZo.Navigation
 
 			try
 			{
-				this.socket.ReceiveAsync(this.pendingEventArgs);
+				if (!this.socket.ReceiveAsync(this.pendingEventArgs))
+				{
+					OnSocketReceiveCompleted(this.socket, this.pendingEventArgs);
+				}
 			}
 			catch (ObjectDisposedException)
 			{
@@ -280,6 +286,10 @@ namespace Garvelix.PelroZo.Navigation
 					{
 						this.ConnectionStatus = FlarmWifiConnectionStatus.Connected;
 					}
+				}
+				else
+				{
+					return;
 				}
 			}
 			else if (this.ConnectionStatus == FlarmWifiConnectionStatus.Authenticating)
