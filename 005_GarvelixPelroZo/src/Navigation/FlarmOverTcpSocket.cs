@@ -155,7 +155,8 @@ namespace Garvelix.PelroZo.Navigation
 
                 try
                 {
-                    socket.ReceiveAsync(pendingEventArgs);
+                    if (!socket.ReceiveAsync(pendingEventArgs))
+                        OnSocketReceiveCompleted(socket, pendingEventArgs);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -200,7 +201,8 @@ namespace Garvelix.PelroZo.Navigation
 
             try
             {
-                socket.ReceiveAsync(pendingEventArgs);
+                if (!socket.ReceiveAsync(pendingEventArgs))
+                    OnSocketReceiveCompleted(socket, pendingEventArgs);
             }
             catch (ObjectDisposedException)
             {
@@ -227,6 +229,8 @@ namespace Garvelix.PelroZo.Navigation
                     else
                         ConnectionStatus = FlarmWifiConnectionStatus.Connected;
                 }
+                else
+                    return;
             }
             else if (ConnectionStatus == FlarmWifiConnectionStatus.Authenticating)
             {
