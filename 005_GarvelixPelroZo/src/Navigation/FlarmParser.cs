@@ -206,7 +206,7 @@ namespace Garvelix.PelroZo.Navigation
                     callsignToUse = hexcode.Substring(hexcode.IndexOf('!') + 1);
                     hexcode = hexcode.Substring(0, hexcode.IndexOf('!'));
 
-                    if (eastM != int.MinValue)
+                    if (eastM == int.MinValue)
                     {
                         // With FLARM, alarm level is reported if and only it derived from an icon, i.e. a bearing.
                         // It can be used as a traffic warning.

@@ -474,13 +474,13 @@ namespace Garvelix.PelroZo.IO.Devices
             {
                 string decodedIdentifier = identifier;
                 // An identifier of the form "ABCDEF!NAME" carries its own display name. When such
-                // a target also has a bearing, its threat is cleared to Unspecified.
+                // a target has no bearing, its threat is cleared to Unspecified.
                 if(decodedIdentifier.IndexOf('!') != -1)
                 {
                     displayName = decodedIdentifier.Substring(decodedIdentifier.IndexOf('!') + 1);
                     decodedIdentifier = decodedIdentifier.Substring(0, decodedIdentifier.IndexOf('!'));
 
-                    if(relativeEast != int.MinValue)
+                    if(relativeEast == int.MinValue)
                     {
                         threat = AircraftThreatType.Unspecified;
                     }

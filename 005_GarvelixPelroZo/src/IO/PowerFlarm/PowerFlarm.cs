@@ -186,7 +186,7 @@ namespace Garvelix.PelroZo.IO.PowerFlarm
 					extraInfo = label.Substring(label.IndexOf('!') + 1);
 					label = label.Substring(0, label.IndexOf('!'));
 
-					if (relativeEast != int.MinValue)
+					if (relativeEast == int.MinValue)
 						threatType = AircraftThreatType.Unspecified;
 				}
 				else
