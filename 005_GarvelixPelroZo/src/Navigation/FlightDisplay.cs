@@ -666,10 +666,10 @@ namespace Garvelix.PelroZo.Navigation
 						Map.Bounds.Width, requiredSize.Height);
 
 				// Keep the warning's bottom above the zoom-button row. For example, on a 600-pixel
-				// map with 60-pixel buttons, any warning reaching below 540 is moved to start at y
+				// map with 60-pixel buttons, any warning reaching below 540 is moved up to end at y
 				// = 540.
 				if (warningBounds.Bottom > Map.Bounds.Bottom - SkdColorButton.MinimumButtonSize.Height)
-					warningBounds.Y = Map.Bounds.Bottom - SkdColorButton.MinimumButtonSize.Height;
+					warningBounds.Y = Map.Bounds.Bottom - SkdColorButton.MinimumButtonSize.Height - warningBounds.Height;
 
 				ApplyBounds(this.warningInterface, warningBounds);
 			}
