@@ -85,6 +85,7 @@ namespace Garvelix.PelroZo.Navigation
 			manager.CreateNotificationChannel(chan);
 
 			Notification notification = new NotificationCompat.Builder(this, NOTIFICATION_CHANNEL_ID)
+				.SetSmallIcon(ApplicationInfo.Icon)
 				.SetOngoing(true)
 				.SetContentTitle("SkyDemon")
 				.SetContentText("Navigation Mode")
@@ -99,6 +100,7 @@ namespace Garvelix.PelroZo.Navigation
 		void RegisterForegroundService()
 		{
 			Notification notification = new Notification.Builder(this)
+				.SetSmallIcon(ApplicationInfo.Icon)
 				.SetContentTitle("SkyDemon")
 				.SetContentText("Navigation Mode")
 				.SetOngoing(true)

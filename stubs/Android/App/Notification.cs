@@ -29,6 +29,11 @@ namespace Android.App
 				return this;
 			}
 
+			public Builder SetSmallIcon(int icon)
+			{
+				return this;
+			}
+
 			public Notification Build()
 			{
 				return new Notification();

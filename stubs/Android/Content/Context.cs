@@ -37,6 +37,8 @@ namespace Android.Content
 
 		public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
 
+		public Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
+
 		/// <summary>The app's private files folder: on this host, under the user's local application data,
 		/// in a folder named after the app's package.</summary>
 		public Java.IO.File FilesDir

@@ -23,6 +23,12 @@ namespace Android.Content.PM
 	{
 	}
 
+	/// <summary>The app's manifest entry; this host draws no launcher icon, so its resource id is 0.</summary>
+	public class ApplicationInfo : Java.Lang.Object
+	{
+		public int Icon { get; }
+	}
+
 	[Flags]
 	public enum PackageInfoFlags
 	{

@@ -33,6 +33,12 @@ namespace AndroidX.Core.App
 				return this;
 			}
 
+			public Builder SetSmallIcon(int icon)
+			{
+				builder.SetSmallIcon(icon);
+				return this;
+			}
+
 			public Notification Build()
 			{
 				return builder.Build();
