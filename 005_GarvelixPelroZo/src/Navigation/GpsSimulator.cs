@@ -174,9 +174,9 @@ namespace Garvelix.PelroZo.Navigation
 		}
 		public void NotifyAfterAircraftMove(AircraftSimulator simulatedAircraft)
 		{
-			// A fix is sent after each move so the navigation layer sees the new position before
-			// listeners of AfterAircraftMove run.
-			OnSimulatedAircraftPositionChanged(this, EventArgs.Empty);
+			// Unless the fix is lost, a fix is sent after each move so the navigation layer sees
+			// the new position before listeners of AfterAircraftMove run.
+			if (!lostFix) OnSimulatedAircraftPositionChanged(this, EventArgs.Empty);
 			OnAfterAircraftMove(new AircraftSimulatorEventArgs(simulatedAircraft));
 		}
 
