@@ -403,11 +403,11 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
 			if (!float.IsNaN(horizontalDeviationValue))
 			{
-				DrawLateralReading(context.Graphics, origin, bounds.Width / 2, lateralScale, horizontalDeviationValue, blobRadius, horizontalDeviationAngle);
+				DrawLateralReading(context, origin, bounds.Width / 2, lateralScale, horizontalDeviationValue, blobRadius, horizontalDeviationAngle);
 			}
 			if (!float.IsNaN(verticalDeviationValue))
 			{
-				DrawLateralReading(context.Graphics, origin, bounds.Width / 2, verticalScale, verticalDeviationValue, blobRadius, 0);
+				DrawLateralReading(context, origin, bounds.Width / 2, verticalScale, verticalDeviationValue, blobRadius, 0);
 			}
 		}
 
@@ -415,7 +415,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		/// Draws a bar at deviation × scale along the given angle. Beyond the radius, a yellow
 		/// arrowhead at the edge takes its place and shows the direction.
 		/// </summary>
-		private void DrawLateralReading(Graphics graphics, PointF origin, float radius, float lateralScale, double lateralCorrection,
+		private void DrawLateralReading(DrawingContext graphics, PointF origin, float radius, float lateralScale, double lateralCorrection,
 			float blobRadius, float angle)
 		{
 			if (!double.IsNaN(lateralCorrection))
