@@ -144,6 +144,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 				if (value != enrouteFeatureShowMinutesAhead)
 				{
 					enrouteFeatureShowMinutesAhead = value;
+					NotifyPropertyChanged();
 				}
 			}
 
