@@ -68,8 +68,8 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		{
 			get
 			{
-				// Built lazily from the four screen corners and then cached; it is not rebuilt if
-				// PixelsPerMile changes afterwards.
+				// Built lazily from the four screen corners and then cached; it is rebuilt after
+				// PixelsPerMile changes.
 				if (clippingRegion.IsEmpty)
 				{
 					clippingRegion = new SphereRegion(
@@ -139,6 +139,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			set
 			{
 				pixelsPerMile = value;
+				clippingRegion = SphereRegion.Empty;
 			}
 		}
 
