@@ -98,5 +98,28 @@ namespace GarvelixPelroZo.Tests.Briefing
 
             Assert.Equal(new[] { "VAC North", "VAC South", "ILS 03", "Aerodrome Chart", "Textual Data" }, sorted.Select(p => p.Name));
         }
+
+        [Fact]
+        public void SavedPlatesKeepTheirDatesWhenTheDeviceUsesAThaiCalendar()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+                plates.MergeResults(new List<AirfieldPlate>(), new[] { Results(Plate(1, "VAC", AirfieldDocumentType.VisualApproachChart, new DateTime(2026, 1, 1))) });
+                using (var stream = new MemoryStream())
+                {
+                    plates.Serialize(stream);
+                    stream.Position = 0;
+                    AirfieldPlate reloaded = AirfieldPlateContainer.DeserializeContainer(stream).FindPlate(1);
+                    Assert.Equal(new DateTime(2026, 1, 1), reloaded.EffectiveDate);
+                    Assert.Equal(new DateTime(2026, 1, 29), reloaded.ExpiresDate);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }

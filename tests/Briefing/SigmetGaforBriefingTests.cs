@@ -69,6 +69,18 @@ namespace GarvelixPelroZo.Tests.Briefing
         }
 
         [Fact]
+        public void AGaforForecastUpdatedByANewerIssueStaysValidUntilTheNewSlicesEnd()
+        {
+            DateTime now = DateTime.UtcNow;
+            var forecasts = new GaforForecastManager(null, null);
+            forecasts.NotifyNewRouteForecast(new GaforRouteForecast("GX1", now.AddHours(-6), new[] { new GaforRouteForecastEntry(now.AddHours(-4), now.AddHours(-1), GaforRouteState.Open) }));
+            forecasts.NotifyNewRouteForecast(new GaforRouteForecast("GX1", now, new[] { new GaforRouteForecastEntry(now.AddHours(-1), now.AddHours(2), GaforRouteState.Closed) }));
+
+            GaforRouteForecast valid = Assert.Single(forecasts.GetValidForecasts());
+            Assert.Equal(GaforRouteState.Closed, valid.GetStateAt(now).State);
+        }
+
+        [Fact]
         public void GaforAreasAreDrawnOnTheMapInTheColourOfTheirGrade()
         {
             BriefingRoute.Run(ui =>
