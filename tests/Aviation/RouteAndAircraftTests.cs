@@ -48,6 +48,22 @@ namespace GarvelixPelroZo.Tests.Aviation
         }
 
         [Fact]
+        public void AFlightPlanWithNoEnrouteTimeYetIsReadBack()
+        {
+            FlightPlan plan = new FlightPlan();
+            plan.AircraftIdentification = "GAAAA";
+            plan.AircraftType = "P28A";
+            plan.DepartureAerodromeIdentifier = "EGKA";
+            plan.DestinationAerodromeIdentifier = "EGHI";
+            plan.DepartureTime = new System.DateTime(2024, 5, 1, 10, 0, 0, System.DateTimeKind.Utc);
+            plan.PersonsOnBoard = 1;
+
+            FlightPlan read = FlightPlan.Deserialize(plan.Serialize());
+            Assert.Equal("GAAAA", read.AircraftIdentification);
+            Assert.Equal(System.TimeSpan.Zero, read.EstimatedEnrouteTime);
+        }
+
+        [Fact]
         public void TurningpointKeepsItsWaypointTypeUntilMovedOnItsOwn()
         {
             Aerodrome aerodrome = new Aerodrome("Shoreham", new EarthPosition(-0.297, 50.836), null, "");

@@ -63,6 +63,27 @@ namespace GarvelixPelroZo.Tests.Mapping
         }
 
         [Fact]
+        public void AltitudeWithMetresAndMslSuffixIsParsed()
+        {
+            Assert.Equal(VerticalPosition.Altitude(394), VerticalPosition.Parse("120 M MSL"));
+            Assert.Equal(VerticalPosition.Altitude(2500), VerticalPosition.Parse("2500 FT AMSL"));
+        }
+
+        [Fact]
+        public void RemovingLooseItemsRemovesExactlyThoseAsked()
+        {
+            var a = new Garvelix.Aviation.UserWaypoint("A", "", new EarthPosition(0, 51));
+            var b = new Garvelix.Aviation.UserWaypoint("B", "", new EarthPosition(1, 51));
+            var c = new Garvelix.Aviation.UserWaypoint("C", "", new EarthPosition(2, 51));
+            var d = new Garvelix.Aviation.UserWaypoint("D", "", new EarthPosition(3, 51));
+            var manager = new Garvelix.Mapping.Managers.EntityManager<Garvelix.Aviation.UserWaypoint>(null);
+            manager.AddLooseItemsForegroundThread(new[] { a, b, c, d });
+
+            manager.RemoveLooseItemsForegroundThread(new[] { a, d, c });
+            Assert.Equal(new[] { b }, manager.ToArray());
+        }
+
+        [Fact]
         public void PolygonContainsPositionsInsideItOnly()
         {
             PolygonGeometry square = new PolygonGeometry(
