@@ -88,6 +88,31 @@ namespace GarvelixPelroZo.Tests.Aviation
         }
 
         [Fact]
+        public void TafChangeGroupInTheOldHourOnlyFormIsDatedWithinTheValidity()
+        {
+            // Valid from 12Z today to 12Z tomorrow; "TEMPO 0206" is tomorrow morning, not this morning.
+            TafDecode decode = Taf.Parse("TAF EGLL " + Today + "1100Z " + Today + "12/" + Tomorrow + "12 24012KT 9999 SCT030 TEMPO 0206 4000 SHRA").Decode;
+
+            TafPart tempo = Assert.Single(decode.Parts);
+            Assert.Equal(decode.FromDate.AddHours(14), tempo.FromDate);
+            Assert.Equal(TimeSpan.FromHours(4), tempo.ToDate - tempo.FromDate);
+            List<TafPart> temporary;
+            Assert.Same(decode, decode.GetPart(decode.FromDate.AddHours(15), out temporary));
+            Assert.Same(tempo, Assert.Single(temporary));
+        }
+
+        [Fact]
+        public void MetarRunwayStateWithUnreportedBrakingKeepsItsDepositAndDepth()
+        {
+            MetarDecode decode = Metar.Parse("METAR EGLL " + Today + "1550Z 24015KT 9999 FEW030 15/09 Q1013 R24/4595//").Decode;
+
+            RunwaySurfaceConditions state = Assert.Single(decode.RunwaySurfaceConditions);
+            Assert.Null(decode.UndecodedTokens);
+            Assert.Equal(250, state.DepositDepthExactMM);
+            Assert.Contains("depth 250mm", state.ToString());
+        }
+
+        [Fact]
         public void NotamQLineFieldsReadAndWriteBack()
         {
             // Q) EGTT/QRDCA/IV/BO/W/000/050/5130N00030W005
