@@ -135,6 +135,15 @@ namespace GarvelixPelroZo.Tests.Briefing
             });
         }
 
+        [Fact]
+        public void AVorOnA50KilohertzChannelIsListedOnItsOwnFrequency()
+        {
+            var vor = new RadioAid("Daxton", "DXT", new Garvelix.Mapping.EarthPosition(-0.8, 51.2), RadioAidType.Vor, 420, 0, 113.65m, 60);
+            Assert.Equal("113.65", new NavFrequencyContainer(vor, 0).FormattedFrequency);
+            var other = new RadioAid("Oxmere", "OXM", new Garvelix.Mapping.EarthPosition(-0.8, 51.2), RadioAidType.Vor, 420, 0, 114.3m, 60);
+            Assert.Equal("114.3", new NavFrequencyContainer(other, 0).FormattedFrequency);
+        }
+
         /// <summary>
         /// The runs of indexes below the end that pass the test, as first and last index; a run
         /// takes in a gap of up to the given length.

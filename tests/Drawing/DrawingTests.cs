@@ -110,5 +110,24 @@ namespace GarvelixPelroZo.Tests.Drawing
                 Assert.Equal(height, bounds.Y);
             }
         }
+
+        [Fact]
+        public void APaginatedTableWithARowTallerThanAPageStopsInsteadOfAskingForEndlessPages()
+        {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 20, GraphicsUnit.Pixel))
+            {
+                var rows = new System.Collections.Generic.List<TableRow>
+                {
+                    new TableRow(new[] { new TableCell("Tower"), new TableCell("118.875") }),
+                    new TableRow(new[] { new TableCell("Approach"), new TableCell("125.325") }),
+                };
+                FlowPaginatedTable table = new FlowPaginatedTable(rows, null, false);
+                DrawingContext measuring = new DrawingContext((Android.Graphics.Canvas)null);
+                // A whole page 10 pixels high holds not even the first row, on this page or any other.
+                Rectangle page = new Rectangle(0, 0, 500, 10);
+                Rectangle bounds = page;
+                Assert.Equal(DrawResult.Aborted, table.DrawPage(measuring, font, ref bounds, page, true));
+            }
+        }
     }
 }
