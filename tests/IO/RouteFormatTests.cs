@@ -105,6 +105,23 @@ namespace GarvelixPelroZo.Tests.IO
         }
 
         [Fact]
+        public void AGpxFileWithTwoRoutesImportsOnlyTheFirst()
+        {
+            string empty = Path.Combine(Path.GetTempPath(), "io-routeformat-" + Guid.NewGuid().ToString("N"));
+            var dataManager = new DataManager(new Host(), empty, empty, empty);
+            string gpx = "<?xml version=\"1.0\"?><gpx version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\">" +
+                "<rte><rtept lat=\"51\" lon=\"-2\" /><rtept lat=\"51.5\" lon=\"-1.25\" /></rte>" +
+                "<rte><rtept lat=\"52\" lon=\"0\" /><rtept lat=\"53\" lon=\"1\" /></rte></gpx>";
+            Journey journey = new Trip(new Calm()).SelectedJourney;
+            string warnings;
+            new GpxFileImportExport().ImportFrom("route.gpx", new MemoryStream(Encoding.UTF8.GetBytes(gpx)), journey, dataManager, out warnings);
+
+            Assert.Equal(51, journey.Start.Position.LatitudeInDegrees, 6);
+            Assert.Single(journey.Legs);
+            Assert.Equal(-1.25, journey.Legs[0].Finish.Position.LongitudeInDegrees, 6);
+        }
+
+        [Fact]
         public void ExportOnlyFormatsRefuseToImport()
         {
             string warnings;
