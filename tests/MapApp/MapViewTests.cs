@@ -32,6 +32,19 @@ namespace GarvelixPelroZo.Tests.MapApp
         }
 
         [Fact]
+        public void ACentreSetOnBoundsAwayFromTheOriginIsDrawnAtTheirMiddle()
+        {
+            // As a printed page's projection is made: bounds inside the page's margins, then its centre.
+            var projection = new MercatorProjection(96) { ClientBounds = new RectangleF(100, 50, 400, 300), Scale = 500000 };
+            projection.CentrePoint = Oxford;
+
+            PointF drawn = projection.WorldToLocalPlatform(Oxford);
+            Assert.InRange(drawn.X, 299, 301);
+            Assert.InRange(drawn.Y, 199, 201);
+            Assert.True(GreatCircle.CalculateDistance(projection.CentrePoint, Oxford) < 0.1);
+        }
+
+        [Fact]
         public void TheRulerNeedsTwoRealEnds()
         {
             var inspector = new PointToPointInspector();
