@@ -121,6 +121,18 @@ namespace GarvelixPelroZo.Tests.Devices
         }
 
         [Fact]
+        public void APilotAwareTargetWithNoBearingGivesNoAlarm()
+        {
+            // A named ("!") target without a bearing: its reported level is no collision warning.
+            Send(Nmea("GPRMC,101500,A,5130.000,N,00015.000,W,100.0,090.0,131226,,"),
+                Nmea("GPGGA,101500,5130.000,N,00015.000,W,1,09,0.9,762.0,M,47.0,M,,"),
+                Nmea("PFLAA,3,3704,,-100,1,4CA2B7!G-ABCD,,,,,1"));
+            flarm.DispatchOtherData();
+            BearinglessTarget target = Assert.Single(traffic.BearinglessTargets);
+            Assert.Equal(AircraftThreatType.Unspecified, target.ThreatType);
+        }
+
+        [Fact]
         public void NavigationPastTheTrialIsRefusedUntilTheWaitIsOver()
         {
             // After 30 minutes of the trial a new start waits 10 minutes from the last stop.
