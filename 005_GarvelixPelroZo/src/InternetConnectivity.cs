@@ -47,11 +47,13 @@ namespace Garvelix.PelroZo
 
 		public static string GetUrlForApi(string api)
 		{
-			return (Environment.GetEnvironmentVariable("PELROZO_SERVER_SCHEME") ?? "https") + "://" + ServerAddress + "/core/" + api;
+			return ServerScheme + "://" + ServerAddress + "/core/" + api;
 		}
 
 		// The environment variables PELROZO_SERVER (host[:port]) and PELROZO_SERVER_SCHEME point the program at another server, such as the local replacement in stubs/Server.
 		public static string ServerAddress => Environment.GetEnvironmentVariable("PELROZO_SERVER") ?? "api.flightservice.example";
+
+		public static string ServerScheme => Environment.GetEnvironmentVariable("PELROZO_SERVER_SCHEME") ?? "https";
 
 		public void CreateOrUpdateHttpClient(ref HttpClient httpClient)
 		{

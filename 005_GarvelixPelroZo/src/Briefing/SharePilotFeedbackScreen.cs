@@ -30,7 +30,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			// The page gets the sign-in token, so it uses the scheme of the token request (https unless the
 			// local server is set).
-			string server = (Environment.GetEnvironmentVariable("PELROZO_SERVER_SCHEME") ?? "https") + "://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx";
+			string server = InternetConnectivity.ServerScheme + "://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx";
 			// Numeric query values use the invariant culture so the server sees the same digits
 			// whatever the device locale.
 			string url = server + "?action=submitfeedback" +

@@ -225,11 +225,9 @@ namespace Garvelix.PelroZo.Briefing
         private Journey journey;
         private List<KeyValuePair<double, double>> templateEnvelope;
         private CGEnvelopeType envelopeType;
-        private readonly System.Threading.SynchronizationContext uiContext;
 
         public EnvelopeView()
         {
-            uiContext = System.Threading.SynchronizationContext.Current;
             SetBackgroundColor(Color.White);
         }
 
@@ -320,10 +318,7 @@ namespace Garvelix.PelroZo.Briefing
         private void OnResultsChanged(object sender, EventArgs e)
         {
             // Results may change on another thread, so the redraw is posted to the UI thread.
-            if (uiContext != null)
-                uiContext.Post(_ => Invalidate(), null);
-            else
-                Invalidate();
+            Post(Invalidate);
         }
 
         protected override void Draw(DrawingContext context)
