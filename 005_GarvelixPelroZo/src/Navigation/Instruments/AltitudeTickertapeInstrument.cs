@@ -170,7 +170,12 @@ namespace Garvelix.PelroZo.Navigation.Instruments
             // The font fits five digits once the altitude reaches 10000, so the box does not
             // overflow.
             using (System.Drawing.Font font = IndependentText.CreateFontToFitWidth(graphics, FontSizing.ReadingFontFamily, FontStyle.Bold, scrollerBounds.Width * 0.9f, (this.Altitude >= 10000) ? "99999" : "9999"))
+            {
+                // No font fits the width, so the altitude readout is not drawn.
+                if (font == null)
+                    return;
                 fontSize = font.Size;
+            }
 
             using (System.Drawing.Font boxFont = new Font(FontSizing.ReadingFontFamily, fontSize, FontStyle.Bold))
             using (System.Drawing.Font hundredFont = new Font(FontSizing.ReadingFontFamily, fontSize * 0.8f, FontStyle.Bold))

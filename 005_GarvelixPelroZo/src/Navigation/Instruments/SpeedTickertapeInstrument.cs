@@ -166,7 +166,13 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
       float fontSize;
       using (Font font = IndependentText.CreateFontToFitWidth(graphics, FontSizing.ReadingFontFamily, FontStyle.Bold, scrollerBounds.Width * 0.9f, "9999"))
+      {
+        // No font fits the width, so the speed readout is not drawn.
+        if (font == null)
+          return;
+
         fontSize = font.Size;
+      }
 
       // Paint the background.
       using (Font font = new Font(FontSizing.ReadingFontFamily, fontSize, FontStyle.Bold))
