@@ -73,6 +73,12 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		// overrides:
 		public override void Dispose()
 		{
+			gpsServices.DeviceStateChanged -= new EventHandler(OnGpsDeviceStateChanged);
+			navigationData.GpsFixStateChanged -= new EventHandler(OnGpsFixStateChanged);
+			dataManager.BackgroundLoadingStatusChanged -= new EventHandler(OnBackgroundLoadingStatusChanged);
+			redrawTimer.Enabled = false;
+			redrawTimer.Tick -= new EventHandler(OnRedrawTimerTick);
+			redrawTimer.Dispose();
 			base.Dispose();
 		}
 
@@ -227,7 +233,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			if (newBatteryLevelPercent < batteryLevelPercent)
 			{
 				// fire event if battery value goes through 30, 20 or 10
-				int previousThreshold = ((int)batteryLevelPercent) / 10 * 10; // '50' -> '50'; '49' -> '40'; etc.
+				int previousThreshold = (((int)batteryLevelPercent) - 1) / 10 * 10; // '51' -> '50'; '50' -> '40'; etc.
 				
 				bool passedThreshold = false;
 				// For example, a previous level of 31 gives a threshold of 30, so a new level of
