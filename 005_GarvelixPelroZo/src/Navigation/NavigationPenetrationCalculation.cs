@@ -80,6 +80,9 @@ namespace Garvelix.PelroZo.Navigation
       if(!gpsServices.IsDeviceOpen)
       {
         updateTimer.Stop();
+        if(cancellationTokenSource != null)
+          cancellationTokenSource.Cancel();
+        cancellationTokenSource = null;
         Results = null;
       }
     }
