@@ -220,13 +220,13 @@ namespace Garvelix.PelroZo.Navigation
             int wordIndex = (messageIndex - 1) * 4;
             for (int wordOffset = 4; wordOffset < words.Length; wordOffset += 4)
             {
-                // Needs the whole four-field group to exist; a short trailing group is skipped.
+                // Needs id, elevation and azimuth; a missing signal-to-noise field reads as zero.
                 if (words.Length >= wordOffset + 3)
                 {
                     int id = words[wordOffset] == string.Empty ? 0 : int.Parse(words[wordOffset], CultureInfo.InvariantCulture);
                     int elevation = words[wordOffset + 1] == string.Empty ? 0 : int.Parse(words[wordOffset + 1], CultureInfo.InvariantCulture);
                     int azimuth = words[wordOffset + 2] == string.Empty ? 0 : int.Parse(words[wordOffset + 2], CultureInfo.InvariantCulture);
-                    int signalNoiseRatio = words[wordOffset + 3] == string.Empty ? 0 : int.Parse(words[wordOffset + 3], CultureInfo.InvariantCulture);
+                    int signalNoiseRatio = words.Length <= wordOffset + 3 || words[wordOffset + 3] == string.Empty ? 0 : int.Parse(words[wordOffset + 3], CultureInfo.InvariantCulture);
 
                     // Entries beyond the announced count are dropped instead of overflowing the
                     // array.
@@ -350,7 +350,7 @@ namespace Garvelix.PelroZo.Navigation
                     int mins = int.Parse(words[1].Substring(2, 2), CultureInfo.InvariantCulture);
                     int secs = int.Parse(words[1].Substring(4, 2), CultureInfo.InvariantCulture);
                     // Milliseconds not always output, so check to avoid exception:
-                    int msecs = words[1].Length >= 8 ? int.Parse(words[1].Substring(7)) : 0;
+                    int msecs = words[1].Length >= 8 ? int.Parse(words[1].Substring(7).PadRight(3, '0').Substring(0, 3), CultureInfo.InvariantCulture) : 0;
 
                     int day = int.Parse(words[9].Substring(0, 2), CultureInfo.InvariantCulture);
                     int month = int.Parse(words[9].Substring(2, 2), CultureInfo.InvariantCulture);
