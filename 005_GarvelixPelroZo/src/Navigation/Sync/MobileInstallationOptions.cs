@@ -86,13 +86,20 @@ namespace Garvelix.PelroZo.Navigation.Sync
             }
 
             // Rows are built on the worker thread but are added to the grid only on the UI thread.
-            this.Invoke(new EventHandler(delegate (object o, EventArgs args)
+            try
             {
-                foreach (GridRow row in rows)
+                this.Invoke(new EventHandler(delegate (object o, EventArgs args)
                 {
-                    sandGrid.Rows.Add(row);
-                }
-            }));
+                    foreach (GridRow row in rows)
+                    {
+                        sandGrid.Rows.Add(row);
+                    }
+                }));
+            }
+            catch (InvalidOperationException)
+            {
+                // The dialog closed after the check above, so the rows are dropped.
+            }
         }
 
         private void sandGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
