@@ -244,7 +244,17 @@ namespace Garvelix.PelroZo.Navigation.Sync
 		{
 			Thread.Sleep(100);
 
-			bool success = RunScript();
+			bool success;
+
+			try
+			{
+				success = RunScript();
+			}
+			catch (Exception ex)
+			{
+				SetTaskCompleted(false, ex.Message);
+				success = false;
+			}
 
 			// After a cancel the dialog is closing, so no final state is shown.
 			if (cancelled)
