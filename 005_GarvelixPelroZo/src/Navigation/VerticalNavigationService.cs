@@ -88,6 +88,11 @@ namespace Garvelix.PelroZo.Navigation
 
         private void OnDependentItemChanged(object sender, EventArgs e)
         {
+            if (!this.enabled)
+            {
+                return;
+            }
+
             this.Analyse();
         }
 
