@@ -131,7 +131,7 @@ namespace Garvelix.PelroZo.Navigation {
                 Speed = (float)e.Position.Location.Speed * 1.94384f,
                 SpeedValid = !double.IsNaN(e.Position.Location.Speed),
                 Track = double.IsNaN(e.Position.Location.Course) ? 0 : (float)e.Position.Location.Course,
-                TrackValid = !double.IsNaN(e.Position.Location.Latitude) & !double.IsNaN(e.Position.Location.Longitude),
+                TrackValid = !double.IsNaN(e.Position.Location.Course),
                 HorizontalDilutionOfPrecision = (float)e.Position.Location.HorizontalAccuracy / 20.5f,
                 HorizontalDilutionOfPrecisionValid = true,
                 VerticalDilutionOfPrecision = (float)e.Position.Location.VerticalAccuracy / 20.5f,
