@@ -175,8 +175,8 @@ namespace Garvelix.PelroZo.Navigation
                 string[] words = sentence.Split(new char[] { ',' });
 
                 uint id = uint.Parse(words[1], CultureInfo.InvariantCulture);
-                float latitude = float.Parse(words[2], CultureInfo.InvariantCulture);
-                float longitude = float.Parse(words[3], CultureInfo.InvariantCulture);
+                float latitude = float.Parse(words[3], CultureInfo.InvariantCulture);
+                float longitude = float.Parse(words[2], CultureInfo.InvariantCulture);
                 float altitudeFeet = float.Parse(words[4], CultureInfo.InvariantCulture);
                 float heading = float.Parse(words[5], CultureInfo.InvariantCulture);
                 // Speed is passed to the sighting as received, with no unit conversion.
