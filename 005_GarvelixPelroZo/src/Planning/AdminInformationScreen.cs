@@ -255,7 +255,6 @@ namespace Garvelix.PelroZo.Planning
 				if ( airfield.Email.Length > 0 )
 				{
 					items.Add( new EmailItem( "Email", airfield.Email ) { Style = TableCellLayout.Value2 } );
-					items[ items.Count - 1 ].Clicked += OnEmailClicked;
 				}
 
 				if ( airfield.LandingFee.Length > 0 )
