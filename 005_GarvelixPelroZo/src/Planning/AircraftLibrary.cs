@@ -220,7 +220,15 @@ namespace Garvelix.PelroZo.Planning
             this.aircraftModels = modelsNew.ToArray();
 
             // Save the file
-            Save(aircraft);
+            if (!Save(aircraft))
+            {
+                filesNew.RemoveAt(filesNew.Count - 1);
+                modelsNew.RemoveAt(modelsNew.Count - 1);
+                this.aircraftFiles = filesNew.ToArray();
+                this.aircraftModels = modelsNew.ToArray();
+                FileSystem.TryDeleteFile(filename);
+                return false;
+            }
 
             // Sorting the models as the items array moves each model with its file, so both arrays
             // stay index-aligned and ordered by file path.
