@@ -193,7 +193,7 @@ namespace Garvelix.PelroZo.Planning
 
         /// <summary>
         /// Restarts the scan after each group is deleted, because deleting rescans the folder and
-        /// changes loadedFiles under the loops. Ends when a full pass finds no pair that matches.
+        /// changes loadedFiles under the loops. Ends when a full pass removes no file.
         /// </summary>
         public void DeleteDuplicates(Aircraft aircraftInUse)
         {
@@ -231,8 +231,14 @@ namespace Garvelix.PelroZo.Planning
                     if (duplicates != null)
                     {
                         DeleteDuplicates(duplicates, aircraftInUse);
-                        deletedDuplicates = true;
-                        break;
+                        // Only rescan if a file of this group was actually removed.
+                        foreach (AircraftFile duplicate in duplicates)
+                        {
+                            if (!loadedFiles.Contains(duplicate))
+                                deletedDuplicates = true;
+                        }
+                        if (deletedDuplicates)
+                            break;
                     }
                 }
 
