@@ -80,13 +80,14 @@ namespace Garvelix.PelroZo.Planning
             environment.PlanningServices.LocalFlightChanged -= this.OnDependentItemChanged;
             environment.PlanningServices.PlanningWarningService.WarningsChanged -= this.OnDependentItemChanged;
 
+            SelectedJourney = null;
             environment = null;
         }
 
         private void OnDependentItemChanged(object sender, EventArgs e)
         {
             // Changes that arrive while the journey is not attached to a trip are ignored.
-            if (SelectedJourney.Trip == null)
+            if (SelectedJourney != null && SelectedJourney.Trip == null)
                 return;
 
             RequestRefresh(true);
