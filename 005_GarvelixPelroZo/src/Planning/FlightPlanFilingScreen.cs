@@ -75,7 +75,14 @@ namespace Garvelix.PelroZo.Planning
                 }
                 catch (Exception ex)
                 {
-                    ShowFinishedWithError(ex.Message);
+                    if (Dismissed)
+                    {
+                        UserInterfaceServices.Instance.ShowMessage(ex.Message);
+                    }
+                    else
+                    {
+                        ShowFinishedWithError(ex.Message);
+                    }
                 }
                 finally
                 {
