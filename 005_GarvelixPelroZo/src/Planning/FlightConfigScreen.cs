@@ -345,8 +345,7 @@ namespace Garvelix.PelroZo.Planning
         fuelCost = 0;
       }
 
-      // Fuel results come from the trip's selected journey, not from the journey passed in.
-      FuelCalculationResults results = journey.Trip.SelectedJourney.WeightBalanceFuel.FuelResults;
+      FuelCalculationResults results = journey.WeightBalanceFuel.FuelResults;
       double fuelRequired = results.TaxiFuel + results.CruiseFuel + results.LandingFuel;
 
       // Prices are per unit of the aircraft's measurement; for litres the fuel amount is first

@@ -73,9 +73,9 @@ namespace Garvelix.PelroZo.Planning
 						fuelPrice = 0;
 						break;
 				}
-				// Fuel comes from the trip's selected journey, which may differ from this row's
-				// journey; only taxi, cruise and landing fuel are priced.
-				FuelCalculationResults results = this.journey.Trip.SelectedJourney.WeightBalanceFuel.FuelResults;
+				// Fuel comes from this row's journey; only taxi, cruise and landing fuel are
+				// priced.
+				FuelCalculationResults results = this.journey.WeightBalanceFuel.FuelResults;
 				double fuelAmount = results.TaxiFuel + results.CruiseFuel + results.LandingFuel;
 				// Prices are per volume, so fuel measured by weight is converted first.
 				if(this.journey.Trip.Aircraft.FuelMeasurementType == FuelMeasurementType.Weight)
