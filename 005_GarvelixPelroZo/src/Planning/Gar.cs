@@ -243,8 +243,8 @@ namespace Garvelix.PelroZo.Planning
 
         /// <summary>
         /// This mirrors the departure rules, keyed on where the flight comes from. For a Northern
-        /// Ireland or Isle of Man origin, the police check is on the nearest aerodrome to the
-        /// start, not on the arrival airfield.
+        /// Ireland or Isle of Man origin, the police check is on both the arrival airfield and the
+        /// nearest aerodrome to the start.
         /// </summary>
         public static UkGarRequirements IsGarRequiredForMainlandArrival(Aerodrome arrivalAirfield, EarthPosition start, DataManager dataManager)
         {
@@ -262,7 +262,7 @@ namespace Garvelix.PelroZo.Planning
             }
             else if (GeometryUtilities.PointInPolygon(northernIrelandPolygon, start) || GeometryUtilities.PointInPolygon(isleOfManPolygon, start))
             {
-                if (!IsPoliceDesignated(dataManager.WaypointManager.AerodromeManager.FindNearest(start, 1.0)))
+                if (!IsPoliceDesignated(arrivalAirfield) || !IsPoliceDesignated(dataManager.WaypointManager.AerodromeManager.FindNearest(start, 1.0)))
                 {
                     requirements.PoliceHoursNotice = 12;
                 }
