@@ -265,7 +265,7 @@ namespace Garvelix.PelroZo.Planning
 
             // With the GPS device closed, tapping waypoints builds the route directly and returns.
             // With it open, this block is skipped and route edits need the unlock flow below.
-            if (!navigationServices.GpsServices.IsDeviceOpen)
+            if (navigationServices == null || !navigationServices.GpsServices.IsDeviceOpen)
             {
                 object result;
                 SnapPosition(Map, EntityRenderResults, Projection, null, Projection.LocalToWorldPlatform(point), out result);
@@ -872,7 +872,7 @@ namespace Garvelix.PelroZo.Planning
                 
                 // These conditions mirror TouchTap's branches, so a tap is only claimed where
                 // TouchTap will act on it.
-                if (tap != null && tap.RouteStartingFrom == null && !navigationServices.GpsServices.IsDeviceOpen)
+                if (tap != null && tap.RouteStartingFrom == null && (navigationServices == null || !navigationServices.GpsServices.IsDeviceOpen))
                     return true;
 
                 object result;
@@ -881,7 +881,7 @@ namespace Garvelix.PelroZo.Planning
 
                 if (touchedWaypoint != null)
                 {
-                    if (trip.SelectedJourney.Legs.Count == 0 && !navigationServices.GpsServices.IsDeviceOpen && CanStartRouteWithTap)
+                    if (trip.SelectedJourney.Legs.Count == 0 && (navigationServices == null || !navigationServices.GpsServices.IsDeviceOpen) && CanStartRouteWithTap)
                         return true;
 
 					if (SelectedTurningpoint != null && SelectedTurningpoint.RouteStartingFrom == null)
