@@ -155,6 +155,7 @@ namespace Garvelix.PelroZo.Planning
 			catch
 			{
 			}
+			port = null;
 		}
 
 		/// <summary>
