@@ -342,6 +342,7 @@ namespace Garvelix.PelroZo.Setup
 			query.DownloadProgress = new Progress<ServerDownloadProgressEventArgs>(ReportDownloadProgress);
 
 			ServerQueryFinishedEventArgs e2 = await query.ExecuteAsync(this.connectivity, true);
+			if (e2.Exception != null) throw e2.Exception;
 
 			string finalChartPath = Path.Combine(this.chartsPath, chart.Filename);
 			// The server answers a delta request with these two headers only when it reused the
