@@ -31,6 +31,7 @@ namespace Garvelix.PelroZo.Setup
 		string licenseText;
 
 		Rectangle languageButtonBounds;
+		Rectangle agreeButtonBounds;
 
         /// <summary>
         /// Occurs when the user has clicked on the I Agree button.
@@ -47,11 +48,10 @@ namespace Garvelix.PelroZo.Setup
 
         protected override void OnTap(PointF point)
         {
-			// The tap areas are simply the left and right halves of the view, not the drawn button
-			// rectangles.
-			if (point.X >= Bounds.X + Bounds.Width / 2)
+			// The tap areas are the drawn button rectangles.
+			if (this.agreeButtonBounds.Contains((int)point.X, (int)point.Y))
 				OnAgreeClicked(EventArgs.Empty);
-			else
+			else if (this.languageButtonBounds.Contains((int)point.X, (int)point.Y))
 				OnLanguageClicked(EventArgs.Empty);
         }
 
@@ -199,6 +199,7 @@ namespace Garvelix.PelroZo.Setup
 			                                     bounds.Bottom - ButtonHeight,
 			                                     buttonWidth,
 			                                     ButtonHeight);
+			this.agreeButtonBounds = agreeBounds;
 			DrawButton(context, agreeBounds,  ColorUtility.FromArgb(0x39, 0x99, 0x26), 
 			           null,
 			           Properties.LanguageStrings.ButtonIAgree);
