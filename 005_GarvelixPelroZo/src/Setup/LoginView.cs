@@ -119,6 +119,8 @@ namespace Garvelix.PelroZo.Setup
 			var idealFreeHeight = textFieldHeight * 2 + UIElementSize.StandardPadding * 2 + busyIndicatorSize;
 			// Adding and then removing busyIndicatorSize leaves two fields and two paddings.
 			idealFreeHeight -= busyIndicatorSize;
+			// Room for the note row, matching PerformLayout.
+			idealFreeHeight += textFieldHeight + UIElementSize.StandardPadding;
 
 			// Draw the help text.
 			//
@@ -149,8 +151,8 @@ namespace Garvelix.PelroZo.Setup
 			//
 			var idealFreeHeight = textFieldHeight * 2 + UIElementSize.StandardPadding * 2 + busyIndicatorSize;
 			idealFreeHeight -= busyIndicatorSize;
-			// Layout also keeps room for a third row, so its help test is stricter than Draw's and
-			// the text can be skipped here yet still drawn.
+			// Layout also keeps room for a third row, and Draw applies the same help test, so the
+			// text is drawn only where its space is reserved.
 			idealFreeHeight += textFieldHeight + UIElementSize.StandardPadding;
 
 			using (Font headingFont = this.CreateHeadingFont())
