@@ -19,10 +19,10 @@ namespace Garvelix.PelroZo
 		{
 			eventualPath = path;
 
-			// Every instance in the same folder uses the same temporary name, so two open at once
-			// would write into one file.
+			// Each target gets its own temporary name in the same folder, so instances open at once
+			// write into separate files.
 			temporaryPath = Path.GetDirectoryName(path);
-			temporaryPath = Path.Combine(temporaryPath, "temp.tmp");
+			temporaryPath = Path.Combine(temporaryPath, Path.GetFileName(path) + ".tmp");
 
 			stream = new FileStream(temporaryPath, FileMode.Create, FileAccess.Write);
 		}
