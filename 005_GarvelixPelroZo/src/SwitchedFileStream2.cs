@@ -27,9 +27,9 @@ namespace Garvelix.PelroZo
 		{
 			this.eventualPath = path;
             this.temporaryPath = Path.GetDirectoryName(path);
-            // The temporary file is a fixed "temp.tmp" in the target directory, so two instances
-            // writing into one directory at once would collide.
-            this.temporaryPath = Path.Combine(this.temporaryPath, "temp.tmp");
+            // The temporary file is named after the target, so instances writing different
+            // targets in one directory at once do not collide.
+            this.temporaryPath = Path.Combine(this.temporaryPath, Path.GetFileName(path) + ".tmp");
 
 			// FileMode.Create overwrites any leftover temporary file.
 			this.stream = new FileStream(this.temporaryPath, FileMode.Create, FileAccess.Write);
