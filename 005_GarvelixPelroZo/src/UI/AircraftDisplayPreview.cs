@@ -41,6 +41,7 @@ namespace Garvelix.PelroZo.UI
         }
         public override void Draw(Android.Graphics.Canvas canvas)
         {
+            base.Draw(canvas);
             var rect = new System.Drawing.Rectangle(0, 0, this.Width, this.Height);
             using (DrawingContext dc = new DrawingContext(canvas))
             {
