@@ -30,8 +30,8 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// A tap fires on Up or Cancel only when a Down was seen first, as in
-		/// BasicViewWithChildSupport.
+		/// A tap fires on Up only when a Down was seen first, so a cancelled touch raises no
+		/// OnTap, as in BasicViewWithChildSupport.
 		/// </summary>
 		public override bool OnTouchEvent (MotionEvent e)
 		{
@@ -48,7 +48,9 @@ namespace Garvelix.PelroZo.UI
 			if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel) {
 				if (touchDown) {
 					touchDown = false;
-					OnTap (new System.Drawing.PointF (e.GetX (), e.GetY ()));
+					if (e.Action == MotionEventActions.Up) {
+						OnTap (new System.Drawing.PointF (e.GetX (), e.GetY ()));
+					}
 				}
 				return true;
 			}

@@ -24,8 +24,8 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// A tap fires on Up or Cancel only when a Down was seen first, so a cancelled touch still
-		/// raises OnTap.
+		/// A tap fires on Up only when a Down was seen first, so a cancelled touch raises no
+		/// OnTap.
 		/// </summary>
 		public override bool OnTouchEvent (MotionEvent e)
 		{
@@ -42,7 +42,9 @@ namespace Garvelix.PelroZo.UI
 			if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel) {
 				if (touchDown) {
 					touchDown = false;
-					OnTap (new System.Drawing.PointF (e.GetX (), e.GetY ()));
+					if (e.Action == MotionEventActions.Up) {
+						OnTap (new System.Drawing.PointF (e.GetX (), e.GetY ()));
+					}
 				}
 				return true;
 			}
@@ -74,10 +76,16 @@ namespace Garvelix.PelroZo.UI
 		}
 
 		/// <summary>
-		/// Background and content are drawn before base.Draw, so standard elements and children
-		/// paint over them.
+		/// Background and content are drawn in OnDraw, after the view background, so standard
+		/// elements and children paint over them.
 		/// </summary>
 		public override void Draw (Canvas canvas)
+		{
+			// Draw the standard control elements; this calls OnDraw after the view background
+			base.Draw (canvas);
+		}
+
+		protected override void OnDraw (Canvas canvas)
 		{
 			// Get a context that wraps the canvas
 			using (DrawingContext context = new DrawingContext (canvas)) {
@@ -86,8 +94,6 @@ namespace Garvelix.PelroZo.UI
 				// Actual drawing
 				Draw (context);
 			}
-			// Draw the standard control elements after our drawing has completed
-			base.Draw (canvas);
 		}
 
 		/// <summary>
