@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.UI
 		private void ConnectivityOptionsWindow_Load(object sender, EventArgs e)
 		{
 			// Set radio button
-			if (options.Device == CompatibleHandheldDevice.None)
+			if (options.Device == CompatibleHandheldDevice.None || options.Device == CompatibleHandheldDevice.SkyDemonMobile)
 				rdoSkyDemon.Checked = true;
 			else if (options.Device == CompatibleHandheldDevice.Skyforce)
 				rdoSkyforce.Checked = true;
