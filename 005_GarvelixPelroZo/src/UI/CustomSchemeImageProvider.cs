@@ -24,6 +24,7 @@ namespace Garvelix.PelroZo.UI
             provider.Stream = new MemoryStream();
             // Encoded once at creation, so the stream no longer depends on the image afterwards.
             image.Save(provider.Stream, ImageFormat.Png);
+            provider.Stream.Position = 0;
             return provider;
         }
 
