@@ -224,9 +224,8 @@ namespace Garvelix.PelroZo.UI
             }
             if (Footer != null)
             {
-                // This adds the footer's last laid-out Height, not its MeasuredHeight, so the
-                // first measure pass counts 0 for a footer that has not been laid out yet.
-                totalHeight += Footer.Height;
+                // This adds the footer's MeasuredHeight from this measure pass.
+                totalHeight += Footer.MeasuredHeight;
             }
 
             // The measured width is always the capped spec width, not totalWidth.
