@@ -237,9 +237,9 @@ namespace Garvelix.PelroZo.UI
                 && GestureAwareControl.captureControl.waitingForGesture == true)
             {
                 Point untransformedLocation = captureControl.dragStartPoint;
-                // Uses this control's transform hook, not the capturing control's, because the
-                // timer handler is bound to whichever control created the timer.
-                PointF location = this.GetTransformedLocation((PointF)captureControl.dragStartPoint);
+                // Uses the capturing control's transform hook, since the timer handler is bound to
+                // whichever control created the timer.
+                PointF location = captureControl.GetTransformedLocation((PointF)captureControl.dragStartPoint);
                 ITouchRecipient touchTarget = GestureAwareControl.captureControl.DetermineGestureRecipient(
                     MapGestureType.LongPress, (PointF)untransformedLocation, location, null);
                 touchTarget.TouchLongPress(location);
