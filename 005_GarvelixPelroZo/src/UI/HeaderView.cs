@@ -87,7 +87,7 @@ namespace Garvelix.PelroZo.UI
         public string Subtext
         {
             get { return subtext; }
-            set { if (value != subtext) { subtext = value; Invalidate(); } }
+            set { if (value != subtext) { subtext = value; RequestLayout(); Invalidate(); } }
         }
 
         public override void Draw(Android.Graphics.Canvas canvas)
