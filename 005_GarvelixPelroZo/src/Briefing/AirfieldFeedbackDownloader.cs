@@ -61,7 +61,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (connectivity.Offline)
 				return;
 
-			string url = "http://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx?action=getdata&position=" + EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture);
+			string url = InternetConnectivity.ServerScheme + "://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx?action=getdata&position=" + EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture);
 			
 			QueuedServerQuery query = new QueuedServerQuery(Guid.NewGuid(), url, "Downloading Airfield Feedback", "application/x-pelrozo-airfieldfeedback");
 
@@ -121,7 +121,7 @@ namespace Garvelix.PelroZo.Briefing
 			// another bulk download.
 			nextCheckTime = DateTime.UtcNow.AddHours(1);
 
-			string url = "http://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx?action=getdata";
+			string url = InternetConnectivity.ServerScheme + "://" + InternetConnectivity.ServerAddress + "/ui/airfieldfeedback.aspx?action=getdata";
 			// Bulk queries reuse one fixed Guid, while single-airfield queries get a fresh one
 			// each time.
 			QueuedServerQuery query = new QueuedServerQuery(regularCheckGuid, url, "Downloading Airfield Feedback", "application/x-pelrozo-airfieldfeedback");

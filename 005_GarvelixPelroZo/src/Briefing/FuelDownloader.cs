@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (this.connectivity.Offline)
 				return;
 			
-			string url = "http://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=getdata&position=" +
+			string url = InternetConnectivity.ServerScheme+"://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=getdata&position=" +
 				EarthPosition.ConvertToLong(airfield.Position).ToString(CultureInfo.InvariantCulture);
 			DownloadDataJob job = new DownloadDataJob(Guid.NewGuid(), url, string.Empty);
 			job.DownloadFinished += this.OnSingleDownloadFinished;
@@ -119,7 +119,7 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			this.lastCheckTime = Environment.TickCount;
 
-			string url = "http://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=getdata";
+			string url = InternetConnectivity.ServerScheme+"://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=getdata";
 			DownloadDataJob job = new DownloadDataJob(Guid.NewGuid(), url, string.Empty);
 			job.DownloadFinished += this.OnBulkDownloadFinished;
 			this.connectivity.EnqueueJob(job);

@@ -94,7 +94,7 @@ namespace Garvelix.PelroZo.Briefing
             // An empty valid parameter asks for the full data set; otherwise the last data change
             // is sent as a UTC file time so only newer data comes back.
             string validParam = forecastManager.LastDataChange == DateTime.MinValue ? string.Empty : forecastManager.LastDataChange.ToFileTimeUtc().ToString(CultureInfo.InvariantCulture);
-            DownloadDataJob job = new DownloadDataJob(gaforDownloadJobGuid, string.Format("http://{0}/gafor.aspx?action=updates&valid={1}", InternetConnectivity.ServerAddress, validParam), "Downloading GAFOR");
+            DownloadDataJob job = new DownloadDataJob(gaforDownloadJobGuid, string.Format("{0}://{1}/gafor.aspx?action=updates&valid={2}", InternetConnectivity.ServerScheme, InternetConnectivity.ServerAddress, validParam), "Downloading GAFOR");
             job.DownloadFinished += new EventHandler<DownloadDataFinishedEventArgs>(OnDownloadJobFinished);
             connectivityQueue.EnqueueJob(job);
         }

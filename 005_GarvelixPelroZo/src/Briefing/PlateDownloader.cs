@@ -45,7 +45,7 @@ namespace Garvelix.PelroZo.Briefing
 		public void Go()
 		{
 			WebClient = connectivityQueue.Connectivity.CreateWebClient(60);
-			String url = "http://" + InternetConnectivity.ServerAddress + "/data/plates.aspx?action=download&plateid=" + this.plate.ID.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			String url = InternetConnectivity.ServerScheme + "://" + InternetConnectivity.ServerAddress + "/data/plates.aspx?action=download&plateid=" + this.plate.ID.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			if(throttle)
 			{
 				// Adds the throttle flag to the request only when it was asked for.

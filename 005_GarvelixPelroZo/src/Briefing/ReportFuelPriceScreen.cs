@@ -94,7 +94,7 @@ namespace Garvelix.PelroZo.Briefing
 				this.submitButton.Enabled = false;
 
 				decimal priceLitres = (decimal)FormattingOptions.Default.ConvertLiquidVolume(Price);
-				string url = "http://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=report&position=" +
+				string url = InternetConnectivity.ServerScheme+"://"+InternetConnectivity.ServerAddress+"/fuel.aspx?action=report&position=" +
 					EarthPosition.ConvertToLong(this.airfield.Position).ToString(CultureInfo.InvariantCulture) + "&fueltype=" +
 					((byte)this.FuelType).ToString(CultureInfo.InvariantCulture) + "&currency=" + ((byte)this.currency).ToString(CultureInfo.InvariantCulture) +
 					"&countrycode=" + this.countryCode + "&price=" + priceLitres.ToString("f2", CultureInfo.InvariantCulture);
@@ -152,7 +152,7 @@ namespace Garvelix.PelroZo.Briefing
 		
 		private void OpenTermsAndConditions()
 		{
-			string url = "http://"+InternetConnectivity.ServerAddress+"/documents/fuelterms.htm";
+			string url = InternetConnectivity.ServerScheme+"://"+InternetConnectivity.ServerAddress+"/documents/fuelterms.htm";
 			UserInterfaceServices.Instance.OpenUrl(url);
 		}
 

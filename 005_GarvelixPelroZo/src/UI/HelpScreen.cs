@@ -115,7 +115,7 @@ namespace Garvelix.PelroZo.UI
 
 			// The download is written to UserGuidePath, which refreshes the write time that the
 			// age check reads.
-			ExtraFileDownloader downloader = new("http://www.flight-planner.example/help/manual.pdf", UserGuidePath);
+			ExtraFileDownloader downloader = new("https://www.flight-planner.example/help/manual.pdf", UserGuidePath);
 			downloader.Success += OnUserGuideDownloaderSuccess;
 			downloader.ShowDialog();
 		}

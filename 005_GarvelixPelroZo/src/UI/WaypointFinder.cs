@@ -438,7 +438,7 @@ namespace Garvelix.PelroZo.UI
 
 		private void btnPostcodes_Click(object sender, EventArgs e)
 		{
-			using (ExtraFileDownloader dlg = new ExtraFileDownloader("http://" + InternetConnectivity.ServerAddress + "/extras/uk.postcodes.zip",
+			using (ExtraFileDownloader dlg = new ExtraFileDownloader(InternetConnectivity.ServerScheme + "://" + InternetConnectivity.ServerAddress + "/extras/uk.postcodes.zip",
 				postCodeSearch.UKPostcodeFile))
 			{
 				dlg.Success += OnDownloadWindowSuccess;
