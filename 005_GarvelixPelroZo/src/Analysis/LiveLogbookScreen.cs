@@ -66,7 +66,7 @@ namespace Garvelix.PelroZo.Analysis
 				return;
 
 			PrintManager printManager = (PrintManager) this.Context.GetSystemService(Context.PrintService);
-			PrintDocumentAdapter containerForPrint = WebView.CreatePrintDocumentAdapter(LanguageStrings.ButtonViewAllFlightTimes);
+			PrintDocumentAdapter containerForPrint = ((int) Build.VERSION.SdkInt) >= 21 ? WebView.CreatePrintDocumentAdapter(LanguageStrings.ButtonViewAllFlightTimes) : WebView.CreatePrintDocumentAdapter();
 			string jobName = "SkyDemon Log Summary";
 			printManager.Print(jobName, containerForPrint, new PrintAttributes.Builder().Build());
 		}

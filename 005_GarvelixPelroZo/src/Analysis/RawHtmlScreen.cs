@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Analysis
 			PrintManager printManager = (Android.Print.PrintManager) Context.GetSystemService(Context.PrintService);
 			// The printout comes from what the WebView has currently rendered, not from the stored
 			// string.
-			PrintDocumentAdapter printAdapter = WebView.CreatePrintDocumentAdapter(Title);
+			PrintDocumentAdapter printAdapter = (int)Android.OS.Build.VERSION.SdkInt >= 21 ? WebView.CreatePrintDocumentAdapter(Title) : WebView.CreatePrintDocumentAdapter();
 			printManager.Print(Title, printAdapter, new PrintAttributes.Builder().Build());
 		}
 

@@ -48,8 +48,10 @@ namespace Garvelix.PelroZo.UI
         void OnPrintButtonClick(object sender, EventArgs e)
         {
             PrintManager printManager = (PrintManager)this.Context.GetSystemService(Context.PrintService);
-            // The print job and document are both named after the viewer title.
-            PrintDocumentAdapter printAdapter = this.webView.CreatePrintDocumentAdapter(this.Title);
+            // The print job is named after the viewer title, and so is the document where the platform allows it.
+            PrintDocumentAdapter printAdapter = (int)Android.OS.Build.VERSION.SdkInt >= 21
+                ? this.webView.CreatePrintDocumentAdapter(this.Title)
+                : this.webView.CreatePrintDocumentAdapter();
             printManager.Print(this.Title, printAdapter, new PrintAttributes.Builder().Build());
         }
 

@@ -124,6 +124,11 @@ namespace Android.Webkit
 		{
 		}
 
+		public PrintDocumentAdapter CreatePrintDocumentAdapter()
+		{
+			return new PrintDocumentAdapter();
+		}
+
 		public PrintDocumentAdapter CreatePrintDocumentAdapter(string documentName)
 		{
 			return new PrintDocumentAdapter();
