@@ -53,6 +53,7 @@ namespace Garvelix.PelroZo.UI
 			// when the ticks arrive on time.
 			this.animationTimer.Interval = 20;
 			this.animationTimer.Tick += OnAnimationTimerTick;
+			this.animationTimer.Enabled = (this.state == ProgressControlState.AnimatingLogo);
 		}
 
 		protected override void Dispose(bool disposing)
