@@ -213,8 +213,8 @@ namespace Garvelix.PelroZo.UI
 				context.DrawText(text, mainFont, mainTextRect, TextHAlign.Left, TextVAlign.Top, true, MainTextColor, ColorUtility.Transparent);
 
 				// Remove height
-				rect.Y += mainTextSize.Height;
-				rect.Height -= mainTextSize.Height;
+				rect.Height -= mainTextRect.Bottom - rect.Y;
+				rect.Y = mainTextRect.Bottom;
 
 				// Draw the subtext
 				if (subtext != null)
