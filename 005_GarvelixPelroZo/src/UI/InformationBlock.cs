@@ -166,8 +166,8 @@ namespace Garvelix.PelroZo.UI
         /// </summary>
         public override SizeF Measure(int availableWidth, int availableHeight)
         {
-            // With an empty list, the division below divides by zero.
-            if (data == null)
+            // An empty list would make the division below divide by zero.
+            if (data == null || data.Count == 0)
                 return SizeF.Empty;
 
             int widthPer = (availableWidth - hPadding * 2) / data.Count;
