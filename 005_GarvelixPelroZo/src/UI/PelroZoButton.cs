@@ -53,14 +53,17 @@ namespace Garvelix.PelroZo.UI
                 this.RequestFocusFromTouch();
                 return true;
             }
-            // Cancel is handled like Up, so a cancelled touch also performs a click if the button
-            // was pressed.
+            // Cancel is handled like Up to clear the pressed state, but only Up performs a click
+            // if the button was pressed.
             if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel)
             {
                 if (this.IsPressed)
                 {
                     this.IsPressed = false;
-                    this.PerformClick();
+                    if (e.Action == MotionEventActions.Up)
+                    {
+                        this.PerformClick();
+                    }
                 }
                 return true;
             }
