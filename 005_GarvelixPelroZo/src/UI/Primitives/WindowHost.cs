@@ -102,7 +102,8 @@ namespace Garvelix.PelroZo.UI.Primitives
 		{
 			base.OnClosing(e);
 
-			OnDisappearing();
+			if (!e.Cancel)
+				OnDisappearing();
 		}
 
 		protected override void OnClosed(EventArgs e)
