@@ -205,7 +205,10 @@ namespace Garvelix.PelroZo.UI
 			printOptions.TopMarginMM = ConvertPrintToMM(PageSettings.Margins.Top);
 			printOptions.RightMarginMM = ConvertPrintToMM(PageSettings.Margins.Right);
 			printOptions.BottomMarginMM = ConvertPrintToMM(PageSettings.Margins.Bottom);
-			printOptions.TwoPerPage = btnSplit.Checked;
+			if (btnSplit.Available)
+			{
+				printOptions.TwoPerPage = btnSplit.Checked;
+			}
 			base.OnClosing(e);
 		}
 
