@@ -95,8 +95,14 @@ namespace Garvelix.PelroZo.UI
 				return true;
 			}
 
-			// Other actions, such as Cancel, fall through unhandled and keep any partial points
-			// for the next stroke.
+			if (e.Action == MotionEventActions.Cancel) {
+				// A cancelled gesture discards its partial points so they do not join the next stroke.
+				drawingPoints.Clear();
+				Invalidate();
+				return true;
+			}
+
+			// Other actions fall through unhandled.
 			return base.OnTouchEvent(e);
         }
 
