@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo.UI
 			WebView webView = new WebView(context);
 			webView.Settings.BuiltInZoomControls = true;
 			this.Content = webView;
-			webView.LoadData(html, "text/html; charset=UTF-8", null);
+			webView.LoadDataWithBaseURL(null, html, "text/html", "UTF-8", null);
 		}
 	}
 }
