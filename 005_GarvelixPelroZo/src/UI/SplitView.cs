@@ -186,9 +186,9 @@ namespace Garvelix.PelroZo.UI
 			{
 				if(this.opening)
 				{
-					// Only a release at 150 or more in X completes an opening drag; anything
-					// slower slides the panel back in.
-					if(velocity.X >= 150)
+					// Only a leftward release at 150 or more in X completes an opening drag;
+					// anything slower slides the panel back in.
+					if(velocity.X <= -150)
 						this.AnimateOpen();
 					else
 						this.DismissViewController(this.SelectedTab);
