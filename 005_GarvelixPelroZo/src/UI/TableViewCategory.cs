@@ -171,12 +171,11 @@ namespace Garvelix.PelroZo.UI
 
 		internal void OnItemClick(int position)
 		{
-            if (header != null)
-            {
-                if (position == 0)
-                    return;
-                position--;
-            }
+            if (position == 0)
+                return;
+            position--;
+            if (position == items.Count)
+                return;
 			items[position].OnClicked(EventArgs.Empty);
 		}
     }
