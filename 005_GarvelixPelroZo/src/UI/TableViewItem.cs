@@ -344,6 +344,8 @@ namespace Garvelix.PelroZo.UI
             set
             {
                 isEnabled = value;
+                if (cell != null)
+                    cell.Enabled = value;
             }
         }
 
