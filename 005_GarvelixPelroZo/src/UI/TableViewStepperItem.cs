@@ -114,6 +114,11 @@ namespace Garvelix.PelroZo.UI
         protected internal override void OnWillAppear()
         {
             base.OnWillAppear();
+            if (control != null)
+            {
+                value = control.Value;
+                increment = control.StepValue;
+            }
             // A fresh stepper each time the row appears, set up from the stored fields. Value is
             // set last so that it is checked against the new range and step.
             control = new PelroZoStepper();
