@@ -39,6 +39,9 @@ namespace Garvelix.PelroZo.UI
         {
             base.OnWillAppear();
 
+            if (checkbox != null)
+                @checked = checkbox.Checked;
+
             checkbox = new CheckBox(Cell.Context);            
             checkbox.SetTextColor(Color.Black);
             checkbox.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
