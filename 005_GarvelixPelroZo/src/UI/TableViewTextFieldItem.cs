@@ -59,13 +59,15 @@ namespace Garvelix.PelroZo.UI
         }
 
         /// <summary>
-        /// A new EditText is inflated on every appearance, and text is set to null after use, so a
-        /// second appearance gets null text unless EditingText was set in between.
+        /// A new EditText is inflated on every appearance, and text is set to null after use; the
+        /// text of any previous control is carried over to the new one.
         /// </summary>
         protected internal override void OnWillAppear()
         {
             base.OnWillAppear();
 
+            if (control != null)
+                text = control.Text;
             LayoutInflater inflater = (LayoutInflater)Cell.Context.GetSystemService("layout_inflater");
             control = (EditText)inflater.Inflate(Resource.Layout.TableRowEditText, null);
 
