@@ -49,9 +49,9 @@ namespace Garvelix.PelroZo.UI
 
         public override void Draw(DrawingContext context, Rectangle bounds)
         {
-            // This inset is twice the padding that Measure added, so the box drawn into is shorter
-            // than the measured text height.
-            bounds.Inflate(0, -padding * 2);
+            // This inset removes the padding that Measure added, so the box drawn into matches
+            // the measured text height.
+            bounds.Inflate(0, -padding);
 
             using (var font = CreateFont())
             using (TextFormattingInformation info = CreateTextFormat())
