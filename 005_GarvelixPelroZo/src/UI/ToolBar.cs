@@ -240,7 +240,7 @@ namespace Garvelix.PelroZo.UI
 				height = Math.Max(height, ScaledRendering.HitTestSize);
 			}
 
-			SetMeasuredDimension(width, height);
+			SetMeasuredDimension(ResolveSize(width, widthMeasureSpec), height);
 		}
 
 		protected override void OnLayout(bool changed, int l, int t, int r, int b)
