@@ -210,7 +210,7 @@ namespace Garvelix.PelroZo.UI.Primitives
 			if (captureControl != null && captureControl.Capture && captureControl.waitingForGesture)
 			{
 				Point location = captureControl.dragStartPoint;
-				PointF transformedLocation = GetTransformedLocation(captureControl.dragStartPoint);
+				PointF transformedLocation = captureControl.GetTransformedLocation(captureControl.dragStartPoint);
 
 				captureControl.DetermineGestureRecipient(MapGestureType.LongPress, location, transformedLocation, null).TouchLongPress(transformedLocation);
 
