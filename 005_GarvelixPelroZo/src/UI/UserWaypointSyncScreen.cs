@@ -25,6 +25,12 @@ namespace Garvelix.PelroZo.UI
         /// </summary>
         private bool closed;
 
+        /// <summary>
+        /// Incremented each time the screen appears, so a run started by an earlier appearance
+        /// stops after its next await.
+        /// </summary>
+        private int generation;
+
         CloudStorageSync sync; // sync in progress
 
         #endregion
@@ -69,6 +75,7 @@ namespace Garvelix.PelroZo.UI
             base.OnAppeared();
 
             closed = false;
+            int run = ++generation;
             // Only the legacy file is requested, so a successful job is read as DownloadedFiles[0]
             // below.
             CloudStorageGetFilesJob currentCloudJob = new CloudStorageGetFilesJob(CloudStorageRoot.User, new string[] { "default.waypoints.gpx" });
@@ -76,14 +83,14 @@ namespace Garvelix.PelroZo.UI
             {
                 await currentCloudJob.ExecuteAsync(environment.InternetConnectivity);
 
-                if (closed) // the downloads step was cancelled
+                if (closed || run != generation) // the downloads step was cancelled
                 {
                     return;
                 }
             }
             catch (CloudException ex)
             {
-                if (closed) // the downloads step was cancelled
+                if (closed || run != generation) // the downloads step was cancelled
                 {
                     return;
                 }
@@ -103,7 +110,7 @@ namespace Garvelix.PelroZo.UI
             }
             catch (Exception ex)
             {
-                if (!closed) // the downloads step was cancelled
+                if (!closed && run == generation) // the downloads step was cancelled
                 {
                     ShowFinishedWithError(ex.Message);
                 }
@@ -129,19 +136,20 @@ namespace Garvelix.PelroZo.UI
         /// </summary>
         private async System.Threading.Tasks.Task DeleteLegacyCloudWaypoints()
         {
+            int run = generation;
             CloudStorageDeleteFileJob currentCloudJob = new CloudStorageDeleteFileJob("default.waypoints.gpx");
             try
             {
                 await currentCloudJob.ExecuteAsync(environment.InternetConnectivity);
 
-                if (closed) // the downloads step was cancelled
+                if (closed || run != generation) // the downloads step was cancelled
                 {
                     return;
                 }
             }
             catch (Exception ex)
             {
-                if (!closed) // the downloads step was cancelled
+                if (!closed && run == generation) // the downloads step was cancelled
                 {
                     ShowFinishedWithError(ex.Message);
                 }
