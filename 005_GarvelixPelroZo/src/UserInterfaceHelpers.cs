@@ -222,9 +222,9 @@ namespace Garvelix.PelroZo
         {
             UI.NavigationController.FireDisappearing2(rootView);
             UI.NavigationController.FireDisappeared(rootView);
-            // CloseModal may already have cleared mui before this dismiss event arrives, so the
-            // dispose is skipped in that case.
-            if (mui != null)
+            // CloseModal may already have cleared mui before this dismiss event arrives, or mui may
+            // now hold a newer modal, so the dispose is skipped in those cases.
+            if (mui != null && mui.Dialog == dialog)
             {
                 mui.Dialog.Dispose();
                 mui = null;
