@@ -91,6 +91,18 @@ namespace GarvelixPelroZo.Tests.Devices
         }
 
         [Fact]
+        public void ASatelliteSentWithoutItsSignalToNoiseFieldKeepsTheGpsConnection()
+        {
+            FlyWithFlarm(new[] {
+                "GPGSV,1,1,02,07,40,083,46,09,17,308",
+                "GPRMC,101500.00,A,5130.000,N,00015.000,W,100.0,090.0,131226,,,A" }, (services, flarm, runUntil) =>
+            {
+                Assert.True(runUntil(() => services.NavigationData.Speed == 100f));
+                Assert.Equal(308, services.GpsServices.LastPosition.SatellitesInView[1].Azimuth);
+            });
+        }
+
+        [Fact]
         public void AFlarmTrafficReportReachesTheAircraftListAndItsAlarmBecomesTheTrafficWarning()
         {
             FlyWithFlarm(new[] {
