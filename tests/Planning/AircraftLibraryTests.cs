@@ -84,6 +84,18 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void DuplicatesWhoseNamesDifferOnlyInCaseAreBothKeptAndTheSearchEnds()
+        {
+            AircraftFile first = LoadLibrary().AddNewAircraft(CreateAircraft("Warrior", "G-ABCD"));
+            File.Move(first.File, Path.Combine(folder, Path.GetFileName(first.File).ToLowerInvariant()));
+            AircraftManager library = LoadLibrary();
+            library.AddNewAircraft(CreateAircraft("Warrior", "G-ABCD"));
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => library.DeleteDuplicates(null)).Wait(10000));
+            Assert.Equal(2, library.ValidAircraft.Count());
+        }
+
+        [Fact]
         public void RefreshingFromDiskPicksUpFilesAddedAndDeletedOutsideTheLibrary()
         {
             AircraftManager library = LoadLibrary();
