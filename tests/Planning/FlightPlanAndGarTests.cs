@@ -152,6 +152,15 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void FromADesignatedNorthernIrelandAirfieldToAnUndesignatedBritishOneThePoliceAreNeeded()
+        {
+            EarthPosition belfast = new EarthPosition(-6.2, 54.65), london = new EarthPosition(-0.2, 51.5);
+            dataManager.WaypointManager.AerodromeManager.AddLooseItemsForegroundThread(new[] { new Aerodrome("Belfast", belfast, IcaoEntity.GetIcaoEntity("EGAA"), "EGAA") });
+
+            Assert.Equal(12, Gar.IsGarRequiredForFlight(dataManager, belfast, london).PoliceHoursNotice);
+        }
+
+        [Fact]
         public void TheGarRequestCarriesTheFlightAsJsonAndAJourneyWithoutLegsIsRefused()
         {
             Journey journey = Route("G-ABCD", "", new EarthPosition(-0.2, 51.5), new EarthPosition(1.6, 50.52));
