@@ -87,6 +87,34 @@ namespace GarvelixPelroZo.Tests.UI
             });
         }
 
+        [Fact]
+        public void ADragThatStartsOnTheWarningAboveATableScrollsTheTableWithoutPressingTheWarning()
+        {
+            WithEditor((screen, timer) =>
+            {
+                // The settings screen shows its internet warning above the rows in the same way.
+                var warning = new Garvelix.PelroZo.Planning.PlanningWarningView("No internet connection", Garvelix.PelroZo.Drawing.PelroZoColorTable.RedWarningColors, Garvelix.PelroZo.Planning.WarningActionType.Fix);
+                int presses = 0;
+                warning.Click += (sender, e) => presses++;
+                screen.HeaderView = warning;
+                screen.Populate();
+                screen.Measure(View.MeasureSpec.MakeMeasureSpec(400, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(700, MeasureSpecMode.Exactly));
+                screen.Layout(0, 0, 400, 700);
+                var at = new int[2];
+                warning.GetLocationOnScreen(at);
+                float x = at[0] + 20, y = at[1] + warning.Height / 2;
+
+                screen.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, x, y, 0));
+                screen.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y, x, y, 50));
+                Assert.Equal(1, presses);
+
+                screen.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, x, y, 100));
+                screen.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, x, y - 60, x, y - 60, 150));
+                screen.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y - 60, x, y - 60, 200));
+                Assert.Equal(1, presses);
+            });
+        }
+
         static void Edit(EditTimerScreen screen, ScheduledTimer timer)
         {
             screen.Populate();
