@@ -56,5 +56,22 @@ namespace GarvelixPelroZo.Tests.Navigation
                 Assert.Empty(page.Data);
             });
         }
+
+        [Fact]
+        public void ACancelledStrokeIsNotJoinedToTheNextStroke()
+        {
+            On(() =>
+            {
+                var view = (ScratchpadPageView)new Scratchpad().Content;
+                view.ClearData();
+                view.OnTouchEvent(Touch(MotionEventActions.Down, 10, 10));
+                view.OnTouchEvent(Touch(MotionEventActions.Move, 20, 25));
+                view.OnTouchEvent(Touch(MotionEventActions.Cancel, 20, 25));
+                view.OnTouchEvent(Touch(MotionEventActions.Down, 50, 50));
+                view.OnTouchEvent(Touch(MotionEventActions.Up, 50, 50));
+                Assert.Equal(new[] { new PointF(50, 50) }, view.Page.Data.Single());
+                view.ClearData();
+            });
+        }
     }
 }
