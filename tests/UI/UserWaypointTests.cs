@@ -96,6 +96,36 @@ namespace GarvelixPelroZo.Tests.UI
         }
 
         [Fact]
+        public void AnIdentifierTypedInTheWaypointEditorIsKeptWhenAScreenOpenedFromItIsClosed()
+        {
+            string directory;
+            var manager = Manager(out directory);
+            var folder = manager.AddNewFolder(directory, "Strips");
+            var activity = new Activity();
+            Activity previous = UserInterfaceHelpers.CurrentActivity;
+            UserInterfaceHelpers.Initialize(activity);
+            try
+            {
+                var waypoint = new UserWaypoint("Manor Farm", "", new EarthPosition(-1.5, 51.2));
+                UserWaypointShell.AddOrEditWaypoint(manager, null, folder, waypoint);
+                var editor = new Garvelix.PelroZo.Navigation.Instruments.WaypointEditor(manager, waypoint, null);
+                var stack = new NavigationController(new DisplayViewGroup(activity));
+                stack.OnAppearing();
+                stack.Push(editor, false);
+                string label = SettingsScreen.TrimColon(LanguageStrings.LabelIdentifier);
+                SettingsTests.Item<TableViewTextFieldItem>(editor, label).Control.Text = "MNRF";
+                // The symbol and folder rows open a screen over the editor; back shows the editor again.
+                stack.Push(new DisplayViewGroup(activity), false);
+                stack.Pop(false);
+                Assert.Equal("MNRF", SettingsTests.Item<TableViewTextFieldItem>(editor, label).Control.Text);
+            }
+            finally
+            {
+                UserInterfaceHelpers.Initialize(previous);
+            }
+        }
+
+        [Fact]
         public void TemporaryFoldersTakeNoNewWaypointsAndAreNeverTheDefault()
         {
             string directory;
