@@ -365,11 +365,6 @@ namespace Garvelix.PelroZo.Planning
 			try { Context.StartActivity( intent ); } catch {}
 		}
 		
-		private void OnEmailClicked( object sender, EventArgs e )
-		{
-			UserInterfaceServices.Instance.OpenUrl( "mailto:" + airfield.Email );
-		}
-		
 		private void OnWebsiteClicked( object sender, EventArgs e )
 		{
 			string uri = airfield.Url;

@@ -103,11 +103,6 @@ namespace Android.Webkit
 			Load(url, html);
 		}
 
-		public void LoadData(string data, string mimeType, string encoding)
-		{
-			Load("data:" + mimeType + "," + data, data);
-		}
-
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
 			Load(baseUrl ?? "about:blank", data);
