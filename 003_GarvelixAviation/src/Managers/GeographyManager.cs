@@ -81,7 +81,7 @@ namespace Garvelix.Aviation.Managers
         {
             foreach (GeographyEntity geography in this)
             {
-                if (geography is TerrainGeography terrainGeography && ((Garvelix.Mapping.MultiplePointsGeometry)terrainGeography.Geometry).ContainsPosition(position))
+                if (geography is TerrainGeography terrainGeography && terrainGeography.Geometry.ContainsPosition(position))
                     return terrainGeography.CountryCode;
             }
             return null;
