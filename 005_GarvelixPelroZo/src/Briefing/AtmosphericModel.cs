@@ -36,7 +36,7 @@ namespace Garvelix.PelroZo.Briefing
 	/// Stores wind information for a particular atmospheric model
 	/// Also stores the validity period of the model
 	/// </summary>
-	partial class AtmosphericModel
+	class AtmosphericModel
 	{
 		private DateTime validTime;
 		private TimeSpan validDuration;

@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo.Briefing
 	/// Base for plate lists with a search header. It re-populates whenever the search text, plate
 	/// availability or downloaded plates change.
 	/// </summary>
-	internal abstract partial class PlateListScreenBase : SimpleTableViewController
+	internal abstract class PlateListScreenBase : SimpleTableViewController
 	{
 		private ApplicationEnvironment environment;
 		private PlateBrowser parent;
