@@ -67,8 +67,7 @@ namespace Garvelix.PelroZo.Briefing {
 		/// </summary>
 		private static bool IsSurfaceHard(RunwaySurfaceType surface) {
 			return (surface == RunwaySurfaceType.Asphalt)
-				|| (surface == RunwaySurfaceType.Concrete)
-				|| (surface == RunwaySurfaceType.Asphalt);
+				|| (surface == RunwaySurfaceType.Concrete);
 		}
 
 		public override Rectangle DrawSpeechBubble(DrawingContext context, PointF point, Font font, AirfieldLiveData liveData, float scale, object data) {
