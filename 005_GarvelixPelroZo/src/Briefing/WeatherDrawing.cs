@@ -389,8 +389,7 @@ namespace Garvelix.PelroZo.Briefing
     /// </summary>
     public static Color GetWindColor(Velocity wind)
     {
-      Color outlineColor;
-      return GetWindColor(wind, out outlineColor);
+      return GetWindColor(wind, out _);
     }
 
     public static void DrawWind(DrawingContext graphics, PointF centre, int radius, Velocity wind)
