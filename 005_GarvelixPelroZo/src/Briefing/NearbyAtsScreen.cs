@@ -125,7 +125,7 @@ namespace Garvelix.PelroZo.Briefing
 				// Older reports, or ones without a QNH, are skipped.
 				if ((object) entityCachedMetar != null && entityCachedMetar.Observed >= DateTime.UtcNow.AddHours(-1.5) && !float.IsNaN(entityCachedMetar.Decode.Qnh))
 				{
-					float distance = (float) GreatCircle.CalculateDistance(((SpotEntity) entity).Position, this.environment.InFlightServices.NavigationData.Position);
+					float distance = (float) GreatCircle.CalculateDistance(entity.Position, this.environment.InFlightServices.NavigationData.Position);
 					// A NaN num means no candidate has been taken yet. After that, only a strictly
 					// closer aerodrome replaces the current one, so the first one found wins a
 					// tie.
