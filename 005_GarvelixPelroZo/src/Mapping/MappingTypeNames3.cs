@@ -1,2 +1,0 @@
-global using WarningsMapOverlay = Garvelix.PelroZo.Navigation.WarningsOverlay;
-global using PelroZo1ChartRenderer = Garvelix.PelroZo.Mapping.SkyDemon1ChartRenderer;
