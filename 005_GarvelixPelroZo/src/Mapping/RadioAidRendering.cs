@@ -53,7 +53,7 @@ namespace Garvelix.PelroZo.Mapping
 				Point point2 = point;
 				point = new Point(rectangle2.X + rectangle2.Width / 2, rectangle2.Y + rectangle2.Height / 2);
 				float num3 = PolygonUtilities.CalculateDistance(point2, point);
-				float num4 = (float)PolygonUtilities.GetAngleBetween(point, point2);
+				float num4 = PolygonUtilities.GetAngleBetween(point, point2);
 				// Arrow head size grows with the displacement but never drops below 2 pixels; for
 				// example, a 50 px move gives a 5 px head.
 				float num5 = Math.Max(num3 * 0.1f, 2f);
@@ -166,14 +166,14 @@ namespace Garvelix.PelroZo.Mapping
 
 		private static void DrawIlsLocalizer(DrawingContext context, RectangleF bounds, SkyDemonPen pen)
 		{
-			int num = (int)((float)bounds.Width * 0.5f);
-			PointF point = new PointF(bounds.X + (float)bounds.Width / 2f, bounds.Y + (float)bounds.Height / 2f);
+			int num = (int)(bounds.Width * 0.5f);
+			PointF point = new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f);
 			context.DrawLine(pen, new PointF(point.X, point.Y - num), new PointF(point.X, point.Y + num));
 			context.DrawLine(pen, new PointF(point.X - num, point.Y), new PointF(point.X + num, point.Y));
 			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, num, 315.0), PolygonUtilities.GetCirclePoint(point, num, 135.0));
 			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, num, 45.0), PolygonUtilities.GetCirclePoint(point, num, 225.0));
-			float num2 = (float)Math.Min((float)bounds.Width, bounds.Height) * 0.1f;
-			context.DrawEllipse(new RectangleF(bounds.X + (float)bounds.Width / 2f - num2, bounds.Y + (float)bounds.Height / 2f - num2, num2 * 2f, num2 * 2f), context.ConfigureSharedBrush(pen.Color), null);
+			float num2 = Math.Min(bounds.Width, bounds.Height) * 0.1f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num2, bounds.Y + bounds.Height / 2f - num2, num2 * 2f, num2 * 2f), context.ConfigureSharedBrush(pen.Color), null);
 		}
 
 		public static void DrawTacan(DrawingContext context, RectangleF bounds, SkyDemonWaypointSymbol symbol)
@@ -182,21 +182,21 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				tacanPolygon = new PointF[12];
 			}
-			tacanPolygon[0] = new PointF(bounds.X + (float)bounds.Width * 0.155f, bounds.Y + (float)bounds.Height * 0.022f);
-			tacanPolygon[1] = new PointF(bounds.X + (float)bounds.Width * 0.349f, bounds.Y + (float)bounds.Height * 0.146f);
-			tacanPolygon[2] = new PointF(bounds.X + (float)bounds.Width * 0.64f, bounds.Y + (float)bounds.Height * 0.146f);
-			tacanPolygon[3] = new PointF(bounds.X + (float)bounds.Width * 0.825f, bounds.Y + (float)bounds.Height * 0.022f);
-			tacanPolygon[4] = new PointF(bounds.X + (float)bounds.Width * 0.97f, bounds.Y + (float)bounds.Height * 0.314f);
-			tacanPolygon[5] = new PointF(bounds.X + (float)bounds.Width * 0.786f, bounds.Y + (float)bounds.Height * 0.426f);
-			tacanPolygon[6] = new PointF(bounds.X + (float)bounds.Width * 0.64f, bounds.Y + (float)bounds.Height * 0.73f);
-			tacanPolygon[7] = new PointF(bounds.X + (float)bounds.Width * 0.64f, bounds.Y + (float)bounds.Height * 0.977f);
-			tacanPolygon[8] = new PointF(bounds.X + (float)bounds.Width * 0.349f, bounds.Y + (float)bounds.Height * 0.977f);
-			tacanPolygon[9] = new PointF(bounds.X + (float)bounds.Width * 0.349f, bounds.Y + (float)bounds.Height * 0.73f);
-			tacanPolygon[10] = new PointF(bounds.X + (float)bounds.Width * 0.203f, bounds.Y + (float)bounds.Height * 0.438f);
-			tacanPolygon[11] = new PointF(bounds.X + (float)bounds.Width * 0.019f, bounds.Y + (float)bounds.Height * 0.303f);
+			tacanPolygon[0] = new PointF(bounds.X + bounds.Width * 0.155f, bounds.Y + bounds.Height * 0.022f);
+			tacanPolygon[1] = new PointF(bounds.X + bounds.Width * 0.349f, bounds.Y + bounds.Height * 0.146f);
+			tacanPolygon[2] = new PointF(bounds.X + bounds.Width * 0.64f, bounds.Y + bounds.Height * 0.146f);
+			tacanPolygon[3] = new PointF(bounds.X + bounds.Width * 0.825f, bounds.Y + bounds.Height * 0.022f);
+			tacanPolygon[4] = new PointF(bounds.X + bounds.Width * 0.97f, bounds.Y + bounds.Height * 0.314f);
+			tacanPolygon[5] = new PointF(bounds.X + bounds.Width * 0.786f, bounds.Y + bounds.Height * 0.426f);
+			tacanPolygon[6] = new PointF(bounds.X + bounds.Width * 0.64f, bounds.Y + bounds.Height * 0.73f);
+			tacanPolygon[7] = new PointF(bounds.X + bounds.Width * 0.64f, bounds.Y + bounds.Height * 0.977f);
+			tacanPolygon[8] = new PointF(bounds.X + bounds.Width * 0.349f, bounds.Y + bounds.Height * 0.977f);
+			tacanPolygon[9] = new PointF(bounds.X + bounds.Width * 0.349f, bounds.Y + bounds.Height * 0.73f);
+			tacanPolygon[10] = new PointF(bounds.X + bounds.Width * 0.203f, bounds.Y + bounds.Height * 0.438f);
+			tacanPolygon[11] = new PointF(bounds.X + bounds.Width * 0.019f, bounds.Y + bounds.Height * 0.303f);
 			context.DrawPolygon(tacanPolygon, symbol.Brush, symbol.Pen);
-			float num = (float)Math.Min((float)bounds.Width, bounds.Height) * 0.1f;
-			context.DrawEllipse(new RectangleF(bounds.X + (float)bounds.Width / 2f - num, bounds.Y + (float)bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
+			float num = Math.Min(bounds.Width, bounds.Height) * 0.1f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
 		}
 
 		public static void DrawNdb(DrawingContext context, RectangleF bounds, SkyDemonWaypointSymbol symbol)
@@ -215,11 +215,11 @@ namespace Garvelix.PelroZo.Mapping
 
 		public static void DrawDme(DrawingContext context, RectangleF bounds, SkyDemonWaypointSymbol symbol)
 		{
-			bounds.Y += (float)bounds.Height * 0.1f;
-			bounds.Height -= (float)bounds.Height * 0.2f;
+			bounds.Y += bounds.Height * 0.1f;
+			bounds.Height -= bounds.Height * 0.2f;
 			context.DrawRectangle(bounds, symbol.Brush, symbol.Pen);
 			float num = bounds.Width * 0.15f;
-			context.DrawEllipse(new RectangleF(bounds.X + (float)bounds.Width / 2f - num, bounds.Y + (float)bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
 		}
 
 		public static void DrawVor(DrawingContext context, RectangleF bounds, SkyDemonPen outlinePen, SkyDemonBrush fillBrush)
@@ -230,23 +230,23 @@ namespace Garvelix.PelroZo.Mapping
 			}
 			// Y coordinates are rounded to whole pixels so the horizontal top and bottom edges of
 			// the hexagon render crisply.
-			vorPolygon[0] = new PointF(bounds.X + (float)bounds.Width * 0f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.5f));
-			vorPolygon[1] = new PointF(bounds.X + (float)bounds.Width * 0.4f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.1f));
-			vorPolygon[2] = new PointF(bounds.X + (float)bounds.Width * 0.6f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.1f));
-			vorPolygon[3] = new PointF(bounds.X + (float)bounds.Width * 1f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.5f));
-			vorPolygon[4] = new PointF(bounds.X + (float)bounds.Width * 0.6f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.9f));
-			vorPolygon[5] = new PointF(bounds.X + (float)bounds.Width * 0.4f, (float)(int)Math.Round(bounds.Y + (float)bounds.Height * 0.9f));
+			vorPolygon[0] = new PointF(bounds.X + bounds.Width * 0f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.5f));
+			vorPolygon[1] = new PointF(bounds.X + bounds.Width * 0.4f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.1f));
+			vorPolygon[2] = new PointF(bounds.X + bounds.Width * 0.6f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.1f));
+			vorPolygon[3] = new PointF(bounds.X + bounds.Width * 1f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.5f));
+			vorPolygon[4] = new PointF(bounds.X + bounds.Width * 0.6f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.9f));
+			vorPolygon[5] = new PointF(bounds.X + bounds.Width * 0.4f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.9f));
 			context.DrawPolygon(vorPolygon, fillBrush, outlinePen);
 			float num = bounds.Width * 0.15f;
-			context.DrawEllipse(new RectangleF(bounds.X + (float)bounds.Width / 2f - num, bounds.Y + (float)bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(outlinePen.Color), null);
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(outlinePen.Color), null);
 		}
 
 		public static void DrawVorCompassRose(DrawingContext context, RectangleF bounds, double declination, ChartRenderer chartRenderer)
 		{
-			PointF point = new PointF(bounds.X + (float)bounds.Width / 2f, bounds.Y + (float)bounds.Height / 2f);
-			float num = (float)bounds.Width / 2f;
-			float num2 = (float)Math.Min((float)num * 0.4f, ScaledRendering.MM(6f));
-			float num3 = (float)Math.Min((float)num * 0.2f, ScaledRendering.MM(3f));
+			PointF point = new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f);
+			float num = bounds.Width / 2f;
+			float num2 = Math.Min(num * 0.4f, ScaledRendering.MM(6f));
+			float num3 = Math.Min(num * 0.2f, ScaledRendering.MM(3f));
 			SkyDemonWaypointSymbol radioAidSymbol = chartRenderer.GetRadioAidSymbol(sampleVor);
 			Color color = Color.FromArgb(75, radioAidSymbol.Pen.Color);
 			SkyDemonPen skyDemonPen = context.ConfigureSharedPen(color, (float)ScaledRendering.ThinPenSize);
@@ -256,7 +256,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (!double.IsNaN(declination))
 			{
 				GraphicsPath sharedPath = context.GetSharedPath();
-				sharedPath.AddArrow(point, PolygonUtilities.GetCirclePoint(point, num, declination), (float)bounds.Width / 30f, num3);
+				sharedPath.AddArrow(point, PolygonUtilities.GetCirclePoint(point, num, declination), bounds.Width / 30f, num3);
 				// Ticks every 10 degrees: arrows at the cardinal points, long ticks every 30
 				// degrees, and short ticks only when the rose is at least 70 px wide. Zero degrees
 				// is drawn separately as a full-radius arrow from the centre to magnetic north.
@@ -264,7 +264,7 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					if (i % 90 == 0)
 					{
-						sharedPath.AddArrow(PolygonUtilities.GetCirclePoint(point, num - num2, declination + (double)i), PolygonUtilities.GetCirclePoint(point, num, declination + (double)i), (float)bounds.Width / 30f, num3);
+						sharedPath.AddArrow(PolygonUtilities.GetCirclePoint(point, num - num2, declination + (double)i), PolygonUtilities.GetCirclePoint(point, num, declination + (double)i), bounds.Width / 30f, num3);
 					}
 					else if (i % 30 == 0)
 					{
