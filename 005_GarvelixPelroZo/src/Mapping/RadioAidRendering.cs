@@ -36,31 +36,31 @@ namespace Garvelix.PelroZo.Mapping
 		public static void RenderRadioAid(RenderEntityEventArgs e, RadioAid radioAid, EarthPosition position, float scale, ChartRenderer chartRenderer)
 		{
 			Point point = e.Projection.WorldToLocalPlatform(position).Round();
-			int num = (int)(GetRadioAidSize(radioAid) * scale);
-			Rectangle rectangle = new Rectangle(point.X - num / 2, point.Y - num / 2, num, num);
+			int symbolSize = (int)(GetRadioAidSize(radioAid) * scale);
+			Rectangle rectangle = new Rectangle(point.X - symbolSize / 2, point.Y - symbolSize / 2, symbolSize, symbolSize);
 			// Compass roses appear only between 1:250,000 and 1:750,000 inclusive; outside that
 			// range they would be too cluttered or too small.
 			if (radioAid.IsVor && e.Projection.Scale >= 250000.0 && e.Projection.Scale <= 750000.0)
 			{
-				int num2 = CalculateVorCompassRoseSize(e.Projection);
-				DrawVorCompassRose(e.Context, new RectangleF(point.X - num2 / 2, point.Y - num2 / 2, num2, num2), radioAid.MagneticDeclination - e.Projection.Rotation, chartRenderer);
+				int roseSize = CalculateVorCompassRoseSize(e.Projection);
+				DrawVorCompassRose(e.Context, new RectangleF(point.X - roseSize / 2, point.Y - roseSize / 2, roseSize, roseSize), radioAid.MagneticDeclination - e.Projection.Rotation, chartRenderer);
 			}
 			// If the symbol overlaps an aerodrome it is moved to a free spot, and a pointer arrow
 			// is drawn from the new spot back toward the true position.
-			Rectangle rectangle2 = FindValidRadialPosition(e.Results, radioAid, point, rectangle).Round();
-			if (rectangle2 != rectangle)
+			Rectangle freeRectangle = FindValidRadialPosition(e.Results, radioAid, point, rectangle).Round();
+			if (freeRectangle != rectangle)
 			{
-				Point point2 = point;
-				point = new Point(rectangle2.X + rectangle2.Width / 2, rectangle2.Y + rectangle2.Height / 2);
-				float num3 = PolygonUtilities.CalculateDistance(point2, point);
-				float num4 = PolygonUtilities.GetAngleBetween(point, point2);
+				Point truePoint = point;
+				point = new Point(freeRectangle.X + freeRectangle.Width / 2, freeRectangle.Y + freeRectangle.Height / 2);
+				float displacement = PolygonUtilities.CalculateDistance(truePoint, point);
+				float angleToTruePoint = PolygonUtilities.GetAngleBetween(point, truePoint);
 				// Arrow head size grows with the displacement but never drops below 2 pixels; for
 				// example, a 50 px move gives a 5 px head.
-				float num5 = Math.Max(num3 * 0.1f, 2f);
+				float arrowSize = Math.Max(displacement * 0.1f, 2f);
 				// The arrow covers only the middle third of the gap, from 0.33 to 0.66 of the
 				// distance, so it touches neither the moved symbol nor the true position.
-				e.Context.DrawArrow(ColorUtility.FromArgb(200, chartRenderer.TextAnnotationColor), PolygonUtilities.GetCirclePoint(point, (double)num3 * 0.33, num4), PolygonUtilities.GetCirclePoint(point, (double)num3 * 0.66, num4), num5);
-				rectangle = rectangle2;
+				e.Context.DrawArrow(ColorUtility.FromArgb(200, chartRenderer.TextAnnotationColor), PolygonUtilities.GetCirclePoint(point, (double)displacement * 0.33, angleToTruePoint), PolygonUtilities.GetCirclePoint(point, (double)displacement * 0.66, angleToTruePoint), arrowSize);
+				rectangle = freeRectangle;
 			}
 			RenderRadioAidSymbol(e.Context, radioAid, rectangle, chartRenderer);
 			e.AddResult(EntityRenderResult.CreateHitTestRectangle(e.Entity, rectangle));
@@ -121,21 +121,21 @@ namespace Garvelix.PelroZo.Mapping
 			// The fan length in pixels is the projected distance between the fan position and its
 			// end position; the fan opens 5 degrees either side of the reciprocal of the approach
 			// angle, corrected for chart rotation.
-			float num = PolygonUtilities.CalculateDistance(e.Projection.WorldToLocalPlatform(fan.Position), e.Projection.WorldToLocalPlatform(fan.EndPosition));
-			PointF pointF = e.Projection.WorldToLocalPlatform(fan.Position);
-			float num2 = fan.AngleInDegrees - 180 - e.Projection.Rotation;
-			PointF pointF2 = PolygonUtilities.GetCirclePoint(pointF, num, num2 - 5);
-			PointF pointF3 = PolygonUtilities.GetCirclePoint(pointF, num, num2 + 5);
+			float fanLength = PolygonUtilities.CalculateDistance(e.Projection.WorldToLocalPlatform(fan.Position), e.Projection.WorldToLocalPlatform(fan.EndPosition));
+			PointF origin = e.Projection.WorldToLocalPlatform(fan.Position);
+			float fanAngle = fan.AngleInDegrees - 180 - e.Projection.Rotation;
+			PointF edgeEnd1 = PolygonUtilities.GetCirclePoint(origin, fanLength, fanAngle - 5);
+			PointF edgeEnd2 = PolygonUtilities.GetCirclePoint(origin, fanLength, fanAngle + 5);
 			// Pen width is 2% of the fan mouth width, clamped between the thin pen size and 1 mm.
-			float value = Math.Min(Math.Max(PolygonUtilities.CalculateDistance(pointF2, pointF3) * 0.02f, (float)ScaledRendering.ThinPenSize), ScaledRendering.MM(1f));
+			float penWidth = Math.Min(Math.Max(PolygonUtilities.CalculateDistance(edgeEnd1, edgeEnd2) * 0.02f, (float)ScaledRendering.ThinPenSize), ScaledRendering.MM(1f));
 			SkyDemonPen pen = chartRenderer.GetRadioAidSymbol(sampleIls).Pen;
-			SkyDemonPen skyDemonPen = e.Context.ConfigureSharedPen(ColorUtility.FromArgb(75, pen.Color), value);
-			e.Context.DrawLine(skyDemonPen, pointF, pointF2);
-			e.Context.DrawLine(skyDemonPen, pointF, pointF3);
+			SkyDemonPen skyDemonPen = e.Context.ConfigureSharedPen(ColorUtility.FromArgb(75, pen.Color), penWidth);
+			e.Context.DrawLine(skyDemonPen, origin, edgeEnd1);
+			e.Context.DrawLine(skyDemonPen, origin, edgeEnd2);
 			// Twenty chevrons are spaced evenly along the fan; the +1 tolerance stops float drift
 			// from dropping the last one.
-			float num3 = num / 20f;
-			float num4 = num3;
+			float chevronSpacing = fanLength / 20f;
+			float chevronDistance = chevronSpacing;
 			// Lazy per-thread allocation: ThreadStatic fields start null on every thread other
 			// than the one that ran the static initializer.
 			if (threePolygon == null)
@@ -143,37 +143,37 @@ namespace Garvelix.PelroZo.Mapping
 				threePolygon = new PointF[3];
 			}
 			GraphicsPath sharedPath = e.Context.GetSharedPath();
-			while (num4 <= num + 1f)
+			while (chevronDistance <= fanLength + 1f)
 			{
-				threePolygon[0] = PolygonUtilities.GetCirclePoint(pointF, num4, num2 - 5);
-				threePolygon[2] = PolygonUtilities.GetCirclePoint(pointF, num4, num2 + 5);
+				threePolygon[0] = PolygonUtilities.GetCirclePoint(origin, chevronDistance, fanAngle - 5);
+				threePolygon[2] = PolygonUtilities.GetCirclePoint(origin, chevronDistance, fanAngle + 5);
 				float distance = PolygonUtilities.CalculateDistance(threePolygon[0], threePolygon[2]) / 2f;
 				// Each chevron apex sits half the fan width at that range back toward the origin,
 				// so the chevrons point toward the aid.
-				threePolygon[1] = PolygonUtilities.GetCirclePoint(pointF, (double)(num4 - distance), (double)num2);
+				threePolygon[1] = PolygonUtilities.GetCirclePoint(origin, (double)(chevronDistance - distance), (double)fanAngle);
 				sharedPath.AddPolyline(threePolygon);
-				num4 += num3;
+				chevronDistance += chevronSpacing;
 			}
 			e.Context.DrawPath(sharedPath, null, skyDemonPen);
 			// The hit area is the whole fan triangle, not just the drawn lines.
 			e.AddResult(EntityRenderResult.CreateHitTestPolygon(e.Entity, new PointF[3]
 			{
-				pointF,
-				pointF2,
-				pointF3
+				origin,
+				edgeEnd1,
+				edgeEnd2
 			}));
 		}
 
 		private static void DrawIlsLocalizer(DrawingContext context, RectangleF bounds, SkyDemonPen pen)
 		{
-			int num = (int)(bounds.Width * 0.5f);
+			int armLength = (int)(bounds.Width * 0.5f);
 			PointF point = new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f);
-			context.DrawLine(pen, new PointF(point.X, point.Y - num), new PointF(point.X, point.Y + num));
-			context.DrawLine(pen, new PointF(point.X - num, point.Y), new PointF(point.X + num, point.Y));
-			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, num, 315.0), PolygonUtilities.GetCirclePoint(point, num, 135.0));
-			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, num, 45.0), PolygonUtilities.GetCirclePoint(point, num, 225.0));
-			float num2 = Math.Min(bounds.Width, bounds.Height) * 0.1f;
-			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num2, bounds.Y + bounds.Height / 2f - num2, num2 * 2f, num2 * 2f), context.ConfigureSharedBrush(pen.Color), null);
+			context.DrawLine(pen, new PointF(point.X, point.Y - armLength), new PointF(point.X, point.Y + armLength));
+			context.DrawLine(pen, new PointF(point.X - armLength, point.Y), new PointF(point.X + armLength, point.Y));
+			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, armLength, 315.0), PolygonUtilities.GetCirclePoint(point, armLength, 135.0));
+			context.DrawLine(pen, PolygonUtilities.GetCirclePoint(point, armLength, 45.0), PolygonUtilities.GetCirclePoint(point, armLength, 225.0));
+			float dotRadius = Math.Min(bounds.Width, bounds.Height) * 0.1f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - dotRadius, bounds.Y + bounds.Height / 2f - dotRadius, dotRadius * 2f, dotRadius * 2f), context.ConfigureSharedBrush(pen.Color), null);
 		}
 
 		public static void DrawTacan(DrawingContext context, RectangleF bounds, SkyDemonWaypointSymbol symbol)
@@ -195,21 +195,21 @@ namespace Garvelix.PelroZo.Mapping
 			tacanPolygon[10] = new PointF(bounds.X + bounds.Width * 0.203f, bounds.Y + bounds.Height * 0.438f);
 			tacanPolygon[11] = new PointF(bounds.X + bounds.Width * 0.019f, bounds.Y + bounds.Height * 0.303f);
 			context.DrawPolygon(tacanPolygon, symbol.Brush, symbol.Pen);
-			float num = Math.Min(bounds.Width, bounds.Height) * 0.1f;
-			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
+			float dotRadius = Math.Min(bounds.Width, bounds.Height) * 0.1f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - dotRadius, bounds.Y + bounds.Height / 2f - dotRadius, dotRadius * 2f, dotRadius * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
 		}
 
 		public static void DrawNdb(DrawingContext context, RectangleF bounds, SkyDemonWaypointSymbol symbol)
 		{
-			float val = Math.Max(bounds.Width * 0.09f, 1f);
-			float num = bounds.Width * 0.18f;
-			SkyDemonPen skyDemonPen = context.ConfigureSharedPen(symbol.Pen.Color, val);
+			float ringThickness = Math.Max(bounds.Width * 0.09f, 1f);
+			float ringSpacing = bounds.Width * 0.18f;
+			SkyDemonPen skyDemonPen = context.ConfigureSharedPen(symbol.Pen.Color, ringThickness);
 			skyDemonPen.DashStyle = SkyDemonDashStyle.Dot;
 			skyDemonPen.RoundEnds = true;
 			context.DrawEllipse(bounds, null, skyDemonPen);
-			bounds.Inflate(0f - num, 0f - num);
+			bounds.Inflate(0f - ringSpacing, 0f - ringSpacing);
 			context.DrawEllipse(bounds, null, skyDemonPen);
-			bounds.Inflate(0f - num, 0f - num);
+			bounds.Inflate(0f - ringSpacing, 0f - ringSpacing);
 			context.DrawEllipse(bounds, symbol.Brush, symbol.Pen);
 		}
 
@@ -218,8 +218,8 @@ namespace Garvelix.PelroZo.Mapping
 			bounds.Y += bounds.Height * 0.1f;
 			bounds.Height -= bounds.Height * 0.2f;
 			context.DrawRectangle(bounds, symbol.Brush, symbol.Pen);
-			float num = bounds.Width * 0.15f;
-			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
+			float dotRadius = bounds.Width * 0.15f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - dotRadius, bounds.Y + bounds.Height / 2f - dotRadius, dotRadius * 2f, dotRadius * 2f), context.ConfigureSharedBrush(symbol.Pen.Color), null);
 		}
 
 		public static void DrawVor(DrawingContext context, RectangleF bounds, SkyDemonPen outlinePen, SkyDemonBrush fillBrush)
@@ -237,16 +237,16 @@ namespace Garvelix.PelroZo.Mapping
 			vorPolygon[4] = new PointF(bounds.X + bounds.Width * 0.6f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.9f));
 			vorPolygon[5] = new PointF(bounds.X + bounds.Width * 0.4f, (float)(int)Math.Round(bounds.Y + bounds.Height * 0.9f));
 			context.DrawPolygon(vorPolygon, fillBrush, outlinePen);
-			float num = bounds.Width * 0.15f;
-			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - num, bounds.Y + bounds.Height / 2f - num, num * 2f, num * 2f), context.ConfigureSharedBrush(outlinePen.Color), null);
+			float dotRadius = bounds.Width * 0.15f;
+			context.DrawEllipse(new RectangleF(bounds.X + bounds.Width / 2f - dotRadius, bounds.Y + bounds.Height / 2f - dotRadius, dotRadius * 2f, dotRadius * 2f), context.ConfigureSharedBrush(outlinePen.Color), null);
 		}
 
 		public static void DrawVorCompassRose(DrawingContext context, RectangleF bounds, double declination, ChartRenderer chartRenderer)
 		{
 			PointF point = new PointF(bounds.X + bounds.Width / 2f, bounds.Y + bounds.Height / 2f);
-			float num = bounds.Width / 2f;
-			float num2 = Math.Min(num * 0.4f, ScaledRendering.MM(6f));
-			float num3 = Math.Min(num * 0.2f, ScaledRendering.MM(3f));
+			float radius = bounds.Width / 2f;
+			float longTickLength = Math.Min(radius * 0.4f, ScaledRendering.MM(6f));
+			float shortTickLength = Math.Min(radius * 0.2f, ScaledRendering.MM(3f));
 			SkyDemonWaypointSymbol radioAidSymbol = chartRenderer.GetRadioAidSymbol(sampleVor);
 			Color color = Color.FromArgb(75, radioAidSymbol.Pen.Color);
 			SkyDemonPen skyDemonPen = context.ConfigureSharedPen(color, (float)ScaledRendering.ThinPenSize);
@@ -256,7 +256,7 @@ namespace Garvelix.PelroZo.Mapping
 			if (!double.IsNaN(declination))
 			{
 				GraphicsPath sharedPath = context.GetSharedPath();
-				sharedPath.AddArrow(point, PolygonUtilities.GetCirclePoint(point, num, declination), bounds.Width / 30f, num3);
+				sharedPath.AddArrow(point, PolygonUtilities.GetCirclePoint(point, radius, declination), bounds.Width / 30f, shortTickLength);
 				// Ticks every 10 degrees: arrows at the cardinal points, long ticks every 30
 				// degrees, and short ticks only when the rose is at least 70 px wide. Zero degrees
 				// is drawn separately as a full-radius arrow from the centre to magnetic north.
@@ -264,15 +264,15 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					if (i % 90 == 0)
 					{
-						sharedPath.AddArrow(PolygonUtilities.GetCirclePoint(point, num - num2, declination + (double)i), PolygonUtilities.GetCirclePoint(point, num, declination + (double)i), bounds.Width / 30f, num3);
+						sharedPath.AddArrow(PolygonUtilities.GetCirclePoint(point, radius - longTickLength, declination + (double)i), PolygonUtilities.GetCirclePoint(point, radius, declination + (double)i), bounds.Width / 30f, shortTickLength);
 					}
 					else if (i % 30 == 0)
 					{
-						sharedPath.AddLineSegment(PolygonUtilities.GetCirclePoint(point, num - num2, declination + (double)i), PolygonUtilities.GetCirclePoint(point, num, declination + (double)i));
+						sharedPath.AddLineSegment(PolygonUtilities.GetCirclePoint(point, radius - longTickLength, declination + (double)i), PolygonUtilities.GetCirclePoint(point, radius, declination + (double)i));
 					}
 					else if (bounds.Width >= 70f)
 					{
-						sharedPath.AddLineSegment(PolygonUtilities.GetCirclePoint(point, num - num3, declination + (double)i), PolygonUtilities.GetCirclePoint(point, num, declination + (double)i));
+						sharedPath.AddLineSegment(PolygonUtilities.GetCirclePoint(point, radius - shortTickLength, declination + (double)i), PolygonUtilities.GetCirclePoint(point, radius, declination + (double)i));
 					}
 				}
 				context.DrawPath(sharedPath, context.ConfigureSharedBrush(color), skyDemonPen);
@@ -286,7 +286,7 @@ namespace Garvelix.PelroZo.Mapping
 		public static RectangleF FindValidRadialPosition(IEnumerable<EntityRenderResult> entityRenderResults, Entity entity, PointF point, RectangleF proposedBounds)
 		{
 			Aerodrome aerodrome = null;
-			int num = 0;
+			int aerodromeWidth = 0;
 			foreach (EntityRenderResult entityRenderResult in entityRenderResults)
 			{
 				if (entityRenderResult.Entity is Aerodrome)
@@ -294,7 +294,7 @@ namespace Garvelix.PelroZo.Mapping
 					if (entityRenderResult.HitTestBounds.IntersectsWith(proposedBounds))
 					{
 						aerodrome = (Aerodrome)entityRenderResult.Entity;
-						num = (int)entityRenderResult.HitTestBounds.Width;
+						aerodromeWidth = (int)entityRenderResult.HitTestBounds.Width;
 						break;
 					}
 				}
@@ -303,17 +303,17 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				return proposedBounds;
 			}
-			float num2 = Math.Max(proposedBounds.Width, proposedBounds.Height) + ScaledRendering.MM(1f);
+			float step = Math.Max(proposedBounds.Width, proposedBounds.Height) + ScaledRendering.MM(1f);
 			// Candidate rings start half a step beyond the aerodrome width and go out to three
 			// symbol steps, trying 24 bearings 15 degrees apart on each ring. For a 20 px step and
 			// a 30 px aerodrome, only the 40 px ring qualifies, because the next ring at 60 px
 			// equals the 60 px limit and is included, while 80 px is not. If no spot is free, the
 			// original bounds are returned and the symbol overlaps the aerodrome.
-			for (double num3 = (float)num + num2 / 2f; num3 <= num2 * 3f; num3 += num2)
+			for (double ringRadius = (float)aerodromeWidth + step / 2f; ringRadius <= step * 3f; ringRadius += step)
 			{
 				for (int i = 0; i < 360; i += 15)
 				{
-					PointF circlePoint = PolygonUtilities.GetCirclePoint(point, num3, i);
+					PointF circlePoint = PolygonUtilities.GetCirclePoint(point, ringRadius, i);
 					RectangleF result = new RectangleF(circlePoint.X - proposedBounds.Width / 2f, circlePoint.Y - proposedBounds.Height / 2f, proposedBounds.Width, proposedBounds.Height);
 					if (TryOccupySpace(entityRenderResults, result))
 					{
