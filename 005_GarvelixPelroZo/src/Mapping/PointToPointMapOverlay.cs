@@ -244,7 +244,7 @@ namespace Garvelix.PelroZo.Mapping
 			double num2 = RhumbLine.CalculateHeading(position1, position2);
 			// Declination is taken at the start point, at sea level and at the current time. Any
 			// warning is ignored.
-			double num3 = (double)((float)this.dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)position1.LatitudeInDegrees, (float)position1.LongitudeInDegrees, 0f, out MagneticDeclinationWarning magneticDeclinationWarning));
+			double num3 = (double)this.dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)position1.LatitudeInDegrees, (float)position1.LongitudeInDegrees, 0f, out MagneticDeclinationWarning magneticDeclinationWarning);
 			// Magnetic heading is true heading minus declination. For example, 90T with 5 degrees
 			// of declination gives 85M.
 			double num4 = num2 - num3;
