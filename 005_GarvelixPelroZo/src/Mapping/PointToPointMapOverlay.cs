@@ -78,60 +78,60 @@ namespace Garvelix.PelroZo.Mapping
 			}
 			if (inspector.Position1 != EarthPosition.Unknown && inspector.Position2 != EarthPosition.Unknown)
 			{
-				PointF p = projection.WorldToLocalPlatform(inspector.Position1);
-				PointF p2 = projection.WorldToLocalPlatform(inspector.Position2);
+				PointF point1 = projection.WorldToLocalPlatform(inspector.Position1);
+				PointF point2 = projection.WorldToLocalPlatform(inspector.Position2);
 				// The polygon is cached because WouldLikeGesture and TouchTap use a non-null value
 				// to mean a ruler is visible.
-				rulerPolygon = GetRulerPolygon(p, p2);
+				rulerPolygon = GetRulerPolygon(point1, point2);
 				context.DrawPolygon(rulerPolygon, new PelroZoSolidBrush(ColorUtility.FromArgb(150, 0, 0, 0)), null);
-				context.DrawLine(new PelroZoPen(ColorUtility.White, ScaledRendering.MM(0.3f), ColorUtility.Black), p, p2);
+				context.DrawLine(new PelroZoPen(ColorUtility.White, ScaledRendering.MM(0.3f), ColorUtility.Black), point1, point2);
 				// Corners 0-1 run along one edge from Position1 to Position2, and corners 2-3 run
 				// back along the other edge, so each side shows stats for its own direction.
 				DrawRulerStats(context, rulerPolygon[0], rulerPolygon[1], inspector.Position1, inspector.Position2);
 				DrawRulerStats(context, rulerPolygon[2], rulerPolygon[3], inspector.Position2, inspector.Position1);
-				DrawRulerPlaceName(context, p, p2, inspector.Position1, ColorUtility.InterpolateColors(ColorUtility.Red, ColorUtility.White, 0.5f));
-				DrawRulerPlaceName(context, p2, p, inspector.Position2, ColorUtility.InterpolateColors(ColorUtility.Green, ColorUtility.White, 0.5f));
+				DrawRulerPlaceName(context, point1, point2, inspector.Position1, ColorUtility.InterpolateColors(ColorUtility.Red, ColorUtility.White, 0.5f));
+				DrawRulerPlaceName(context, point2, point1, inspector.Position2, ColorUtility.InterpolateColors(ColorUtility.Green, ColorUtility.White, 0.5f));
 				// Ticks appear only at a scale of 1:1,000,000 or closer, where they are far enough
 				// apart to read.
 				if (projection.Scale <= 1000000.0)
 				{
-					using (Path path = new Path())
+					using (Path smallPath = new Path())
 					{
-						using (Path path2 = new Path())
+						using (Path largePath = new Path())
 						{
 							// Both edges share the two paths, so all the small ticks are stroked
 							// in one call and all the tens in another.
-							DrawRulerTicksCore(path, path2, rulerPolygon[0], rulerPolygon[1]);
-							DrawRulerTicksCore(path, path2, rulerPolygon[2], rulerPolygon[3]);
-							PelroZoPen pelroZoPen = new PelroZoPen(ColorUtility.White, ScaledRendering.MM(0.2f));
-							context.DrawPath(path, null, pelroZoPen);
-							PelroZoPen pelroZoPen2 = new PelroZoPen(ColorUtility.Yellow, ScaledRendering.MM(0.5f));
-							context.DrawPath(path2, null, pelroZoPen2);
+							DrawRulerTicksCore(smallPath, largePath, rulerPolygon[0], rulerPolygon[1]);
+							DrawRulerTicksCore(smallPath, largePath, rulerPolygon[2], rulerPolygon[3]);
+							PelroZoPen smallTickPen = new PelroZoPen(ColorUtility.White, ScaledRendering.MM(0.2f));
+							context.DrawPath(smallPath, null, smallTickPen);
+							PelroZoPen largeTickPen = new PelroZoPen(ColorUtility.Yellow, ScaledRendering.MM(0.5f));
+							context.DrawPath(largePath, null, largeTickPen);
 						}
 					}
 				}
-				string text2 = FormattingOptions.Default.FormatDistance(GreatCircle.CalculateDistance(inspector.Position1, inspector.Position2));
+				string distanceText = FormattingOptions.Default.FormatDistance(GreatCircle.CalculateDistance(inspector.Position1, inspector.Position2));
 				using (Font font = FontSizing.CreateReadingFont(SdFontSize.ExtraHuge))
 				{
-					SizeF size = (SizeF)context.MeasureText(text2, font);
+					SizeF size = (SizeF)context.MeasureText(distanceText, font);
 					// Padding is added to both ends so the dark box extends past the text on each
 					// side.
 					size.Width += (float)UIElementSize.StandardPadding * 2f;
-					PointF p3 = new PointF((p.X + p2.X) / 2f, (p.Y + p2.Y) / 2f);
-					float angleBetween = PolygonUtilities.GetAngleBetween(p, p2);
+					PointF midpoint = new PointF((point1.X + point2.X) / 2f, (point1.Y + point2.Y) / 2f);
+					float angleBetween = PolygonUtilities.GetAngleBetween(point1, point2);
 					// Offsetting the midpoint by half the text height on each side of the line
 					// gives a box centred on the ruler.
-					PointF circlePoint = PolygonUtilities.GetCirclePoint(p3, (double)(size.Height / 2f), (double)(angleBetween - 90f));
-					PointF circlePoint2 = PolygonUtilities.GetCirclePoint(p3, (double)(size.Height / 2f), (double)(angleBetween + 90f));
+					PointF boxEdgeCentre1 = PolygonUtilities.GetCirclePoint(midpoint, (double)(size.Height / 2f), (double)(angleBetween - 90f));
+					PointF boxEdgeCentre2 = PolygonUtilities.GetCirclePoint(midpoint, (double)(size.Height / 2f), (double)(angleBetween + 90f));
 					PointF[] points = new PointF[]
 					{
-						PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
-						PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)(angleBetween)),
-						PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)(angleBetween)),
-						PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)(angleBetween - 180f))
+						PolygonUtilities.GetCirclePoint(boxEdgeCentre1, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
+						PolygonUtilities.GetCirclePoint(boxEdgeCentre1, (double)(size.Width / 2f), (double)(angleBetween)),
+						PolygonUtilities.GetCirclePoint(boxEdgeCentre2, (double)(size.Width / 2f), (double)(angleBetween)),
+						PolygonUtilities.GetCirclePoint(boxEdgeCentre2, (double)(size.Width / 2f), (double)(angleBetween - 180f))
 					};
 					context.DrawPolygon(points, new PelroZoSolidBrush(ColorUtility.FromArgb(200, ColorUtility.Black)), null);
-					PointToPointMapOverlay.DrawRotatedLabel(context, font, text2, p3, angleBetween, TextVAlign.Middle, PelroZoColorTable.InstrumentMagentaLineColor, ColorUtility.Black);
+					PointToPointMapOverlay.DrawRotatedLabel(context, font, distanceText, midpoint, angleBetween, TextVAlign.Middle, PelroZoColorTable.InstrumentMagentaLineColor, ColorUtility.Black);
 				}
 				return;
 			}
@@ -162,22 +162,22 @@ namespace Garvelix.PelroZo.Mapping
 			float angleBetween = PolygonUtilities.GetAngleBetween(p1, p2);
 			// The label is placed 3 mm beyond the end point, on the side away from the other
 			// point, so it does not overlap the ruler.
-			PointF circlePoint = PolygonUtilities.GetCirclePoint(p1, (double)ScaledRendering.MM(3f), (double)(angleBetween - 180f));
+			PointF boxNearEdge = PolygonUtilities.GetCirclePoint(p1, (double)ScaledRendering.MM(3f), (double)(angleBetween - 180f));
 			string positionName = dataManager.WaypointManager.GetPositionName(position);
 			using (Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
 			{
 				SizeF size = (SizeF)IndependentText.MeasureText(context, positionName, font);
 				size.Width += ScaledRendering.MM(2f);
-				PointF circlePoint2 = PolygonUtilities.GetCirclePoint(circlePoint, (double)size.Height, (double)(angleBetween - 180f));
+				PointF boxFarEdge = PolygonUtilities.GetCirclePoint(boxNearEdge, (double)size.Height, (double)(angleBetween - 180f));
 				PointF[] points = new PointF[]
 				{
-					PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)(angleBetween + 90f)),
-					PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)(angleBetween + 90f)),
-					PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)(angleBetween - 90f)),
-					PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)(angleBetween - 90f))
+					PolygonUtilities.GetCirclePoint(boxNearEdge, (double)(size.Width / 2f), (double)(angleBetween + 90f)),
+					PolygonUtilities.GetCirclePoint(boxFarEdge, (double)(size.Width / 2f), (double)(angleBetween + 90f)),
+					PolygonUtilities.GetCirclePoint(boxFarEdge, (double)(size.Width / 2f), (double)(angleBetween - 90f)),
+					PolygonUtilities.GetCirclePoint(boxNearEdge, (double)(size.Width / 2f), (double)(angleBetween - 90f))
 				};
 				context.DrawPolygon(points, new PelroZoSolidBrush(ColorUtility.FromArgb(200, color)), null);
-				IndependentText.DrawRotatedLabel(context, font, positionName, circlePoint, angleBetween - 180f, TextVAlign.Bottom, ColorUtility.Black);
+				IndependentText.DrawRotatedLabel(context, font, positionName, boxNearEdge, angleBetween - 180f, TextVAlign.Bottom, ColorUtility.Black);
 			}
 		}
 		
@@ -187,26 +187,26 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		private void DrawRulerTicksCore(Path smallPath, Path largePath, PointF p1, PointF p2)
 		{
-			EarthPosition position = Map.Projection.LocalToWorldPlatform(p1);
-			EarthPosition position2 = Map.Projection.LocalToWorldPlatform(p2);
+			EarthPosition startPosition = Map.Projection.LocalToWorldPlatform(p1);
+			EarthPosition endPosition = Map.Projection.LocalToWorldPlatform(p2);
 			float angleBetween = PolygonUtilities.GetAngleBetween(p1, p2);
 			// Ticks are spaced by rhumb-line distance in display units. For example, 25.4 units
 			// gives ticks at 1 through 25.
-			double num = FormattingOptions.Default.ConvertDistance(RhumbLine.CalculateDistance(position, position2));
-			float num2 = PolygonUtilities.CalculateDistance(p1, p2);
-			float start = ScaledRendering.MM(1.5f);
-			float start2 = ScaledRendering.MM(3.5f);
+			double displayDistance = FormattingOptions.Default.ConvertDistance(RhumbLine.CalculateDistance(startPosition, endPosition));
+			float screenLength = PolygonUtilities.CalculateDistance(p1, p2);
+			float smallTickLength = ScaledRendering.MM(1.5f);
+			float largeTickLength = ScaledRendering.MM(3.5f);
 			// Shifts the tick origin 1 pixel inward so the ticks do not sit on the polygon's outer
 			// edge.
 			p1 = PolygonUtilities.GetCirclePoint(p1, 1.0, (double)(angleBetween + 90f));
-			for (int i = 1; i < num; i++)
+			for (int i = 1; i < displayDistance; i++)
 			{
-				// Interpolates linearly along the screen line. For example, i=5 with num=25 falls
+				// Interpolates linearly along the screen line. For example, i=5 with displayDistance=25 falls
 				// one fifth of the way along.
-				float num3 = (float)i / (float)num * num2;
-				PointF circlePoint = PolygonUtilities.GetCirclePoint(p1, (double)num3, (double)angleBetween);
-				PointF p3 = PolygonUtilities.GetCirclePoint(circlePoint, (double)((i % 10 == 0) ? start2 : start), (double)(angleBetween + 90f));
-				DrawingExtensions.AddLineSegment((i % 10 == 0) ? largePath : smallPath, circlePoint, p3);
+				float tickOffset = (float)i / (float)displayDistance * screenLength;
+				PointF tickBase = PolygonUtilities.GetCirclePoint(p1, (double)tickOffset, (double)angleBetween);
+				PointF tickEnd = PolygonUtilities.GetCirclePoint(tickBase, (double)((i % 10 == 0) ? largeTickLength : smallTickLength), (double)(angleBetween + 90f));
+				DrawingExtensions.AddLineSegment((i % 10 == 0) ? largePath : smallPath, tickBase, tickEnd);
 			}
 		}
 		
@@ -215,22 +215,22 @@ namespace Garvelix.PelroZo.Mapping
 			float angleBetween = PolygonUtilities.GetAngleBetween(p1, p2);
 			// The stats box is centred on the edge's midpoint and extends outward by one text
 			// height.
-			PointF circlePoint = PolygonUtilities.GetCirclePoint(p1, (double)(PolygonUtilities.CalculateDistance(p1, p2) / 2f), (double)angleBetween);
+			PointF boxNearEdge = PolygonUtilities.GetCirclePoint(p1, (double)(PolygonUtilities.CalculateDistance(p1, p2) / 2f), (double)angleBetween);
 			string rulerStats = this.GetRulerStats(position1, position2);
 			using (Font font = FontSizing.CreateReadingFont(SdFontSize.Medium))
 			{
 				SizeF size = (SizeF)IndependentText.MeasureText(context, rulerStats, font);
 				size.Width += ScaledRendering.MM(2f);
-				PointF circlePoint2 = PolygonUtilities.GetCirclePoint(circlePoint, (double)size.Height, (double)(angleBetween - 90f));
+				PointF boxFarEdge = PolygonUtilities.GetCirclePoint(boxNearEdge, (double)size.Height, (double)(angleBetween - 90f));
 				PointF[] points = new PointF[]
 				{
-					PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
-					PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
-					PolygonUtilities.GetCirclePoint(circlePoint2, (double)(size.Width / 2f), (double)angleBetween),
-					PolygonUtilities.GetCirclePoint(circlePoint, (double)(size.Width / 2f), (double)angleBetween)
+					PolygonUtilities.GetCirclePoint(boxNearEdge, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
+					PolygonUtilities.GetCirclePoint(boxFarEdge, (double)(size.Width / 2f), (double)(angleBetween - 180f)),
+					PolygonUtilities.GetCirclePoint(boxFarEdge, (double)(size.Width / 2f), (double)angleBetween),
+					PolygonUtilities.GetCirclePoint(boxNearEdge, (double)(size.Width / 2f), (double)angleBetween)
 				};
 				context.DrawPolygon(points, new PelroZoSolidBrush(ColorUtility.FromArgb(200, 0, 0, 0)), null);
-				IndependentText.DrawRotatedLabel(context, font, rulerStats, circlePoint, angleBetween - 90f, TextVAlign.Bottom, ColorUtility.White);
+				IndependentText.DrawRotatedLabel(context, font, rulerStats, boxNearEdge, angleBetween - 90f, TextVAlign.Bottom, ColorUtility.White);
 			}
 		}
 		
@@ -240,22 +240,22 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		private string GetRulerStats(EarthPosition position1, EarthPosition position2)
 		{
-			double num = RhumbLine.CalculateDistance(position1, position2);
-			double num2 = RhumbLine.CalculateHeading(position1, position2);
+			double distance = RhumbLine.CalculateDistance(position1, position2);
+			double trueHeading = RhumbLine.CalculateHeading(position1, position2);
 			// Declination is taken at the start point, at sea level and at the current time. Any
 			// warning is ignored.
-			double num3 = (double)this.dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)position1.LatitudeInDegrees, (float)position1.LongitudeInDegrees, 0f, out MagneticDeclinationWarning magneticDeclinationWarning);
+			double declination = (double)this.dataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)position1.LatitudeInDegrees, (float)position1.LongitudeInDegrees, 0f, out MagneticDeclinationWarning magneticDeclinationWarning);
 			// Magnetic heading is true heading minus declination. For example, 90T with 5 degrees
 			// of declination gives 85M.
-			double num4 = num2 - num3;
-			string arg = "-> " + FormattingOptions.Default.FormatAngle(num2) + "T, " + FormattingOptions.Default.FormatAngle(num4) + "M";
-			float num5;
+			double magneticHeading = trueHeading - declination;
+			string headings = "-> " + FormattingOptions.Default.FormatAngle(trueHeading) + "T, " + FormattingOptions.Default.FormatAngle(magneticHeading) + "M";
+			float groundspeed;
 			double altitude;
 			// Live GPS is used only when speed is at least 1 and altitude and track are valid.
 			// Otherwise the planned cruise is used.
 			if (!float.IsNaN(this.navigationData.Speed) && (double)this.navigationData.Speed >= 1.0 && !float.IsNaN(this.navigationData.Altitude) && !float.IsNaN(this.navigationData.Track))
 			{
-				num5 = this.navigationData.Speed;
+				groundspeed = this.navigationData.Speed;
 				altitude = (double)this.navigationData.Altitude;
 				Velocity wind = this.atmosphericModel.GetWind(DateTime.UtcNow, position1, new VerticalPosition((int)altitude));
 				if (wind != Velocity.Invalid)
@@ -264,7 +264,7 @@ namespace Garvelix.PelroZo.Mapping
 					// the ruler heading, because wind changes groundspeed when the direction
 					// changes.
 					double airspeed = Velocity.FindAirspeed(wind, (double)this.navigationData.Track, (double)this.navigationData.Speed);
-					num5 = (float)Velocity.FindHeadingAndGroundspeed(wind, num2, airspeed).Speed;
+					groundspeed = (float)Velocity.FindHeadingAndGroundspeed(wind, trueHeading, airspeed).Speed;
 				}
 			}
 			else
@@ -273,43 +273,43 @@ namespace Garvelix.PelroZo.Mapping
 				// airspeed, both without wind correction.
 				altitude = this.trip.SelectedJourney.Level.GetAltitude(0);
 				double trueAirspeed = this.trip.Aircraft.GetDefaultCruiseProfile().GetTrueAirspeed(altitude);
-				Velocity wind2 = this.atmosphericModel.GetWind(DateTime.UtcNow, position1, new VerticalPosition((int)altitude));
-				if (wind2 != Velocity.Invalid)
+				Velocity wind = this.atmosphericModel.GetWind(DateTime.UtcNow, position1, new VerticalPosition((int)altitude));
+				if (wind != Velocity.Invalid)
 				{
-					num5 = (float)Velocity.FindHeadingAndGroundspeed(wind2, num2, trueAirspeed).Speed;
+					groundspeed = (float)Velocity.FindHeadingAndGroundspeed(wind, trueHeading, trueAirspeed).Speed;
 				}
 				else
 				{
-					num5 = (float)trueAirspeed;
+					groundspeed = (float)trueAirspeed;
 				}
 			}
 			// Sets a floor of 0.1 so that NaN or zero speed cannot make the time infinite or NaN.
-			if (float.IsNaN(num5) || (double)num5 < 0.1)
+			if (float.IsNaN(groundspeed) || (double)groundspeed < 0.1)
 			{
-				num5 = 0.1f;
+				groundspeed = 0.1f;
 			}
 			// Time in hours is distance divided by speed. For example, 120 at 100 gives 1.2 h,
 			// which is 1:12.
-			double num6 = num / (double)num5;
-			double num7 = this.trip.Aircraft.GetDefaultCruiseProfile().GetFuelBurn(altitude) * num6;
-			TimeSpan timeSpan = TimeSpan.FromHours(num6);
-			return arg + ", " + FormattingOptions.Default.FormatTimeSpan(timeSpan) + ", " + this.trip.Aircraft.FormatFuel(num7) + " @ " + FormattingOptions.Default.FormatSpeed((double)num5) + " ->";
+			double hours = distance / (double)groundspeed;
+			double fuel = this.trip.Aircraft.GetDefaultCruiseProfile().GetFuelBurn(altitude) * hours;
+			TimeSpan timeSpan = TimeSpan.FromHours(hours);
+			return headings + ", " + FormattingOptions.Default.FormatTimeSpan(timeSpan) + ", " + this.trip.Aircraft.FormatFuel(fuel) + " @ " + FormattingOptions.Default.FormatSpeed((double)groundspeed) + " ->";
 		}
 		
 		private PointF[] GetRulerPolygon(PointF p1, PointF p2)
 		{
 			// The band is 10 mm wide, but never wider than it is long, so short rulers stay
 			// proportionate.
-			float num = ScaledRendering.MM(10f);
-			float num2 = PolygonUtilities.CalculateDistance(p1, p2);
+			float maximumWidth = ScaledRendering.MM(10f);
+			float length = PolygonUtilities.CalculateDistance(p1, p2);
 			float angleBetween = PolygonUtilities.GetAngleBetween(p1, p2);
-			float num3 = Math.Min(num, num2);
+			float width = Math.Min(maximumWidth, length);
 			return new PointF[]
 			{
-				PolygonUtilities.GetCirclePoint(p1, (double)(num3 / 2f), (double)(angleBetween - 90f)),
-				PolygonUtilities.GetCirclePoint(p2, (double)(num3 / 2f), (double)(angleBetween - 90f)),
-				PolygonUtilities.GetCirclePoint(p2, (double)(num3 / 2f), (double)(angleBetween + 90f)),
-				PolygonUtilities.GetCirclePoint(p1, (double)(num3 / 2f), (double)(angleBetween + 90f))
+				PolygonUtilities.GetCirclePoint(p1, (double)(width / 2f), (double)(angleBetween - 90f)),
+				PolygonUtilities.GetCirclePoint(p2, (double)(width / 2f), (double)(angleBetween - 90f)),
+				PolygonUtilities.GetCirclePoint(p2, (double)(width / 2f), (double)(angleBetween + 90f)),
+				PolygonUtilities.GetCirclePoint(p1, (double)(width / 2f), (double)(angleBetween + 90f))
 			};
 		}
 		
@@ -359,15 +359,15 @@ namespace Garvelix.PelroZo.Mapping
 			// orientation.
 			if (p1.X > p2.X)
 			{
-				PointF pointF = p1;
+				PointF temp = p1;
 				p1 = p2;
-				p2 = pointF;
+				p2 = temp;
 			}
-			EarthPosition earthPosition = base.Map.Projection.LocalToWorldPlatform(p1);
-			EarthPosition earthPosition2 = base.Map.Projection.LocalToWorldPlatform(p2);
-			earthPosition = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, earthPosition);
-			earthPosition2 = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, earthPosition2);
-			this.inspector.Inspect(earthPosition, earthPosition2);
+			EarthPosition position1 = base.Map.Projection.LocalToWorldPlatform(p1);
+			EarthPosition position2 = base.Map.Projection.LocalToWorldPlatform(p2);
+			position1 = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, position1);
+			position2 = RouteInteractionOverlay.SnapPosition(base.Map, base.Map.PrimaryMap?.EntityRenderResults, base.Projection, null, position2);
+			this.inspector.Inspect(position1, position2);
 		}
 		
 		private void OnInspectionChanged(object sender, EventArgs e)
