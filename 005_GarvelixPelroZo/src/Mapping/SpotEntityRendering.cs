@@ -191,8 +191,8 @@ namespace Garvelix.PelroZo.Mapping
             // These pens are created for every call rather than taken from the shared pen cache.
             // The light, wide pen is drawn first and the dark, narrow pen over it to give an
             // outlined stroke.
-            PelroZoPen uwPenLight = new PelroZoPen(PelroZoColorTable.UserWaypointLightColor, (float)bounds.Width * 0.5f) { RoundEnds = true };
-			PelroZoPen uwPenDark = new PelroZoPen(PelroZoColorTable.UserWaypointDarkColor, (float)bounds.Width * 0.2f) { RoundEnds = true };
+            PelroZoPen uwPenLight = new PelroZoPen(PelroZoColorTable.UserWaypointLightColor, bounds.Width * 0.5f) { RoundEnds = true };
+			PelroZoPen uwPenDark = new PelroZoPen(PelroZoColorTable.UserWaypointDarkColor, bounds.Width * 0.2f) { RoundEnds = true };
 
 			switch (symbol)
 			{
@@ -323,9 +323,9 @@ namespace Garvelix.PelroZo.Mapping
 
 			// Flag points lie on the pole at 10% and 70% of the height, and the tip is at 90% of
 			// the width and 40% of the height.
-			threePolygon[0] = new PointF(x, bounds.Y + (float)bounds.Height * 0.1f);
-			threePolygon[1] = new PointF(bounds.X + (float)bounds.Width * 0.9f, bounds.Y + (float)bounds.Height * 0.4f);
-			threePolygon[2] = new PointF(x, bounds.Y + (float)bounds.Height * 0.7f);
+			threePolygon[0] = new PointF(x, bounds.Y + bounds.Height * 0.1f);
+			threePolygon[1] = new PointF(bounds.X + bounds.Width * 0.9f, bounds.Y + bounds.Height * 0.4f);
+			threePolygon[2] = new PointF(x, bounds.Y + bounds.Height * 0.7f);
 
 			// The outline is at least one pixel wide, so small flags keep a visible border.
 			float pen2Thickness = (float)Math.Max(0.05 * bounds.Width, 1);
