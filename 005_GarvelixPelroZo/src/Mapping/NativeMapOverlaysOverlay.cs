@@ -192,12 +192,12 @@ namespace Garvelix.PelroZo.Mapping
             if (gestureRecipient == null && e.Action == MotionEventActions.Down)
             {
                 ITouchRecipient recipient = DetermineGestureRecipient(
-                    MapGestureType.Tap, new PointF((float)location.X, (float)location.Y), null);
+                    MapGestureType.Tap, new PointF(location.X, location.Y), null);
 
                 if (recipient == null)
                 {
                     recipient = DetermineGestureRecipient(
-                        MapGestureType.Pan, new PointF((float)location.X, (float)location.Y), null);
+                        MapGestureType.Pan, new PointF(location.X, location.Y), null);
                 }
 
                 if (recipient != null)
