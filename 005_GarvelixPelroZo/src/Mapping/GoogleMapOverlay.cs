@@ -165,12 +165,12 @@ internal class GoogleMapOverlay : View, GestureDetector.IOnGestureListener
             // gesture fall through to the map underneath.
             if (e.Action == MotionEventActions.Down)
             {
-                ITouchRecipient recipient = DetermineGestureRecipient(MapGestureType.Tap, new PointF((float)pt.X, (float)pt.Y), null);
+                ITouchRecipient recipient = DetermineGestureRecipient(MapGestureType.Tap, new PointF(pt.X, pt.Y), null);
                 if (recipient is null)
                 {
                     // Tap is tried first, then Pan, so an overlay that takes only pans can still
                     // claim the gesture at touch-down.
-                    recipient = DetermineGestureRecipient(MapGestureType.Pan, new PointF((float)pt.X, (float)pt.Y), null);
+                    recipient = DetermineGestureRecipient(MapGestureType.Pan, new PointF(pt.X, pt.Y), null);
                 }
 
                 if (recipient is not null)
