@@ -15,7 +15,7 @@ namespace Garvelix.PelroZo.UI.Primitives
     /// navigations to HtmlCommandHandler. It also sends outside http(s) links to the system and
     /// serves "pelrozo:" requests through CustomSchemeRequest. This is the desktop form; the
     /// Android program uses Garvelix.PelroZo.UI.WebViewWithScrollPreservation
-    /// (WebViewWithScrollPreservation.2.cs).
+    /// (WebViewWithScrollPreservation.Mobile.cs).
     /// </summary>
     internal class WebViewWithScrollPreservation : WebView2
     {
