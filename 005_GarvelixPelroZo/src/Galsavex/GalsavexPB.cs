@@ -115,9 +115,9 @@ namespace Galsavex
             // The length prefix is read as a varint, and reading stops at that many bytes past the
             // current position. The stream must support Position. For example, a prefix of 6 read
             // at position 10 gives maxLimit 16.
-            long num1 = (long) ProtocolParser.ReadUInt32(stream);
+            long length = (long) ProtocolParser.ReadUInt32(stream);
             long position = stream.Position;
-            long maxLimit = position + num1;
+            long maxLimit = position + length;
             while (true)
             {
                 if (stream.Position >= maxLimit)
@@ -351,9 +351,9 @@ namespace Galsavex
             instance.PayloadLength = 0;
             // The stream must be seekable for Position to work. The limit rules are the same as in
             // the request's length-delimited reader.
-            long num1 = (long) ProtocolParser.ReadUInt32(stream);
+            long length = (long) ProtocolParser.ReadUInt32(stream);
             long position = stream.Position;
-            long maxLimit = position + num1;
+            long maxLimit = position + length;
             while (true)
             {
                 if (stream.Position >= maxLimit)

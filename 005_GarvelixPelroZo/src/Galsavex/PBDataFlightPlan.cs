@@ -107,8 +107,8 @@ namespace Galsavex
 		{
 			if (instance.Waypoint == null)
 				instance.Waypoint = new List<PBDataFplWpt>();
-			long num = (long) ProtocolParser.ReadUInt32(stream);
-			long position = stream.Position + num;
+			long length = (long) ProtocolParser.ReadUInt32(stream);
+			long position = stream.Position + length;
 			while (true)
 			{
 				if (stream.Position >= position)

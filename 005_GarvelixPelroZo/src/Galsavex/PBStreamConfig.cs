@@ -98,8 +98,8 @@ namespace Galsavex
 		public static PBStreamConfig DeserializeLengthDelimited(Stream stream, PBStreamConfig instance)
 		{
 			var reader = new BinaryReader(stream);
-			long num = (long)ProtocolParser.ReadUInt32(stream);
-			long position = stream.Position + num;
+			long length = (long)ProtocolParser.ReadUInt32(stream);
+			long position = stream.Position + length;
 			while (true)
 			{
 				if (stream.Position >= position)
