@@ -37,8 +37,8 @@ namespace Garvelix.PelroZo.Setup
             {
                 // Divides the width left by the segments left, so rounding remainders go to the
                 // later segments: width 10 over 4 gives 2, 2, 3, 3.
-                int num = options.Length - i;
-                int segmentWidth = width / num;
+                int segmentsLeft = options.Length - i;
+                int segmentWidth = width / segmentsLeft;
                 Rectangle segment = new Rectangle(x, bounds.Y, segmentWidth, bounds.Height);
                 DrawSegment(context, segment, i, border);
                 optionBounds[i] = segment;
