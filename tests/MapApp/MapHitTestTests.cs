@@ -47,7 +47,7 @@ namespace GarvelixPelroZo.Tests.MapApp
                 AirspaceApplicability.Unspecified, "Oxford CTR", "EGTK", string.Empty, string.Empty, string.Empty, string.Empty,
                 new CircleGeometry(Field, 5), new VerticalGeometry(VerticalPosition.Height(0), VerticalPosition.Altitude(2000)));
 
-            EntityRenderResult area = EntityRenderResult.CreateHitTestAreaGeometry(zone, (AreaGeometry)zone.Geometry);
+            EntityRenderResult area = EntityRenderResult.CreateHitTestAreaGeometry(zone, zone.Geometry);
             EarthPosition inside = GreatCircle.CalculatePosition(Field, 90, 3);
             EarthPosition outside = GreatCircle.CalculatePosition(Field, 90, 8);
             Assert.False(double.IsNaN(area.HitTest(new EntityHitTestEventArgs(projection, inside, projection.WorldToLocalPlatform(inside)))));
