@@ -121,8 +121,8 @@ namespace GarvelixPelroZo.Tests.MapApp
             try
             {
                 MapView map = main.Map;
-                var zoomOut = (View)map.ZoomToolbar.GetChildAt(1);
-                var zoomIn = (View)map.ZoomToolbar.GetChildAt(2);
+                var zoomOut = map.ZoomToolbar.GetChildAt(1);
+                var zoomIn = map.ZoomToolbar.GetChildAt(2);
 
                 zoomIn.PerformClick();
                 WaitForAnimation(map);
@@ -147,7 +147,7 @@ namespace GarvelixPelroZo.Tests.MapApp
             try
             {
                 MapView map = main.Map;
-                ((View)map.LayersToolbar.GetChildAt(1)).PerformClick();
+                map.LayersToolbar.GetChildAt(1).PerformClick();
                 var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 Assert.NotNull(Find<MappingScreen>(host));
                 UserInterfaceHelpers.DismissPopoversImmediate();
@@ -175,7 +175,7 @@ namespace GarvelixPelroZo.Tests.MapApp
             Activity1 main = StartMain();
             try
             {
-                ((View)main.Map.LayersToolbar.GetChildAt(1)).PerformClick();
+                main.Map.LayersToolbar.GetChildAt(1).PerformClick();
                 var host = (View)typeof(UserInterfaceHelpers).GetField("currentFloatingViewHost", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 MappingScreen mapping = Find<MappingScreen>(host);
                 var selector = (MultiItemSelector)typeof(MappingScreen).GetField("mapTypeSelector", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mapping);
