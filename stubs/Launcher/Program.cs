@@ -174,7 +174,7 @@ namespace Launcher
 		protected override void OnKeyPress(KeyPressEventArgs e)
 		{
 			base.OnKeyPress(e);
-			if (e.KeyChar != (char)27)
+			if (e.KeyChar != (char)Keys.Escape)
 				ActivityHost.Type(e.KeyChar);
 		}
 	}
