@@ -25,7 +25,7 @@ namespace Android.Graphics.Pdf
 		public Page StartPage(PageInfo pageInfo)
 		{
 			Bitmap bitmap = Bitmap.CreateBitmap(pageInfo.PageWidth * PixelsPerPoint, pageInfo.PageHeight * PixelsPerPoint, Bitmap.Config.Argb8888);
-			bitmap.EraseColor(unchecked((int)0xFFFFFFFF));
+			bitmap.EraseColor(Color.White.ToArgb());
 			var canvas = new Canvas(bitmap);
 			canvas.Scale(PixelsPerPoint, PixelsPerPoint);
 			return new Page(pageInfo, bitmap, canvas);
