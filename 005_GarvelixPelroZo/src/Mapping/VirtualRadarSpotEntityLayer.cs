@@ -106,7 +106,7 @@ namespace Garvelix.PelroZo.Mapping
             {
                 int side = (int)Math.Round(SpotEntityRendering.GetReportingPointSizePixels(vrp.Type) * context.WaypointScale);
                 Point point;
-                if (vrp.Type == ReportingPointType.Mandatory || vrp.Type == ReportingPointType.Mandatory)
+                if (vrp.Type == ReportingPointType.Mandatory)
                 {
                     // DFS waypoints have their position at the base of the symbol rather than the centre: the rest of the rectangle is inset into the coloured area of the chart rather
                     // than set in a white oval, as with other waypoints
