@@ -1,68 +1,139 @@
 namespace Garvelix.Aviation
 {
     /// <summary>
-    /// Defines the expected interface of 2D surface details,
-    /// that is, those details that are solely on a surface.
+    /// Enumerates types of two-dimensional airfield details.
     /// </summary>
-    public interface IAirfieldDetailSurface
+    public enum AirfieldDetail2DType : byte
     {
         /// <summary>
-        /// Gets the details surface.
+        /// A surface.
         /// </summary>
-        AirfieldSurfaceType Surface { get; }
-    }
-
-    /// <summary>
-    /// Defines the expected interface of 2D border details.
-    /// </summary>
-    public interface IAirfieldDetailBorder
-    {
-        /// <summary>
-        /// Gets the details' border.
-        /// </summary>
-        AirfieldSurfaceBorderType Border { get; }
-    }
-
-    /// <summary>
-    /// Defines the expected interface of 2D text-containing details.
-    /// </summary>
-    public interface IAirfieldDetailText
-    {
-        /// <summary>
-        /// Gets the text of the detail.
-        /// </summary>
-        public string Text { get; }
-    }
-
-    /// <summary>
-    /// Enumerates the types of line labels.
-    /// </summary>
-    public enum LineLabelType : byte
-    {
-        /// <summary>
-        /// Labels the line with a flow arrow.
-        /// </summary>
-        Flow = 0,
+        Surface = 0,
 
         /// <summary>
-        /// Labels the line with text to the left of the line.
+        /// A building.
         /// </summary>
-        TextLeft = 1,
+        Building = 1,
 
         /// <summary>
-        /// Labels the line with text to the right of the line.
+        /// A yellow marking.
         /// </summary>
-        TextRight = 2,
+        YellowMarking = 2,
 
         /// <summary>
-        /// Labels the line with text behind the line.
+        /// The airport's main perimeter.
         /// </summary>
-        TextBehind = 3,
+        MainPerimeter = 3,
+
+        /// <summary>
+        /// A signal square.
+        /// </summary>
+        SignalSquare = 4,
+
+        /// <summary>
+        /// A bordered surface.
+        /// </summary>
+        BorderedSurface = 5,
+
+        /// <summary>
+        /// A border line.
+        /// </summary>
+        BorderLine = 6,
+
+        /// <summary>
+        /// A line label.
+        /// </summary>
+        LineLabel = 7,
+
+        /// <summary>
+        /// A hold.
+        /// </summary>
+        Hold = 8,
+
+        /// <summary>
+        /// A taxiway centreline.
+        /// </summary>
+        TaxiwayCentreline = 9,
+
+        /// <summary>
+        /// A noise-sensitive area.
+        /// </summary>
+        NoiseSensitiveArea = 10,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedString1 = 11,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedString2 = 12,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedString3 = 13,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByte1 = 14,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByte2 = 15,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByte3 = 16,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByteString1 = 17,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByteString2 = 18,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedByteString3 = 19,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedEmpty1 = 20,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedEmpty2 = 21,
+
+        /// <summary>
+        /// Reserved.
+        /// </summary>
+        ReservedEmpty3 = 22,
+
+        /// <summary>
+        /// Traffic Guidance.
+        /// </summary>
+        TrafficGuidance = 24,
+
+        /// <summary>
+        /// Unknown.
+        /// </summary>
+        Unknown = 255,
 
         // Members the application uses that had none here.
-        DownArrow = 4,
-        OneWay = 5,
-        Text = 6,
-        UpArrow = 7,
+        Hardpan = 25,
+        LeadInLine = 26,
+        Runway = 27,
+        Text = 28,
     }
 }

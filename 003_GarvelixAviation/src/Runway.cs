@@ -1,350 +1,334 @@
 using System;
-using System.Globalization;
 using Garvelix.Mapping;
-using Garvelix.Aviation.Loaders;
-using System.Diagnostics.CodeAnalysis;
+using System.Diagnostics;
 
 namespace Garvelix.Aviation
 {
-    /// <summary>
-    /// Holds information on whether an airfield has supplementary lighting (see Doc 8169, Chapter 4, Section 4.6.2)
-    /// </summary>
-    public struct RunwayEndLighting
-    {
-        /// <summary>
-        /// Bits 0–9 hold approach lighting length, 10–11 intensity, 12 centreline lights and 13
-        /// touchdown zone lights. Bit 14 marks the value as specified.
-        /// </summary>
-        uint value;
+	/// <summary>
+	/// A runway with two thresholds. The "base" end is the one named by BaseIdentifier, and all
+	/// per-end data is kept in base/far pairs.
+	/// </summary>
+	public class Runway
+	{
+		/// <summary>
+		/// Width occupies 14 bits, so the packed maximum is 16383 tenths (1638.3 m). The Width
+		/// setter caps input at 1600 m to stay inside that field.
+		/// </summary>
+		private uint flags; // bit 0: disused; bits 1-5: surface; bits 6-7: accuracy; bits 8-21: width in tenths of a metre
+		private string notes;
+		private float length;
+		private string baseIdentifier, farIdentifier;
+		private EarthPosition baseThresholdPosition;
+		private EarthPosition farThresholdPosition;
+		/// <summary>
+		/// NaN means the threshold elevation is not known.
+		/// </summary>
+		private float baseThresholdElevation = float.NaN;
+		private float farThresholdElevation = float.NaN;
+		private ushort baseThresholdDisplacement;
+		private ushort farThresholdDisplacement;
 
-        [SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors", Justification="Non-critical")]
-        internal RunwayEndLighting(uint value)
-        {
-            this.value = value;
-        }
+		/// <summary>
+		/// Width and SurfaceType are packed into flags, so they must be set after this() has run.
+		/// </summary>
+		public Runway(float length, float width, RunwaySurfaceType surfaceType) : this()
+		{
+			if (float.IsNaN(length))
+				throw new ArgumentException("length");
 
-        public override string ToString()
-        {
-            if (IsEmpty)
-                return "Not Specified";
-            string retVal = string.Empty;
-            if (ApproachLightingLength != 0)
-                retVal += ApproachLightingLength + "m";
-            retVal = AddSummary(retVal, ApproachLightingIntensity == 0 ? string.Empty : ApproachLightingIntensity + " intensity");
-            if (HasCentrelineLights)
-                retVal = AddSummary(retVal, "centreline");
-            if (HasTouchdownZoneLights)
-                retVal = AddSummary(retVal, "touchdown zone");
-            // A specified value with nothing set reads "None", distinct from "Not Specified".
-            if (retVal.Length == 0)
-                retVal = "None";
-            return retVal;
-        }
-
-        string AddSummary(string s, string value)
-        {
-            if (value == null || value.Length == 0)
-                return s;
-            // Joins with the current culture's list separator, for example "900m, centreline"
-            // where that separator is a comma.
-            if (s.Length > 0)
-                s += CultureInfo.CurrentCulture.TextInfo.ListSeparator + " ";
-            s += value;
-            return s;
-        }
-
-        /// <summary>
-        /// The default all-zero value, which IsEmpty treats as not specified.
-        /// </summary>
-        public static RunwayEndLighting NotSpecified;
-
-        public bool IsEmpty
-        {
-            get { return value == 0; }
-            // Setting false sets bit 14 so the value is nonzero and no longer reads as empty.
-            // Setting true clears every field.
-            set
-            {
-                if (value)
-                    this.value = 0;
-                else
-                    this.value |= ((uint)1 << 14);
-            }
-        }
-
-        internal uint Value
-        {
-            get { return value; }
-        }
-
-        public ushort ApproachLightingLength
-        {
-            get
-            {
-                return (ushort)(value & 0x3FF);
-            }
-            set
-            {
-                // The length ranges from 0 to 1023. The value is ORed in unmasked, so anything
-                // larger spills into the intensity bits.
-                this.value &= ~(uint)0x3FF;
-                this.value |= value;
-            }
-        }
-
-        public LightingIntensity ApproachLightingIntensity
-        {
-            get { return (LightingIntensity)((byte)((((int)value) >> 10) & 0x3)); }
-            set
-            {
-                this.value &= ~((uint)0x3 << 10);
-                this.value |= ((uint)((byte)value) << 10);
-            }
-        }
-
-        public bool HasCentrelineLights
-        {
-            get { return ((value >> 12) & 0x1) == 1; }
-            set
-            {
-                if (value) this.value |= ((uint)1 << 12);
-                else this.value &= ~((uint)1 << 12);
-            }
-        }
-
-        public bool HasTouchdownZoneLights
-        {
-            get { return ((byte)((value >> 13) & 0x1) == 1); }
-            set
-            {
-                if (value) this.value |= ((uint)1 << 13);
-                else this.value &= ~((uint)1 << 13);
-            }
-        }
-    }
-
-    public class RunwayEnd
-    {
-        Runway runway;
-        bool far;
-
-        public RunwayEnd(Runway runway, bool far)
-        {
-            this.runway = runway;
-            this.far = far;
-        }
-
-        public static int ParseRunwayIdentifierToMagneticDirection(string identifier)
-        {
-            // "09" gives 90 and "27L" gives 270. Anything else, such as "9" or "H1", gives -1.
-            if (identifier.Length == 2 && Char.IsNumber(identifier, 0) && Char.IsNumber(identifier, 1))
-                return int.Parse(identifier, CultureInfo.InvariantCulture) * 10;
-            else if (identifier.Length == 3 && Char.IsNumber(identifier, 0) && Char.IsNumber(identifier, 1) && Char.IsLetter(identifier, 2))
-                return int.Parse(identifier.Substring(0, 2), CultureInfo.InvariantCulture) * 10;
-            else
-                return -1;
-        }
-
-        public bool Far
-        {
-            get { return far; }
-        }
-
-        public override int GetHashCode()
-        {
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(runway) ^ (far ? 1 : 0);
-        }
-
-        public override bool Equals(object obj)
-        {
-            if (obj is RunwayEnd) return ((RunwayEnd)obj) == this; else return base.Equals(obj);
-        }
-
-        /// <summary>
-        /// Ends are equal when they wrap the same Runway object and the same end; null equals only
-        /// null.
-        /// </summary>
-        public static bool operator ==(RunwayEnd val1, RunwayEnd val2)
-        {
-            if ((object)val1 != null && (object)val2 != null)
-                return (object)val1.runway == (object)val2.runway && val1.far == val2.far;
-            else
-                return (object)val1 == (object)val2;
-        }
-
-        public static bool operator !=(RunwayEnd val1, RunwayEnd val2)
-        {
-            return !(val1 == val2);
-        }
-
-        /// <summary>Gets the true bearing of this runway end in degrees, calculating it from the base and far thresholds if present in the database.</summary>
-        public double GetTrueBearing()
-        {
-            // Gives the bearing from this end's threshold toward the opposite one. Without both
-            // thresholds it falls back to the alignment derived from the identifier.
-            if (EarthPosition.IsValid(runway.BaseThresholdPosition) && EarthPosition.IsValid(runway.FarThresholdPosition))
-			{
-				if (far)
-					return GreatCircle.CalculateHeading(runway.FarThresholdPosition, runway.BaseThresholdPosition);
-				else
-					return GreatCircle.CalculateHeading(runway.BaseThresholdPosition, runway.FarThresholdPosition);
-			}
-
-			return AerodromeLoader.ConvertRunwayIdentifierToAlignment(Identifier, EarthPosition.Unknown);
+			this.length = length;
+			Width = width;
+			SurfaceType = surfaceType;
 		}
 
-        public RunwayEnd OppositeEnd
-        {
-            get
-            {
-                // Throws only when the end was constructed with a null runway.
-                if (runway == null)
-                    throw new InvalidOperationException();
-                if (far)
-                    return runway.BaseEnd;
-                else
-                    return runway.FarEnd;
-            }
-        }
+		public Runway()
+		{
+			baseThresholdPosition = EarthPosition.Unknown;
+			farThresholdPosition = EarthPosition.Unknown;
+		}
 
-        /// <summary>
-        /// The raw value is in tenths of a metre, so the most it can hold is 65535, or 6553.5 m.
-        /// </summary>
-        public ushort ThresholdDisplacement
-        {
-            get
-            {
-                return (far ? runway.FarThresholdDisplacement : runway.BaseThresholdDisplacement);
-            }
-            set
-            {
-                if (far)
-                    runway.FarThresholdDisplacement = value;
-                else
-                    runway.BaseThresholdDisplacement = value;
-            }
-        }
+		/// <summary>
+		/// The aerodrome whose runways include this one (set when the aerodrome takes its runways);
+		/// null until then.
+		/// </summary>
+		public Aerodrome Airfield { get; internal set; }
 
-        /// <summary>Gets or sets the displacement from the runway end to the stated runway in metres, converting between this and the runway's internal measurements.</summary>
-        public float ThresholdDisplacementMetres
-        {
-            get
-            {
-                // Example: a raw value of 1234 reads as 123.4 m.
-                return (far ? runway.FarThresholdDisplacement : runway.BaseThresholdDisplacement) / 10.0f;
-            }
-            set
-            {
-                if (far)
-                    runway.FarThresholdDisplacement = (ushort)Math.Round(value * 10.0f);
-                else
-                    runway.BaseThresholdDisplacement = (ushort)Math.Round(value * 10.0f);
-            }
-        }
+		/// <summary>
+		/// True only when both threshold positions are known. Bearings and end positions depend on
+		/// this.
+		/// </summary>
+		public bool IsPrecise
+		{
+			get { return EarthPosition.IsValid(BaseThresholdPosition) && EarthPosition.IsValid(FarThresholdPosition); }
+		}
 
-        public EarthPosition DisplacedThresholdPosition
-        {
-            get
-            {
-                // Unknown when there is no threshold or no displacement.
-                if (ThresholdPosition == EarthPosition.Unknown || ThresholdDisplacement == 0)
-                    return EarthPosition.Unknown;
+		/// <summary>
+		/// Uses the surveyed bearing when both thresholds are known. Otherwise it falls back to the
+		/// bearing implied by the runway identifier near the airfield. Returns NaN if neither is
+		/// available.
+		/// </summary>
+		public float EstimateBaseTrueBearing(EarthPosition airfieldPosition)
+		{
+			if (IsPrecise)
+				return BaseTrueBearing;
 
-                // Moves opposite to this end's bearing by the displacement in nautical miles:
-                // 185.2 m is 0.1 nm.
-                double bearing = GetTrueBearing();
-                EarthPosition newPos = GreatCircle.CalculatePosition(
-                    ThresholdPosition, bearing - 180, ThresholdDisplacementMetres / 1852f);
-                return newPos;
-            }
-        }
+			var bearing = Loaders.AerodromeLoader.ConvertRunwayIdentifierToAlignment(BaseIdentifier, airfieldPosition);
+			if (!double.IsNaN(bearing))
+				return (float)bearing;
 
-        public string Identifier
-        {
-            get
-            {
-                return far ? runway.FarIdentifier : runway.BaseIdentifier;
-            }
-        }
+			return float.NaN;
+		}
 
-        public EarthPosition EndPosition
-        {
-            get
-            {
-                return far ? runway.FarEndPosition : runway.BaseEndPosition;
-            }
-        }
+		public EarthPosition BaseThresholdPosition
+		{
+			get { return baseThresholdPosition; }
+			set
+			{
+				// Only when a debugger is attached, this stops on a latitude within 0.001° of
+				// zero, which would suggest an unset position.
+				if (Debugger.IsAttached && Math.Abs(value.LatitudeInDegrees) < 0.001)
+					throw new ArgumentException();
 
-        public EarthPosition ThresholdPosition
-        {
-            get
-            {
-                return far ? runway.FarThresholdPosition : runway.BaseThresholdPosition;
-            }
-            set
-            {
-                if (far)
-                    runway.FarThresholdPosition = value;
-                else
-                    runway.BaseThresholdPosition = value;
-            }
-        }
+				baseThresholdPosition = value;
+			}
+		}
 
-        public float ThresholdElevation
-        {
-            get { return far ? runway.FarThresholdElevation : runway.BaseThresholdElevation; }
-            set
-            {
-                if (far)
-                    runway.FarThresholdElevation = value;
-                else
-                    runway.BaseThresholdElevation = value;
-            }
-        }
+		public EarthPosition FarThresholdPosition
+		{
+			get { return farThresholdPosition; }
+			set
+			{
+				if (Debugger.IsAttached && Math.Abs(value.LatitudeInDegrees) < 0.001)
+					throw new ArgumentException();
 
-        /// <summary>
-        /// Unlike GetTrueBearing, this returns NaN instead of falling back to the identifier.
-        /// </summary>
-        public float TrueBearing
-        {
-            get
-            {
-                if (EarthPosition.IsValid(runway.BaseThresholdPosition) && EarthPosition.IsValid(runway.FarThresholdPosition))
-                {
-                    if (far)
-                        return (float)GreatCircle.CalculateHeading(runway.FarThresholdPosition, runway.BaseThresholdPosition);
-                    else
-                        return (float)GreatCircle.CalculateHeading(runway.BaseThresholdPosition, runway.FarThresholdPosition);
-                }
-                else
-                    return float.NaN;
-            }
-        }
+				farThresholdPosition = value;
+			}
+		}
 
-        /// <summary>
-        /// The metadata section holding this runway end's declared distances, or null.
-        /// </summary>
-        public AerodromeMetadataSection GetDistancesMetadataSection(AerodromeMetadata metadata)
-        {
-            foreach (var section in metadata.Sections)
-            {
-                if (section.Purpose == AerodromeMetadataSectionPurpose.RunwayDistances && section.Header == Identifier)
-                    return section;
-            }
-            return null;
-        }
+		public float BaseTrueBearing
+		{
+			get
+			{
+				if (IsPrecise)
+					return (float)GreatCircle.CalculateHeading(BaseThresholdPosition, FarThresholdPosition);
+				return float.NaN;
+			}
+		}
 
-        public Runway Runway
-        {
-            get
-            {
-                return runway;
-            }
-        }
+		public float FarTrueBearing
+		{
+			get
+			{
+				if (IsPrecise)
+					return (float)GreatCircle.CalculateHeading(FarThresholdPosition, BaseThresholdPosition);
+				return float.NaN;
+			}
+		}
 
-        public override string ToString()
-        {
-            return Identifier;
-        }
-    }
+		public EarthPosition BaseEndPosition
+		{
+			get
+			{
+				if (!EarthPosition.IsValid(BaseThresholdPosition) || !EarthPosition.IsValid(FarThresholdPosition))
+					return EarthPosition.Unknown;
+
+				if (BaseThresholdDisplacement == 0)
+					return BaseThresholdPosition;
+
+				var bearing = GreatCircle.CalculateHeading(BaseThresholdPosition, FarThresholdPosition);
+				// Extends backwards from the threshold, away from the far end, by the
+				// displacement. The division converts metres to nautical miles, e.g. 300 m / 1852
+				// ≈ 0.162 nm.
+				return GreatCircle.CalculatePosition(BaseThresholdPosition, bearing - 180, BaseThresholdDisplacementMetres / 1852.0);
+			}
+		}
+
+		public EarthPosition FarEndPosition
+		{
+			get
+			{
+				if (!EarthPosition.IsValid(BaseThresholdPosition) || !EarthPosition.IsValid(FarThresholdPosition))
+					return EarthPosition.Unknown;
+
+				if (FarThresholdDisplacement == 0)
+					return FarThresholdPosition;
+
+				var bearing = GreatCircle.CalculateHeading(FarThresholdPosition, BaseThresholdPosition);
+				return GreatCircle.CalculatePosition(FarThresholdPosition, bearing - 180, FarThresholdDisplacementMetres / 1852.0);
+			}
+		}
+
+		public string BaseIdentifier
+		{
+			get { return baseIdentifier; }
+			set { baseIdentifier = value; }
+		}
+
+		public string FarIdentifier
+		{
+			get { return farIdentifier; }
+			set { farIdentifier = value; }
+		}
+
+		public float BaseThresholdElevation
+		{
+			get { return baseThresholdElevation; }
+			set { baseThresholdElevation = value; }
+		}
+
+		public float FarThresholdElevation
+		{
+			get { return farThresholdElevation; }
+			set { farThresholdElevation = value; }
+		}
+
+		/// <summary>
+		/// The raw value is in tenths of a metre, so 1234 means 123.4 m. The ushort range limits it
+		/// to 6553.5 m.
+		/// </summary>
+		public ushort BaseThresholdDisplacement
+		{
+			get { return baseThresholdDisplacement; }
+			set { baseThresholdDisplacement = value; }
+		}
+
+		public float BaseThresholdDisplacementMetres
+		{
+			get { return BaseThresholdDisplacement / 10.0f; }
+			set { BaseThresholdDisplacement = (ushort)Math.Round(value * 10); }
+		}
+
+		public ushort FarThresholdDisplacement
+		{
+			get { return farThresholdDisplacement; }
+			set { farThresholdDisplacement = value; }
+		}
+
+		public float FarThresholdDisplacementMetres
+		{
+			get { return FarThresholdDisplacement / 10.0f; }
+			set { FarThresholdDisplacement = (ushort)Math.Round(value * 10); }
+		}
+
+		public RunwayEnd BaseEnd
+		{
+			// A new RunwayEnd view is created on every access, so two reads are not the same
+			// instance.
+			get { return new RunwayEnd(this, false); }
+		}
+
+		public RunwayEnd FarEnd
+		{
+			get { return new RunwayEnd(this, true); }
+		}
+
+		/// <summary>
+		/// Ranks surfaces: paved = 2, grass = 1, anything else = 0.
+		/// </summary>
+		public int SortOrder
+		{
+			get
+			{
+				switch (SurfaceType)
+				{
+					case RunwaySurfaceType.Grass:
+						return 1;
+					case RunwaySurfaceType.Concrete:
+					case RunwaySurfaceType.Asphalt:
+					case RunwaySurfaceType.Metal:
+						return 2;
+					default:
+						return 0;
+				}
+			}
+		}
+
+		public RunwaySurfaceType SurfaceType
+		{
+			// The surface is held in bits 1-5, which allows values 0-31. The setter shifts without
+			// masking, so a value above 31 would spill into the accuracy bits.
+			get { return (RunwaySurfaceType)((byte)((flags & 0x3E) >> 1)); }
+			set { flags &= ~0x3EU; flags |= ((uint)value << 1); }
+		}
+
+		public RunwayAccuracy Accuracy
+		{
+			get { return (RunwayAccuracy)((byte)((flags & 0xC0) >> 6)); }
+			set { flags &= ~0xC0U; flags |= ((uint)value << 6); }
+		}
+
+		public float Length
+		{
+			get { return length; }
+			set { length = value; }
+		}
+
+		public bool HasWidth
+		{
+			get { return !float.IsNaN(Width); }
+		}
+
+		public float Width
+		{
+			get
+			{
+				// Zero width is stored as "unknown", which is why the setter clears the field for
+				// zero or negative input.
+				if ((flags & 0x3FFF00) == 0)
+					return float.NaN;
+
+				var ui = (flags & 0x3FFF00) >> 8;
+				var fl = (float)ui / 10.0f;
+				return fl;
+			}
+			set
+			{
+				if (float.IsNaN(value) || value <= 0)
+				{
+					flags &= ~0x3FFF00U;
+					return;
+				}
+
+				if (value < 0 || value > 1600)
+					throw new ArgumentOutOfRangeException();
+
+				// Rounds to tenths, e.g. 23.46 m becomes 235, which reads back as 23.5 m.
+				int i = (int)Math.Round(value * 10);
+				i <<= 8;
+				flags &= ~0x3FFF00U;
+				flags |= (uint)i;
+			}
+		}
+
+		public string Notes
+		{
+			get { return notes; }
+			set { notes = value; }
+		}
+
+		public string Identifier
+		{
+			get
+			{
+				// Throws if FarIdentifier is null. An empty far identifier gives a single-ended
+				// identifier such as "09".
+				if (FarIdentifier.Length > 0)
+					return BaseIdentifier + "/" + FarIdentifier;
+				return BaseIdentifier;
+			}
+		}
+
+		[Obsolete("Use Disused instead")]
+		public bool Active
+		{
+			get { return !Disused; }
+			set { Disused = !value; }
+		}
+
+		public bool Disused
+		{
+			get { return (flags & 1) == 1; }
+			set { flags &= ~1U; flags |= (uint)(value ? 1 : 0); }
+		}
+	}
 }

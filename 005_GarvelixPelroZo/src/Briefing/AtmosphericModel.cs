@@ -1,514 +1,454 @@
 using System;
-using System.Collections.Generic;
-using System.Text;
-using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
-using System.IO;
+using Garvelix.Aviation.Weather.Forecasts;
 
 namespace Garvelix.PelroZo.Briefing
 {
-	class AtmosphericModelDownloader
+	/// <summary>
+	/// Event argument which also holds the reason for the Atmospheric Model Changing
+	/// </summary>
+	class ForecastDataEventArgs : EventArgs
 	{
-		AtmosphericModelManager atmosphericModel;
-		ConnectivityQueue connectivityQueue;
-		BulletinDownloadManager bulletinDownloadManager;
-		string settingsPath;
-		WeatherConnectivityStatus connectivityStatus;
-		bool pendingForecastRequest;
-		WeatherForecastModel latestAvailableModel;
-		AtmosphericModelAgent agent;
-		public event EventHandler AvailabilityStatusChanged;
-		public AtmosphericModelDownloader (AtmosphericModelManager atmosphericModel, ConnectivityQueue connectivityQueue, BulletinDownloadManager bulletinDownloadManager, string settingsPath)
+		private ForecastDataChangedReason reason;
+		private byte[] data;
+
+		/// <summary>
+		/// Constructor for the Forecast Data
+		/// </summary>
+		public ForecastDataEventArgs(byte[] data, ForecastDataChangedReason reason)
 		{
-			this.atmosphericModel = atmosphericModel;
-			this.connectivityQueue = connectivityQueue;
-			this.bulletinDownloadManager = bulletinDownloadManager;
-			this.settingsPath = settingsPath;
-
-			atmosphericModel.Requirements.RequirementsChanged += new EventHandler (OnRequirementsChanged);
-			atmosphericModel.TimeService.BeforeAnimation += new EventHandler<TimeAnimationEventArgs> (OnBeforeAnimation);
-
-			agent = new AtmosphericModelAgent (this);
-			bulletinDownloadManager.AddAgent (agent);
+			this.data = data;
+			this.reason = reason;
 		}
 
-		public void Deserialize ()
+		public byte[] Data
 		{
-			byte[] forecastData = null;
-			if (File.Exists (ForecastFile)) {
-				try {
-					forecastData = File.ReadAllBytes (ForecastFile);
-				}
-				catch {}
-			}
-
-			if (forecastData != null)
-				bulletinDownloadManager.Host.EnqueueOperation (delegate {
-					try {
-						atmosphericModel.LoadForecastData (forecastData, ForecastDataChangedReason.InitialDeserialization);
-					}
-					catch {}
-				});
+			get { return data; }
 		}
 
-		void OnBeforeAnimation (object sender, TimeAnimationEventArgs e)
+		public ForecastDataChangedReason Reason
 		{
-			AtmosphericModelRequirementManager requirementManager = atmosphericModel.Requirements;
-
-			requirementManager.BeginBulkChanges ();
-			// Registers every whole hour from the start to the end of the animation, inclusive;
-			// bulk mode raises one change for the batch.
-			for (DateTime dt = e.FromTime; dt <= e.ToTime; dt = dt.AddHours (1))
-				requirementManager.RegisterDateTimeRequirement (dt);
-
-			requirementManager.EndBulkChanges ();
-		}
-
-		void OnRequirementsChanged (object sender, EventArgs e)
-		{
-			DownloadNecessaryInformation ();
-		}
-
-		public WeatherForecastModel LatestAvailableModel {
-			get { return latestAvailableModel; }
-			private set {
-				if (value != latestAvailableModel) {
-					latestAvailableModel = value;
-					OnAvailabilityStatusChanged (EventArgs.Empty);
-				}
-			}
-		}
-
-		protected virtual void OnAvailabilityStatusChanged (EventArgs e)
-		{
-			if (AvailabilityStatusChanged != null)
-				AvailabilityStatusChanged (this, e);
-		}
-
-		void DownloadNecessaryInformation ()
-		{
-			// Without a known model there is no production time to request forecasts against.
-			if (LatestAvailableModel == null)
-				return;
-
-			if (connectivityStatus == WeatherConnectivityStatus.Idle)
-				FetchRequiredForecasts ();
-			else
-				this.pendingForecastRequest = true;
-		}
-
-		static Guid forecastDownloadJobGuid = new Guid (0xAAB2AC81, 0xB659, 0x4be6, 0xA8, 0x65, 0x7E, 0x26, 0xDD, 0x07, 0x00, 0xAA);
-
-		void FetchRequiredForecasts ()
-		{
-			// Nothing is requested until both a region and at least one level are required.
-			if (atmosphericModel.Requirements.GetCombinedRegion ().IsEmpty ||
-				atmosphericModel.Requirements.GetRequiredLevels ().Count == 0)
-				return;
-
-			// Cleared before sending so changes that arrive while this request is in flight set it
-			// again.
-			pendingForecastRequest = false;
-
-			string url = InternetConnectivity.GetUrlForApi ("Gfs/ModelData");
-
-			connectivityStatus = WeatherConnectivityStatus.WaitingForForecasts;
-
-			QueuedServerQuery query = new QueuedServerQuery (forecastDownloadJobGuid, url, "Downloading Forecasts", "application/x-skydemon-weatherbriefing");
-			query.UploadBytes = Encoding.UTF8.GetBytes (atmosphericModel.Requirements.GenerateForecastRequest (latestAvailableModel.Produced));
-			query.FinishedUiThread += new EventHandler<ServerQueryFinishedEventArgs> (OnFinishedForecastsDownload);
-			connectivityQueue.EnqueueJob (query);
-		}
-
-		void OnFinishedForecastsDownload (object sender, ServerQueryFinishedEventArgs e)
-		{
-			// Set back to idle on every outcome, so a failed download never blocks later fetches.
-			connectivityStatus = WeatherConnectivityStatus.Idle;
-
-			if (!e.Success)
-				return;
-
-			// When the server reports the model as not found, nothing is loaded or saved and any
-			// pending request is left waiting.
-			if (e.Headers == null || e.Headers ["X-SkyDemon-WeatherForecasts-ModelNotFound"] != "true") {
-				try {
-					atmosphericModel.LoadForecastData (e.DownloadedBytes, ForecastDataChangedReason.DataUpdate);
-				}
-				catch {}
-
-				try {
-					// The raw bytes are saved so Deserialize can reload the same forecasts at the
-					// next start.
-					File.WriteAllBytes (ForecastFile, e.DownloadedBytes);
-				}
-				catch {}
-
-				if (pendingForecastRequest)
-					FetchRequiredForecasts ();
-			}
-		}
-
-		public AtmosphericModelManager AtmosphericModel {
-			get { return atmosphericModel; }
-		}
-
-		public void AdviseNewModelFromInternet (WeatherForecastModel newModel, byte[] response)
-		{
-			LatestAvailableModel = newModel;
-			DownloadNecessaryInformation ();
-		}
-
-		string ForecastFile {
-			get { return Path.Combine (settingsPath, "forecast2.bin"); }
+			get { return reason; }
 		}
 	}
 
-	class AtmosphericModelAgent : BulletinDownloadAgent
+	/// <summary>
+	/// Stores wind information for a particular atmospheric model
+	/// Also stores the validity period of the model
+	/// </summary>
+	class AtmosphericModel
 	{
-		AtmosphericModelDownloader downloader;
-		public AtmosphericModelAgent (AtmosphericModelDownloader downloader)
+		private DateTime validTime;
+		private TimeSpan validDuration;
+
+		/// <summary>
+		/// Set up the atmospheric model
+		/// </summary>
+		/// <param name="validTime">The date and time for which this atmospheric model is valid for</param>
+		/// <param name="validDuration">TimeSpan for which the model is valid</param>
+		public AtmosphericModel(DateTime validTime, TimeSpan validDuration)
 		{
-			this.downloader = downloader;
+			this.validTime = validTime;
+			this.validDuration = validDuration;
 		}
 
-		public override void HandleResponse (byte[] response, object state)
+		#region Wind Grid Readers
+
+		/// <summary>Wind grid with wind speeds at flight level 100</summary>
+		public WindGridReader WindFL100 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 120</summary>
+		public WindGridReader WindFL120 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 140</summary>
+		public WindGridReader WindFL140 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 160</summary>
+		public WindGridReader WindFL160 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 180</summary>
+		public WindGridReader WindFL180 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 200</summary>
+		public WindGridReader WindFL200 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 220</summary>
+		public WindGridReader WindFL220 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at flight level 240</summary>
+		public WindGridReader WindFL240 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 1000 feet</summary>
+		public WindGridReader WindAltitude1000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 2000 feet</summary>
+		public WindGridReader WindAltitude2000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 3000 feet</summary>
+		public WindGridReader WindAltitude3000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 6000 feet</summary>
+		public WindGridReader WindAltitude6000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 9000 feet</summary>
+		public WindGridReader WindAltitude9000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 12000 feet</summary>
+		public WindGridReader WindAltitude12000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at 15000 feet</summary>
+		public WindGridReader WindAltitude15000 { get; set; }
+
+		/// <summary>Wind grid with wind speeds at the surface</summary>
+		public WindGridReader WindSurface { get; set; }
+
+		#endregion Wind Grid Readers
+
+		#region Wind Accessor
+
+		/// <summary>
+		/// Gets a wind at a particular position for a particular level
+		/// </summary>
+		/// <param name="position">Position on earth</param>
+		/// <param name="level">Altitude, flight level or surface</param>
+		/// <param name="interpolateSpatially">true if you want atmospheric model to interpolate, false otherwise</param>
+		/// <param name="outOfBounds">true if out of bounds, false otherwise</param>
+		/// <returns>When in bounds, the returned velocity will contain the wind</returns>
+		public Velocity GetWind(EarthPosition position, VerticalPosition level, bool interpolateSpatially, out bool outOfBounds)
 		{
-			// A three-byte response is a minutes value, not a model; any other length is parsed as
-			// a serialized model.
-			if (response.Length == 3) {
-				ProcessStillValidResponse (response);
-				return;
-			}
-
-			WeatherForecastModel newModel = null;
-
-			try {
-				using (MemoryStream ms = new MemoryStream (response))
-					newModel = WeatherForecastModel.Deserialize (ms);
-
-				if (newModel == null)
-					throw new Exception ();
-			}
-			catch {
-				return;
-			}
-
-			downloader.AdviseNewModelFromInternet (newModel, response);
-		}
-
-		void ProcessStillValidResponse (byte[] response)
-		{
-			// Zero minutes clears the latest model, which stops further forecast fetches until a
-			// new model arrives.
-			if (BulletinDownloadManager.GetMinutesFromBuffer (response, 0) == 0) {
-				downloader.AdviseNewModelFromInternet (null, null);
-				return;
-			}
-		}
-
-		public override BulletinRequest ProduceRequest (object state)
-		{
-			// With no model known the payload stays three zero bytes.
-			byte[] payload = new byte[3];
-			if (downloader.LatestAvailableModel != null)
-				BulletinDownloadManager.CopyMinutesToBuffer (payload, BulletinDownloadManager.ConvertDateTimeToMinutes (downloader.LatestAvailableModel.Produced), 0);
-			return new BulletinRequest (payload);
-		}
-
-		public override byte ResponsePackageType {
-			get { return 6; }
-		}
-
-		public override byte RequestPackageType {
-			get { return 7; }
-		}
-	}
-
-	class AtmosphericModelManager
-	{
-		AtmosphericModelRequirementManager requirementManager;
-		VerticalPosition inspectionLevel = VerticalPosition.Altitude (3000);
-		WeatherTimeService timeService;
-
-		Dictionary<DateTime, AtmosphericModel> loadedModelEpochs;
-
-		public event EventHandler<ForecastDataEventArgs> ForecastDataChanged;
-		public event EventHandler InspectionDetailsChanged;
-
-		public AtmosphericModelManager (WeatherTimeService timeService)
-		{
-			this.timeService = timeService;
-			requirementManager = new AtmosphericModelRequirementManager ();
-			loadedModelEpochs = new Dictionary<DateTime, AtmosphericModel> ();
-			timeService.TimeUpdated += new EventHandler (OnInspectionTimeUpdated);
-		}
-
-		void OnInspectionTimeUpdated (object sender, EventArgs e)
-		{
-			requirementManager.RegisterDateTimeRequirement (timeService.EffectiveInspectionTime);
-		}
-
-		public WeatherTimeService TimeService {
-			get { return timeService; }
-		}
-
-		protected virtual void OnInspectionDetailsChanged (EventArgs e)
-		{
-			if (InspectionDetailsChanged != null)
-				InspectionDetailsChanged (this, e);
-		}
-
-		protected virtual void OnForecastDataChanged (ForecastDataEventArgs e)
-		{
-			if (ForecastDataChanged != null)
-				ForecastDataChanged (this, e);
-		}
-
-		public AtmosphericModelRequirementManager Requirements {
-			get { return requirementManager; }
-		}
-
-		public void LoadForecastData (byte[] data, ForecastDataChangedReason reason)
-		{
-			using (MemoryStream ms = new MemoryStream (data))
-			using (BinaryReader reader = new BinaryReader (ms, Encoding.UTF8)) {
-				// Data that does not start with this marker is ignored and leaves the loaded
-				// epochs and listeners untouched.
-				if (reader.ReadInt64 () != 7689292743L)
-					return;
-
-				SphereRegion region = SphereRegion.FromWNES (reader.ReadDouble (), reader.ReadDouble (), reader.ReadDouble (), reader.ReadDouble ());
-
-				// Any previously loaded epochs are discarded before parsing, so a partial read
-				// never mixes with old data.
-				loadedModelEpochs.Clear ();
-				try {
-					while (true) {
-						string str = reader.ReadString ();
-						if (str == "EndData")
-							break;
-						else if (str == "StartEpoch") {
-							AtmosphericModel model = ReadForecastEpoch (reader, region);
-							// A later epoch with the same valid time replaces the earlier one.
-							loadedModelEpochs [model.ValidTime] = model;
-						}
+			// outOfBounds starts as true so that every Invalid return, including a missing grid,
+			// also reports out of bounds.
+			outOfBounds = true;
+			if (level.Type == VerticalPositionType.Altitude)
+			{
+				int altitude = level.GetAltitude(0);
+				// Altitudes at or below 1000 ft, including the surface region and negative values,
+				// use the 1000 ft grid without extrapolating.
+				if (altitude <= 1000)
+				{
+					WindGridReader grid = WindAltitude1000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
 					}
 				}
-				catch {
-					// A read failure anywhere drops every epoch rather than keeping a half-parsed
-					// set; listeners are still told the data changed.
-					loadedModelEpochs.Clear ();
+				else if (altitude > 1000 && altitude < 2000)
+				{
+					// Between two supported altitudes the wind is blended by height. For example,
+					// 1500 ft gives equal weight to the 1000 and 2000 ft grids.
+					return InterpolateWindsBetweenLevels(position, 1000, 2000, altitude, WindAltitude1000, WindAltitude2000, interpolateSpatially, out outOfBounds);
 				}
-
-				OnForecastDataChanged (new ForecastDataEventArgs (data, reason));
-			}
-		}
-
-		AtmosphericModel ReadForecastEpoch (BinaryReader reader, SphereRegion region)
-		{
-			// File times carry no Kind once read, so the value is marked UTC; IsEpochLoaded and
-			// the epoch lookup reject non-UTC times.
-			DateTime epochValidTime = DateTime.FromFileTimeUtc (reader.ReadInt64 ());
-			epochValidTime = DateTime.SpecifyKind (epochValidTime, DateTimeKind.Utc);
-			TimeSpan forecastOffsetFromValidity = TimeSpan.FromHours (reader.ReadInt32 ());
-			AtmosphericModel model = new AtmosphericModel (epochValidTime, forecastOffsetFromValidity);
-
-			while (true) {
-				string str = reader.ReadString ();
-				if (str == "EndEpoch")
-					break;
-				else if (str == "WindData") {
-					ReadWind (reader, model, region);
+				else if (altitude == 2000)
+				{
+					WindGridReader grid = WindAltitude2000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
 				}
-				else throw new NotSupportedException ();
-			}
-
-			return model;
-		}
-
-		void ReadWind (BinaryReader reader, AtmosphericModel model, SphereRegion region)
-		{
-			string levelType = reader.ReadString ();
-			string level = reader.ReadString ();
-
-			long measurementTicks = reader.ReadInt64 ();
-
-			// The grid is read straight from the base stream, so it must consume exactly its own
-			// bytes for the next tag to line up.
-			RawDataGrid grid = RawDataGrid.Deserialize (reader.BaseStream);
-
-			WindGridReader windGridReader = new WindGridReader (grid);
-
-			// Level strings that match no known grid are read and then dropped.
-			if (levelType == "A") {
-				// amsl
-				if (level == "1000")
-					model.WindAltitude1000 = windGridReader;
-				else if (level == "2000")
-					model.WindAltitude2000 = windGridReader;
-				else if (level == "3000")
-					model.WindAltitude3000 = windGridReader;
-				else if (level == "6000")
-					model.WindAltitude6000 = windGridReader;
-				else if (level == "9000")
-					model.WindAltitude9000 = windGridReader;
-				else if (level == "12000")
-					model.WindAltitude12000 = windGridReader;
-				else if (level == "15000")
-					model.WindAltitude15000 = windGridReader;
-			}
-			else if (levelType == "F") {
-				// flight level
-				if (level == "100")
-					model.WindFL100 = windGridReader;
-				if (level == "120")
-					model.WindFL120 = windGridReader;
-				if (level == "140")
-					model.WindFL140 = windGridReader;
-				if (level == "160")
-					model.WindFL160 = windGridReader;
-				if (level == "180")
-					model.WindFL180 = windGridReader;
-				if (level == "200")
-					model.WindFL200 = windGridReader;
-				if (level == "220")
-					model.WindFL220 = windGridReader;
-				if (level == "240")
-					model.WindFL240 = windGridReader;
-			}
-			else if (levelType == "H") {
-				// surface
-				if (level == "0")
-					model.WindSurface = windGridReader;
-			}
-		}
-
-		public bool IsEpochLoaded (DateTime epoch)
-		{
-			if (epoch.Kind != DateTimeKind.Utc) throw new ArgumentException ("epoch");
-			return loadedModelEpochs.ContainsKey (epoch);
-		}
-
-		bool GetModelEpochsFromDateTime (DateTime value, out AtmosphericModel epoch1, out AtmosphericModel epoch2, out double percentage)
-		{
-			if (value.Kind != DateTimeKind.Utc)
-				throw new ArgumentException ("value");
-
-			epoch1 = null;
-			epoch2 = null;
-			percentage = double.NaN;
-
-			int hour = value.Hour;
-			int residue = hour % 3;
-			// Rounds the hour down to a multiple of three, so 10:45 maps to the 09:00 epoch and
-			// 12:00 is its own start.
-			int epochStart = hour - residue;
-
-			// The window start is built from the date parts only, so its Kind is Unspecified;
-			// lookups depend on how DateTime equality treats Kind, which compares ticks and
-			// ignores it.
-			DateTime epoch1Start = new DateTime (value.Year, value.Month, value.Day, epochStart, 0, 0);
-
-			if (loadedModelEpochs.TryGetValue (epoch1Start, out epoch1)) {
-				if (loadedModelEpochs.TryGetValue (epoch1Start.AddHours (3), out epoch2)) {
-					// A time inside a three-hour window blends the two bounding epochs; e.g. 10:30
-					// UTC gives epoch 09:00 and 12:00 with percentage 1.5 / 3 = 0.5.
-					percentage = (value - epoch1Start).TotalHours / 3;
-					return true;
+				else if (altitude > 2000 && altitude < 3000)
+				{
+					return InterpolateWindsBetweenLevels(position, 2000, 3000, altitude, WindAltitude2000, WindAltitude3000, interpolateSpatially, out outOfBounds);
 				}
-				else {
-					// With only the earlier epoch loaded, both sides point at it and percentage 0
-					// returns its wind unblended.
-					epoch2 = epoch1;
-					percentage = 0.0;
-					return true;
+				else if (altitude == 3000)
+				{
+					WindGridReader grid = WindAltitude3000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (altitude > 3000 && altitude < 6000)
+				{
+					return InterpolateWindsBetweenLevels(position, 3000, 6000, altitude, WindAltitude3000, WindAltitude6000, interpolateSpatially, out outOfBounds);
+				}
+				else if (altitude == 6000)
+				{
+					WindGridReader grid = WindAltitude6000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (altitude > 6000 && altitude < 9000)
+				{
+					return InterpolateWindsBetweenLevels(position, 6000, 9000, altitude, WindAltitude6000, WindAltitude9000, interpolateSpatially, out outOfBounds);
+				}
+				else if (altitude == 9000)
+				{
+					WindGridReader grid = WindAltitude9000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (altitude > 9000 && altitude < 12000)
+				{
+					return InterpolateWindsBetweenLevels(position, 9000, 12000, altitude, WindAltitude9000, WindAltitude12000, interpolateSpatially, out outOfBounds);
+				}
+				else if (altitude == 12000)
+				{
+					var grid = WindAltitude12000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (altitude > 12000 && altitude < 15000)
+				{
+					return InterpolateWindsBetweenLevels(position, 12000, 15000, altitude, WindAltitude12000, WindAltitude15000, interpolateSpatially, out outOfBounds);
+				}
+				else if (altitude >= 15000 && altitude <= 18000)
+				{
+					var grid = WindAltitude15000;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else
+				{
+					return Velocity.Invalid;
 				}
 			}
-			else {
-				if (loadedModelEpochs.TryGetValue (epoch1Start.AddHours (3), out epoch2)) {
-					// With only the later epoch loaded, both sides point at it and percentage 1
-					// returns its wind unblended.
-					epoch1 = epoch2;
-					percentage = 1.0;
-					return true;
+			else if (level.Type == VerticalPositionType.FlightLevel)
+			{
+				// Flight levels from 80 to 100 use the FL100 grid. Levels below 80 return Invalid,
+				// because those are expected as altitudes.
+				if (level.Value >= 80 && level.Value <= 100)
+				{
+					var grid = WindFL100;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
 				}
-				else {
-					// Neither bounding epoch is loaded; the caller reports the time as out of
-					// bounds and returns Velocity.Invalid.
-					return false;
+				else if (level.Value > 100 && level.Value < 120)
+				{
+					return InterpolateWindsBetweenLevels(position, 100, 120, level.Value, WindFL100, WindFL120, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 120)
+				{
+					var grid = WindFL120;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 120 && level.Value < 140)
+				{
+					return InterpolateWindsBetweenLevels(position, 120, 140, level.Value, WindFL120, WindFL140, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 140)
+				{
+					var grid = WindFL140;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 140 && level.Value < 160)
+				{
+					return InterpolateWindsBetweenLevels(position, 140, 160, level.Value, WindFL140, WindFL160, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 160)
+				{
+					var grid = WindFL160;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 160 && level.Value < 180)
+				{
+					return InterpolateWindsBetweenLevels(position, 160, 180, level.Value, WindFL160, WindFL180, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 180)
+				{
+					var grid = WindFL180;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 180 && level.Value < 200)
+				{
+					return InterpolateWindsBetweenLevels(position, 180, 200, level.Value, WindFL180, WindFL200, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 200)
+				{
+					var grid = WindFL200;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 200 && level.Value < 220)
+				{
+					return InterpolateWindsBetweenLevels(position, 200, 220, level.Value, WindFL200, WindFL220, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value == 220)
+				{
+					var grid = WindFL220;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else if (level.Value > 220 && level.Value < 240)
+				{
+					return InterpolateWindsBetweenLevels(position, 220, 240, level.Value, WindFL220, WindFL240, interpolateSpatially, out outOfBounds);
+				}
+				else if (level.Value >= 240 && level.Value <= 260)
+				{
+					var grid = WindFL240;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else
+				{
+					return Velocity.Invalid;
 				}
 			}
-		}
-
-		public Velocity GetWind (DateTime time, EarthPosition position, VerticalPosition level)
-		{
-			bool outOfBounds;
-			return GetWind (time, position, level, false, out outOfBounds);
-		}
-
-		public Velocity GetWind (DateTime time, EarthPosition position, VerticalPosition level, bool interpolateSpatially, out bool outOfBounds)
-		{
-			if (!EarthPosition.IsValid (position))
-				throw new InvalidOperationException ();
-
-			AtmosphericModel epoch1, epoch2;
-			double percentage;
-			if (!GetModelEpochsFromDateTime (time, out epoch1, out epoch2, out percentage)) {
-				outOfBounds = true;
-				return Velocity.Invalid;
-			}
-
-			// Altitudes of 16000 or more are looked up as flight levels (16500 becomes FL165) and
-			// flight levels of 80 or less as altitudes (FL80 becomes 8000), so each request lands
-			// on the set of grids the epoch holds for that range.
-			if (level.Type == VerticalPositionType.Altitude && level.Value >= 16000)
-				level = VerticalPosition.FlightLevel (level.Value / 100);
-			else if (level.Type == VerticalPositionType.FlightLevel && level.Value <= 80)
-				level = VerticalPosition.Altitude (level.Value * 100);
-
-			bool outOfBounds1;
-			Velocity velocity1 = epoch1.GetWind (position, level, interpolateSpatially, out outOfBounds1);
-			Velocity velocity2;
-			bool outOfBounds2;
-			velocity2 = epoch2.GetWind (position, level, interpolateSpatially, out outOfBounds2);
-
-			outOfBounds = outOfBounds1 || outOfBounds2;
-			return WindGridReader.InterpolateWinds (velocity1, velocity2, percentage);
-		}
-
-		public VerticalPosition InspectionLevel {
-			get { return inspectionLevel; }
-		}
-
-		public void SetInspectionAltitudeNew (VerticalPosition level, bool registerRequirement)
-		{
-			if (level.Type == VerticalPositionType.Altitude) {
-				// Altitudes are clamped to 0..60000 and floored to whole hundreds, e.g. 2549
-				// becomes 2500.
-				level.Value = Math.Max (level.Value, 0);
-				level.Value = Math.Min (level.Value, 60000);
-				level.Value = (level.Value / 100) * 100;
-			}
-			else if (level.Type == VerticalPositionType.Surface) {
-				level = VerticalPosition.Surface;
+			else if (level.Type == VerticalPositionType.Surface)
+			{
+				// Only the exact Surface value has a grid; any other surface-type value returns
+				// Invalid.
+				if (level == VerticalPosition.Surface)
+				{
+					var grid = WindSurface;
+					if (grid == null)
+					{
+						return Velocity.Invalid;
+					}
+					else
+					{
+						return grid.GetWind(position, interpolateSpatially, out outOfBounds);
+					}
+				}
+				else
+				{
+					return Velocity.Invalid;
+				}
 			}
 			else
-				throw new NotSupportedException ();
-
-			// Listeners hear only real changes, but the level requirement is registered whenever
-			// asked, even if unchanged.
-			if (level != inspectionLevel) {
-				inspectionLevel = level;
-				OnInspectionDetailsChanged (EventArgs.Empty);
+			{
+				throw new System.NotSupportedException();
 			}
-
-			if (registerRequirement)
-				requirementManager.RegisterLevelRequirement (level);
 		}
 
-		public void ResetRequirements ()
+		/// <summary>
+		/// Interpolates winds between two levels
+		/// </summary>
+		private Velocity InterpolateWindsBetweenLevels(EarthPosition position, int lowerAltitude, int upperAltitude, int altitude, WindGridReader lowerGrid, WindGridReader upperGrid, bool interpolateSpatially, out bool outOfBounds)
 		{
-			requirementManager.Reset (inspectionLevel);
+			if (lowerGrid != null && upperGrid != null)
+			{
+				// This is the fraction of the way from the lower to the upper level. For example,
+				// 4500 ft between 3000 and 6000 gives (4500-3000)/(6000-3000) = 0.5.
+				double altitudeSlider = ((double)altitude - lowerAltitude) / ((double)upperAltitude - lowerAltitude);
+				bool outOfLowerBounds;
+				Velocity velLower = lowerGrid.GetWind(position, interpolateSpatially, out outOfLowerBounds);
+				bool outOfUpperBounds;
+				Velocity velUpper = upperGrid.GetWind(position, interpolateSpatially, out outOfUpperBounds);
+
+				// The result is out of bounds if either grid is out of bounds, so an edge-of-grid
+				// value from one level is never reported as fully in range.
+				outOfBounds = outOfLowerBounds | outOfUpperBounds;
+
+				return WindGridReader.InterpolateWinds(velLower, velUpper, altitudeSlider);
+			}
+			else if (lowerGrid != null && altitude <= (lowerAltitude + upperAltitude) / 2)
+			{
+				return lowerGrid.GetWind(position, interpolateSpatially, out outOfBounds);
+			}
+			else if (upperGrid != null && altitude >= (lowerAltitude + upperAltitude) / 2)
+			{
+				return upperGrid.GetWind(position, interpolateSpatially, out outOfBounds);
+			}
+
+			outOfBounds = true;
+			return Velocity.Invalid;
+		}
+
+		#endregion Wind Accessor
+
+		/// <summary>
+		/// Gets Valid time for the atmospheric model
+		/// </summary>
+		public DateTime ValidTime
+		{
+			get { return validTime; }
+		}
+
+		/// <summary>
+		/// Gets duration of the wind data
+		/// </summary>
+		public TimeSpan ValidDuration
+		{
+			get { return validDuration; }
 		}
 	}
 }
