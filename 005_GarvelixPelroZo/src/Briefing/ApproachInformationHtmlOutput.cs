@@ -24,10 +24,10 @@ namespace Garvelix.PelroZo.Briefing {
         /// </summary>
         public static WindInformation GetSurfaceWind(Aerodrome airfield, TafMetarContainer tafMetarContainer, AtmosphericModelManager atmosphericModel, out WindSource windSource) {
             windSource = WindSource.None;
-            Metar val = ((airfield.IcaoEntity != null) ? tafMetarContainer.GetCachedMetar(airfield.IcaoEntity) : null);
-            if (val != null && val.Decode.Wind != null) {
+            Metar metar = ((airfield.IcaoEntity != null) ? tafMetarContainer.GetCachedMetar(airfield.IcaoEntity) : null);
+            if (metar != null && metar.Decode.Wind != null) {
                 windSource = WindSource.Metar;
-                return val.Decode.Wind;
+                return metar.Decode.Wind;
             }
             Velocity wind = atmosphericModel.GetWind(DateTime.UtcNow, airfield.Position, VerticalPosition.Surface);
             if (wind != Velocity.Invalid) {
@@ -42,37 +42,37 @@ namespace Garvelix.PelroZo.Briefing {
         public static HtmlParts GenerateApproachInformation(ApplicationEnvironment environment, Aerodrome airfield) {
             StringBuilder stringBuilder = new StringBuilder();
             HtmlKeyValueStrip htmlKeyValueStrip = new HtmlKeyValueStrip(HtmlKeyValueStripStyle.Horizontal);
-            Metar val = null;
+            Metar metar = null;
             WindInformation surfaceWind = GetSurfaceWind(airfield, environment.TafMetarContainer, environment.AtmosphericModelManager, out WindSource windSource);
             // The pressure METAR may come from a nearby station, unlike the surface wind above,
             // which only uses this airfield's own METAR or the model.
-            val = environment.TafMetarContainer.FindBestMetar(airfield, environment.DataManager.WaypointManager.AerodromeManager);
-            if (val != null && !float.IsNaN(val.Decode.Qnh)) {
+            metar = environment.TafMetarContainer.FindBestMetar(airfield, environment.DataManager.WaypointManager.AerodromeManager);
+            if (metar != null && !float.IsNaN(metar.Decode.Qnh)) {
                 // The third value names the reporting station whenever it is not this airfield, so
                 // the pilot can tell the QNH is borrowed.
-                htmlKeyValueStrip.Entries.Add(new HtmlKeyValue("QNH", FormattingOptions.Default.FormatPressure(val.Decode.Qnh), (val.Entity != airfield.IcaoEntity) ? val.Entity.Identifier : null));
+                htmlKeyValueStrip.Entries.Add(new HtmlKeyValue("QNH", FormattingOptions.Default.FormatPressure(metar.Decode.Qnh), (metar.Entity != airfield.IcaoEntity) ? metar.Entity.Identifier : null));
             }
             // Density altitude needs field elevation, a QNH to get pressure altitude, and a
             // temperature; all must come from the same METAR.
-            if (airfield.HasElevation && val != null && val.Decode.TemperatureInformation != null && !float.IsNaN(val.Decode.Qnh)) {
-                float num = Altimetry.ConvertAltitudeToPressureAltitude(airfield.Elevation, val.Decode.Qnh);
-                float num2 = val.Decode.TemperatureInformation.Temperature;
-                if (val.Entity != airfield.IcaoEntity) {
-                    Aerodrome aerodrome = environment.DataManager.WaypointManager.AerodromeManager.FindByIcao(val.Entity);
+            if (airfield.HasElevation && metar != null && metar.Decode.TemperatureInformation != null && !float.IsNaN(metar.Decode.Qnh)) {
+                float pressureAltitude = Altimetry.ConvertAltitudeToPressureAltitude(airfield.Elevation, metar.Decode.Qnh);
+                float temperature = metar.Decode.TemperatureInformation.Temperature;
+                if (metar.Entity != airfield.IcaoEntity) {
+                    Aerodrome aerodrome = environment.DataManager.WaypointManager.AerodromeManager.FindByIcao(metar.Entity);
                     if (aerodrome != null && aerodrome.HasElevation) {
                         // The temperature was measured at another aerodrome, so it is shifted by
                         // an estimated lapse over the elevation difference before density altitude
                         // is derived; the entry is then labelled "Estimated".
-                        num2 -= (float)Altimetry.EstimateTemperatureDifference(airfield.Elevation - aerodrome.Elevation);
+                        temperature -= (float)Altimetry.EstimateTemperatureDifference(airfield.Elevation - aerodrome.Elevation);
                     } else {
                         // Without the reporting aerodrome's elevation the temperature cannot be
                         // carried over, so NaN suppresses the density altitude entry.
-                        num2 = float.NaN;
+                        temperature = float.NaN;
                     }
                 }
-                if (!float.IsNaN(num2)) {
-                    float num3 = Altimetry.ConvertPressureAltitudeToDensityAltitude(num, num2);
-                    htmlKeyValueStrip.Entries.Add(new HtmlKeyValue(AbbreviateAltitude(LanguageStrings.LabelDensityAlt), FormattingOptions.Default.FormatVerticalDistance(num3), (val.Entity != airfield.IcaoEntity) ? "Estimated" : null));
+                if (!float.IsNaN(temperature)) {
+                    float densityAltitude = Altimetry.ConvertPressureAltitudeToDensityAltitude(pressureAltitude, temperature);
+                    htmlKeyValueStrip.Entries.Add(new HtmlKeyValue(AbbreviateAltitude(LanguageStrings.LabelDensityAlt), FormattingOptions.Default.FormatVerticalDistance(densityAltitude), (metar.Entity != airfield.IcaoEntity) ? "Estimated" : null));
                 }
             }
             if (surfaceWind != null) {
@@ -88,20 +88,20 @@ namespace Garvelix.PelroZo.Briefing {
             StringBuilder stringBuilder2 = stringBuilder;
             Entity entity = airfield;
             stringBuilder2.AppendLine("<div class=\"title\">" + HtmlOutput.HtmlEncode(entity.Name) + "</div>");
-            string text = ((airfield.IcaoEntity != null) ? airfield.IcaoEntity.Identifier : airfield.LocalIdentifier);
+            string subtitle = ((airfield.IcaoEntity != null) ? airfield.IcaoEntity.Identifier : airfield.LocalIdentifier);
             // Without an identifier, the subtitle starts directly with the elevation and no
             // leading comma.
-            if (text.Length > 0) {
-                text += ", ";
+            if (subtitle.Length > 0) {
+                subtitle += ", ";
             }
-            text += airfield.GetFriendlyElevation();
+            subtitle += airfield.GetFriendlyElevation();
             stringBuilder.AppendLine("<div class=\"subtitle\">");
-            stringBuilder.AppendLine(HtmlOutput.HtmlEncode(text) + "<br />");
+            stringBuilder.AppendLine(HtmlOutput.HtmlEncode(subtitle) + "<br />");
             // Declination is computed for today at the airfield's position and elevation; negative
             // values are shown as West, positive as East, one decimal place.
-            float bearing = environment.DataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)airfield.Position.LatitudeInDegrees, (float)airfield.Position.LongitudeInDegrees, (float)airfield.GetElevation(environment.DataManager.TerrainElevation), out MagneticDeclinationWarning _);
-            string text2 = " (" + ((bearing < 0f) ? "W" : "E") + Math.Abs(bearing).ToString("f1") + "&deg;)";
-            stringBuilder.AppendLine(HtmlOutput.HtmlEncode(FormattingOptions.Default.FormatPosition(airfield.Position)) + text2 + "<br />");
+            float declination = environment.DataManager.MagneticDeclination.CalculateDeclination(DateTime.Now, (float)airfield.Position.LatitudeInDegrees, (float)airfield.Position.LongitudeInDegrees, (float)airfield.GetElevation(environment.DataManager.TerrainElevation), out MagneticDeclinationWarning _);
+            string declinationText = " (" + ((declination < 0f) ? "W" : "E") + Math.Abs(declination).ToString("f1") + "&deg;)";
+            stringBuilder.AppendLine(HtmlOutput.HtmlEncode(FormattingOptions.Default.FormatPosition(airfield.Position)) + declinationText + "<br />");
             stringBuilder.AppendLine("</div>");
             stringBuilder.AppendLine("</div>");
             stringBuilder.AppendLine("</div>");
@@ -114,18 +114,18 @@ namespace Garvelix.PelroZo.Briefing {
             }
             if (airfield.RadioServices.Length != 0) {
                 stringBuilder.AppendLine("<div class=\"frequencygroup\">");
-                List<RadioStation> list = new List<RadioStation>(airfield.RadioServices);
+                List<RadioStation> radioStations = new List<RadioStation>(airfield.RadioServices);
                 // Frequencies are sorted with the same comparison as the printed airfield sheet,
                 // so both orders match.
-                list.Sort(AirfieldPrinter.CompareFrequencies);
-                List<PlogFrequency> list2 = new List<PlogFrequency>();
-                foreach (RadioStation item in list) {
-                    PlogFrequency item2 = PlogFrequency.FromRadioService(item, separateQualifier: true);
-                    list2.Add(item2);
+                radioStations.Sort(AirfieldPrinter.CompareFrequencies);
+                List<PlogFrequency> frequencies = new List<PlogFrequency>();
+                foreach (RadioStation radioStation in radioStations) {
+                    PlogFrequency frequency = PlogFrequency.FromRadioService(radioStation, separateQualifier: true);
+                    frequencies.Add(frequency);
                 }
                 // Buttons for sending a frequency to the radio are offered only when the in-flight
                 // services support it.
-                PilotLogHtmlOutput.AppendCommFrequencyGroup(stringBuilder, list2, string.Empty, environment.InFlightServices.CanSendFrequencyToRadio);
+                PilotLogHtmlOutput.AppendCommFrequencyGroup(stringBuilder, frequencies, string.Empty, environment.InFlightServices.CanSendFrequencyToRadio);
                 stringBuilder.AppendLine("</div>");
             }
             bool circuitHeightsSummarised;
@@ -170,7 +170,7 @@ namespace Garvelix.PelroZo.Briefing {
                 html.Append("<div style=\"flex-grow: 1\">");
                 if (interactiveWaypoints) {
                     StringBuilder stringBuilder = html;
-                    string[] obj = new string[5]
+                    string[] linkParts = new string[5]
                     {
                         "<a href='ios:highlightPosition(",
                         null,
@@ -181,12 +181,12 @@ namespace Garvelix.PelroZo.Briefing {
                     EarthPosition position = item.Position;
                     // Coordinates use the invariant culture so that the link argument always has a
                     // dot decimal separator, whatever the user's locale.
-                    obj[1] = position.LatitudeInDegrees.ToString(CultureInfo.InvariantCulture);
-                    obj[2] = ",";
+                    linkParts[1] = position.LatitudeInDegrees.ToString(CultureInfo.InvariantCulture);
+                    linkParts[2] = ",";
                     position = item.Position;
-                    obj[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
-                    obj[4] = ")'>";
-                    stringBuilder.Append(string.Concat(obj));
+                    linkParts[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
+                    linkParts[4] = ")'>";
+                    stringBuilder.Append(string.Concat(linkParts));
                 }
                 GermanDfsChartRenderer.GetLabelTextFromReportingPoint(item, out string labelText, out string _);
                 html.Append(HtmlOutput.HtmlEncode(labelText));
@@ -210,20 +210,20 @@ namespace Garvelix.PelroZo.Briefing {
             html.AppendLine("<div class=\"sectiontitle\">" + HtmlOutput.HtmlEncode(LanguageStrings.OptionRadioNavigationAids) + "</div>");
             html.AppendLine("<div class=\"list\">");
             foreach (RadioAid item in list) {
-                string value2;
-                string value;
+                string identifierText;
+                string morse;
                 // Paired identifiers written as "A/B" are trimmed and each half is turned into
                 // Morse separately, joined with a slash.
                 if (item.Identifier.IndexOf('/') == -1) {
-                    value2 = item.Identifier;
+                    identifierText = item.Identifier;
                     // Single identifiers go through the Morse HTML formatter; paired ones are
                     // shown as raw Morse strings.
-                    value = PilotLogHtmlOutput.FormatMorseHtml(MorseCode.GetMorseForRadioAidIdentifier(item.Identifier));
+                    morse = PilotLogHtmlOutput.FormatMorseHtml(MorseCode.GetMorseForRadioAidIdentifier(item.Identifier));
                 } else {
-                    string radioAidIdentifier = item.Identifier.Substring(0, item.Identifier.IndexOf('/')).Trim();
-                    string radioAidIdentifier2 = item.Identifier.Substring(item.Identifier.IndexOf('/') + 1).Trim();
-                    value2 = radioAidIdentifier + "/" + radioAidIdentifier2;
-                    value = MorseCode.GetMorseForRadioAidIdentifier(radioAidIdentifier) + "/" + MorseCode.GetMorseForRadioAidIdentifier(radioAidIdentifier2);
+                    string firstIdentifier = item.Identifier.Substring(0, item.Identifier.IndexOf('/')).Trim();
+                    string secondIdentifier = item.Identifier.Substring(item.Identifier.IndexOf('/') + 1).Trim();
+                    identifierText = firstIdentifier + "/" + secondIdentifier;
+                    morse = MorseCode.GetMorseForRadioAidIdentifier(firstIdentifier) + "/" + MorseCode.GetMorseForRadioAidIdentifier(secondIdentifier);
                 }
                 html.Append("<div class=\"listentry\">");
                 Bitmap orCreateEntityImage = ExampleMapImages.GetOrCreateEntityImage(item, 48);
@@ -231,7 +231,7 @@ namespace Garvelix.PelroZo.Briefing {
                 html.Append("<div style=\"flex-grow: 1\">");
                 if (interactiveWaypoints) {
                     StringBuilder stringBuilder = html;
-                    string[] obj = new string[5]
+                    string[] linkParts = new string[5]
                     {
                         "<a href='ios:highlightPosition(",
                         null,
@@ -240,19 +240,19 @@ namespace Garvelix.PelroZo.Briefing {
                         null
                     };
                     EarthPosition position = item.Position;
-                    obj[1] = position.LatitudeInDegrees.ToString(CultureInfo.InvariantCulture);
-                    obj[2] = ",";
+                    linkParts[1] = position.LatitudeInDegrees.ToString(CultureInfo.InvariantCulture);
+                    linkParts[2] = ",";
                     position = item.Position;
-                    obj[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
-                    obj[4] = ")'>";
-                    stringBuilder.Append(string.Concat(obj));
+                    linkParts[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
+                    linkParts[4] = ")'>";
+                    stringBuilder.Append(string.Concat(linkParts));
                 }
-                html.Append(HtmlOutput.HtmlEncode(value2));
+                html.Append(HtmlOutput.HtmlEncode(identifierText));
                 if (interactiveWaypoints) {
                     html.Append("</a>");
                 }
                 html.Append("<br />");
-                html.Append(value + "</div>");
+                html.Append(morse + "</div>");
                 // Frequencies are always shown with three decimals, padded to three integer
                 // digits.
                 html.Append("<div>" + item.Frequency.ToString("000.000") + "</div>");
@@ -268,77 +268,77 @@ namespace Garvelix.PelroZo.Briefing {
                 html.AppendLine("<div class=\"runwayheader\" style=\"background: " + ColorUtility.GetHtmlColor(fill) + "; border-color: " + ColorUtility.GetHtmlColor(border) + "; color: " + ColorUtility.GetHtmlColor(foreground) + "\">");
                 html.AppendLine("<div class=\"runwaynumbers baserunwaynumbers\"><a href=\"ios:zoomToRunwayThreshold(" + HtmlOutput.HtmlEncode(runway.BaseIdentifier) + ")\">" + HtmlOutput.HtmlEncode(runway.BaseIdentifier) + "</a></div>");
                 html.AppendLine("<div class=\"runwaymarkings\" style=\"border-color: " + ColorUtility.GetHtmlColor(foreground) + ";\"></div>");
-                string text = (runway.HasWidth ? (FormattingOptions.Default.FormatLength(runway.Length) + " &times; " + FormattingOptions.Default.FormatLength(runway.Width)) : FormattingOptions.Default.FormatLength(runway.Length));
+                string dimensionsText = (runway.HasWidth ? (FormattingOptions.Default.FormatLength(runway.Length) + " &times; " + FormattingOptions.Default.FormatLength(runway.Width)) : FormattingOptions.Default.FormatLength(runway.Length));
                 if (!string.IsNullOrEmpty(runway.Notes) || runway.SurfaceType != RunwaySurfaceType.Unknown) {
-                    text += "<br />";
+                    dimensionsText += "<br />";
                     if (runway.SurfaceType != RunwaySurfaceType.Unknown) {
-                        text += runway.SurfaceType;
+                        dimensionsText += runway.SurfaceType;
                     }
                     if (runway.SurfaceType != RunwaySurfaceType.Unknown && !string.IsNullOrEmpty(runway.Notes)) {
-                        text += ", ";
+                        dimensionsText += ", ";
                     }
                     if (!string.IsNullOrEmpty(runway.Notes)) {
-                        text += HtmlOutput.HtmlEncode(runway.Notes);
+                        dimensionsText += HtmlOutput.HtmlEncode(runway.Notes);
                     }
                 }
-                html.AppendLine("<div class=\"runwaydimensions\">" + text + "</div>");
+                html.AppendLine("<div class=\"runwaydimensions\">" + dimensionsText + "</div>");
                 html.AppendLine("<div class=\"runwaymarkings\" style=\"border-color: " + ColorUtility.GetHtmlColor(foreground) + ";\"></div>");
                 html.AppendLine("<div class=\"runwaynumbers farrunwaynumbers\"><a href=\"ios:zoomToRunwayThreshold(" + HtmlOutput.HtmlEncode(runway.FarIdentifier) + ")\">" + HtmlOutput.HtmlEncode(runway.FarIdentifier) + "</a></div>");
                 html.AppendLine("</div>");
                 // Once a summary line has been shown for this runway, the end panels treat heights
                 // as summarised too.
-                bool flag = circuitHeightsSummarised;
-                if (!flag) {
+                bool runwayHeightsSummarised = circuitHeightsSummarised;
+                if (!runwayHeightsSummarised) {
                     // A per-runway summary is tried only when no airfield-wide summary was
                     // possible.
                     List<AirfieldTrafficGuidanceLevel> list = SummariseCircuitTrafficLevels(airfield.GetLateralCircuitsForRunway(runway, alternateType: true));
                     if (list != null) {
                         string s = SummariseCircuitTrafficLevels(list);
                         html.AppendLine("<div class=\"runwayinformation\">" + HtmlOutput.HtmlEncode(s) + "</div>");
-                        flag = true;
+                        runwayHeightsSummarised = true;
                     }
                 }
-                float num = runway.EstimateBaseTrueBearing(airfield.Position);
+                float baseTrueBearing = runway.EstimateBaseTrueBearing(airfield.Position);
                 // Components are shown only when the runway bearing is known, the wind is
                 // referenced to true north (the runway bearing is true), and the wind is at least
                 // 5 kt.
-                if (!double.IsNaN(num) && wind != null && wind.DirectionType == WindDirectionType.Specific && wind.Speed >= 5) {
-                    string text2 = string.Empty;
+                if (!double.IsNaN(baseTrueBearing) && wind != null && wind.DirectionType == WindDirectionType.Specific && wind.Speed >= 5) {
+                    string windComponentsText = string.Empty;
                     // Sine of the angle between runway bearing and wind direction gives the
                     // crosswind part. Example: runway 270, wind 240 at 20 kt gives |sin 30°| × 20
                     // = 10 kt crosswind.
-                    double num2 = Math.Abs(Math.Sin((double)(num - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
+                    double crosswind = Math.Abs(Math.Sin((double)(baseTrueBearing - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
                     // Components under 5 kt are left out so that light winds add no clutter.
-                    if (num2 >= 5.0) {
-                        text2 = FormattingOptions.Default.FormatSpeed(num2, includeSuffix: true, UnitFormatDecimals.One) + " " + LanguageStrings.LabelCrosswind;
+                    if (crosswind >= 5.0) {
+                        windComponentsText = FormattingOptions.Default.FormatSpeed(crosswind, includeSuffix: true, UnitFormatDecimals.One) + " " + LanguageStrings.LabelCrosswind;
                     }
                     // Cosine of the same angle gives the along-runway part; the absolute value
                     // drops the sign, so head and tail wind are not told apart. With the example
                     // above: |cos 30°| × 20 ≈ 17.3 kt.
-                    double num3 = Math.Abs(Math.Cos((double)(num - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
-                    if (num3 >= 5.0) {
-                        text2 = ((text2.Length != 0) ? (text2 + ", ") : string.Empty) + FormattingOptions.Default.FormatSpeed(num3, includeSuffix: true, UnitFormatDecimals.One) + " Head/Tailwind";
+                    double headOrTailwind = Math.Abs(Math.Cos((double)(baseTrueBearing - wind.Direction) * (Math.PI / 180.0)) * (double)wind.Speed);
+                    if (headOrTailwind >= 5.0) {
+                        windComponentsText = ((windComponentsText.Length != 0) ? (windComponentsText + ", ") : string.Empty) + FormattingOptions.Default.FormatSpeed(headOrTailwind, includeSuffix: true, UnitFormatDecimals.One) + " Head/Tailwind";
                     }
-                    if (text2.Length > 0) {
-                        html.AppendLine("<div class=\"runwayinformation\">" + HtmlOutput.HtmlEncode(text2) + "</div>");
+                    if (windComponentsText.Length > 0) {
+                        html.AppendLine("<div class=\"runwayinformation\">" + HtmlOutput.HtmlEncode(windComponentsText) + "</div>");
                     }
                 }
-                StringBuilder stringBuilder = new StringBuilder();
-                StringBuilder stringBuilder2 = new StringBuilder();
+                StringBuilder baseEndHtml = new StringBuilder();
+                StringBuilder farEndHtml = new StringBuilder();
                 // Each end is written into its own builder so that both columns can be laid out
                 // side by side, or skipped together when neither has content.
-                bool flag2 = AppendRunwayEndInformation(stringBuilder, airfield, runway.BaseEnd, flag);
-                bool flag3 = false;
+                bool baseEndHasContent = AppendRunwayEndInformation(baseEndHtml, airfield, runway.BaseEnd, runwayHeightsSummarised);
+                bool farEndHasContent = false;
                 // The far end is only queried when the runway has a far identifier; the column is
                 // still written, empty, to keep the layout balanced.
                 if (!string.IsNullOrEmpty(runway.FarIdentifier)) {
-                    flag3 = AppendRunwayEndInformation(stringBuilder2, airfield, runway.FarEnd, flag);
+                    farEndHasContent = AppendRunwayEndInformation(farEndHtml, airfield, runway.FarEnd, runwayHeightsSummarised);
                 }
-                if (flag2 || flag3) {
+                if (baseEndHasContent || farEndHasContent) {
                     html.AppendLine("<div style=\"display: flex; text-align: center; align-items: stretch;\">");
-                    html.AppendLine("<div style=\"width: 50%\">" + GenerateRunwayEndHeader(runway.BaseIdentifier) + stringBuilder.ToString() + "</div>");
+                    html.AppendLine("<div style=\"width: 50%\">" + GenerateRunwayEndHeader(runway.BaseIdentifier) + baseEndHtml.ToString() + "</div>");
                     html.AppendLine("<div class=\"runwayendinformationseparator\"></div>");
-                    html.AppendLine("<div style=\"width: 50%\">" + GenerateRunwayEndHeader(runway.FarIdentifier) + stringBuilder2.ToString() + "</div>");
+                    html.AppendLine("<div style=\"width: 50%\">" + GenerateRunwayEndHeader(runway.FarIdentifier) + farEndHtml.ToString() + "</div>");
                     html.AppendLine("</div>");
                 }
                 html.AppendLine("</div>");
@@ -351,16 +351,16 @@ namespace Garvelix.PelroZo.Briefing {
 
         private static bool AppendRunwayEndInformation(StringBuilder html, Aerodrome airfield, RunwayEnd runwayEnd, bool circuitHeightsSummarised) {
             html.AppendLine("<div class=\"keyvaluecollection\">");
-            bool result = AppendRunwayCircuits(html, airfield, runwayEnd, circuitHeightsSummarised);
+            bool hasCircuits = AppendRunwayCircuits(html, airfield, runwayEnd, circuitHeightsSummarised);
             AerodromeMetadataSection distancesMetadataSection = runwayEnd.GetDistancesMetadataSection(airfield.Metadata);
-            bool flag = false;
+            bool hasDeclaredDistances = false;
             if (distancesMetadataSection != null) {
-                flag = AppendRunwayDeclaredDistances(html, distancesMetadataSection);
+                hasDeclaredDistances = AppendRunwayDeclaredDistances(html, distancesMetadataSection);
             }
             html.AppendLine("</div>");
             // A non-short-circuit OR, so both parts have already been written; true when either
             // added content.
-            return result | flag;
+            return hasCircuits | hasDeclaredDistances;
         }
 
         /// <summary>
@@ -375,10 +375,10 @@ namespace Garvelix.PelroZo.Briefing {
                     case "TODA":
                     case "ASDA":
                     case "LDA":
-                        if (float.TryParse(entry.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result2)) {
+                        if (float.TryParse(entry.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var distance)) {
                             html.Append("<div class=\"keyvaluecontainer\">");
                             html.Append("<div class=\"key\">" + HtmlOutput.HtmlEncode(entry.Key) + "</div>");
-                            html.Append("<div class=\"value\">" + HtmlOutput.HtmlEncode(FormattingOptions.Default.FormatLength(result2)) + "</div>");
+                            html.Append("<div class=\"value\">" + HtmlOutput.HtmlEncode(FormattingOptions.Default.FormatLength(distance)) + "</div>");
                             html.AppendLine("</div>");
                             result = true;
                         }
@@ -394,42 +394,42 @@ namespace Garvelix.PelroZo.Briefing {
         /// </summary>
         public static bool SummariseRunwayCircuitDirections(Aerodrome airfield, Runway runway, out string summary) {
             summary = null;
-            List<AirfieldTrafficGuidance> list = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway.BaseEnd, alternateType: true));
+            List<AirfieldTrafficGuidance> baseEndCircuits = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway.BaseEnd, alternateType: true));
             // The value 255 serves as a "not yet set" marker for the direction found so far.
-            CircuitDirection circuitDirection = (CircuitDirection)255;
-            foreach (AirfieldTrafficGuidance item in list) {
-                CircuitDirection circuitDirection2 = AirfieldTrafficGuidance.GetCircuitDirection(item, runway.BaseEnd);
-                if (circuitDirection == (CircuitDirection)255) {
-                    circuitDirection = circuitDirection2;
-                } else if (circuitDirection2 != circuitDirection) {
+            CircuitDirection baseEndDirection = (CircuitDirection)255;
+            foreach (AirfieldTrafficGuidance baseCircuit in baseEndCircuits) {
+                CircuitDirection baseCircuitDirection = AirfieldTrafficGuidance.GetCircuitDirection(baseCircuit, runway.BaseEnd);
+                if (baseEndDirection == (CircuitDirection)255) {
+                    baseEndDirection = baseCircuitDirection;
+                } else if (baseCircuitDirection != baseEndDirection) {
                     return false;
                 }
             }
-            if (circuitDirection == (CircuitDirection)255) {
+            if (baseEndDirection == (CircuitDirection)255) {
                 return false;
             }
-            List<AirfieldTrafficGuidance> list2 = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway.FarEnd, alternateType: true));
-            CircuitDirection circuitDirection3 = (CircuitDirection)255;
-            foreach (AirfieldTrafficGuidance item2 in list2) {
-                CircuitDirection circuitDirection4 = AirfieldTrafficGuidance.GetCircuitDirection(item2, runway.FarEnd);
-                if (circuitDirection3 == (CircuitDirection)255) {
-                    circuitDirection3 = circuitDirection4;
-                } else if (circuitDirection4 != circuitDirection3) {
+            List<AirfieldTrafficGuidance> farEndCircuits = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway.FarEnd, alternateType: true));
+            CircuitDirection farEndDirection = (CircuitDirection)255;
+            foreach (AirfieldTrafficGuidance farCircuit in farEndCircuits) {
+                CircuitDirection farCircuitDirection = AirfieldTrafficGuidance.GetCircuitDirection(farCircuit, runway.FarEnd);
+                if (farEndDirection == (CircuitDirection)255) {
+                    farEndDirection = farCircuitDirection;
+                } else if (farCircuitDirection != farEndDirection) {
                     return false;
                 }
             }
-            if (circuitDirection3 == (CircuitDirection)255) {
+            if (farEndDirection == (CircuitDirection)255) {
                 return false;
             }
             // Same direction at both ends cannot be put in the short "one end LH, other RH" form,
             // so no summary is given.
-            if (circuitDirection == circuitDirection3) {
+            if (baseEndDirection == farEndDirection) {
                 return false;
             }
-            summary = runway.BaseIdentifier + " " + ((circuitDirection != 0) ? "RH" : "LH");
+            summary = runway.BaseIdentifier + " " + ((baseEndDirection != 0) ? "RH" : "LH");
             // A runway with no far identifier gets only the base end in the summary.
             if (runway.FarIdentifier.Length > 0) {
-                summary = summary + ", " + runway.FarIdentifier + " " + ((circuitDirection == CircuitDirection.LeftHand) ? "RH" : "LH");
+                summary = summary + ", " + runway.FarIdentifier + " " + ((baseEndDirection == CircuitDirection.LeftHand) ? "RH" : "LH");
             }
             return true;
         }
@@ -455,32 +455,32 @@ namespace Garvelix.PelroZo.Briefing {
         }
 
         private static bool AppendRunwayCircuits(StringBuilder html, Aerodrome airfield, RunwayEnd runway, bool circuitHeightsSummarised) {
-            List<AirfieldTrafficGuidance> list = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway, alternateType: true));
-            if (list.Count == 0) {
+            List<AirfieldTrafficGuidance> circuits = new List<AirfieldTrafficGuidance>(airfield.GetLateralCircuitsForRunway(runway, alternateType: true));
+            if (circuits.Count == 0) {
                 return false;
             }
             // When heights already appear in the page summary and all circuits for this end agree,
             // they are merged into a single entry without notes, keeping the first circuit's
             // geometry and levels.
-            if (circuitHeightsSummarised && GetConsistentDirectionForCircuits(list, runway, out var consistentDirection)) {
-                AirfieldTrafficGuidance item = list[0];
-                list.Clear();
-                list.Add(new AirfieldTrafficGuidance((PolylineGeometry)item.Geometry, item.RunwayIdentifier, string.Empty, AirfieldTrafficGuidanceType.CircuitDiagram, item.TrafficLevels));
+            if (circuitHeightsSummarised && GetConsistentDirectionForCircuits(circuits, runway, out var consistentDirection)) {
+                AirfieldTrafficGuidance firstCircuit = circuits[0];
+                circuits.Clear();
+                circuits.Add(new AirfieldTrafficGuidance((PolylineGeometry)firstCircuit.Geometry, firstCircuit.RunwayIdentifier, string.Empty, AirfieldTrafficGuidanceType.CircuitDiagram, firstCircuit.TrafficLevels));
             }
-            foreach (AirfieldTrafficGuidance item2 in list) {
+            foreach (AirfieldTrafficGuidance circuit in circuits) {
                 html.Append("<div class=\"keyvaluecontainer\">");
                 html.Append("<div class=\"key\">" + HtmlOutput.HtmlEncode(LanguageStrings.LabelCircuits));
-                if (!string.IsNullOrEmpty(item2.Notes)) {
-                    html.Append(" (" + HtmlOutput.HtmlEncode(item2.Notes) + ")");
+                if (!string.IsNullOrEmpty(circuit.Notes)) {
+                    html.Append(" (" + HtmlOutput.HtmlEncode(circuit.Notes) + ")");
                 }
                 html.Append("</div>");
                 html.Append("<div class=\"value\">");
-                CircuitDirection circuitDirection = AirfieldTrafficGuidance.GetCircuitDirection(item2, runway);
+                CircuitDirection circuitDirection = AirfieldTrafficGuidance.GetCircuitDirection(circuit, runway);
                 html.Append((circuitDirection == CircuitDirection.LeftHand) ? LeftHandCircuitIndicator : RightHandCircuitIndicator);
                 // With heights summarised and one circuit left, only the direction is shown;
                 // traffic and qualifiers are already in the summary text.
-                if (!circuitHeightsSummarised || list.Count > 1) {
-                    foreach (AirfieldTrafficGuidanceLevel trafficLevel in item2.TrafficLevels) {
+                if (!circuitHeightsSummarised || circuits.Count > 1) {
+                    foreach (AirfieldTrafficGuidanceLevel trafficLevel in circuit.TrafficLevels) {
                         // Heights are repeated per circuit only when they are not already
                         // summarised.
                         if (!circuitHeightsSummarised && trafficLevel.Level != VerticalPosition.Invalid) {
@@ -505,25 +505,25 @@ namespace Garvelix.PelroZo.Briefing {
         private static string RightHandCircuitIndicator => "RH <span class=\"circuitarrow\">&#8631;</span>";
 
         private static string SummariseCircuitTrafficLevels(IEnumerable<AirfieldTrafficGuidanceLevel> trafficLevels) {
-            string text = string.Empty;
+            string summary = string.Empty;
             foreach (AirfieldTrafficGuidanceLevel trafficLevel in trafficLevels) {
                 if (trafficLevel.Traffic == AirfieldTrafficGuidanceTrafficType.Unspecified) {
-                    text = AddSentence(text, string.Format(LanguageStrings.NoticeCircuitLevel, AirfieldTrafficGuidanceLevel.FormatCircuitLevel(trafficLevel.Level)));
+                    summary = AddSentence(summary, string.Format(LanguageStrings.NoticeCircuitLevel, AirfieldTrafficGuidanceLevel.FormatCircuitLevel(trafficLevel.Level)));
                 } else {
                     // Traffic names are lower-cased to sit mid-sentence in the notice text.
-                    string text2 = trafficLevel.GetFriendlyApplicableTraffic("/").ToLower();
-                    text = AddSentence(text, string.Format(LanguageStrings.NoticeCircuitTrafficLevel, text2, AirfieldTrafficGuidanceLevel.FormatCircuitLevel(trafficLevel.Level)));
+                    string trafficNames = trafficLevel.GetFriendlyApplicableTraffic("/").ToLower();
+                    summary = AddSentence(summary, string.Format(LanguageStrings.NoticeCircuitTrafficLevel, trafficNames, AirfieldTrafficGuidanceLevel.FormatCircuitLevel(trafficLevel.Level)));
                 }
                 // A qualifier goes inside the last sentence, so its full stop is moved after the
                 // bracket.
                 if (trafficLevel.Qualifier != null && trafficLevel.Qualifier.Length > 0) {
-                    if (text.EndsWith(".")) {
-                        text = text.Substring(0, text.Length - 1);
+                    if (summary.EndsWith(".")) {
+                        summary = summary.Substring(0, summary.Length - 1);
                     }
-                    text = text + " (" + trafficLevel.Qualifier + ").";
+                    summary = summary + " (" + trafficLevel.Qualifier + ").";
                 }
             }
-            return text;
+            return summary;
         }
 
         /// <summary>
@@ -532,29 +532,29 @@ namespace Garvelix.PelroZo.Briefing {
         /// leave heights out.
         /// </summary>
         public static string GetCircuitsDescription(Aerodrome airfield, out bool circuitHeightsSummarised) {
-            string text = string.Empty;
+            string description = string.Empty;
             circuitHeightsSummarised = false;
-            List<AirfieldTrafficGuidanceLevel> list = SummariseCircuitTrafficLevels(airfield.GetLateralCircuits(alternateType: true));
-            if (list != null) {
-                text = SummariseCircuitTrafficLevels(list);
+            List<AirfieldTrafficGuidanceLevel> summarisedLevels = SummariseCircuitTrafficLevels(airfield.GetLateralCircuits(alternateType: true));
+            if (summarisedLevels != null) {
+                description = SummariseCircuitTrafficLevels(summarisedLevels);
                 circuitHeightsSummarised = true;
             }
-            bool flag = false;
+            bool hasDrawnCircuits = false;
             foreach (Entity mappedEntity in airfield.MappedEntities) {
                 // Circuits that only show orientation do not count as drawn circuits worth
                 // pointing to.
                 if (mappedEntity is AirfieldTrafficGuidance airfieldTrafficGuidance && !airfieldTrafficGuidance.IsOrientationOnlyCircuit) {
-                    flag = true;
+                    hasDrawnCircuits = true;
                 }
             }
-            if (flag) {
-                text = AddSentence(text, LanguageStrings.NoticeCircuitsReferToMap);
+            if (hasDrawnCircuits) {
+                description = AddSentence(description, LanguageStrings.NoticeCircuitsReferToMap);
             }
             // Circuit text of a single character is treated as empty.
             if (airfield.Circuits.Length > 1) {
-                text = AddSentence(text, airfield.Circuits);
+                description = AddSentence(description, airfield.Circuits);
             }
-            return text;
+            return description;
         }
 
         /// <summary>
