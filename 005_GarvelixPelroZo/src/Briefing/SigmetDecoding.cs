@@ -69,54 +69,54 @@ namespace Garvelix.PelroZo.Briefing
 				return null;
 			}
 			AreaGeometry geometry = flightInformationRegion.Geometry;
-			CoordinateScrapingMatch[] array = ScrapingUtilities.FindCleanCoordinateMatches(body);
+			CoordinateScrapingMatch[] coordinateMatches = ScrapingUtilities.FindCleanCoordinateMatches(body);
 			// A closed polygon needs at least four points with the last repeating the first, as in
 			// A B C A; it is returned unclipped.
-			if (array.Length >= 4 && array[0].Position == array[array.Length - 1].Position)
+			if (coordinateMatches.Length >= 4 && coordinateMatches[0].Position == coordinateMatches[coordinateMatches.Length - 1].Position)
 			{
 				return new Geometry[1]
 				{
-					new PolygonGeometry(ScrapingUtilities.ConvertCoordinateMatches(array))
+					new PolygonGeometry(ScrapingUtilities.ConvertCoordinateMatches(coordinateMatches))
 				};
 			}
-			if (array.Length == 2)
+			if (coordinateMatches.Length == 2)
 			{
-				string text = body.Substring(0, array[0].Index).Trim();
+				string textBeforeLine = body.Substring(0, coordinateMatches[0].Index).Trim();
 				// The two-point side-of-line forms compare only the text just before the first
 				// coordinate, so wording elsewhere in the body has no effect.
-				if (text.EndsWith(" N OF LINE") || text.EndsWith(" S OF LINE") || text.EndsWith(" SE OF LINE") || text.EndsWith(" SW OF LINE") || text.EndsWith(" NE OF LINE") || text.EndsWith(" NW OF LINE"))
+				if (textBeforeLine.EndsWith(" N OF LINE") || textBeforeLine.EndsWith(" S OF LINE") || textBeforeLine.EndsWith(" SE OF LINE") || textBeforeLine.EndsWith(" SW OF LINE") || textBeforeLine.EndsWith(" NE OF LINE") || textBeforeLine.EndsWith(" NW OF LINE"))
 				{
-					bool flag = text.EndsWith(" N OF LINE") || text.EndsWith(" NE OF LINE") || text.EndsWith(" NW OF LINE");
+					bool northOfLine = textBeforeLine.EndsWith(" N OF LINE") || textBeforeLine.EndsWith(" NE OF LINE") || textBeforeLine.EndsWith(" NW OF LINE");
 					// Points are ordered west to east, so the line direction no longer depends on
 					// the order they were written in.
-					EarthPosition[] array2 = (array[0].Position.LongitudeInDegrees < array[1].Position.LongitudeInDegrees) ? new EarthPosition[2]
+					EarthPosition[] westToEast = (coordinateMatches[0].Position.LongitudeInDegrees < coordinateMatches[1].Position.LongitudeInDegrees) ? new EarthPosition[2]
 					{
-						array[0].Position,
-						array[1].Position
+						coordinateMatches[0].Position,
+						coordinateMatches[1].Position
 					} : new EarthPosition[2]
 					{
-						array[1].Position,
-						array[0].Position
+						coordinateMatches[1].Position,
+						coordinateMatches[0].Position
 					};
 					// With the line running west to east the right side is south, so the north
 					// case reverses the line; diagonal sides are rounded to north or south.
-					return ClipGeometryToFirGeometry(new PolygonGeometry(flag ? ProducePolygonRightSideOfLine(array2[1], array2[0]) : ProducePolygonRightSideOfLine(array2[0], array2[1])), geometry);
+					return ClipGeometryToFirGeometry(new PolygonGeometry(northOfLine ? ProducePolygonRightSideOfLine(westToEast[1], westToEast[0]) : ProducePolygonRightSideOfLine(westToEast[0], westToEast[1])), geometry);
 				}
-				if (text.EndsWith(" W OF LINE") || text.EndsWith(" E OF LINE"))
+				if (textBeforeLine.EndsWith(" W OF LINE") || textBeforeLine.EndsWith(" E OF LINE"))
 				{
-					bool flag2 = text.EndsWith(" E OF LINE");
+					bool eastOfLine = textBeforeLine.EndsWith(" E OF LINE");
 					// For east or west of a line the points are ordered south to north, whose
 					// right side is east, so the west case reverses it.
-					EarthPosition[] array3 = (array[0].Position.LatitudeInDegrees < array[1].Position.LatitudeInDegrees) ? new EarthPosition[2]
+					EarthPosition[] southToNorth = (coordinateMatches[0].Position.LatitudeInDegrees < coordinateMatches[1].Position.LatitudeInDegrees) ? new EarthPosition[2]
 					{
-						array[0].Position,
-						array[1].Position
+						coordinateMatches[0].Position,
+						coordinateMatches[1].Position
 					} : new EarthPosition[2]
 					{
-						array[1].Position,
-						array[0].Position
+						coordinateMatches[1].Position,
+						coordinateMatches[0].Position
 					};
-					return ClipGeometryToFirGeometry(new PolygonGeometry(flag2 ? ProducePolygonRightSideOfLine(array3[0], array3[1]) : ProducePolygonRightSideOfLine(array3[1], array3[0])), geometry);
+					return ClipGeometryToFirGeometry(new PolygonGeometry(eastOfLine ? ProducePolygonRightSideOfLine(southToNorth[0], southToNorth[1]) : ProducePolygonRightSideOfLine(southToNorth[1], southToNorth[0])), geometry);
 				}
 			}
 			// Only a single match is used; two latitude limits, such as a band between two
@@ -124,23 +124,23 @@ namespace Garvelix.PelroZo.Briefing
 			MatchCollection matchCollection = Regex.Matches(body, "\\b(N|S) OF " + ScrapingUtilities.latitudeMatch + "\\b");
 			if (matchCollection.Count == 1)
 			{
-				bool flag3 = matchCollection[0].Value[0] == 'N';
+				bool northOfLatitude = matchCollection[0].Value[0] == 'N';
 				// A dummy longitude is added so the latitude alone can be parsed as a full
 				// position; only its latitude is used.
-				EarthPosition earthPosition = EarthPosition.ParseForgiving(ScrapingUtilities.CleanCoordinate(matchCollection[0].Value.Substring(5).Trim()).Trim() + " W00000");
+				EarthPosition latitudeLimit = EarthPosition.ParseForgiving(ScrapingUtilities.CleanCoordinate(matchCollection[0].Value.Substring(5).Trim()).Trim() + " W00000");
 				// The rectangle spans the full width of the boundary's bounding box, from the
 				// given latitude up to its north edge or down to its south edge, and is then
 				// clipped to the real outline.
-				return ClipGeometryToFirGeometry(new PolygonGeometry(flag3 ? new EarthPosition[4]
+				return ClipGeometryToFirGeometry(new PolygonGeometry(northOfLatitude ? new EarthPosition[4]
 				{
-					new EarthPosition(geometry.ClippingRegion.LongitudeStart, earthPosition.LatitudeInDegrees),
+					new EarthPosition(geometry.ClippingRegion.LongitudeStart, latitudeLimit.LatitudeInDegrees),
 					new EarthPosition(geometry.ClippingRegion.LongitudeStart, geometry.ClippingRegion.FurthestNorth),
 					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, geometry.ClippingRegion.FurthestNorth),
-					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, earthPosition.LatitudeInDegrees)
+					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, latitudeLimit.LatitudeInDegrees)
 				} : new EarthPosition[4]
 				{
-					new EarthPosition(geometry.ClippingRegion.LongitudeStart, earthPosition.LatitudeInDegrees),
-					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, earthPosition.LatitudeInDegrees),
+					new EarthPosition(geometry.ClippingRegion.LongitudeStart, latitudeLimit.LatitudeInDegrees),
+					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, latitudeLimit.LatitudeInDegrees),
 					new EarthPosition(geometry.ClippingRegion.LongitudeStart + geometry.ClippingRegion.LongitudeSpan, geometry.ClippingRegion.FurthestSouth),
 					new EarthPosition(geometry.ClippingRegion.LongitudeStart, geometry.ClippingRegion.FurthestSouth)
 				}), geometry);
@@ -148,15 +148,15 @@ namespace Garvelix.PelroZo.Briefing
 			matchCollection = Regex.Matches(body, "\\b(E|W) OF " + ScrapingUtilities.longitudeMatch + "\\b");
 			if (matchCollection.Count == 1)
 			{
-				bool flag4 = matchCollection[0].Value[0] == 'E';
-				string text2 = matchCollection[0].Value.Substring(5).Trim();
-				text2 = ScrapingUtilities.CleanCoordinate(text2).Trim();
+				bool eastOfLongitude = matchCollection[0].Value[0] == 'E';
+				string longitudeText = matchCollection[0].Value.Substring(5).Trim();
+				longitudeText = ScrapingUtilities.CleanCoordinate(longitudeText).Trim();
 				// The same idea for longitude: a dummy latitude is added and only the longitude is
 				// kept.
-				EarthPosition earthPosition2 = EarthPosition.ParseForgiving("N0000 " + text2);
+				EarthPosition longitudeLimit = EarthPosition.ParseForgiving("N0000 " + longitudeText);
 				// A meridian drawn south to north has east on its right side, so the west case
 				// draws it north to south.
-				return ClipGeometryToFirGeometry(new PolygonGeometry(flag4 ? ProducePolygonRightSideOfLine(new EarthPosition(earthPosition2.LongitudeInDegrees, geometry.ClippingRegion.FurthestSouth), new EarthPosition(earthPosition2.LongitudeInDegrees, geometry.ClippingRegion.FurthestNorth)) : ProducePolygonRightSideOfLine(new EarthPosition(earthPosition2.LongitudeInDegrees, geometry.ClippingRegion.FurthestNorth), new EarthPosition(earthPosition2.LongitudeInDegrees, geometry.ClippingRegion.FurthestSouth))), geometry);
+				return ClipGeometryToFirGeometry(new PolygonGeometry(eastOfLongitude ? ProducePolygonRightSideOfLine(new EarthPosition(longitudeLimit.LongitudeInDegrees, geometry.ClippingRegion.FurthestSouth), new EarthPosition(longitudeLimit.LongitudeInDegrees, geometry.ClippingRegion.FurthestNorth)) : ProducePolygonRightSideOfLine(new EarthPosition(longitudeLimit.LongitudeInDegrees, geometry.ClippingRegion.FurthestNorth), new EarthPosition(longitudeLimit.LongitudeInDegrees, geometry.ClippingRegion.FurthestSouth))), geometry);
 			}
 			// The surrounding spaces stop these phrases from matching inside longer words.
 			if (body.IndexOf(" ENTIRE FIR ") != -1 || body.IndexOf(" ENTIRE FIR/UIR ") != -1 || body.IndexOf(" ENTIRE UIR ") != -1)
@@ -184,17 +184,17 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			// The distance result is discarded.
 			GreatCircle.CalculateDistance(p1, p2);
-			double num = GreatCircle.CalculateHeading(p1, p2);
-			EarthPosition earthPosition = GreatCircle.CalculatePosition(p1, num - 180.0, 0.0);
-			EarthPosition earthPosition2 = GreatCircle.CalculatePosition(p2, num, 0.0);
-			EarthPosition earthPosition3 = GreatCircle.CalculatePosition(earthPosition2, num + 90.0, 1000.0);
-			EarthPosition earthPosition4 = GreatCircle.CalculatePosition(earthPosition, num + 90.0, 1000.0);
+			double heading = GreatCircle.CalculateHeading(p1, p2);
+			EarthPosition lineStart = GreatCircle.CalculatePosition(p1, heading - 180.0, 0.0);
+			EarthPosition lineEnd = GreatCircle.CalculatePosition(p2, heading, 0.0);
+			EarthPosition lineEndOffset = GreatCircle.CalculatePosition(lineEnd, heading + 90.0, 1000.0);
+			EarthPosition lineStartOffset = GreatCircle.CalculatePosition(lineStart, heading + 90.0, 1000.0);
 			return new EarthPosition[4]
 			{
-				earthPosition,
-				earthPosition2,
-				earthPosition3,
-				earthPosition4
+				lineStart,
+				lineEnd,
+				lineEndOffset,
+				lineStartOffset
 			};
 		}
 
@@ -212,16 +212,16 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				Scale = 250000.0
 			};
-			List<List<ClipperLib.IntPoint>> list = new List<List<ClipperLib.IntPoint>>();
-			ClipperBridge.AddPolygonsToPolygonList(list, null, projection, firGeometry);
-			if (list.Count == 0)
+			List<List<ClipperLib.IntPoint>> firPolygons = new List<List<ClipperLib.IntPoint>>();
+			ClipperBridge.AddPolygonsToPolygonList(firPolygons, null, projection, firGeometry);
+			if (firPolygons.Count == 0)
 			{
 				return null;
 			}
-			List<List<ClipperLib.IntPoint>> list2 = new List<List<ClipperLib.IntPoint>>();
-			ClipperBridge.AddPolygonsToPolygonList(list2, null, projection, targetGeometry);
-			clipper.AddPaths(list, ClipperLib.PolyType.ptClip, closed: true);
-			clipper.AddPaths(list2, ClipperLib.PolyType.ptSubject, closed: true);
+			List<List<ClipperLib.IntPoint>> targetPolygons = new List<List<ClipperLib.IntPoint>>();
+			ClipperBridge.AddPolygonsToPolygonList(targetPolygons, null, projection, targetGeometry);
+			clipper.AddPaths(firPolygons, ClipperLib.PolyType.ptClip, closed: true);
+			clipper.AddPaths(targetPolygons, ClipperLib.PolyType.ptSubject, closed: true);
 			List<List<ClipperLib.IntPoint>> solution = new List<List<ClipperLib.IntPoint>>();
 			clipper.Execute(ClipperLib.ClipType.ctIntersection, solution, ClipperLib.PolyFillType.pftEvenOdd);
 			if (solution.Count == 1)
@@ -235,12 +235,12 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				return null;
 			}
-			Geometry[] array = new Geometry[solution.Count];
-			for (int i = 0; i < array.Length; i++)
+			Geometry[] clippedGeometries = new Geometry[solution.Count];
+			for (int i = 0; i < clippedGeometries.Length; i++)
 			{
-				array[i] = new PolygonGeometry(ClipperBridge.IntPointsToPositions(solution[i], projection));
+				clippedGeometries[i] = new PolygonGeometry(ClipperBridge.IntPointsToPositions(solution[i], projection));
 			}
-			return array;
+			return clippedGeometries;
 		}
 	}
 }
