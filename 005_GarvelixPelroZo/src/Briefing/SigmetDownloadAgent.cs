@@ -54,7 +54,7 @@ namespace Garvelix.PelroZo.Briefing
 
 		public bool IsUpdateNeeded(IcaoEntity fir)
 		{
-			if (firsLastRequested.TryGetValue(fir, out var value) && (DateTime.UtcNow - value).TotalMinutes < 5.0)
+			if (firsLastRequested.TryGetValue(fir, out var lastRequested) && (DateTime.UtcNow - lastRequested).TotalMinutes < 5.0)
 			{
 				return false;
 			}
@@ -65,45 +65,45 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			// A null state means a routine refresh of every registered region; an explicit list
 			// comes from RequestImmediateUpdate.
-			List<IcaoEntity> list = state as List<IcaoEntity>;
-			if (list == null)
+			List<IcaoEntity> firs = state as List<IcaoEntity>;
+			if (firs == null)
 			{
-				list = new List<IcaoEntity>(Manager.RegisteredFirs.AllRegisteredEntities);
+				firs = new List<IcaoEntity>(Manager.RegisteredFirs.AllRegisteredEntities);
 			}
 			// Loops backwards so RemoveAt does not shift entries that are still to be checked.
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int index = firs.Count - 1; index >= 0; index--)
 			{
-				if (!IsUpdateNeeded(list[num]))
+				if (!IsUpdateNeeded(firs[index]))
 				{
-					list.RemoveAt(num);
+					firs.RemoveAt(index);
 				}
 			}
-			if (list.Count == 0)
+			if (firs.Count == 0)
 			{
 				return null;
 			}
 			// Layout: a 4-byte count, then 3 bytes per region code, then a 3-byte minutes field
 			// per region in the same order. For example, 2 regions give 4+6+6 = 16 bytes.
-			byte[] array = new byte[4 + list.Count * 3 + list.Count * 3];
-			Array.Copy(BitConverter.GetBytes(list.Count), 0, array, 0, 4);
+			byte[] requestData = new byte[4 + firs.Count * 3 + firs.Count * 3];
+			Array.Copy(BitConverter.GetBytes(firs.Count), 0, requestData, 0, 4);
 			int offset = 4;
-			int num2 = offset + list.Count * 3;
-			foreach (IcaoEntity item in list)
+			int minutesOffset = offset + firs.Count * 3;
+			foreach (IcaoEntity item in firs)
 			{
-				item.ToBytes(array, offset);
+				item.ToBytes(requestData, offset);
 				offset += 3;
 				DateTime validityTimestamp = sigmetService.SigmetContainer.GetValidityTimestamp(item);
 				// Regions with no cached validity keep zero bytes in their minutes slot.
 				if (validityTimestamp != DateTime.MinValue)
 				{
 					int minutes = BulletinDownloadManager.ConvertDateTimeToMinutes(validityTimestamp);
-					BulletinDownloadManager.CopyMinutesToBuffer(array, minutes, num2);
+					BulletinDownloadManager.CopyMinutesToBuffer(requestData, minutes, minutesOffset);
 				}
-				num2 += 3;
+				minutesOffset += 3;
 			}
-			return new BulletinRequest(array)
+			return new BulletinRequest(requestData)
 			{
-				State = list
+				State = firs
 			};
 		}
 	}
