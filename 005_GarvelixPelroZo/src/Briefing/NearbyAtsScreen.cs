@@ -46,19 +46,19 @@ namespace Garvelix.PelroZo.Briefing
 		protected override TableViewItemSource PopulateCore()
 		{
 			List<TableViewCategory> tableViewCategoryList = new List<TableViewCategory>();
-			List<TableViewItem> tableViewItemList1;
+			List<TableViewItem> items;
 			List<PlogFrequencyDetail> informationNows;
 			List<PlogFrequencyDetail> informationNexts;
-			List<PlogFrequencyDetail> plogFrequencyDetailList;
-			LivePlogPreparation.GetCommunicationFrequencies(this.environment.DataManager, this.environment.InFlightServices, this.environment.Trip.SelectedJourney, out informationNows, out informationNexts, out _, out plogFrequencyDetailList);
+			List<PlogFrequencyDetail> airfieldFrequencies;
+			LivePlogPreparation.GetCommunicationFrequencies(this.environment.DataManager, this.environment.InFlightServices, this.environment.Trip.SelectedJourney, out informationNows, out informationNexts, out _, out airfieldFrequencies);
 			Aerodrome bestAirfield;
 			float qnh = this.FindPressureSetting(out bestAirfield);
 			// NaN means the position is unknown or no aerodrome qualified, so the pressure section
 			// is left out.
 			if (!float.IsNaN(qnh))
 			{
-				tableViewItemList1 = new List<TableViewItem>();
-				List<TableViewItem> tableViewItemList2 = tableViewItemList1;
+				items = new List<TableViewItem>();
+				List<TableViewItem> tableViewItemList2 = items;
 				string title = "Pressure Setting";
 				// bestAirfield is set whenever qnh is not NaN.
 				string fromAerodrome = "From " + ((Waypoint) bestAirfield).FriendlyNameAndIdentifier;
@@ -66,27 +66,27 @@ namespace Garvelix.PelroZo.Briefing
 				var transparent = ColorUtility.Transparent;
 				TableViewThreeItem tableViewThreeItem = new TableViewThreeItem(title, fromAerodrome, formattedPressure, transparent);
 				tableViewItemList2.Add(tableViewThreeItem);
-				tableViewCategoryList.Add(new TableViewCategory((string) null, tableViewItemList1));
+				tableViewCategoryList.Add(new TableViewCategory((string) null, items));
 			}
 			if (informationNows.Count != 0)
 			{
-				tableViewItemList1 = new List<TableViewItem>();
+				items = new List<TableViewItem>();
 				foreach (PlogFrequencyDetail fd in informationNows)
-					tableViewItemList1.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
-				tableViewCategoryList.Add(new TableViewCategory((string) LanguageStrings.HeadingFlightInformationNow, tableViewItemList1));
+					items.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
+				tableViewCategoryList.Add(new TableViewCategory((string) LanguageStrings.HeadingFlightInformationNow, items));
 			}
 			if (informationNexts.Count != 0)
 			{
-				tableViewItemList1 = new List<TableViewItem>();
+				items = new List<TableViewItem>();
 				foreach (PlogFrequencyDetail fd in informationNexts)
-					tableViewItemList1.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
-				tableViewCategoryList.Add(new TableViewCategory((string) LanguageStrings.HeadingFlightInformationNext, tableViewItemList1));
+					items.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
+				tableViewCategoryList.Add(new TableViewCategory((string) LanguageStrings.HeadingFlightInformationNext, items));
 			}
-			if (plogFrequencyDetailList.Count != 0)
+			if (airfieldFrequencies.Count != 0)
 			{
 				string category = string.Empty;
-				tableViewItemList1 = new List<TableViewItem>();
-				foreach (PlogFrequencyDetail fd in plogFrequencyDetailList)
+				items = new List<TableViewItem>();
+				foreach (PlogFrequencyDetail fd in airfieldFrequencies)
 				{
 					// A new group starts whenever the category changes. Entries of one category
 					// therefore share a heading only if they sit next to each other in the list.
@@ -96,15 +96,15 @@ namespace Garvelix.PelroZo.Briefing
 						// first entry's category is itself empty, no change is seen, and its items
 						// go into that list under an empty heading.
 						if (category.Length != 0)
-							tableViewCategoryList.Add(new TableViewCategory(category, tableViewItemList1));
+							tableViewCategoryList.Add(new TableViewCategory(category, items));
 						category = fd.Category;
-						tableViewItemList1 = new List<TableViewItem>();
+						items = new List<TableViewItem>();
 					}
-					tableViewItemList1.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
+					items.Add((TableViewItem) new AtsFrequencyItem(fd, this.environment.HighlightingService));
 				}
 				// Items are only flushed into a group on a category change, so the last group is
 				// added here.
-				tableViewCategoryList.Add(new TableViewCategory(category, tableViewItemList1));
+				tableViewCategoryList.Add(new TableViewCategory(category, items));
 			}
 			return new TableViewItemSource(tableViewCategoryList);
 		}
@@ -115,7 +115,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (this.environment.InFlightServices.NavigationData.Position == EarthPosition.Unknown)
 				return float.NaN;
 			float qnh = float.NaN;
-			float num = float.NaN;
+			float bestDistance = float.NaN;
 			// 50.0 is the search radius passed to FindWithin. Aerodromes outside it are never
 			// considered, even when none inside have a usable report.
 			foreach (Aerodrome entity in ((PositionEntityManager<Aerodrome>) this.environment.DataManager.WaypointManager.AerodromeManager).FindWithin(this.environment.InFlightServices.NavigationData.Position, 50.0))
@@ -126,14 +126,14 @@ namespace Garvelix.PelroZo.Briefing
 				if ((object) entityCachedMetar != null && entityCachedMetar.Observed >= DateTime.UtcNow.AddHours(-1.5) && !float.IsNaN(entityCachedMetar.Decode.Qnh))
 				{
 					float distance = (float) GreatCircle.CalculateDistance(entity.Position, this.environment.InFlightServices.NavigationData.Position);
-					// A NaN num means no candidate has been taken yet. After that, only a strictly
+					// A NaN bestDistance means no candidate has been taken yet. After that, only a strictly
 					// closer aerodrome replaces the current one, so the first one found wins a
 					// tie.
-					if (float.IsNaN(num) || (double) distance < (double) num)
+					if (float.IsNaN(bestDistance) || (double) distance < (double) bestDistance)
 					{
 						qnh = entityCachedMetar.Decode.Qnh;
 						bestAirfield = entity;
-						num = distance;
+						bestDistance = distance;
 					}
 				}
 			}
