@@ -134,9 +134,9 @@ namespace Garvelix.PelroZo.Briefing
 			private Notam notam;
 			private bool hidden;
 			private Color foreColor;
-			private string text1;
-			private string text2;
-			private string text3;
+			private string subject;
+			private string effectivePeriod;
+			private string areaDescription;
 
 			public FlowNotamHeader(Notam notam, bool hidden)
 			{
@@ -145,11 +145,11 @@ namespace Garvelix.PelroZo.Briefing
 
 				foreColor = hidden ? ColorUtility.Gray : ColorUtility.Black;
 
-				this.text1 = NotamInterpretation.GetNotamSubject(notam);
-				this.text2 = notam.GetFriendlyEffective(Environment.NewLine);
+				this.subject = NotamInterpretation.GetNotamSubject(notam);
+				this.effectivePeriod = notam.GetFriendlyEffective(Environment.NewLine);
 				// "n0" rounds the radius to a whole number with culture grouping: 1500.4 gives
 				// "1,500" in English cultures. Flight levels are truncated to int.
-				this.text3 = "Area: " + notam.Radius.ToString("n0") + "nm from " + FormattingOptions.Default.FormatPosition(notam.Position) + ", " + AirspaceEntity.FormatFriendlyVerticalGeometry(Notam.CreateNotamVerticalGeometry((int)notam.LowerFlightLevel, (int)notam.UpperFlightLevel, notam.ItemF, notam.ItemG), false, false);
+				this.areaDescription = "Area: " + notam.Radius.ToString("n0") + "nm from " + FormattingOptions.Default.FormatPosition(notam.Position) + ", " + AirspaceEntity.FormatFriendlyVerticalGeometry(Notam.CreateNotamVerticalGeometry((int)notam.LowerFlightLevel, (int)notam.UpperFlightLevel, notam.ItemF, notam.ItemG), false, false);
 			}
 
 			private Font CreateHeadingFont(Font baseFont)
@@ -165,9 +165,9 @@ namespace Garvelix.PelroZo.Briefing
 
 				using (Font headingFont = CreateHeadingFont(baseFont))
 				{
-					Size heading = context.MeasureText(text1, headingFont, new Size(availableWidth, int.MaxValue));
-					Size text = context.MeasureText(text2, baseFont, new Size(availableWidth, int.MaxValue));
-					Size area = context.MeasureText(text3, baseFont, new Size(availableWidth, int.MaxValue));
+					Size heading = context.MeasureText(subject, headingFont, new Size(availableWidth, int.MaxValue));
+					Size text = context.MeasureText(effectivePeriod, baseFont, new Size(availableWidth, int.MaxValue));
+					Size area = context.MeasureText(areaDescription, baseFont, new Size(availableWidth, int.MaxValue));
 
 					// Height is the three wrapped text blocks plus the bottom padding.
 					return new Size(availableWidth, heading.Height + text.Height + area.Height + bottomPadding);
@@ -191,24 +191,24 @@ namespace Garvelix.PelroZo.Briefing
 					bounds.X += barSize + barSpacing;
 					bounds.Width -= barSize + barSpacing;
 
-					Size heading = context.MeasureText(text1, headingFont, new Size(bounds.Width, int.MaxValue));
+					Size heading = context.MeasureText(subject, headingFont, new Size(bounds.Width, int.MaxValue));
 
-					context.DrawText(text1, headingFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, heading.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
+					context.DrawText(subject, headingFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, heading.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
 
 					bounds.Y += heading.Height;
 					bounds.Height -= heading.Height;
 
-					Size text = context.MeasureText(text2, baseFont, new Size(bounds.Width, int.MaxValue));
+					Size text = context.MeasureText(effectivePeriod, baseFont, new Size(bounds.Width, int.MaxValue));
 
 					// The effective period is dark blue unless hidden.
-					context.DrawText(text2, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, text.Height), TextHAlign.Left, TextVAlign.Middle, true, hidden ? foreColor : ColorUtility.DarkBlue, ColorUtility.Transparent);
+					context.DrawText(effectivePeriod, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, text.Height), TextHAlign.Left, TextVAlign.Middle, true, hidden ? foreColor : ColorUtility.DarkBlue, ColorUtility.Transparent);
 
 					bounds.Y += text.Height;
 					bounds.Height -= text.Height;
 
-					Size area = context.MeasureText(text3, baseFont, new Size(bounds.Width, int.MaxValue));
+					Size area = context.MeasureText(areaDescription, baseFont, new Size(bounds.Width, int.MaxValue));
 
-					context.DrawText(text3, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, area.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
+					context.DrawText(areaDescription, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, area.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
 				}
 			}
 		}
