@@ -579,16 +579,16 @@ namespace Garvelix.PelroZo.Briefing
             static Color subColor = ColorUtility.Gray;
 
             private Color backColor;
-            private string text1;
-            private string text2;
+            private string title;
+            private string subtitle;
             private Image image;
             private Size imageSize;
 
-            public FlowWeatherHeader(Color backColor, string text1, string text2, Image image, Size imageSize)
+            public FlowWeatherHeader(Color backColor, string title, string subtitle, Image image, Size imageSize)
             {
                 this.backColor = backColor;
-                this.text1 = text1;
-                this.text2 = text2;
+                this.title = title;
+                this.subtitle = subtitle;
                 this.image = image;
                 this.imageSize = imageSize;
             }
@@ -605,8 +605,8 @@ namespace Garvelix.PelroZo.Briefing
 
                 using (Font headingFont = CreateHeadingFont(baseFont))
                 {
-                    Size size1 = context.MeasureText(text1, headingFont, new Size(availableWidth, Int32.MaxValue));
-                    Size size2 = context.MeasureText(text2, baseFont, new Size(availableWidth, Int32.MaxValue));
+                    Size size1 = context.MeasureText(title, headingFont, new Size(availableWidth, Int32.MaxValue));
+                    Size size2 = context.MeasureText(subtitle, baseFont, new Size(availableWidth, Int32.MaxValue));
                     // The height is the two text blocks plus padding above and below, plus the
                     // bottom gap. Draw removes this same gap before filling.
                     return new Size(availableWidth, size1.Height + size2.Height + padding * 2 + bottomMargin);
@@ -631,13 +631,13 @@ namespace Garvelix.PelroZo.Briefing
                         bounds.Width -= imageSize.Width + imageTextSpacing;
                     }
 
-                    Size size = context.MeasureText(text1, headingFont, new Size(bounds.Width, Int32.MaxValue));
-                    context.DrawText(text1, headingFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, size.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
+                    Size size = context.MeasureText(title, headingFont, new Size(bounds.Width, Int32.MaxValue));
+                    context.DrawText(title, headingFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, size.Height), TextHAlign.Left, TextVAlign.Middle, true, foreColor, ColorUtility.Transparent);
 
                     bounds.Y += size.Height;
                     bounds.Height -= size.Height;
-                    size = context.MeasureText(text2, baseFont, new Size(bounds.Width, Int32.MaxValue));
-                    context.DrawText(text2, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, size.Height), TextHAlign.Left, TextVAlign.Middle, true, subColor, ColorUtility.Transparent);
+                    size = context.MeasureText(subtitle, baseFont, new Size(bounds.Width, Int32.MaxValue));
+                    context.DrawText(subtitle, baseFont, new Rectangle(bounds.X, bounds.Y, bounds.Width, size.Height), TextHAlign.Left, TextVAlign.Middle, true, subColor, ColorUtility.Transparent);
                 }
             }
 		}
