@@ -295,66 +295,66 @@ namespace Garvelix.Aviation.Managers
 			// Reads records for n = 1 to nmax_of_gh and m = 0 to n, starting at data[offset].
 			// Order 0 stores one coefficient and other orders store two. Returns -2 at the first
 			// n/m mismatch, leaving later slots untouched.
-			int num = 0;
-			int num2;
-			int num3;
-			int num4;
-			float num5;
-			float num6;
+			int coefficientIndex = 0;
+			int status;
+			int degree;
+			int order;
+			float gCoefficient;
+			float hCoefficient;
 			bool flag = false;
-			num = 0;
-			num2 = 0;
-			int num7 = offset;
-			num3 = 1;
-			for (; num3 <= nmax_of_gh; num3++)
+			coefficientIndex = 0;
+			status = 0;
+			int recordIndex = offset;
+			degree = 1;
+			for (; degree <= nmax_of_gh; degree++)
 			{
-				num4 = 0;
-				for (; num4 <= num3; num4++)
+				order = 0;
+				for (; order <= degree; order++)
 				{
-					MagneticDeclinationModelData model = data[num7];
-					num7++;
+					MagneticDeclinationModelData model = data[recordIndex];
+					recordIndex++;
 
 					int field1 = model.Field1;
 					int field2 = model.Field2;
 
 					if (iflag == 1)
 					{
-						num5 = model.Field3;
-						num6 = model.Field4;
+						gCoefficient = model.Field3;
+						hCoefficient = model.Field4;
 					}
 					else
 					{
-						num5 = model.Field5;
-						num6 = model.Field6;
+						gCoefficient = model.Field5;
+						hCoefficient = model.Field6;
 					}
 
-					if (num3 != field2 || num4 != field1)
+					if (degree != field2 || order != field1)
 					{
-						num2 = -2;
-						return num2;
+						status = -2;
+						return status;
 					}
-					num++;
+					coefficientIndex++;
 					switch (gh)
 					{
 						case 1:
-							gh1[num] = num5;
+							gh1[coefficientIndex] = gCoefficient;
 							break;
 						case 2:
-							gh2[num] = num5;
+							gh2[coefficientIndex] = gCoefficient;
 							break;
 						default:
 							throw new Exception();
 					}
 					if (field1 != 0)
 					{
-						num++;
+						coefficientIndex++;
 						switch (gh)
 						{
 							case 1:
-								gh1[num] = num6;
+								gh1[coefficientIndex] = hCoefficient;
 								break;
 							case 2:
-								gh2[num] = num6;
+								gh2[coefficientIndex] = hCoefficient;
 								break;
 							default:
 								throw new Exception();
@@ -362,7 +362,7 @@ namespace Garvelix.Aviation.Managers
 					}
 				}
 			}
-			return num2;
+			return status;
 		}
 
 		/// <summary>
@@ -372,95 +372,95 @@ namespace Garvelix.Aviation.Managers
 		/// </summary>
 		private int extrapsh(float date, float dte1, int nmax1, int nmax2, int gh)
 		{
-			int num;
-			int num2;
-			int num3;
-			int num4;
+			int commonCoefficientCount;
+			int largerCoefficientCount;
+			int largerDegree;
+			int coefficientIndex;
 			float value = date - dte1;
 			if (nmax1 == nmax2)
 			{
-				num = nmax1 * (nmax1 + 2);
-				num3 = nmax1;
+				commonCoefficientCount = nmax1 * (nmax1 + 2);
+				largerDegree = nmax1;
 			}
 			else
 			{
 				if (nmax1 > nmax2)
 				{
-					num = nmax2 * (nmax2 + 2);
-					num2 = nmax1 * (nmax1 + 2);
+					commonCoefficientCount = nmax2 * (nmax2 + 2);
+					largerCoefficientCount = nmax1 * (nmax1 + 2);
 					switch (gh)
 					{
 						case 3:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								gha[num4] = this.gh1[num4];
-								num4++;
+								gha[coefficientIndex] = this.gh1[coefficientIndex];
+								coefficientIndex++;
 							}
 							break;
 						case 4:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								ghb[num4] = this.gh1[num4];
-								num4++;
+								ghb[coefficientIndex] = this.gh1[coefficientIndex];
+								coefficientIndex++;
 							}
 							break;
 						default:
 							throw new Exception();
 					}
-					num3 = nmax1;
+					largerDegree = nmax1;
 				}
 				else
 				{
-					num = nmax1 * (nmax1 + 2);
-					num2 = nmax2 * (nmax2 + 2);
+					commonCoefficientCount = nmax1 * (nmax1 + 2);
+					largerCoefficientCount = nmax2 * (nmax2 + 2);
 					switch (gh)
 					{
 						case 3:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								gha[num4] = (float)(value * this.gh2[num4]);
-								num4++;
+								gha[coefficientIndex] = (float)(value * this.gh2[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						case 4:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								ghb[num4] = (float)(value * this.gh2[num4]);
-								num4++;
+								ghb[coefficientIndex] = (float)(value * this.gh2[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						default:
 							throw new Exception();
 					}
-					num3 = nmax2;
+					largerDegree = nmax2;
 				}
 			}
 			switch (gh)
 			{
 				case 3:
-					num4 = 1;
-					while (num4 <= num)
+					coefficientIndex = 1;
+					while (coefficientIndex <= commonCoefficientCount)
 					{
-						gha[num4] = gh1[num4] + value * gh2[num4];
-						num4++;
+						gha[coefficientIndex] = gh1[coefficientIndex] + value * gh2[coefficientIndex];
+						coefficientIndex++;
 					}
 					break;
 				case 4:
-				num4 = 1;
-					while (num4 <= num)
+				coefficientIndex = 1;
+					while (coefficientIndex <= commonCoefficientCount)
 					{
-						ghb[num4] = gh1[num4] + value * gh2[num4];
-						num4++;
+						ghb[coefficientIndex] = gh1[coefficientIndex] + value * gh2[coefficientIndex];
+						coefficientIndex++;
 					}
 					break;
 				default:
 					throw new Exception();
 			}
-			return num3;
+			return largerDegree;
 		}
 
 		/// <summary>
@@ -470,95 +470,95 @@ namespace Garvelix.Aviation.Managers
 		/// </summary>
 		private int interpsh(float date, float dte1, int nmax1, float dte2, int nmax2, int gh)
 		{
-			int num;
-			int num2;
-			int num3;
-			int num4;
+			int commonCoefficientCount;
+			int largerCoefficientCount;
+			int largerDegree;
+			int coefficientIndex;
 			float value = (date - dte1) / (dte2 - dte1);
 			if (nmax1 == nmax2)
 			{
-				num = nmax1 * (nmax1 + 2);
-				num3 = nmax1;
+				commonCoefficientCount = nmax1 * (nmax1 + 2);
+				largerDegree = nmax1;
 			}
 			else
 			{
 				if (nmax1 > nmax2)
 				{
-					num = nmax2 * (nmax2 + 2);
-					num2 = nmax1 * (nmax1 + 2);
+					commonCoefficientCount = nmax2 * (nmax2 + 2);
+					largerCoefficientCount = nmax1 * (nmax1 + 2);
 					switch (gh)
 					{
 						case 3:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								gha[num4] = (float)(gh1[num4] + value * -gh1[num4]);
-								num4++;
+								gha[coefficientIndex] = (float)(gh1[coefficientIndex] + value * -gh1[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						case 4:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								ghb[num4] = (float)(gh1[num4] + value * -gh1[num4]);
-								num4++;
+								ghb[coefficientIndex] = (float)(gh1[coefficientIndex] + value * -gh1[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						default:
 							throw new Exception();
 					}
-					num3 = nmax1;
+					largerDegree = nmax1;
 				}
 				else
 				{
-					num = nmax1 * (nmax1 + 2);
-					num2 = nmax2 * (nmax2 + 2);
+					commonCoefficientCount = nmax1 * (nmax1 + 2);
+					largerCoefficientCount = nmax2 * (nmax2 + 2);
 					switch (gh)
 					{
 						case 3:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								gha[num4] = (float)(value * gh2[num4]);
-								num4++;
+								gha[coefficientIndex] = (float)(value * gh2[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						case 4:
-							num4 = num + 1;
-							while (num4 <= num2)
+							coefficientIndex = commonCoefficientCount + 1;
+							while (coefficientIndex <= largerCoefficientCount)
 							{
-								ghb[num4] = (float)(value * gh2[num4]);
-								num4++;
+								ghb[coefficientIndex] = (float)(value * gh2[coefficientIndex]);
+								coefficientIndex++;
 							}
 							break;
 						default:
 							throw new Exception();
 					}
-					num3 = nmax2;
+					largerDegree = nmax2;
 				}
 			}
 			switch (gh)
 			{
 				case 3:
-					num4 = 1;
-					while (num4 <= num)
+					coefficientIndex = 1;
+					while (coefficientIndex <= commonCoefficientCount)
 					{
-						gha[num4] = gh1[num4] + value * (gh2[num4] - gh1[num4]);
-						num4++;
+						gha[coefficientIndex] = gh1[coefficientIndex] + value * (gh2[coefficientIndex] - gh1[coefficientIndex]);
+						coefficientIndex++;
 					}
 					break;
 				case 4:
-					num4 = 1;
-					while (num4 <= num)
+					coefficientIndex = 1;
+					while (coefficientIndex <= commonCoefficientCount)
 					{
-						ghb[num4] = gh1[num4] + value * (gh2[num4] - gh1[num4]);
-						num4++;
+						ghb[coefficientIndex] = gh1[coefficientIndex] + value * (gh2[coefficientIndex] - gh1[coefficientIndex]);
+						coefficientIndex++;
 					}
 					break;
 				default:
 					throw new Exception();
 			}
-			return num3;
+			return largerDegree;
 		}
 
 		/// <summary>
@@ -675,8 +675,8 @@ namespace Garvelix.Aviation.Managers
 			dp[2] = slat;
 			dp[3] = -3f * clat * slat;
 			dp[4] = d1 * (slat * slat - clat * clat);
-			int num2 = 1;
-			for (; num2 <= brr; num2++)
+			int termIndex = 1;
+			for (; termIndex <= brr; termIndex++)
 			{
 				// ab is the degree n and cp2 is the order m. When m passes n, the degree advances
 				// and fm becomes ratio^(n+2).
@@ -691,15 +691,15 @@ namespace Garvelix.Aviation.Managers
 				}
 				fm2 = cp2;
 
-				if (num2 >= 5)
+				if (termIndex >= 5)
 				{
 					if (cp2 == ab)
 					{
 						arg = 1.0 - 0.5 / fm2;
 						r = (float)Math.Sqrt(arg);
-						int num3 = num2 - ab - 1;
-						p[num2] = (1f + 1f / fm2) * r * clat * p[num3];
-						dp[num2] = r * (clat * dp[num3] + slat / fm2 * p[num3]);
+						int lowerDiagonalIndex = termIndex - ab - 1;
+						p[termIndex] = (1f + 1f / fm2) * r * clat * p[lowerDiagonalIndex];
+						dp[termIndex] = r * (clat * dp[lowerDiagonalIndex] + slat / fm2 * p[lowerDiagonalIndex]);
 						// Angle addition builds sin(mλ) and cos(mλ) from the m-1 values.
 						sp[cp2] = sp[cp2 - 1] * cp[1] + cp[cp2 - 1] * sp[1];
 						cp[cp2] = cp[cp2 - 1] * cp[1] - sp[cp2 - 1] * sp[1];
@@ -711,10 +711,10 @@ namespace Garvelix.Aviation.Managers
 						arg = (fn - 1.0) * (fn - 1.0) - fm2 * fm2;
 						d2 = (float)Math.Sqrt(arg) / r;
 						d1 = (2f * fn - 1f) / r;
-						int num3 = num2 - ab;
-						int num4 = num2 - 2 * ab + 1;
-						p[num2] = (fn + 1f) * (d1 * slat / fn * p[num3] - d2 / (fn - 1f) * p[num4]);
-						dp[num2] = d1 * (slat * dp[num3] - clat / fn * p[num3]) - d2 * dp[num4];
+						int degreeBelowIndex = termIndex - ab;
+						int twoDegreesBelowIndex = termIndex - 2 * ab + 1;
+						p[termIndex] = (fn + 1f) * (d1 * slat / fn * p[degreeBelowIndex] - d2 / (fn - 1f) * p[twoDegreesBelowIndex]);
+						dp[termIndex] = d1 * (slat * dp[degreeBelowIndex] - clat / fn * p[degreeBelowIndex]) - d2 * dp[twoDegreesBelowIndex];
 					}
 				}
 
@@ -736,12 +736,12 @@ namespace Garvelix.Aviation.Managers
 					switch (gh)
 					{
 						case 3:
-							x += r * dp[num2];
-							z -= r * p[num2];
+							x += r * dp[termIndex];
+							z -= r * p[termIndex];
 							break;
 						case 4:
-							xtemp += r * dp[num2];
-							ztemp -= r * p[num2];
+							xtemp += r * dp[termIndex];
+							ztemp -= r * p[termIndex];
 							break;
 						default:
 							throw new Exception();
@@ -756,32 +756,32 @@ namespace Garvelix.Aviation.Managers
 						case 3:
 							d2 = fm * gha[ca2 + 1];
 							d1 = r * cp[cp2] + d2 * sp[cp2];
-							x += d1 * dp[num2];
-							z -= d1 * p[num2];
+							x += d1 * dp[termIndex];
+							z -= d1 * p[termIndex];
 							// At clat of zero, the y term switches to the derivative form to avoid
 							// dividing by clat.
 							if (clat > 0f)
 							{
-								y += (r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[num2] / ((fn + 1f) * clat);
+								y += (r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[termIndex] / ((fn + 1f) * clat);
 							}
 							else
 							{
-								y += (r * sp[cp2] - d2 * cp[cp2]) * dp[num2] * slat;
+								y += (r * sp[cp2] - d2 * cp[cp2]) * dp[termIndex] * slat;
 							}
 							ca2 += 2;
 							break;
 						case 4:
 							d2 = fm * ghb[ca2 + 1];
 							d1 = (float)(r * cp[cp2] + d2 * sp[cp2]);
-							xtemp += d1 * dp[num2];
-							ztemp -= d1 * p[num2];
+							xtemp += d1 * dp[termIndex];
+							ztemp -= d1 * p[termIndex];
 							if (clat > 0.0)
 							{
-								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[num2] / ((fn + 1f) * clat));
+								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[termIndex] / ((fn + 1f) * clat));
 							}
 							else
 							{
-								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * dp[num2] * slat);
+								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * dp[termIndex] * slat);
 							}
 							ca2 += 2;
 							break;
@@ -819,7 +819,7 @@ namespace Garvelix.Aviation.Managers
 		private int dihf(int gh)
 		{
 			int num = gh;
-			int num2;
+			int pass;
 			float temp;
 			float dist3;
 
@@ -829,8 +829,8 @@ namespace Garvelix.Aviation.Managers
 			switch (gh)
 			{
 				case 3:
-				num2 = 1;
-					while (num2 <= 1)
+				pass = 1;
+					while (pass <= 1)
 					{
 						temp = (float)(x * x + y * y);
 						h = (float)Math.Sqrt(temp);
@@ -864,12 +864,12 @@ namespace Garvelix.Aviation.Managers
 								}
 							}
 						}
-						num2++;
+						pass++;
 					}
 					break;
 				case 4:
-					num2 = 1;
-					while (num2 <= 1)
+					pass = 1;
+					while (pass <= 1)
 					{
 						temp = xtemp * xtemp + ytemp * ytemp;
 						htemp = (float)Math.Sqrt(temp);
@@ -901,7 +901,7 @@ namespace Garvelix.Aviation.Managers
 							}
 						}
 
-						num2++;
+						pass++;
 					}
 					break;
 				default:
