@@ -85,9 +85,7 @@ namespace Garvelix.PelroZo.Briefing {
             Bitmap bitmap = AirfieldHtmlOutput.ProduceAirfieldImage(airfield, new Size(96, 96), null);
             stringBuilder.AppendLine("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(bitmap) + "\" />");
             stringBuilder.AppendLine("<div class=\"textcontainer\">");
-            StringBuilder stringBuilder2 = stringBuilder;
-            Entity entity = airfield;
-            stringBuilder2.AppendLine("<div class=\"title\">" + HtmlOutput.HtmlEncode(entity.Name) + "</div>");
+            stringBuilder.AppendLine("<div class=\"title\">" + HtmlOutput.HtmlEncode(airfield.Name) + "</div>");
             string subtitle = ((airfield.IcaoEntity != null) ? airfield.IcaoEntity.Identifier : airfield.LocalIdentifier);
             // Without an identifier, the subtitle starts directly with the elevation and no
             // leading comma.
@@ -169,7 +167,6 @@ namespace Garvelix.PelroZo.Briefing {
                 html.Append("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(orCreateEntityImage) + "\" />");
                 html.Append("<div style=\"flex-grow: 1\">");
                 if (interactiveWaypoints) {
-                    StringBuilder stringBuilder = html;
                     string[] linkParts = new string[5]
                     {
                         "<a href='ios:highlightPosition(",
@@ -186,7 +183,7 @@ namespace Garvelix.PelroZo.Briefing {
                     position = item.Position;
                     linkParts[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
                     linkParts[4] = ")'>";
-                    stringBuilder.Append(string.Concat(linkParts));
+                    html.Append(string.Concat(linkParts));
                 }
                 GermanDfsChartRenderer.GetLabelTextFromReportingPoint(item, out string labelText, out string _);
                 html.Append(HtmlOutput.HtmlEncode(labelText));
@@ -230,7 +227,6 @@ namespace Garvelix.PelroZo.Briefing {
                 html.Append("<img src=\"" + HtmlOutput.GenerateEmbeddedImageSource(orCreateEntityImage) + "\" />");
                 html.Append("<div style=\"flex-grow: 1\">");
                 if (interactiveWaypoints) {
-                    StringBuilder stringBuilder = html;
                     string[] linkParts = new string[5]
                     {
                         "<a href='ios:highlightPosition(",
@@ -245,7 +241,7 @@ namespace Garvelix.PelroZo.Briefing {
                     position = item.Position;
                     linkParts[3] = position.LongitudeInDegrees.ToString(CultureInfo.InvariantCulture);
                     linkParts[4] = ")'>";
-                    stringBuilder.Append(string.Concat(linkParts));
+                    html.Append(string.Concat(linkParts));
                 }
                 html.Append(HtmlOutput.HtmlEncode(identifierText));
                 if (interactiveWaypoints) {
