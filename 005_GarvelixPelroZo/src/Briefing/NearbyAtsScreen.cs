@@ -58,14 +58,13 @@ namespace Garvelix.PelroZo.Briefing
 			if (!float.IsNaN(qnh))
 			{
 				items = new List<TableViewItem>();
-				List<TableViewItem> tableViewItemList2 = items;
 				string title = "Pressure Setting";
 				// bestAirfield is set whenever qnh is not NaN.
 				string fromAerodrome = "From " + ((Waypoint) bestAirfield).FriendlyNameAndIdentifier;
 				string formattedPressure = FormattingOptions.Default.FormatPressure(qnh);
 				var transparent = ColorUtility.Transparent;
 				TableViewThreeItem tableViewThreeItem = new TableViewThreeItem(title, fromAerodrome, formattedPressure, transparent);
-				tableViewItemList2.Add(tableViewThreeItem);
+				items.Add(tableViewThreeItem);
 				tableViewCategoryList.Add(new TableViewCategory((string) null, items));
 			}
 			if (informationNows.Count != 0)
