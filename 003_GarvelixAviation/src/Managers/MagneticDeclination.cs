@@ -589,10 +589,10 @@ namespace Garvelix.Aviation.Managers
 			float[] p = new float[119];
 			float[] dp = new float[119];
 			double arg;
-			int ab;
-			int ca2;
-			int cp2;
-			int brr;
+			int degree;
+			int coefficientIndex;
+			int order;
+			int termCount;
 			int num = 0;
 			locElev = elev;
 			r = flat * dtor;
@@ -638,12 +638,12 @@ namespace Garvelix.Aviation.Managers
 
 			aa = 0f;
 			ar = 1f;
-			ca2 = 1;
-			ab = 0;
-			cp2 = 1;
+			coefficientIndex = 1;
+			degree = 0;
+			order = 1;
 			// This is the number of (n, m) terms with n from 1 to nmax and m from 0 to n. For
 			// example, 12 gives 90, which fits within p's 119 slots.
-			brr = nmax * (nmax + 3) / 2;
+			termCount = nmax * (nmax + 3) / 2;
 			// Rotates into geocentric latitude and radius. ar and aa are kept so the result can be
 			// rotated back at the end.
 			if (igdgc == 1)
@@ -676,33 +676,33 @@ namespace Garvelix.Aviation.Managers
 			dp[3] = -3f * clat * slat;
 			dp[4] = d1 * (slat * slat - clat * clat);
 			int termIndex = 1;
-			for (; termIndex <= brr; termIndex++)
+			for (; termIndex <= termCount; termIndex++)
 			{
-				// ab is the degree n and cp2 is the order m. When m passes n, the degree advances
+				// degree is n and order is m. When m passes n, the degree advances
 				// and fm becomes ratio^(n+2).
-				if (ab < cp2)
+				if (degree < order)
 				{
-					cp2 = 0;
-					ab++;
+					order = 0;
+					degree++;
 					r = ratio;
-					d2 = ab + 2;
+					d2 = degree + 2;
 					fm = (float)Math.Pow(r, d2);
-					fn = ab;
+					fn = degree;
 				}
-				fm2 = cp2;
+				fm2 = order;
 
 				if (termIndex >= 5)
 				{
-					if (cp2 == ab)
+					if (order == degree)
 					{
 						arg = 1.0 - 0.5 / fm2;
 						r = (float)Math.Sqrt(arg);
-						int lowerDiagonalIndex = termIndex - ab - 1;
+						int lowerDiagonalIndex = termIndex - degree - 1;
 						p[termIndex] = (1f + 1f / fm2) * r * clat * p[lowerDiagonalIndex];
 						dp[termIndex] = r * (clat * dp[lowerDiagonalIndex] + slat / fm2 * p[lowerDiagonalIndex]);
 						// Angle addition builds sin(mλ) and cos(mλ) from the m-1 values.
-						sp[cp2] = sp[cp2 - 1] * cp[1] + cp[cp2 - 1] * sp[1];
-						cp[cp2] = cp[cp2 - 1] * cp[1] - sp[cp2 - 1] * sp[1];
+						sp[order] = sp[order - 1] * cp[1] + cp[order - 1] * sp[1];
+						cp[order] = cp[order - 1] * cp[1] - sp[order - 1] * sp[1];
 					}
 					else
 					{
@@ -711,8 +711,8 @@ namespace Garvelix.Aviation.Managers
 						arg = (fn - 1.0) * (fn - 1.0) - fm2 * fm2;
 						d2 = (float)Math.Sqrt(arg) / r;
 						d1 = (2f * fn - 1f) / r;
-						int degreeBelowIndex = termIndex - ab;
-						int twoDegreesBelowIndex = termIndex - 2 * ab + 1;
+						int degreeBelowIndex = termIndex - degree;
+						int twoDegreesBelowIndex = termIndex - 2 * degree + 1;
 						p[termIndex] = (fn + 1f) * (d1 * slat / fn * p[degreeBelowIndex] - d2 / (fn - 1f) * p[twoDegreesBelowIndex]);
 						dp[termIndex] = d1 * (slat * dp[degreeBelowIndex] - clat / fn * p[degreeBelowIndex]) - d2 * dp[twoDegreesBelowIndex];
 					}
@@ -721,17 +721,17 @@ namespace Garvelix.Aviation.Managers
 				switch (gh)
 				{
 					case 3:
-						r = fm * gha[ca2];
+						r = fm * gha[coefficientIndex];
 						break;
 					case 4:
-						r = fm * ghb[ca2];
+						r = fm * ghb[coefficientIndex];
 						break;
 					default:
 						throw new Exception();
 				}
 
-				// Order 0 uses one coefficient and other orders use a g/h pair, so ca2 steps by 2.
-				if (cp2 == 0)
+				// Order 0 uses one coefficient and other orders use a g/h pair, so coefficientIndex steps by 2.
+				if (order == 0)
 				{
 					switch (gh)
 					{
@@ -747,49 +747,49 @@ namespace Garvelix.Aviation.Managers
 							throw new Exception();
 					}
 
-					ca2++;
+					coefficientIndex++;
 				}
 				else
 				{
 					switch (gh)
 					{
 						case 3:
-							d2 = fm * gha[ca2 + 1];
-							d1 = r * cp[cp2] + d2 * sp[cp2];
+							d2 = fm * gha[coefficientIndex + 1];
+							d1 = r * cp[order] + d2 * sp[order];
 							x += d1 * dp[termIndex];
 							z -= d1 * p[termIndex];
 							// At clat of zero, the y term switches to the derivative form to avoid
 							// dividing by clat.
 							if (clat > 0f)
 							{
-								y += (r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[termIndex] / ((fn + 1f) * clat);
+								y += (r * sp[order] - d2 * cp[order]) * fm2 * p[termIndex] / ((fn + 1f) * clat);
 							}
 							else
 							{
-								y += (r * sp[cp2] - d2 * cp[cp2]) * dp[termIndex] * slat;
+								y += (r * sp[order] - d2 * cp[order]) * dp[termIndex] * slat;
 							}
-							ca2 += 2;
+							coefficientIndex += 2;
 							break;
 						case 4:
-							d2 = fm * ghb[ca2 + 1];
-							d1 = (float)(r * cp[cp2] + d2 * sp[cp2]);
+							d2 = fm * ghb[coefficientIndex + 1];
+							d1 = (float)(r * cp[order] + d2 * sp[order]);
 							xtemp += d1 * dp[termIndex];
 							ztemp -= d1 * p[termIndex];
 							if (clat > 0.0)
 							{
-								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * fm2 * p[termIndex] / ((fn + 1f) * clat));
+								ytemp += (float)((r * sp[order] - d2 * cp[order]) * fm2 * p[termIndex] / ((fn + 1f) * clat));
 							}
 							else
 							{
-								ytemp += (float)((r * sp[cp2] - d2 * cp[cp2]) * dp[termIndex] * slat);
+								ytemp += (float)((r * sp[order] - d2 * cp[order]) * dp[termIndex] * slat);
 							}
-							ca2 += 2;
+							coefficientIndex += 2;
 							break;
 						default:
 							throw new Exception();
 					}
 				}
-				cp2++;
+				order++;
 			}
 
 			// Undoes the geodetic rotation. When igdgc is not 1, ar is 1 and aa is 0, so x and z
