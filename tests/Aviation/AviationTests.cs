@@ -313,6 +313,57 @@ namespace GarvelixPelroZo.Tests.Aviation
             Assert.Throws<InvalidDataException>(() => ChartFile.FromFile("x.skydata", new MemoryStream(truncated)));
         }
 
+        // A stream that cannot seek and gives at most three bytes a read, as a network stream may.
+        class TricklingStream : Stream
+        {
+            readonly MemoryStream inner;
+            public TricklingStream(byte[] bytes) { inner = new MemoryStream(bytes); }
+            public override int Read(byte[] buffer, int offset, int count) { return inner.Read(buffer, offset, Math.Min(count, 3)); }
+            public override bool CanRead { get { return true; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
+            public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+            public override void Flush() { }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+            public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void TownsAreReadWholeFromAStreamThatTricklesAndCannotSeek()
+        {
+            MemoryStream written = new MemoryStream();
+            TownLoader.WriteTowns2(written, new[] { new Town("Oxford", new EarthPosition(-1.25, 51.75), TownImportance.ShowBelow2Mil), new Town("Reading", new EarthPosition(-1, 51.5), TownImportance.ShowBelow1Mil) });
+
+            Town[] towns = TownLoader.LoadTowns(new TricklingStream(written.ToArray()), new ChartLoadingEnvironment()).Entities.ToArray();
+            Assert.Equal(new[] { "Oxford", "Reading" }, towns.Select(t => t.Name).ToArray());
+            Assert.Equal(TownImportance.ShowBelow1Mil, towns[1].Importance);
+            Assert.Equal(51.5, towns[1].Position.LatitudeInDegrees, 3);
+            Assert.Equal(-1, towns[1].Position.LongitudeInDegrees, 3);
+        }
+
+        [Fact]
+        public void TownsOfTheFirstLayoutAreReadWholeFromAStreamThatTrickles()
+        {
+            // The count, the names, an int importance each, then latitude and longitude as doubles.
+            MemoryStream written = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(written, Encoding.UTF8);
+            writer.Write(2);
+            writer.Write("Oxford");
+            writer.Write("Reading");
+            writer.Write((int)TownImportance.ShowBelow2Mil);
+            writer.Write((int)TownImportance.ShowBelow1Mil);
+            foreach (double value in new[] { 51.75, -1.25, 51.5, -1.0 })
+                writer.Write(value);
+            writer.Flush();
+
+            Town[] towns = TownLoader.LoadTowns(new TricklingStream(written.ToArray()), new ChartLoadingEnvironment()).Entities.ToArray();
+            Assert.Equal(new[] { TownImportance.ShowBelow2Mil, TownImportance.ShowBelow1Mil }, towns.Select(t => t.Importance).ToArray());
+            Assert.Equal(51.5, towns[1].Position.LatitudeInDegrees, 3);
+            Assert.Equal(-1, towns[1].Position.LongitudeInDegrees, 3);
+        }
+
         // The wind, terrain and declination a trip is planned against: here a steady wind
         // everywhere, flat terrain and no declination.
         class SteadyWind : IFlightModelDataSupply

@@ -83,11 +83,13 @@ public static class TownLoader
 
         // A rented buffer may be longer than asked for; only the first count*2 bytes are used.
         var townNameLengths = loadingEnvironment.ByteArrayCache.Rent(count * 2);
-        reader.BaseStream.Read(townNameLengths, 0, count * 2);
+        for (int read = 0, n; read < count * 2; read += n)
+            if ((n = reader.BaseStream.Read(townNameLengths, read, count * 2 - read)) == 0) throw new EndOfStreamException();
 
         var positions = new EarthPosition[count];
         var townPositionData = loadingEnvironment.ByteArrayCache.Rent(count * 4 * 2);
-        reader.Read(townPositionData, 0, count * 4 * 2);
+        for (int read = 0, n; read < count * 4 * 2; read += n)
+            if ((n = reader.Read(townPositionData, read, count * 4 * 2 - read)) == 0) throw new EndOfStreamException();
 
         // Reinterprets the raw bytes as floats in the machine's byte order.
         var townPositionFloats = MemoryMarshal.Cast<byte, float>(townPositionData);
@@ -133,8 +135,9 @@ public static class TownLoader
         int townVersion = 1;
 
         // A zero count with more data after it marks the versioned format. A zero count at end of
-        // stream is a genuinely empty file.
-        if (townCount == 0 && stream.Position < stream.Length)
+        // stream is a genuinely empty file. A stream that cannot seek is taken to carry the
+        // versioned format.
+        if (townCount == 0 && (!stream.CanSeek || stream.Position < stream.Length))
         {
             townVersion = reader.ReadInt32();
             townCount = reader.ReadInt32();
@@ -181,7 +184,8 @@ public static class TownLoader
         }
 
         var byteImportances = loadingEnvironment.ByteArrayCache.Rent(townCount * 4);
-        reader.BaseStream.Read(byteImportances, 0, townCount * 4);
+        for (int read = 0, n; read < townCount * 4; read += n)
+            if ((n = reader.BaseStream.Read(byteImportances, read, townCount * 4 - read)) == 0) throw new EndOfStreamException();
 
         var importances = MemoryMarshal.Cast<byte, Int32>(byteImportances);
 
