@@ -923,7 +923,8 @@ namespace Garvelix.Aviation.Loaders
 		{
 			byte[] bytebuffer = new byte[pointCount * 4 * 2];
 
-			stream.Read(bytebuffer, 0, bytebuffer.Length);
+			for (int read = 0, n; read < bytebuffer.Length; read += n)
+				if ((n = stream.Read(bytebuffer, read, bytebuffer.Length - read)) == 0) throw new EndOfStreamException();
 
 			var points = new EarthPosition[pointCount];
 			var floats = new float[pointCount * 2];
@@ -943,7 +944,8 @@ namespace Garvelix.Aviation.Loaders
 			// 8 because 64 bit doubles
 			byte[] bytebuffer = new byte[pointCount * 8 * 2];
 
-			stream.Read(bytebuffer, 0, bytebuffer.Length);
+			for (int read = 0, n; read < bytebuffer.Length; read += n)
+				if ((n = stream.Read(bytebuffer, read, bytebuffer.Length - read)) == 0) throw new EndOfStreamException();
 
 			var points = new EarthPosition[pointCount];
 			var doubles = new double[pointCount * 2];
