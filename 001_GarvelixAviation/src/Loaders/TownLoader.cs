@@ -85,8 +85,8 @@ namespace Garvelix.Aviation.Loaders
 
             int version = 1;
             // A zero count at the end of the stream is a genuinely empty version 1 file, not a
-            // header.
-            if (count == 0 && stream.Position < stream.Length)
+            // header. A stream that cannot seek is taken to carry a header.
+            if (count == 0 && (!stream.CanSeek || stream.Position < stream.Length))
             {
                 version = reader.ReadInt32();
                 count = reader.ReadInt32();
