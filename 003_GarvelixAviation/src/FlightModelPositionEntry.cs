@@ -33,7 +33,7 @@ namespace Garvelix.Aviation {
             var distanceAlongLeg = distanceAlongRoute - entry1.DistanceAlongRoute + entry1.DistanceAlongLeg;
             if (distanceAlongLeg > leg.Distance) {
                 leg = entry2.Leg;
-                distanceAlongLeg -= leg.Distance;
+                distanceAlongLeg -= entry1.Leg.Distance;
             }
             return new FlightModelPositionEntry(leg, distanceAlongRoute, distanceAlongLeg);
         }

@@ -64,6 +64,21 @@ namespace GarvelixPelroZo.Tests.Planning
         }
 
         [Fact]
+        public void APointPastTheEndOfALegIsPlacedOnTheNextLegByTheFirstLegsLength()
+        {
+            Journey journey = PlanRoute();
+            RhumbLineLeg first = journey.Legs[0], second = journey.Legs[1];
+            Assert.True(Math.Abs(first.Distance - second.Distance) > 5, first.Distance + " against " + second.Distance);
+
+            var start = new FlightModelPositionEntry(first, 0, 0);
+            var end = new FlightModelPositionEntry(second, first.Distance + second.Distance, second.Distance);
+            FlightModelPositionEntry point = FlightModelPositionEntry.CreateIntermediate(start, end, first.Distance + 10);
+
+            Assert.Same(second, point.Leg);
+            Assert.Equal(10, point.DistanceAlongLeg, 6);
+        }
+
+        [Fact]
         public void AWindSetOnALegIsUsedAndWithoutForecastsNoneIsKnown()
         {
             Journey journey = PlanRoute();
