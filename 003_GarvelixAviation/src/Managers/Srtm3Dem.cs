@@ -109,14 +109,15 @@ namespace Garvelix.Aviation.Managers
 			{
 				Srtm3Tile tile;
 
-				// The lock is held only while the tile is fetched or opened.
+				// The lock is held while the tile is fetched and read, so no lookup or close runs
+				// on its stream meanwhile.
 				lock (this.syncRoot)
 				{
 					tile = this.GetTile(tileAddress);
-				}
 
-				if (tile != null)
-					cache.SetTile(tileAddress, tile.CacheBlock(region));
+					if (tile != null)
+						cache.SetTile(tileAddress, tile.CacheBlock(region));
+				}
 			}
 
 			return cache;
