@@ -99,6 +99,17 @@ namespace GarvelixPelroZo.Tests.Navigation
         }
 
         [Fact]
+        public void TheLegProgressIsTheDistanceFlownAlongItAndNoneFarOffTrack()
+        {
+            var leg = new RhumbLineLeg(new Turningpoint(B), VerticalPosition.FlightLevel(45));
+            leg.SetStart(new Turningpoint(A));
+            var halfway = new EarthPosition(-1.0, 51.25);
+
+            Assert.Equal(0.5, LivePlogPreparation.GetRouteProgressPercentage(leg, halfway, 3), 2);
+            Assert.True(float.IsNaN(LivePlogPreparation.GetRouteProgressPercentage(leg, GreatCircle.CalculatePosition(halfway, 90, 10), 3)));
+        }
+
+        [Fact]
         public void TheRadioTabListsTheDepartureFrequencyAndThenTheDestinationsAsTheyComeNear()
         {
             var departure = new Aerodrome("Upfield", new EarthPosition(-2.0, 52.0), null, "");

@@ -500,17 +500,17 @@ namespace Garvelix.PelroZo.Briefing
 
 		public static float GetRouteProgressPercentage(RhumbLineLeg leg, EarthPosition position, double maximumOffTrack)
 		{
-			// With an unknown position, or a NaN cross-track error, the result is NaN rather than
-			// a percentage.
+			// With an unknown position, a NaN distance, or a position more than maximumOffTrack
+			// (nm) off the track, the result is NaN rather than a percentage.
 			if(position == EarthPosition.Unknown)
 				return float.NaN;
 
-			// Get distance off-track
+			// Get distance off-track, and the distance along the track to the abeam point
 			CourseBase course = leg.CreateCourse();
-			course.CalculateCrossTrackError(position, out double XTE);
+			double XTE = course.CalculateCrossTrackError(position, out double alongTrack);
 			
-			if(!double.IsNaN(XTE))
-				return Math.Min(Math.Max((float)XTE / (float)course.Distance, 0), 1);
+			if(!double.IsNaN(alongTrack) && Math.Abs(XTE) <= maximumOffTrack)
+				return Math.Min(Math.Max((float)alongTrack / (float)course.Distance, 0), 1);
 			
 			return float.NaN;
 		}
