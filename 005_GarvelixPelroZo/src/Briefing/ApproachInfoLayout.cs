@@ -62,14 +62,12 @@ namespace Garvelix.PelroZo.Briefing
             disclaimerView.SetTextColor(Color.White);
             disclaimerView.SetShadowLayer(1, 1, 1, Color.Black);
             
-            // Without a map view the notice is never added as a child, yet it is still measured
-            // and laid out below.
             if (gmsMapView != null) {
                 // Children are added map first, then notice; the overlay from SetOverlay goes last
                 // so it draws above both.
                 AddView(gmsMapView);
-                AddView(disclaimerView);
             }
+            AddView(disclaimerView);
         }
 
         void DestroyUI()
