@@ -6,6 +6,7 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.PelroZo;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace GarvelixPelroZo.Tests.Briefing
@@ -97,6 +98,29 @@ namespace GarvelixPelroZo.Tests.Briefing
             });
 
             Assert.Equal(new[] { "VAC North", "VAC South", "ILS 03", "Aerodrome Chart", "Textual Data" }, sorted.Select(p => p.Name));
+        }
+
+        [Fact]
+        public void TheFilteringScreenOpensWithIfrOnAndShowsTheInstrumentChartsAsIfrSetsThem()
+        {
+            BriefingRoute.Run(ui =>
+            {
+                var planning = ui.Environment.Options.PlanningOptions;
+                bool ifr = planning.Ifr;
+                try
+                {
+                    planning.Ifr = true;
+                    var screen = new PlateFilteringScreen(ui.Environment.Options.PlateFilteringOptions);
+                    screen.Populate();
+                    var approach = GarvelixPelroZo.Tests.UI.SettingsTests.Item<TableViewSwitchItem>(screen, "Instrument Approach Charts");
+                    Assert.True(approach.Switch.Checked);
+                    Assert.False(approach.Switch.Enabled);
+                }
+                finally
+                {
+                    planning.Ifr = ifr;
+                }
+            });
         }
 
         [Fact]

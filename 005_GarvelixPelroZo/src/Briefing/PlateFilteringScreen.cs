@@ -27,8 +27,10 @@ namespace Garvelix.PelroZo.Briefing
 			categories.Add(new TableViewCategory(Properties.LanguageStrings.HeadingGeneral, items));
 
 			items = new List<TableViewItem>();
-			items.Add(new TableViewBoundSwitchItem("Instrument Approach Charts", options, "ShowInstrumentApproachCharts"));
-			items.Add(new TableViewBoundSwitchItem("Instrument Arrival/Departure Charts", options, "ShowInstrumentArrivalDepartureCharts"));
+			// The instrument categories follow the planning IFR setting and cannot be written, so
+			// these switches only show their state.
+			items.Add(new TableViewSwitchItem("Instrument Approach Charts") { Checked = options.ShowInstrumentApproachCharts, IsEnabled = false });
+			items.Add(new TableViewSwitchItem("Instrument Arrival/Departure Charts") { Checked = options.ShowInstrumentArrivalDepartureCharts, IsEnabled = false });
 			categories.Add(new TableViewCategory("IFR", items));
 
 			TableViewItemSource source = new TableViewItemSource(categories);
