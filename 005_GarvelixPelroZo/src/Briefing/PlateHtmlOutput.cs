@@ -78,7 +78,9 @@ namespace Garvelix.PelroZo.Briefing
 					plates[i].Tag = AirfieldDocumentName.Parse(plates[i].Type, plates[i].Name);
 			}
 
-			List<AirfieldPlate> resultPlatesList = new List<AirfieldPlate>();
+			// The plates that passed filtering, copied before the sections below take them out of
+			// plates.
+			List<AirfieldPlate> resultPlatesList = new List<AirfieldPlate>(plates);
 
 			switch (phase)
 			{
