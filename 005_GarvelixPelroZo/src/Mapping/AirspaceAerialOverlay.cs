@@ -103,9 +103,9 @@ internal class AirspaceAerialOverlay : MapOverlay
     {
         ChartRenderer renderer = ChartRenderer.Current;
         AirspaceRenderFlags flags = AirspaceRenderFlags.None;
-        // Weekend airspace is drawn faded only when the weekend view is on; otherwise it is drawn
-        // normally.
-        if (mappingOptions.WeekendView && airspace.Active == AirspaceActive.Weekend)
+        // Airspace active only on weekdays is drawn faded when the weekend view is on; otherwise it
+        // is drawn normally.
+        if (mappingOptions.WeekendView && airspace.Active == AirspaceActive.WeekDay)
         {
             flags |= AirspaceRenderFlags.DrawFaded;
         }
