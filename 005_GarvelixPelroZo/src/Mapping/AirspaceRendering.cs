@@ -27,7 +27,7 @@ namespace Garvelix.PelroZo.Mapping
 				return;
 
 			RenderingFlags renderFlags = RenderingFlags.None;
-			if (state.MappingOptions.WeekendView && airspace.Active == AirspaceActive.Weekends)
+			if (state.MappingOptions.WeekendView && airspace.Active == AirspaceActive.WeekDay)
 				renderFlags |= RenderingFlags.DrawFaded;
 			if (e.Projection.Scale <= 500000)  // 500000 = 500sm
 				renderFlags |= RenderingFlags.EnrouteScaleOrLarger;
@@ -393,7 +393,7 @@ namespace Garvelix.PelroZo.Mapping
 			RectangleF screenClip, float defaultThinPenSize, float defaultFillPenSize, bool weekendView, LabelContext labelContext)
 		{
 			RenderingFlags renderFlags = RenderingFlags.None;
-			if (weekendView && templateAirspace.Active == AirspaceActive.Weekends)
+			if (weekendView && templateAirspace.Active == AirspaceActive.WeekDay)
 				renderFlags |= RenderingFlags.DrawFaded;
 
 			float penSize;
@@ -570,7 +570,7 @@ namespace Garvelix.PelroZo.Mapping
 		public static void FillOrthographicAirspaceView(AirspaceEntity airspace, ChartRenderer renderer, DrawingContext context, PointF[] bounds, AirspaceEdgeDrawMode edgeDrawMode, bool weekendView, float opacityMultiplier, float terrainElevationPoint)
 		{
 			RenderingFlags renderFlags = RenderingFlags.None;
-			if (weekendView && airspace.Active == AirspaceActive.Weekends)
+			if (weekendView && airspace.Active == AirspaceActive.WeekDay)
 				renderFlags |= RenderingFlags.DrawFaded;
 
 			RectangleF boundsRect = RectangleF.Empty;
