@@ -31,7 +31,7 @@ namespace Garvelix.PelroZo.Mapping
 		internal override bool ShouldCullAirspace(Aviation.AirspaceEntity airspace, AirspaceTerrainElevationCache atec)
 		{
 			// Top-level airspace hides
-			if (airspace.Type == Aviation.AirspaceType.AreaSixHundred && !ShowMatz)
+			if (airspace.Type == Aviation.AirspaceType.Matz && !ShowMatz)
 			{
 				return true;
 			}
