@@ -414,6 +414,12 @@ namespace Garvelix.PelroZo.Mapping
 				}
 			}
 
+			// A circuit alone on its runway end is labelled with its own levels.
+			if (traffics.Count == 0)
+			{
+				traffics.AddRange(detail.TrafficLevels);
+			}
+
 			// A "/" identifier covers both runway ends. The opposite end gets the opposite hand,
 			// so one circuit side serves both directions.
 			if (detail.RunwayIdentifier.IndexOf('/') != -1)
