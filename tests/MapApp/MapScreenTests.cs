@@ -115,6 +115,91 @@ namespace GarvelixPelroZo.Tests.MapApp
         }
 
         [Fact]
+        public void TheWeekendViewFadesAirspaceActiveOnlyOnWeekdays()
+        {
+            Activity1 main = StartMain();
+            MappingOptions mapping = main.Environment.Options.MappingOptions;
+            ChartRenderer style = ChartRenderer.Current;
+            try
+            {
+                MapView map = main.Map;
+                var zone = new AirspaceEntity(AirspaceType.CtrCta, AirspaceClassification.D, AirspaceActive.WeekDay,
+                    AirspaceApplicability.Unspecified, "Weekday CTR", "EGTK", "CTR", string.Empty, string.Empty, string.Empty,
+                    new CircleGeometry(Field, 5), new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Altitude(2000)));
+                Point edge = EdgeOf(map, Field, 90);
+                Draw(map).Dispose();
+                MapRenderResult shown = map.PrimaryMap;
+                main.Environment.DataManager.AirspaceManager.AddLooseItemsForegroundThread(new[] { zone });
+                Bitmap weekday = DrawNew(map, shown);
+                shown = map.PrimaryMap;
+                mapping.WeekendView = true;
+                Bitmap weekend = DrawNew(map, shown);
+                Assert.NotEqual(weekday.GetPixel(edge.X, edge.Y), weekend.GetPixel(edge.X, edge.Y));
+
+                // The aerial imagery's airspace overlay, with a weekday danger area in a chart style that outlines it.
+                var aerialData = new Garvelix.Mapping.Managers.MapDataManager();
+                aerialData.AddEntitiesWithEvent(new Entity[] { new AirspaceEntity(AirspaceType.DangerArea, AirspaceClassification.Unknown, AirspaceActive.WeekDay,
+                    AirspaceApplicability.Unspecified, "Weekday range", "EGD129", string.Empty, string.Empty, string.Empty, string.Empty,
+                    new CircleGeometry(Field, 5), new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Altitude(2000))) });
+                var overlay = new AirspaceAerialOverlay(main.Environment.DataManager, new EarthClippingManager(aerialData), mapping);
+                ChartRenderer.Current = new HighContrastChartRenderer();
+                Color Aerial()
+                {
+                    using (var image = new Bitmap(400, 300))
+                    {
+                        using (Graphics graphics = Graphics.FromImage(image))
+                        using (var context = new Garvelix.PelroZo.Drawing.DrawingContext(graphics))
+                            overlay.Draw(new OverlayRenderEventArgs(context, map.Projection, new MapRenderingEnvironment(), null, false, null), context, null, false);
+                        return image.GetPixel(edge.X, edge.Y);
+                    }
+                }
+                Color faded = Aerial();
+                mapping.WeekendView = false;
+                Assert.NotEqual(faded, Aerial());
+            }
+            finally
+            {
+                ChartRenderer.Current = style;
+                mapping.WeekendView = false;
+                main.Finish();
+            }
+        }
+
+        [Fact]
+        public void AnOrientationCircuitAloneOnItsRunwayEndShowsTheAircraftItIsFor()
+        {
+            // Runway 09/27 through the field, and a two-point circuit arrow for runway 27 at 1:25000, which
+            // points west from the runway's western end.
+            var runway = new Runway(1600, 30, RunwaySurfaceType.Asphalt)
+            {
+                BaseIdentifier = "09", FarIdentifier = "27",
+                BaseThresholdPosition = GreatCircle.CalculatePosition(Field, 270, 0.5),
+                FarThresholdPosition = GreatCircle.CalculatePosition(Field, 90, 0.5),
+            };
+            var projection = new MercatorProjection(Garvelix.PelroZo.Drawing.ScaledRendering.DotsPerInch) { ClientBounds = new RectangleF(0, 0, 400, 300) };
+            projection.CentrePoint = GreatCircle.CalculatePosition(Field, 270, 0.8);
+            projection.Scale = 25000;
+            Bitmap DrawCircuit(params AirfieldTrafficGuidanceLevel[] levels)
+            {
+                var circuit = new AirfieldTrafficGuidance(new PolylineGeometry(GreatCircle.CalculatePosition(Field, 0, 0.2), GreatCircle.CalculatePosition(Field, 300, 0.4)),
+                    "27", string.Empty, AirfieldTrafficGuidanceType.CircuitDiagram, levels);
+                var image = new Bitmap(400, 300);
+                using (Graphics graphics = Graphics.FromImage(image))
+                using (var context = new Garvelix.PelroZo.Drawing.DrawingContext(graphics))
+                using (var font = new Font(FontFamily.GenericSansSerif, 12, GraphicsUnit.Pixel))
+                    TrafficGuidanceRendering.DrawTrafficGuidance(context, projection, new[] { runway }, circuit, new[] { circuit }, new AirfieldDetailRenderingOptions(), font, ChartRenderer.Current);
+                return image;
+            }
+
+            using (Bitmap bare = DrawCircuit())
+            using (Bitmap labelled = DrawCircuit(new AirfieldTrafficGuidanceLevel(AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft, VerticalPosition.Invalid, null)))
+            {
+                // The same arrow, with an aeroplane drawn beyond its head.
+                Assert.Contains(Enumerable.Range(0, 400 * 300), i => bare.GetPixel(i % 400, i / 400) != labelled.GetPixel(i % 400, i / 400));
+            }
+        }
+
+        [Fact]
         public void TheMapsZoomButtonsStepThroughTheFixedScales()
         {
             Activity1 main = StartMain();

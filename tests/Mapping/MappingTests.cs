@@ -109,5 +109,16 @@ namespace GarvelixPelroZo.Tests.Mapping
             Assert.False(circle.ContainsPosition(GreatCircle.CalculatePosition(centre, 45, 10.1)));
             Assert.True(circle.IsInside(new SphereRegion(centre, 1)));
         }
+
+        [Fact]
+        public void TurningOffMilitaryZonesHidesTheMatzOnTheVfrChart()
+        {
+            var options = new Garvelix.PelroZo.Mapping.VfrMappingOptions { ShowMatz = false };
+            Garvelix.Aviation.AirspaceEntity Zone(Garvelix.Aviation.AirspaceType type) => new Garvelix.Aviation.AirspaceEntity(type,
+                Garvelix.Aviation.AirspaceClassification.G, Garvelix.Aviation.AirspaceActive.EveryDay, Garvelix.Aviation.AirspaceApplicability.Unspecified,
+                "Benson", "EGUB", "", "", "", "", new CircleGeometry(Heathrow, 5), new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.Altitude(3000)));
+            Assert.True(options.ShouldCullAirspace(Zone(Garvelix.Aviation.AirspaceType.Matz), null));
+            Assert.False(options.ShouldCullAirspace(Zone(Garvelix.Aviation.AirspaceType.AreaSixHundred), null));
+        }
     }
 }
