@@ -46,7 +46,5 @@ namespace Garvelix.Aviation
         Permanent = 15,
         TimeSchedule = 16,
         True = 17,
-        Weekend = 18,
-        Weekends = 19,
     }
 }
