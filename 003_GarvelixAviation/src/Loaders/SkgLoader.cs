@@ -715,8 +715,7 @@ namespace Garvelix.Aviation.Loaders
 		public static EarthPosition[] ReadPoints(Stream stream, int pointCount, ChartLoadingEnvironment loadingEnvironment)
 		{
 			byte[] bytes = loadingEnvironment.ByteArrayCache.Rent(pointCount * sizeof(double) * 2);
-			for (int read = 0, n; read < pointCount * sizeof(double) * 2; read += n)
-				if ((n = stream.Read(bytes, read, pointCount * sizeof(double) * 2 - read)) == 0) throw new EndOfStreamException();
+			VisualReportingPointLoader.ReadBlock(stream, bytes, pointCount * sizeof(double) * 2);
 			Span<double> points = MemoryMarshal.Cast<byte, double>(bytes);
 			EarthPosition[] result = new EarthPosition[pointCount];
 			for (int i = 0; i < result.Length; i++)

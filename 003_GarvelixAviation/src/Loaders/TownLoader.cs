@@ -83,13 +83,11 @@ public static class TownLoader
 
         // A rented buffer may be longer than asked for; only the first count*2 bytes are used.
         var townNameLengths = loadingEnvironment.ByteArrayCache.Rent(count * 2);
-        for (int read = 0, n; read < count * 2; read += n)
-            if ((n = reader.BaseStream.Read(townNameLengths, read, count * 2 - read)) == 0) throw new EndOfStreamException();
+        VisualReportingPointLoader.ReadBlock(reader.BaseStream, townNameLengths, count * 2);
 
         var positions = new EarthPosition[count];
         var townPositionData = loadingEnvironment.ByteArrayCache.Rent(count * 4 * 2);
-        for (int read = 0, n; read < count * 4 * 2; read += n)
-            if ((n = reader.Read(townPositionData, read, count * 4 * 2 - read)) == 0) throw new EndOfStreamException();
+        VisualReportingPointLoader.ReadBlock(reader.BaseStream, townPositionData, count * 4 * 2);
 
         // Reinterprets the raw bytes as floats in the machine's byte order.
         var townPositionFloats = MemoryMarshal.Cast<byte, float>(townPositionData);
@@ -184,8 +182,7 @@ public static class TownLoader
         }
 
         var byteImportances = loadingEnvironment.ByteArrayCache.Rent(townCount * 4);
-        for (int read = 0, n; read < townCount * 4; read += n)
-            if ((n = reader.BaseStream.Read(byteImportances, read, townCount * 4 - read)) == 0) throw new EndOfStreamException();
+        VisualReportingPointLoader.ReadBlock(reader.BaseStream, byteImportances, townCount * 4);
 
         var importances = MemoryMarshal.Cast<byte, Int32>(byteImportances);
 

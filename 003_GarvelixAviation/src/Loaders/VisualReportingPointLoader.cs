@@ -125,7 +125,7 @@ namespace Garvelix.Aviation.Loaders
             };
         }
 
-        private static void ReadBlock(Stream stream, byte[] buffer, int count)
+        internal static void ReadBlock(Stream stream, byte[] buffer, int count)
         {
             int offset = 0;
             while (offset < count)
