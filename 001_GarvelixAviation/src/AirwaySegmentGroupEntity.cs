@@ -92,13 +92,13 @@ namespace Garvelix.Aviation
                 // longitude is truncated to whole degrees, the latitude is not.
                 float declination = manager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)segmentGroup.Segments[0].StartPosition.LatitudeInDegrees, (int)segmentGroup.Segments[0].StartPosition.LongitudeInDegrees, 0.0f, out warning);
                 string text = string.Empty;
-                if (this.segmentGroup.Direction == AirwayDirection.Unset || this.segmentGroup.Direction == AirwayDirection.Forwards)
+                if (this.segmentGroup.Direction == AirwayDirection.ForwardsAndBackwards || this.segmentGroup.Direction == AirwayDirection.Forwards)
                 {
                     // Magnetic track is true heading minus declination, e.g. 100 true with 3 east
                     // declination shows 097.
                     text += FormattingOptions.Default.FormatAngle(GreatCircle.CalculateHeading(this.segmentGroup.Segments[0].StartPosition, this.segmentGroup.Segments[0].FinishPosition) - declination);
                 }
-                if (this.segmentGroup.Direction == AirwayDirection.Unset || this.segmentGroup.Direction == AirwayDirection.Backwards)
+                if (this.segmentGroup.Direction == AirwayDirection.ForwardsAndBackwards || this.segmentGroup.Direction == AirwayDirection.Backwards)
                 {
                     // When both directions apply, they are joined as "outbound / inbound".
                     text += (text.Length != 0) ? " / " : string.Empty;

@@ -29,7 +29,6 @@ namespace Garvelix.Aviation
         CeaseFlying = 4,
         FlyCleared = 5,
         FlyReverse = 6,
-        Unset = 7,
         Unspecified = 8,
     }
 }

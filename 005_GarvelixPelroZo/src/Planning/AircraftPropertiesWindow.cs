@@ -57,8 +57,8 @@ namespace Garvelix.PelroZo.Planning
 			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.Litre, MassType.Gram);
 			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.Gallon, MassType.Gram);
 			this.AddFuelMeasurementOption(FuelMeasurementType.Volume, LiquidVolumeType.UsGallon, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Mass, LiquidVolumeType.Litre, MassType.Gram);
-			this.AddFuelMeasurementOption(FuelMeasurementType.Mass, LiquidVolumeType.Litre, MassType.Kg);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Weight, LiquidVolumeType.Litre, MassType.Gram);
+			this.AddFuelMeasurementOption(FuelMeasurementType.Weight, LiquidVolumeType.Litre, MassType.Kg);
 			
 			this.AlternateFuelType = this.aircraft.AlternateFuelType;
 
@@ -186,7 +186,7 @@ namespace Garvelix.PelroZo.Planning
 				{
 					this.comboFuelMeasurement.SelectedIndex = this.comboFuelMeasurement.Items.Count - 1;
 				}
-				else if (this.aircraft.FuelMeasurementType == FuelMeasurementType.Mass && this.aircraft.FuelMeasurementMassType == massType)
+				else if (this.aircraft.FuelMeasurementType == FuelMeasurementType.Weight && this.aircraft.FuelMeasurementMassType == massType)
 				{
 					this.comboFuelMeasurement.SelectedIndex = this.comboFuelMeasurement.Items.Count - 1;
 				}
